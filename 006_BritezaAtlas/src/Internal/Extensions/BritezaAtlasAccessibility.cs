@@ -1,0 +1,317 @@
+using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
+using PelteMex.Atom;
+using PelteMex.Rubicon.Drawing.Commands;
+using Briteza.Atlas.Interfaces;
+using Briteza.Atlas.Internal.Extensions;
+
+namespace Briteza.Atlas.Internal.Extensions
+{
+    /// <summary>
+    /// Conversions between Briteza types and the PelteMex and System.Drawing types.
+    /// </summary>
+    static class PeltemexExtensions
+    {
+        public static PelteMex.AtlasCore.Base.Input.MouseEventArgs ToPelteMexMouseEventArgs(this Types.BritezaAtlasMouseEventArgs args)
+        {
+            // Null becomes a no-button event at (0,0) with zero clicks and zero delta.
+            if (args == null)
+            {
+                return new PelteMex.AtlasCore.Base.Input.MouseEventArgs(MouseButtons.None, 0, 0, 0, 0);
+            }
+
+            // Each flag is mapped on its own, so a combination of buttons stays combined and any
+            // other Briteza flag is dropped.
+            var button = MouseButtons.None;
+            if (args.Button.HasFlag(Types.BritezaAtlasMouseButtons.Left)) { button = button | MouseButtons.Left; }
+            if (args.Button.HasFlag(Types.BritezaAtlasMouseButtons.Middle)) { button = button | MouseButtons.Middle; }
+            if (args.Button.HasFlag(Types.BritezaAtlasMouseButtons.Right)) { button = button | MouseButtons.Right; }
+            if (args.Button.HasFlag(Types.BritezaAtlasMouseButtons.XButton1)) { button = button | MouseButtons.XButton1; }
+            if (args.Button.HasFlag(Types.BritezaAtlasMouseButtons.XButton2)) { button = button | MouseButtons.XButton2; }
+
+            return new PelteMex.AtlasCore.Base.Input.MouseEventArgs(button, args.Clicks, args.X, args.Y, args.Delta);
+        }
+
+        public static System.Drawing.Size ToSystemDrawingSize(this Types.BritezaAtlasSize size)
+        {
+            return new System.Drawing.Size(size.Width, size.Height);
+        }
+
+        public static System.Drawing.Rectangle ToSystemDrawingRect(this Types.BritezaAtlasRect rect)
+        {
+            // Width and height are rounded, but left and top are truncated. (1.7, 2.2, 3.5, 4.4)
+            // becomes (1, 2, 4, 4).
+            var width = (int)System.Math.Round(rect.Width);
+            var height = (int)System.Math.Round(rect.Height);
+            return new System.Drawing.Rectangle((int)rect.Left, (int)rect.Top, width, height);
+        }
+
+        public static System.Drawing.RectangleF ToSystemDrawingRectF(this Types.BritezaAtlasRect rect)
+        {
+            return new System.Drawing.RectangleF(rect.Left, rect.Top, rect.Width, rect.Height);
+        }
+
+        public static Types.BritezaAtlasRect ToBritezaAtlasRect(this System.Drawing.Rectangle rect)
+        {
+            return new Types.BritezaAtlasRect(rect.X, rect.Y, rect.Width, rect.Height);
+        }
+
+        public static Types.BritezaAtlasRect ToBritezaAtlasRect(this PelteMex.Rubicon.Drawing.AtomRenderers.RenderData.AtomRect rect)
+        {
+            return new Types.BritezaAtlasRect(rect.X, rect.Y, rect.Width, rect.Height);
+        }
+
+        public static Types.BritezaAtlasRect ToBritezaAtlasRect(this PelteMex.Rubicon.Drawing.AtomRenderers.RenderData.AtomRectF rect)
+        {
+            return new Types.BritezaAtlasRect(rect.X, rect.Y, rect.Width, rect.Height);
+        }
+
+        public static Types.BritezaAtlasPoint ToBritezaAtlasPoint(this System.Drawing.Point pt)
+        {
+            return new Types.BritezaAtlasPoint(pt.X, pt.Y);
+        }
+
+        public static System.Drawing.Point ToSystemDrawingPoint(this Types.BritezaAtlasPoint point)
+        {
+            return new System.Drawing.Point(point.X, point.Y);
+        }
+
+        public static Types.BritezaAtlasColor ToBritezaAtlasColor(this System.Drawing.Color? color)
+        {
+            if (color == null)
+            {
+                // Transparent when null is passed in.
+                return new Types.BritezaAtlasColor(0, 0, 0, 0);
+            }
+
+            // ToArgb returns a signed int. The unchecked cast keeps its bits for the uint
+            // constructor, which casts them back, so -1 stays -1.
+            return new Types.BritezaAtlasColor(unchecked((uint)color.Value.ToArgb()));
+        }
+
+        public static BritezaAtlasMousePointer ToBritezaAtlasMousePointer(this AtomCursor atomCursor)
+        {
+            // Only IBeam and Hand have counterparts. Every other cursor falls back to Arrow.
+            if (atomCursor == AtlasCore.Base.RubiconRefactorInterfaces.AtomCursors.IBeam) { return BritezaAtlasMousePointer.IBeam; }
+            if (atomCursor == AtlasCore.Base.RubiconRefactorInterfaces.AtomCursors.Hand) { return BritezaAtlasMousePointer.Hand; }
+            return BritezaAtlasMousePointer.Arrow;
+        }
+
+        public static BritezaAtlasKeyboardIntent ToBritezaAtlasKeyboardIntent(this KeyboardIntent intent)
+        {
+            switch (intent)
+            {
+                case KeyboardIntent.Text: return BritezaAtlasKeyboardIntent.Text;
+                case KeyboardIntent.RichText: return BritezaAtlasKeyboardIntent.RichText;
+                case KeyboardIntent.Number: return BritezaAtlasKeyboardIntent.Number;
+                case KeyboardIntent.Internet: return BritezaAtlasKeyboardIntent.Internet;
+                case KeyboardIntent.Phone: return BritezaAtlasKeyboardIntent.Phone;
+                case KeyboardIntent.Datetime: return BritezaAtlasKeyboardIntent.Datetime;
+                // Symbol has no counterpart and, like any unlisted value, maps to None.
+                case KeyboardIntent.Symbol:
+                default: return BritezaAtlasKeyboardIntent.None;
+            }
+        }
+    }
+}
+
+namespace Briteza.Atlas.Internal.DataModel
+{
+    /// <summary>
+    /// App manager for the atom layer. It builds settings, scripting, prediction, sound and themes
+    /// from the host services, and forwards speech and sound calls to SoundManager.
+    /// </summary>
+    class BritezaAtlasAppMngr : PelteMex.AppManager.IAppMngr
+    {
+        private readonly System.Collections.Generic.Dictionary<System.Guid, PelteMex.Themes.ITheme> _themes = new System.Collections.Generic.Dictionary<System.Guid, PelteMex.Themes.ITheme>();
+        private readonly PelteMex.Rubicon.AppManager.AppManagerUI _appManagerUI;
+        /// <summary>
+        /// Lazy, so the dialog factory is built only on the first play-mode dialog request.
+        /// </summary>
+        private readonly System.Lazy<PelteMex.Interfaces.ISystemDialogFactory> _playModeDialogFactory = new System.Lazy<PelteMex.Interfaces.ISystemDialogFactory>(() => new PelteMex.AtlasUI.SystemDialogFactory());
+        private readonly IBritezaAtlasNotificationService _notificationService;
+
+        public System.Collections.Generic.Dictionary<System.Guid, PelteMex.Themes.ITheme> Themes => _themes;
+        public PelteMex.AppManager.HotKeyList HotKeyList { get; } = new PelteMex.AppManager.HotKeyList();
+
+        public BritezaAtlasAppMngr(IBritezaAtlasSoundManager soundManager, IBritezaAtlasPredictionService predictionService,
+            IBritezaAtlasLanguageModel languageModel, IBritezaAtlasSettings settings, IBritezaAtlasNotificationService notificationService,
+            IBritezaAtlasLogger logger)
+        {
+            var userSettingsProvider = new BritezaAtlasSettings(settings, logger);
+            // This instance is passed in while SettingsCache, SoundManager and the themes are
+            // still unset.
+            PelteMex.LWData.LWDataManager.OpenLite(this, userSettingsProvider, new BritezaAtlasLanguageModel(languageModel));
+
+            _appManagerUI = new PelteMex.Rubicon.AppManager.AppManagerUI();
+
+            SettingsCache = userSettingsProvider;
+            ScriptEngine = new PelteMex.AseAtom.AseAtomEngine();
+            Predictor = new PelteMex.Atom.Predictor();
+
+            Predictor.PredictionEngine = new BritezaAtlasPredictionService(predictionService);
+
+            // AppUI reads _appManagerUI, so that field must be assigned before this line.
+            SoundManager = new BritezaAtlasSoundManager(soundManager, AppUI);
+            PerfEventMngr = new PelteMex.Rubicon.AppManager.PerfEventMngr();
+
+            PelteMex.Themes.ITheme theme = new PelteMex.Rubicon.RubiconThemes.BmsDfltTheme();
+            // Dictionary.Add throws on a duplicate key, so every theme here needs a distinct
+            // UniqueID.
+            _themes.Add(theme.UniqueID, theme);
+            // The first theme becomes the default that GetTheme falls back to.
+            DefaultTheme = theme;
+
+            theme = new PelteMex.Rubicon.RubiconThemes.BmsPrimaryTheme();
+            _themes.Add(theme.UniqueID, theme);
+
+            theme = new PelteMex.Rubicon.RubiconThemes.BmsBlackAndWhiteTheme();
+            _themes.Add(theme.UniqueID, theme);
+
+            theme = new PelteMex.Rubicon.RubiconThemes.VividTheme();
+            _themes.Add(theme.UniqueID, theme);
+
+            theme = new PelteMex.Rubicon.RubiconThemes.SystemPagesTheme();
+            _themes.Add(theme.UniqueID, theme);
+
+            theme = new PelteMex.Rubicon.RubiconThemes.CompassTheme();
+            _themes.Add(theme.UniqueID, theme);
+
+            theme = new PelteMex.Rubicon.RubiconThemes.FlatTheme();
+            _themes.Add(theme.UniqueID, theme);
+
+            _notificationService = notificationService;
+        }
+
+        public PelteMex.AppManager.IAppManagerUI AppUI => _appManagerUI;
+        public PelteMex.AppManager.ISettingsCache SettingsCache { get; }
+        public PelteMex.AseAtom.AseAtomEngine ScriptEngine { get; }
+        public PelteMex.Atom.Predictor Predictor { get; }
+        public PelteMex.Core.ISoundManager SoundManager { get; }
+        /// <summary>
+        /// These host details are fixed: no hardware service, base path or media URL, and a
+        /// debugger is never reported.
+        /// </summary>
+        public PelteMex.AtlasCore.NetStandard.Hardware.IHardwareInformationService HardwareInformationService => null;
+        public PelteMex.Themes.ITheme DefaultTheme { get; }
+        public PelteMex.Interfaces.ProductType HostProduct => PelteMex.Interfaces.ProductType.VisualAtlas;
+        public PelteMex.Interfaces.ProductType Product => PelteMex.Interfaces.ProductType.VisualAtlas;
+        public PelteMex.AppManager.IPerfEventMngr PerfEventMngr { get; }
+        public string BasePath => null;
+        public bool IsDebuggerAttached => false;
+        public string MediaHostServiceURL => null;
+        public float DPI { get; }
+        public string CorrelationId { get; set; }
+        public string ProjectDisplayName { get; set; }
+
+        public PelteMex.Themes.ITheme GetTheme(System.Guid themeID)
+        {
+            if (!_themes.TryGetValue(themeID, out var theme))
+            {
+                // An unknown id gets the default theme, so the result is never null.
+                return DefaultTheme;
+            }
+
+            return theme;
+        }
+
+        public void SpeakAudioCue(string text) { SoundManager.SpeakAudioCue(text); }
+        public void SpeakText(ProjectSys.MpsMediaCacheManager mngr, string text) { SoundManager.SpeakText(mngr, text); }
+        public void SpeakText(ProjectSys.MpsMediaCacheManager mngr, string text, PelteMex.Core.SoundFinishedCallback finishedCallback) { SoundManager.SpeakText(mngr, text, finishedCallback); }
+        public bool PlaySound(ProjectSys.MpsMediaCacheManager mngr, string soundId) { return SoundManager.PlaySound(mngr, soundId); }
+        public bool PlaySound(ProjectSys.MpsMediaCacheManager mngr, string soundId, bool queue, PelteMex.Core.SoundFinishedCallback finishedCallback) { return SoundManager.PlaySound(mngr, soundId, queue, finishedCallback); }
+        public void ProcessAndSpeakText(ProjectSys.MpsMediaCacheManager mngr, string text, bool expandSlots) { SoundManager.ProcessAndSpeakText(mngr, text, expandSlots); }
+        public void ProcessAndSpeakText(ProjectSys.MpsMediaCacheManager mngr, string text, bool expandSlots, PelteMex.Core.TTSBookmarkInfo bookmarkInfo, PelteMex.Core.SoundFinishedCallback finishedCallback) { SoundManager.ProcessAndSpeakText(mngr, text, expandSlots, bookmarkInfo, finishedCallback); }
+        public bool RemoveHotKey(PelteMex.AppManager.HotKey hotKey) => HotKeyList.Remove(hotKey);
+        public PelteMex.AppManager.HotKey FindHotKey(PelteMex.Atom.SysButton btn) => HotKeyList.Find(btn);
+        /// <summary>
+        /// If the key combination is taken and overwrite is false, this returns false and hotKey
+        /// holds the existing entry. Otherwise the old entry is removed, the new one added, and it
+        /// returns true.
+        /// </summary>
+        public bool SetHotKey(Keys keyCode, Keys modifiers, PelteMex.Atom.SysButton sysBtn, bool overwrite, out PelteMex.AppManager.HotKey hotKey)
+        {
+            // Created first so the out value already holds the new key on every success path.
+            hotKey = new PelteMex.AppManager.HotKey(keyCode, modifiers, sysBtn);
+
+            // Check for an existing hot key
+            if (HotKeyList.Find(keyCode, modifiers) != null)
+            {
+                // We found an existing hot key, so see if we should
+                // overwrite it, or if the caller wants us to return an
+                // error.
+                if (overwrite)
+                    HotKeyList.Remove(HotKeyList.Find(keyCode, modifiers));
+                else
+                {
+                    hotKey = HotKeyList.Find(keyCode, modifiers);
+                    return false;
+                }
+            }
+
+            HotKeyList.Add(hotKey);
+            return true;
+        }
+
+        /// <summary>
+        /// Dialogs come only from the play-mode factory, and only in Play mode. In any other case,
+        /// or when the factory returns null, the host is notified and default(T) is returned.
+        /// </summary>
+        public T GetSystemDialog<T>(PelteMex.Atom.MainWindow mainWindow) where T : PelteMex.Interfaces.IAtomSystemDialog
+        {
+            if (mainWindow.Mode == ApplicationMode.Play)
+            {
+                var playModeDialog = _playModeDialogFactory.Value.GetSystemDialog<T>(mainWindow, true);
+                if (playModeDialog != null)
+                {
+                    return playModeDialog;
+                }
+            }
+
+            _notificationService?.ShowNotification("Atlas_notSupported");
+            return default(T);
+        }
+
+        public PelteMex.AppManager.IMainWindowHost CurrentWindow
+        {
+            // Forwards to _appManagerUI, so CurrentWindow and AppUI always refer to the same
+            // manager.
+            get => _appManagerUI.CurrentWindow;
+            set => _appManagerUI.CurrentWindow = value;
+        }
+    }
+
+    /// <summary>
+    /// Holds the read-only list of render data for one atom commander.
+    /// </summary>
+    class BritezaAtlasAtomCommanderRenderer
+    {
+        public BritezaAtlasAtomCommanderRenderer(System.Collections.Generic.IReadOnlyList<PelteMex.Rubicon.Drawing.AtomRenderers.RenderData.AtomRenderData> renderDataList)
+        {
+            RenderDataList = renderDataList;
+        }
+
+        public System.Collections.Generic.IReadOnlyList<PelteMex.Rubicon.Drawing.AtomRenderers.RenderData.AtomRenderData> RenderDataList { get; }
+    }
+
+    /// <summary>
+    /// Adds the copy flag, set only at construction, and a MoveState and LastBlinkTick that callers
+    /// may change later.
+    /// </summary>
+    class BritezaAtlasMoveAtomCommanderRenderer : BritezaAtlasAtomCommanderRenderer
+    {
+        public const int BlinkInterval = 600;
+        public const string BlinkRenderDataId = "BlinkRenderDataId";
+
+        public BritezaAtlasMoveAtomCommanderRenderer(System.Collections.Generic.IReadOnlyList<PelteMex.Rubicon.Drawing.AtomRenderers.RenderData.AtomRenderData> renderDataList,
+                                                 bool isCopy, AtomMoveState moveState)
+            : base(renderDataList)
+        {
+            IsCopy = isCopy;
+            MoveState = moveState;
+        }
+
+        public bool IsCopy { get; }
+        public AtomMoveState MoveState { get; set; }
+        public int LastBlinkTick { get; set; }
+    }
+}

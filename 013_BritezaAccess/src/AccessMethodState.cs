@@ -1,0 +1,13 @@
+namespace Briteza.Access
+{
+    /// <summary>
+    /// None is zero, so it is the default value before Start.
+    /// </summary>
+    public enum AccessMethodState
+    {
+        None,
+        Started,
+        Paused,
+        Stopped,
+    }
+}

@@ -1,0 +1,14 @@
+namespace Briteza.Access.BasicAccess
+{
+    public enum ScanType
+    {
+        /// <summary>
+        /// AutoScan is the default value, being the first member.
+        /// </summary>
+        AutoScan,
+        TwoSwitch,
+        OneSwitch,
+        OneSwitchDwell,
+        Inverse,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Briteza.Access
+{
+    /// <summary>
+    /// The touch methods clear with None and show Secondary or Primary.
+    /// </summary>
+    public enum HighlightState
+    {
+        None,
+        Secondary,
+        Primary,
+        Primed,
+    }
+}

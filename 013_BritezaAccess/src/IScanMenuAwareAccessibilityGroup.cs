@@ -1,0 +1,10 @@
+namespace Briteza.Access
+{
+    public interface IScanMenuAwareAccessibilityGroup : IAccessibilityGroup
+    {
+        /// <summary>
+        /// Same bounds type that IScanMenuDelegate receives as proposedBounds.
+        /// </summary>
+        BritezaAccessRect ProposedUpLevelScanItemBounds { get; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Briteza.IrAbstractionComponent.Exceptions
+{
+    /// <summary>
+    /// Only this library creates it; callers can catch it as IrException.
+    /// </summary>
+    public class AlreadyLearningException : IrException
+    {
+        internal AlreadyLearningException(string message, Exception innerException = null) : base(message, innerException) {}
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObjCRuntime
+{
+    [System.AttributeUsage(System.AttributeTargets.Assembly)]
+    class DelayedRegistrationAttribute : System.Attribute
+    {
+        public DelayedRegistrationAttribute() { }
+    }
+}

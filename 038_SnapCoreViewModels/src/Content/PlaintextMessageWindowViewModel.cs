@@ -1,0 +1,16 @@
+using Briteza.Access;
+using System.Runtime.CompilerServices;
+using Snap.Core.EntityModel;
+using Snap.Core.ViewModels.Common.Miscellaneous;
+
+namespace Snap.Core.ViewModels.Content
+{
+	/// <summary>
+	/// Message window that shows composed text as plain text, used when symbols are off.
+	/// </summary>
+	public class PlaintextMessageWindowViewModel : MessageWindowViewModel
+	{
+		public PlaintextMessageWindowViewModel(IPageSetViewModel pageSetViewModel, Common.IDialogPresenter dialogPresenter) : base(pageSetViewModel, dialogPresenter)
+		{}
+	}
+}

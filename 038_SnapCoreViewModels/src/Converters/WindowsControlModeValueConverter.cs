@@ -1,0 +1,11 @@
+using Snap.Core.Services;
+
+namespace Snap.Core.ViewModels.Converters
+{
+	/// <summary>
+	/// Converter for <see cref="WindowsControlMode"/>.
+	/// </summary>
+	public class WindowsControlModeValueConverter : MvxEnumValueConverter<WindowsControlMode>
+	{
+	}
+}

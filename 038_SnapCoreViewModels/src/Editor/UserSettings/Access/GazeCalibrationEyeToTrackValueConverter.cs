@@ -1,0 +1,12 @@
+using Snap.Core.Common;
+using Snap.Core.ViewModels.Converters;
+
+namespace Snap.Core.ViewModels.Editor.UserSettings.Access;
+
+/// <summary>
+/// Turns GazeCalibrationEyeToTrack values into display text. It uses the shared enum converter
+/// unchanged.
+/// </summary>
+public class GazeCalibrationEyeToTrackValueConverter : MvxEnumValueConverter<GazeCalibrationEyeToTrack>
+{
+}

@@ -1,0 +1,7 @@
+namespace Snap.Core.ViewModels.VocabPlanner
+{
+    public interface IVocabPlannerInfoOverlayManager
+    {
+        void ShowInfoOverlay();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Snap.Windows.Adapter.Contracts.FAC
+{
+    public enum AdapterDwellFeedbackType
+    {
+        Invalid = -1,
+        ShrinkingDot = 0,
+        Clock = 1,
+        Invisible = 2,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Snap.Windows.Adapter.Contracts.FAC
+{
+    public enum AdapterWindowsControlMode
+    {
+        Unknown,
+        MouseEmulation,
+        GazeSelection,
+    }
+}

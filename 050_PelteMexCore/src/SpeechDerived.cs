@@ -1,0 +1,50 @@
+using System;
+
+namespace PelteMex.Core
+{
+	/// <summary>
+	/// Values are implicit and counted from zero, so reordering these members changes the integer
+	/// each one converts to.
+	/// </summary>
+	public enum SpeechEffect
+	{
+		Cough,
+		Cry,
+		Eh,
+		Kiss,
+		Laugh,
+		Mmm,
+		Oh,
+		Sniff,
+		Swallow,
+		Throat,
+		Whistle,
+		Yawn
+	}
+
+	public enum TTSHighlightType
+	{
+		None,
+		HighlightWord,
+		HighlightWordAndSymbol,
+		HighlightSentence,
+		HighlightSentenceAndWord
+	}
+
+	public enum TTSRangeHighlightType
+	{
+		FillColor,
+		OutlineColor,
+		Invert,
+		TextColor
+	}
+	public enum TTSBookmarkCallbackType
+	{
+		Start,
+		Mark,
+		End
+	}
+
+	public delegate void SpeechCompletedHandler(object sender, EventArgs e);
+	public delegate void TTSBookmarkCallback(TTSBookmarkCallbackType type, string bookmark, TTSBookmarkInfo info);
+}

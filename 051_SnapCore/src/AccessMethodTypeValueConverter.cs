@@ -1,0 +1,6 @@
+namespace Snap.Core
+{
+    internal class AccessMethodTypeValueConverter : Snap.Core.Locale.LocalizableEnumValueConverter<Briteza.Access.AccessMethodType>
+    {
+    }
+}

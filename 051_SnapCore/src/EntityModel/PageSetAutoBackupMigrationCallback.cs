@@ -1,0 +1,132 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.Extensions.Logging;
+using Snap.Core.Common;
+using Snap.Core.DataModel;
+using Snap.Core.Ioc;
+using Snap.Core.Migration;
+using Snap.Core.Services;
+using Snap.Core.SQLite;
+using SQLite.Net;
+
+namespace Snap.Core.EntityModel
+{
+    /// <summary>
+    /// Copies a page set file into the user's auto-backup folder before its schema is migrated.
+    /// </summary>
+    public class PageSetAutoBackupMigrationCallback : IMigrationCallback
+    {
+        #region Fields
+
+        private readonly ILogger _logger;
+        private readonly string _filePath;
+        private readonly IUserDescriptor _user;
+        private string _backedUpFile;
+
+        #endregion
+
+        #region Ctor
+
+        public PageSetAutoBackupMigrationCallback(IUserDescriptor user, string filePath)
+        {
+            _logger = CoreIoc.Provider.Resolve<ILogger<PageSetAutoBackupMigrationCallback>>();
+            _user = user;
+            _filePath = filePath;
+        }
+
+        #endregion
+
+        #region IMigrationCallback Implementation
+
+        public void AboutToRunMigrationStep(IConnectionOwner<SQLiteConnection> connectionOwner, Version inputSchemaVersion, Version outputSchemaVersion)
+        {
+            // A backup is attempted before each step until one succeeds; after that, later steps
+            // reuse it. The name always uses the final schema version, not this step's output
+            // version. A null user means no folder and therefore no backup.
+            _backedUpFile = _backedUpFile ?? MaybeCreateBackupBeforeMigrating(_user?.GetAutoBackupsFolder(), _filePath, inputSchemaVersion, SnapVersions.PageSetSchemaVersion);
+        }
+
+        public void MigrationStepCompleted(IConnectionOwner<SQLiteConnection> connectionOwner, Version inputSchemaVersion, Version outputSchemaVersion)
+        {
+            // nothing to do on success
+        }
+
+        public void MigrationStepFailed(IConnectionOwner<SQLiteConnection> connectionOwner, Version inputSchemaVersion, Version outputSchemaVersion)
+        {
+            // nothing to do
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// Returns the new backup path, or null when there is no folder, when the backup already
+        /// exists, or when copying fails.
+        /// </summary>
+        private string MaybeCreateBackupBeforeMigrating(string backupDirectory, string filePath, Version fromVersion, Version toVersion)
+        {
+            if (string.IsNullOrEmpty(backupDirectory))
+            {
+                return null;
+            }
+
+            // Any file whose name starts with this set's file name, ignoring case, is deleted
+            // first, so only the newest backup of the set remains.
+            DeleteOldPageSetBackups(backupDirectory, filePath);
+
+            var pageSetFileNameWithoutExtension = Path.GetFileNameWithoutExtension(filePath);
+            var pageSetExtension = Path.GetExtension(filePath);
+            // For example, "Core.sps" migrated from 1.2 to 1.5 gives "Core_1_2_1_5.sps".
+            var backupFileName = pageSetFileNameWithoutExtension + "_" + fromVersion.ToString().Replace('.', '_') + "_" + toVersion.ToString().Replace('.', '_') + pageSetExtension;
+            var backupFilePath = Path.Combine(backupDirectory, backupFileName);
+            if (File.Exists(backupFilePath))
+            {
+                // this backup has already been made
+                return null;
+            }
+
+            try
+            {
+                Directory.CreateDirectory(backupDirectory);
+                // File.Copy does not overwrite and throws if the target exists.
+                File.Copy(filePath, backupFilePath);
+                return backupFilePath;
+            }
+            catch (Exception e)
+            {
+                // A failed backup is logged but never stops the migration.
+                _logger.LogError(e, "Failed to create auto page set backup before migration");
+            }
+
+            return null;
+        }
+
+        private static void DeleteOldPageSetBackups(string backupDirectory, string filePath)
+        {
+            if (!Directory.Exists(backupDirectory))
+            {
+                return;
+            }
+
+            var fileName = Path.GetFileNameWithoutExtension(filePath);
+            var backupFilePaths = Directory.GetFiles(backupDirectory).Where(f => Path.GetFileNameWithoutExtension(f).StartsWith(fileName, StringComparison.OrdinalIgnoreCase));
+            foreach (var backupFilePath in backupFilePaths)
+            {
+                // Each delete is guarded on its own so that one locked file does not stop the rest
+                // from being removed.
+                try
+                {
+                    File.Delete(backupFilePath);
+                }
+                catch
+                {
+                    // this is only used for backups, so if it fails, just ignore it
+                }
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,16 @@
+namespace Snap.Core.EntityModel
+{
+    public enum PageType
+    {
+        None,
+        Grid,
+        /// <summary>
+        /// ToolBar is pinned at 3, so MessageBar, AtlasFolder and AtlasActivity are 4, 5 and 6; no
+        /// member has the value 2.
+        /// </summary>
+        ToolBar = 3,
+        MessageBar,
+        AtlasFolder,
+        AtlasActivity
+    }
+}

@@ -1,0 +1,12 @@
+namespace Snap.Core.Services
+{
+    /// <summary>
+    /// The release phase of the application.
+    /// </summary>
+    public enum ReleasePhase
+    {
+        Development = 0,
+        PreProduction = 1,
+        Production = 2
+    }
+}

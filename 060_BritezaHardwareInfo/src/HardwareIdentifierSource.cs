@@ -1,0 +1,9 @@
+namespace Briteza.HardwareInfo {
+    public enum HardwareIdentifierSource {
+        /// <summary>
+        /// 0 is the enum default, so an unset source reads as SerialNumber.
+        /// </summary>
+        SerialNumber = 0,
+        SoftwareIdentifier = 1,
+    }
+}

@@ -1,0 +1,21 @@
+using Snap.Core.ViewModels.Editor.PageSet;
+
+namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet
+{
+    /// <summary>
+    /// Immutable pair; the template selector reads IsFormContractions to choose between its two
+    /// templates.
+    /// </summary>
+    public class LanguageSettingsListItem
+    {
+        public LanguageSettingsListItem(LanguageSettingsViewModel viewModel, bool isFormContractions)
+        {
+            ViewModel = viewModel;
+            IsFormContractions = isFormContractions;
+        }
+
+        public LanguageSettingsViewModel ViewModel { get; }
+
+        public bool IsFormContractions { get; }
+    }
+}
