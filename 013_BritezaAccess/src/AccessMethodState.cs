@@ -9,5 +9,9 @@ namespace Briteza.Access
         Started,
         Paused,
         Stopped,
+        Disabled,
+        Unknown,
+        LogOn,
+        Calibrating,
     }
 }

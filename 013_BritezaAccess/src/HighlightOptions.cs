@@ -11,5 +11,6 @@ namespace Briteza.Access
         None,
         Activatable = 1 << 0,
         Featured = 1 << 1,
+        GroupHighlight = 1 << 2,
     }
 }

@@ -11,6 +11,6 @@ namespace Briteza.Access
         /// <summary>
         /// The touch-exit method passes null for the finished callback.
         /// </summary>
-        void PlayAccessibilityCue(AccessibilityCueOptions options, Action finished);
+        void PlayAccessibilityCue(AccessibilityCueOptions options, Action finished = null);
     }
 }

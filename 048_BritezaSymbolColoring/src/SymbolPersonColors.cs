@@ -30,6 +30,11 @@ namespace Briteza.SymbolColoring
             _eyeHighlightColor = eyeHighlightColor;
         }
 
+        public SymbolPersonColors(ISymbolPersonColors other)
+            : this(other.SkinColor, other.HairColor, other.InteriorLineColor, other.EyeColor, other.EyeHighlightColor)
+        {
+        }
+
         public SymbolColor? SkinColor
         {
             get => _skinColor;

@@ -50,12 +50,12 @@ public class WinUiDevice : IDevice
 			string versionString = $"{major}.{minor}.{build}.{revision}";
 
 			return new DeviceInfo(
-				deviceOS: OperatingSystem.WinUI,
-				deviceOsVersion: versionString,
-				deviceManufacturer: deviceManufacturer,
-				deviceModel: deviceModel,
-				deviceName: deviceName,
-				deviceWebPage: supportLink);
+				operatingSystem: OperatingSystem.Windows,
+				systemVersion: versionString,
+				manufacturer: deviceManufacturer,
+				model: deviceModel,
+				name: deviceName,
+				supportUrl: supportLink);
 		}
 	}
 }

@@ -322,7 +322,7 @@ namespace Briteza.Access.BasicAccess
 			_pressTick = 0;
 			_releaseTick = 0;
 			// A primed item keeps its primed highlight instead of being cleared.
-			_accessibilityItem?.AccessibilityHighlight(new HighlightInfo(!ReferenceEquals(_accessibilityItem, _primedAccessibilityItem) ? HighlightState.None : HighlightState.AccessModePrimed));
+			_accessibilityItem?.AccessibilityHighlight(new HighlightInfo(!ReferenceEquals(_accessibilityItem, _primedAccessibilityItem) ? HighlightState.None : HighlightState.Primed));
 			_accessibilityItem = null;
 		}
 	}

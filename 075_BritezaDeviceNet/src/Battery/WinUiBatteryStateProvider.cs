@@ -114,7 +114,7 @@ public class WinUiBatteryStateProvider : IBatteryStateProvider, IDisposable
 	private static DeviceBatteryStatus ToDeviceStatus(BatteryStatus status) =>
 		status switch
 		{
-			BatteryStatus.NotPresent => DeviceBatteryStatus.NotPresent,
+			BatteryStatus.NotPresent => DeviceBatteryStatus.NoBattery,
 			BatteryStatus.Idle => DeviceBatteryStatus.Discharging,
 			BatteryStatus.Charging => DeviceBatteryStatus.Charging,
 			_ => DeviceBatteryStatus.Unknown,
