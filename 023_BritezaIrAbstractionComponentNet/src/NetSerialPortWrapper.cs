@@ -105,7 +105,7 @@ namespace Briteza.IrAbstractionComponent.Net.SerialPortWrapper
             }
             catch (Exception exception)
             {
-                throw new PortClosedOrUnavailableException(_portNumber, $"Unable to open port {portName}.", exception);
+                throw new PortClosedOrUnavailableException(portNumber, $"Unable to open port {portName}.", exception);
             }
         }
 

@@ -4,10 +4,13 @@ namespace Briteza.AccessIt
 {
     public enum EventFailedReason
     {
-        AccessDenied,
+        PermissionDenied,
         ProtocolError,
-        Unreachable,
-        Unknown
+        UnableToConnect,
+        FailedWithUnknownReason,
+        FailedToConnectToCharacteristic,
+        EncodingRequestFailed,
+        WriteRequestFailed
     }
 
     public static class IAccessItDeviceKeyboardEventExtensions

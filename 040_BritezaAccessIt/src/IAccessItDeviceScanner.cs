@@ -13,9 +13,9 @@ namespace Briteza.AccessIt
 
     public enum ConnectionFailureReason
     {
-        CouldNotGetDevice,
-        CouldNotFindService,
-        CoundNotFindCharacteristic,
-        CouldNotConfigureCharacteristic
+        ConnectionTimeout,
+        RequiredServiceMissing,
+        CommunicationCharacteristicMisingOrUnavailable,
+        CommunicationCharacteristicConfigurationFailed
     }
 }

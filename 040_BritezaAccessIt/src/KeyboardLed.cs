@@ -8,11 +8,11 @@ namespace Briteza.AccessIt
     [Flags]
     public enum KeyboardLed
     {
-        Led_None = 0,
-        Led_NumLock = 1,
-        Led_CapsLock = 2,
-        Led_ScrollLock = 4,
-        Led_Compose = 8,
-        Led_Kana = 0x10
+        None = 0,
+        NumLock = 1,
+        CapsLock = 2,
+        ScrollLock = 4,
+        Compose = 8,
+        Kana = 0x10
     }
 }

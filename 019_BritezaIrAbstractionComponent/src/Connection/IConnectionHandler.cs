@@ -16,6 +16,6 @@ namespace Briteza.IrAbstractionComponent.Connection
 
         Task<bool> IsConnectionValid();
 
-        Task Disconnect(bool clearConnectionInfo);
+        Task Disconnect(bool clearConnectionInfo = false);
     }
 }

@@ -360,7 +360,7 @@ namespace Briteza.IrAbstractionComponent.Routing
             // We previously made a connection and we should re-connect to the same port as before.
             try
             {
-                await _connectionHandler.ConnectAtPort(connectionInfo.ChipType, connectionInfo.PortNumber, forceConnect: false);
+                await _connectionHandler.ConnectAtPort(connectionInfo.ChipType, connectionInfo.PortNumber, testConnection: false);
                 return;
             }
             catch (Exception e)
@@ -376,7 +376,7 @@ namespace Briteza.IrAbstractionComponent.Routing
                 try
                 {
                     await _connectionHandler.ConnectAtPort(connectionInfo.ChipType, connectionInfo.PortNumber, 
-                        forceConnect: false);
+                        testConnection: false);
                     return;
                 }
                 catch (Exception e)
@@ -426,7 +426,7 @@ namespace Briteza.IrAbstractionComponent.Routing
                     // already holds the type and port it was detected at.
                     await SetCachedConnection(
                         new ConnectionHandler(new ConnectionInfo(type, portNumber), _serialPortWrapper, _logger));
-                    await _connectionHandler.ConnectAtPort(type, portNumber, forceConnect: false);
+                    await _connectionHandler.ConnectAtPort(type, portNumber, testConnection: false);
                     return true;
                 }
             }
