@@ -1,0 +1,10 @@
+// Replacement of SQLite.Net-PCL written for this build.
+namespace SQLite.Net.Interop
+{
+    /// <summary>
+    /// Platform memory-barrier service; the callers only hand it on, so it carries no members.
+    /// </summary>
+    public interface IVolatileService
+    {
+    }
+}
