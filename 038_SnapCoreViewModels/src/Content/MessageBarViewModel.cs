@@ -155,7 +155,7 @@ public class MessageBarViewModel : PageViewModel
         {
             // Only removals matter. Clearing the placement unsubscribes and hides the window's
             // speak button.
-            if (eventArgs.Action == NotifyMappedCollectionChangedAction.Remove && eventArgs.RemovedItems.Any(vm => vm.ElementPlacement == SpeakButtonElementPlacement))
+            if (eventArgs.Action == NotifyMappedCollectionChangedAction.Removed && eventArgs.RemovedItems.Any(vm => vm.ElementPlacement == SpeakButtonElementPlacement))
             {
                 SpeakButtonElementPlacement = null;
             }

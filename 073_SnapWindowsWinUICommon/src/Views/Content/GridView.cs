@@ -1803,13 +1803,13 @@ public class GridView:
 	{
 		switch (eventArgs.Action)
 		{
-			case NotifyMappedCollectionChangedAction.Remove:
+			case NotifyMappedCollectionChangedAction.Removed:
 				OnRemovedGridElementViewModels(eventArgs.RemovedItems);
 				break;
-			case NotifyMappedCollectionChangedAction.Move:
+			case NotifyMappedCollectionChangedAction.Moved:
 				OnMovedGridElementViewModels(eventArgs.MovedItems);
 				break;
-			case NotifyMappedCollectionChangedAction.Add:
+			case NotifyMappedCollectionChangedAction.Added:
 				OnAddedGridElementViewModels(eventArgs.AddedItems);
 				break;
 			default:
