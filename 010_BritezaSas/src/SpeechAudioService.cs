@@ -67,7 +67,7 @@ namespace Briteza.Sas
         {
             if (_sequencers.Count == 0)
             {
-                return new PlaybackState(false, false, false);
+                return new PlaybackState(false, false, false, null);
             }
             // Flags from all sequencers are combined with OR, and their playing tokens are
             // concatenated.
@@ -651,12 +651,12 @@ namespace Briteza.Sas
                     }
                     
                     // A repeating item keeps its Repeating state. This selects WillRepeat instead
-                    // of Started below.
+                    // of Began below.
                     if (item.State != ContextState.Repeating)
                     {
                         item.State = ContextState.Running;
                     }
-                    var trigger = item.State == ContextState.Repeating ? PlaybackTrigger.PlaybackWillRepeat : PlaybackTrigger.PlaybackStarted;
+                    var trigger = item.State == ContextState.Repeating ? PlaybackTrigger.PlaybackWillRepeat : PlaybackTrigger.PlaybackBegan;
 
                     var token = item.Token;
                     if (token is SpeechToken speechToken)

@@ -14,6 +14,14 @@ namespace Briteza.Tts.Welderia
         public string? License { get; set; }
     }
 
+    /// <summary>
+    /// The Welderia engine, registered under its own type so it can be told from the other
+    /// engines.
+    /// </summary>
+    public interface IWelderiaEngine : ITtsEngine
+    {
+    }
+
     public interface IWelderiaSdkVoice: ITtsAudioFormatProvider, IDisposable
     {
         bool Synthesize(string text, float speed, float pitch, float volume, CancellationToken cancellationToken);

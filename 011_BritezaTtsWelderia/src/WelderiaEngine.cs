@@ -178,7 +178,7 @@ namespace Briteza.Tts.Welderia
         }
 
         /// <summary>
-        /// The first WritableUser path wins. Failing that, the first path that is not Global is
+        /// The first User path wins. Failing that, the first path that is not ReadOnly is
         /// used, and failing that, null. An empty list gives an empty string. Callers treat null
         /// and empty alike as having nowhere to install.
         /// </summary>
@@ -191,11 +191,11 @@ namespace Briteza.Tts.Welderia
             var bestPath = default(string);
             foreach (var path in _voicePaths)
             {
-                if (path.Type == VoicePathType.WritableUser)
+                if (path.Type == VoicePathType.User)
                 {
                     return path.Path;
                 }
-                if (bestPath == null && path.Type != VoicePathType.Global)
+                if (bestPath == null && path.Type != VoicePathType.ReadOnly)
                 {
                     bestPath = path.Path;
                 }
@@ -279,7 +279,7 @@ namespace Briteza.Tts.Welderia
             // With nothing writable, failure goes to the callback and no voice is returned.
             if (string.IsNullOrEmpty(writablePath))
             {
-                progressCallback?.OnOperationCompleted(false);
+                progressCallback?.OnOperationCompleted(false, null, false);
                 return null;
             }
             var preInstallVoices = await GetVoicesAsyncLocked(ct);

@@ -509,7 +509,7 @@ namespace Briteza.Tts.Net
                     // A null text with purge stops whatever SAPI is currently speaking.
                     _spVoice.Speak(null, Interop.SpeechLib.SpeechVoiceSpeakFlags.SVSFPurgeBeforeSpeak);
 
-                    // Passing false makes the streamer's next TryGetData return Interrupted, even
+                    // Passing false makes the streamer's next TryGetData return Stopped, even
                     // if chunks are still queued.
                     _audioSamples.Finish(false);
 
@@ -690,19 +690,19 @@ namespace Briteza.Tts.Net
             #region ITtsAudioStreamDelegate
 
             /// <summary>
-            /// After Dispose, _audioSamples is null and the stream reports Completed.
+            /// After Dispose, _audioSamples is null and the stream reports Ended.
             /// </summary>
             TtsAudioStreamStatus ITtsAudioStreamDelegate.TryGetData(out byte[] data)
             {
                 data = null;
                 if (_audioSamples == null)
                 {
-                    return TtsAudioStreamStatus.Completed;
+                    return TtsAudioStreamStatus.Ended;
                 }
 
-                // Success can come with a null data array when nothing is queued yet.
+                // Ok can come with a null data array when nothing is queued yet.
                 var status = _audioSamples.TryTake(out data, out bool lastFrame);
-                if (status != TtsAudioStreamStatus.Success)
+                if (status != TtsAudioStreamStatus.Ok)
                 {
                     return status;
                 }
@@ -718,7 +718,7 @@ namespace Briteza.Tts.Net
                         Array.Resize(ref data, firstZeroByte + 1);
                     }
                 }
-                return TtsAudioStreamStatus.Success;
+                return TtsAudioStreamStatus.Ok;
             }
 
             void ITtsAudioStreamDelegate.StreamComplete()
@@ -756,11 +756,11 @@ namespace Briteza.Tts.Net
                     {
                         if (_nativeFormat.wFormatTag == WAVE_FORMAT_PCM)
                         {
-                            return TtsAudioEncoding.SignedPcm;
+                            return TtsAudioEncoding.Pcm;
                         }
                         if (_nativeFormat.wFormatTag == WAVE_FORMAT_IEEE_FLOAT)
                         {
-                            return TtsAudioEncoding.Ieee754FloatingPcm;
+                            return TtsAudioEncoding.FloatPcm;
                         }
                         return TtsAudioEncoding.Unsupported;
                     }

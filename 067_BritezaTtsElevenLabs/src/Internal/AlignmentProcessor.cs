@@ -1,3 +1,6 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 using Briteza.Tts.ElevenLabs.Internal.Models.TextToSpeech;
@@ -93,7 +96,7 @@ internal sealed class AlignmentProcessor : IDisposable {
               // variable that later words overwrite.
               var textOffset = wordTextOffset;
               _streamer.AddTimelineMarker(wordStartTime, _ => {
-                _callback(ReadTextEvent.WordEvent(textOffset, word.Length));
+                _callback.Invoke(ReadTextEvent.WordEvent(textOffset, word.Length));
               }, null);
               // Points just past the word's end. A word at offset 6 with length 5 gives 11.
               LastProcessedWordTextOffset = textOffset + word.Length;
@@ -124,7 +127,7 @@ internal sealed class AlignmentProcessor : IDisposable {
       if (!string.IsNullOrWhiteSpace(finalWord)) {
         var textOffset = wordTextOffset;
         _streamer.AddTimelineMarker(wordStartTime, _ => {
-          _callback(ReadTextEvent.WordEvent(textOffset, finalWord.Length));
+          _callback.Invoke(ReadTextEvent.WordEvent(textOffset, finalWord.Length));
         }, null);
         LastProcessedWordTextOffset = textOffset + finalWord.Length;
       }

@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+
 namespace Briteza.Tts.ElevenLabs.Internal;
 
 internal sealed class ElevenLabsSpeechTextNormalizer : IElevenLabsSpeechTextNormalizer {

@@ -1,3 +1,6 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Briteza.Tts.ElevenLabs.Internal.Models.TextToSpeech;
 

@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Extensions.Options;
 
 namespace Briteza.Tts.ElevenLabs.Internal

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using BriteNia.MobilityNetComponent;
@@ -13,13 +14,13 @@ namespace DranoRix.Windows.Impl
         {
             switch (age)
             {
-                case BriteNia.MobilityNetComponent.VoiceAge.Baby: return VoiceAge.Baby;
-                case BriteNia.MobilityNetComponent.VoiceAge.Toddler: return VoiceAge.Toddler;
-                case BriteNia.MobilityNetComponent.VoiceAge.Child: return VoiceAge.Child;
-                case BriteNia.MobilityNetComponent.VoiceAge.Child8: return VoiceAge.Child8;
-                case BriteNia.MobilityNetComponent.VoiceAge.Adolescent: return VoiceAge.Adolescent;
-                case BriteNia.MobilityNetComponent.VoiceAge.Adult: return VoiceAge.Adult;
-                case BriteNia.MobilityNetComponent.VoiceAge.Elderly: return VoiceAge.Elderly;
+                case BriteNia.MobilityNetComponent.VoiceAge.VOICE_BABY: return VoiceAge.Baby;
+                case BriteNia.MobilityNetComponent.VoiceAge.VOICE_TODDLER: return VoiceAge.Toddler;
+                case BriteNia.MobilityNetComponent.VoiceAge.VOICE_CHILD: return VoiceAge.Child;
+                case BriteNia.MobilityNetComponent.VoiceAge.VOICE_CHILD8: return VoiceAge.Child8;
+                case BriteNia.MobilityNetComponent.VoiceAge.VOICE_ADOLESCENT: return VoiceAge.Adolescent;
+                case BriteNia.MobilityNetComponent.VoiceAge.VOICE_ADULT: return VoiceAge.Adult;
+                case BriteNia.MobilityNetComponent.VoiceAge.VOICE_ELDERLY: return VoiceAge.Elderly;
             }
             
             return VoiceAge.Unknown;
@@ -32,13 +33,13 @@ namespace DranoRix.Windows.Impl
         {
             switch (gender)
             {
-                case BriteNia.MobilityNetComponent.VoiceGender.Neutral:
+                case BriteNia.MobilityNetComponent.VoiceGender.VOICE_GENDER_NEUTRAL:
                     return VoiceGender.Neutral;
                 
-                case BriteNia.MobilityNetComponent.VoiceGender.Female:
+                case BriteNia.MobilityNetComponent.VoiceGender.VOICE_GENDER_FEMALE:
                     return VoiceGender.Female;
                 
-                case BriteNia.MobilityNetComponent.VoiceGender.Male:
+                case BriteNia.MobilityNetComponent.VoiceGender.VOICE_GENDER_MALE:
                     return VoiceGender.Male;
                 
                 default:
@@ -53,16 +54,16 @@ namespace DranoRix.Windows.Impl
         {
             switch (synth)
             {
-                case BriteNia.MobilityNetComponent.VoiceSynth.Babil:
+                case BriteNia.MobilityNetComponent.VoiceSynth.VOICE_SYNTH_BABIL:
                     return VoiceSynth.Babil;
                 
-                case BriteNia.MobilityNetComponent.VoiceSynth.Selector:
+                case BriteNia.MobilityNetComponent.VoiceSynth.VOICE_SYNTH_SELECTOR:
                     return VoiceSynth.Selector;
                 
-                case BriteNia.MobilityNetComponent.VoiceSynth.Colibri:
+                case BriteNia.MobilityNetComponent.VoiceSynth.VOICE_SYNTH_COLIBRI:
                     return VoiceSynth.Colibri;
                 
-                case BriteNia.MobilityNetComponent.VoiceSynth.Anntts:
+                case BriteNia.MobilityNetComponent.VoiceSynth.VOICE_SYNTH_ANNTTS:
                     return VoiceSynth.Anntts;
                 
                 default:
@@ -158,28 +159,28 @@ namespace DranoRix.Windows.Impl
         {
             switch (source)
             {
-                case BriteNia.MobilityNetComponent.SpeakError.Process:
+                case BriteNia.MobilityNetComponent.SpeakError.E_ERROR_PROCESS:
                     return DranoRix.Windows.SpeakError.Process;
                 
-                case BriteNia.MobilityNetComponent.SpeakError.InvalidText:
+                case BriteNia.MobilityNetComponent.SpeakError.E_ERROR_INVALIDTEXT:
                     return DranoRix.Windows.SpeakError.InvalidText;
                 
-                case BriteNia.MobilityNetComponent.SpeakError.AudioError:
+                case BriteNia.MobilityNetComponent.SpeakError.E_ERROR_AUDIOERROR:
                     return DranoRix.Windows.SpeakError.AudioError;
                 
-                case BriteNia.MobilityNetComponent.SpeakError.AccessDenied:
+                case BriteNia.MobilityNetComponent.SpeakError.E_ERROR_ACCESS_DENIED:
                     return DranoRix.Windows.SpeakError.AccessDenied;
                 
-                case BriteNia.MobilityNetComponent.SpeakError.AudioDevice:
+                case BriteNia.MobilityNetComponent.SpeakError.E_ERROR_AUDIODEVICE:
                     return DranoRix.Windows.SpeakError.AudioDevice;
                 
-                case BriteNia.MobilityNetComponent.SpeakError.NoVoice:
+                case BriteNia.MobilityNetComponent.SpeakError.E_ERROR_NOVOICE:
                     return DranoRix.Windows.SpeakError.NoVoice;
                 
-                case BriteNia.MobilityNetComponent.SpeakError.Speaking:
+                case BriteNia.MobilityNetComponent.SpeakError.E_ERROR_SPEAKING:
                     return DranoRix.Windows.SpeakError.Speaking;
                 
-                case BriteNia.MobilityNetComponent.SpeakError.NoMoreData:
+                case BriteNia.MobilityNetComponent.SpeakError.E_NOMOREDATA:
                     return DranoRix.Windows.SpeakError.NoMoreData;
             }
             
@@ -194,22 +195,22 @@ namespace DranoRix.Windows.Impl
         {
             switch (source)
             {
-                case BriteNia.MobilityNetComponent.LoadError.InvalidLicense:
+                case BriteNia.MobilityNetComponent.LoadError.E_ERROR_INVALID_LICENSE:
                     return DranoRix.Windows.LoadError.InvalidLicense;
                 
-                case BriteNia.MobilityNetComponent.LoadError.License:
+                case BriteNia.MobilityNetComponent.LoadError.E_ERROR_LICENSE:
                     return DranoRix.Windows.LoadError.License;
 
-                case BriteNia.MobilityNetComponent.LoadError.InitVoice:
+                case BriteNia.MobilityNetComponent.LoadError.E_ERROR_INITVOICE:
                     return DranoRix.Windows.LoadError.InitVoice;
                 
-                case BriteNia.MobilityNetComponent.LoadError.Engine:
+                case BriteNia.MobilityNetComponent.LoadError.E_ERROR_ENGINE:
                     return DranoRix.Windows.LoadError.Engine;
 
-                case BriteNia.MobilityNetComponent.LoadError.NoVoice:
+                case BriteNia.MobilityNetComponent.LoadError.E_ERROR_NOVOICE:
                     return DranoRix.Windows.LoadError.NoVoice;
 
-                case BriteNia.MobilityNetComponent.LoadError.Speaking:
+                case BriteNia.MobilityNetComponent.LoadError.E_ERROR_SPEAKING:
                     return DranoRix.Windows.LoadError.Speaking;
             }
             
@@ -352,6 +353,12 @@ namespace DranoRix.Windows.Impl
             // Sentence, Voice and any unlisted kind fall back to the base wrapper, which exposes
             // only Kind and SamplePosition.
             return new TtsEventArgs(source);
+
+            // Wraps source as its kind's event type; an event of another type gets the base wrapper.
+            DranoRix.Windows.ITtsEventArgs As<T>(Func<T, DranoRix.Windows.ITtsEventArgs> factory) where T : TTSEventArgs
+            {
+                return source is T instance ? factory(instance) : new TtsEventArgs(source);
+            }
         }
     }
     

@@ -1,3 +1,4 @@
+using System.Net.Http;
 namespace Briteza.Tts.ElevenLabs.Internal.Extensions
 {
   internal static class DelegatingHandlerExtensions

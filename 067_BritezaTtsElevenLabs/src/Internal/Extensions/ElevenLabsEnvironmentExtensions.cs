@@ -1,3 +1,4 @@
+using System;
 namespace Briteza.Tts.ElevenLabs.Internal.Extensions
 {
   internal static class ElevenLabsEnvironmentExtensions

@@ -1,0 +1,10 @@
+namespace Briteza.Tts
+{
+    public enum ReadTextTrigger
+    {
+        Start,
+        Word,
+        End,
+        Interrupted
+    }
+}

@@ -1,0 +1,12 @@
+namespace Briteza.Tts
+{
+    /// <summary>
+    /// Sample encoding of a voice's audio: integer PCM or IEEE floating-point PCM.
+    /// </summary>
+    public enum TtsAudioEncoding
+    {
+        Unsupported,
+        Pcm,
+        FloatPcm
+    }
+}

@@ -1,0 +1,14 @@
+namespace Briteza.Tts
+{
+    /// <summary>
+    /// Age group of a voice. Unknown is the default of a new TtsVoiceInfo.
+    /// </summary>
+    public enum VoiceAge
+    {
+        Unknown,
+        Child,
+        Teen,
+        Adult,
+        Senior
+    }
+}

@@ -1,0 +1,10 @@
+// Plain stand-in for the SAPI COM interop assembly (Interop.SpeechLib): declarations the callers use; the COM objects exist only on Windows.
+namespace Interop.SpeechLib
+{
+    public interface ISpeechDataKey
+    {
+        string GetStringValue(string valueName);
+
+        ISpeechDataKey OpenKey(string subKeyName);
+    }
+}

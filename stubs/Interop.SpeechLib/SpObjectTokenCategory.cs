@@ -1,0 +1,10 @@
+// Plain stand-in for the SAPI COM interop assembly (Interop.SpeechLib): declarations the callers use; the COM objects exist only on Windows.
+namespace Interop.SpeechLib
+{
+    public interface SpObjectTokenCategory
+    {
+        void SetId(string id, bool createIfNotExist);
+
+        ISpeechObjectTokens EnumerateTokens(string requiredAttributes, string optionalAttributes);
+    }
+}

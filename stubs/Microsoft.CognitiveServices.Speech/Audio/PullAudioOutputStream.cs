@@ -1,0 +1,7 @@
+// Plain stand-in for the Microsoft.CognitiveServices.Speech client (not served here): no network, produces no audio.
+namespace Microsoft.CognitiveServices.Speech.Audio
+{
+    public sealed class PullAudioOutputStream : AudioOutputStream
+    {
+    }
+}

@@ -1,0 +1,11 @@
+// Plain stand-in for the Microsoft.CognitiveServices.Speech client (not served here): no network, produces no audio.
+namespace Microsoft.CognitiveServices.Speech
+{
+    public enum ResultReason
+    {
+        Canceled,
+        SynthesizingAudio,
+        SynthesizingAudioCompleted,
+        VoicesListRetrieved
+    }
+}
