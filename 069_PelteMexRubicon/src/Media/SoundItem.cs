@@ -289,12 +289,12 @@ namespace PelteMex.Rubicon.Media
 			// Bookmarks still queued at End are never sent.
 			if (readTextEvent.Trigger == ReadTextTrigger.Start)
 			{
-				this.SendBookmarkEvent(TTSBookmarkCallbackType.Started, string.Empty);
+				this.SendBookmarkEvent(TTSBookmarkCallbackType.Start, string.Empty);
 				return;
 			}
 			if (readTextEvent.Trigger == ReadTextTrigger.End)
 			{
-				this.SendBookmarkEvent(TTSBookmarkCallbackType.Stopped, string.Empty);
+				this.SendBookmarkEvent(TTSBookmarkCallbackType.End, string.Empty);
 				DonePlayNow();
 				return;
 			}
@@ -321,7 +321,7 @@ namespace PelteMex.Rubicon.Media
 					break;
 				}
 				lastSendBookmark = _bookmarkPosition.Dequeue().Value;
-				this.SendBookmarkEvent(TTSBookmarkCallbackType.Processed, lastSendBookmark);
+				this.SendBookmarkEvent(TTSBookmarkCallbackType.Mark, lastSendBookmark);
 			}
 		}
 		

@@ -1,0 +1,9 @@
+namespace Charity
+{
+    public enum DictionaryStyleEnum
+    {
+        Default,
+        None,
+        Word
+    }
+}

@@ -1,0 +1,12 @@
+namespace Charity
+{
+    public enum SortTypeEnum
+    {
+        ExactTagCore,
+        ExactTagCorePlus,
+        FamilyTagCore,
+        FamilyTagCorePlus,
+        TagClass,
+        TagClassPlus
+    }
+}

@@ -1,0 +1,7 @@
+namespace Charity
+{
+    public enum TagFlavorEnum
+    {
+        Normal
+    }
+}

@@ -1,0 +1,11 @@
+namespace PelteMex.Atom
+{
+    public enum HighlightStyle
+    {
+        None,
+        Outline,
+        Invert,
+        Overlay,
+        Zoom
+    }
+}

@@ -1,0 +1,4 @@
+namespace PelteMex.Core
+{
+	public delegate void SoundFinishedCallback();
+}

@@ -1,0 +1,11 @@
+namespace PelteMex.Rubicon.Rubicon
+{
+    public enum AudioPlaybackRequestType
+    {
+        Play,
+        Pause,
+        Resume,
+        Halt,
+        HaltAll
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelteMex.Rubicon.Rubicon
+{
+    public enum HttpMethod
+    {
+        Get
+    }
+}
