@@ -1388,7 +1388,7 @@ namespace Briteza.LanguageModel.French
                 {
                     if (LowerElisionPrefixes.Contains(CultureInfo.TextInfo.ToLower(token1)) || LowerHyphenatedPronounSuffixes.Contains(CultureInfo.TextInfo.ToLower(token2)))
                     {
-                        return TokenBinding.BindRight;
+                        return TokenBinding.Elision;
                     }
                 }
 
@@ -1465,7 +1465,7 @@ namespace Briteza.LanguageModel.French
             }
 
             /// <summary>
-            /// Glues split tokens back together wherever GetBinding returns BindRight. The test
+            /// Glues split tokens back together wherever GetBinding returns Elision. The test
             /// runs against the text built so far, so "donne", "-le", "-moi" become "donne-le-moi".
             /// Empty input yields nothing.
             /// </summary>
@@ -1481,7 +1481,7 @@ namespace Briteza.LanguageModel.French
                     {
                         var wordText2 = enumerator.Current;
 
-                        if (GetBinding(word, wordText2) == TokenBinding.BindRight)
+                        if (GetBinding(word, wordText2) == TokenBinding.Elision)
                         {
                             word += wordText2;
                         }

@@ -40,7 +40,7 @@ namespace Briteza.LanguageModel.Core
 		/// Whitespace after the last token comes back through trailingWhitespace, not inside the
 		/// list.
 		/// </summary>
-		IReadOnlyList<(string, IWordToken)> WordParse(string text, out string trailingWhitespace);
+		IReadOnlyList<(string Separator, IWordToken WordToken)> WordParse(string text, out string trailingWhitespace);
 		IWordToken FactoryWordToken(string word);
 		IWordToken FactoryWordToken(IWordToken wordToken);
 		/// <summary>

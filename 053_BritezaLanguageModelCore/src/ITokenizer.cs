@@ -20,7 +20,7 @@ namespace Briteza.LanguageModel.Core
 		string UnboundTokenSeparator { get; }
 
 		IEnumerable<string> WordTokenize(string text);
-		(IReadOnlyList<(int, int)>, IReadOnlyList<(int, int)>) WordParse(string text);
+		(IReadOnlyList<(int startIndex, int length)> words, IReadOnlyList<(int startIndex, int length)> whitespace) WordParse(string text);
 		IEnumerable<IEnumerable<string>> SentenceTokenize(string text);
 
 		string GetSeparator(string token1, string token2);

@@ -33,7 +33,7 @@ namespace Briteza.LanguageModel.Core
         /// Conform an ISO format (underscore parsed, Language2_COUNTRY2) language code to .NET format (dash separated,
         /// language2-COUNTRY2).
         /// </summary>
-        public static string ConformToDotNet(string language)
+        public static string ConformToDotNet(this string language)
         {
             // "EN_us" becomes "en-US"; parts after the second are dropped, so "zh_Hans_CN" becomes
             // "zh-HANS".

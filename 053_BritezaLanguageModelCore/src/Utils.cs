@@ -39,7 +39,7 @@ namespace Briteza.LanguageModel.Core
         /// <summary>
         /// Extract Unicode characters from a text string.
         /// </summary>
-        public static IEnumerable<string> GetUnicodeChars(string text)
+        public static IEnumerable<string> GetUnicodeChars(this string text)
         {
             // Both methods are lazy, so a bad surrogate only throws once enumeration reaches it.
             var codepoints = GetCodePoints(text);

@@ -88,7 +88,7 @@ namespace Briteza.LanguageModel.Hebrew
 
 			if (PrepositionPrefixes.Contains(CultureInfo.TextInfo.ToLower(token1)))
 			{
-				return TokenBinding.NextWordAsPrefix;
+				return TokenBinding.Elision;
 			}
 
 			return result;
@@ -118,7 +118,7 @@ namespace Briteza.LanguageModel.Hebrew
 			if (!_hebrewLexicon.GetWordSet("PrepositionWords").Contains(lowerWord))
 			{
 				int prefixLength = 0;
-				if (ElisionPrefixFinder.Find(lowerWord, ref prefixLength))
+				if (ElisionPrefixFinder.Find(lowerWord, out prefixLength))
 				{
 					string suffix = SuffixString(lowerWord, prefixLength);
 					// The split is accepted only if the remainder is a known noun or is itself a
@@ -166,7 +166,7 @@ namespace Briteza.LanguageModel.Hebrew
 					string nextWord = words.Current;
 					// A merged token is longer than one letter, so it never matches the prefix set
 					// again; each prefix joins only the single token right after it.
-					if (GetBinding(word, nextWord) == TokenBinding.NextWordAsPrefix)
+					if (GetBinding(word, nextWord) == TokenBinding.Elision)
 					{
 						word += nextWord;
 					}

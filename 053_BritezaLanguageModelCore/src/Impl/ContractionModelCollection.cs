@@ -8,7 +8,7 @@ namespace Briteza.LanguageModel.Core.Impl
     {
         private readonly List<IContractionModel> _contractionModels;
 
-        public ContractionModelCollection( IEnumerable<IContractionModel> contractionModels )
+        public ContractionModelCollection( params IEnumerable<IContractionModel> contractionModels )
         {
             // Copied once, so input order sets priority and later changes to the source are not
             // seen.

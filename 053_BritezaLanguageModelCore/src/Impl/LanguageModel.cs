@@ -1374,7 +1374,7 @@ namespace Briteza.LanguageModel.Core.Impl
                 return word.Equals(lexeme.Lemma) || OwnerLanguageModel.TokenNormalizer.Normalize(word).Equals(lexeme.Lemma);
             }
 
-            public bool DictionaryInflect(IPosSubclass posSubclass, bool useKeyText)
+            public bool DictionaryInflect(IPosSubclass posSubclass, bool useKeyText = true)
             {
                 // The lexeme's indexer gives the form for the subclass. A null there, or no lexeme
                 // at all, leaves Text unchanged and reports failure.
@@ -2356,7 +2356,7 @@ namespace Briteza.LanguageModel.Core.Impl
             private readonly Dictionary<string, Tuple<string, string>> _splitDict = new Dictionary<string, Tuple<string, string>>();
             private readonly bool _tagMorphemes;
 
-            public SubordinateContractionProcessor(LanguageModel languageModel, bool tagMorphemes)
+            public SubordinateContractionProcessor(LanguageModel languageModel, bool tagMorphemes = false)
             {
                 LanguageModel = languageModel;
                 _tagMorphemes = tagMorphemes;

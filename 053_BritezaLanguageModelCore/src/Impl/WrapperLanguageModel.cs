@@ -46,7 +46,7 @@ namespace Briteza.LanguageModel.Core.Impl
 
     public IEnumerable<IEnumerable<IWordToken>> SentenceTokenize(string text) => WrappedLanguageModel.SentenceTokenize(text);
     public IEnumerable<IWordToken> WordTokenize(string text) => WrappedLanguageModel.WordTokenize(text);
-    public IReadOnlyList<(string Spelling, IWordToken WordToken)> WordParse(string text, out string trailingWhitespace)
+    public IReadOnlyList<(string Separator, IWordToken WordToken)> WordParse(string text, out string trailingWhitespace)
       => WrappedLanguageModel.WordParse(text, out trailingWhitespace);
     public string UnboundTokenSeparator => WrappedLanguageModel.UnboundTokenSeparator;
     public IWordToken FactoryWordToken(string word) => WrappedLanguageModel.FactoryWordToken(word);

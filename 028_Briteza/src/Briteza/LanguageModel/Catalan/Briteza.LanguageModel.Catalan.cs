@@ -1,7 +1,5 @@
 using Briteza.LanguageModel.Core;
-using Briteza.LanguageModel.Core.Model;
 using Briteza.LanguageModel.Core.Impl;
-using Briteza.LanguageModel.Core.Utils;
 
 using SQLite.Net.Interop;
 

@@ -2,7 +2,6 @@ using Briteza.LanguageModel.Core;
 using Briteza.LanguageModel.Core.EntityModel;
 using Briteza.LanguageModel.Core.Impl;
 using SQLite.Net.Interop;
-using Briteza.LanguageModel.Core.IdiomModel;
 
 namespace Briteza.LanguageModel.Czech
 {

@@ -101,6 +101,13 @@ namespace Briteza.LanguageModel.German
         protected override IReadOnlyList<string> SymbolSearchPosCategoryNames { get; } = new List<string> { "ADJ", "VT", "ADV", "NOUN", "VERB" };
 
         /// <summary>
+        /// Tag to lexicon category for symbol lookup: the complex map, which sends VVPP to VT.
+        /// </summary>
+        protected override IReadOnlyDictionary<string, string> TagMap => ComplexPosTaggerPosClassNameMap;
+
+        protected override IReadOnlyDictionary<string, string> PosTaggerPosClassNameMap => HdtPosTaggerPosClassNameMap;
+
+        /// <summary>
         /// Maps plain tags with no feature suffix to general word classes. Here ART maps to OTHER,
         /// while the complex map gives ARTICLE.
         /// </summary>

@@ -77,7 +77,7 @@ namespace Briteza.LanguageModel.German {
             var stringbuilder = new CultureInfo("de").TextInfo.ToLower(word);
             var amountOfCompoundingAffixesStack = new Stack<string>();
             var affixLength = 0;
-            while (((AffixFinder)GermanTokenizer.NounToAdjSuffixFinder).FindLongest(stringbuilder, ref affixLength)) {
+            while (((AffixFinder)GermanTokenizer.NounToAdjSuffixFinder).FindLongest(stringbuilder, out affixLength)) {
                 wordLength -= affixLength;
                 // The suffix keeps its original case. "Furchtlos" pushes "los" and leaves
                 // "Furcht".
@@ -99,7 +99,7 @@ namespace Briteza.LanguageModel.German {
             var affixLength = 0;
             // Prefixes are stripped from the front repeatedly. "los" appears in both sets, so one
             // word can yield both parses.
-            while (((AffixFinder)GermanTokenizer.VerbPrefixFinder).FindLongest(stringbuilder, ref affixLength)) {
+            while (((AffixFinder)GermanTokenizer.VerbPrefixFinder).FindLongest(stringbuilder, out affixLength)) {
                 wordLength -= affixLength;
                 // Prefixes are stored lowercase while the remaining root keeps its case.
                 // "Aufräumen" gives "auf" and "räumen".

@@ -77,7 +77,9 @@ namespace Briteza.LanguageModel.English
                 {
                     // Runs on the first request for model key 1, not during Init.
                     var deepInflectionPredictorModel = deepInflectionPredictorModelFactory(resourceDir);
-                    return new DeepInflectionPredictor(this, deepInflectionPredictorModel, null, null)
+                    // A missing deep model gives null, which FactoryPredictiveInflector does not
+                    // retry.
+                    return deepInflectionPredictorModel == null ? null : new DeepInflectionPredictor(this, deepInflectionPredictorModel, null, null)
                     {
                         ConfidenceThreshold = 1.5f
                     };
@@ -174,14 +176,14 @@ namespace Briteza.LanguageModel.English
             // above. It also takes the PRONOUN/POS dictionary inflector when present.
             var poss = new CompositeInflector(this, "SPECIAL:PossInflector", "SPECIAL:PossInflector:INFLECTOR_DESCRIPTION");
             if (apostropheS != null)
-                poss.Add(apostropheS, inflectIsFirst: false);
+                poss.Add(apostropheS, posClassExclusive: false);
             if (_dictionaryInflectorCollection.TryGet("PRONOUN", "POS", out dictionaryInflector))
             {
-                poss.Add(dictionaryInflector, inflectIsFirst: false);
+                poss.Add(dictionaryInflector, posClassExclusive: false);
             }
             inflectors.Add(poss);
 
-            var demonymInflector = new WordMapInflector(this, Lexicon.GetWordMap("Demonyms"), "SPECIAL:DemonymInflector", "SPECIAL:DemonymInflector:INFLECTOR_DESCRIPTION", new List<string> { "NOUN" }, strictPosClassNames: false, recognizeNonstandardCapitalization: false);
+            var demonymInflector = new WordMapInflector(this, Lexicon.GetWordMap("Demonyms"), "SPECIAL:DemonymInflector", "SPECIAL:DemonymInflector:INFLECTOR_DESCRIPTION", new List<string> { "NOUN" }, normalizeKey: false, replaceKey: false);
             if (demonymInflector != null) inflectors.Add(demonymInflector);
 
             if (inflectors.Count > 0)
@@ -242,7 +244,7 @@ namespace Briteza.LanguageModel.English
 
         /// <summary>
         /// Splits and builds English possessive forms: "'s" after a word, or a bare apostrophe
-        /// after a lowercase plural ending in 's'. Usage is always Inline.
+        /// after a lowercase plural ending in 's'. Usage is always Mandatory.
         /// </summary>
         public class EnglishApostropheSContractionModel : IContractionModel
         {
@@ -279,7 +281,7 @@ namespace Briteza.LanguageModel.English
                 if (!string.IsNullOrEmpty(firstWord) && ApostropheS.Equals(secondWord) && !IsApostropheSContraction(firstWord))
                 {
                     var lastLetter = firstWord[firstWord.Length - 1];
-                    usage = ContractionUsage.Inline;
+                    usage = ContractionUsage.Mandatory;
                     // A bare apostrophe is used only when the word ends in lowercase 's' and the
                     // lexicon lists it as PLU. "students" gives "students'", while "Bill" and
                     // "BOSS" get "'s".
@@ -301,7 +303,7 @@ namespace Briteza.LanguageModel.English
                 }
 
                 resymbolate = false;
-                usage = ContractionUsage.Inline;
+                usage = ContractionUsage.Mandatory;
                 return null;
             }
 
@@ -322,7 +324,7 @@ namespace Briteza.LanguageModel.English
                     var lastMorpheme = morphemes.Last();
                     return GetContraction(firstWord, lastMorpheme, out usage, out resymbolate);
                 }
-                usage = ContractionUsage.Inline;
+                usage = ContractionUsage.Mandatory;
                 resymbolate = false;
                 return null;
             }

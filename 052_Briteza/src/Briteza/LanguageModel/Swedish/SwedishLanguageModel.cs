@@ -229,7 +229,7 @@ namespace Briteza.LanguageModel.Swedish
         protected override IEnumerable<IInflector> GetPredictedInflectors(IReadOnlyList<ITaggedToken> precedingContextMorphemes, int modelKey = 0)
         {
             string predictionInfo = null;
-            IReadOnlyList<IPosSubclass> preds = _inflectionPredictor.PredictInflection(precedingContextMorphemes, ref predictionInfo);
+            IReadOnlyList<IPosSubclass> preds = _inflectionPredictor.PredictInflection(precedingContextMorphemes, out predictionInfo);
             yield return new PredictiveInflector(this, preds);
         }
 
@@ -441,7 +441,7 @@ namespace Briteza.LanguageModel.Swedish
             public string GetContraction(string firstWord, string secondWord, out ContractionUsage usage, out bool resymbolate)
             {
                 // Out values must be set on every path. byte.MaxValue stands as the no-contraction
-                // marker until a join succeeds, and only then are usage set to Primary and
+                // marker until a join succeeds, and only then are usage set to Common and
                 // resymbolate to true.
                 usage = (ContractionUsage) byte.MaxValue;
                 resymbolate = false;
@@ -485,7 +485,7 @@ namespace Briteza.LanguageModel.Swedish
                     return null;
                 }
 
-                usage = ContractionUsage.Primary;
+                usage = ContractionUsage.Common;
                 resymbolate = true;
                 // Casing is matched against firstWord through the tokenizer, because the compound
                 // stands where the first word began.

@@ -1,9 +1,7 @@
 using Briteza.LanguageModel.Core;
 using Briteza.LanguageModel.Core.Impl;
-using Briteza.LanguageModel.Core.Corpus;
 using Briteza.LanguageModel.Core.EntityModel;
 
-using Briteza.LanguageModel.Core.Trainer.Impl;
 
 using SQLite.Net;
 using SQLite.Net.Attributes;

@@ -33,7 +33,7 @@ namespace Briteza.LanguageModel.SimplifiedChinese
         /// </summary>
         public override IEnumerable<TSymbol> SymbolSearch<TSymbol>(string searchTerm, Func<int, IEnumerable<int>> symbolIdsFromSenseIdProvider, Func<int, string, TSymbol> symbolFromSymbolIdProvider, Func<InflectionSenseFlags, bool> flagsPredicate = null, Func<string, IEnumerable<int>> fallbackSymbolIdFromTextProvider = null, int maxSymbolSearchTokens = 0)
         {
-            var matchOptions = MatchOptions.MatchCase;
+            var matchOptions = MatchOptions.MatchComplete;
             // The negative lookahead matches any Language tag not followed by this model's tag
             // name, so symbols tagged for other languages are excluded.
             var excludeTagsRegexSingleChar = @"Language:(?!" + LanguageTagName + ")";

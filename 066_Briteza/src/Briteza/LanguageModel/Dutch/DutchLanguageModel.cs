@@ -109,7 +109,7 @@ namespace Briteza.LanguageModel.Dutch
             // Stored per model name, so two Dutch models with different names keep separate
             // entries.
             _inflectorStrings[name] = LoadInflectorStrings(LanguageUtilities.GetStaticLanguageResourcePath(rootPath, langTag, $"InflectorStrings-{langTag}.json"));
-            var contractionModel = new ContractionModelCollection(new[] { lexicon });
+            var contractionModel = new Core.Impl.ContractionModelCollection(new[] { lexicon });
             var keyboardKeyModifier = new Core.Impl.KeyboardKeyModifier(cultureInfo: cultureInfo);
             var tokenizer = new DutchTokenizer(cultureInfo);
             var posTaggerPath = LanguageUtilities.GetStaticLanguageResourcePath(rootPath, posTaggerLangTag, "PosTagger.db3");
