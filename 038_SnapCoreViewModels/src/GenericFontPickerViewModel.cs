@@ -1,5 +1,6 @@
 using Snap.Core.EntityModel;
 using Snap.Core.Locale;
+using Snap.Core.ViewModels.Common;
 
 namespace Snap.Core.ViewModels
 {

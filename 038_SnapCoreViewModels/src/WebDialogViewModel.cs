@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using MvvmCross.Commands;
 using Snap.Core.Locale;
+using Snap.Core.ViewModels.Common;
 
 namespace Snap.Core.ViewModels
 {

@@ -9,6 +9,8 @@ using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Content;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace Snap.Core.ViewModels.Atlas;
 

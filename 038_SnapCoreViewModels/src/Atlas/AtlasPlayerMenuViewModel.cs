@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Globalization;
 using Snap.Core.Atlas;
 using Snap.Core.Common;

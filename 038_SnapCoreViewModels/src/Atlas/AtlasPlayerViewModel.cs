@@ -19,7 +19,6 @@ namespace Snap.Core.ViewModels.Atlas
     using Snap.Core.Services;
     using Snap.Core.Utilities;
     using Snap.Core.ViewModels.Content;
-    using Snap.Core.ViewModels.Input;
     using Briteza.Access;
     using Briteza.Atlas.Interfaces;
     using Briteza.Atlas.Skia;

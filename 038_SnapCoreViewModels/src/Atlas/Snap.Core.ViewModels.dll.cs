@@ -14,7 +14,7 @@ using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
-using Snap.Core.EntityModel.Button;
+using static Snap.Core.EntityModel.Button;
 using Snap.Core.Locale;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;

@@ -13,6 +13,7 @@ using Snap.Core.ViewModels.Common;
 using Briteza.AccessIt;
 using Briteza.Access;
 using System.Collections.Generic;
+using Snap.Core.Common;
 
 namespace Snap.Core.ViewModels.Common;
 

@@ -1,6 +1,5 @@
 using System;
 using Snap.Core.Common;
-using Snap.Core.ViewModels.Screens;
 using Briteza.Access;
 using Briteza.DataStructures;
 

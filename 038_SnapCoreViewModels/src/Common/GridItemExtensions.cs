@@ -1,6 +1,5 @@
 using Snap.Core.Common;
 using Snap.Core.ViewModels.Content;
-using Snap.Core.ViewModels.Screens;
 using Briteza.DataStructures;
 
 namespace Snap.Core.ViewModels.Common

@@ -5,7 +5,6 @@ using System.Linq;
 using Snap.Core.Common;
 using Briteza.DataStructures;
 using Snap.Core.ViewModels.Content;
-using Snap.Core.ViewModels.Screens;
 
 namespace Snap.Core.ViewModels.Common
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Snap.Core.ViewModels.Screens;
 using MvvmCross.Converters;
 using Snap.Core.Common;
 using Snap.Core.Element.Enums;

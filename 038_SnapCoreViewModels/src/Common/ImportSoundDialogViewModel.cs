@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Snap.Core.ViewModels.Dialog;
 
 namespace Snap.Core.ViewModels.Common
 {

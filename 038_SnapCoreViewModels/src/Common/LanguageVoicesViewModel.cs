@@ -11,6 +11,7 @@ using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Editor;
 using Briteza.Access;
+using Snap.Core.Common;
 
 namespace Snap.Core.ViewModels.Common
 {

@@ -1,3 +1,4 @@
+using System;
 using System.Linq.Expressions;
 using Snap.Core.Common;
 using Snap.Core.DataModel.SearchEngine;

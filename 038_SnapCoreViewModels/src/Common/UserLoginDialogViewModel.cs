@@ -1,4 +1,6 @@
+using System;
 using System.Linq.Expressions;
+using System.Threading;
 using MvvmCross.Commands;
 using Snap.Core.Common;
 using Snap.Core.Locale;

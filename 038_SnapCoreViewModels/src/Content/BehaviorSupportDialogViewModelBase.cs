@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Extensions.Logging;
 using Snap.Core.Commands;
 using Snap.Core.Common;

@@ -13,6 +13,7 @@ using Snap.Core.Ioc;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Editor.Page;
+using Briteza.Access;
 
 namespace Snap.Core.ViewModels.Content
 {

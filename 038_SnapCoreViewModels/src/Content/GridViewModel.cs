@@ -24,6 +24,7 @@ using Snap.Core.ViewModels.Editor.Common;
 using Snap.Core.ViewModels.Utilities;
 using Briteza.Access;
 using Briteza.DataStructures;
+using Snap.Core.ViewModels.Editor.Content;
 
 namespace Snap.Core.ViewModels.Content
 {

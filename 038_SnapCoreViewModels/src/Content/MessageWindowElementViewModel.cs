@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Windows.Input;
 using PropertyChanged;
-using Snap.Core.ViewModels.Common.Miscellaneous;
 
 namespace Snap.Core.ViewModels.Content
 {

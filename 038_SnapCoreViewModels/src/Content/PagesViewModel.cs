@@ -18,7 +18,6 @@ using Snap.Core.ViewModels.Common;
 using Briteza.SecondaryDisplay;
 using Snap.Core.EntityModel.Atlas;
 using Snap.Core.Locale;
-using Snap.Core.ViewModels.Guided;
 using SkiaSharp;
 using Snap.Core.Accessibility;
 

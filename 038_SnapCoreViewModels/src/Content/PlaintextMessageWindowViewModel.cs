@@ -1,7 +1,6 @@
 using Briteza.Access;
 using System.Runtime.CompilerServices;
 using Snap.Core.EntityModel;
-using Snap.Core.ViewModels.Common.Miscellaneous;
 
 namespace Snap.Core.ViewModels.Content
 {

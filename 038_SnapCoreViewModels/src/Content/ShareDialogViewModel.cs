@@ -10,7 +10,6 @@ using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.ViewModels.Services;
 using Microsoft.Extensions.Logging;
 using Briteza.DataStructures;
 

@@ -1,7 +1,6 @@
 using Snap.Core.EntityModel;
 using Snap.Core.ViewModels.Content;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.ViewModels.Impl;
 using Briteza.Access;
 using System.Windows.Input;
 

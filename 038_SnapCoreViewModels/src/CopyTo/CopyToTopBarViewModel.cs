@@ -4,7 +4,6 @@ using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.ViewModels.Impl;
 using System;
 using Briteza.Access;
 using Briteza.DataStructures;

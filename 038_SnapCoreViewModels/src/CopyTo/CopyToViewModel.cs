@@ -1,6 +1,5 @@
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
-using Snap.Core.ViewModels.Impl;
 using System;
 using System.Collections.Generic;
 using Briteza.Access;

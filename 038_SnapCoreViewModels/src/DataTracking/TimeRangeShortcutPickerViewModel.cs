@@ -2,8 +2,6 @@ using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.ViewModels.Impl;
-using Snap.Core.ViewModels.MvxDialog;
 using System;
 
 namespace Snap.Core.ViewModels.DataTracking

@@ -5,6 +5,7 @@ using Snap.Core.IO;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
+using Snap.Core.ViewModels.Common;
 
 namespace Snap.Core.ViewModels.Dialog;
 

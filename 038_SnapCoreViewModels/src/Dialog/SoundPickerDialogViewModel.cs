@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
@@ -7,6 +8,7 @@ using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Logging;
 using Snap.Core.Services;
+using Snap.Core.ViewModels.Common;
 
 namespace Snap.Core.ViewModels.Dialog;
 

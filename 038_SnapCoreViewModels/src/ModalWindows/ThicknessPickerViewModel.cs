@@ -4,6 +4,7 @@ using Snap.Core.Ioc;
 using System.Linq.Expressions;
 using Briteza.DataStructures;
 using Snap.Core.Common;
+using Snap.Core.ViewModels.Common;
 
 namespace Snap.Core.ViewModels.ModalWindows
 {

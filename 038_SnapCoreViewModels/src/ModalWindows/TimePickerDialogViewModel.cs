@@ -2,6 +2,7 @@ using System;
 using Snap.Core.Locale;
 using Snap.Core.Ioc;
 using System.Linq.Expressions;
+using Snap.Core.ViewModels.Common;
 
 namespace Snap.Core.ViewModels.ModalWindows
 {

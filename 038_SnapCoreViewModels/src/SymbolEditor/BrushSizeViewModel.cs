@@ -8,7 +8,6 @@ using Snap.Core.IndexRow;
 using Snap.Core.SymbolEditor;
 using Snap.Core.SymbolEditor.Models.Tools;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.ViewModels.MapAreaGrid;
 
 public class BrushSizeViewModel: SnapViewModelBase
 {

@@ -1,7 +1,10 @@
+using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.Extensions.Logging;
 using SQLite.Net;
@@ -21,6 +24,7 @@ using Snap.Core.ViewModels.Content;
 using Snap.Core.ViewModels.Editor.PageSet;
 using MvvmCross.Commands;
 using Briteza.Device;
+using Snap.Core.Models;
 
 namespace Snap.Core.ViewModels.Sync
 {
@@ -1269,7 +1273,7 @@ namespace Snap.Core.ViewModels.Sync
                     _exportPageSetWizardViewModel = new ExportPageSetWizardViewModel(
                         PageSet?.Editor,
                         PageSet?.GetDescriptor(),
-                        ExportDestination.TbdList,
+                        ExportDestination.ShareSync,
                         OnExportPageSetWizardClosed);
                     _dialogPresenter.ShowDialog(new StandardDialogInfo(_exportPageSetWizardViewModel));
                 });

@@ -9,7 +9,6 @@ using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
-using Snap.Core.ViewModels.Pages;
 using Snap.Core.WhiteBoard;
 using Snap.Core.WhiteBoard.DoodleTools;
 using Snap.CoreSupport;

@@ -9,6 +9,7 @@ using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.WhiteBoard;
 using Briteza.DataStructures;
+using Snap.Core.ViewModels.ModalWindows;
 
 namespace Snap.Core.ViewModels.Whiteboards;
 

@@ -943,7 +943,7 @@ namespace Snap.Core.ViewModels.Editor.Button
             // Evaluated once for the whole selection from its combined thickness, not per button.
             // If the thickness does not map to a known type, the border is treated as not Off and
             // is left alone.
-            var isOutsideBorderThicknessOff = BorderThicknessHelper.TryGetBorderThicknessType(ButtonSelections.BorderThickness, out var borderThicknessType) && borderThicknessType == BorderThicknessType.Off;
+            var isOutsideBorderThicknessOff = BorderThicknessHelper.TryGetBorderThicknessType(ButtonSelections.BorderThickness, out var borderThicknessType) && borderThicknessType == BorderThicknessType.None;
             var isBorderThicknessDesired = v != null && !v.Equals(BritezaColors.Clear) && isOutsideBorderThicknessOff;
             var undoPropertyChangeDescription = !isBorderThicknessDesired ? nameof(Strings.ButtonBorderColorChangeDescription) : nameof(Strings.ButtonBorderColorAndThicknessChangeDescription);
 

@@ -7,7 +7,6 @@ using Snap.Core.Extensions;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Converters;
 using Snap.Core.ViewModels.Editor.Button.Content;
-using Snap.Core.ViewModels.Editor.Button.Content.TTS;
 using Snap.Core.ViewModels.Editor.UserSettings.Access;
 using Snap.Core.ViewModels.Utilities;
 using System;

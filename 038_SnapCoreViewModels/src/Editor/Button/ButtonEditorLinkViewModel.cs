@@ -17,6 +17,7 @@ using Snap.Core.ViewModels.Content;
 
 using Snap.Core.ViewModels.Editor.Page;
 using Briteza.LanguageModel.Core.Impl;
+using Snap.Core.ViewModels.Editor.Common;
 
 namespace Snap.Core.ViewModels.Editor.Button
 {

@@ -11,6 +11,7 @@ using Snap.Core.Services;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Utilities;
+using MvvmCross.ViewModels;
 
 namespace Snap.Core.ViewModels.Editor.Button
 {

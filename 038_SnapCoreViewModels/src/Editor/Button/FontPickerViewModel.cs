@@ -2,7 +2,6 @@ using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.ViewModels.Factories;
 using Snap.Core.ViewModels.Utilities;
 using System;
 using Briteza.SymbolColoring.Json;

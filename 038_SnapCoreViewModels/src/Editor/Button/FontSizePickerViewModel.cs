@@ -4,7 +4,6 @@ using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
 using System;
 using System.Collections.Generic;
-using Snap.Core.ViewModels.Factories;
 using Snap.Core.ViewModels.Utilities;
 
 namespace Snap.Core.ViewModels.Editor.Button

@@ -40,7 +40,7 @@ public class ExportPackageShareViewModel
         : base(GetTitleKey(type, destination), false)
     {
         // Only the two share destinations are valid, and user backups cannot be shared.
-        if (destination != ExportDestination.ShareCopy && destination != ExportDestination.ShareSync)
+        if (destination != ExportDestination.Share && destination != ExportDestination.ShareSync)
         {
             throw new ArgumentException("Destination must be ShareCopy or ShareSync", nameof(destination));
         }
@@ -355,7 +355,7 @@ public class ExportPackageShareViewModel
     {
         return type == ImportExportType.ImportExportPageBundle
                    ? nameof(Strings.SharePagesTitle)
-                   : destination == ExportDestination.ShareCopy
+                   : destination == ExportDestination.Share
                        ? nameof(Strings.SharePageSetCopyTitle)
                        : nameof(Strings.SharePageSetSyncTitle);
     }

@@ -86,11 +86,11 @@ namespace Snap.Core.ViewModels.Editor.Page
         {
             switch (destination)
             {
-                case ExportDestination.LocalDevice:
+                case ExportDestination.Local:
                     return "ExportPagesLocalTitle";
                 case ExportDestination.MyTobiiPeltemex:
                     return "ExportPagesMyTobiiPeltemexTitle";
-                case ExportDestination.Sharing:
+                case ExportDestination.Share:
                     return "SharePagesTitle";
             }
 

@@ -28,8 +28,8 @@ namespace Snap.Core.ViewModels.Editor.Page
 
         public ExportPagesWizardViewModel(IPageSetEditor editor, ExportDestination destination, Action<ModalResult> resultAction, IEnumerable<Guid>? selectedPages = null) : base(editor, resultAction)
         {
-            // Sync is rejected at construction, so no later step has to handle it.
-            if (destination == ExportDestination.Sync)
+            // ShareSync is rejected at construction, so no later step has to handle it.
+            if (destination == ExportDestination.ShareSync)
             {
                 throw new ArgumentException("ShareSync is not valid for exporting pages");
             }
@@ -83,11 +83,11 @@ namespace Snap.Core.ViewModels.Editor.Page
                     nextPage = _inProgressViewModel = new ExportPackageInProgressViewModel(null, "SavingFormat", _descriptionViewModel.Name, _descriptionViewModel.Description);
                     _inProgressViewModel.BeginPagesQuadaDorExport(Editor.PageSet, selectedPageUIds: selectedPageUids);
                 }
-                else if (_destination == ExportDestination.Sharing)
+                else if (_destination == ExportDestination.Share)
                 {
                     nextPage = _shareViewModel = new ExportPackageShareViewModel(Editor.PageSet.User, Editor.PageSet.GetDescriptor(), ImportExportType.Pages, _destination);
                 }
-                else if (_destination == ExportDestination.LocalDevice)
+                else if (_destination == ExportDestination.Local)
                 {
                     // Only a handler together with a non-empty path skips the file-location step
                     // and starts the export right away.

@@ -5,7 +5,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
-using Snap.Core.EntityModel.PageSetUtilities;
+using static Snap.Core.EntityModel.PageSetUtilities;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;

@@ -1,7 +1,7 @@
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
-using Snap.Core.EntityModel.PageSetUtilities;
+using static Snap.Core.EntityModel.PageSetUtilities;
 using Snap.Core.IO;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;

@@ -1,7 +1,6 @@
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
 using Snap.Core.Locale;
-using Snap.Core.ViewModels.Editor.Page.View.Wizard;
 using Snap.Core.ViewModels.Utilities;
 using System;
 using System.ComponentModel;

@@ -225,14 +225,14 @@ public partial class PageImportExportViewModel : SnapViewModelBase, IEditorViewM
 
             switch (exportDestinationChooser.Destination)
             {
-                case ExportDestination.QuadaDor:
+                case ExportDestination.MyTobiiPeltemex:
                     // Both online destinations require a successful login first. The local
                     // destination skips it.
                     if (await LoginUser())
                     {
                         _exportWizardViewModel = new ExportPagesWizardViewModel(
                             Editor,
-                            ExportDestination.QuadaDor,
+                            ExportDestination.MyTobiiPeltemex,
                             OnExportWizardEnded,
                             selectedPages);
                         
@@ -240,12 +240,12 @@ public partial class PageImportExportViewModel : SnapViewModelBase, IEditorViewM
                     }
                         
                     break;
-                case ExportDestination.TandemBriteza:
+                case ExportDestination.Share:
                     if (await LoginUser())
                     {
                         _exportWizardViewModel = new ExportPagesWizardViewModel(
                             Editor,
-                            ExportDestination.TandemBriteza,
+                            ExportDestination.Share,
                             OnExportWizardEnded,
                             selectedPages);
                         
@@ -253,10 +253,10 @@ public partial class PageImportExportViewModel : SnapViewModelBase, IEditorViewM
                     }
                         
                     break;
-                case ExportDestination.LocalUsb:
+                case ExportDestination.Local:
                     _exportWizardViewModel = new ExportPagesWizardViewModel(
                         Editor,
-                        ExportDestination.LocalUsb,
+                        ExportDestination.Local,
                         OnExportWizardEnded,
                         selectedPages);
 

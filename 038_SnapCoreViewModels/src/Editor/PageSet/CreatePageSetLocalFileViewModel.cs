@@ -1,4 +1,4 @@
-using Snap.Core.EntityModel.PageSetUtilities;
+using static Snap.Core.EntityModel.PageSetUtilities;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Editor.ImportExport;
 using System;

@@ -1,7 +1,7 @@
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using Snap.Core.Common;
-using Snap.Core.EntityModel.PageSetUtilities;
+using static Snap.Core.EntityModel.PageSetUtilities;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.ProductManagement.Snap;

@@ -12,7 +12,7 @@ using Snap.Core.Services;
 namespace Snap.Core.ViewModels.Editor.PageSet
 {
     /// <summary>
-    /// The first page depends on the destination. QuadaDorSync starts at the share page; every other
+    /// The first page depends on the destination. ShareSync starts at the share page; every other
     /// destination starts at the description page.
     /// </summary>
     public class ExportPageSetWizardViewModel : WizardViewModelBase
@@ -45,7 +45,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             _destination = destination;
 
             WizardPageViewModelBase firstViewModel;
-            if (_destination != ExportDestination.QuadaDorSync)
+            if (_destination != ExportDestination.ShareSync)
             {
                 var name = PageSetToExport.FriendlyName;
                 // The callback lets the description page supply a file handler and path ahead of
@@ -87,7 +87,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             if (CurrentPage.ViewModel == _descriptionViewModel)
             {
                 // MTD start export immediately
-                if (_destination == ExportDestination.QuadaDor)
+                if (_destination == ExportDestination.MyTobiiPeltemex)
                 {
                     // The in-progress page must be created before BeginQuadaDorExport, which uses
                     // _inProgressViewModel.
@@ -158,7 +158,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 
         private void BeginQuadaDorExport()
         {
-            if(_destination == ExportDestination.QuadaDorSync)
+            if(_destination == ExportDestination.ShareSync)
             {
                 // Any earlier disposer is released first, so a repeated sync does not leave a
                 // previously opened page set open.
@@ -169,7 +169,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             }
             else
             {
-                // ContactEmails is null when no share page was shown, as with QuadaDor.
+                // ContactEmails is null when no share page was shown, as with MyTobiiPeltemex.
                 _inProgressViewModel.BeginPageSetQuadaDorExport(_descriptionViewModel.IncludeUsageData, _shareViewModel?.ContactEmails);
             }
         }

@@ -378,10 +378,10 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             {
                 var destination = destinationChooser.Destination;
 
-                // MultipleFiles skips sign-in because of the short-circuit. SingleFile, the only
+                // Local skips sign-in because of the short-circuit. MyTobiiPeltemex, the only
                 // other save destination, requires a successful login before the export wizard
                 // opens.
-                if (destination == ExportDestination.MultipleFiles ||
+                if (destination == ExportDestination.Local ||
                     await LoginUser())
                 {
                     _exportPageSetWizardViewModel = new ExportPageSetWizardViewModel(
@@ -760,8 +760,8 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             var destinations =
                 new[]
                 {
-                    ExportDestination.SingleFile,
-                    ExportDestination.MultipleFiles
+                    ExportDestination.MyTobiiPeltemex,
+                    ExportDestination.Local
                 };
 
             SaveDestinationChooserViewModel =
@@ -783,8 +783,8 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                 destinations =
                     new[]
                     {
-                        ExportDestination.SendViaEmail,
-                        ExportDestination.SendViaEse
+                        ExportDestination.Share,
+                        ExportDestination.ShareSync
                     };
             }
             else
@@ -792,7 +792,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                 destinations =
                     new[]
                     {
-                        ExportDestination.SendViaEmail,
+                        ExportDestination.Share,
                     };
             }
 

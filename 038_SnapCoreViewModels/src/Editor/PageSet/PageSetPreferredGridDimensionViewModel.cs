@@ -13,6 +13,7 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Windows.Input;
+using PropertyChanged;
 
 namespace Snap.Core.ViewModels.Editor.PageSet
 {

@@ -8,7 +8,6 @@ using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Converters;
 using System;
 using MvvmCross.Commands;
-using Snap.Core.ViewModels.Editor.MainPage;
 
 namespace Snap.Core.ViewModels.Editor.PageSet;
 

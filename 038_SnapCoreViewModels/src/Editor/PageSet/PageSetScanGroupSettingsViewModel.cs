@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
+using PropertyChanged;
 
 namespace Snap.Core.ViewModels.Editor.PageSet
 {

@@ -11,8 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MvvmCross.ViewModels;
 using Briteza.HardwareInfo;
-using Snap.Core.ViewModels.Common.Scanning.ScanOptions.Liquid;
-using Snap.Core.ViewModels.Editor.MainPage;
 
 namespace Snap.Core.ViewModels.Editor.PageSet;
 

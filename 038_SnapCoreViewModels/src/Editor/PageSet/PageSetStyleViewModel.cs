@@ -14,7 +14,6 @@ using Snap.Core.Services;
 using Snap.Core.Services.Impl;
 using Snap.Core.ViewModels.Converters;
 using Snap.Core.ViewModels.Editor.Button;
-using Snap.Core.ViewModels.Editor.ControlGroup;
 using Briteza.SymbolColoring;
 using Briteza.SymbolColoring.Interfaces;
 

@@ -17,6 +17,7 @@ using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
 using Snap.Core.ViewModels.GuidedWalkthrough;
+using Snap.Core.ViewModels.HelpSystem;
 
 namespace Snap.Core.ViewModels.Editor.SystemSettings
 {

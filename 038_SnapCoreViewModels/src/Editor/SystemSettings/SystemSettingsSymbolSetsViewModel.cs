@@ -15,7 +15,6 @@ using Snap.Core.Services;
 using Snap.Core.Services.Impl;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Editor.Symbols;
-using Snap.Core.ViewModels.Utils;
 using Briteza.DataStructures;
 
 namespace Snap.Core.ViewModels.Editor.SystemSettings

@@ -154,7 +154,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
 
         private WizardPageViewModelBase GetFirstPage(IUser currentUser, IUserDescriptor userToBackup, ExportDestination destination)
         {
-            if (destination == ExportDestination.UserBackupLocalFile)
+            if (destination == ExportDestination.Local)
             {
                 return _localViewModel = new ExportPackageLocalViewModel(userToBackup.FriendlyName, ImportExportType.UserBackup);
             }

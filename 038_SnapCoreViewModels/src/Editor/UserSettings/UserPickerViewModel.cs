@@ -289,8 +289,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
         {
             var backupDestinations = new[]
             {
-                ExportDestination.File,
-                ExportDestination.Cloud
+                ExportDestination.Local,
+                ExportDestination.MyTobiiPeltemex
             };
             BackupDestinationChooserViewModel = new ExportPackageDestinationChooserViewModel(
                 requester.User,
@@ -310,9 +310,9 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
             if (chooser != null && result == ModalResult.Ok)
             {
                 var destination = chooser.Destination;
-                // Cloud opens the backup wizard directly. Any other destination opens it only if
+                // MyTobiiPeltemex opens the backup wizard directly. Any other destination opens it only if
                 // LoginUser returns true.
-                if (destination == ExportDestination.Cloud || await LoginUser())
+                if (destination == ExportDestination.MyTobiiPeltemex || await LoginUser())
                 {
                     _backupUserWizardViewModel = new BackupUserWizardViewModel(
                         Editor, chooser.User, destination, (ModalResult modalResult) =>

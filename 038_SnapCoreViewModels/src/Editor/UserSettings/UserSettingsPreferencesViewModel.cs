@@ -7,7 +7,6 @@ using Snap.Core.EntityModel;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.ViewModels.Editor.PageSetOverview;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings
 {

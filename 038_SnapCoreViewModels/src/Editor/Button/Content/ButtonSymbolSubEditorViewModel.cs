@@ -6,7 +6,6 @@ using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.ViewModels.Common.Commands;
 using Briteza.DataStructures;
 using Briteza.LanguageModel.Core;
 

@@ -5,7 +5,7 @@ using System.Reflection;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
-using Snap.Core.EntityModel.Button;
+using static Snap.Core.EntityModel.Button;
 
 namespace Snap.Core.ViewModels.Editor.Button.Content
 {

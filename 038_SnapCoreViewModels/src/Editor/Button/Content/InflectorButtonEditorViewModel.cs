@@ -4,7 +4,7 @@ using System.Reflection;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
-using Snap.Core.EntityModel.Button;
+using static Snap.Core.EntityModel.Button;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
 using Briteza.LanguageModel.Core;

@@ -3,7 +3,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
-using Snap.Core.EntityModel.Button;
+using static Snap.Core.EntityModel.Button;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using MvvmCross.ViewModels;
 using Snap.Core.Common;
-using Snap.Core.EntityModel.Button;
+using static Snap.Core.EntityModel.Button;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
 

@@ -7,7 +7,6 @@ using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
-using Snap.Core.ViewModels.Editor.Commands.Base;
 using Snap.Core.ViewModels.Common;
 
 namespace Snap.Core.ViewModels.Editor.Common.Command

@@ -10,8 +10,8 @@ using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
-using Snap.Core.ViewModels.Editor.Commands;
 using Snap.Core.ViewModels.Common;
+using Snap.Core.Common;
 using BritezaCommand = Snap.Core.Commands.Command;
 
 

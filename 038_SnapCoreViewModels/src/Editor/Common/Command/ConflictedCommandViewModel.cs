@@ -1,5 +1,5 @@
 using Snap.Core.DataModel;
-using Snap.Core.EntityModel.ConflictedCommandSequence;
+using static Snap.Core.EntityModel.ConflictedCommandSequence;
 using Snap.Core.Locale;
 using Briteza.LanguageModel.Core;
 

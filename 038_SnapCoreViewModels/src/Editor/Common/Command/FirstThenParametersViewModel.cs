@@ -16,7 +16,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
   /// Edits a FirstThen command in place: the title, button and header setters write straight
   /// through to the command passed in, and only the label properties hold state of their own.
   /// </summary>
-  public sealed class FirstThenParametersViewModel : SnapViewModelBase, ICommandParametersEditorViewModel, Snap.Core.ViewModels.IEditorViewModel, Snap.Core.Locale.ILocalizable
+  public sealed class FirstThenParametersViewModel : SnapViewModelBase, ICommandParametersEditorViewModel, Snap.Core.ViewModels.Editor.IEditorViewModel, Snap.Core.Locale.ILocalizable
   {
     private readonly Snap.Core.Commands.FirstThen _command;
 

@@ -12,7 +12,6 @@ using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Editor.Page;
-using Snap.Core.ViewModels.Framework;
 using Briteza.LanguageModel.Core;
 using Briteza.LanguageModel.Core.Impl;
 

@@ -5,7 +5,6 @@ using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.ViewModels.Framework;
 
 namespace Snap.Core.ViewModels.Editor.Common.Command
 {

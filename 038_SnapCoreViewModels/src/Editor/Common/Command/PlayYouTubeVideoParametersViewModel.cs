@@ -11,6 +11,7 @@ using Snap.Core.Services;
 using Snap.Core.Services.Impl;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;
+using Snap.Core.ViewModels.ModalWindows;
 
 namespace Snap.Core.ViewModels.Editor.Common.Command
 {

@@ -1,3 +1,4 @@
+using System;
 using MvvmCross.ViewModels;
 using Snap.Core.Common;
 using Snap.Core.DataModel;

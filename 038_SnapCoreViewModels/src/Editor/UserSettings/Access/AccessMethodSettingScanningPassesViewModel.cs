@@ -1,3 +1,4 @@
+using System;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;

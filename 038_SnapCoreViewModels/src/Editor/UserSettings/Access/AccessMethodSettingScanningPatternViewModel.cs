@@ -10,6 +10,7 @@ using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Converters;
 using Briteza.Access.BasicAccess;
+using Snap.Core.Services;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.Access
 {

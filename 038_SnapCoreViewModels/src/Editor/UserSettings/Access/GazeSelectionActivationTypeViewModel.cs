@@ -9,7 +9,7 @@ using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
-using static Briteza.Access.BasicAccess;
+using Briteza.Access.BasicAccess;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.Access;
 

@@ -20,6 +20,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
     using Briteza.Tts;
     using Tts;
     using Utilities;
+    using Snap.Core.Storage;
 
     /// <summary>
     /// This is the last part of the new user workflow, responsible for actually create a new user in a background task.

@@ -8,7 +8,10 @@ using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Editor.ImportExport;
 
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser;
 

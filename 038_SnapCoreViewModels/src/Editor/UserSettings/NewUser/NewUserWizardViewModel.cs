@@ -20,6 +20,7 @@ using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;
 using Briteza.Access;
 using Briteza.Device;
+using Microsoft.Extensions.Logging;
 
 public class NewUserWizardViewModel : WizardViewModelBase
 {

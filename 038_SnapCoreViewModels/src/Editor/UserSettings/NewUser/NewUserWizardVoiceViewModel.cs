@@ -8,7 +8,6 @@ using Snap.Core.Common;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
 using Snap.Core.ViewModels.Converters;
-using Snap.Core.ViewModels.Extensions;
 using Snap.Core.ViewModels.Utilities;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;

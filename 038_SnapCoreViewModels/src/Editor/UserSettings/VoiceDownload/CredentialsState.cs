@@ -1,3 +1,5 @@
+using Snap.Services.TobiiCloud;
+
 namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload;
 
 /// <summary>

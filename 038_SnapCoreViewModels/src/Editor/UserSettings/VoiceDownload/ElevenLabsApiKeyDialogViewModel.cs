@@ -14,6 +14,7 @@ using System;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using Snap.Services.TobiiCloud;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
 {

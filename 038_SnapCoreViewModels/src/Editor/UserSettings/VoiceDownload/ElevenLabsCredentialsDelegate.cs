@@ -11,6 +11,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Snap.Services.TobiiCloud;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
 {

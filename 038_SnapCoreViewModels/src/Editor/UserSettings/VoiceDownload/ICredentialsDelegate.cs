@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using Snap.Services.TobiiCloud;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
 {
@@ -14,12 +15,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
     {
         bool LogoutOnError { get; }
 
-        /// <summary>
-        /// global:: takes the Credentials type from the global namespace, not any nearer type with
-        /// the same name.
-        /// </summary>
-        Task<CredentialsState> GetCredentialsState(global::Credentials value, CancellationToken ct);
+        Task<CredentialsState> GetCredentialsState(Credentials value, CancellationToken ct);
 
-        Task<CredentialsState> PresentCredentials(global::Credentials seed, CancellationToken ct);
+        Task<CredentialsState> PresentCredentials(Credentials seed, CancellationToken ct);
     }
 }

@@ -9,6 +9,10 @@ using Snap.Core.Ioc;
 using Briteza.Device;
 using Snap.Core.Services.Impl;
 using MvvmCross.ViewModels;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Snap.Core.EntityModel;
 using Snap.Core.Common.Sas;
@@ -19,6 +23,7 @@ using System.Globalization;
 using Snap.Core.Tts;
 using Snap.Core.MixPanel;
 using Snap.Core.ViewModels.MixPanel;
+using Snap.Services.TobiiCloud;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
 {

@@ -4,6 +4,11 @@ using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using Snap.Core.Ioc;
 using Snap.Core.Utilities;
+using Snap.Services.TobiiCloud;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Snap.Core.Services;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload;
 

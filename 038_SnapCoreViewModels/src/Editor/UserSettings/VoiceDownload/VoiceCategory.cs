@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
+using System.Linq;
 using Snap.Core.Locale;
 using MvvmCross.Base;
 using Briteza.Tts;

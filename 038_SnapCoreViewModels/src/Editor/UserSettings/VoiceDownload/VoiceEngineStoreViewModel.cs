@@ -10,6 +10,7 @@ using Snap.Core.ViewModels.Content;
 using System;
 using System.Threading.Tasks;
 using Briteza.Device;
+using Snap.Services.TobiiCloud;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
 {

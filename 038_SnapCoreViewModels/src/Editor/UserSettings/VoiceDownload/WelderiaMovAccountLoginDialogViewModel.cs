@@ -10,6 +10,7 @@ using Snap.Core.MixPanel;
 using Snap.Core.Tts;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;
+using Snap.Services.TobiiCloud;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload;
 

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Snap.Core.Ioc;
 using Snap.Core.Tts;
 using Snap.Core.ViewModels.Common;
+using Snap.Services.TobiiCloud;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload;
 

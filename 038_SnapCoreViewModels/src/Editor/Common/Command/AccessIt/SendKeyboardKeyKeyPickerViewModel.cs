@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using MvvmCross.ViewModels;
 using Snap.Core.Commands.AccessIt;

@@ -3,7 +3,6 @@ using Snap.Core.Commands;
 using Snap.Core.Commands.AccessIt;
 using Snap.Core.DataModel;
 using Snap.Core.Locale;
-using Snap.Core.ViewModels.Editor.Symbol.Picker;
 using System;
 using System.Linq;
 

@@ -8,11 +8,10 @@ using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
-using Snap.Core.ViewModels.Common.Adapters;
 using Snap.Core.ViewModels.Utilities;
 using Briteza.LanguageModel.Core;
 
-namespace Snap.Core.ViewModels.Editor.Commands.Base
+namespace Snap.Core.ViewModels.Editor.Common.Command
 {
     /// <summary>
     /// Base for view models that show a command handler's title and description.
