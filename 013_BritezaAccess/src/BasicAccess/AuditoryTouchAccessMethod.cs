@@ -58,11 +58,11 @@ namespace Briteza.Access.BasicAccess
 
 		public override void Stop()
 		{
-			// Cancel runs before Stopped is set, because MaybeStopFeedback does nothing once
-			// stopped.
+			// Cancel and StopUpdates run before Stopped is set, because MaybeStopFeedback and
+			// StopUpdates do nothing once stopped.
 			Cancel();
-			State = AccessMethodState.Stopped;
 			StopUpdates();
+			State = AccessMethodState.Stopped;
 		}
 
 		public override void OnSwitchEvent(SwitchInfo switchInfo)

@@ -235,10 +235,12 @@ namespace Briteza.Access.BasicAccess
         /// </summary>
         public override void Stop()
         {
-            State = AccessMethodState.Stopped;
-            // Clearing the focused switch lets the next press be accepted after a restart.
+            // Updates and cues stop before Stopped is set, since the base stops do nothing once
+            // stopped.
             StopUpdater();
             Reset();
+            State = AccessMethodState.Stopped;
+            // Clearing the focused switch lets the next press be accepted after a restart.
             ClearFocusedSwitch();
         }
 
