@@ -532,10 +532,10 @@ namespace ABI.Win2DMetafile {
     /// <summary>
     /// This IID is used when fetching the statics factory in CanvasMetafile.
     /// </summary>
-    internal static class __ICanvasMetafileStaticsMethods {
+    internal static partial class __ICanvasMetafileStaticsMethods {
         internal static Guid IID { get; } = new Guid(new byte[] { 203, 89, 174, 29, 255, 76, 63, 58, 155, 205, 76, 45, 229, 170, 155, 10 });
     }
-    internal static class __ICanvasMetafilePublicNonVirtualsMethods {
+    internal static partial class __ICanvasMetafilePublicNonVirtualsMethods {
         internal static Guid IID { get; }
     }
 }
@@ -550,7 +550,7 @@ namespace ABI.Win2DMetafile {
     /// <summary>
     /// This IID is used when fetching the drawing-session statics factory.
     /// </summary>
-    internal static class __ICanvasMetafileDrawingSessionStaticsMethods {
+    internal static partial class __ICanvasMetafileDrawingSessionStaticsMethods {
         internal static Guid IID { get; } = new Guid(new byte[] { 167, 197, 221, 73, 66, 229, 110, 49, 141, 0, 205, 73, 79, 218, 29, 150 });
     }
     internal static class __ICanvasMetafileDrawingSessionPublicNonVirtualsMethods {

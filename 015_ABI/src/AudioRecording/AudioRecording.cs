@@ -385,7 +385,7 @@ namespace AudioRecording.WASAPIAudio {
         /// A static event, so handlers live on the class rather than on an instance. They stay
         /// attached until removed, regardless of any instance's lifetime.
         /// </summary>
-        public static unsafe event global::AudioRecording.WASAPIAudio.DeviceStateChangedHandler StateChangedEvent
+        public static unsafe event global::AudioRecording.DeviceStateChangedHandler StateChangedEvent
         {
             // Item1 is the add accessor and Item2 the remove accessor of the native event source.
             // Both are looked up on every add or remove, and the same statics reference serves as
@@ -429,7 +429,7 @@ namespace AudioRecording.WASAPIAudio {
         /// Queries the native object each time, so the result reflects the state at the moment of
         /// the call.
         /// </summary>
-        public unsafe global::AudioRecording.WASAPIAudio.DeviceState GetState() => ABI.AudioRecording.WASAPIAudio.__IDeviceStateChangedEventPublicNonVirtualsMethods.GetState(_objRef_global__AudioRecording_WASAPIAudio___IDeviceStateChangedEventPublicNonVirtuals);
+        public unsafe global::AudioRecording.DeviceState GetState() => ABI.AudioRecording.WASAPIAudio.__IDeviceStateChangedEventPublicNonVirtualsMethods.GetState(_objRef_global__AudioRecording_WASAPIAudio___IDeviceStateChangedEventPublicNonVirtuals);
         private bool IsOverridableInterface(global::System.Guid iid)
         {
             return false;

@@ -6,28 +6,28 @@ namespace ABI.AudioRecording
     /// Interface identifier the runtime uses to request the recorder factory interface from the
     /// native component.
     /// </summary>
-    internal static class __IAudioRecorderFactoryMethods
+    internal static partial class __IAudioRecorderFactoryMethods
     {
         internal static global::System.Guid IID { get; } = new global::System.Guid(new byte[] { 0x4e,0xab,0x29,0xd8,0xff,0x65,0xc0,0x37,0xa8,0x04,0x92,0x59,0x2b,0x81,0xb9,0x23 });
     }
 }
 namespace ABI.AudioRecording
 {
-    internal static class __IAudioRecorderPublicNonVirtualsMethods
+    internal static partial class __IAudioRecorderPublicNonVirtualsMethods
     {
         internal static global::System.Guid IID { get; }
     }
 }
 namespace ABI.AudioRecording
 {
-    internal static class __IDeviceStateChangedEventArgsPublicNonVirtualsMethods
+    internal static partial class __IDeviceStateChangedEventArgsPublicNonVirtualsMethods
     {
         internal static global::System.Guid IID { get; }
     }
 }
 namespace ABI.AudioRecording
 {
-    internal static class __IPlotDataReadyEventArgsPublicNonVirtualsMethods
+    internal static partial class __IPlotDataReadyEventArgsPublicNonVirtualsMethods
     {
         internal static global::System.Guid IID { get; }
     }

@@ -1,6 +1,6 @@
 namespace ABI.AudioRecording.WASAPIAudio
 {
-    internal static class __IDeviceStateChangedEventPublicNonVirtualsMethods
+    internal static partial class __IDeviceStateChangedEventPublicNonVirtualsMethods
     {
         internal static global::System.Guid IID { get; }
     }
@@ -27,6 +27,6 @@ namespace ABI.AudioRecording.WASAPIAudio
         /// GetValue builds the EventSource on the first request for an object and returns the same
         /// one afterwards, so matching add and remove calls reach the same native registration.
         /// </summary>
-        public static (global::System.Action<global::AudioRecording.DeviceStateChangedHandler> add, global::System.Action<global::AudioRecording.DeviceStateChangedHandler> remove) Get_StateChangedEvent(global::WinRT.IObjectReference _obj, object _thisObj) { return _StateChangedEvent.GetValue(_thisObj, (key) => new global::WinRT.EventSource<global::AudioRecording.DeviceStateChangedHandler>(_obj, 0, global::ABI.AudioRecording.DeviceStateChangedHandler.HandlerType, global::WinRT.Interop.IID.IID_IEventHandler_1_Windows_Devices_Enumeration_DeviceInformationUpdate)).EventActions; }
+        public static (global::System.Action<global::AudioRecording.DeviceStateChangedHandler> add, global::System.Action<global::AudioRecording.DeviceStateChangedHandler> remove) Get_StateChangedEvent(global::WinRT.IObjectReference _obj, object _thisObj) { return _StateChangedEvent.GetValue(_thisObj, (key) => new global::WinRT.EventSource<global::AudioRecording.DeviceStateChangedHandler>(_obj, 6, global::ABI.AudioRecording.DeviceStateChangedHandler.HandlerType, global::ABI.AudioRecording.DeviceStateChangedHandler.IID)).EventActions; }
     }
 }

@@ -26,6 +26,6 @@ namespace ABI.AudioRecording.WASAPIAudio
         /// One EventSource per object. Later calls reuse the first one, so handlers added and
         /// removed through different calls still share a single native subscription.
         /// </summary>
-        public static (global::System.Action<global::AudioRecording.PlotDataReadyHandler> add, global::System.Action<global::AudioRecording.PlotDataReadyHandler> remove) Get_PlotDataReady(global::WinRT.IObjectReference _obj, object _thisObj) { return _PlotDataReady.GetValue(_thisObj, (key) => new global::WinRT.EventSource<global::AudioRecording.PlotDataReadyHandler>(_obj, 6, global::ABI.AudioRecording.WASAPIAudio.PlotDataReadyHandler.HandlerType, global::WinRT.Interop.IID.IID_IEventHandler_1_Microsoft_Windows_Devices_Enumeration_DeviceInformationUpdate)).EventActions; }
+        public static (global::System.Action<global::AudioRecording.PlotDataReadyHandler> add, global::System.Action<global::AudioRecording.PlotDataReadyHandler> remove) Get_PlotDataReady(global::WinRT.IObjectReference _obj, object _thisObj) { return _PlotDataReady.GetValue(_thisObj, (key) => new global::WinRT.EventSource<global::AudioRecording.PlotDataReadyHandler>(_obj, 6, global::ABI.AudioRecording.PlotDataReadyHandler.HandlerType, global::ABI.AudioRecording.PlotDataReadyHandler.IID)).EventActions; }
     }
 }

@@ -1,0 +1,10 @@
+// Win2D stand-in (renderer not rebuilt): AtlasEffect.
+namespace Microsoft.Graphics.Canvas.Effects
+{
+    public sealed class AtlasEffect
+    {
+        private AtlasEffect()
+        {
+        }
+    }
+}

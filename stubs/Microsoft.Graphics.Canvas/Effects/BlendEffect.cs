@@ -1,0 +1,10 @@
+// Win2D stand-in (renderer not rebuilt): BlendEffect.
+namespace Microsoft.Graphics.Canvas.Effects
+{
+    public sealed class BlendEffect
+    {
+        private BlendEffect()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Win2D stand-in (renderer not rebuilt): HueToRgbEffect.
+namespace Microsoft.Graphics.Canvas.Effects
+{
+    public sealed class HueToRgbEffect
+    {
+        private HueToRgbEffect()
+        {
+        }
+    }
+}

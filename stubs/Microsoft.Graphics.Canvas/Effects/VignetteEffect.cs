@@ -1,0 +1,10 @@
+// Win2D stand-in (renderer not rebuilt): VignetteEffect.
+namespace Microsoft.Graphics.Canvas.Effects
+{
+    public sealed class VignetteEffect
+    {
+        private VignetteEffect()
+        {
+        }
+    }
+}

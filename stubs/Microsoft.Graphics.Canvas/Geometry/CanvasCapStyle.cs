@@ -1,0 +1,11 @@
+// Win2D stand-in (renderer not rebuilt): line end shapes.
+namespace Microsoft.Graphics.Canvas.Geometry
+{
+    public enum CanvasCapStyle
+    {
+        Flat,
+        Square,
+        Round,
+        Triangle
+    }
+}
