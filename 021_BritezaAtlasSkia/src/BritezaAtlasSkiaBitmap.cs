@@ -46,7 +46,7 @@ namespace Briteza.Atlas.Skia
 
         public int? GetPixelAlpha(int x, int y)
         {
-            var d = _bitmap?.GetPixel(x, y)?.Alpha;
+            var d = _bitmap?.GetPixel(x, y).Alpha;
             // Returns null once the bitmap is disposed or was never decoded.
             return d == null ? (int?)null : (int)d;
         }

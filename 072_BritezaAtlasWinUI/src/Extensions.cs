@@ -79,11 +79,11 @@ public static class Extensions
     /// <returns>A CoreCursorShape.</returns>
     public static InputSystemCursorShape ToCoreCursorShape(this BritezaAtlasMousePointer britezaAtlasMousePointer)
     {
-        // Every pointer other than Text and Link shows the arrow.
+        // Every pointer other than IBeam and Hand shows the arrow.
         return britezaAtlasMousePointer switch
         {
-            BritezaAtlasMousePointer.Text => InputSystemCursorShape.IBeam,
-            BritezaAtlasMousePointer.Link => InputSystemCursorShape.Hand,
+            BritezaAtlasMousePointer.IBeam => InputSystemCursorShape.IBeam,
+            BritezaAtlasMousePointer.Hand => InputSystemCursorShape.Hand,
             _ => InputSystemCursorShape.Arrow
         };
     }
@@ -95,16 +95,15 @@ public static class Extensions
     /// <returns>A CoreTextInputScope.</returns>
     internal static CoreTextInputScope ToCoreTextInputScope(this BritezaAtlasKeyboardIntent intent)
     {
-        // Default and Text both map to the Text scope. Any value not listed falls back to
+        // None and Text both map to the Text scope. Any value not listed falls back to
         // CoreTextInputScope.Default.
         return intent switch
         {
-            BritezaAtlasKeyboardIntent.Default => CoreTextInputScope.Text,
+            BritezaAtlasKeyboardIntent.None => CoreTextInputScope.Text,
             BritezaAtlasKeyboardIntent.Text => CoreTextInputScope.Text,
             BritezaAtlasKeyboardIntent.Number => CoreTextInputScope.Number,
-            BritezaAtlasKeyboardIntent.Url => CoreTextInputScope.Url,
-            BritezaAtlasKeyboardIntent.Telephone => CoreTextInputScope.TelephoneNumber,
-            BritezaAtlasKeyboardIntent.Currency => CoreTextInputScope.CurrencyAmount,
+            BritezaAtlasKeyboardIntent.Internet => CoreTextInputScope.Url,
+            BritezaAtlasKeyboardIntent.Phone => CoreTextInputScope.TelephoneNumber,
             _ => CoreTextInputScope.Default
         };
     }

@@ -154,7 +154,7 @@ namespace Briteza.Atlas.Internal.DataModel
     #region IUserSettingsProvider
 
     // The following settings are required implementations (aka not part of Atlas SDK) and just need to return default values
-    public UnitType UnitType => UnitType.Px;
+    public UnitType UnitType => UnitType.Pixels;
     public bool ShowPageTabControl => false;
     public bool ShowRulers => false;
     public string PageOrientationDefault => null;

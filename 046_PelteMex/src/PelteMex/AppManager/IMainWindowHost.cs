@@ -1,0 +1,19 @@
+using System.Drawing;
+using PelteMex.Atom;
+
+namespace PelteMex.AppManager
+{
+    /// <summary>
+    /// What hosts a main window: its project, the window itself and the area that waits to be
+    /// redrawn.
+    /// </summary>
+    public interface IMainWindowHost
+    {
+        MainWindow MainWindow { get; }
+
+        /// <summary>
+        /// The part of the window that needs drawing; empty when nothing does.
+        /// </summary>
+        Rectangle GetInvalidateRect();
+    }
+}
