@@ -116,7 +116,7 @@ namespace Snap.Core
         {
             return GetFilteredSwitches(switchHotKey =>
             {
-                if (excludeScreen && switchHotKey == SwitchHotKey.Airspace)
+                if (excludeScreen && switchHotKey == SwitchHotKey.Screen)
                 {
                     return false;
                 }

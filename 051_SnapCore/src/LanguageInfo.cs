@@ -3,6 +3,7 @@ using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Briteza.LanguageModel.Core;
 using Briteza.LanguageModel.Core.Impl;
+using Snap.Core.Services;
 
 namespace Snap.Core
 {

@@ -7,6 +7,7 @@ using Snap.Core.Common;
 using Snap.Core.IO;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
+using Snap.Core.EntityModel;
 
 namespace Snap.Core
 {

@@ -10,6 +10,7 @@ using Snap.Core.DataModel.Impl;
 using Snap.Core.Exceptions;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
+using Snap.Core.EntityModel;
 
 namespace Snap.Core
 {

@@ -8,6 +8,7 @@ using Microsoft.Extensions.Logging;
 using Snap.Core.DataModel.Impl;
 using Snap.Core.Exceptions;
 using Snap.Core.Services;
+using Snap.Core.EntityModel;
 
 namespace Snap.Core
 {

@@ -1,3 +1,5 @@
+using Snap.Core.Common;
+
 namespace Snap.Core
 {
     /// <summary>

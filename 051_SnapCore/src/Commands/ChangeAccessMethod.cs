@@ -5,6 +5,7 @@ using Snap.Core.Locale;
 using Briteza.Access;
 using UINotifications = Snap.Core.Common.UINotification;
 using Snap.Core.Services;
+using Snap.Core.Common;
 
 namespace Snap.Core.Commands
 {

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Reflection;
 using Newtonsoft.Json;
 using Snap.Core.EntityModel;
+using System.Runtime.CompilerServices;
 
 namespace Snap.Core.Commands
 {
@@ -226,6 +227,11 @@ namespace Snap.Core.Commands
 
         protected virtual void OnCommandSequenceChanged()
         {
+        }
+
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
         }
 
         protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)

@@ -36,7 +36,7 @@ namespace Snap.Core.Commands
                 // with equal items still raises the change event.
                 if (Equals(ConditionalActions, value)) return;
                 _conditionalNavigationParams = value;
-                FirePropertyChanged(CommandProperties.ConditionalActions);
+                OnPropertyChanged(CommandProperties.ConditionalActions);
             }
         }
 
@@ -50,7 +50,7 @@ namespace Snap.Core.Commands
             {
                 if (_commandFlags == value) return;
                 _commandFlags = value;
-                FirePropertyChanged(CommandProperties.CommandFlags);
+                OnPropertyChanged(CommandProperties.CommandFlags);
             }
         }
 

@@ -50,7 +50,7 @@ namespace Snap.Core.Commands
             {
                 if (_copyToActionsOption == value) return;
                 _copyToActionsOption = value;
-                FirePropertyChanged(CommandProperties.CopyToActionsOption);
+                OnPropertyChanged(CommandProperties.CopyToActionsOption);
             }
         }
 

@@ -53,7 +53,7 @@ namespace Snap.Core.Commands
                 }
 
                 _debugMessage = value;
-                FirePropertyChanged(CommandProperties.DebugMessage);
+                OnPropertyChanged(CommandProperties.DebugMessage);
             }
         }
 

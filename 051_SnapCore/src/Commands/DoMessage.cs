@@ -25,7 +25,7 @@ namespace Snap.Core.Commands
             {
                 if (_messageAction == value) return;
                 _messageAction = value;
-                FirePropertyChanged(CommandProperties.MessageAction);
+                OnPropertyChanged(CommandProperties.MessageAction);
             }
         }
 

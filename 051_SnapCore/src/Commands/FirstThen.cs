@@ -51,7 +51,7 @@ namespace Snap.Core.Commands
                     return;
                 }
                 _title = value;
-                RaisePropertyChanged(CommandHandlerPropertyChange.Title);
+                OnPropertyChanged(CommandHandlerPropertyChange.Title);
             }
         }
 
@@ -65,7 +65,7 @@ namespace Snap.Core.Commands
                     return;
                 }
                 _firstButtonData = value;
-                RaisePropertyChanged(CommandHandlerPropertyChange.FirstButtonData);
+                OnPropertyChanged(CommandHandlerPropertyChange.FirstButtonData);
             }
         }
 
@@ -79,7 +79,7 @@ namespace Snap.Core.Commands
                     return;
                 }
                 _thenButtonData = value;
-                RaisePropertyChanged(CommandHandlerPropertyChange.ThenButtonData);
+                OnPropertyChanged(CommandHandlerPropertyChange.ThenButtonData);
             }
         }
 
@@ -93,7 +93,7 @@ namespace Snap.Core.Commands
                     return;
                 }
                 _speakHeaders = value;
-                RaisePropertyChanged(CommandHandlerPropertyChange.SpeakHeaders);
+                OnPropertyChanged(CommandHandlerPropertyChange.SpeakHeaders);
             }
         }
 
@@ -112,7 +112,7 @@ namespace Snap.Core.Commands
                     return;
                 }
                 _languageModel = value;
-                RaisePropertyChanged(CommandHandlerPropertyChange.LanguageModel);
+                OnPropertyChanged(CommandHandlerPropertyChange.LanguageModel);
             }
         }
 

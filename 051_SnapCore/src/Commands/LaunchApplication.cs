@@ -37,7 +37,7 @@ namespace Snap.Core.Commands
                     return;
                 }
                 _application = value;
-                RaisePropertyChanged(CommandHandlerPropertyChange.Application);
+                OnPropertyChanged(CommandHandlerPropertyChange.Application);
             }
         }
 

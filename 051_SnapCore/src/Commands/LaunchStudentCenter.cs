@@ -47,7 +47,7 @@ namespace Snap.Core.Commands
                 }
 
                 _activityName = value;
-                RaisePropertyChanged(CommandHandlerPropertyChange.ActivityName);
+                OnPropertyChanged(CommandHandlerPropertyChange.ActivityName);
             }
         }
 
@@ -63,8 +63,8 @@ namespace Snap.Core.Commands
                     return;
                 }
                 _launchActivity = value;
-                RaisePropertyChanged(CommandHandlerPropertyChange.ActivityName);
-                RaisePropertyChanged(CommandHandlerPropertyChange.LaunchActivity);
+                OnPropertyChanged(CommandHandlerPropertyChange.ActivityName);
+                OnPropertyChanged(CommandHandlerPropertyChange.LaunchActivity);
             }
         }
 

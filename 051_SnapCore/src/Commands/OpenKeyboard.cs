@@ -52,8 +52,8 @@ namespace Snap.Core.Commands
                 if (_isVisit == value) return;
                 _isVisit = value;
                 // CommandFlags is derived from IsVisit, so its listeners are told as well.
-                NotifyPropertyChanged(ButtonDataproperty.CommandFlags);
-                NotifyPropertyChanged(ButtonDataproperty.IsVisit);
+                OnPropertyChanged(ButtonDataproperty.CommandFlags);
+                OnPropertyChanged(ButtonDataproperty.IsVisit);
             }
         }
 
@@ -70,7 +70,7 @@ namespace Snap.Core.Commands
         /// <inheritdoc />
         public IBritezaImage GetAutoPopulateImage(IPageSet pageSet, ILanguageModel languageModel)
         {
-            return pageSet.GetImage(LanguageData.SymbolSetTypeCore, KeyboardSymbolId);
+            return pageSet.GetImage(0, KeyboardSymbolId);
         }
 
         #endregion

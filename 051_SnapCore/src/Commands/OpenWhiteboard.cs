@@ -46,7 +46,7 @@ namespace Snap.Core.Commands
         /// <inheritdoc />
         public IBritezaImage GetAutoPopulateImage(IPageSet pageSet, ILanguageModel languageModel)
         {
-            return pageSet.GetImage(LanguageData.SymbolSetTypeCore, WhiteboardSymbolId);
+            return pageSet.GetImage(0, WhiteboardSymbolId);
         }
 
         #endregion

@@ -48,7 +48,7 @@ namespace Snap.Core.Commands
         /// <inheritdoc />
         public IBritezaImage GetAutoPopulateImage(IPageSet pageSet, ILanguageModel languageModel)
         {
-            return pageSet.GetImage(LanguageData.SymbolSetTypeCore, SymbolId);
+            return pageSet.GetImage(0, SymbolId);
         }
 
         /// <inheritdoc />

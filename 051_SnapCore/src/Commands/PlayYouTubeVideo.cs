@@ -58,9 +58,9 @@ namespace Snap.Core.Commands
 
                 // VideoId and VideoDetails are derived from the url, so their listeners are
                 // notified too.
-                NotifyPropertyChanged(ButtonDataproperty.VideoId);
-                NotifyPropertyChanged(ButtonDataproperty.VideoDetails);
-                NotifyPropertyChanged(ButtonDataproperty.Url);
+                OnPropertyChanged(ButtonDataproperty.VideoId);
+                OnPropertyChanged(ButtonDataproperty.VideoDetails);
+                OnPropertyChanged(ButtonDataproperty.Url);
 
                 // Dropping the caches makes the next read parse the new url and fetch its details
                 // again.
@@ -84,7 +84,7 @@ namespace Snap.Core.Commands
 
                 _startTime = value;
 
-                NotifyPropertyChanged(ButtonDataproperty.StartTime);
+                OnPropertyChanged(ButtonDataproperty.StartTime);
             }
         }
 
@@ -103,7 +103,7 @@ namespace Snap.Core.Commands
 
                 _endTime = value;
 
-                NotifyPropertyChanged(ButtonDataproperty.EndTime);
+                OnPropertyChanged(ButtonDataproperty.EndTime);
             }
         }
         private VideoCompleteAction _videoCompleteAction;
@@ -121,7 +121,7 @@ namespace Snap.Core.Commands
 
                 _videoCompleteAction = value;
 
-                NotifyPropertyChanged(ButtonDataproperty.VideoCompleteAction);
+                OnPropertyChanged(ButtonDataproperty.VideoCompleteAction);
             }
         }
 

@@ -48,7 +48,7 @@ namespace Snap.Core.Commands
                 // An ordinal comparison, so a change in letter case still raises a notification.
                 if (string.Equals(_title, value, StringComparison.Ordinal)) return;
                 _title = value;
-                NotifyPropertyChanged(ButtonDataproperty.Title);
+                OnPropertyChanged(ButtonDataproperty.Title);
             }
         }
 
@@ -66,7 +66,7 @@ namespace Snap.Core.Commands
                 // replaces the old one and re-owns its lines.
                 if (Equals(_scriptLines, value)) return;
                 _scriptLines = value;
-                NotifyPropertyChanged(ButtonDataproperty.ScriptLines);
+                OnPropertyChanged(ButtonDataproperty.ScriptLines);
                 // A null collection is accepted. Only lines present at assignment get their owner
                 // set; lines added afterwards are not touched by this setter.
                 if (value != null)
@@ -93,7 +93,7 @@ namespace Snap.Core.Commands
             {
                 if (Equals(_languageModel, value)) return;
                 _languageModel = value;
-                NotifyPropertyChanged(ButtonDataproperty.LanguageModel);
+                OnPropertyChanged(ButtonDataproperty.LanguageModel);
             }
         }
 

@@ -139,7 +139,7 @@ namespace Snap.Core.Commands
 
             // Authorization is checked before connectivity, so an unauthorized user gets the
             // connect warning even when offline.
-            var isAuthorized = await googleAuthorizer.GetIsAuthorized(GoogleAuthorization.GoogleAuthScope.Assistant);
+            var isAuthorized = await googleAuthorizer.GetIsAuthorized(GoogleAuthorization.GoogleAuthScope.AssistantSdk);
             if (!isAuthorized)
             {
                 messageText = Strings.ConnectToGoogleWarning;

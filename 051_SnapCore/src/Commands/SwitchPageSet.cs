@@ -38,7 +38,7 @@ namespace Snap.Core.Commands
         /// An unchanged value returns early and raises no events. A change also raises
         /// CommandFlags, because the flags depend on this id.
         /// </summary>
-        public Guid PageSetId { get { return _pageSetId; } set { if (_pageSetId == value) { return; } _pageSetId = value; NotifyPropertyChanged(BehaviorSupportChangeEvent.CommandFlags); NotifyPropertyChanged(BehaviorSupportChangeEvent.PageSetId); } }
+        public Guid PageSetId { get { return _pageSetId; } set { if (_pageSetId == value) { return; } _pageSetId = value; OnPropertyChanged(BehaviorSupportChangeEvent.CommandFlags); OnPropertyChanged(BehaviorSupportChangeEvent.PageSetId); } }
 
         /// <inheritdoc />
         public ButtonCommandFlags CommandFlags

@@ -36,10 +36,10 @@ namespace Snap.Core.Commands
         private bool _askForTime;
         private int _timeInMinutes;
 
-        public bool PlayAlarm { get { return _playAlarm; } set { if (_playAlarm == value) { return; } _playAlarm = value; NotifyPropertyChanged(BehaviorSupportChangeEvent.PlayAlarm); } }
-        public bool AskForTime { get { return _askForTime; } set { if (_askForTime == value) { return; } _askForTime = value; NotifyPropertyChanged(BehaviorSupportChangeEvent.AskForTime); } }
+        public bool PlayAlarm { get { return _playAlarm; } set { if (_playAlarm == value) { return; } _playAlarm = value; OnPropertyChanged(BehaviorSupportChangeEvent.PlayAlarm); } }
+        public bool AskForTime { get { return _askForTime; } set { if (_askForTime == value) { return; } _askForTime = value; OnPropertyChanged(BehaviorSupportChangeEvent.AskForTime); } }
 
-        public int TimeInMinutes { get { return _timeInMinutes; } set { if (_timeInMinutes == value) { return; } _timeInMinutes = value; NotifyPropertyChanged(BehaviorSupportChangeEvent.TimeInMinutes); } }
+        public int TimeInMinutes { get { return _timeInMinutes; } set { if (_timeInMinutes == value) { return; } _timeInMinutes = value; OnPropertyChanged(BehaviorSupportChangeEvent.TimeInMinutes); } }
 
         private ILanguageModel _languageModel;
 
@@ -51,7 +51,7 @@ namespace Snap.Core.Commands
         {
             get { return _languageModel; }
             // The setter is private, so only Execute assigns it.
-            private set { if (Equals(_languageModel, value)) { return; } _languageModel = value; NotifyPropertyChanged(BehaviorSupportChangeEvent.LanguageModel); }
+            private set { if (Equals(_languageModel, value)) { return; } _languageModel = value; OnPropertyChanged(BehaviorSupportChangeEvent.LanguageModel); }
         }
 
         /// <inheritdoc/>

@@ -87,7 +87,7 @@ namespace Snap.Core.Common
         private static bool CanAutoPopulateButton(Button button)
         {
             // Only Simple buttons qualify; a missing content-type handler counts as allowing it.
-            return button.ActiveContentType == ButtonContentType.Simple
+            return button.ContentType == ButtonContentType.Simple
                 && (button.ContentTypeHandler?.CanAutoPopulate ?? true);
         }
 

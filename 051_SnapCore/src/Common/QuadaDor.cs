@@ -1,3 +1,5 @@
+using Tx = Snap.Core.Locale.Strings;
+
 namespace Snap.Core.Common
 {
 	using System;

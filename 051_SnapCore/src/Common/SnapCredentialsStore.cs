@@ -1,4 +1,5 @@
 using Snap.Core.Services;
+using Snap.Services.TobiiCloud;
 
 namespace Snap.Core.Common
 {

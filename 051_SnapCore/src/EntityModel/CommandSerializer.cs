@@ -7,7 +7,7 @@ using Snap.Core.Commands.AccessIt;
 using Snap.Core.Commands.MessageWindow;
 using Snap.Core.Common;
 using Briteza.DataStructures;
-using EntityModelTest;
+using static Snap.Core.EntityModel.EntityModelTest;
 
 namespace Snap.Core.EntityModel
 {

@@ -3,6 +3,7 @@ using Snap.Core.Common;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using SQLite.Net;
 using SQLite.Net.Attributes;
 using SQLiteNetExtensions.Attributes;
@@ -17,7 +18,7 @@ namespace Snap.Core.EntityModel
 	/// language model and access overrides are each loaded on first read.
 	/// </summary>
 	[AddINotifyPropertyChangedInterface]
-	public class ElementReference : IElement
+	public class ElementReference : IElement, INotifyPropertyChanged
 	{
 		private AccessSettingOverrides _accessSettingOverrides;
 		private IBritezaSound _audioCueRecording;
@@ -382,5 +383,29 @@ namespace Snap.Core.EntityModel
 		}
 
 		#endregion
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		protected virtual void OnPropertyChanged(PropertyChangedEventArgs eventArgs)
+		{
+			PropertyChanged?.Invoke(this, eventArgs);
+		}
+
+		/// <summary>
+		/// The change notifications the setters above raise, one shared instance per property.
+		/// </summary>
+		private static class Properties
+		{
+			public static readonly PropertyChangedEventArgs AccessSettingOverrides = new PropertyChangedEventArgs(nameof(ElementReference.AccessSettingOverrides));
+			public static readonly PropertyChangedEventArgs AudioCueRecording = new PropertyChangedEventArgs(nameof(ElementReference.AudioCueRecording));
+			public static readonly PropertyChangedEventArgs AudioCueSoundMetadata = new PropertyChangedEventArgs(nameof(ElementReference.AudioCueSoundMetadata));
+			public static readonly PropertyChangedEventArgs Element = new PropertyChangedEventArgs(nameof(ElementReference.Element));
+			public static readonly PropertyChangedEventArgs ElementType = new PropertyChangedEventArgs(nameof(ElementReference.ElementType));
+			public static readonly PropertyChangedEventArgs EyeGazeDwellTime = new PropertyChangedEventArgs(nameof(ElementReference.EyeGazeDwellTime));
+			public static readonly PropertyChangedEventArgs IsAudioCueRecordingUsable = new PropertyChangedEventArgs(nameof(ElementReference.IsAudioCueRecordingUsable));
+			public static readonly PropertyChangedEventArgs Language = new PropertyChangedEventArgs(nameof(ElementReference.Language));
+			public static readonly PropertyChangedEventArgs LanguageModel = new PropertyChangedEventArgs(nameof(ElementReference.LanguageModel));
+			public static readonly PropertyChangedEventArgs SerializedAccessSettingOverrides = new PropertyChangedEventArgs(nameof(ElementReference.SerializedAccessSettingOverrides));
+		}
 	}
 }

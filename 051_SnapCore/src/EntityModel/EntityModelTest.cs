@@ -647,7 +647,7 @@ namespace Snap.Core.EntityModel
                     // An unchanged value raises no PropertyChanged.
                     if (_deltaCols == value) return;
                     _deltaCols = value;
-                    RaisePropertyChanged(nameof(DeltaCols));
+                    OnPropertyChanged(nameof(DeltaCols));
                 }
             }
 
@@ -658,7 +658,7 @@ namespace Snap.Core.EntityModel
                 {
                     if (_deltaRows == value) return;
                     _deltaRows = value;
-                    RaisePropertyChanged(nameof(DeltaRows));
+                    OnPropertyChanged(nameof(DeltaRows));
                 }
             }
 
@@ -724,7 +724,7 @@ namespace Snap.Core.EntityModel
                 {
                     if (_columns == value) return;
                     _columns = value;
-                    RaisePropertyChanged(nameof(Columns));
+                    OnPropertyChanged(nameof(Columns));
                 }
             }
 
@@ -735,7 +735,7 @@ namespace Snap.Core.EntityModel
                 {
                     if (_rows == value) return;
                     _rows = value;
-                    RaisePropertyChanged(nameof(Rows));
+                    OnPropertyChanged(nameof(Rows));
                 }
             }
 

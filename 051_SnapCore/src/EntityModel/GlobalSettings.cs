@@ -10,7 +10,7 @@ using Snap.Core.Common;
 using Snap.Core.DataModel.Impl;
 using Snap.Core.Ioc;
 using Snap.Core.IO;
-using Snap.Core.Migration;
+using static Snap.Core.EntityModel.Migration;
 using Snap.Core.Services;
 using SQLite.Net;
 using SQLite.Net.Attributes;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Snap.Core.Common;
+using Snap.Core.Services;
 
 namespace Snap.Core.EntityModel
 {

@@ -49,7 +49,7 @@ namespace Snap.Core.EntityModel
       // content identifier. Only in the Released case is the owning page set read, so only there
       // must it be non-null.
       Metadata = !CoreIoc.Provider.TryResolve (out applicationInfo)
-                 || applicationInfo.GetAppBuildProperties().ReleasePhase != ReleasePhaseOptions.Released
+                 || applicationInfo.GetAppBuildProperties().ReleasePhase != ReleasePhase.Production
                  ? PageMetadata.Factory (null, UniqueId)
                  : PageMetadata.FactoryPreReleaseMetadata (owningPageSet.ContentIdentifier, UniqueId);
     }
@@ -869,7 +869,7 @@ namespace Snap.Core.EntityModel
         foreach (Button b in Buttons)
         {
           // Read only for the getter's side effect of loading the handler; the value is discarded.
-          ContentTypeHandler handler = b.ContentTypeHandler;
+          Button.ContentTypeHandlerBase handler = b.ContentTypeHandler;
         }
       }
     }

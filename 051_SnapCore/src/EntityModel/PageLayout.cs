@@ -16,6 +16,13 @@ namespace Snap.Core.EntityModel
 {
     public partial class PageLayout : IPersistable, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         private int _id;
         private PageLayoutSetting _pageLayoutSetting;
         private int _pageId;

@@ -30,7 +30,7 @@ using Snap.Core.Logging;
 using Snap.Core.Services;
 using Snap.Core.Speech;
 using Snap.Core.Sync;
-using Snap.Core.Sync.ClientCentricSyncModel;
+using static Snap.Core.Sync.ClientCentricSyncModel;
 using Snap.Core.Sync.Entity;
 using Snap.Core.Sync.Helpers;
 using Snap.Core.Sync.Impl;

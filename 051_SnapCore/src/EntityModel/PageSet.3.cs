@@ -10,10 +10,10 @@ using Snap.Core.DataModel.SearchEngine;
 using Snap.Core.DataModel.SearchEngine.Impl;
 using Snap.Core.Ioc;
 using Snap.Core.IO;
-using Snap.Core.Migration;
+using static Snap.Core.EntityModel.Migration;
 using Snap.Core.Services;
 using Snap.Core.Sync;
-using Snap.Core.Sync.ClientCentricSyncModel;
+using static Snap.Core.Sync.ClientCentricSyncModel;
 using Snap.Core.WeakSubscription;
 using SQLite.Net;
 using SQLite.Net.Interop;
@@ -24,6 +24,7 @@ using Briteza.LanguageModel.Core;
 using Briteza.LanguageModel.Core.EntityModel;
 using Briteza.LanguageModel.Core.Impl;
 using static Snap.Core.Migration.CorePageSetMigration;
+using Snap.Core.DataModel;
 #pragma warning disable 67
 namespace Snap.Core.EntityModel
 {

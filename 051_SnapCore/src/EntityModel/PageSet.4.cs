@@ -9,7 +9,7 @@ using Snap.Core.DataModel.Impl;
 using Snap.Core.EntityModel.PartialImpl;
 using Snap.Core.EventTracking;
 using Snap.Core.Ioc;
-using Snap.Core.Migration;
+using static Snap.Core.EntityModel.Migration;
 using Snap.Core.Permission;
 using Snap.Core.Resources;
 using Snap.Core.Scanning;

@@ -46,7 +46,7 @@ using Briteza.SymbolColoring.Sqlite;
 using Briteza.Tts.Recordings;
 using Features = Snap.Core.Features.Features;
 using HtmlTools = Snap.Core.Common.HtmlTools;
-using Migration = Snap.Core.DataModel.Impl.Migration;
+using Migration = Snap.Core.EntityModel.Migration;
 
 #pragma warning disable CS1591
 

@@ -15,10 +15,10 @@ using Snap.Core.DataModel.Impl;
 using Snap.Core.Drawing;
 using Snap.Core.Drawing.Metadata;
 using Snap.Core.Drawing.SymbolColoring;
-using Snap.Core.Migration;
+using static Snap.Core.EntityModel.Migration;
 using Snap.Core.Services;
 using Snap.Core.Sync;
-using Snap.Core.Sync.ClientCentricSyncModel;
+using static Snap.Core.Sync.ClientCentricSyncModel;
 using Snap.Core.Sync.Impl;
 
 using Briteza.DataStructures;

@@ -1,4 +1,4 @@
-using Migration;
+using static Snap.Core.EntityModel.Migration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Nito.AsyncEx;
@@ -37,7 +37,7 @@ using Snap.Core.Ioc;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
 using Snap.Core.Sync;
-using Snap.Core.Sync.ClientCentricSyncModel;
+using static Snap.Core.Sync.ClientCentricSyncModel;
 using Syncable = Snap.Core.Sync.ClientCentricSyncModel;
 #if !WINDOWS_UWP
 using Briteza.Sas;

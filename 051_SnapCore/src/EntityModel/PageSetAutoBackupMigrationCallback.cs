@@ -5,7 +5,7 @@ using Microsoft.Extensions.Logging;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.Ioc;
-using Snap.Core.Migration;
+using static Snap.Core.EntityModel.Migration;
 using Snap.Core.Services;
 using Snap.Core.SQLite;
 using SQLite.Net;

@@ -10,7 +10,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Migration;
+using static Snap.Core.EntityModel.Migration;
 using Newtonsoft.Json;
 using SQLite.Net;
 using SQLite.Net.Attributes;
@@ -31,7 +31,7 @@ using Snap.Core.Sync.Impl;
 using Briteza.DataStructures;
 using Briteza.LanguageModel.Core;
 using Briteza.LanguageModel.Core.Impl;
-using Briteza.LanguageModel.Core.LanguageUtilities;
+using static Briteza.LanguageModel.Core.LanguageUtilities;
 using Briteza.LanguageModel.Core.Modeling;
 
 namespace Snap.Core.EntityModel

@@ -5,14 +5,22 @@ using PropertyChanged;
 using SQLite.Net.Attributes;
 using SQLiteNetExtensions.Attributes;
 using Snap.Core.DataModel;
+using System.ComponentModel;
 namespace Snap.Core.EntityModel
 {
     /// <summary>
     /// The class represents the buttons of a remote that has been learned into SNAP.
     /// </summary>
     [AddINotifyPropertyChangedInterface]
-    public class Remote : IPersistable
+    public class Remote : IPersistable, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         #region Properties
 
         /// <summary>

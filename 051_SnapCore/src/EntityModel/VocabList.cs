@@ -19,6 +19,13 @@ namespace Snap.Core.EntityModel
     [SuppressMessage("ReSharper", "ExplicitCallerInfoArgument")]
     public partial class VocabList : IPersistable, IEquatable<VocabList>, SQLite.Net.ISerializable<string>, ISyncableItem, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         #region Finals
 
         /// <summary>

@@ -14,6 +14,13 @@ namespace Snap.Core.EntityModel
     [SuppressMessage("ReSharper", "VirtualMemberCallInConstructor")]
     public partial class VocabListEntry : IPersistable, IEquatable<VocabListEntry>, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         #region Primary Key
 
         /// <summary>

@@ -8,6 +8,7 @@ using Briteza.Tts;
 using Snap.Core.EntityModel.PronunciationExceptions;
 using Snap.Core.EntityModel.PronunciationExceptions.Replacement;
 using Snap.Core.Ioc;
+using System.ComponentModel;
 
 
 namespace Snap.Core.EntityModel
@@ -16,8 +17,15 @@ namespace Snap.Core.EntityModel
     /// The class represents the list of voices loaded on a device.
     /// </summary>
     [AddINotifyPropertyChangedInterface]
-    public class Voice : IPersistable
+    public class Voice : IPersistable, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         #region Properties
 
         /// <summary>

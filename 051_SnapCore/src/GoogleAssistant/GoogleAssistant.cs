@@ -69,7 +69,7 @@ namespace Snap.Core.GoogleAssistant
 		public async Task SendCommandAsync(GoogleAuthorizer authorizer, string command, CultureInfo cultureInfo)
 		{
 			// If the token cannot be refreshed, nothing is sent and nothing plays.
-			if (!await authorizer.RefreshTokenIfNecessary(GoogleAuthScope.Assistant))
+			if (!await authorizer.RefreshTokenIfNecessary(GoogleAuthScope.AssistantSdk))
 			{
 				return;
 			}

@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging;
 using Snap.Core.DataModel;
 using Snap.Core.Ioc;
 using Newtonsoft.Json;
+using Snap.Core.Common;
 
 namespace Snap.Core.Models
 {

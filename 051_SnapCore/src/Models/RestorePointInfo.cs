@@ -7,6 +7,7 @@ using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.Utility;
 using Snap.Core.Utility.ModelState;
+using Snap.Core.Common;
 
 namespace Snap.Core.Models
 {

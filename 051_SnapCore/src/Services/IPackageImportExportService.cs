@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Snap.Core.EntityModel.PageSetUtilities;
+using static Snap.Core.EntityModel.PageSetUtilities;
 
 namespace Snap.Core.Services
 {

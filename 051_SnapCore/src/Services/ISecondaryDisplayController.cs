@@ -6,16 +6,6 @@ using System.Threading.Tasks;
 
 namespace Snap.Core.Services
 {
-    /// <summary>
-    /// Selects what the secondary display shows: text lines, an image, or the idle image.
-    /// </summary>
-    public enum SecondaryDisplayMode
-    {
-        Text,
-        Image,
-        IdleVGImage
-    }
-
     public interface ISecondaryDisplayController
     {
         bool HasSecondaryDisplay { get; }

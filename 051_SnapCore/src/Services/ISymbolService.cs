@@ -48,10 +48,4 @@ namespace Snap.Core.Services
         void GetRandom(out ILibrarySymbolImage librarySymbolImage, out string label);
     }
 
-    public delegate void OnSymbolSetInstalled(SymbolSetInstalledEventArgs e);
-
-    public delegate void OnCompositeSymbolSetInstalled(IEnumerable<SymbolSetInstalledEventArgs> eArgs);
-
-    public delegate void OnSymbolSetUninstalled(SymbolSetUninstalledEventArgs e);
-
 }

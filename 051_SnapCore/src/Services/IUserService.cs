@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Snap.Core.Storage;
 
 namespace Snap.Core.Services
 {

@@ -10,6 +10,7 @@ using Snap.Core.Common;
 using Snap.Core.DataModel.Impl;
 using Snap.Core.Ioc;
 using Snap.Core.Sync;
+using Snap.Core.EntityModel;
 
 namespace Snap.Core.Services
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Snap.Core.Services;
+using Snap.Core.Common;
 
 namespace Snap.Core.Services
 {

@@ -1,6 +1,7 @@
 using Snap.Core.Common;
 using System;
 using System.Collections.Generic;
+using Snap.Core.EntityModel;
 
 namespace Snap.Core.Services
 {

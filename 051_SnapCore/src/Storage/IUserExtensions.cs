@@ -1,4 +1,5 @@
 using Snap.Core.EntityModel;
+using Snap.Core.Services;
 
 namespace Snap.Core.Storage
 {

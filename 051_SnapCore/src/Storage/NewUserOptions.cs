@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Briteza.Tts;
+using Snap.Core.Services;
 
 namespace Snap.Core.Storage
 {

@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
 using Briteza.LanguageModel.Core;
+using Snap.Core.Common;
 
 namespace Snap.Core.Store
 {

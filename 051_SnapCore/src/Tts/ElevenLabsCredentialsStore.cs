@@ -2,6 +2,7 @@ using Microsoft.Extensions.Logging;
 using Snap.Core.Services;
 using System;
 using System.ComponentModel;
+using Snap.Services.TobiiCloud;
 
 namespace Snap.Core.Tts
 {

@@ -1,5 +1,7 @@
 using System;
 using Briteza.Tts.ElevenLabs;
+using Snap.Services.TobiiCloud;
+using Snap.Core.Services;
 
 namespace Snap.Core.Tts
 {

@@ -11,6 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using Microsoft.Extensions.Logging;
+using Snap.Core.Services.Impl;
 
 namespace Snap.Core.Tts
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using SkiaSharp;
+using System.Runtime.CompilerServices;
 
 namespace Snap.Core.WhiteBoard
 {
@@ -499,6 +500,11 @@ namespace Snap.Core.WhiteBoard
 		protected virtual void OnInputCancelled()
 		{
 
+		}
+
+		protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+		{
+			OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
 		}
 
 		protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)

@@ -28,7 +28,7 @@ namespace Snap.Core.WhiteBoard
                 // Setting the instance already held raises no change event.
                 if(Object.Equals(path,value)) return;
                 path = value;
-                RaisePropertyChanged("Path");
+                OnPropertyChanged("Path");
             }
 
         }
@@ -39,7 +39,7 @@ namespace Snap.Core.WhiteBoard
             {
                 if (Object.Equals(paint, value)) return;
                 paint = value;
-                RaisePropertyChanged("Paint");
+                OnPropertyChanged("Paint");
             }
 
         }

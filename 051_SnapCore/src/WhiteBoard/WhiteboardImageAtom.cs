@@ -47,7 +47,7 @@ namespace Snap.Core.WhiteBoard
 
                 var oldValue = _gestureInProgress;
                 _gestureInProgress = value;
-                RaisePropertyChanged();
+                OnPropertyChanged();
 
                 // Ending a gesture rebuilds the rotated cache, which is skipped while a gesture is
                 // in progress.

@@ -463,7 +463,7 @@ namespace Snap.Core.Atlas.Services
                 return null;
             }
 
-            ILoginResult tokenResult = (await _user.GetQuadaDorTokenAsync(cancellationToken))?.LatestLoginInfo;
+            UserLoginInfo tokenResult = (await _user.GetQuadaDorTokenAsync(cancellationToken))?.LatestLoginInfo;
 
             return tokenResult?.AccessToken;
         }

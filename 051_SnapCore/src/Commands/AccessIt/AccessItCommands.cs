@@ -131,15 +131,15 @@ namespace Snap.Core.Commands.AccessIt
 
         private static IAccessItKeyCodeProvider KeyCodeProvider => _keyCodeProvider ?? (_keyCodeProvider = CoreIoc.Provider.Resolve<IAccessItKeyCodeProvider>());
 
-        public string KeyText { get => _keyText; set { if (string.Equals(_keyText, value, StringComparison.Ordinal)) return; _keyText = value; OnPropertyUpdated("KeyText"); } }
+        public string KeyText { get => _keyText; set { if (string.Equals(_keyText, value, StringComparison.Ordinal)) return; _keyText = value; OnPropertyChanged("KeyText"); } }
         /// <summary>
         /// Arrays compare by reference here, so assigning a distinct array with the same bytes
         /// still raises the update.
         /// </summary>
-        public byte[] KeyCodes { get => _keyCodes; set { if (Equals(_keyCodes, value)) return; _keyCodes = value; OnPropertyUpdated("KeyCodes"); } }
-        public byte Modifiers { get => _modifiers; set { if (_modifiers == value) return; _modifiers = value; OnPropertyUpdated("Modifiers"); } }
-        public bool Hold { get => _hold; set { if (_hold == value) return; _hold = value; OnPropertyUpdated("Hold"); } }
-        public int Delay { get => _delay; set { if (_delay == value) return; _delay = value; OnPropertyUpdated("Delay"); } }
+        public byte[] KeyCodes { get => _keyCodes; set { if (Equals(_keyCodes, value)) return; _keyCodes = value; OnPropertyChanged("KeyCodes"); } }
+        public byte Modifiers { get => _modifiers; set { if (_modifiers == value) return; _modifiers = value; OnPropertyChanged("Modifiers"); } }
+        public bool Hold { get => _hold; set { if (_hold == value) return; _hold = value; OnPropertyChanged("Hold"); } }
+        public int Delay { get => _delay; set { if (_delay == value) return; _delay = value; OnPropertyChanged("Delay"); } }
 
 
         /// <summary>
@@ -332,10 +332,10 @@ namespace Snap.Core.Commands.AccessIt
         private bool _moveContinuously;
         private int _delay;
 
-        public float X { get => _x; set { if (_x == value) return; _x = value; OnPropertyUpdated("X"); } }
-        public float Y { get => _y; set { if (_y == value) return; _y = value; OnPropertyUpdated("Y"); } }
-        public bool MoveContinuously { get => _moveContinuously; set { if (_moveContinuously == value) return; _moveContinuously = value; OnPropertyUpdated("MoveContinuously"); } }
-        public int Delay { get => _delay; set { if (_delay == value) return; _delay = value; OnPropertyUpdated("Delay"); } }
+        public float X { get => _x; set { if (_x == value) return; _x = value; OnPropertyChanged("X"); } }
+        public float Y { get => _y; set { if (_y == value) return; _y = value; OnPropertyChanged("Y"); } }
+        public bool MoveContinuously { get => _moveContinuously; set { if (_moveContinuously == value) return; _moveContinuously = value; OnPropertyChanged("MoveContinuously"); } }
+        public int Delay { get => _delay; set { if (_delay == value) return; _delay = value; OnPropertyChanged("Delay"); } }
 
         /// <summary>
         /// Straight-line length rounded half away from zero. For example, (3, 4) gives 5 and (1, 1)
@@ -482,9 +482,9 @@ namespace Snap.Core.Commands.AccessIt
         private bool _hold;
         private int _delay;
 
-        public AccessItClickType ClickType { get => _clickButton; set { if (_clickButton == value) return; _clickButton = value; OnPropertyUpdated("ClickType"); } }
-        public bool Hold { get => _hold; set { if (_hold == value) return; _hold = value; OnPropertyUpdated("Hold"); } }
-        public int Delay { get => _delay; set { if (_delay == value) return; _delay = value; OnPropertyUpdated("Delay"); } }
+        public AccessItClickType ClickType { get => _clickButton; set { if (_clickButton == value) return; _clickButton = value; OnPropertyChanged("ClickType"); } }
+        public bool Hold { get => _hold; set { if (_hold == value) return; _hold = value; OnPropertyChanged("Hold"); } }
+        public int Delay { get => _delay; set { if (_delay == value) return; _delay = value; OnPropertyChanged("Delay"); } }
 
      
         public override void DeepCopyParameters(CommandHandler dstCommandHandler)
@@ -549,7 +549,7 @@ namespace Snap.Core.Commands.AccessIt
         /// </summary>
         private byte _stop = (byte)(ReleaseKeys | ReleaseClicks | StopMoves | StopText);
 
-        public byte Flags { get => _stop; set { if (_stop == value) return; _stop = value; OnPropertyUpdated("Flags"); } }
+        public byte Flags { get => _stop; set { if (_stop == value) return; _stop = value; OnPropertyChanged("Flags"); } }
 
         /// <summary>
         /// With no flag set, there is nothing to stop.

@@ -7,6 +7,7 @@ using Briteza.LanguageModel.Core;
 using Briteza.LanguageModel.Core.Impl;
 using Snap.Core.Common;
 using Snap.Core.LanguageModel;
+using JetBrains.Annotations;
 
 namespace Snap.Core.DataModel.Impl
 {

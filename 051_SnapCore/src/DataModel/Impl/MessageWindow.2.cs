@@ -359,59 +359,6 @@ namespace Snap.Core.DataModel.Impl
             }
         }
 
-        /// <summary>
-        /// Re-splits the final word token into one or more logical word tokens. This should
-        /// be idempotent if no changes to the final word token's text has happened; otherwise,
-        /// the text is split on whitespace into multiple word tokens, and the attachments
-        /// are examined for leading whitespace to help with the token splitting.
-        /// </summary>
-        /// <returns>The result of the binding operation with the final word token previously in the sentence</returns>
-        private int RetokenizeLastWord()
-        {
-            // Inside a running caret operation the work is done directly, so
-            // PerformOperationAtTextCaret is not nested.
-            if (_caretOperationInProgress)
-            {
-                return DoRetokenizeLastWord();
-            }
-            var numTokens = 0;
-            PerformOperationAtTextCaret(
-                false,
-                false,
-                (sentences, symbols, _, position, schema, retokenizedTokens, updatedLanguageModel) =>
-                {
-                    var txt =  StringExtensions.GetCodePointLength(Text);
-                    var numChars = sentences[position.SentenceIndex].Subsequence(0, position.CurrentSentenceTokenIndex + 1).GetCodePointLength();
-                    // Sets the caret to total text length minus the length through the current
-                    // token. For example, 20 code points in total with 12 up to and including the
-                    // current token gives 8.
-                    Caret = TextCaret.Factory(txt - numChars);
-                    numTokens = DoRetokenizeLastWord();
-
-                    return (retokenizedTokens, position, false);
-                }
-            );
-            return numTokens;
-        }
-
-        private int DoRetokenizeLastWord()
-        {
-            var numTokens = 0;
-            ModifyLastBoundWordTokens((words, _) =>
-                {
-                    // Returns the number of word tokens in the last bound group, which are put
-                    // back unchanged with no binding. If the callback never runs, the result is 0.
-                    numTokens = words.Count;
-                    return new ModifyWordTokensResult
-                    {
-                        WordsToReplaceWith = words,
-                        ReplacementBinding = TokenBinding.None
-                    };
-                },
-                TokenBinding.None);
-            return numTokens;
-        }
-
         private void Dispose(bool disposing)
         {
             if (disposing)

@@ -77,6 +77,11 @@ namespace Snap.Core.DataModel.Impl
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
+        private void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         /// <summary>
         /// Subscribes to events of the resolved keyboard service, which then holds a reference to
         /// this window.

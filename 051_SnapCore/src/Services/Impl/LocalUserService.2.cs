@@ -7,7 +7,7 @@ using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
 using Snap.Core.EntityModel;
 using Snap.Core.EntityModel.Gestures;
-using Snap.Core.EntityModel.Migration;
+using static Snap.Core.EntityModel.Migration;
 using Snap.Core.EntityModel.PronunciationExceptions;
 using Snap.Core.EventTracking.UserEvents;
 using Snap.Core.GoogleAuthorization;

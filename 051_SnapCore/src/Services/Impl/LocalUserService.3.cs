@@ -21,6 +21,7 @@ using SQLite.Net.Interop;
 using Briteza.Access;
 using Briteza.Access.BasicAccess;
 using Briteza.LanguageModel.Core;
+using Snap.Services.TobiiCloud;
 
 namespace Snap.Core.Services.Impl
 {

@@ -411,34 +411,34 @@ namespace Snap.Core.Services.Impl
                             switchInput = (int)SwitchHotKey.Enter;
                             break;
                         case ConsoleKey.D0:
-                            switchInput = (int)SwitchHotKey.D0;
+                            switchInput = (int)SwitchHotKey.Zero;
                             break;
                         case ConsoleKey.D1:
-                            switchInput = (int)SwitchHotKey.D1;
+                            switchInput = (int)SwitchHotKey.One;
                             break;
                         case ConsoleKey.D2:
-                            switchInput = (int)SwitchHotKey.D2;
+                            switchInput = (int)SwitchHotKey.Two;
                             break;
                         case ConsoleKey.D3:
-                            switchInput = (int)SwitchHotKey.D3;
+                            switchInput = (int)SwitchHotKey.Three;
                             break;
                         case ConsoleKey.D4:
-                            switchInput = (int)SwitchHotKey.D4;
+                            switchInput = (int)SwitchHotKey.Four;
                             break;
                         case ConsoleKey.D5:
-                            switchInput = (int)SwitchHotKey.D5;
+                            switchInput = (int)SwitchHotKey.Five;
                             break;
                         case ConsoleKey.D6:
-                            switchInput = (int)SwitchHotKey.D6;
+                            switchInput = (int)SwitchHotKey.Six;
                             break;
                         case ConsoleKey.D7:
-                            switchInput = (int)SwitchHotKey.D7;
+                            switchInput = (int)SwitchHotKey.Seven;
                             break;
                         case ConsoleKey.D8:
-                            switchInput = (int)SwitchHotKey.D8;
+                            switchInput = (int)SwitchHotKey.Eight;
                             break;
                         case ConsoleKey.D9:
-                            switchInput = (int)SwitchHotKey.D9;
+                            switchInput = (int)SwitchHotKey.Nine;
                             break;
                         // These keys have no SwitchHotKey mapping here, so they keep the Enter
                         // fallback.

@@ -11,7 +11,7 @@ using Snap.Core.Disposables;
 using Snap.Core.DynamicLanguageModel.DynamicConfiguration;
 using Snap.Core.EntityModel;
 using Snap.Core.EntityModel.HistorySynchronization;
-using Snap.Core.EntityModel.Migration;
+using static Snap.Core.EntityModel.Migration;
 using Snap.Core.IO;
 using Snap.Core.Ioc;
 using Snap.Core.LanguageModel;

@@ -12,10 +12,11 @@ using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
 using Snap.Core.EntityModel;
-using Snap.Core.EntityModel.Migration;
+using static Snap.Core.EntityModel.Migration;
 using Snap.Core.IO;
 using Snap.Core.Ioc;
 using Briteza.Tts;
+using Snap.Core.Storage;
 
 
 namespace Snap.Core.Services.Impl
@@ -321,12 +322,12 @@ namespace Snap.Core.Services.Impl
                     {
                         // The copy is initialised in the temp folder and only then moved into the
                         // user folder. The source file itself is never modified.
-                        var copyInfo = new LocalPageSetDescriptor.PageSetCopyInfo(tempGuid, name: null, friendlyName: null, dim: options.GridDimension, showUI: AccessMethodHelper.GetActiveNavigationType(options.Settings) != NavigationType.LatencyReducers);
+                        var copyInfo = new LocalPageSetDescriptor.PageSetCopyInfo(tempGuid, null, null, options.GridDimension, AccessMethodHelper.GetActiveNavigationType(options.Settings) != NavigationType.Swipe);
                         var setupInfo = new LocalPageSetDescriptor.PageSetSetupInfo(options.Settings.AccessMethodType, AutoDiversity.GetSymbolColorsForPageSet(options.PageSet));
                         bool bundledPageSet = CoreIoc.Provider.Resolve<IBundledPageSetService>().IsBundledPageSet(options.PageSet);
                         // Setup info (access method and symbol colours) is applied only to bundled
                         // page sets; any other page set gets null.
-                        LocalPageSetDescriptor.InitializePageSetCopy(tempPath, powerUserId: null, copyInfo: copyInfo, pageSetSetupInfo: bundledPageSet ? setupInfo : (LocalPageSetDescriptor.PageSetSetupInfo?)null);
+                        LocalPageSetDescriptor.InitializePageSetCopy(tempPath, null, copyInfo, bundledPageSet ? setupInfo : (LocalPageSetDescriptor.PageSetSetupInfo?)null);
 
                         string moveDest = Path.Combine(userRoot, tempGuid + PageSetFileExtension);
                         _fs.TryMove(tempPath, moveDest);

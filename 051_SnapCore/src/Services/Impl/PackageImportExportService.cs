@@ -2,7 +2,7 @@ using SQLite.Net;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
-using Snap.Core.EntityModel.Migration;
+using static Snap.Core.EntityModel.Migration;
 using Snap.Core.Ioc;
 using Snap.Core.IO;
 using Snap.Core.Sync.Impl;

@@ -124,7 +124,7 @@ namespace Snap.Core.Services.Impl
             }
             else if (args.Type == EditingContextChangeType.SettingsPanel)
             {
-                if (((EditingContextSettingsPanelChangedArgs)args).NewPanelMode != EditorPanelMode.Button)
+                if (((EditingContextSettingsPanelChangedArgs)args).NewPanelMode != EditorPanelMode.Buttons)
                 {
                     // Settings edit mode finished - so maybe request a review.
                     if (CanPromptNow())

@@ -83,6 +83,17 @@ namespace Snap.Core.Services.Impl
         }
 
         /// <summary>
+        /// The change notifications this service raises, one shared instance per property.
+        /// </summary>
+        private static class BindingSupport
+        {
+            public static readonly PropertyChangedEventArgs CurrentVocabList = new PropertyChangedEventArgs(nameof(VocabPlannerService.CurrentVocabList));
+            public static readonly PropertyChangedEventArgs VocabLists = new PropertyChangedEventArgs(nameof(VocabPlannerService.VocabLists));
+            public static readonly PropertyChangedEventArgs VocabPlannerCurrentListUniqueId = new PropertyChangedEventArgs(nameof(VocabPlannerService.VocabPlannerCurrentListUniqueId));
+            public static readonly PropertyChangedEventArgs VocabPlannerEnabled = new PropertyChangedEventArgs(nameof(VocabPlannerService.VocabPlannerEnabled));
+        }
+
+        /// <summary>
         /// Read on each access, so these follow the page set's current home page, navigation and
         /// message bar.
         /// </summary>

@@ -350,7 +350,7 @@ namespace Snap.Core.Sync.Impl
             // Tokens is NOT NULL, so null here means no matching row.
             if (tokens == null)
             {
-                throw new SyncConcurrencyException($"The document was not found. It may have been deleted or {nameof(IUserDocument.CurrentDocumentSyncValue)} may have been changed by another process.");
+                throw new SyncConcurrencyException($"The document was not found. It may have been deleted or {nameof(UserDocument.CurrentDocumentSyncValue)} may have been changed by another process.");
             }
 
             return tokens;
@@ -370,7 +370,7 @@ namespace Snap.Core.Sync.Impl
             byte[] data = _db.ExecuteScalar<byte[]>(sql, documentId, expectedSyncValue);
             if (data == null)
             {
-                throw new SyncConcurrencyException($"The document was not found. It may have been deleted or {nameof(IUserDocument.CurrentDocumentSyncValue)} may have been changed by another process.");
+                throw new SyncConcurrencyException($"The document was not found. It may have been deleted or {nameof(UserDocument.CurrentDocumentSyncValue)} may have been changed by another process.");
             }
 
             using (var destinationStream = destinationStreamProvider())
@@ -391,7 +391,7 @@ namespace Snap.Core.Sync.Impl
             // lands here.
             if (metadata == null)
             {
-                throw new SyncConcurrencyException($"Metadata for the document was not found. It may have been deleted or {nameof(IUserDocument.CurrentDocumentSyncValue)} may have been changed by another process.");
+                throw new SyncConcurrencyException($"Metadata for the document was not found. It may have been deleted or {nameof(UserDocument.CurrentDocumentSyncValue)} may have been changed by another process.");
             }
 
             return metadata;

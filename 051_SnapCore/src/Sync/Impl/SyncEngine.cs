@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
-using Snap.Core.EntityModel.Migration;
+using static Snap.Core.EntityModel.Migration;
 using Snap.Core.IO;
 using Snap.Core.Services;
 using Snap.Core.Ioc;

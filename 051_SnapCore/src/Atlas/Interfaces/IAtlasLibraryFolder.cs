@@ -1,0 +1,8 @@
+namespace Snap.Core.Atlas.Interfaces
+{
+   using Internal;
+
+   public interface IAtlasLibraryFolder : IAtlasLibraryItem, IAtlasLibraryFolderDescriptor
+   {
+   }
+}

@@ -1,0 +1,9 @@
+namespace Snap.Core.Atlas.Interfaces.Internal
+{
+   using System;
+
+   public interface IAtlasLibraryActivityDescriptor : IAtlasLibraryItemDescriptor
+   {
+      DateTime LastUpdatedEst { get; }
+   }
+}

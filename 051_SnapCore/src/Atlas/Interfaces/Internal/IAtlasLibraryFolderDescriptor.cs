@@ -1,0 +1,7 @@
+namespace Snap.Core.Atlas.Interfaces.Internal
+{
+   public interface IAtlasLibraryFolderDescriptor : IAtlasLibraryItemDescriptor
+   {
+      string ParentFolderName { get; }
+   }
+}

@@ -1,0 +1,11 @@
+namespace Snap.Core.GoogleAuthorization
+{
+    /// <summary>
+    /// The Google account permissions the program asks for.
+    /// </summary>
+    public enum GoogleAuthScope
+    {
+        AssistantSdk,
+        AllCloudPlatform
+    }
+}

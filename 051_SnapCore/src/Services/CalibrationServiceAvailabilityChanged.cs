@@ -1,0 +1,7 @@
+namespace Snap.Core.Services
+{
+    /// <summary>
+    /// Tells that the calibration service became available or unavailable.
+    /// </summary>
+    public delegate void CalibrationServiceAvailabilityChanged(bool calibrationServiceAvailable, ICalibrationService calibrationService);
+}

@@ -1,0 +1,14 @@
+using System.Globalization;
+
+namespace Snap.Core.Services
+{
+    /// <summary>
+    /// Maps between text and the key codes an AccessIt device sends, for a keyboard culture.
+    /// </summary>
+    public interface IAccessItKeyCodeProvider
+    {
+        bool TryGetTextForKeyCodesWithCulture(byte[] keyCodes, CultureInfo culture, out string text);
+
+        bool TryGetKeyCodesForTextWithCulture(string text, CultureInfo culture, out byte[] keyCodes);
+    }
+}
