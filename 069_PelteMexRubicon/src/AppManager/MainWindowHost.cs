@@ -1,3 +1,4 @@
+using PelteMex.AppManager;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using PelteMex.Core;

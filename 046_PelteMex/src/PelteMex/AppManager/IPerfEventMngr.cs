@@ -1,0 +1,9 @@
+namespace PelteMex.AppManager
+{
+    /// <summary>
+    /// Hands the app's performance events to the handlers added to it.
+    /// </summary>
+    public interface IPerfEventMngr
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using PelteMex.Rubicon.Themes;
+
+namespace PelteMex.Rubicon.RubiconThemes
+{
+    /// <summary>
+    /// The black and white theme. Built-in theme in its plainest form: its own id; the product's
+    /// theme data is not part of this build, so the built-in themes differ only in their ids.
+    /// </summary>
+    public class BmsBlackAndWhiteTheme : Theme
+    {
+        public BmsBlackAndWhiteTheme()
+            : base(new Guid("2b93a7f0-bbc1-431c-b359-ba9202a0e0b4"))
+        {
+        }
+    }
+}

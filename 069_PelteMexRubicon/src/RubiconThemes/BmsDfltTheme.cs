@@ -1,0 +1,18 @@
+using System;
+using PelteMex.Rubicon.Themes;
+
+namespace PelteMex.Rubicon.RubiconThemes
+{
+    /// <summary>
+    /// The default theme; the app falls back to it for an unknown theme id. Built-in theme in its
+    /// plainest form: its own id; the product's theme data is not part of this build, so the
+    /// built-in themes differ only in their ids.
+    /// </summary>
+    public class BmsDfltTheme : Theme
+    {
+        public BmsDfltTheme()
+            : base(new Guid("95f42e83-d669-49dd-9ce1-bc04a6361c08"))
+        {
+        }
+    }
+}

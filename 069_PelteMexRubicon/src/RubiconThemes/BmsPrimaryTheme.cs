@@ -1,0 +1,17 @@
+using System;
+using PelteMex.Rubicon.Themes;
+
+namespace PelteMex.Rubicon.RubiconThemes
+{
+    /// <summary>
+    /// The primary-colours theme. Built-in theme in its plainest form: its own id; the product's
+    /// theme data is not part of this build, so the built-in themes differ only in their ids.
+    /// </summary>
+    public class BmsPrimaryTheme : Theme
+    {
+        public BmsPrimaryTheme()
+            : base(new Guid("5f4bf8cf-badd-4dfe-a365-ad9adb1259c6"))
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using PelteMex.Rubicon.Themes;
+
+namespace PelteMex.Rubicon.RubiconThemes
+{
+    /// <summary>
+    /// The Compass theme. Built-in theme in its plainest form: its own id; the product's theme data
+    /// is not part of this build, so the built-in themes differ only in their ids.
+    /// </summary>
+    public class CompassTheme : Theme
+    {
+        public CompassTheme()
+            : base(new Guid("ec8e0047-9538-40e9-8db1-8489d0d7126c"))
+        {
+        }
+    }
+}

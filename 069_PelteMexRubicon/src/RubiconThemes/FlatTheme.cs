@@ -1,0 +1,17 @@
+using System;
+using PelteMex.Rubicon.Themes;
+
+namespace PelteMex.Rubicon.RubiconThemes
+{
+    /// <summary>
+    /// The flat theme. Built-in theme in its plainest form: its own id; the product's theme data is
+    /// not part of this build, so the built-in themes differ only in their ids.
+    /// </summary>
+    public class FlatTheme : Theme
+    {
+        public FlatTheme()
+            : base(new Guid("afb3b329-4f24-4704-92a3-eba63ec16f7a"))
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using PelteMex.Rubicon.Themes;
+
+namespace PelteMex.Rubicon.RubiconThemes
+{
+    /// <summary>
+    /// The vivid theme. Built-in theme in its plainest form: its own id; the product's theme data
+    /// is not part of this build, so the built-in themes differ only in their ids.
+    /// </summary>
+    public class VividTheme : Theme
+    {
+        public VividTheme()
+            : base(new Guid("3fe5118b-267d-483e-82c6-f080d788b6e3"))
+        {
+        }
+    }
+}
