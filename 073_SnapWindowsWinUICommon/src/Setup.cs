@@ -32,7 +32,6 @@ using Snap.Windows.WinUI.Common.Locale;
 using Snap.Windows.WinUI.Common.MixPanel;
 using Snap.Windows.WinUI.Common.Printing;
 using Snap.Windows.WinUI.Common.ServiceImpl;
-using Snap.Windows.WinUI.Common.Settings;
 using Snap.Windows.WinUI.Common.Utilities;
 using Snap.Windows.WinUI.Common.Views.Common;
 using Briteza.AudioOutputDevices;

@@ -23,7 +23,7 @@ public static class Win2DExtensions
     /// </summary>
     public const float MetafileScaleFactor = 2;
 
-    public static CanvasBitmap CreateBitmapFromVectorData(ICanvasResourceCreator resourceCreator, byte[] data,
+    public static CanvasBitmap CreateBitmapFromVectorData(this ICanvasResourceCreator resourceCreator, byte[] data,
         BritezaSize size)
     {
         // At least one dimension must be positive. Otherwise, or when the data is neither a
@@ -63,7 +63,7 @@ public static class Win2DExtensions
         return null;
     }
 
-    public static CanvasBitmap CreateBitmapFromVectorData(ICanvasResourceCreator resourceCreator, float dpi,
+    public static CanvasBitmap CreateBitmapFromVectorData(this ICanvasResourceCreator resourceCreator, float dpi,
         double rasterizationScale, IBritezaImage image, BritezaSize availableSize)
     {
         if (resourceCreator != null && image != null && (availableSize.Width > 0 || availableSize.Height > 0))

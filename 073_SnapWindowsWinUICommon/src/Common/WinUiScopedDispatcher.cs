@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Windows.Graphics;
 using Microsoft.UI.Xaml;
-using Snap.Logging;
 using System.Runtime.InteropServices;
 using Microsoft.UI.Input;
 using Microsoft.UI.Dispatching;

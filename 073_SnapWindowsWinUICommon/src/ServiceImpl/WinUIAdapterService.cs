@@ -358,7 +358,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
         public Task<Guid> SwiftKeySdk_CreateModelSetDescriptionAsync(string filePath, CancellationToken cancellationToken = default) => TryConnect(cancellationToken) ? Instance.SwiftKeySdk_CreateModelSetDescriptionAsync(filePath, cancellationToken) : Task.FromResult(Guid.Empty);
 
         /// <inheritdoc cref="IAdapterServiceClient.SwiftKeySdk_CreateDynamicModelSetDescriptionAsync"/>
-        public Task<Guid> SwiftKeySdk_CreateDynamicModelSetDescriptionAsync(string filePath, int ngramOrder, string[] tags = null, AdapterDynamicModelType modelType = AdapterDynamicModelType.MutableApp, CancellationToken cancellationToken = default) => TryConnect(cancellationToken) ? Instance.SwiftKeySdk_CreateDynamicModelSetDescriptionAsync(filePath, ngramOrder, tags, modelType, cancellationToken) : Task.FromResult(Guid.Empty);
+        public Task<Guid> SwiftKeySdk_CreateDynamicModelSetDescriptionAsync(string filePath, int ngramOrder, string[] tags = null, AdapterDynamicModelType modelType = default, CancellationToken cancellationToken = default) => TryConnect(cancellationToken) ? Instance.SwiftKeySdk_CreateDynamicModelSetDescriptionAsync(filePath, ngramOrder, tags, modelType, cancellationToken) : Task.FromResult(Guid.Empty);
 
         /// <inheritdoc cref="IAdapterServiceClient.SwiftKeySdk_ModelSetDescription_DisposeAsync"/>
         public Task SwiftKeySdk_ModelSetDescription_DisposeAsync(Guid modelSetDescriptionId, CancellationToken cancellationToken = default) => TryConnect(cancellationToken) ? Instance.SwiftKeySdk_ModelSetDescription_DisposeAsync(modelSetDescriptionId, cancellationToken) : Task.CompletedTask;
@@ -370,7 +370,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
         public Task SwiftKeySdk_TagSelector_DisposeAsync(Guid tagSelectorId, CancellationToken cancellationToken = default) => TryConnect(cancellationToken) ? Instance.SwiftKeySdk_TagSelector_DisposeAsync(tagSelectorId, cancellationToken) : Task.CompletedTask;
 
         /// <inheritdoc cref="IAdapterServiceClient.SwiftKeySdk_CreateResultsFilterAsync"/>
-        public Task<Guid> SwiftKeySdk_CreateResultsFilterAsync(int total, AdapterCapitalizationHint capitalizationHint = AdapterCapitalizationHint.Unset, AdapterVerbatimMode verbatimMode = AdapterVerbatimMode.Good, AdapterPredictionMode predictionMode = AdapterPredictionMode.Off, AdapterCorrectionMode correctionMode = AdapterCorrectionMode.Off, AdapterPredictionSearchType searchType = AdapterPredictionSearchType.Languate, CancellationToken cancellationToken = default) => TryConnect(cancellationToken) ? Instance.SwiftKeySdk_CreateResultsFilterAsync(total, capitalizationHint, verbatimMode, predictionMode, correctionMode, searchType, cancellationToken) : Task.FromResult(Guid.Empty);
+        public Task<Guid> SwiftKeySdk_CreateResultsFilterAsync(int total, AdapterCapitalizationHint capitalizationHint = default, AdapterVerbatimMode verbatimMode = AdapterVerbatimMode.Enabled, AdapterPredictionMode predictionMode = default, AdapterCorrectionMode correctionMode = default, AdapterPredictionSearchType searchType = default, CancellationToken cancellationToken = default) => TryConnect(cancellationToken) ? Instance.SwiftKeySdk_CreateResultsFilterAsync(total, capitalizationHint, verbatimMode, predictionMode, correctionMode, searchType, cancellationToken) : Task.FromResult(Guid.Empty);
 
         /// <inheritdoc cref="IAdapterServiceClient.SwiftKeySdk_ResultsFilter_DisposeAsync"/>
         public Task SwiftKeySdk_ResultsFilter_DisposeAsync(Guid resultsFilterId, CancellationToken cancellationToken = default) => TryConnect(cancellationToken) ? Instance.SwiftKeySdk_ResultsFilter_DisposeAsync(resultsFilterId, cancellationToken) : Task.CompletedTask;
@@ -412,7 +412,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
         public Task<System.Collections.Generic.List<AdapterSwiftKeySdkPrediction>> SwiftKeySdk_Predictor_GetPredictionsAsync(Guid sessionId, Guid historyId, string context, Guid resultsFilterId, CancellationToken cancellationToken = default) => TryConnect(cancellationToken) ? Instance.SwiftKeySdk_Predictor_GetPredictionsAsync(sessionId, historyId, context, resultsFilterId, cancellationToken) : Task.FromResult(new System.Collections.Generic.List<AdapterSwiftKeySdkPrediction>());
 
         /// <inheritdoc cref="IAdapterServiceClient.NuanceTts_Voice_ReadTextEvent"/>
-        public event EventHandler<(Guid voiceId, AdapterReadTextEvent readTextEvent)> NuanceTts_Voice_ReadTextEvent
+        public event EventHandler<(Guid VoiceId, AdapterReadTextEvent Event)> NuanceTts_Voice_ReadTextEvent
         {
             add { if (TryConnect()) Instance.NuanceTts_Voice_ReadTextEvent += value; }
             remove { if (TryConnect()) Instance.NuanceTts_Voice_ReadTextEvent -= value; }
@@ -446,7 +446,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
         public string HardwareInfo_GetSerialNumber() => TryConnect() ? Instance.HardwareInfo_GetSerialNumber() : string.Empty;
 
         /// <inheritdoc cref="IAdapterServiceClient.NativeTts_Voice_ReadTextEvent"/>
-        public event EventHandler<(Guid voiceId, AdapterReadTextEvent readTextEvent)> NativeTts_Voice_ReadTextEvent
+        public event EventHandler<(Guid VoiceId, AdapterReadTextEvent Event)> NativeTts_Voice_ReadTextEvent
         {
             add { if (TryConnect()) Instance.NativeTts_Voice_ReadTextEvent += value; }
             remove { if (TryConnect()) Instance.NativeTts_Voice_ReadTextEvent -= value; }

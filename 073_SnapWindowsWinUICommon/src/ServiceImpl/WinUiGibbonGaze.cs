@@ -12,12 +12,12 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl;
 /// </summary>
 public class WinUiGibbonGaze : ISnapGibbonGazeAsync
 {
-    private GibbonGaze _gibbonGaze;
+    private global::Briteza.GibbonGazeAccessories.Net.GibbonGaze _gibbonGaze;
 
-    private GibbonGaze GibbonGaze
+    private global::Briteza.GibbonGazeAccessories.Net.GibbonGaze GibbonGaze
     {
         // The GibbonGaze instance is created on first use, not when this service is constructed.
-        get { return _gibbonGaze ??= new GibbonGaze(); }
+        get { return _gibbonGaze ??= new global::Briteza.GibbonGazeAccessories.Net.GibbonGaze(); }
     }
 
     public Task<bool> InitializeAsync()

@@ -528,12 +528,12 @@ public class WinUiNativeEngine : INativeEngine
       {
          return age switch
          {
-            VoiceAge.NotSet => Adapter.Contracts.Tts.AdapterVoiceAge.NotSet,
+            VoiceAge.Unknown => Adapter.Contracts.Tts.AdapterVoiceAge.Unknown,
             VoiceAge.Child => Adapter.Contracts.Tts.AdapterVoiceAge.Child,
             VoiceAge.Teen => Adapter.Contracts.Tts.AdapterVoiceAge.Teen,
             VoiceAge.Adult => Adapter.Contracts.Tts.AdapterVoiceAge.Adult,
-            VoiceAge.Elder => Adapter.Contracts.Tts.AdapterVoiceAge.Elder,
-            _ => Adapter.Contracts.Tts.AdapterVoiceAge.Elder
+            VoiceAge.Senior => Adapter.Contracts.Tts.AdapterVoiceAge.Senior,
+            _ => Adapter.Contracts.Tts.AdapterVoiceAge.Senior
          };
       }
 
@@ -543,7 +543,7 @@ public class WinUiNativeEngine : INativeEngine
          {
             VoiceGender.Male => Adapter.Contracts.Tts.AdapterVoiceGender.Male,
             VoiceGender.Female => Adapter.Contracts.Tts.AdapterVoiceGender.Female,
-            _ => Adapter.Contracts.Tts.AdapterVoiceGender.Neutral
+            _ => Adapter.Contracts.Tts.AdapterVoiceGender.Unknown
          };
       }
 
@@ -551,12 +551,12 @@ public class WinUiNativeEngine : INativeEngine
       {
          return age switch
          {
-            Adapter.Contracts.Tts.AdapterVoiceAge.NotSet => VoiceAge.NotSet,
+            Adapter.Contracts.Tts.AdapterVoiceAge.Unknown => VoiceAge.Unknown,
             Adapter.Contracts.Tts.AdapterVoiceAge.Child => VoiceAge.Child,
             Adapter.Contracts.Tts.AdapterVoiceAge.Teen => VoiceAge.Teen,
             Adapter.Contracts.Tts.AdapterVoiceAge.Adult => VoiceAge.Adult,
-            Adapter.Contracts.Tts.AdapterVoiceAge.Elder => VoiceAge.Elder,
-            _ => VoiceAge.Elder
+            Adapter.Contracts.Tts.AdapterVoiceAge.Senior => VoiceAge.Senior,
+            _ => VoiceAge.Senior
          };
       }
 

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Snap.Core.Ioc;
-using Snap.Platform;
 using Snap.Windows.Adapter.Client;
 using Snap.Windows.Adapter.Contracts.SwiftKey;
 

@@ -5,7 +5,6 @@ using Snap.Core.Common;
 using Snap.Core.ViewModels.Atlas;
 using Snap.Windows.WinUI.Common.Common;
 using Microsoft.UI.Xaml.Media;
-using Snap.Windows.WinUI.Common.Common.DataBinding;
 using WBrush = Microsoft.UI.Xaml.Media.Brush;
 using WSolidColorBrush = Microsoft.UI.Xaml.Media.SolidColorBrush;
 

@@ -4,7 +4,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml;
 using Snap.Windows.WinUI.Common.Common;
-using Snap.Windows.WinUI.Common.Common.DataBinding;
 using System.Data.Common;
 using Windows.UI.Popups;
 

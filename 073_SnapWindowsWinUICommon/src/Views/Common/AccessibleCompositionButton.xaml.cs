@@ -1,9 +1,7 @@
 using MvvmCross;
 using MvvmCross.Commands;
 using Snap.Core;
-using Snap.Core.Access;
 using Snap.Core.Common;
-using Snap.Core.WinRT;
 using Snap.Windows.WinUI.Common.Access;
 using Snap.Windows.WinUI.Common.Common;
 using System;
@@ -17,7 +15,6 @@ using ContainerVisual = Microsoft.UI.Composition.ContainerVisual;
 using Point = global::Windows.Foundation.Point;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
-using Snap.Core.Accessories;
 using Briteza.Atlas;
 using ButtonVisibilityState = Snap.Core.ViewModels.Common.ButtonVisibilityState;
 

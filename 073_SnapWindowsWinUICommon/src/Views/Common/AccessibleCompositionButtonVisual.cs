@@ -1,6 +1,5 @@
 using Snap.Core;
 using Snap.Core.Common;
-using Snap.Core.WinRT;
 using System;
 using Snap.Windows.WinUI.Common.Access;
 using Snap.Windows.WinUI.Common.Common;

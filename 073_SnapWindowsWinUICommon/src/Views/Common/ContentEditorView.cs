@@ -3,6 +3,7 @@ using Microsoft.UI.Xaml.Controls;
 using Snap.Core.Common;
 using Snap.Core.ViewModels.Common;
 using Snap.Windows.WinUI.Common.Views.Editor.Button;
+using Snap.Core.ViewModels;
 
 namespace Snap.Windows.WinUI.Common.Views.Common;
 

@@ -6,8 +6,6 @@ using Snap.Core.ViewModels.Common;
 using Snap.Windows.WinUI.Common.Access;
 using System.Diagnostics.CodeAnalysis;
 using Briteza.Access;
-using CornerRadius = Snap.Core.Common.CornerRadius;
-using Thickness = Snap.Core.Common.Thickness;
 
 namespace Snap.Windows.WinUI.Common.Views.Common;
 

@@ -8,9 +8,7 @@ using Microsoft.Graphics.Canvas.Text;
 using Snap.Core.Common;
 using Snap.Core.Services;
 using Snap.Windows.Adapter.Contracts;
-using Snap.Windows.WinUI.Common.Extensions;
 using Windows.Globalization.NumberFormatting;
-using IKeyboard = Snap.Core.Services.IKeyboard;
 
 namespace Snap.Windows.WinUI.Common.Views.Common;
 

@@ -1,6 +1,5 @@
 using Snap.Core.Common;
 using Snap.Core.ViewModels.Common;
-using Snap.Windows.WinUI.Atlas.Views.Common;
 using System;
 using SDK = Microsoft.UI;
 using Text = Microsoft.UI.Text;

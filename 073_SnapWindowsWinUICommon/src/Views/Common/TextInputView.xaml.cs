@@ -1,6 +1,5 @@
 using Microsoft.UI.Xaml;
 using Snap.Core.ViewModels.Common;
-using Snap.Windows.WinUI.Common.Framework;
 
 namespace Snap.Windows.WinUI.Common.Views.Common;
 

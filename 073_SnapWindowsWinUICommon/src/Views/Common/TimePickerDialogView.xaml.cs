@@ -4,7 +4,6 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Snap.Core.ViewModels.Common;
-using Snap.Windows.WinUI.Common.Extensions;
 
 namespace Snap.Windows.WinUI.Common.Views.Common;
 

@@ -2,6 +2,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 {
     using Snap.Core.ViewModels.Common;
     using Snap.Windows.WinUI.Common.Views.Editor;
+    using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
     
     
     public sealed partial class UserLoginWizardPageView : WizardPageBase

@@ -1,16 +1,13 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Snap.Core.Common;
-using Snap.Core.Ipc.Contracts;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.ViewModels.Editor.LanguageModel;
 using Snap.Windows.Adapter.Contracts;
 using System;
 using System.Threading.Tasks;
 using Briteza.DataStructures;
-using Briteza.Services;
 using Windows.Foundation;
 using Windows.Graphics.Display;
 

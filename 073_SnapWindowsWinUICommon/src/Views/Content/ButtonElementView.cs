@@ -27,8 +27,6 @@ using CompositionObject = Microsoft.UI.Composition.CompositionObject;
 using ISmartSymLayoutProperties = Snap.Core.Common.ISmartSymLayoutProperties;
 using Button = Snap.Core.EntityModel.Button;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.ViewModels.Modal.GridSettings;
-using Snap.Windows.WinUI.Common.Factory;
 
 namespace Snap.Windows.WinUI.Common.Views.Content
 {

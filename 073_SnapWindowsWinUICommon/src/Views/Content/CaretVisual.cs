@@ -15,7 +15,7 @@ using SkiaSharp.Views.Windows;
 using Microsoft.UI.Xaml.Input;
 using Briteza.DataStructures;
 using Snap.Core.Common;
-using Snap.Core.DataModel.Impl.MessageWindow;
+using static Snap.Core.DataModel.Impl.MessageWindow;
 using Snap.Windows.WinUI.Common.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Content;

@@ -2,16 +2,11 @@ using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media.Imaging;
-using Snap.Core.ViewModels.Category;
 using Snap.Core.ViewModels.Content;
 using Snap.Core.ViewModels.Editor.PageSet;
 using Snap.Core.ViewModels.Editor.UserSettings.NewUser;
-using Snap.Core.ViewModels.Editor.UserSettings.Personalize;
-using Snap.Core.ViewModels.Page;
-using Snap.Core.ViewModels.Symbol;
 using Snap.Core.ViewModels.Sync;
 using Snap.Windows.WinUI.Common.Views.Common;
-using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.General;
 using System.Runtime.CompilerServices;
 using Windows.System;
 

@@ -2,7 +2,7 @@ using Microsoft.Graphics.Canvas;
 using Microsoft.Graphics.Canvas.Text;
 using Microsoft.UI;
 using Snap.Core.Common;
-using Snap.Core.DataModel.Impl.MessageWindow;
+using static Snap.Core.DataModel.Impl.MessageWindow;
 using Snap.Core.LanguageModel;
 using Snap.Core.ViewModels.Content;
 using Snap.Windows.WinUI.Common.Views.Common;

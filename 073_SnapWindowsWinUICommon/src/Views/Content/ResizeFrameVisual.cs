@@ -7,7 +7,7 @@ using Snap.Windows.WinUI.Common.Common;
 using Snap.Windows.WinUI.Common.Views.Common;
 using Core.Common;
 using Core.ViewModels.Content;
-using Core.ViewModels.Content.GridViewModel;
+using static Core.ViewModels.Content.GridViewModel;
 using Microsoft.UI.Composition;
 using Briteza.DataStructures;
 using global::Windows.Foundation;

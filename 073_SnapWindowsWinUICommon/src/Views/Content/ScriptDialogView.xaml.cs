@@ -14,7 +14,6 @@ using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
 using Snap.Windows.WinUI.Common.Common;
 using Snap.Windows.WinUI.Common.Views.Common;
-using Snap.Windows.WinUI.Common.Views.Layouts;
 using Briteza.DataStructures;
 using Windows.Foundation;
 

@@ -4,7 +4,6 @@ using Microsoft.UI.Xaml.Markup;
 using PInvoke;
 using Snap.Core.ViewModels.Content;
 using Snap.Windows.WinUI.Common.Views.Common;
-using Snap.Windows.WinUI.Common.Views.Playback;
 using Windows.Foundation;
 
 namespace Snap.Windows.WinUI.Common.Views.Content;

@@ -1,10 +1,9 @@
 using MvvmCross.WeakSubscription;
 using Snap.Core.Common;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.DataModel.Impl.MessageWindow;
+using static Snap.Core.DataModel.Impl.MessageWindow;
 using Snap.Core.LanguageModel;
 using Snap.Core.ViewModels.Content;
-using Snap.Windows.Common;
 using Snap.Windows.WinUI.Common.Common;
 using Snap.Windows.WinUI.Common.Views.Common;
 using System;

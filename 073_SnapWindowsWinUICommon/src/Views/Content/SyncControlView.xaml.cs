@@ -1,13 +1,9 @@
-using Snap.Core.Common.Enumerations;
-using Snap.Core.Common.Helpers;
-using Snap.Core.Common.Logging.LoggingMetadata.SingleValueTypes;
 using Snap.Core.ViewModels.Content;
 using Snap.Windows.WinUI.Common.Common;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
-using Snap.Core.Common.Logging.SnapLogging;
 using Snap.Windows.WinUI.Common.Views.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Content

@@ -1,8 +1,6 @@
 using Snap.Core.EntityModel;
 using Snap.Core.ViewModels.Common;
 using Snap.Windows.WinUI.Common.Common;
-using Snap.Windows.WinUI.Common.Views.PageSet;
-using Snap.Windows.WinUI.Common.Content;
 using System;
 using System.Collections.Generic;
 using Microsoft.Graphics.Canvas;
@@ -22,13 +20,7 @@ using Windows.Foundation;
 using Windows.UI;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
-using Snap.Windows.WinUI.Common.Views.Content.SafeArea;
-using Snap.Windows.WinUI.Common.Views.PageSet.PageStack;
-using Snap.Windows.WinUI.Common.Views.Settings;
-using SettingsView = Snap.Windows.WinUI.Common.Content.SettingsView;
-using Snap.Windows.WinUI.Common.Views.Content.StatusBar;
 using Microsoft.Graphics.Canvas.Effects;
-using Snap.Windows.WinUI.Common.Views.Modal;
 using Microsoft.UI.Xaml.Input;
 
 namespace Snap.Windows.WinUI.Common.Views.Content

@@ -3,9 +3,7 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Markup;
 using Microsoft.UI.Xaml.Media.Animation;
 using MvvmCross.Commands;
-using Snap.Core.Logs;
 using Snap.Core.ViewModels.DataTracking;
-using Snap.Windows.WinUI.Common.Services.Converters;
 using Snap.Windows.WinUI.Common.Views.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.DataTracking

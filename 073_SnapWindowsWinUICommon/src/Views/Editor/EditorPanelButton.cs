@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using Snap.Core.Common;
 using Snap.Core.ViewModels;
-using Snap.Windows.WinUI.Common.Extensions;
 using Snap.Windows.WinUI.Common.Views.Common;
 using DependencyPropertyHelper = Snap.Windows.WinUI.Common.Views.Common.DependencyPropertyHelper;
 

@@ -2,9 +2,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor
 {
     using MvvmCross.Commands;
     using Snap.Core.Common;
-    using Snap.Core.Tools;
     using Snap.Core.ViewModels.Editor;
-    using Snap.Windows.WinUI.Common.Utility.Icons;
     using Utilities;
     using Microsoft.UI.Input;
     using Microsoft.UI.Xaml;

@@ -3,7 +3,6 @@ namespace Snap.Windows.WinUI.Common.Views.VocabPlanner;
 using System;
 using System.Linq.Expressions;
 using Core.Common;
-using Core.Common.Components;
 using Core.Models;
 using Snap.Windows.WinUI.Common.Common;
 using Core.Utilities;

@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using Snap.Core.ViewModels.VocabPlanner;
-using Snap.Core.Views;
 
 namespace Snap.Windows.WinUI.Common.Views.VocabPlanner;
 public sealed partial class VocabPlannerOffObfuscatorView : Grid, IDataContextHandlerOwner

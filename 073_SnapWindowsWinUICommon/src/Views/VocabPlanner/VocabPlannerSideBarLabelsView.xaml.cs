@@ -1,9 +1,7 @@
 using Microsoft.UI.Xaml.Controls;
 using MvvmCross;
-using Snap.Core.Routing;
 using Snap.Core.ViewModels;
 using Snap.Core.ViewModels.VocabPlanner;
-using Snap.ThirdParty.MvvmCross.Extensions.Commands;
 using Snap.Windows.WinUI.Common.Views.Common;
 using System;
 

@@ -6,10 +6,7 @@ using MvvmCross;
 
 using Snap.Core.Common;
 using Snap.Core.ViewModels.VocabPlanner;
-using Snap.Core.Scanning;
 using Snap.Windows.WinUI.Common.Views.Common;
-using Snap.Windows.WinUI.Common.Views.FloatingUi;
-using Snap.Windows.WinUI.Common.Views.Scanning;
 using Briteza.DataStructures;
 using Briteza.IrAbstractionComponent;
 

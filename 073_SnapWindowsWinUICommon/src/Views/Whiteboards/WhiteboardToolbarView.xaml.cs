@@ -9,7 +9,6 @@ using WinUIRect = Windows.Foundation.Rect;
 
 using Snap.Core;
 using Snap.Core.Common;
-using Snap.Core.Interfaces.Services.Hardware;
 using Snap.Core.ViewModels.Whiteboards;
 using Microsoft.UI.Xaml.Input;
 using PEN_WIDTHS = Snap.Core.Common.PenWidths;

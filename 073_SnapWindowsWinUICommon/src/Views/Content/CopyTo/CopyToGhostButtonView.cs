@@ -1,15 +1,8 @@
 using System.Numerics;
-using Snap.Core.Common.Logging.SnapLogging;
-using Snap.Core.Common.Logging.LoggingMetadata;
-using Snap.Core.Common.Logging.LoggingMetadata.Attributes;
-using Snap.Core.Common.Enumerations;
 using Snap.Core.Models;
-using Snap.Core.Models.Tile;
-using Snap.Core.Models.Tile.ViewModelInterfaces;
 using Snap.Core.ViewModels;
 using Snap.Core.ViewModels.CopyTo;
 using Snap.Windows.WinUI.Common.Common;
-using Snap.Windows.WinUI.Common.Models.Compositions;
 using Snap.Windows.WinUI.Common.Views.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Content.CopyTo

@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
 using Snap.Core.ViewModels;
 using Snap.Core.ViewModels.Editor.Button;
-using Snap.Helper.Logger;
 using Snap.Windows.WinUI.Common.Views.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Button;

@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using MvvmCross.Base;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Editor.Button;
-using Snap.Windows.WinUI.Common.ViewModelPresenters;
 using Snap.Windows.WinUI.Common.Views.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Button;

@@ -6,7 +6,7 @@ using Common = Snap.Windows.WinUI.Common.Views.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Button
 {
-    public sealed partial class SmartSymLayoutPickerView : Common.EditorPage
+    public sealed partial class SmartSymLayoutPickerView : global::Snap.Windows.WinUI.Common.Views.Common.EditorPage
     {
         public SmartSymLayoutPickerView()
         {

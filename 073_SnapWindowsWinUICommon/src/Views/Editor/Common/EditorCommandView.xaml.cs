@@ -121,7 +121,7 @@ public sealed partial class EditorCommandView : ParentEditorPage
         _bindingContext?.Dispose();
         _bindingContext = null;
 
-        _bindingContext = new SimpleOneWayBindingContext<EditorCommandView, IEditorCommandViewModel>(this, ViewModel, BindingDescription, updateSourceFirst: true);
+        _bindingContext = new SimpleOneWayBindingContext<EditorCommandView, IEditorCommandViewModel>(this, ViewModel, BindingDescription, updateImmediately: true);
         ViewModel.CommandViewModels.CollectionChanged += OnCommandViewModelCollectionChanged;
     }
 

@@ -5,7 +5,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.ImportExport {
     /// ExportPackageDescriptionView.
     /// </summary>
     public sealed partial class ExportPackageDescriptionView : 
-        global::Snap.Windows.WinUI.Common.Views.Editor.ImportExport.WizardPageBase {
+        global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser.WizardPageBase {
 
         /// <summary>
         /// ExportPackageDescriptionView

@@ -2,6 +2,7 @@ using Microsoft.UI.Xaml.Input;
 using Snap.Core.ViewModels.Editor.ImportExport;
 using Snap.Windows.WinUI.Common.Views.Common;
 using WinRT;
+using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.ImportExport
 {

@@ -9,6 +9,7 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using Snap.Core.ViewModels.Editor.ImportExport;
+using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
 
 public sealed partial class ImportPackageDownloadView : WizardPageBase
 {

@@ -13,7 +13,7 @@ using WinRT;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.ImportExport
 {
-    public sealed partial class ImportPackagePickerView : global::Snap.Windows.WinUI.Common.Views.Editor.WizardPageBase
+    public sealed partial class ImportPackagePickerView : global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser.WizardPageBase
     {
         public global::Snap.Core.ViewModels.Editor.ImportExport.ImportPackagePickerViewModel ViewModel => (global::Snap.Core.ViewModels.Editor.ImportExport.ImportPackagePickerViewModel)DataContext;
 

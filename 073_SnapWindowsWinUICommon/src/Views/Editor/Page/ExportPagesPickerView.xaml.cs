@@ -10,6 +10,7 @@ using Snap.Core.ViewModels.Editor.Page;
 using Snap.Windows.WinUI.Common.Common;
 using Snap.Windows.WinUI.Common.Views.Common;
 using System.Linq.Expressions;
+using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
 using SnapDialog = Snap.Windows.WinUI.Common.Views.Common.SnapDialog;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Page

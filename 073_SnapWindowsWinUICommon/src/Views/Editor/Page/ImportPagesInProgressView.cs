@@ -3,7 +3,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Page
     /// <summary>
     /// A wizard page with elements used to show progress to the user.
     /// </summary>
-    public sealed partial class ImportPagesInProgressView : WizardPageBase
+    public sealed partial class ImportPagesInProgressView : global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser.WizardPageBase
     {
         /// <summary>
         /// Constructs a new instance of the <see cref="ImportPagesInProgressView"/> class. 

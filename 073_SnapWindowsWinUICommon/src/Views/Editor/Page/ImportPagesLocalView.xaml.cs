@@ -8,6 +8,7 @@ using Snap.Windows.WinUI.Common.Common;
 using Snap.Windows.WinUI.Common.Views.Common;
 using Windows.Storage;
 using Windows.Storage.Pickers;
+using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
 using Button = Microsoft.UI.Xaml.Controls.Button;
 using Strings = Snap.Core.Locale.Strings;
 

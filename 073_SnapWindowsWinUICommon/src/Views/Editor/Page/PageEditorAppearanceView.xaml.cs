@@ -1,7 +1,6 @@
 using System.Linq;
 using Microsoft.UI.Xaml.Controls;
 using Snap.Core.Common;
-using Snap.Core.Extensions;
 using Snap.Core.ViewModels.Editor.Page;
 using Snap.Windows.WinUI.Common.Views.Common;
 

@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using Snap.Core.Extensions;
 using Snap.Core.ViewModels.Editor.Page;
 using Snap.Windows.WinUI.Common.Views.Common;
 

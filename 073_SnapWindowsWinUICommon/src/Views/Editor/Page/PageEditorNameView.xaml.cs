@@ -20,7 +20,7 @@ public sealed partial class PageEditorNameView:
 
     public PageEditorNameViewModel ViewModel => (PageEditorNameViewModel) DataContext;
 
-    public Snap.Core.ViewModels.Common.ContentEditorViewModel? ContentEditorViewModel
+    public Snap.Core.ViewModels.ContentEditorViewModel? ContentEditorViewModel
     {
         get => _contentEditorView?.ViewModel;
         set

@@ -11,6 +11,7 @@ using Snap.Core.Ioc;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Editor.Page;
 using Snap.Windows.WinUI.Common.Printing;
+using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Page;
 

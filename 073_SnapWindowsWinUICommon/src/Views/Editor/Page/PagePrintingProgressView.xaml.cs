@@ -7,6 +7,7 @@ using Microsoft.UI.Xaml.Navigation;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Editor.Page;
+using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Page;
 

@@ -16,7 +16,6 @@ using Snap.Core.Locale;
 using Snap.Core.ViewModels.Editor.PageSet;
 using Snap.Windows.WinUI.Common.Common;
 using Snap.Windows.WinUI.Common.Views.Common;
-using Snap.Windows.WinUI.Common.Views.Editor.Panel;
 using Snap.Core.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet;

@@ -1,5 +1,6 @@
 using Microsoft.UI.Xaml;
 using Snap.Core.ViewModels.Editor.PageSet;
+using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet;
 

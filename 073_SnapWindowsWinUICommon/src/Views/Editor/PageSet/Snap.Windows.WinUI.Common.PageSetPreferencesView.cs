@@ -32,7 +32,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet
                 this, 
                 ViewModel, 
                 BindingDescription, 
-                versionedBinding: true);
+                updateImmediately: true);
         }
 
         protected override void Dispose(bool disposing)

@@ -16,7 +16,6 @@ using MvvmCross.Commands;
 using Snap.Core.Common;
 using Snap.Core.ViewModels.Editor.SystemSettings;
 using Snap.Windows.WinUI.Common.Views.Common;
-using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.SystemSettings
 {

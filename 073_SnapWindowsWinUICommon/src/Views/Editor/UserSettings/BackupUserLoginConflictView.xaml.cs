@@ -1,4 +1,5 @@
 using Snap.Core.ViewModels.Editor.UserSettings;
+using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings;
 

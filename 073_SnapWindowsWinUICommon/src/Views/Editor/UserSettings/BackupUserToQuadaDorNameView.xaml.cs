@@ -1,5 +1,6 @@
 using Microsoft.UI.Xaml.Controls;
 using Snap.Core.ViewModels.Editor.UserSettings;
+using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings;
 

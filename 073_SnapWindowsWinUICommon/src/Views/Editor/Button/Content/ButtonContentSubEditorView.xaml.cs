@@ -8,6 +8,7 @@ using Snap.Core.Common;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Editor.Button.Content;
 using Snap.Windows.WinUI.Common.Views.Common;
+using Snap.Core.ViewModels;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Button.Content;
 

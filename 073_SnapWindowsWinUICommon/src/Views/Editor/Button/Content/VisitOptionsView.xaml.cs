@@ -2,7 +2,6 @@ using System;
 using Snap.Core.ViewModels.Editor.Button.Content;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Markup;
-using Briteza.ViewModel;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Button.Content;
 

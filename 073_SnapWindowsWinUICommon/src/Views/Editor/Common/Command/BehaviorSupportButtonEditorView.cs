@@ -4,6 +4,8 @@ using Snap.Core.Common;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Editor.Common.Command;
 using Snap.Windows.WinUI.Common.Views.Common;
+using Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
+using Snap.Core.ViewModels;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command;
 

@@ -6,7 +6,6 @@ using Snap.Core.Common;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Editor.Common.Command;
 using Snap.Windows.WinUI.Common.Views.Common;
-using Snap.Windows.WinUI.Common.Views.Common.Input.ToolTips;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command
 {

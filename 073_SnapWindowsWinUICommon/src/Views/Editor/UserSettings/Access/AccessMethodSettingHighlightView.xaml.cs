@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using Snap.Core;
 using Snap.Core.Common;
 using Snap.Core.ViewModels.Editor.UserSettings.Access;
-using Snap.Windows.WinUI.Common.Helpers;
 using Snap.Windows.WinUI.Common.Views.Common;
 using System.Linq;
 using System.Linq.Expressions;

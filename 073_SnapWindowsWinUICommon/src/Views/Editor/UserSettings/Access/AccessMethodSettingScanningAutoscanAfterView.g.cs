@@ -44,7 +44,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.Access
             _bindingContext?.Dispose();
             _bindingContext = null;
 
-            _bindingContext = new global::Snap.Core.Common.SimpleOneWayBindingContext<global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.Access.AccessMethodSettingScanningAutoscanAfterView, global::Snap.Core.ViewModels.Editor.UserSettings.Access.AccessMethodSettingScanningAutoscanAfterViewModel>(this, ViewModel, BindingDescription, prependAppliedConvention: true);
+            _bindingContext = new global::Snap.Core.Common.SimpleOneWayBindingContext<global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.Access.AccessMethodSettingScanningAutoscanAfterView, global::Snap.Core.ViewModels.Editor.UserSettings.Access.AccessMethodSettingScanningAutoscanAfterViewModel>(this, ViewModel, BindingDescription, updateImmediately: true);
         }
 
         protected override void Dispose(bool disposing)

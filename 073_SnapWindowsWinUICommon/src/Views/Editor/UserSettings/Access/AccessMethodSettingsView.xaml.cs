@@ -13,7 +13,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using System.Linq.Expressions;
 using Microsoft.UI.Xaml.Media;
-using Snap.Core.Logs;
 namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.Access
 {
     public sealed partial class AccessMethodSettingsView : ParentEditorPage

@@ -7,7 +7,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExcep
     private static readonly global::Snap.Core.Common.SimpleOneWayBindingDescription<global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExceptions.PronunciationExceptionsView, global::Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions.PronunciationExceptionsViewModel> BindingDescription;
     private global::Snap.Core.Common.SimpleOneWayBindingContext<global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExceptions.PronunciationExceptionsView, global::Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions.PronunciationExceptionsViewModel>? _bindingContext;
     private global::Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions.PronunciationExceptionViewModel? _currentViewModel;
-    private global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExceptions.DeletableListViewItemContent? _itemPendingDelete;
+    private global::Snap.Windows.WinUI.Common.Views.Editor.DeletableListViewItemContent? _itemPendingDelete;
 
     /// <summary>
     /// One description is shared by all instances. It copies the view model's CurrentViewModel into
@@ -24,7 +24,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExcep
     {
       InitializeComponent();
       ExceptionListView.ContainerContentChanging += ListViewContainerContentChanging;
-      DeleteCommand = new global::MvvmCross.Commands.MvxCommand<global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExceptions.DeletableListViewItemContent>(OnDeleteClicked);
+      DeleteCommand = new global::MvvmCross.Commands.MvxCommand<global::Snap.Windows.WinUI.Common.Views.Editor.DeletableListViewItemContent>(OnDeleteClicked);
       ConfirmDeleteCommand = new global::MvvmCross.Commands.MvxCommand<global::Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions.PronunciationExceptionViewModel>(OnConfirmDelete);
     }
 
@@ -71,7 +71,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExcep
         {
           if (ExceptionListView.ContainerFromIndex(i) is global::Microsoft.UI.Xaml.Controls.ListViewItem listViewItem)
           {
-            if (listViewItem.FindChild("ExceptionListItemContent") is global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExceptions.DeletableListViewItemContent item)
+            if (listViewItem.FindChild("ExceptionListItemContent") is global::Snap.Windows.WinUI.Common.Views.Editor.DeletableListViewItemContent item)
             {
               item.RequestCancelPendingDeletion -= OnRequestCancelPendingDeletion;
             }
@@ -88,7 +88,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExcep
     /// Only one row shows its confirmation at a time, so any earlier one is cancelled before this
     /// one is shown. Preview playback stops as well.
     /// </summary>
-    private void OnDeleteClicked(global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExceptions.DeletableListViewItemContent? listViewItem)
+    private void OnDeleteClicked(global::Snap.Windows.WinUI.Common.Views.Editor.DeletableListViewItemContent? listViewItem)
     {
       ViewModel.StopPreview();
       CancelDeleteConfirmation();
@@ -133,7 +133,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExcep
     {
       if (args.ItemContainer is not null)
       {
-        if (args.ItemContainer.FindChild("ExceptionListItemContent") is global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExceptions.DeletableListViewItemContent item)
+        if (args.ItemContainer.FindChild("ExceptionListItemContent") is global::Snap.Windows.WinUI.Common.Views.Editor.DeletableListViewItemContent item)
         {
           if (ExceptionListView.ItemFromContainer(args.ItemContainer) is not null)
           {

@@ -8,7 +8,6 @@ using MvvmCross.ViewModels;
 using Snap.Core.Common;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload;
-using Snap.Core.ViewModels.Interfaces.Editor.UserSettings;
 using Snap.Windows.WinUI.Common.Views.Common;
 using Briteza.Tts;
 
