@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
+
 namespace DataManager
 {
     /// <summary>
@@ -20,6 +26,105 @@ namespace DataManager
         public int RecordID { get; set; }
 
         public virtual int ObjectTypeID => 0;
+
+        /// <summary>
+        /// The record's extra data streams (a symbol's image frames, a lemma, ...), in order.
+        /// </summary>
+        public List<AltStream> AltStreams { get; } = new List<AltStream>();
+
+        public int AltStreamCount => AltStreams.Count;
+
+        /// <summary>
+        /// Appends a stream and returns its index, or -1 for a null stream.
+        /// </summary>
+        public virtual int AddAltStream(AltStream stream)
+        {
+            if (stream == null)
+                return -1;
+            AltStreams.Add(stream);
+            return AltStreams.Count - 1;
+        }
+
+        /// <summary>
+        /// The stream at the index, or null when there is none.
+        /// </summary>
+        public AltStream GetAltStream(int index)
+        {
+            return index >= 0 && index < AltStreams.Count ? AltStreams[index] : null;
+        }
+
+        /// <summary>
+        /// Writes the stream at the index (replacing it, or appending it when the index is the
+        /// next free one) through the saver, compressed as asked. Returns false when the saver
+        /// does, or for an index past the next free one.
+        /// </summary>
+        public bool SaveSpecificAltStream(int index, Func<BinaryWriter, object, bool> saver, object tag, RecordCompressionEnum compression)
+        {
+            if (index < 0 || index > AltStreams.Count)
+                return false;
+            using (MemoryStream memory = new MemoryStream())
+            {
+                using (BinaryWriter writer = new BinaryWriter(memory, Encoding.UTF8, true))
+                {
+                    if (!saver(writer, tag))
+                        return false;
+                }
+                AltStream stream = new AltStream(AltStream.Compress(memory.ToArray(), compression), compression);
+                if (index < AltStreams.Count)
+                    AltStreams[index] = stream;
+                else
+                    AltStreams.Add(stream);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// One data stream of a record, held in memory as stored (compressed or not).
+        /// </summary>
+        public class AltStream
+        {
+            private readonly byte[] _data;
+
+            public AltStream(byte[] data, RecordCompressionEnum compression)
+            {
+                _data = data;
+                Compression = compression;
+            }
+
+            public RecordCompressionEnum Compression { get; }
+
+            /// <summary>
+            /// Hands the loader a reader over the stream's data, unpacked; returns what it returns.
+            /// </summary>
+            public bool Load(Func<BinaryReader, object, bool> loader, object tag)
+            {
+                byte[] data = Compression == RecordCompressionEnum.ZipLib ? Decompress(_data) : _data;
+                using (BinaryReader reader = new BinaryReader(new MemoryStream(data)))
+                    return loader(reader, tag);
+            }
+
+            internal static byte[] Compress(byte[] data, RecordCompressionEnum compression)
+            {
+                if (compression != RecordCompressionEnum.ZipLib)
+                    return data;
+                using (MemoryStream packed = new MemoryStream())
+                {
+                    using (DeflaterOutputStream deflater = new DeflaterOutputStream(packed))
+                        deflater.Write(data, 0, data.Length);
+                    return packed.ToArray();
+                }
+            }
+
+            private static byte[] Decompress(byte[] data)
+            {
+                using (InflaterInputStream inflater = new InflaterInputStream(new MemoryStream(data)))
+                using (MemoryStream unpacked = new MemoryStream())
+                {
+                    inflater.CopyTo(unpacked);
+                    return unpacked.ToArray();
+                }
+            }
+        }
 
         /// <summary>
         /// Takes over the source's name. A clone (bCopy false) also takes its RecordID; a copy

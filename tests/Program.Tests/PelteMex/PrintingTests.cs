@@ -39,6 +39,8 @@ namespace Program.Tests.PelteMex
             public string ApplicationPath => UserDataPath;
             public string ApplicationDataPath => UserDataPath;
             public string UserDataPath { get; } = Path.Combine(Path.GetTempPath(), "peltemex-print-" + Guid.NewGuid().ToString("N"));
+            public ILanguageFileProvider LanguageFileProvider => null;
+            public ISymbolFileProvider SymbolFileProvider => null;
         }
 
         [Fact]

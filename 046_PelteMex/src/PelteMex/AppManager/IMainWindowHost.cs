@@ -12,6 +12,11 @@ namespace PelteMex.AppManager
         MainWindow MainWindow { get; }
 
         /// <summary>
+        /// The mode the window runs in.
+        /// </summary>
+        ApplicationMode Mode { get; }
+
+        /// <summary>
         /// The part of the window that needs drawing; empty when nothing does.
         /// </summary>
         Rectangle GetInvalidateRect();

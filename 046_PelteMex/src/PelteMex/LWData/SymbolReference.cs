@@ -1,3 +1,5 @@
+using System;
+
 namespace PelteMex.LWData
 {
   /// <summary>
@@ -14,6 +16,46 @@ namespace PelteMex.LWData
       Identifier = identifier;
     }
 
+    /// <summary>
+    /// Names the symbol as "SYM:" and its ID, with the mono marker when adjusted is set and the
+    /// language manager shows mono symbols.
+    /// </summary>
+    public SymbolReference(Charity.Symbol symbol, Charity.Sense sense, bool adjusted)
+    {
+      Symbol = symbol;
+      Sense = sense;
+      Identifier = "SYM:" + (adjusted ? LWDataManager.LanguageManager.GetAdjustedIdentifier(symbol) : symbol.ID.ToString());
+    }
+
+    /// <summary>
+    /// Names a frame (index) of the identified symbol, as found through the media cache.
+    /// </summary>
+    public SymbolReference(string identifier, int index, ProjectSys.MpsMediaCacheManager mediaCacheManager)
+    {
+      Identifier = identifier;
+      Index = index;
+    }
+
     public string Identifier { get; set; }
+
+    public int Index { get; }
+
+    public Charity.Symbol Symbol { get; }
+
+    public Charity.Sense Sense { get; }
+
+    /// <summary>
+    /// The blank symbol is a reference without an identifier.
+    /// </summary>
+    public bool HasBlankSymbol => string.IsNullOrEmpty(Identifier);
+
+    /// <summary>
+    /// True when both name the same symbol: the identifiers, cleaned of prefixes and the mono
+    /// marker, are equal ignoring case.
+    /// </summary>
+    public static bool AreEquivalent(SymbolReference a, SymbolReference b)
+    {
+      return string.Equals(LanguageBoss.CleanIdentifier(a.Identifier), LanguageBoss.CleanIdentifier(b.Identifier), StringComparison.OrdinalIgnoreCase);
+    }
   }
 }

@@ -49,6 +49,13 @@ namespace PelteMex.LWData
       _provider?.SetSetting(name, value);
     }
 
+    /// <summary>
+    /// Each value is handed to the provider when it is set, so nothing is left to write.
+    /// </summary>
+    public void Flush()
+    {
+    }
+
     private bool TryGet(string name, out string value)
     {
       value = null;

@@ -8,5 +8,7 @@ namespace PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces
         string ApplicationPath { get; }
         string ApplicationDataPath { get; }
         string UserDataPath { get; }
+        ILanguageFileProvider LanguageFileProvider { get; }
+        ISymbolFileProvider SymbolFileProvider { get; }
     }
 }

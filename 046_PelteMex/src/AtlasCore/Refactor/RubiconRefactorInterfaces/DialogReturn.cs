@@ -1,0 +1,14 @@
+namespace AtlasCore.Refactor.RubiconRefactorInterfaces
+{
+    /// <summary>
+    /// The button a message box was closed with.
+    /// </summary>
+    public enum DialogReturn
+    {
+        None,
+        OK,
+        Yes,
+        No,
+        Cancel
+    }
+}

@@ -1,0 +1,5 @@
+// WebDevDataManager.cs opens this namespace but uses nothing from it; it is declared here so the
+// using resolves.
+namespace Common.NetStandard.Extensions
+{
+}
