@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.Exceptions;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
 using Snap.Core.EntityModel;

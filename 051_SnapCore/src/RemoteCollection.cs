@@ -6,7 +6,6 @@ using System.Linq;
 using Briteza.DataStructures;
 using Microsoft.Extensions.Logging;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.Exceptions;
 using Snap.Core.Services;
 using Snap.Core.EntityModel;
 

@@ -1,3 +1,6 @@
+using Snap.Core.Storage;
+using Snap.Core.Tts;
+
 namespace Snap.Core
 {
     /// <summary>
@@ -247,7 +250,7 @@ namespace Snap.Core
             public void TryFinish(Briteza.Sas.PlaybackTrigger trigger, System.Action finished)
             {
                 // Any other trigger is ignored and leaves the state unchanged.
-                if (this._hasFinished || trigger != Briteza.Sas.PlaybackTrigger.Pasted && trigger != Briteza.Sas.PlaybackTrigger.Halted)
+                if (this._hasFinished || trigger != Briteza.Sas.PlaybackTrigger.Pasted && trigger != Briteza.Sas.PlaybackTrigger.PlaybackAborted)
                     return;
                 this._hasFinished = true;
                 finished.Invoke();

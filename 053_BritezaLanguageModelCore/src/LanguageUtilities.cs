@@ -7,7 +7,7 @@ namespace Briteza.LanguageModel.Core
 {
     public static partial class LanguageUtilities
     {
-        public static CultureInfo TryGetCultureInfo(string isoLanguageCode, bool checkForKnownInvalidCodes = false)
+        public static CultureInfo TryGetCultureInfo(this string isoLanguageCode, bool checkForKnownInvalidCodes = false)
         {
             // Listed codes are replaced before lookup; the recursive call leaves
             // checkForKnownInvalidCodes false, so the replacement is never looked up again.
@@ -55,7 +55,7 @@ namespace Briteza.LanguageModel.Core
         /// Conform a .NET format (dash separated, language2-COUNTRY2) language code to ISO format (underscore parsed,
         /// language2_COUNTRY2).
         /// </summary>
-        public static string ConformToIso(string language)
+        public static string ConformToIso(this string language)
         {
             var parts = language.Replace("-", "_").Split('_');
             var neutralLanguage = parts[0].ToLowerInvariant();
@@ -66,7 +66,7 @@ namespace Briteza.LanguageModel.Core
             return specificCulture == null ? neutralLanguage : neutralLanguage + "_" + specificCulture;
         }
 
-        public static string GetNeutralLanguage(string language)
+        public static string GetNeutralLanguage(this string language)
         {
             // "en-US" gives "en".
             return ConformToIso(language).Split('_').FirstOrDefault();

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Snap.Core.Commands.Attributes;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;

@@ -1,5 +1,4 @@
 using Snap.Core.Common;
-using Snap.Core.Commands.Attributes;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;

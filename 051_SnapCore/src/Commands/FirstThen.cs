@@ -1,8 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using Snap.Core.Common;
-using Snap.Core.Commands.Attributes;
-using Snap.Core.Commands.Controls.BehaviorSupports;
 using Snap.Core.EntityModel;
 using Snap.Core.EntityModel.BehaviorSupports;
 using Snap.Core.Ioc;

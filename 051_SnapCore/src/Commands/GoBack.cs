@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Snap.Core.Common;
-using Snap.Core.Commands.Attributes;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;

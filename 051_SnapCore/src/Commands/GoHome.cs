@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using Snap.Core.Common;
-using Snap.Core.Commands.Attributes;
 using Snap.Core.DataModel.SearchEngine.Impl;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;

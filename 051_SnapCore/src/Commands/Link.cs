@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using Newtonsoft.Json;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
-using Snap.Core.Events;
 using Snap.Core.Ioc;
 using Snap.Core.IO;
 using Snap.Core.Locale;

@@ -5,7 +5,6 @@ using Snap.Core.EntityModel.BehaviorSupports;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
 using Snap.Core.Common;
-using Snap.Core.Events;
 using System.Diagnostics.CodeAnalysis;
 using Snap.Core.Locale;
 using Briteza.LanguageModel.Core;

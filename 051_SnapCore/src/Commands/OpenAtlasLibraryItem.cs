@@ -9,7 +9,6 @@ using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.Common;
 using Briteza.LanguageModel.Core;
-using Snap.Core.Events;
 
 namespace Snap.Core.Commands
 {

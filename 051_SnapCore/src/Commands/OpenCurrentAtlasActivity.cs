@@ -7,7 +7,6 @@ using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using Briteza.LanguageModel.Core;
-using Snap.Core.Events;
 
 namespace Snap.Core.Commands
 {

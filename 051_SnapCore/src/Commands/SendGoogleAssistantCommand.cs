@@ -18,7 +18,7 @@ namespace Snap.Core.Commands
     /// Button command that sends text to the Google Assistant. It is also offered as a share
     /// destination for the message window's text.
     /// </summary>
-    [Command(Strings.SendGoogleAssistantCmdNameKey, Strings.SendGoogleAssistantCmdDescKey, CommandCategoryType.EnvironmentalControl)]
+    [Command(nameof(Strings.SendGoogleAssistantCmdNameKey), nameof(Strings.SendGoogleAssistantCmdDescKey), CommandCategoryType.EnvironmentalControl)]
     public class SendGoogleAssistantCommand : CommandHandler<Button>, IButtonAutoPopulator, IShareMessageWindowAction
     {
         private const int GoogleMoleculeSymbolId = 43964;

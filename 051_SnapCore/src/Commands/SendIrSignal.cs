@@ -14,7 +14,7 @@ namespace Snap.Core.Commands
     /// <summary>
     /// Replays the stored infrared signal through the resolved IR handler.
     /// </summary>
-    [Command(Strings.SendIrSignalCmdNameKey, Strings.SendIrSignalCmdDescKey, CommandCategoryType.EnvironmentalControl)]
+    [Command(nameof(Strings.SendIrSignalCmdNameKey), nameof(Strings.SendIrSignalCmdDescKey), CommandCategoryType.EnvironmentalControl)]
     public class SendIrSignal : CommandHandler<IPageSet>, IButtonAutoPopulator
     {
         private const int RemoteSymbolId = 55166;

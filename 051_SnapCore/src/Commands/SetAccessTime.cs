@@ -14,7 +14,7 @@ namespace Snap.Core.Commands
     /// Writes AccessTimeMs into the timing setting of the user's current access method. The target
     /// setting is chosen when Execute runs, not when the button is created.
     /// </summary>
-    [Command(Strings.SetAccessTimeCmdNameKey, Strings.SetAccessTimeCmdDescKey, CommandCategoryType.AccessMethod)]
+    [Command(nameof(Strings.SetAccessTimeCmdNameKey), nameof(Strings.SetAccessTimeCmdDescKey), CommandCategoryType.AccessMethod)]
     public class SetAccessTime : CommandHandler<IPageSet>, IButtonAutoPopulator
     {
         private int _accessTimeMs;

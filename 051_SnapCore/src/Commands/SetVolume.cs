@@ -11,7 +11,7 @@ namespace Snap.Core.Commands
     /// <summary>
     /// Sets the speech output device to a fixed volume percentage.
     /// </summary>
-    [Command(Strings.SetVolumeCustomCmdNameKey, Strings.SetVolumeCustomDescNameKey, CommandCategoryType.VolumeControl)]
+    [Command(nameof(Strings.SetVolumeCustomCmdNameKey), nameof(Strings.SetVolumeCustomDescNameKey), CommandCategoryType.VolumeControl)]
     public class SetVolume : VolumeCommand<SetVolume>, IButtonAutoPopulator
     {
         private const int SetVolumeSymbolId = 43756;

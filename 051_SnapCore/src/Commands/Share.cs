@@ -11,7 +11,7 @@ namespace Snap.Core.Commands
     /// <summary>
     /// Runs the page set's own share command. The attribute scopes this command to the page set.
     /// </summary>
-    [Command(Strings.ShareCmdNameKey3, Strings.ShareCmdDescKey2, CommandCategoryType.MessageWindow, false, CommandScope.PageSet)]
+    [Command(nameof(Strings.ShareCmdNameKey3), nameof(Strings.ShareCmdDescKey2), CommandCategoryType.MessageWindow, false, CommandScope.PageSet)]
     public class Share : CommandHandler<IPageSet>, IButtonAutoPopulator
     {
         private const int ShareSymbolId = 43610;

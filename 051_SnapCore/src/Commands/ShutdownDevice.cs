@@ -11,7 +11,7 @@ namespace Snap.Core.Commands
     /// <summary>
     /// Asks the power service to shut the device down.
     /// </summary>
-    [Command(Strings.ShutdownDeviceCmdNameKey, Strings.ShutdownDeviceCmdDescKey, CommandCategoryType.Device)]
+    [Command(nameof(Strings.ShutdownDeviceCmdNameKey), nameof(Strings.ShutdownDeviceCmdDescKey), CommandCategoryType.Device)]
     public class ShutdownDevice : CommandHandlerGeneric, IButtonAutoPopulator
     {
         private const int ShutdownDeviceImageId = 43616;

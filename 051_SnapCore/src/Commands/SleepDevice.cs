@@ -11,7 +11,7 @@ namespace Snap.Core.Commands
     /// <summary>
     /// Asks the power service to put the device to sleep.
     /// </summary>
-    [Command(Strings.SleepDeviceCmdNameKey, Strings.SleepDeviceCmdDescKey, CommandCategoryType.Device, true)]
+    [Command(nameof(Strings.SleepDeviceCmdNameKey), nameof(Strings.SleepDeviceCmdDescKey), CommandCategoryType.Device, true)]
     public class SleepDevice : CommandHandlerGeneric, IButtonAutoPopulator
     {
         private const int SleepDeviceImageId = 43617;

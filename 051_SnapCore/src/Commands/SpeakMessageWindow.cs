@@ -10,7 +10,7 @@ namespace Snap.Core.Commands
     /// Speaks the whole message window, unlike SpeakSentence, which speaks only the current
     /// sentence.
     /// </summary>
-    [Command(Strings.SpeakMessageWindowCmdNameKey, Strings.SpeakMessageWindowCmdDescKey, CommandCategoryType.Speaking)]
+    [Command(nameof(Strings.SpeakMessageWindowCmdNameKey), nameof(Strings.SpeakMessageWindowCmdDescKey), CommandCategoryType.Speaking)]
     public class SpeakMessageWindow : CommandHandler<IPageSet>, IButtonAutoPopulator
     {
         private const int SpeakSymbolId = 43611;

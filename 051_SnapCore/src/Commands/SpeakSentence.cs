@@ -11,7 +11,7 @@ namespace Snap.Core.Commands
     /// Speaks only the message window's current sentence, tagged with the SpeakCurrentSentence
     /// utterance type.
     /// </summary>
-    [Command(Strings.SpeakSentenceCmdNameKey2, Strings.SpeakSentenceCmdDescKey2, CommandCategoryType.Speaking)]
+    [Command(nameof(Strings.SpeakSentenceCmdNameKey2), nameof(Strings.SpeakSentenceCmdDescKey2), CommandCategoryType.Speaking)]
     public class SpeakSentence : CommandHandler<IPageSet>, IButtonAutoPopulator
     {
         /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using Briteza.HardwareInfo.Color;
 using Briteza.SymbolColoring.Emf;
 
 namespace Snap.Core.Common

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using Snap.Core.Commands;
 using Snap.Core.EntityModel;
-using Snap.Core.Logic;
 using Snap.Core.Models;
 using Briteza.DataStructures;
 using Briteza.Sas;

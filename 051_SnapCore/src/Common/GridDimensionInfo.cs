@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using Snap.Core.Locale;
-using Snap.Core.Settings;
-using Snap.Core.Utils;
 
 namespace Snap.Core.Common
 {

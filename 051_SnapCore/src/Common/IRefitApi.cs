@@ -1,5 +1,4 @@
 using Refit;
-using Snap.Core.Logic;
 using Snap.Core.Services.Impl;
 using System.Collections.Generic;
 using System.Net.Http;

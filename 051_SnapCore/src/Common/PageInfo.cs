@@ -7,7 +7,6 @@ using Snap.Core.EntityModel;
 using Snap.Core.Services;
 
 using Briteza.LanguageModel;
-using Briteza.SenseModel.SerializationModel.Googleac;
 
 namespace Snap.Core.Common
 {

@@ -103,7 +103,7 @@ namespace Snap.Core.Common
             var selectClause = $"SELECT {PageSetQueries.Ti.UniqueId}, {PageSetQueries.Ti.Title}, {PageSetQueries.Ti.AccessedAt}, {PageSetQueries.Ti.LibrarySymbolId}, {PageSetQueries.Ti.PageSetImageId}, {PageSetQueries.Ti.Timestamp}, {PageSetQueries.Ti.Language}, {PageSetQueries.Ti.SerializedMetadata}, {PageSetQueries.Ti.PageType}, {PageSetQueries.Ti.SymbolColorDataId}, {PageSetQueries.Ti.SerializedSymbolPersonColors} " +
                 $"FROM {PageSetQueries.Ti.PageTable} NATURAL {innerEqual} JOIN {PageSetQueries.Ti.PageExtraTable} " +
                 (includeToolBar ? $"WHERE {PageSetQueries.Ti.PageType} != '{(int)PageType.Base}' "
-                        : $"WHERE {PageSetQueries.Ti.PageType} != '{(int)PageType.Base}' AND {PageSetQueries.Ti.PageType} != '{(int)PageType.Toolbar}' ")
+                        : $"WHERE {PageSetQueries.Ti.PageType} != '{(int)PageType.Base}' AND {PageSetQueries.Ti.PageType} != '{(int)PageType.ToolBar}' ")
             ;
             var fullQuery = selectClause + whereClause;
             return pageSet.Execute(db =>
@@ -158,7 +158,7 @@ namespace Snap.Core.Common
             var query = string.Join("\n",
                 $"SELECT DISTINCT {Ti.PageSetPropertiesLanguage} FROM {Ti.PageSetPropertiesTable}",
                 "UNION",
-                $"SELECT DISTINCT {Ti.Language} FROM {Ti.PageTable} WHERE {Ti.PageType} != {(int) PageType.Toolbar} AND {Ti.Language} IS NOT NULL AND {Ti.Language} != '{NeutralLanguageModel.NeutralLanguageModelName}' COLLATE NOCASE AND {Ti.Language} != 'rw_RW'",
+                $"SELECT DISTINCT {Ti.Language} FROM {Ti.PageTable} WHERE {Ti.PageType} != {(int) PageType.ToolBar} AND {Ti.Language} IS NOT NULL AND {Ti.Language} != '{NeutralLanguageModel.NeutralLanguageModelName}' COLLATE NOCASE AND {Ti.Language} != 'rw_RW'",
                 "UNION",
                 $"SELECT DISTINCT {Ti.ElementReferenceLanguage} FROM {Ti.ElementReferenceTable} WHERE {Ti.ElementReferenceLanguage} IS NOT NULL AND {Ti.ElementReferenceLanguage} != '{NeutralLanguageModel.NeutralLanguageModelName}' COLLATE NOCASE AND {Ti.ElementReferenceLanguage} != 'rw_RW'");
             

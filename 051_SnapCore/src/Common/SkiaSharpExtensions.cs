@@ -32,7 +32,7 @@ namespace Snap.Core.Common
 
       // Four bytes per pixel, so 100 px wide gives a 400-byte row.
       int stride = width * 4;
-      byte[] pixelData = vgRender.RenderPixels(image.Data, width, height, stride, forPrinting: false);
+      byte[] pixelData = vgRender.RenderPixels(image.Data, width, height, stride, aspectFit: false);
 
       var bitmap = new SKBitmap();
       // The buffer stays pinned for as long as the bitmap uses it. The release callback given to

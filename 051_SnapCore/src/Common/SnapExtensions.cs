@@ -35,6 +35,15 @@ namespace Snap.Core.Common
         }
 
         /// <summary>
+        ///     Returns a range with a non-negative length: a range selected backwards (negative length)
+        ///     starts at its far end instead, so location 10 with length -4 becomes location 6 with length 4.
+        /// </summary>
+        public static BritezaRange<int> Normalize(this BritezaRange<int> range)
+        {
+            return range.Length >= 0 ? range : new BritezaRange<int>(range.Location + range.Length, -range.Length);
+        }
+
+        /// <summary>
         ///     Returns a rectangle with the size and coordinates forced to be non-negative.
         /// </summary>
         /// <param name="rect"></param>

@@ -16,7 +16,7 @@ namespace Snap.Core.Common
         /// Two nulls are equal, a null and a non-null are not; otherwise <paramref name="equals"/>
         /// decides (so it never sees a null).
         /// </summary>
-        public static bool SafeEqualityCheck<T>(T left, T right, Func<T, T, bool> equals)
+        public static bool SafeEqualityCheck<T>(this T left, T right, Func<T, T, bool> equals)
         {
             if (left is null)
                 return right is null;

@@ -22,6 +22,14 @@ public class TableColumn
     }
 
     /// <summary>
+    /// The same for a selector typed to object, such as x =&gt; x.Id.
+    /// </summary>
+    public static TableColumn Factory<TType>(Expression<Func<TType, object>> expression)
+    {
+        return Factory<TType, object>(expression);
+    }
+
+    /// <summary>
     /// Builds the "Table.Column" name for a property selector such as x =&gt; x.Name. The table
     /// name comes from the Table attribute, else the class name.
     /// </summary>

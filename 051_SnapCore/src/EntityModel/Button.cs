@@ -24,7 +24,6 @@ using Briteza.Tts;
 using SQLiteColumn = SQLite.Net.Attributes.ColumnAttribute;
 using SQLiteMaxLength = SQLite.Net.Attributes.MaxLengthAttribute;
 using SQLiteUnique = SQLite.Net.Attributes.UniqueAttribute;
-using PointerInputContext = Snap.Core.Sensory.PointerInputContext;
 using Snap.Core.Commands;
 using Snap.Core.Commands.MessageWindow;
 using Snap.Core.Common;
@@ -40,9 +39,9 @@ using Snap.Core.Tts;
 using Snap.Core.Utilities;
 using Snap.Core.WeakSubscription;
 using Svg;
-using Voice = Snap.Core.EntityModel.SpeechVoices.Voice;
-using Snap.Core.Touch;
+using Voice = Snap.Core.EntityModel.Voice;
 using Snap.Core.EntityModel.PronunciationExceptions.Replacement;
+using Snap.Core.Storage;
 
 namespace Snap.Core.EntityModel
 {
@@ -2967,7 +2966,7 @@ namespace Snap.Core.EntityModel
                 Tag = token,
                 PlaybackDelegate = (trigger, tag) =>
                 {
-                    if (trigger == PlaybackTrigger.Started)
+                    if (trigger == PlaybackTrigger.PlaybackBegan)
                     {
                         // Only tokens built in UpdateOnSpeaking mode carry a parser, so in other
                         // modes the secondary display text isn't updated.
@@ -2975,8 +2974,8 @@ namespace Snap.Core.EntityModel
                         if(parser != null)
                             SecondaryDisplayController.UpdateSpeakingText(parser).FireAndForget(_logger);
                     }
-                    else if(trigger == PlaybackTrigger.Aborted ||
-                            trigger == PlaybackTrigger.Completed)
+                    else if(trigger == PlaybackTrigger.PlaybackAborted ||
+                            trigger == PlaybackTrigger.PlaybackEnded)
                     {
                         // Aborted and Completed both end the secondary display's speaking state
                         // and notify the access method.
@@ -3051,7 +3050,7 @@ namespace Snap.Core.EntityModel
                 // Word-boundary offsets refer to the replaced text and are mapped back to the
                 // original before highlighting. Any other event clears the highlight to the empty
                 // range at 0.
-                if (speakable != null && speechEvent.Trigger == ReadTextTrigger.WordBoundary)
+                if (speakable != null && speechEvent.Trigger == ReadTextTrigger.Word)
                 {
                     var range = speakable.GetRangeInOriginalTextForRangeInReplacedText(new BritezaRange<int>(speechEvent.TextOffset, speechEvent.TextLength));
                     secondaryDisplayController.UpdateHighlightTextRange(range);

@@ -199,7 +199,7 @@ namespace Snap.Core.EntityModel
             CommandHandler cmdHandler,
             int oldIndex,
             int newIndex,
-            string descriptionKey)
+            string descriptionKey = null)
         {
             return new CommandSequenceEditOperation(this, editOperation, cmdHandler, oldIndex, newIndex, descriptionKey);
         }

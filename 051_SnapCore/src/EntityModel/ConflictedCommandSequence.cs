@@ -20,7 +20,7 @@ namespace Snap.Core.EntityModel
         ///     conflicted button.
         /// </summary>
         [RuntimeCommand]
-        [Command("ConflictingActionsCmdNameKey", "ConflictedActionDesc", CommandCategoryType.None, isVisible: false)]
+        [Command("ConflictingActionsCmdNameKey", "ConflictedActionDesc", CommandCategoryType.None, hidden: true)]
         public class ConflictedCommandStub : CommandHandler
         {
             /// <inheritdoc />

@@ -1,5 +1,4 @@
 using Briteza.DataStructures;
-using Briteza.Tts.Common;
 using Briteza.Tts.ElevenLabs;
 
 namespace Snap.Core.EntityModel

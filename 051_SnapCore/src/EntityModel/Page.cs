@@ -1160,7 +1160,7 @@ namespace Snap.Core.EntityModel
       }
     }
 
-    public IEditOperation FactoryAddButtonOperation (Button button, GridPosition preferredGridPosition, GridSpan preferredGridSpan, bool visible, string descriptionKey)
+    public IEditOperation FactoryAddButtonOperation (Button button, GridPosition preferredGridPosition, GridSpan preferredGridSpan, bool visible, string descriptionKey = null)
     {
       return new AddRemoveButtonElementOperation (this, button, preferredGridPosition, preferredGridSpan, visible, descriptionKey);
     }

@@ -5,9 +5,7 @@ using Snap.Core;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.LanguageModel.Prediction;
 using System.Linq;
-using Snap.Core.Device;
 
 
 namespace Snap.Core.EntityModel

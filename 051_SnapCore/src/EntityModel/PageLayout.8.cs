@@ -8,11 +8,9 @@ using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.EntityModel.ActionElements;
 using Snap.Core.Logging;
 using Briteza.DataStructures;
 using Briteza.Sas;
-using GlobalHandler = Snap.Core.Logging.GlobalHandler;
 
 namespace Snap.Core.EntityModel
 {

@@ -876,7 +876,7 @@ namespace Snap.Core.EntityModel
             return FactoryRemoveElementOperation(button.ElementReference, descriptionKey);
         }
 
-        public IEditOperation FactoryRemoveElementOperation(IElement element, string descriptionKey)
+        public IEditOperation FactoryRemoveElementOperation(IElement element, string descriptionKey = null)
         {
             return new RemoveElementOperation(this, element, descriptionKey);
         }
@@ -886,7 +886,7 @@ namespace Snap.Core.EntityModel
             return FactoryAddElementOperation(button.ElementReference, gridPosition, gridSpan, visible, descriptionKey);
         }
 
-        public IEditOperation FactoryAddElementOperation(IElement element, GridPosition gridPosition, GridSpan gridSpan, bool visible, string descriptionKey)
+        public IEditOperation FactoryAddElementOperation(IElement element, GridPosition gridPosition, GridSpan gridSpan, bool visible, string descriptionKey = null)
         {
             return new AddElementOperation(this, element, gridPosition, gridSpan, visible, descriptionKey);
         }

@@ -3,7 +3,6 @@ using System.Linq;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.Logging;
-using GlobalHandler = Snap.Core.Logging.GlobalHandler;
 
 namespace Snap.Core.EntityModel
 {

@@ -17,7 +17,7 @@ namespace Snap.Core.EntityModel
     {
         #region Constructors and Destructors
 
-        public PageLayoutSetting(GridDimension gridDimension, bool useButtonNavigation, int languageLevel, object tag)
+        public PageLayoutSetting(GridDimension gridDimension, bool useButtonNavigation = false, int languageLevel = 0, object tag = null)
             : this()
         {
             GridDimension = gridDimension;

@@ -9,35 +9,18 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using Briteza.Shared.Common;
-using Snap.Core.Attributes;
-using Snap.Core.Audio;
 using Snap.Core.Commands;
 using Snap.Core.Common;
-using Snap.Core.Common.Scanning;
-using Snap.Core.Common.Symbols;
-using Snap.Core.Cryptography;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.DataModel.WeakMessageBroker;
-using Snap.Core.Device;
-using Snap.Core.EntityModel.Impl;
-using Snap.Core.Exceptions;
-using Snap.Core.InformationModel;
 using Snap.Core.IO;
 using Snap.Core.Ioc;
 using Snap.Core.LanguageModel;
 using Snap.Core.Logging;
 using Snap.Core.Services;
-using Snap.Core.Speech;
 using Snap.Core.Sync;
 using static Snap.Core.Sync.ClientCentricSyncModel;
-using Snap.Core.Sync.Entity;
-using Snap.Core.Sync.Helpers;
 using Snap.Core.Sync.Impl;
-using Snap.Core.SymbolColoring;
-using Snap.Core.Utility;
-using Snap.Core.Utility.UserDefaults;
-using Snap.Core.View.Infrastructure;
 
 namespace Snap.Core.EntityModel
 {

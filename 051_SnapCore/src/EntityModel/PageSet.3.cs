@@ -23,7 +23,6 @@ using Briteza.DataStructures;
 using Briteza.LanguageModel.Core;
 using Briteza.LanguageModel.Core.EntityModel;
 using Briteza.LanguageModel.Core.Impl;
-using static Snap.Core.Migration.CorePageSetMigration;
 using Snap.Core.DataModel;
 #pragma warning disable 67
 namespace Snap.Core.EntityModel

@@ -11,15 +11,11 @@ using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.EntityModel.Sync;
-using Snap.Core.Globalization;
 using static Snap.Core.EntityModel.Migration;
 using Snap.Core.Services;
-using Snap.Core.Shared.Tts;
 using Snap.Core.Sync;
 using static Snap.Core.Sync.ClientCentricSyncModel;
 using Snap.Core.Utilities;
-using Snap.Shared.Core.Models;
 using SQLite.Net;
 using Briteza.DataStructures;
 using Briteza.SymbolColoring;
@@ -115,21 +111,21 @@ namespace Snap.Core.EntityModel
             // An unknown ItemType makes Enum.Parse throw, and a malformed ItemId makes the Guid
             // constructor throw. Either exception escapes RunInTransaction and ends the whole
             // export.
-            switch (Enum.Parse(typeof(SyncableItemType), syncIdentifier.ItemType))
+            switch (Enum.Parse(typeof(SyncableItemType), syncIdentifier.Type))
             {
               case SyncableItemType.Page:
-                syncUniqueIds.Add(new Guid(syncIdentifier.ItemId));
+                syncUniqueIds.Add(new Guid(syncIdentifier.UniqueId));
                 break;
 
               case SyncableItemType.ButtonUsageBlock:
                 // Usage blocks and vocab lists are read from this page set, not from the export.
                 // Only the pages they point to are exported.
-                var buttonUsageBlock = LoadButtonUsageBlock(new Guid(syncIdentifier.ItemId));
+                var buttonUsageBlock = LoadButtonUsageBlock(new Guid(syncIdentifier.UniqueId));
                 syncUniqueIds.Add(buttonUsageBlock.PageUniqueId);
                 break;
 
               case SyncableItemType.VocabList:
-                var vocabList = LoadReferentialObject<VocabList>(new Guid(syncIdentifier.ItemId));
+                var vocabList = LoadReferentialObject<VocabList>(new Guid(syncIdentifier.UniqueId));
                 if (vocabList.MappedPageUniqueId != Guid.Empty)
                 {
                   syncUniqueIds.Add(vocabList.MappedPageUniqueId);

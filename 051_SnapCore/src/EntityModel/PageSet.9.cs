@@ -12,9 +12,6 @@ using SQLite.Net.Attributes;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.Drawing;
-using Snap.Core.Drawing.Metadata;
-using Snap.Core.Drawing.SymbolColoring;
 using static Snap.Core.EntityModel.Migration;
 using Snap.Core.Services;
 using Snap.Core.Sync;
@@ -25,10 +22,8 @@ using Briteza.DataStructures;
 using Briteza.LanguageModel.Core;
 
 using Snap.Core.Commands;
-using Snap.Core.Debugging;
 using Snap.Core.Ioc;
 using System.Reflection;
-using Snap.Core.Speech;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
@@ -903,7 +898,7 @@ namespace Snap.Core.EntityModel
         /// <summary>
         /// Change set of a page set.
         /// </summary>
-        public class ChangeSet : PageSet, IChangeSet<PageSet>
+        public partial class ChangeSet : PageSet, IChangeSet<PageSet>
         {
             /// <summary>
             /// Changeset properties.

@@ -7,7 +7,6 @@ using Snap.Core.DataModel;
 using Snap.Core.Ioc;
 using static Snap.Core.EntityModel.Migration;
 using Snap.Core.Services;
-using Snap.Core.SQLite;
 using SQLite.Net;
 
 namespace Snap.Core.EntityModel

@@ -1,5 +1,4 @@
 using System;
-using Snap.Core.SQLite;
 
 namespace Snap.Core.EntityModel
 {

@@ -22,8 +22,6 @@ using Snap.Core.DataModel;
 using Snap.Core.DataModel.SearchEngine.Impl;
 using Snap.Core.IO;
 using Snap.Core.Ioc;
-using Snap.Core.Ioc.Exceptions;
-using Snap.Core.MessageWindow;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
 using Snap.Core.Sync;
@@ -32,7 +30,6 @@ using Briteza.DataStructures;
 using Briteza.LanguageModel.Core;
 using Briteza.LanguageModel.Core.Impl;
 using static Briteza.LanguageModel.Core.LanguageUtilities;
-using Briteza.LanguageModel.Core.Modeling;
 
 namespace Snap.Core.EntityModel
 {

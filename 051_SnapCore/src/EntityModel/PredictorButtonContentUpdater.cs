@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using Snap.Core.Common;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.Extensions;
-using Snap.Core.Speech;
 using Snap.Core.WeakSubscription;
 using Briteza.DataStructures;
 using Briteza.LanguageModel.Core;

@@ -6,7 +6,6 @@ using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
 using Snap.Core.Logging;
-using GlobalHandler = Snap.Core.Logging.GlobalHandler;
 
 namespace Snap.Core.EntityModel
 {

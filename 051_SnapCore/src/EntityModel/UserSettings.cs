@@ -18,7 +18,6 @@ using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.Ioc;
 using Snap.Core.LanguageModel.Impl;
-using Snap.Core.Logic.Behaviors.CellBehaviors;
 using Snap.Core.Services;
 
 namespace Snap.Core.EntityModel

@@ -199,7 +199,7 @@ namespace Snap.Core.EntityModel
             // Restart the sound if the token is valid and State is Expired
             // Note that default behavior for looping is to not respond to restart
             // (we don't want to interfere with the regular sound playing processes)
-            if (trigger == PlaybackTrigger.Finished && State == VisualTimerState.Expired && _alarmToken != null)
+            if (trigger == PlaybackTrigger.PlaybackEnded && State == VisualTimerState.Expired && _alarmToken != null)
                 PlayAlarmSound();
         }
 

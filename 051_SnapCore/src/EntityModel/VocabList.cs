@@ -66,7 +66,7 @@ namespace Snap.Core.EntityModel
         /// <summary>
         /// A unique identifier used to identify this VocabList for syncing and to breakdown merge conflicts.
         /// </summary>
-        [NotNull, Indexed(Unique = true)]
+        [SQLite.Net.Attributes.NotNull, Indexed(Unique = true)]
         public Guid UniqueId { get; private set; }
 
         public string Name { get; set; }

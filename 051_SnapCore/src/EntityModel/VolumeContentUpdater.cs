@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.Extensions.Logging;
 using Snap.Core.Commands;
 using Snap.Core.Common;
-using Snap.Core.ContentUpdater;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;

@@ -18,6 +18,7 @@ using Snap.Core.Services;
 using Snap.Core.Tts;
 using Snap.Core.Utilities;
 using Briteza.Sas;
+using Snap.Core.Storage;
 
 namespace Snap.Core.GoogleAssistant
 {

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Briteza.DataStructures;
+using Briteza.LanguageModel.Core;
+using Snap.Core.Common;
 
 
 namespace Snap.Core.LanguageModel

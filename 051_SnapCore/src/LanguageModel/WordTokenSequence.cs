@@ -5,7 +5,7 @@ using Briteza.LanguageModel.Core;
 
 namespace Snap.Core.LanguageModel
 {
-	public class WordTokenSequence : TokenSequence<IWordToken>
+	public class WordTokenSequence : TokenSequence<IWordToken>, IToken
 	{
 		public WordTokenSequence(ILanguageModel languageModel, IEnumerable<IWordToken> tokens = null)
 		{

@@ -5,8 +5,6 @@ using PropertyChanged;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
-using Snap.Core.Utility;
-using Snap.Core.Utility.ModelState;
 using Snap.Core.Common;
 
 namespace Snap.Core.Models

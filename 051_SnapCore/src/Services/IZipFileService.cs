@@ -40,7 +40,7 @@ namespace Snap.Core.Services
         /// <param name="cancellationToken"></param>
         /// <param name="progressCallback">an optional iterator so you can keep the UI apprised of progress</param>
         /// <returns>the list of fully-qualified file names extracted from the zip file</returns>
-        IEnumerable<string> ExtractZipFile(string zipFilePath, string extractPath, CancellationToken cancellationToken, IOperationProgressCallback progressCallback = null);
+        IEnumerable<string> ExtractZipFile(string zipFilePath, string extractPath, CancellationToken cancellationToken = default, IOperationProgressCallback progressCallback = null);
 
 
         /// <summary>

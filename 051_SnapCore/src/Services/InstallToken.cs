@@ -54,7 +54,7 @@ namespace Snap.Core.Services
     /// <summary>
     /// Callback interface to inform the installer of changes to the installation state.
     /// </summary>
-    public interface IInstallToken
+    public interface IInstallToken : System.IDisposable
     {
         /// <summary>
         /// Raised when the installation has reached some stage of operation <code>InstallState</code>
@@ -64,23 +64,19 @@ namespace Snap.Core.Services
         /// <summary>
         /// Raised when the installation task has been complete (successfully or failed)
         /// </summary>
-        event OnInstallCompletedHandler Completed;
+        event OnInstallCompletedHandler InstallCompleted;
 
         /// <summary>
         /// Called by the user to initiate installation on the provider.
         /// </summary>
         /// <returns></returns>
-        Task Install();
+        void StartInstallation();
 
         /// <summary>
         /// Cancels the installation request as necessary.
         /// </summary>
-        void Cancel();
+        void CancelInstallation();
 
-        /// <summary>
-        /// The local path to the parentPageSet where the download takes place.
-        /// </summary>
-        string LocalPath { get; }
 
         /// <summary>
         /// The current state of the installation.
@@ -88,9 +84,10 @@ namespace Snap.Core.Services
         InstallState State { get; }
 
         /// <summary>
-        /// Associated cancelationsource
+        /// The item being downloaded and installed.
         /// </summary>
-        CancellationTokenSource CancellationSource { get; }
+        IDownloadableItemInfo ItemInfo { get; }
+
 
     }
 

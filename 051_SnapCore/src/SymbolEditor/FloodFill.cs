@@ -4,7 +4,6 @@ using System.Drawing;
 using SkiaSharp;
 
 using Snap.Core.Common;
-using Snap.Core.SymbolColors;
 
 using static System.Runtime.InteropServices.Marshal;
 

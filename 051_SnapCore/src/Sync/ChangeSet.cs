@@ -3,7 +3,6 @@ using Snap.Core.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Snap.Core.Extensions;
 
 namespace Snap.Core.Sync
 {

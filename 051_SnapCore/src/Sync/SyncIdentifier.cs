@@ -9,6 +9,12 @@ namespace Snap.Core.Sync
         /// </summary>
         public static SyncIdentifier Invalid = new SyncIdentifier("Invalid", "00000000-0000-0000-0000-000000000000");
 
+        public SyncIdentifier(string type, string uniqueId)
+        {
+            Type = type;
+            UniqueId = uniqueId;
+        }
+
         public string Type { get; }
         
         public string UniqueId { get; }

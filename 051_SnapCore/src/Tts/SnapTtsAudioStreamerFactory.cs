@@ -82,20 +82,21 @@ namespace Snap.Core.Tts
 
                 if (_impl == null)
                 {
-                    return AudioStreamStatus.Stop;
+                    return AudioStreamStatus.Finished;
                 }
 
-                var status = _impl.TryGetData(ref data);
+                var status = _impl.TryGetData(out data);
                 switch (status)
                 {
-                    case TtsAudioStreamStatus.Success:
-                        return AudioStreamStatus.Success;
-                    case TtsAudioStreamStatus.Stop:
-                        return AudioStreamStatus.Stop;
-                    case TtsAudioStreamStatus.Retry:
-                    // Any status not handled above is treated as Retry, not Stop.
+                    case TtsAudioStreamStatus.Ended:
+                        return AudioStreamStatus.Finished;
+                    case TtsAudioStreamStatus.Stopped:
+                        return AudioStreamStatus.Aborted;
+                    // Ok without data means nothing is ready yet: Data with null data makes the
+                    // streamer ask again. Any status not handled above is treated the same.
+                    case TtsAudioStreamStatus.Ok:
                     default:
-                        return AudioStreamStatus.Retry;
+                        return AudioStreamStatus.Data;
                 }
             }
 

@@ -34,7 +34,7 @@ namespace Snap.Core.Tts
         public IEnumerable<VoicePath> GetVoicePaths()
         {
             yield return new VoicePath(Path.Combine(_appPaths.ReadonlyAppDataDir, "VoiceEngines", "TheVoiceKeeper"), VoicePathType.ReadOnly);
-            yield return new VoicePath(_installLocation, VoicePathType.PrimaryWritable);
+            yield return new VoicePath(_installLocation, VoicePathType.User);
         }
     }
 }

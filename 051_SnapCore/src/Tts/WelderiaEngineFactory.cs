@@ -220,7 +220,7 @@ namespace Snap.Core.Tts
             private string GetWritablePath()
             {
                 return _filterPaths
-                    .Where(voicePath => voicePath.Type == VoicePathType.Writeable)
+                    .Where(voicePath => voicePath.Type == VoicePathType.User)
                     .FirstOrDefault()?.Path ?? "";
             }
 
@@ -363,7 +363,7 @@ namespace Snap.Core.Tts
                 return new TtsVoiceInfo(source)
                 {
                     Gender = VoiceGender.Neutral,
-                    Age = VoiceAge.NotAvailable
+                    Age = VoiceAge.Unknown
                 };
             }
         }

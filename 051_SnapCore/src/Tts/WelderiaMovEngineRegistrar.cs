@@ -1,4 +1,5 @@
 using Briteza.Tts;
+using Briteza.Tts.Welderia;
 
 namespace Snap.Core.Tts
 {

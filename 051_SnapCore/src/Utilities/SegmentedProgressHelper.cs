@@ -25,7 +25,7 @@ namespace Snap.Core.Utilities
         /// <param name="progressCallback">The operation progress callback to delegate to.</param>
         /// <param name="segmentProgressAllocations">a range of percentages that describe how much of the overall progress callback
         /// each segment should get.  All of the segments together must total into one hundred.</param>
-        public SegmentedProgressHelper(IOperationProgressCallback progressCallback, int[] segmentProgressAllocations)
+        public SegmentedProgressHelper(IOperationProgressCallback progressCallback, params int[] segmentProgressAllocations)
         {
             // Allocations must add up to exactly 100. A null array throws here.
             if (segmentProgressAllocations.Sum() != 100)

@@ -1,12 +1,8 @@
 using Microsoft.Extensions.Logging;
-using Snap.Core.AccessItActions;
-using Snap.Core.AccessItActions.SwitchScan;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
-using Snap.Core.EntityModel.StateChildEntites;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
-using Snap.Core.Modules.AccessIt;
 using Snap.Core.Services;
 using System;
 using System.Collections.Generic;

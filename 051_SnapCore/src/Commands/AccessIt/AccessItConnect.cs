@@ -11,7 +11,7 @@ using Briteza.LanguageModel.Core;
 
 namespace Snap.Core.Commands.AccessIt
 {
-    [Command("AccessItConnectDeviceCmdName", "AccessItConnectDeviceCmdDesc", CommandCategoryType.AccessIt, isPaid: false, CommandScope.System)]
+    [Command("AccessItConnectDeviceCmdName", "AccessItConnectDeviceCmdDesc", CommandCategoryType.AccessIt, hidden: false, CommandScope.System)]
     public class AccessItConnect : AccessItCommand<AccessItConnect, ILanguageModel>
     {
         private const int _connectAccessITID = 43618;

@@ -6,7 +6,7 @@ using Snap.Core.Utilities;
 
 namespace Snap.Core.Commands.AccessIt
 {
-    [Command("AccessItSendButtonTextCmdName", "AccessItSendButtonTextCmdDesc", CommandCategoryType.AccessIt, isPaid: false, CommandScope.Button)]
+    [Command("AccessItSendButtonTextCmdName", "AccessItSendButtonTextCmdDesc", CommandCategoryType.AccessIt, hidden: false, CommandScope.Button)]
     public class AccessItSendButtonText : AccessItCommand<AccessItSendButtonText, Button>
     {
         public override void Execute(Button button)

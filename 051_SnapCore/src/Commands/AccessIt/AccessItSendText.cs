@@ -9,7 +9,7 @@ using Snap.Core.Utilities;
 
 namespace Snap.Core.Commands.AccessIt
 {
-    [Command("AccessItSendTextCmdName", "AccessItSendTextCmdDesc", CommandCategoryType.AccessIt, isPaid: false, CommandScope.System)]
+    [Command("AccessItSendTextCmdName", "AccessItSendTextCmdDesc", CommandCategoryType.AccessIt, hidden: false, CommandScope.System)]
     public class AccessItSendText : AccessItCommand<AccessItSendText, ILanguageModel>
     {
         private string _text;

@@ -1,15 +1,11 @@
 using System.Globalization;
-using Snap.Core.AccessItActions;
-using Snap.Core.AccessItActions.SwitchScan;
 using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
-using Snap.Core.EntityModel.StateChildEntites;
 using Snap.Core.Ioc;
 using Snap.Core.LanguageModel;
 using Snap.Core.LanguageModel.Impl;
 using Snap.Core.Locale;
-using Snap.Core.Modules.AccessIt;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
 using Briteza.AccessIt;

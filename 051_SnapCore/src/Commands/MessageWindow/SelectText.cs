@@ -13,9 +13,8 @@ namespace Snap.Core.Commands.MessageWindow
     /// </summary>
     [Command(nameKey: "SelectTextCmdNameKey", 
         descriptionKey: "SelectTextCmdDescKey", 
-        commandCategoryType: CommandCategoryType.MessageWindow,
-        requiresFreshSystemTimestamp:false,
-        supportedCommandScope: CommandScope.System)]
+        category: CommandCategoryType.MessageWindow,
+        scope: CommandScope.System)]
     public class SelectText : KeyboardCommand
     {
         #region Constructors

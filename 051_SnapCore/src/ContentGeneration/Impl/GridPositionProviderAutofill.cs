@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
-using Snap.Core.Support.Guard;
 
 namespace Snap.Core.ContentGeneration.Impl
 {

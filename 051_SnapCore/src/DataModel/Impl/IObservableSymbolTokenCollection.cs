@@ -14,7 +14,7 @@ namespace Snap.Core.DataModel.Impl
 
         BritezaRange<int> GetCharacterRangeForSymbolToken(ISymbolToken symbolToken);
 
-        (BritezaRange<int> previousRange, BritezaRange<int> nextRange) GetWhitespaceRangeForSymbolToken(
+        (BritezaRange<int> leadingRange, BritezaRange<int> trailingRange) GetWhitespaceRangeForSymbolToken(
             ISymbolToken symbolToken);
     }
 }

@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Snap.Core.Common;
-using Snap.Core.General;
 using Snap.Core.LanguageModel;
-using Snap.Core.Speech;
-using Snap.Core.Speech.Impl;
-using Snap.Core.TextCollator;
-using Snap.Core.Undo;
 using Briteza.DataStructures;
 using Briteza.LanguageModel.Core;
 

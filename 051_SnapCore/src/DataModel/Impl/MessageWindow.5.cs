@@ -9,12 +9,12 @@ using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.EntityModel.PronunciationExceptions.Replacement;
 using Snap.Core.LanguageModel;
-using Snap.Core.Logic;
 using Snap.Core.ProductManagement;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
 using Snap.Core.Tts;
 using System.Linq;
+using Snap.Core.Storage;
 namespace Snap.Core.DataModel.Impl
 {
     /// <summary>
@@ -575,7 +575,7 @@ namespace Snap.Core.DataModel.Impl
             var readTextEvent = sasSpeechEvent.GetReadTextEvent();
             // Any event other than a word trigger from a SpeakableTokenSequence falls through to
             // ClearHighlight.
-            if (textSpeakable != null && readTextEvent.Trigger == ReadTextTrigger.WordTokenTrigger)
+            if (textSpeakable != null && readTextEvent.Trigger == ReadTextTrigger.Word)
             {
                 var visibleTextRange = new BritezaRange<int>(textSpeakable.VisibleTextContextOffset, textSpeakable.OriginalText.GetCodePointLength());
                 // Maps the spoken word from the pronunciation-replaced text back to the original

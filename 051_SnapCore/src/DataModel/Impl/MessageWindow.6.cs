@@ -1,7 +1,6 @@
 namespace Snap.Core.DataModel.Impl
 {
     using Snap.Core.Common;
-    using Snap.Core.DataModel.TokenReplacement;
     using Snap.Core.EntityModel;
     using Snap.Core.EntityModel.PronunciationExceptions.Replacement;
     using Snap.Core.LanguageModel;
@@ -18,6 +17,7 @@ namespace Snap.Core.DataModel.Impl
     using Briteza.DataStructures;
     using Briteza.LanguageModel.Core;
     using Briteza.Sas;
+    using Snap.Core.Storage;
 
     public sealed partial class MessageWindow : IMessageWindow, IDisposable, INotifyPropertyChanged
     {
@@ -175,7 +175,7 @@ namespace Snap.Core.DataModel.Impl
                                         },
                                     PlaybackDelegate = (trigger, tag) =>
                                     {
-                                        if (trigger == PlaybackTrigger.Begun)
+                                        if (trigger == PlaybackTrigger.PlaybackBegan)
                                         {
                                             if (notifyListeners)
                                             {
@@ -193,7 +193,7 @@ namespace Snap.Core.DataModel.Impl
                                                 HighlightTextAtRange(new BritezaRange<int>(position, speakableTokenSequence.OriginalText.GetCodePointLength() + tailLength));
                                             }
                                         }
-                                        else if (trigger == PlaybackTrigger.Complete)
+                                        else if (trigger == PlaybackTrigger.PlaybackEnded)
                                         {
                                             if (lastLanguage)
                                             {
@@ -205,7 +205,7 @@ namespace Snap.Core.DataModel.Impl
                                                 }
                                             }
                                         }
-                                        else if (trigger == PlaybackTrigger.Cancelled)
+                                        else if (trigger == PlaybackTrigger.PlaybackAborted)
                                         {
                                             // Cancelling any chunk ends the speaking state,
                                             // wherever it falls in the sequence.

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using Snap.Core.Common;
-using Snap.Core.Data.Models;
 using Snap.Core.EntityModel;
 using Snap.Core.LanguageModel;
 using Snap.Core.Services;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using PropertyChanged;
 using Snap.Core.EntityModel;
-using Snap.Core.Support.Guard;
 using Snap.Core.WeakSubscription;
 
 namespace Snap.Core.DataModel.Impl

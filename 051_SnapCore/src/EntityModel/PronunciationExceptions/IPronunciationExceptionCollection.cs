@@ -1,8 +1,9 @@
+using System.Collections.Generic;
 using SQLiteNetExtensions.Attributes;
 
 namespace Snap.Core.EntityModel.PronunciationExceptions
 {
-    public interface IPronunciationExceptionCollection
+    public interface IPronunciationExceptionCollection : IEnumerable<PronunciationException>
     {
         int Count { get; }
 

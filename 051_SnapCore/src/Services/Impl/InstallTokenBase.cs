@@ -7,10 +7,8 @@ using Snap.Core.IO;
 using Snap.Core.Locale;
 using Snap.Core.Services.RoyaltyRegistry;
 using Snap.Core.Utilities;
-using Snap.Core.Utilities.Logging;
 using PropertyChanged;
 using Snap.Core.Common;
-using Snap.Core.Extensions;
 
 namespace Snap.Core.Services.Impl
 {

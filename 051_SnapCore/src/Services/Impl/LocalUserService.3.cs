@@ -22,6 +22,7 @@ using Briteza.Access;
 using Briteza.Access.BasicAccess;
 using Briteza.LanguageModel.Core;
 using Snap.Services.TobiiCloud;
+using Utils = Snap.Core.Utilities.Utils;
 
 namespace Snap.Core.Services.Impl
 {

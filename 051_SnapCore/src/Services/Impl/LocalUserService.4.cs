@@ -22,7 +22,6 @@ using Briteza.Tts;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.Enums;
 using Snap.Core.EntityModel;
 using static Snap.Core.EntityModel.Migration;
 using Snap.Core.EntityModel.PronunciationExceptions;
@@ -30,9 +29,6 @@ using Snap.Core.EventTracking;
 using Snap.Core.EventTracking.UserEvents;
 using Snap.Core.Ioc;
 using Snap.Core.Logging;
-using Snap.Core.MyBrameto.Common;
-using Snap.Core.Sensory;
-using Snap.Core.Settings;
 using Snap.Core.Tts;
 
 #endregion

@@ -8,14 +8,13 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Briteza.Access;
+using BasicAccess = Briteza.Access.BasicAccess;
 using Briteza.Tts;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
 using static Snap.Core.EntityModel.Migration;
-using Snap.Core.Shared;
 using Snap.Core.Tts;
-using TextCommandInput = Snap.Core.Shared.TextCommandInput;
 
 namespace Snap.Core.Services.Impl
 {

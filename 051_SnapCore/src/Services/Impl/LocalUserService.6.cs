@@ -10,17 +10,14 @@ using Briteza.Access.BasicAccess;
 using Briteza.Device;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
-using Snap.Core.DataModel.Logging;
 using Snap.Core.EntityModel;
 using static Snap.Core.EntityModel.Migration;
 using Snap.Core.Ioc;
 using Snap.Core.Logging;
 using Snap.Core.Services.Impl;
-using Snap.Core.UserSettings;
 using SQLite.Net;
 using IDevice = Briteza.Device.IDevice;
 
-using Snap.Core.Utility;
 
 namespace Snap.Core.Services.Impl
 {

@@ -7,21 +7,11 @@ using Microsoft.Extensions.Logging;
 using SQLite.Net;
 using SQLite.Net.Interop;
 using Snap.Core.DataModel;
-using Snap.Core.Disposables;
-using Snap.Core.DynamicLanguageModel.DynamicConfiguration;
 using Snap.Core.EntityModel;
-using Snap.Core.EntityModel.HistorySynchronization;
 using static Snap.Core.EntityModel.Migration;
 using Snap.Core.IO;
 using Snap.Core.Ioc;
 using Snap.Core.LanguageModel;
-using Snap.Core.LanguageModel.DynamicAccess;
-using Snap.Core.LanguageModel.Speech;
-using Snap.Core.LanguageModel.Speech.Cloud;
-using Snap.Core.LanguageModel.Submission;
-using Snap.Core.Props;
-using Snap.Core.TimeMachine;
-using Snap.Core.TimeMachine.TimeLocationHistory;
 using Snap.Core.Utilities;
 
 namespace Snap.Core.Services.Impl
@@ -39,44 +29,44 @@ namespace Snap.Core.Services.Impl
             /// </summary>
             public void Migrate(IConnectionOwner<SQLiteConnection> connectionOwner)
             {
-                connectionOwner.AddColumnIfNotExists("UserSettings", "GazeSelectionOffscreenSleep", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "GazeSelectionOffscreenSleep", "int", 0);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "GazeSelectionOffscreenNativeAccess", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "GazeSelectionOffscreenNativeAccess", "int", 0);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchHoldTime", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchHoldTime", "int", 0);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchReleaseTime", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchReleaseTime", "int", 0);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchDelayTime", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchDelayTime", "int", 0);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchSelectionFeedbackSound", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchSelectionFeedbackSound", "int", 0);
 
                 // Existing rows take the default given here: highlight type and thickness start at
                 // 1, and the other new touch settings start at 0.
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchHighlightType", "int", 1);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchHighlightType", "int", 1);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchHighlightColor", "int", 0xFF0D51D8u);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchHighlightColor", "int", 0xFF0D51D8u);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchHighlightThickness", "int", 1);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchHighlightThickness", "int", 1);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchFeedbackOutputDeviceId", "varchar", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchFeedbackOutputDeviceId", "varchar", 0);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchRequireTwoSelections", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchRequireTwoSelections", "int", 0);
 
                 // Top-bar navigation buttons start as accessible (1) for every access method.
-                connectionOwner.AddColumnIfNotExists("UserSettings",
+                AddColumnIfNotExists(connectionOwner, "UserSettings",
                     "TouchEnterTopBarNavButtonsAccessible", "int", 1);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings",
+                AddColumnIfNotExists(connectionOwner, "UserSettings",
                     "TouchExitTopBarNavButtonsAccessible", "int", 1);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings",
+                AddColumnIfNotExists(connectionOwner, "UserSettings",
                     "AuditoryTouchTopBarNavButtonsAccessible", "int", 1);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings",
+                AddColumnIfNotExists(connectionOwner, "UserSettings",
                     "MouseDwellTopBarNavButtonsAccessible", "int", 1);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings",
+                AddColumnIfNotExists(connectionOwner, "UserSettings",
                     "GazeSelectionTopBarNavButtonsAccessible", "int", 1);
 
                 // Legacy values are copied only when an eye-control wrapper is registered and it
@@ -133,7 +123,7 @@ namespace Snap.Core.Services.Impl
             public void Migrate(IConnectionOwner<SQLiteConnection> connectionOwner)
             {
                 // Existing users get autocapitalization turned on (1).
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AutocapitalizeMessageWindow", "int", 1);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AutocapitalizeMessageWindow", "int", 1);
             }
         }
 
@@ -148,18 +138,18 @@ namespace Snap.Core.Services.Impl
 
             public void Migrate(IConnectionOwner<SQLiteConnection> connectionOwner)
             {
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchButtonBoundaryFeedbackSound",
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchButtonBoundaryFeedbackSound",
                     "int", 0);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "TouchExitMixFeedback", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "TouchExitMixFeedback", "int", 0);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchMixFeedback", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchMixFeedback", "int", 0);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "ScanningMixFeedback", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "ScanningMixFeedback", "int", 0);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "MouseDwellMixFeedback", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "MouseDwellMixFeedback", "int", 0);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "GazeSelectionMixFeedback", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "GazeSelectionMixFeedback", "int", 0);
             }
 
             private class VoiceLanguages
@@ -181,15 +171,15 @@ namespace Snap.Core.Services.Impl
             public void Migrate(IConnectionOwner<SQLiteConnection> connectionOwner)
             {
                 // Existing users get a feedback volume of 100 for each access method.
-                connectionOwner.AddColumnIfNotExists("UserSettings", "TouchExitFeedbackVolume", "int", 100);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "TouchExitFeedbackVolume", "int", 100);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AuditoryTouchFeedbackVolume", "int", 100);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AuditoryTouchFeedbackVolume", "int", 100);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "ScanningFeedbackVolume", "int", 100);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "ScanningFeedbackVolume", "int", 100);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "MouseDwellFeedbackVolume", "int", 100);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "MouseDwellFeedbackVolume", "int", 100);
 
-                connectionOwner.AddColumnIfNotExists("UserSettings", "GazeSelectionFeedbackVolume", "int", 100);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "GazeSelectionFeedbackVolume", "int", 100);
             }
         }
 
@@ -309,7 +299,7 @@ namespace Snap.Core.Services.Impl
 
             public void Migrate(IConnectionOwner<SQLiteConnection> connectionOwner)
             {
-                connectionOwner.AddColumnIfNotExists("UserSettings", "AutomaticallySpeakSentences", "int", 0);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "AutomaticallySpeakSentences", "int", 0);
             }
         }
 
@@ -325,7 +315,7 @@ namespace Snap.Core.Services.Impl
             public void Migrate(IConnectionOwner<SQLiteConnection> connectionOwner)
             {
                 // Existing rows start with null.
-                connectionOwner.AddColumnIfNotExists("UserSettings", "SerializedElevenLabsSettings", "varchar", null);
+                AddColumnIfNotExists(connectionOwner, "UserSettings", "SerializedElevenLabsSettings", "varchar", null);
             }
         }
 

@@ -645,7 +645,6 @@ namespace Snap.Core.Services.Impl
             return newUserDescriptor;
         }
 
-        [PropertyChanged.SuppressPropertyChangedWarnings]
         public event PropertyChangedEventHandler PropertyChanged;
 
         [PropertyChanged.SuppressPropertyChangedWarnings]

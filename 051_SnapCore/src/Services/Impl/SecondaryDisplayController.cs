@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
-using Snap.Core.Diagnostics;
 using Snap.Core.EntityModel;
 using Snap.Core.Locale;
 using Snap.Core.Utilities;
@@ -94,7 +93,7 @@ namespace Snap.Core.Services.Impl
 			{
 				_pageSet = value;
 				// A new page set clears both the screen and the stored sentence.
-				this.DoLockedOperation(_asyncLock, async ct =>
+				_asyncLock.DoLockedOperation(async ct =>
 				{
 					if (!Enabled)
 						return;
@@ -110,7 +109,7 @@ namespace Snap.Core.Services.Impl
 			set
 			{
 				// Assigned inside the lock so it is ordered with mode changes already queued.
-				this.DoLockedOperation(_asyncLock, async ct =>
+				_asyncLock.DoLockedOperation(async ct =>
 				{
 					_settingsSecondaryDisplayMode = value;
 					if (Enabled)
@@ -121,7 +120,7 @@ namespace Snap.Core.Services.Impl
 
 		public Task OnAppDidBecomeActive()
 		{
-			return this.DoLockedOperation(_asyncLock, async ct =>
+			return _asyncLock.DoLockedOperation(async ct =>
 			{
 				if (!Enabled)
 					return;
@@ -146,7 +145,7 @@ namespace Snap.Core.Services.Impl
 
 		public Task OnAppWillResignActive()
 		{
-			return this.DoLockedOperation(_asyncLock, async ct =>
+			return _asyncLock.DoLockedOperation(async ct =>
 			{
 				if (!Enabled)
 					return;
@@ -237,7 +236,7 @@ namespace Snap.Core.Services.Impl
 				else
 				{
 					// Clearing the user also clears the screen and stored sentence.
-					this.DoLockedOperation(_asyncLock, async ct =>
+					_asyncLock.DoLockedOperation(async ct =>
 					{
 						if (!Enabled)
 							return;
@@ -254,7 +253,7 @@ namespace Snap.Core.Services.Impl
 			set
 			{
 				SetField(ref _brightness, value);
-				this.DoLockedOperation(_asyncLock, async ct => { await SetBrightnessLockedAsync(value); }, _asyncLockCts.Token).FireAndForget(_logger);
+				_asyncLock.DoLockedOperation(async ct => { await SetBrightnessLockedAsync(value); }, _asyncLockCts.Token).FireAndForget(_logger);
 			}
 		}
 
@@ -266,7 +265,7 @@ namespace Snap.Core.Services.Impl
 
 		public Task UpdateText(ISecondaryDisplayTokenSequence tokens)
 		{
-			return this.DoLockedOperation(_asyncLock, async ct =>
+			return _asyncLock.DoLockedOperation(async ct =>
 			{
 				await UpdateTextLockedAsync(tokens);
 			}, _asyncLockCts.Token);
@@ -274,7 +273,7 @@ namespace Snap.Core.Services.Impl
 
 		public Task UpdateSpeakingText(ISecondaryDisplayTokenSequence tokens)
 		{
-			return this.DoLockedOperation(_asyncLock, async ct =>
+			return _asyncLock.DoLockedOperation(async ct =>
 			{
 				if (!Enabled || _mode != SecondaryDisplayMode.UpdateOnSpeaking)
 					return;
@@ -286,7 +285,7 @@ namespace Snap.Core.Services.Impl
 
 		public Task SpeakingFinished()
 		{
-			return this.DoLockedOperation(_asyncLock, async ct =>
+			return _asyncLock.DoLockedOperation(async ct =>
 			{
 				if (!Enabled || _mode != SecondaryDisplayMode.UpdateOnSpeaking)
 					return;
@@ -305,7 +304,7 @@ namespace Snap.Core.Services.Impl
 
 		public Task UpdateHighlightTextRange(BritezaRange<int> highlightRange)
 		{
-			return this.DoLockedOperation(_asyncLock, async ct =>
+			return _asyncLock.DoLockedOperation(async ct =>
 			{
 				if (!Enabled || _mode != SecondaryDisplayMode.UpdateOnSpeaking || _state != SecondaryDisplayState.Speaking)
 					return;
@@ -605,7 +604,7 @@ namespace Snap.Core.Services.Impl
 
 		private void OnIdleTick()
 		{
-			this.DoLockedOperation(_asyncLock, async ct =>
+			_asyncLock.DoLockedOperation(async ct =>
 			{
 				if (!Enabled)
 					return;
@@ -638,7 +637,7 @@ namespace Snap.Core.Services.Impl
 
 		private void OnComposingDotsTick()
 		{
-			this.DoLockedOperation(_asyncLock, async ct =>
+			_asyncLock.DoLockedOperation(async ct =>
 			{
 				if (!Enabled)
 					return;
@@ -686,7 +685,7 @@ namespace Snap.Core.Services.Impl
 			// SetEnabledLockedAsync later stores the real outcome.
 			SetField(ref _enabled, enabled, nameof(Enabled));
 
-			this.DoLockedOperation(_asyncLock, async ct =>
+			_asyncLock.DoLockedOperation(async ct =>
 			{
 				await SetEnabledLockedAsync(enabled);
 				if (_enabled)

@@ -7,7 +7,6 @@ using SkiaSharp;
 using Briteza.DataStructures;
 using Topten.RichTextKit;
 using TextDirection = Topten.RichTextKit.TextDirection;
-using Topten.RichTextKit.Utils;
 
 namespace Snap.Core.Services.Impl
 {

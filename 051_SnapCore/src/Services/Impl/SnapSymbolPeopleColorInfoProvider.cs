@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Snap.Core.Common;
 using Snap.Core.Ioc;
+using Snap.Core.Utilities;
 using Briteza.SymbolColoring;
 using Briteza.SymbolColoring.Emf;
 using Briteza.SymbolColoring.Interfaces;

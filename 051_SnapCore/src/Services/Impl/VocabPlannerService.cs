@@ -7,7 +7,6 @@ using System.Linq;
 using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
-using Snap.Core.Imaging;
 using Snap.Core.Locale;
 using SQLite.Net;
 using SQLite.Net.Interop;

@@ -377,7 +377,7 @@ namespace Snap.Core.Services.Impl
 
                                 // The folder is removed after success and failure alike.
                                 Directory.Delete(dataDownloadPath, true);
-                                _parentToken.OnInstallCompleted();
+                                _parentToken.OnInstallCompleted(wasStopped: false);
                             }
                             catch (Exception ex)
                             {

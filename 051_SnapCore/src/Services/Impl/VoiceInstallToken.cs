@@ -140,7 +140,7 @@ namespace Snap.Core.Services.Impl
 
                             // The downloaded file is removed after success and failure alike.
                             _parentToken.DeleteDownloadedFile(_parentToken.ItemInfo);
-                            _parentToken.OnInstallCompleted();
+                            _parentToken.OnInstallCompleted(wasStopped: false);
                         }
                         catch (Exception ex)
                         {

@@ -341,7 +341,7 @@ namespace Snap.Core.Services.Impl
                     {
                         // Both a natural end and an interruption end the preview. Any other
                         // trigger is ignored.
-                        if (trigger == PlaybackTrigger.PlaybackEnd || trigger == PlaybackTrigger.Interrupted)
+                        if (trigger == PlaybackTrigger.PlaybackEnded || trigger == PlaybackTrigger.PlaybackAborted)
                         {
                             OnTokenFinished();
                         }
@@ -458,7 +458,7 @@ namespace Snap.Core.Services.Impl
                     {
                         // As with file playback, only the end or an interruption returns to ready
                         // state.
-                        if (trigger == PlaybackTrigger.PlaybackEnd || trigger == PlaybackTrigger.Interrupted)
+                        if (trigger == PlaybackTrigger.PlaybackEnded || trigger == PlaybackTrigger.PlaybackAborted)
                         {
                             OnSpeakingTokenFinished();
                         }

@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Snap.Core.AppModel;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;

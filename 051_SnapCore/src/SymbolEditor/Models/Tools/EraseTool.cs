@@ -1,5 +1,4 @@
 using Snap.Core.Common;
-using Snap.Core.SymbolColors;
 using Snap.Core.SymbolEditor.Models.Elements;
 using Snap.Core.SymbolEditor.Models.Layers;
 using SkiaSharp;

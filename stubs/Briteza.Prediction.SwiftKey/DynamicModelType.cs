@@ -1,0 +1,9 @@
+// Stand-in for SwiftKey's native prediction SDK: the kind of a learning (dynamic) model.
+namespace Briteza.Prediction.SwiftKey
+{
+    public enum DynamicModelType
+    {
+        PrimaryDynamicModel,
+        OtherDynamicModel
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for SwiftKey's native prediction SDK: the vocabulary predictions are drawn from.
+namespace Briteza.Prediction.SwiftKey
+{
+    public enum PredictionSearchType
+    {
+        Normal,
+        Pinyin,
+        Zhuyin,
+        Cangjie,
+        Stroke,
+        Japanese
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for SwiftKey's native prediction SDK: whether the typed text itself is offered.
+namespace Briteza.Prediction.SwiftKey
+{
+    public enum VerbatimMode
+    {
+        Disabled,
+        Enabled
+    }
+}
