@@ -627,14 +627,14 @@ namespace Briteza.Atlas.Internal.DataModel
     private static string AtlasToBmsScanType(Enum scanType)
     {
       // This is also the result for any Atlas value not listed below.
-      var bms = InputMethodScanning.ScanType.AutoScan;
+      var bms = InputMethodScanning.ScanType.Autoscan;
       switch ((BritezaAtlasScanType)scanType)
       {
         case BritezaAtlasScanType.Autoscan:
-          bms = InputMethodScanning.ScanType.AutoScan;
+          bms = InputMethodScanning.ScanType.Autoscan;
           break;
         case BritezaAtlasScanType.TwoSwitch:
-          bms = InputMethodScanning.ScanType.TwoButtonScanning;
+          bms = InputMethodScanning.ScanType.TwoSwitch;
           break;
       }
       return bms.ToString();
@@ -648,9 +648,9 @@ namespace Briteza.Atlas.Internal.DataModel
       }
       switch (bms)
       {
-        case InputMethodScanning.ScanType.AutoScan:
+        case InputMethodScanning.ScanType.Autoscan:
           return BritezaAtlasScanType.Autoscan;
-        case InputMethodScanning.ScanType.TwoButtonScanning:
+        case InputMethodScanning.ScanType.TwoSwitch:
           return BritezaAtlasScanType.TwoSwitch;
         default:
           return BritezaAtlasScanType.Autoscan;
@@ -714,7 +714,7 @@ namespace Briteza.Atlas.Internal.DataModel
           menuLayout = InputMethodScanning.ScanMenuLayout.Reset;
           break;
         case BritezaAtlasScanMenuLayout.Up:
-          menuLayout = InputMethodScanning.ScanMenuLayout.OnlyUpButton;
+          menuLayout = InputMethodScanning.ScanMenuLayout.Up;
           break;
       }
       return menuLayout.ToString();
@@ -732,7 +732,7 @@ namespace Briteza.Atlas.Internal.DataModel
           return BritezaAtlasScanMenuLayout.None;
         case InputMethodScanning.ScanMenuLayout.Both:
           return BritezaAtlasScanMenuLayout.Both;
-        case InputMethodScanning.ScanMenuLayout.OnlyUpButton:
+        case InputMethodScanning.ScanMenuLayout.Up:
           return BritezaAtlasScanMenuLayout.Up;
         case InputMethodScanning.ScanMenuLayout.Reset:
           return BritezaAtlasScanMenuLayout.Reset;

@@ -298,7 +298,7 @@ namespace Briteza.Atlas.Internal.DataModel
             {
                 MyPromptItem mpi = pb[i];
                 
-                if (mpi.ItemType == MyPromptItemType.Sound)
+                if (mpi.ItemType == MyPromptItemType.SoundFile)
                 {
                     soundItems.Enqueue(new BritezaAtlasSoundItem(BritezaAtlasSoundItemType.SoundFile, mpi.TextValue));
                 }
