@@ -49,10 +49,10 @@ namespace Snap.Windows.Adapter.Server
         protected override void OnStartup(StartupEventArgs args)
         {
             // Arguments are [0] logs directory, [1] AdapterHardwareType name, [2] interface pid. A
-            // missing hardware argument falls back to NULL, so only a missing directory or pid
-            // ends the process here.
+            // missing hardware argument falls back to WindowsGeneric, so only a missing directory or
+            // pid ends the process here.
             var logsDirectory = TryGetArgument(args, 0, "");
-            var hardware = TryGetArgument(args, 1, $"{AdapterHardwareType.NULL}");
+            var hardware = TryGetArgument(args, 1, $"{AdapterHardwareType.WindowsGeneric}");
             var winUiPid = TryGetArgument(args, 2, "");
 
             if (string.IsNullOrEmpty(logsDirectory) ||

@@ -113,7 +113,7 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction
 
         /// <summary>
         /// With no settings host initialized, each getter returns a fixed value: the enum default
-        /// here, AutoSelect for interaction mode, None for tracked eye, and false for wake on gaze.
+        /// here, On for interaction mode, None for tracked eye, and false for wake on gaze.
         /// The setters then do nothing.
         /// </summary>
         public AdapterWindowsControlMode GetWindowsControlMode() =>
@@ -128,7 +128,7 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction
         }
 
         public AdapterInteractionMode GetInteractionMode() =>
-            TryGetSettingsHost(out IFacClientSettingsHost host) ? host.InteractionMode : AdapterInteractionMode.AutoSelect;
+            TryGetSettingsHost(out IFacClientSettingsHost host) ? host.InteractionMode : AdapterInteractionMode.On;
 
         public void SetInteractionMode(AdapterInteractionMode mode)
         {

@@ -304,7 +304,7 @@ namespace Snap.Windows.Adapter.Server.Service
         }
 
         /// <summary>
-        /// Any failure falls back to a Unlicensed instance with an empty identifier. The
+        /// Any failure falls back to an Unknown instance with an empty identifier. The
         /// HardwareInfo property caches the fallback, so a failed lookup is not retried for this
         /// service instance.
         /// </summary>
@@ -326,42 +326,42 @@ namespace Snap.Windows.Adapter.Server.Service
         }
 
         /// <summary>
-        /// Each known type maps one to one. Any value without a case, including Unlicensed itself,
-        /// becomes AdapterHardwareType.Unlicensed.
+        /// Each known type maps one to one. Any value without a case, including Unknown,
+        /// becomes AdapterHardwareType.WindowsGeneric.
         /// </summary>
         private static AdapterHardwareType ToAdapterHardwareType(HardwareType type)
         {
             switch (type)
             {
-                case HardwareType.I100FirstGeneration:       return AdapterHardwareType.I100FirstGeneration;
-                case HardwareType.I100SecondGeneration:      return AdapterHardwareType.I100SecondGeneration;
+                case HardwareType.ISeries12:                 return AdapterHardwareType.ISeries12;
+                case HardwareType.ISeries15:                 return AdapterHardwareType.ISeries15;
+                case HardwareType.ISeries12Plus:             return AdapterHardwareType.ISeries12Plus;
+                case HardwareType.ISeries15Plus:             return AdapterHardwareType.ISeries15Plus;
+                case HardwareType.Indi10:                    return AdapterHardwareType.Indi10;
+                case HardwareType.Indi7:                     return AdapterHardwareType.Indi7;
                 case HardwareType.I110FirstGeneration:       return AdapterHardwareType.I110FirstGeneration;
                 case HardwareType.I110SecondGeneration:      return AdapterHardwareType.I110SecondGeneration;
-                case HardwareType.I120FirstGeneration:       return AdapterHardwareType.I120FirstGeneration;
-                case HardwareType.I120SecondGeneration:      return AdapterHardwareType.I120SecondGeneration;
-                case HardwareType.IPlusExFirstGeneration:    return AdapterHardwareType.IPlusExFirstGeneration;
-                case HardwareType.IPlusExSecondGeneration:   return AdapterHardwareType.IPlusExSecondGeneration;
-                case HardwareType.IPlusColor:                return AdapterHardwareType.IPlusColor;
-                case HardwareType.IPlusGray:                 return AdapterHardwareType.IPlusGray;
-                case HardwareType.I12FirstGeneration:        return AdapterHardwareType.I12FirstGeneration;
-                case HardwareType.I12X1:                     return AdapterHardwareType.I12X1;
-                case HardwareType.I0055_I0101:               return AdapterHardwareType.I0055_I0101;
-                case HardwareType.I0051_I0102:               return AdapterHardwareType.I0051_I0102;
+                case HardwareType.ISeries13:                 return AdapterHardwareType.ISeries13;
+                case HardwareType.ISeries16:                 return AdapterHardwareType.ISeries16;
+                case HardwareType.EyeMobilePlus:             return AdapterHardwareType.EyeMobilePlus;
+                case HardwareType.ISeriesTD13:               return AdapterHardwareType.ISeriesTD13;
+                case HardwareType.ISeriesTD16:               return AdapterHardwareType.ISeriesTD16;
+                case HardwareType.I110ThirdGeneration:       return AdapterHardwareType.I110ThirdGeneration;
             }
 
-            return AdapterHardwareType.Unlicensed;
+            return AdapterHardwareType.WindowsGeneric;
         }
 
         /// <summary>
-        /// This is the fallback returned when hardware lookup throws. It always reports Unlicensed,
-        /// with a manually sourced empty identifier.
+        /// This is the fallback returned when hardware lookup throws. It always reports Unknown,
+        /// with an empty software identifier.
         /// </summary>
         class NoHardwareInfo : IHardwareInfo
         {
-            public Briteza.HardwareInfo.HardwareType HardwareType { get; } = Briteza.HardwareInfo.HardwareType.Unlicensed;
+            public Briteza.HardwareInfo.HardwareType HardwareType { get; } = Briteza.HardwareInfo.HardwareType.Unknown;
 
             public HardwareIdentifier HardwareIdentifier { get; } =
-                new HardwareIdentifier(HardwareIdentifierSource.Manual, "");
+                new HardwareIdentifier(HardwareIdentifierSource.SoftwareIdentifier, "");
         }
 
         #endregion IHardwareInfoApi
@@ -404,8 +404,8 @@ namespace Snap.Windows.Adapter.Server.Service
         {
             switch (state)
             {
-                case AudioJackState.Out : return AdapterAudioJackState.Out;
-                case AudioJackState.In  : return AdapterAudioJackState.In;
+                case AudioJackState.Out : return AdapterAudioJackState.Unplugged;
+                case AudioJackState.In  : return AdapterAudioJackState.Plugged;
             }
 
             return AdapterAudioJackState.Unknown;
@@ -620,7 +620,7 @@ namespace Snap.Windows.Adapter.Server.Service
                 Language = info.Language,
                 Age = ToTtsVoiceAge(info.Age),
                 Gender = ToTtsVoiceGender(info.Gender),
-                Quality = VoiceQuality.Excellent,
+                Quality = VoiceQuality.Premium,
                 Version = info.Version,
                 Tag = info.Tag[1]
 
@@ -818,7 +818,7 @@ namespace Snap.Windows.Adapter.Server.Service
                 Language = info.Language,
                 Age = ToTtsVoiceAge(info.Age),
                 Gender = ToTtsVoiceGender(info.Gender),
-                Quality = VoiceQuality.Medium,
+                Quality = VoiceQuality.Normal,
                 Version = info.Version,
                 Tag = info.Tag
             };
@@ -859,7 +859,7 @@ namespace Snap.Windows.Adapter.Server.Service
             };
 
         /// <summary>
-        /// Both MediaException and any trigger without a case are reported to the client as Error.
+        /// Both Interrupted and any trigger without a case are reported to the client as Interrupted.
         /// </summary>
         private static AdapterReadTextTrigger ToAdapterReadTextTrigger(ReadTextTrigger trigger)
         {
@@ -867,10 +867,11 @@ namespace Snap.Windows.Adapter.Server.Service
             {
                 case ReadTextTrigger.Start:          return AdapterReadTextTrigger.Start;
                 case ReadTextTrigger.Word:           return AdapterReadTextTrigger.Word;
-                case ReadTextTrigger.MediaException: return AdapterReadTextTrigger.Error;
+                case ReadTextTrigger.End:            return AdapterReadTextTrigger.End;
+                case ReadTextTrigger.Interrupted:    return AdapterReadTextTrigger.Interrupted;
             }
 
-            return AdapterReadTextTrigger.Error;
+            return AdapterReadTextTrigger.Interrupted;
         }
 
         #endregion INuanceTtsApi
@@ -1343,9 +1344,9 @@ namespace Snap.Windows.Adapter.Server.Service
                 return new List<AdapterSwiftKeySdkPrediction>();
             }
 
-            // No capitalization hint is sent with this overload, whatever the results filter was
-            // created with.
-            var capitalizationHint = CapitalizationHint.NoHint;
+            // LowerCase is always sent with this overload, whatever the results filter was created
+            // with.
+            var capitalizationHint = CapitalizationHint.LowerCase;
 
             return session.Predictor.GetPredictions(sequence, context, resultsFilter, capitalizationHint).Result
                           .Select(prediction => new AdapterSwiftKeySdkPrediction
@@ -1368,92 +1369,92 @@ namespace Snap.Windows.Adapter.Server.Service
         }
 
         /// <summary>
-        /// Any value without a case maps to Contextual.
+        /// Any value without a case maps to OtherDynamicModel.
         /// </summary>
         private static DynamicModelType ToSwiftKey(AdapterDynamicModelType modelType)
         {
             switch (modelType)
             {
-                case AdapterDynamicModelType.Personal: return DynamicModelType.Personal;
-                case AdapterDynamicModelType.Contextual: return DynamicModelType.Contextual;
+                case AdapterDynamicModelType.PrimaryDynamicModel: return DynamicModelType.PrimaryDynamicModel;
+                case AdapterDynamicModelType.OtherDynamicModel: return DynamicModelType.OtherDynamicModel;
             }
 
-            return DynamicModelType.Contextual;
+            return DynamicModelType.OtherDynamicModel;
         }
 
         /// <summary>
-        /// Any value without a case maps to Shifted.
+        /// Any value without a case maps to ForceLowerCase.
         /// </summary>
         private static CapitalizationHint ToSwiftKey(AdapterCapitalizationHint capitalizationHint)
         {
             switch (capitalizationHint)
             {
-                case AdapterCapitalizationHint.NoHint: return CapitalizationHint.NoHint;
-                case AdapterCapitalizationHint.Cased: return CapitalizationHint.Cased;
-                case AdapterCapitalizationHint.Uncased: return CapitalizationHint.Uncased;
-                case AdapterCapitalizationHint.Shifted: return CapitalizationHint.Shifted;
+                case AdapterCapitalizationHint.LowerCase: return CapitalizationHint.LowerCase;
+                case AdapterCapitalizationHint.InitialUpperCase: return CapitalizationHint.InitialUpperCase;
+                case AdapterCapitalizationHint.UpperCase: return CapitalizationHint.UpperCase;
+                case AdapterCapitalizationHint.ForceLowerCase: return CapitalizationHint.ForceLowerCase;
             }
 
-            return CapitalizationHint.Shifted;
+            return CapitalizationHint.ForceLowerCase;
         }
 
         /// <summary>
-        /// Any value without a case maps to NotVerbatim.
+        /// Any value without a case maps to Disabled.
         /// </summary>
         private static VerbatimMode ToSwiftKey(AdapterVerbatimMode verbatimMode)
         {
             switch (verbatimMode)
             {
-                case AdapterVerbatimMode.Verbatim: return VerbatimMode.Verbatim;
-                case AdapterVerbatimMode.NotVerbatim: return VerbatimMode.NotVerbatim;
+                case AdapterVerbatimMode.Enabled: return VerbatimMode.Enabled;
+                case AdapterVerbatimMode.Disabled: return VerbatimMode.Disabled;
             }
 
-            return VerbatimMode.NotVerbatim;
+            return VerbatimMode.Disabled;
         }
 
         /// <summary>
-        /// Any value without a case maps to Enabled.
+        /// Any value without a case maps to RetrospectiveCorrect.
         /// </summary>
         private static PredictionMode ToSwiftKey(AdapterPredictionMode predictionMode)
         {
             switch (predictionMode)
             {
-                case AdapterPredictionMode.Disabled: return PredictionMode.Disabled;
-                case AdapterPredictionMode.Enabled: return PredictionMode.Enabled;
+                case AdapterPredictionMode.CurrentWordPredict: return PredictionMode.CurrentWordPredict;
+                case AdapterPredictionMode.RetrospectiveCorrect: return PredictionMode.RetrospectiveCorrect;
             }
 
-            return PredictionMode.Enabled;
+            return PredictionMode.RetrospectiveCorrect;
         }
 
         /// <summary>
-        /// Any value without a case maps to Enabled.
+        /// Any value without a case maps to Aggressive.
         /// </summary>
         private static CorrectionMode ToSwiftKey(AdapterCorrectionMode correctionMode)
         {
             switch (correctionMode)
             {
-                case AdapterCorrectionMode.Disabled: return CorrectionMode.Disabled;
-                case AdapterCorrectionMode.Enabled: return CorrectionMode.Enabled;
+                case AdapterCorrectionMode.Default: return CorrectionMode.Default;
+                case AdapterCorrectionMode.Aggressive: return CorrectionMode.Aggressive;
             }
 
-            return CorrectionMode.Enabled;
+            return CorrectionMode.Aggressive;
         }
 
         /// <summary>
-        /// Any value without a case maps to All.
+        /// Any value without a case maps to Normal.
         /// </summary>
         private static PredictionSearchType ToSwiftKey(AdapterPredictionSearchType searchType)
         {
             switch (searchType)
             {
-                case AdapterPredictionSearchType.Dictionary: return PredictionSearchType.Dictionary;
-                case AdapterPredictionSearchType.Name: return PredictionSearchType.Name;
-                case AdapterPredictionSearchType.Email: return PredictionSearchType.Email;
-                case AdapterPredictionSearchType.Url: return PredictionSearchType.Url;
-                case AdapterPredictionSearchType.Phone: return PredictionSearchType.Phone;
+                case AdapterPredictionSearchType.Pinyin: return PredictionSearchType.Pinyin;
+                case AdapterPredictionSearchType.Zhuyin: return PredictionSearchType.Zhuyin;
+                case AdapterPredictionSearchType.Cangjie: return PredictionSearchType.Cangjie;
+                case AdapterPredictionSearchType.Stroke: return PredictionSearchType.Stroke;
+                case AdapterPredictionSearchType.Japanese: return PredictionSearchType.Japanese;
             }
 
-            return PredictionSearchType.All;
+            return PredictionSearchType.Normal;
         }
 
         #endregion ISwiftKeySdkApi

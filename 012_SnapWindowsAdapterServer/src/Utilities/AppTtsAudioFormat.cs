@@ -45,18 +45,14 @@ namespace Snap.Windows.Adapter.Server.Utilities
         {
             switch (audioEncoding)
             {
-                // The obsolete PCM value is treated exactly like SignedPcm.
-                case TtsAudioEncoding.PcmObsoleted:
-                    return AudioEncoding.SignedPcm;
-                case TtsAudioEncoding.SignedPcm:
-                    return AudioEncoding.SignedPcm;
+                // Integer PCM is reported as 16-bit; BitsPerSample carries the actual depth.
+                case TtsAudioEncoding.Pcm:
+                    return AudioEncoding.PcmInt16;
                 case TtsAudioEncoding.FloatPcm:
-                    return AudioEncoding.FloatPcm;
-                case TtsAudioEncoding.ALaw:
-                    return AudioEncoding.ALaw;
-                // Any other encoding becomes Invalid rather than throwing.
+                    return AudioEncoding.PcmFloat32;
+                // Any other encoding becomes Unknown rather than throwing.
                 default:
-                    return AudioEncoding.Invalid;
+                    return AudioEncoding.Unknown;
             }
         }
     }

@@ -25,7 +25,7 @@ namespace Snap.Windows.Adapter.Server.Utilities
         public async Task<ITtsAudioStreamer> FactoryStreamer(string audioDeviceId, ITtsAudioFormat audioFormat)
         {
             // audioFormat must be non-null because its properties are read. Unsupported encodings
-            // arrive as AudioEncoding.Invalid.
+            // arrive as AudioEncoding.Unknown.
             return new TtsAudioStreamerWrapper(await Impl.FactoryStreamer(_mediaFrameworkAudioOutputDeviceCollection, audioDeviceId, audioFormat.ToAudioFormat()));
         }
 
@@ -70,23 +70,22 @@ namespace Snap.Windows.Adapter.Server.Utilities
 
             public AudioStreamStatus TryGetData(out byte[] data)
             {
-                // A ref argument must be assigned before the call, and a provider that leaves it
-                // untouched yields null data.
+                // The out argument is assigned first, so the early return below yields null data.
                 data = null;
                 // A missing provider reports the stream as finished instead of throwing.
                 if (_impl == null)
-                    return AudioStreamStatus.Completed;
+                    return AudioStreamStatus.Finished;
 
-                switch (_impl.TryGetData(ref data))
+                switch (_impl.TryGetData(out data))
                 {
-                    case TtsAudioStreamStatus.HasData:
-                        return AudioStreamStatus.HasData;
-                    case TtsAudioStreamStatus.Pending:
-                        return AudioStreamStatus.Pending;
-                    case TtsAudioStreamStatus.Completed:
+                    case TtsAudioStreamStatus.Ok:
+                        return AudioStreamStatus.Data;
+                    case TtsAudioStreamStatus.Stopped:
+                        return AudioStreamStatus.Aborted;
+                    case TtsAudioStreamStatus.Ended:
                     // Unknown statuses also end the stream, so playback stops instead of waiting.
                     default:
-                        return AudioStreamStatus.Completed;
+                        return AudioStreamStatus.Finished;
                 }
             }
 

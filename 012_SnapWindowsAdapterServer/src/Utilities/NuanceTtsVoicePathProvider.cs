@@ -32,9 +32,9 @@ namespace Snap.Windows.Adapter.Server.Utilities
                     Package.Current.InstalledLocation.Path,
                     "Assets", "Data", "VoiceEngines",
                     "Nuance", "3.5.0", "Engine"),
-                VoicePathType.DeviceVoicesPath);
+                VoicePathType.ReadOnly);
 
-            yield return new VoicePath(_installLocation, VoicePathType.InstalledVoicesPath);
+            yield return new VoicePath(_installLocation, VoicePathType.User);
         }
     }
 }

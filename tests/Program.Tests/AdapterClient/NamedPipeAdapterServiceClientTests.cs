@@ -13,6 +13,7 @@ namespace Program.Tests.AdapterClient
     /// The client against a fake adapter server on the same named pipe, framed with the contracts'
     /// own AdapterMessage. One class, so the tests never share the pipe at once.
     /// </summary>
+    [Collection("Adapter pipe")]
     public class NamedPipeAdapterServiceClientTests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);

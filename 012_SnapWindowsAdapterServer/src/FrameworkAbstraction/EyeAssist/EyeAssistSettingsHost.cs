@@ -53,33 +53,33 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.EyeAssist
         public string CurrentEyeTrackingProfile => _profileObserver?.CurrentValue?.Value ?? string.Empty;
 
         /// <summary>
-        /// Always Standard; assigned values are ignored.
+        /// Always Unknown; assigned values are ignored.
         /// </summary>
-        public AdapterWindowsControlMode WindowsControlMode { get => AdapterWindowsControlMode.Standard; set { } }
+        public AdapterWindowsControlMode WindowsControlMode { get => AdapterWindowsControlMode.Unknown; set { } }
         public AdapterInteractionMode InteractionMode
         {
-            // Reports only On or Off, never Automatic.
+            // Reports only On or Off, never Paused.
             get => _settingsProvider.GlobalPause ? AdapterInteractionMode.Off : AdapterInteractionMode.On;
             set
             {
-                // Automatic has no counterpart in the pause flag and is treated as Off, so it
+                // Paused has no state of its own in the pause flag and is treated as Off, so it
                 // pauses interaction and reads back as Off.
-                if (value == AdapterInteractionMode.Automatic)
+                if (value == AdapterInteractionMode.Paused)
                 {
                     value = AdapterInteractionMode.Off;
                 }
                 _settingsProvider.GlobalPause = value == AdapterInteractionMode.Off;
             }
         }
-        public AdapterTrackedEye TrackedEye => AdapterTrackedEye.Unknown;
+        public AdapterTrackedEye TrackedEye => AdapterTrackedEye.None;
         public bool IsWakeOnGazeEnabled => _settingsProvider.EyeTrackingWakeOnGazeEnabled;
 
         /// <summary>
-        /// Only Standard is supported, matching the fixed WindowsControlMode.
+        /// Only Unknown is supported, matching the fixed WindowsControlMode.
         /// </summary>
         public bool IsWindowsControlModeSupported(AdapterWindowsControlMode mode)
         {
-            if (mode == AdapterWindowsControlMode.Standard)
+            if (mode == AdapterWindowsControlMode.Unknown)
             {
                 return true;
             }
@@ -142,14 +142,14 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.EyeAssist
         }
 
         /// <summary>
-        /// Unlisted methods report None, the same as Disabled.
+        /// Unlisted methods report Invalid, the same as Disabled.
         /// </summary>
         private static AdapterActivationMethod ToAdapter(ActivationMethod activationMethod)
         {
             switch (activationMethod)
             {
                 case ActivationMethod.Disabled:
-                    return AdapterActivationMethod.None;
+                    return AdapterActivationMethod.Invalid;
                 case ActivationMethod.Dwell:
                     return AdapterActivationMethod.Dwell;
                 case ActivationMethod.Blink:
@@ -157,42 +157,42 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.EyeAssist
                 case ActivationMethod.SwitchPress:
                     return AdapterActivationMethod.Switch;
                 default:
-                    return AdapterActivationMethod.None;
+                    return AdapterActivationMethod.Invalid;
             }
         }
 
         /// <summary>
-        /// Unlisted feedback types report None.
+        /// Unlisted feedback types report Invalid.
         /// </summary>
         private static AdapterDwellFeedbackType ToAdapter(DwellFeedbackType feedbackType)
         {
             switch (feedbackType)
             {
                 case DwellFeedbackType.DwellOnly:
-                    return AdapterDwellFeedbackType.DwellOnlyFeedback;
+                    return AdapterDwellFeedbackType.Clock;
                 case DwellFeedbackType.DwellWithGaze:
-                    return AdapterDwellFeedbackType.DwellGazeFeedback;
+                    return AdapterDwellFeedbackType.ShrinkingDot;
                 case DwellFeedbackType.Gaze:
-                    return AdapterDwellFeedbackType.GazeFeedback;
+                    return AdapterDwellFeedbackType.Invisible;
                 default:
-                    return AdapterDwellFeedbackType.None;
+                    return AdapterDwellFeedbackType.Invalid;
             }
 
         }
 
         /// <summary>
-        /// Transparent maps to NoFeedback; None is only for unlisted values.
+        /// Transparent maps to Invisible; Invalid is only for unlisted values.
         /// </summary>
         private static AdapterStaticFeedbackType ToAdapter(StaticFeedbackType feedbackType)
         {
             switch (feedbackType)
             {
                 case StaticFeedbackType.Transparent:
-                    return AdapterStaticFeedbackType.NoFeedback;
+                    return AdapterStaticFeedbackType.Invisible;
                 case StaticFeedbackType.Visible:
-                    return AdapterStaticFeedbackType.Feedback;
+                    return AdapterStaticFeedbackType.PulsatingDot;
                 default:
-                    return AdapterStaticFeedbackType.None;
+                    return AdapterStaticFeedbackType.Invalid;
             }
         }
 
@@ -202,13 +202,13 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.EyeAssist
             switch (key)
             {
                 case Key.Up:
-                    return AdapterSwitchKey.ArrowUp;
+                    return AdapterSwitchKey.Up;
                 case Key.Down:
-                    return AdapterSwitchKey.ArrowDown;
+                    return AdapterSwitchKey.Down;
                 case Key.Left:
-                    return AdapterSwitchKey.ArrowLeft;
+                    return AdapterSwitchKey.Left;
                 case Key.Right:
-                    return AdapterSwitchKey.ArrowRight;
+                    return AdapterSwitchKey.Right;
                 case Key.Tab:
                     return AdapterSwitchKey.Tab;
                 case Key.Space:
@@ -216,25 +216,25 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.EyeAssist
                 case Key.Enter:
                     return AdapterSwitchKey.Enter;
                 case Key.D0:
-                    return AdapterSwitchKey.D0;
+                    return AdapterSwitchKey.Zero;
                 case Key.D1:
-                    return AdapterSwitchKey.D1;
+                    return AdapterSwitchKey.One;
                 case Key.D2:
-                    return AdapterSwitchKey.D2;
+                    return AdapterSwitchKey.Two;
                 case Key.D3:
-                    return AdapterSwitchKey.D3;
+                    return AdapterSwitchKey.Three;
                 case Key.D4:
-                    return AdapterSwitchKey.D4;
+                    return AdapterSwitchKey.Four;
                 case Key.D5:
-                    return AdapterSwitchKey.D5;
+                    return AdapterSwitchKey.Five;
                 case Key.D6:
-                    return AdapterSwitchKey.D6;
+                    return AdapterSwitchKey.Six;
                 case Key.D7:
-                    return AdapterSwitchKey.D7;
+                    return AdapterSwitchKey.Seven;
                 case Key.D8:
-                    return AdapterSwitchKey.D8;
+                    return AdapterSwitchKey.Eight;
                 case Key.D9:
-                    return AdapterSwitchKey.D9;
+                    return AdapterSwitchKey.Nine;
                 case Key.F12:
                     return AdapterSwitchKey.F12;
                 // Any other key, letters and other function keys included, is reported as Enter.

@@ -37,8 +37,8 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.Tec
                 var profile = Settings.CurrentUser.GetProfile();
                 if (profile.WindowsControlSettings != null)
                 {
-                    // Any value other than MouseAndKeyboard is stored as touch and scroll.
-                    profile.WindowsControlSettings.WindowsControlMode = value == AdapterWindowsControlMode.MouseAndKeyboard ? TecWindowsControlMode.MouseAndKeyboard : TecWindowsControlMode.ToucheAndScroll;
+                    // Any value other than MouseEmulation is stored as touch and scroll.
+                    profile.WindowsControlSettings.WindowsControlMode = value == AdapterWindowsControlMode.MouseEmulation ? TecWindowsControlMode.MouseAndKeyboard : TecWindowsControlMode.ToucheAndScroll;
                 }
                 // The profile is written back even when it has no WindowsControlSettings.
                 Settings.CurrentUser.UpdateProfile(profile);
@@ -123,14 +123,14 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.Tec
         /// <summary>
         /// An event is raised only when a mapped value differs from the cache, so profile updates
         /// that touch other settings stay silent. Missing WindowsControlSettings reads as
-        /// TouchAndScroll.
+        /// GazeSelection.
         /// </summary>
         private void CheckSettings(bool suppressChangeEvent)
         {
             var current = Settings.CurrentUser.GetProfile();
             var windowsControlSettings = current.WindowsControlSettings;
             
-            var windowsControlMode = windowsControlSettings != null && windowsControlSettings.WindowsControlMode == TecWindowsControlMode.MouseAndKeyboard ? AdapterWindowsControlMode.MouseAndKeyboard : AdapterWindowsControlMode.TouchAndScroll;
+            var windowsControlMode = windowsControlSettings != null && windowsControlSettings.WindowsControlMode == TecWindowsControlMode.MouseAndKeyboard ? AdapterWindowsControlMode.MouseEmulation : AdapterWindowsControlMode.GazeSelection;
             if (windowsControlMode != _windowsControlMode)
             {
                 _windowsControlMode = windowsControlMode;
@@ -192,34 +192,34 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.Tec
         }
 
         /// <summary>
-        /// Every mode other than Keyboard and Scanning, AutoSelect included, becomes AutoSelect.
+        /// Every mode other than Off and Paused, On included, becomes On.
         /// </summary>
         private static AdapterInteractionMode ToAdapter(InteractionMode mode)
         {
             switch (mode)
             {
-                case InteractionMode.Keyboard:
-                    return AdapterInteractionMode.Keyboard;
-                case InteractionMode.Scanning:
-                    return AdapterInteractionMode.Scanning;
+                case InteractionMode.Off:
+                    return AdapterInteractionMode.Off;
+                case InteractionMode.Paused:
+                    return AdapterInteractionMode.Paused;
                 default:
-                    return AdapterInteractionMode.AutoSelect;
+                    return AdapterInteractionMode.On;
             }
         }
 
         /// <summary>
-        /// Keyboard and Scanning round-trip with ToAdapter. Every other value maps to AutoSelect.
+        /// Off and Paused round-trip with ToAdapter. Every other value maps to On.
         /// </summary>
         private static InteractionMode FromAdapter(AdapterInteractionMode mode)
         {
             switch (mode)
             {
-                case AdapterInteractionMode.Keyboard:
-                    return InteractionMode.Keyboard;
-                case AdapterInteractionMode.Scanning:
-                    return InteractionMode.Scanning;
+                case AdapterInteractionMode.Off:
+                    return InteractionMode.Off;
+                case AdapterInteractionMode.Paused:
+                    return InteractionMode.Paused;
                 default:
-                    return InteractionMode.AutoSelect;
+                    return InteractionMode.On;
             }
         }
 
@@ -242,7 +242,7 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.Tec
         }
 
         /// <summary>
-        /// Unmatched values map to Unknown instead of throwing. The same holds for the
+        /// Unmatched values map to Invalid instead of throwing. The same holds for the
         /// feedback-type mappings below.
         /// </summary>
         private static AdapterActivationMethod ToAdapter(ActivationMethod activationMethod)
@@ -252,12 +252,12 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.Tec
                 case ActivationMethod.Dwell:
                     return AdapterActivationMethod.Dwell;
                 case ActivationMethod.InstantDwell:
-                    return AdapterActivationMethod.InstantDwell;
+                    return AdapterActivationMethod.Dwell;
                 case ActivationMethod.Blink:
                     return AdapterActivationMethod.Blink;
             }
 
-            return AdapterActivationMethod.Unknown;
+            return AdapterActivationMethod.Invalid;
         }
 
         private static AdapterDwellFeedbackType ToAdapter(DwellFeedbackType feedbackType)
@@ -265,14 +265,14 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.Tec
             switch (feedbackType)
             {
                 case DwellFeedbackType.None:
-                    return AdapterDwellFeedbackType.None;
+                    return AdapterDwellFeedbackType.Invisible;
                 case DwellFeedbackType.Clock:
                     return AdapterDwellFeedbackType.Clock;
                 case DwellFeedbackType.Point:
-                    return AdapterDwellFeedbackType.Point;
+                    return AdapterDwellFeedbackType.ShrinkingDot;
             }
 
-            return AdapterDwellFeedbackType.Unknown;
+            return AdapterDwellFeedbackType.Invalid;
         }
 
         private static AdapterStaticFeedbackType ToAdapter(StaticFeedbackType feedbackType)
@@ -280,12 +280,12 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.Tec
             switch (feedbackType)
             {
                 case StaticFeedbackType.Ring:
-                    return AdapterStaticFeedbackType.Ring;
+                    return AdapterStaticFeedbackType.PulsatingDot;
                 case StaticFeedbackType.Point:
-                    return AdapterStaticFeedbackType.Point;
+                    return AdapterStaticFeedbackType.PulsatingDot;
             }
 
-            return AdapterStaticFeedbackType.Unknown;
+            return AdapterStaticFeedbackType.Invalid;
         }
     }
 }
