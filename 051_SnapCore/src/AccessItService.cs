@@ -726,7 +726,7 @@ namespace Snap.Core
 
                     return false;
                 }
-                catch (AccessItEventFailedToSendException failureEx) when (failureEx.Reason == EventFailedReason.NotReceived)
+                catch (AccessItEventFailedToSendException failureEx) when (failureEx.Reason == EventFailedReason.UnableToConnect)
                 {
                     // an exception thrown because the device could not be reached, meaning it was not available correctly (e.g., was disconnected)
                     // we should not try to send events to this device unless the user intervenes

@@ -205,7 +205,7 @@ namespace Snap.Core.Common
       return new SKRect(rect.Left, rect.Top, rect.Right, rect.Bottom);
     }
 
-    public static bool TryLoadSkSvg(Stream stream, out SKSvg svgFile)
+    public static bool TryLoadSkSvg(this Stream stream, out SKSvg svgFile)
     {
       svgFile = null;
       try
@@ -308,7 +308,7 @@ namespace Snap.Core.Common
       return bitmap;
     }
 
-    public static void ApplyCheckerboardPattern(SKCanvas canvas, SKRect bounds, int cellSize)
+    public static void ApplyCheckerboardPattern(this SKCanvas canvas, SKRect bounds, int cellSize)
     {
       using (var pattern = CreateTilePattern(cellSize))
       using (var shader = SKShader.CreateBitmap(pattern, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat))

@@ -799,14 +799,14 @@ namespace Snap.Core.EntityModel
         // An updater gets its button list when it has none yet, or when the page is outside Normal
         // mode and the updater runs there. The list is built once and shared by all updaters in
         // this pass.
-        if (updater.ManagedButtons == null || (_mode != PageSetMode.Normal && updater.ActiveInNonUseMode))
+        if (updater.ManagedButtons == null || (_mode != PageSetMode.Use && updater.ActiveInNonUseMode))
         {
           if (buttonsOfInterest == null)
           {
             // Outside Normal mode every button of a matching content type counts. In Normal mode
             // only buttons visibly placed on the current layout count, so CurrentLayout must be
             // set.
-            if (_mode != PageSetMode.Normal)
+            if (_mode != PageSetMode.Use)
             {
               buttonsOfInterest = (from b in Buttons where forButtonContentTypes.Contains (b.ContentType) select b).ToList();
             }
@@ -850,7 +850,7 @@ namespace Snap.Core.EntityModel
 
       foreach (ButtonContentUpdater updater in _buttonContentUpdaters)
       {
-        bool wantsToBeActive = _visible && (_mode == PageSetMode.Normal || updater.ActiveInNonUseMode);
+        bool wantsToBeActive = _visible && (_mode == PageSetMode.Use || updater.ActiveInNonUseMode);
         if (wantsToBeActive)
         {
           activeSetup.Invoke (updater);
@@ -887,7 +887,7 @@ namespace Snap.Core.EntityModel
 
       // We use the regular buttons on the page for all updaters
       List<Button> buttonsOfInterest;
-      if (_mode != PageSetMode.Normal)
+      if (_mode != PageSetMode.Use)
       {
         buttonsOfInterest = (from b in Buttons where b.ContentType == ButtonContentType.Regular select b).ToList();
       }

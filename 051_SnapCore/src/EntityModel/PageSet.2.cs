@@ -91,13 +91,13 @@ namespace Snap.Core.EntityModel
 
         public Page CurrentToolBar
         {
-            get => hpp;
+            get => _currentToolBar;
             private set
             {
-                if (Equals(hpp, value))
+                if (Equals(_currentToolBar, value))
                     return;
 
-                hpp = value;
+                _currentToolBar = value;
                 OnPropertyChanged(nameof(CurrentToolBar));
             }
         }
@@ -107,13 +107,13 @@ namespace Snap.Core.EntityModel
         /// </summary>
         public ILanguageModel ActiveLanguageModel
         {
-            get => hpq;
+            get => _activeLanguageModel;
             private set
             {
-                if (Equals(hpq, value))
+                if (Equals(_activeLanguageModel, value))
                     return;
 
-                hpq = value;
+                _activeLanguageModel = value;
                 OnPropertyChanged(nameof(ActiveLanguageModel));
             }
         }
@@ -222,7 +222,7 @@ namespace Snap.Core.EntityModel
                 _mode = currMode;
                 OnPropertyChanged(nameof(Mode));
 
-                UpdateVocabPlannerEnabledForMode(currMode);
+                UpdateVocabPlannerEnabledForMode(currMode, true);
 
                 // Any CopyTo helper is disposed before a new one is built. The equality check at
                 // the top rules out CopyTo to CopyTo, so both branches never run in the same
@@ -246,39 +246,39 @@ namespace Snap.Core.EntityModel
 
         public ICopyToMode CopyToMode
         {
-            get => hpr;
+            get => _copyToMode;
             private set
             {
-                if (Equals(hpr, value))
+                if (Equals(_copyToMode, value))
                     return;
 
-                hpr = value;
+                _copyToMode = value;
                 OnPropertyChanged(nameof(CopyToMode));
             }
         }
 
         public bool WhiteboardEditing
         {
-            get => hps;
+            get => _whiteboardEditing;
             set
             {
-                if (hps == value)
+                if (_whiteboardEditing == value)
                     return;
 
-                hps = value;
+                _whiteboardEditing = value;
                 OnPropertyChanged(nameof(WhiteboardEditing));
             }
         }
 
         public IButtonModeStateDelegateOwner ButtonModeStateDelegateOwner
         {
-            get => hpt;
+            get => _buttonDelegateOwner;
             private set
             {
-                if (Equals(hpt, value))
+                if (Equals(_buttonDelegateOwner, value))
                     return;
 
-                hpt = value;
+                _buttonDelegateOwner = value;
                 OnPropertyChanged(nameof(ButtonModeStateDelegateOwner));
             }
         }
@@ -662,12 +662,12 @@ namespace Snap.Core.EntityModel
 
         public IBehaviorSupport ActiveBehaviorSupport
         {
-            get => hpu;
+            get => _behaviorSupport;
             set
             {
-                if (Equals(hpu, value))
+                if (Equals(_behaviorSupport, value))
                     return;
-                hpu = value;
+                _behaviorSupport = value;
                 OnPropertyChanged(nameof(ActiveBehaviorSupport));
             }
         }
@@ -677,13 +677,13 @@ namespace Snap.Core.EntityModel
         /// </summary>
         public AtlasUtilityPage AtlasUtilityPage
         {
-            get => hpv;
+            get => _atlasUtilityPage;
             set
             {
-                if (Equals(hpv, value))
+                if (Equals(_atlasUtilityPage, value))
                     return;
 
-                hpv = value;
+                _atlasUtilityPage = value;
                 OnPropertyChanged(nameof(AtlasUtilityPage));
             }
         }
@@ -719,28 +719,28 @@ namespace Snap.Core.EntityModel
 
         public ICommand PlayYouTubeVideoCommand
         {
-            get => hpw;
+            get => _playYouTubeVideoCommand;
             set
             {
-                if (Equals(hpw, value))
+                if (Equals(_playYouTubeVideoCommand, value))
                 {
                     return;
                 }
 
-                hpw = value;
+                _playYouTubeVideoCommand = value;
                 OnPropertyChanged(nameof(PlayYouTubeVideoCommand));
             }
         }
 
         public AlertDialogFunc ShowAlertDialogHandler
         {
-            get => hpx;
+            get => _showAlertDialogDelegate;
             set
             {
-                if (Equals(hpx, value))
+                if (Equals(_showAlertDialogDelegate, value))
                     return;
 
-                hpx = value;
+                _showAlertDialogDelegate = value;
                 OnPropertyChanged(nameof(ShowAlertDialogHandler));
             }
         }

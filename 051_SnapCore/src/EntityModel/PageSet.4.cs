@@ -523,18 +523,18 @@ namespace Snap.Core.EntityModel
 		{
 			get
 			{
-				return this.hpy;
+				return this._vocabPlannerService;
 			}
 
 			private set
 			{
 				// Assigning the same service does not raise PropertyChanged.
-				if (object.Equals(this.hpy, value))
+				if (object.Equals(this._vocabPlannerService, value))
 				{
 					return;
 				}
 
-				this.hpy = value;
+				this._vocabPlannerService = value;
 				this.OnPropertyChanged("VocabPlannerService");
 			}
 		}

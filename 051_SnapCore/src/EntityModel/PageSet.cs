@@ -154,6 +154,11 @@ namespace Snap.Core.EntityModel
 
     private IButtonModeStateDelegateOwner _buttonDelegateOwner;
     private IBehaviorSupport _behaviorSupport;
+    private Page _currentToolBar;
+    private ILanguageModel _activeLanguageModel;
+    private ICopyToMode _copyToMode;
+    private bool _whiteboardEditing;
+    private ICommand _playYouTubeVideoCommand;
 
     private AtlasUtilityPage _atlasUtilityPage;
     private ICommand _shareSharedLocalCommand;
@@ -818,7 +823,7 @@ namespace Snap.Core.EntityModel
     public void TrackButtonActivation(Button button,AccessMethodType activationMethod)
     {
       var mode = Mode;
-      if((mode != PageSetMode.Normal) && (mode != PageSetMode.Search))
+      if((mode != PageSetMode.Use) && (mode != PageSetMode.Search))
       {
         return;
       }

@@ -74,8 +74,8 @@ namespace Snap.Core.LanguageModel
 
             var sentences = languageModel.SentenceTokenize(text).Select(tokens =>
             {
-                // Sentences are built with bind: false.
-                return new SentenceToken(languageModel, tokens, bind: false);
+                // Sentences are built with autoCapitalize: false.
+                return new SentenceToken(languageModel, tokens, autoCapitalize: false);
             }).ToList();
             var replacer = WordReplacementTokenSequence.Factory(sentences, getReplacementWord);
             return replacer.Text;

@@ -1201,6 +1201,25 @@ namespace Snap.Core.SymbolEditor
             canvas.Restore();
         }
 
+        void DrawScrollBars(SKCanvas canvas)
+        {
+            // Only the bars that can scroll are drawn, in the same viewport space their hit tests use.
+            using (var paint = new SKPaint { Style = SKPaintStyle.Fill, Color = _borderColor, IsAntialias = true })
+            {
+                if (CanScrollVertically)
+                {
+                    var rect = VerticalScrollbarRect;
+                    canvas.DrawRoundRect(rect, rect.Width / 2, rect.Width / 2, paint);
+                }
+
+                if (CanScrollHorizontally)
+                {
+                    var rect = HorizontalScrollbarRect;
+                    canvas.DrawRoundRect(rect, rect.Height / 2, rect.Height / 2, paint);
+                }
+            }
+        }
+
         void DrawDragCursor(SKCanvas canvas)
         {
             if ((_isDragging && _panImage != null) || (_isZoomingByCursorOrGesture && _zoomImage != null))

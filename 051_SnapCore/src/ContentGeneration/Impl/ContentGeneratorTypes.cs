@@ -23,7 +23,8 @@ public enum BaseContentType
 }
 
 /// <summary>
-/// These are slot names with one member per slot: four events and six items.
+/// These are slot names with one member per slot: four events, six items, five mini-schedule
+/// activities and six social-narrative lines.
 /// </summary>
 public enum BehaviorSupportItem
 {
@@ -42,5 +43,16 @@ public enum BehaviorSupportItem
     Item_4,
     Item_5,
     Item_6,
-    ScriptItem
+    ScriptItem,
+    Activity1,
+    Activity2,
+    Activity3,
+    Activity4,
+    Activity5,
+    SocalNarLine1,
+    SocalNarLine2,
+    SocalNarLine3,
+    SocalNarLine4,
+    SocalNarLine5,
+    SocalNarLine6
 }

@@ -12,7 +12,7 @@ namespace Snap.Core.ContentGeneration.Impl
         /// </summary>
         public static bool HasAttribute(this IContentTag tag, System.Enum attributeEnum)
         {
-            return tag.TagAttributes.GetContentAttributeEnums(attributeEnum.GetType()).Contains(attributeEnum);
+            return SnapTagBase.GetContentAttributeEnums(tag.TagAttributes, attributeEnum.GetType()).Contains(attributeEnum);
         }
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace Snap.Core.ContentGeneration.Impl
         /// </summary>
         public static IContentTagAttribute TryGetAttribute(this IContentTag tag, System.Enum attributeEnum)
         {
-            return tag.TagAttributes.GetContentAttributes(attributeEnum.GetType()).FirstOrDefault(attribute => attribute.Enum.Equals(attributeEnum));
+            return SnapTagBase.GetContentAttributes(tag.TagAttributes, attributeEnum.GetType()).FirstOrDefault(attribute => attribute.Enum.Equals(attributeEnum));
         }
     }
 }

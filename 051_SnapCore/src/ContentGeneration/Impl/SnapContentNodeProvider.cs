@@ -121,7 +121,7 @@ namespace Snap.Core.ContentGeneration.Impl
 
             // The Index attributes pick one child by position after syncing. They are checked from
             // 0 to 3 and the first present wins. A position past the end yields nothing.
-            List<Enum> tagAttributes = buttonTag.TagAttributes.GetContentAttributeEnums().ToList();
+            List<Enum> tagAttributes = SnapTagBase.GetContentAttributeEnums(buttonTag.TagAttributes).ToList();
 
             if (tagAttributes.Contains(BtnAttribute.Index0))
             {
@@ -278,7 +278,7 @@ namespace Snap.Core.ContentGeneration.Impl
                 return provider.RootNode;
             }
 
-            var tagAttributes = tag.TagAttributes.GetContentAttributes().ToList();
+            var tagAttributes = SnapTagBase.GetContentAttributes(tag.TagAttributes).ToList();
 
             if (tagAttributes.Any(attribute => attribute.Enum.Equals(BtnAttribute.LclId)))
             {

@@ -25,7 +25,7 @@ namespace Snap.Core.DataModel.Impl
         /// </summary>
         private void InflectBoundTokens([NotNull] IInflector inflector, bool speakInflection)
         {
-            this.PerformOperationAtTextCaret(false,
+            this.DoPerformOperationAtTextCaret(false,
                 (ITokenContext context, ref TrailingTokenBehavior firstTrailingTokenBehavior) =>
                 {
                     var inflectionSucceeded = false;
@@ -107,7 +107,7 @@ namespace Snap.Core.DataModel.Impl
         private int RetokenizeLastWord()
         {
             int numTokens = 0;
-            this.PerformOperationAtTextCaret(false,
+            this.DoPerformOperationAtTextCaret(false,
                 (ITokenContext context, ref TrailingTokenBehavior firstTrailingTokenBehavior) =>
                 {
                     if (context.SplitPosition == SplitPosition.Middle)
@@ -209,7 +209,7 @@ namespace Snap.Core.DataModel.Impl
             // Read before the operation runs, so it reflects the whitespace present before any
             // retokenizing below.
             var whitespaceAtCaret = this.GetWhitespaceAndLastTokensAtLastCharacterIndex();
-            this.PerformOperationAtTextCaret(true,
+            this.DoPerformOperationAtTextCaret(true,
                 (ITokenContext context, ref TrailingTokenBehavior firstTrailingTokenBehavior) =>
                 {
                     if (this._wordIsCurrentlyBeingEdited)
@@ -272,7 +272,7 @@ namespace Snap.Core.DataModel.Impl
         private void InsertLineBreakAtCaret()
         {
             var whitespaceAtCaret = this.GetWhitespaceAndLastTokensAtLastCharacterIndex();
-            this.PerformOperationAtTextCaret(true,
+            this.DoPerformOperationAtTextCaret(true,
                 (ITokenContext context, ref TrailingTokenBehavior firstTrailingTokenBehavior) =>
                 {
                     if (this._wordIsCurrentlyBeingEdited)
@@ -305,7 +305,7 @@ namespace Snap.Core.DataModel.Impl
         private void BackspaceAtCaret()
         {
             var leadingWhitespace = this.GetWhitespaceAndLastTokensAtLastCharacterIndex();
-            this.PerformOperationAtTextCaret(true,
+            this.DoPerformOperationAtTextCaret(true,
                 (ITokenContext context, ref TrailingTokenBehavior firstTrailingTokenBehavior) =>
                 {
                     var existing = this.Caret;
