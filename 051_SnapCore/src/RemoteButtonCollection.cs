@@ -68,7 +68,7 @@ namespace Snap.Core
             InitCollection();
         }
 
-        IEnumerator<RemoteButton> IEnumerable<RemoteButton>.GetEnumerator()
+        public IEnumerator<RemoteButton> GetEnumerator()
         {
             return _remoteButtons.GetEnumerator();
         }
@@ -76,7 +76,7 @@ namespace Snap.Core
         /// <summary>
         /// <see cref="IEnumerable" />
         /// </summary>
-        public IEnumerator GetEnumerator()
+        IEnumerator IEnumerable.GetEnumerator()
         {
             return _remoteButtons.GetEnumerator();
         }

@@ -283,9 +283,9 @@ namespace Snap.Core.Commands
 
             // Assigned through the setters, so the copy starts with zero ids and unsaved copies.
             // Its colouring is re-derived from the copied image, not copied from this instance.
-            deepCopy.MessageSound = MessageSound?.DeepCopy();
+            deepCopy.MessageSound = MessageSound?.DeepCopy<IBritezaSound>();
 
-            deepCopy.Image = Image?.DeepCopy();
+            deepCopy.Image = Image?.DeepCopy<IBritezaImage>();
 
             return deepCopy;
         }

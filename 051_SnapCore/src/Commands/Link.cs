@@ -115,7 +115,7 @@ namespace Snap.Core.Commands
 		/// <inheritdoc />
 		public IBritezaImage GetAutoPopulateImage(IPageSet pageSet, ILanguageModel languageModel)
 		{
-			return pageSet.GetPageImage(LinkedPageId).DeepCopy();
+			return pageSet.GetPageImage(LinkedPageId).DeepCopy<IBritezaImage>();
 		}
 
 		/// <inheritdoc />

@@ -60,7 +60,7 @@ namespace Snap.Core.Commands
             // Otherwise it is a new search, so seed the starting buttons their page or toolbar.
             List<int> startingPageOrToolbarIDs = new List<Int32> { pageSet.Navigator.CurrentPage.Id };
             // The current toolbar is searched as well, but only when a toolbar is showing.
-            if (pageSetSearchEngine.PageSet.ActiveToolBarLocation != ActiveToolBarLocation.None)
+            if (pageSetSearchEngine.PageSet.ActiveToolBarLocation != ToolbarLocation.Off)
             {
                 startingPageOrToolbarIDs.Add(pageSetSearchEngine.PageSet.CurrentToolBar.Id);
             }

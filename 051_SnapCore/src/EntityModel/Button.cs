@@ -500,7 +500,7 @@ namespace Snap.Core.EntityModel
             private set
             {
                 _currentBackgroundColor = value;
-                this.SafeRaisePropertyChanged();
+                this.SafeRaisePropertyChanged(nameof(CurrentBackgroundColor));
             }
         }
 
@@ -873,7 +873,7 @@ namespace Snap.Core.EntityModel
             public void ExecuteAndInvert()
             {
                 IBritezaSound currentAudio;
-                if (_buttonAudioType == ButtonAudioType.MessageRecording)
+                if (_buttonAudioType == ButtonAudioType.Message)
                 {
                     currentAudio = _button.MessageRecording;
                     _button.MessageRecording = _audio;
@@ -1474,7 +1474,7 @@ namespace Snap.Core.EntityModel
                 // Follows the page set's copy-to setting. Either one DoMessage replaces all
                 // commands, or the current commands stay and a DoMessage is appended when none is
                 // present.
-                if (button.Page.PageSet.CopyToMode.CopyToActionsOption == CopyToActionsOption.ReplaceCommandsWithPerformMessage)
+                if (button.Page.PageSet.CopyToMode.CopyToActionsOption == CopyToActionsOption.Replace)
                 {
                     _commandsToSwap.Add(new DoMessage());
                 }

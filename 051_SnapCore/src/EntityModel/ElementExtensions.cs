@@ -45,7 +45,7 @@ namespace Snap.Core.EntityModel
                 // interface T, yields null.
                 return typeof(T) != re.Element.GetType()
                     ? null
-                    : (T) re.Element;
+                    : re.Element as T;
             }
 
             // The same exact-type rule applies to elements that are not references.

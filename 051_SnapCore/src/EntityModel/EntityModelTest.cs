@@ -585,10 +585,10 @@ namespace Snap.Core.EntityModel
 
             public override void Execute(IPageSet pageSet)
             {
-                // Any value other than OnTheLeft, not only OnTheRight, switches to OnTheLeft.
-                pageSet.ToolbarLocation = pageSet.ToolbarLocation == ToolbarLocation.OnTheLeft
-                    ? ToolbarLocation.OnTheRight
-                    : ToolbarLocation.OnTheLeft;
+                // Any value other than Left, not only Right, switches to Left.
+                pageSet.ToolbarLocation = pageSet.ToolbarLocation == ToolbarLocation.Left
+                    ? ToolbarLocation.Right
+                    : ToolbarLocation.Left;
             }
 
             public override bool Equals(CommandHandler other)

@@ -109,6 +109,7 @@ namespace Snap.Core.EntityModel
 			}
 		}
 		private int _id;
+		private string _dbFilePath;
 
 		public bool AnalyticsEnabled
 		{

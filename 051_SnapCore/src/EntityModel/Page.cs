@@ -80,7 +80,7 @@ namespace Snap.Core.EntityModel
       }
 
       // We want to omit certain properties from being transferred from the source page.
-      CopyMonitor.PerformCopy(source: this, target: pageCopy, copyContext: context =>
+      CopyMonitor.PerformCopy(source: this, target: pageCopy, copyAction: context =>
       {
         // Copied as they are
         context.Copy(nameof(Title));
@@ -457,7 +457,7 @@ namespace Snap.Core.EntityModel
         // and it never uses navigation buttons. For example, 5 columns with a toolbar gives a 6×1
         // bar.
         gridDimensions = new GridDimension (
-          givenGridDimension.Columns + (_pageSet.ActiveToolBarLocation != ToolBarLocation.None ? 1 : 0),
+          givenGridDimension.Columns + (_pageSet.ActiveToolBarLocation != ToolbarLocation.Off ? 1 : 0),
           1);
       }
       else
@@ -2326,7 +2326,7 @@ namespace Snap.Core.EntityModel
             }
           }
 
-          SyncData.Update (db, SyncData.Factory (this, deleted), regenerateHash: true);
+          SyncData.Update (db, SyncData.Factory (this, deleted), true);
         });
     }
     #endregion

@@ -204,7 +204,7 @@ namespace Snap.Core.EntityModel
             }
 
             // CanDisplaceItemAtGridPosition
-            bool CanDisplaceItemAtGridPosition(GridPosition gridPosition)
+            bool CanDisplaceItemAtGridPosition(GridPosition gridPosition, GridPosition? toPosition)
             {
                 // ScrollingButtons are never pushed aside by a resize.
                 if (elementPlacements.Get(gridPosition).Element is ScrollingButton)

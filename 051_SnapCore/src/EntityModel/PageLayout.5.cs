@@ -19,7 +19,7 @@ namespace Snap.Core.EntityModel
             // Get a non-ghost layout matching the properties of this layout, if it exists
             // I know this is an invasive solution, but if there is one layout, as there is now in all cases,
             // the layout created is not useful. If it doesn't exist, then the page is fubar
-            var targetLayout = targetPage.PageLayouts.FirstOrDefault(tpl => tpl.PageLayoutSetting == PageLayoutSetting);
+            var targetLayout = targetPage.PageLayouts.FirstOrDefault(tpl => tpl.PageLayoutSetting.Equals(PageLayoutSetting));
             if (targetLayout == null)
             {
                 // First throws InvalidOperationException if the target page has no layouts. The

@@ -380,7 +380,7 @@ namespace Snap.Core.EntityModel
                 // The placement keeps the largest piece left after dividing its rectangle around
                 // the cell to avoid. On equal areas the first piece returned wins. Every other
                 // cell of the old rectangle is filled with a ghost.
-                GridRect largestSubRect = completeGridRect.Divide(_avoidGridPosition).OrderByDescending(gridRect => gridRect.GridSpan.Area).First();
+                GridRect largestSubRect = GridRect.Divide(completeGridRect, _avoidGridPosition).OrderByDescending(gridRect => gridRect.GridSpan.Area).First();
 
                 var ghostGridPositions = completeGridRect.Where(gridPosition => !largestSubRect.Contains(gridPosition));
 

@@ -33,7 +33,7 @@ namespace Snap.Core.EntityModel
                 // Grid edits run in Edit mode. A RunTime layout is switched over for the
                 // transaction and then set back.
                 var oldMode = PageLayout.Mode;
-                if (PageLayout.Mode == PageSetMode.RunTime)
+                if (PageLayout.Mode == PageSetMode.Use)
                     PageLayout.Mode = PageSetMode.Edit;
 
                 PageLayout.GetGridCollection().PerformTransaction(() =>

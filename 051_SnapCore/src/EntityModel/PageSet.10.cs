@@ -264,7 +264,8 @@ namespace Snap.Core.EntityModel
                     foreach(var token in otherSyncedItemTokens) {
                         if(!Guid.TryParse(token.SyncIdentifier.UniqueId, out Guid syncedItemUniqueId)) {
                             throw new SyncChangesetException (sourcePageSetUniqueId, SyncChangesetExceptionReason.ChangesetInvalidItemToken);
-                        } else if(!Enum.TryParse(token.SyncIdentifier.Type, out SyncableItemType syncableItemType)) {
+                        }
+                        if(!Enum.TryParse(token.SyncIdentifier.Type, out SyncableItemType syncableItemType)) {
                             throw new SyncChangesetException (sourcePageSetUniqueId, SyncChangesetExceptionReason.ChangesetInvalidItemToken);
                         }
                         // The token's timestamp is used as the tick count of a UTC DateTime.

@@ -100,7 +100,7 @@ namespace Snap.Core.EntityModel
                         button.BorderThickness = 0;
                         button.ContentType = ButtonContentType.Regular;
                         button.Label = page.Title;
-                        button.Image = page.Image?.DeepCopy();
+                        button.Image = page.Image?.DeepCopy<IBritezaImage>();
                         var linkCommand = new Link()
                         {
                             LinkedPageId = page.UniqueId
@@ -218,7 +218,7 @@ namespace Snap.Core.EntityModel
             }
 
             // set toolbar visibility
-            exportPageSet._properties.ToolbarLocation = toolBarFound ? _properties.ToolbarLocation : ToolbarLocation.None;
+            exportPageSet._properties.ToolbarLocation = toolBarFound ? _properties.ToolbarLocation : ToolbarLocation.Off;
 
             // set new message bar unique id
             {

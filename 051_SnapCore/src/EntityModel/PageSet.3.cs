@@ -99,7 +99,7 @@ namespace Snap.Core.EntityModel
                 var messageBarPage = FactoryPage(PageType.MessageBar, "Message Bar");
                 // The message window starts at the default grid position, spans every column of
                 // the bar and is one row high.
-                messageBarPage.FactoryAddElementReferenceOperation(ElementReference.Factory(ElementType.MessageWindow), new GridPosition(), new GridSpan(messageBarPage.CurrentLayout.PageLayoutSetting.GridDimension.Columns, 1)).ExecuteAndInvert();
+                messageBarPage.FactoryAddElementReferenceOperation(ElementReference.Factory(ElementType.MessageWindow), new GridPosition(), new GridSpan(messageBarPage.CurrentLayout.PageLayoutSetting.GridDimension.Columns, 1), true, "").ExecuteAndInvert();
                 messageBarPage.Save();
                 _properties.MessageBarUniqueId = messageBarPage.UniqueId;
                 // Properties are inserted only after the three page ids above have been assigned.
@@ -159,7 +159,7 @@ namespace Snap.Core.EntityModel
             }
 
             MessageWindow = new MessageWindow(this);
-            NeutralLanguageModel = new NeutralLanguageModel(LanguageModel, ref _updateNeutralLanguageModel);
+            NeutralLanguageModel = new NeutralLanguageModel(LanguageModel, out _updateNeutralLanguageModel);
 
             var navigator = new PageSetNavigator();
             Navigator = navigator;
@@ -176,11 +176,11 @@ namespace Snap.Core.EntityModel
             CommandProcessor = new CommandProcessor(Navigator, WillExecuteCommands, DidExecuteCommands);
 
             SearchEngine = new PageSetSearchEngine(Navigator);
-            _searchResultSubscription = SearchEngine.SafeWeakSubscribe(nameof(SearchEngine.SearchResult), OnSearchResultChanged);
+            _searchResultSubscription = SearchEngine.SafeWeakSubscribe<ButtonSearchResult>(nameof(SearchEngine.SearchResult), OnSearchResultChanged);
 
             // Subscribing before reading the current value means a change made right after the
             // read is still delivered.
-            _accessMethodSubscription = User.SafeWeakSubscribe(nameof(User.AccessMethodType), OnAccessMethodChanged);
+            _accessMethodSubscription = User.SafeWeakSubscribe<AccessMethodType>(nameof(User.AccessMethodType), OnAccessMethodChanged);
             AccessMethodType = User.AccessMethodType;
 
             MessageBar.Visible = true;
@@ -426,7 +426,7 @@ namespace Snap.Core.EntityModel
                 return null;
             }
 
-            return new PageSetImage(result.DeepCopy());
+            return new PageSetImage(result.DeepCopy<PageSetData>());
         }
 
         /// <summary>
@@ -447,7 +447,7 @@ namespace Snap.Core.EntityModel
                 return null;
             }
 
-            return new PageSetImage(result.DeepCopy());
+            return new PageSetImage(result.DeepCopy<PageSetData>());
         }
 
         /// <summary>
@@ -458,7 +458,7 @@ namespace Snap.Core.EntityModel
         /// </summary>
         public IEnumerable<(int? PageSetDataId, int LibrarySymbolId, string ButtonLabel)> FindEmbeddedImagesOnButtonsWithLabelLike(string searchTerm)
         {
-            if (searchTerm.IsNullOrWhiteSpace())
+            if (string.IsNullOrWhiteSpace(searchTerm))
             {
                 return Enumerable.Empty<(int? PageSetDataId, int LibrarySymbolId, string ButtonLabel)>();
             }
@@ -506,7 +506,7 @@ namespace Snap.Core.EntityModel
 
             _pagesCache.Get(page.UniqueId, () => page);
 
-            Navigator.GotoPageUniqueId(page.UniqueId);
+            Navigator.GotoPageUniqueId(page.UniqueId, false);
             InvokePageAdded(page);
         }
 
@@ -659,7 +659,7 @@ namespace Snap.Core.EntityModel
         {
             if (!_perLanguageToolBarGuids.TryGetValue(language, out var uniqueId))
             {
-                uniqueId = this.Execute(db => db.ExecuteScalar<Guid>($"SELECT {nameof(PageMetadata.UniqueId)} FROM {nameof(Page)} WHERE {nameof(PageMetadata.PageType)} == {(int)PageType.ToolBar} AND LOWER(Language) == ?", language.ToLower()));
+                uniqueId = this.Execute(db => db.ExecuteScalar<Guid>($"SELECT {nameof(Page.UniqueId)} FROM {nameof(Page)} WHERE {nameof(Page.PageType)} == {(int)PageType.ToolBar} AND LOWER(Language) == ?", language.ToLower()));
 
                 // An empty Guid from ExecuteScalar means no toolbar row matched.
                 if (uniqueId.Equals(default(Guid)))
@@ -685,7 +685,7 @@ namespace Snap.Core.EntityModel
         {
             return this.Execute(db =>
                 db.Query<MutableTuple<string, Guid>>(
-                    $"SELECT {nameof(PageMetadata.Language)} AS Item1, {nameof(PageMetadata.UniqueId)} AS Item2 FROM {nameof(Page)} WHERE {nameof(PageMetadata.PageType)} == {(int) PageType.ToolBar}")).Select(tuple => GetOrCreateToolbarForLanguage(tuple.Item1 ?? NullLanguage));
+                    $"SELECT {nameof(Page.Language)} AS Item1, {nameof(Page.UniqueId)} AS Item2 FROM {nameof(Page)} WHERE {nameof(Page.PageType)} == {(int) PageType.ToolBar}")).Select(tuple => GetOrCreateToolbarForLanguage(tuple.Item1 ?? NullLanguage));
         }
         #endregion
 

@@ -719,7 +719,7 @@ namespace Snap.Core.EntityModel
 			{
 				"SELECT " + PageUniqueIdTblCol.FullColumnName,
 				"FROM " + PageIdTblCol.TableName,
-				"WHERE " + PageTypeTblCol.FullColumnName + " == " + (int)PageType.Normal + " AND",
+				"WHERE " + PageTypeTblCol.FullColumnName + " == " + (int)PageType.Grid + " AND",
 				"  " + PageGridDimensionTblCol.FullColumnName + " IS NULL AND",
 				"  " + PageIdTblCol.FullColumnName + " NOT IN",
 				"    (SELECT " + PageLayoutPageIdTblCol.FullColumnName + " FROM " + PageLayoutPageIdTblCol.TableName + " WHERE " + PageLayoutPageLayoutSettingTblCol.FullColumnName + " == ?)" // SQLite param
@@ -730,7 +730,7 @@ namespace Snap.Core.EntityModel
 			{
 				"SELECT " + PageIdTblCol.FullColumnName + ", " + PageGridDimensionTblCol.FullColumnName + ", " + PageUniqueIdTblCol.FullColumnName,
 				"FROM " + PageIdTblCol.TableName,
-				"WHERE " + PageTypeTblCol.FullColumnName + " == " + (int)PageType.Normal + " AND",
+				"WHERE " + PageTypeTblCol.FullColumnName + " == " + (int)PageType.Grid + " AND",
 				"  " + PageGridDimensionTblCol.FullColumnName + " IS NOT NULL"
 			}.Combine("\n");
 

@@ -170,7 +170,7 @@ namespace Snap.Core.EntityModel
 
               // we don't compare the timestamps like microsoft sync framework does. we simply copy it so the tables mimic the corresponding tables in the other page set.
               // all comparison/updates of metadata are single threaded (sequential) in the client and server
-              copiedPage.Save(saveUsageBlock: true);
+              copiedPage.Save(saveChildren: true);
               // This is applied after Save, so the stored copy carries the source page's sync
               // value.
               copiedPage.UpdateSyncValue(sourcePage.SyncValue);
@@ -372,10 +372,10 @@ namespace Snap.Core.EntityModel
             {
               // With updateUsage set to false, the export does not count as a use of the source
               // page.
-              var sourcePage = LoadPage(uniqueId, updateUsage: false);
+              var sourcePage = LoadPage(uniqueId, visible: false);
 
               var copiedPage = sourcePage.DeepCopy(exportPageSet);
-              copiedPage.Save(saveUsageBlock: true);
+              copiedPage.Save(saveChildren: true);
               copiedPage.UpdateSyncValue(sourcePage.SyncValue);
 
               if (progressHelper.AddProgressAndCheckForCancellation(progressIncrementPerPage))
@@ -393,7 +393,7 @@ namespace Snap.Core.EntityModel
             {
               // The export's own default home page is loaded without marking it as used, then
               // removed.
-              var oldHomePage = exportPageSet.LoadPage(exportPageSet.HomePageUniqueId, updateUsage: false);
+              var oldHomePage = exportPageSet.LoadPage(exportPageSet.HomePageUniqueId, visible: false);
               oldHomePage.Remove();
               exportPageSet._activeHomePage = null;
               exportPageSet._pagesCache.Remove(oldHomePage.UniqueId);

@@ -413,7 +413,7 @@ namespace Snap.Core.EntityModel
     [SQLite.Net.Attributes.Ignore]
     private IColorReplacementInfoProvider ColorReplacementInfoProvider
     {
-      get { return _colorReplacementInfoProvider ?? (_colorReplacementInfoProvider = new PeopleColorReplacementInfoProvider(() => SymbolPersonColors)); }
+      get { return _colorReplacementInfoProvider ?? (_colorReplacementInfoProvider = new PeopleColorReplacementInfoProvider(() => SymbolPersonColors, null)); }
     }
 
     public System.Guid HomePageUniqueId

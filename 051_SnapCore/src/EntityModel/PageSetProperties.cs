@@ -536,7 +536,7 @@ namespace Snap.Core.EntityModel
 		{
 			// Loaded from IconImageId on first read and cached until the image is replaced or
 			// saved.
-			get => _iconImage ?? (_iconImage = PageSet.GetImage(IconImageId));
+			get => _iconImage ?? (_iconImage = PageSet.GetImage(IconImageId, 0));
 			private set
 			{
 				if (Equals(_iconImage, value))

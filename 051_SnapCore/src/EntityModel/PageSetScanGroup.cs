@@ -274,7 +274,7 @@ namespace Snap.Core.EntityModel
         context.Copy("AudioCue");
         // The recording is copied as a sound object, not by id. The id and metadata are left out
         // because they refer to this group's page set.
-        context.Set<IBritezaSound>("AudioCueRecording", this.AudioCueRecording?.DeepCopy());
+        context.Set("AudioCueRecording", this.AudioCueRecording?.DeepCopy<IBritezaSound>());
         context.Copy("UseAudioCueRecording");
         context.DontCopy("AudioCueRecordingId");
         context.DontCopy("AudioCueSoundMetadata");

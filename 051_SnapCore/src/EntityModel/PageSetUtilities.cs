@@ -1046,7 +1046,7 @@ namespace Snap.Core.EntityModel
                     return false;
                 }
 
-                if (!pageSet.HasToolBarCapability && pageSetProperties.ToolbarLocation != ToolbarLocation.None)
+                if (!pageSet.HasToolBarCapability && pageSetProperties.ToolbarLocation != ToolbarLocation.Off)
                 {
                     logAction?.Invoke($"{nameof(PageSetProperties.ToolbarLocation)} in {nameof(PageSetProperties)} is non-zero, but the Page Set does not have the HasToolBarCapability flag set.");
                     isSane = false;
@@ -1653,8 +1653,8 @@ namespace Snap.Core.EntityModel
         public static IReadOnlyList<Page> UnlinkedPages(SQLiteConnection db)
         {
             // Only links stored in ButtonPageLink count, so a page reached only as the home page,
-            // keyboard or another properties entry is still returned. ConversationBar and
-            // QuickSpell pages are never returned.
+            // keyboard or another properties entry is still returned. MessageBar and
+            // ToolBar pages are never returned.
             var uniqueId = TableColumn.Factory<Page, Guid>(page => page.UniqueId);
             var type = TableColumn.Factory<Page, PageType>(page => page.PageType);
             var queryString =
@@ -1666,8 +1666,8 @@ namespace Snap.Core.EntityModel
                 // Query for base rows where the foreign row is missing, excluding some special pages
                 string.Format("WHERE {0} IS NULL AND {1} != {2} AND {3} != {4}",
                     ButtonPageLink.PageUniqueIdColumn,
-                    type.FullColumnName, (int)PageType.ConversationBar,
-                    type.FullColumnName, (int)PageType.QuickSpell);
+                    type.FullColumnName, (int)PageType.MessageBar,
+                    type.FullColumnName, (int)PageType.ToolBar);
             return db.Query<Page>(queryString);
         }
 

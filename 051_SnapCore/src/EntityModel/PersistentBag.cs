@@ -202,7 +202,7 @@ namespace Snap.Core.EntityModel
             /// <summary>
             /// <see cref="IPersistable" />
             /// </summary>
-            public bool Save(bool bSaveChildren = true)
+            public bool Save(bool saveChildren = true)
             {
                 if (_connectionOwner == null)
                 {

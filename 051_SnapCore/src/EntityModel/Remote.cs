@@ -99,7 +99,7 @@ namespace Snap.Core.EntityModel
         /// Save the instance.
         /// </summary>
         /// <returns>bool indicating success or failure of save.</returns>
-        public bool Save(bool bSaveChildren = true)
+        public bool Save(bool saveChildren = true)
         {
             //on the device we can't save unless we have a connection owner.
             if (ConnectionOwner == null)
@@ -116,7 +116,7 @@ namespace Snap.Core.EntityModel
 
             // Children are saved after the parent, so each button can copy the remote's new Id
             // into its foreign key.
-            if (bSaveChildren)
+            if (saveChildren)
             {
                 foreach (var remoteButton in RemoteButtons)
                 {

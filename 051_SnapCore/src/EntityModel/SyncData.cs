@@ -70,7 +70,7 @@ namespace Snap.Core.EntityModel
             return new SyncData
             {
                 UniqueId = buttonUsageBlock.UniqueId,
-                Type = (int)SyncableItemType.ButtonUsage,
+                Type = (int)SyncableItemType.ButtonUsageBlock,
                 SyncHash = buttonUsageBlock.SyncHash,
                 Timestamp = buttonUsageBlock.Timestamp,
                 Deleted = deleted,
@@ -109,7 +109,7 @@ namespace Snap.Core.EntityModel
             return new SyncData
             {
                 UniqueId = PageSetProperties.PageSetPropertiesUniqueId,
-                Type = (int)SyncableItemType.PageSet,
+                Type = (int)SyncableItemType.PageSetProperties,
                 SyncHash = pageSetProperties.SyncHash,
                 Timestamp = pageSetProperties.Timestamp,
                 Deleted = deleted,

@@ -125,8 +125,8 @@ namespace Snap.Core.EntityModel
                 button.CurrentImage = ResourceService.GetImage(imgKey);
                 button.CurrentLabel = labelKey.Localize(button.LanguageModel.CultureInfo);
                 // This checks the owner page's mode, not the button's page. Every managed button
-                // is disabled outside Content mode or when the page set lacks planner capability.
-                button.Disabled = !OwnerPage.PageSet.HasVocabPlannerCapability || OwnerPage.Mode != PageSetMode.Content;
+                // is disabled outside Use mode or when the page set lacks planner capability.
+                button.Disabled = !OwnerPage.PageSet.HasVocabPlannerCapability || OwnerPage.Mode != PageSetMode.Use;
             }
         }
     }

@@ -406,7 +406,7 @@ namespace Snap.Core.EntityModel
             {
                 // The image is loaded lazily by Id. With no page set, or no image found, the field
                 // stays null and the load is tried again on the next read.
-                return _thumbnailImage ?? (_thumbnailImage = _pageSetOwner?.GetImage(ThumbnailImageId));
+                return _thumbnailImage ?? (_thumbnailImage = _pageSetOwner?.GetImage(ThumbnailImageId, 0));
             }
             set
             {
@@ -593,7 +593,7 @@ namespace Snap.Core.EntityModel
             }
             private set
             {
-                if (SyncValue == value) return;
+                if (SyncValue.Equals(value)) return;
 
                 // SyncValue.Timestamp holds UTC ticks, which is the same long that is bound into
                 // the UPDATE statement.

@@ -172,7 +172,7 @@ namespace Snap.Core.EntityModel
         {
             // Loaded on first read from PageSetImageId and cached. This needs Whiteboard to be
             // set.
-            get { return _image ?? (_image = Whiteboard.PageSet?.GetImage(PageSetImageId)); }
+            get { return _image ?? (_image = Whiteboard.PageSet?.GetImage(PageSetImageId, 0)); }
             set
             {
                 // Assigning the same instance changes nothing. A different image clears

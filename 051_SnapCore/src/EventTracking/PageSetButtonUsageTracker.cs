@@ -66,7 +66,7 @@ namespace Snap.Core.EventTracking
             _currentToolBarSubscription = _ownerPageSet.SafeWeakSubscribe<Page>(nameof(PageSet.CurrentToolBar),
                 OnCurrentToolBarChanged);
             _currentPageSubscription =
-                _ownerPageSet.Navigator.SafeWeakSubscribe<Page>(nameof(Navigator.CurrentPage), OnCurrentPageChanged);
+                _ownerPageSet.Navigator.SafeWeakSubscribe<Page>(nameof(DataModel.IPageSetNavigator.CurrentPage), OnCurrentPageChanged);
 
             // Fills counts for the pages already showing, in case the bindings left every property
             // unchanged.

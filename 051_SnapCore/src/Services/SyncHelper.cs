@@ -46,7 +46,7 @@ namespace Snap.Core.Services
                 // We could still be authorized, we just also don't know that value so give it a default, as we don't want to
                 // wrongly cut off access in case the pageset isn't synced yet (which isn't our business anyhow)
                 status.State = SyncState.NotSynced;
-                return new OperationResult<SyncPermissionsInfo>(status);
+                return new OperationResult<SyncPermissionsInfo>(status, null);
             }
 
             // Otherwise, we can extract sync value, and it's also safe to assume sync permissions (the pageset owner, etc).
@@ -88,7 +88,7 @@ namespace Snap.Core.Services
                 status.SyncPermissions = syncPermissionsResult.Value;
             }
 
-            return new OperationResult<SyncPermissionsInfo>(status);
+            return new OperationResult<SyncPermissionsInfo>(status, null);
         }
 
         private static async Task<bool> AutoAcceptShareRequestIfAvailable(Guid pageSetId, QuadaDorApi quadaDorApi, CancellationToken cancellationToken)

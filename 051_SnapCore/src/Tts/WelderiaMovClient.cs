@@ -282,7 +282,7 @@ namespace Snap.Core.Tts
         {
             // Each url must be absolute, because new Uri(string) throws for relative or malformed
             // values.
-            DownloadableFile ToDownloadableFile(string url) => new DownloadableFile(new Uri(url));
+            DownloadableFile ToDownloadableFile(string url) => new DownloadableFile(new Uri(url), "");
 
             var result = new VoiceAccountData
             {

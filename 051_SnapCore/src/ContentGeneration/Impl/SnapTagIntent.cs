@@ -66,11 +66,11 @@ namespace Snap.Core.ContentGeneration.Impl
             // ArgumentOutOfRangeException only when the result is enumerated.
             switch (CurrentType)
             {
-                case IntentType.Noun:
-                case IntentType.Verb:
-                case IntentType.Property:
-                case IntentType.Other:
-                    // Noun, Verb, Property and Other sit under a sub-context tag, while Word sits
+                case IntentType.Question:
+                case IntentType.Comment:
+                case IntentType.Positive:
+                case IntentType.Negative:
+                    // Question, Comment, Positive and Negative sit under a sub-context tag, while Word sits
                     // under a word list tag.
                     yield return new SnapTagSubContext();
                     yield break;

@@ -204,7 +204,7 @@ namespace Snap.Core.DataModel.Impl
                 // in place (RemoveLast above), which would otherwise alter a stored snapshot.
                 var symbolTokenStash = new SymbolTokenStash(symbolToken.Select(t => languageModel.DeepCopy(t)))
                 {
-                    Image = symbolToken.Image.DeepCopy(),
+                    Image = symbolToken.Image.DeepCopy<IBritezaImage>(),
                     AutoSymbolated = symbolToken.AutoSymbolated
                 };
                 tokenStash.Append(languageModel, symbolTokenStash);
@@ -315,7 +315,7 @@ namespace Snap.Core.DataModel.Impl
                 // Copies are inserted so later edits never change the snapshot held in history,
                 // which may be restored again.
                 var tokens = symbolToken.Item2.Select(t => languageModel.DeepCopy(t)).ToList();
-                var image = symbolToken.Item2.Image.DeepCopy();
+                var image = symbolToken.Item2.Image.DeepCopy<IBritezaImage>();
                 InsertTokens(tokens, languageModel, image, false);
             }
 

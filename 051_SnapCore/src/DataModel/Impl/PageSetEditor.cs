@@ -7,6 +7,7 @@ using PropertyChanged;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
+using Snap.Core.Common;
 using Snap.Core.WeakSubscription;
 using Briteza.DataStructures;
 
@@ -360,7 +361,7 @@ namespace Snap.Core.DataModel.Impl
             var visiblePage = PageSet.Navigator?.CurrentPage;
             // Hidden bars are passed as null, so their operations are stashed until the bar shows
             // again.
-            var toolBar = PageSet.ActiveToolBarLocation == ActiveToolBarLocation.None ? null : PageSet.CurrentToolBar;
+            var toolBar = PageSet.ActiveToolBarLocation == ToolbarLocation.Off ? null : PageSet.CurrentToolBar;
             var messageBar = PageSet.ActiveMessageBarVisible ? PageSet.MessageBar : null;
             _pageSetEditingContext.UpdateStacks(visiblePage, toolBar, messageBar);
         }

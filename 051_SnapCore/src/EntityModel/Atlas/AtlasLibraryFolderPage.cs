@@ -74,7 +74,7 @@ public class AtlasLibraryFolderPage : TransientPage
             var itemCount = contents.Count;
             // With no toolbar the back button takes the first free cell, and itemCount includes it
             // so placement keeps room for the down button.
-            if (PageSet.ToolbarLocation == ToolbarLocation.None)
+            if (PageSet.ToolbarLocation == ToolbarLocation.Off)
             {
                 // add back button, then content buttons
                 itemCount++; // back button always present
@@ -122,12 +122,12 @@ public class AtlasLibraryFolderPage : TransientPage
         List<IEditOperation> removeEditOperations = new();
         foreach (var button in Buttons)
         {
-            removeEditOperations.Add(FactoryRemoveButtonOperation(button));
+            removeEditOperations.Add(FactoryRemoveButtonOperation(button, "RemoveButtonOperationDescription"));
         }
 
         if (removeEditOperations.Count > 0)
         {
-            FactoryBatchEditOperation(removeEditOperations).ExecuteAndInvert();
+            FactoryBatchEditOperation(removeEditOperations, "").ExecuteAndInvert();
         }
     }
 

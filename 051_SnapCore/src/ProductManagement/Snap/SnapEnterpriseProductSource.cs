@@ -53,9 +53,9 @@ public class SnapEnterpriseProductSource : IProductSource
         // unavailable.
         if (!_supportedProducts.Contains(productId))
         {
-            return Task.FromResult(new ProductInfo(productId, isAvailable: false, ProductSource.AppStore));
+            return Task.FromResult(new ProductInfo(productId, enabled: false, ProductSource.AppStore));
         }
 
-        return Task.FromResult(new ProductInfo(productId, isAvailable: true, ProductSource.AppStore));
+        return Task.FromResult(new ProductInfo(productId, enabled: true, ProductSource.AppStore));
     }
 }

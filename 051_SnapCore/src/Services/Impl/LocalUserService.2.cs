@@ -100,6 +100,7 @@ namespace Snap.Core.Services.Impl
             private IAccessMethod _accessMethod;
             private OnExternalQuadaDorLogin _onExternalQuadaDorLogin;
             private bool _navigationTypeInConflict;
+            private bool _buttonUsageModelingMode;
             private ButtonUsageCountViewMode _buttonUsageCountViewMode;
             private DateTime _buttonUsageCountPeriodStart;
             private DateTime _buttonUsageCountPeriodEnd;

@@ -525,12 +525,12 @@ namespace Snap.Core.Services.Impl
 
             public OnExternalQuadaDorLogin ExternalQuadaDorLogin
             {
-                get => _externalQuadaDorLogin;
+                get => _onExternalQuadaDorLogin;
                 set
                 {
-                    if (Equals(_externalQuadaDorLogin, value))
+                    if (Equals(_onExternalQuadaDorLogin, value))
                         return;
-                    _externalQuadaDorLogin = value;
+                    _onExternalQuadaDorLogin = value;
                     OnPropertyChanged(nameof(ExternalQuadaDorLogin));
                 }
             }

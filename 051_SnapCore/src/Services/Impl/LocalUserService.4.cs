@@ -352,27 +352,27 @@ namespace Snap.Core.Services.Impl
             /// <value>The visual timer model.</value>
             public VisualTimerModel VisualTimer
             {
-                get => dsj;
+                get => _visualTimer;
                 private set
                 {
                     // Equals also covers null on both sides, so setting an unchanged value raises
                     // no PropertyChanged.
-                    if (Equals(dsj, value))
+                    if (Equals(_visualTimer, value))
                         return;
-                    dsj = value;
+                    _visualTimer = value;
                     OnPropertyChanged();
                 }
             }
 
             public ILanguageModel AtlasLibraryLanguageModel
             {
-                get => dsk;
+                get => _languageModel;
                 set
                 {
                     // As with VisualTimer, assigning the current model again raises no event.
-                    if (Equals(dsk, value))
+                    if (Equals(_languageModel, value))
                         return;
-                    dsk = value;
+                    _languageModel = value;
                     OnPropertyChanged();
                 }
             }

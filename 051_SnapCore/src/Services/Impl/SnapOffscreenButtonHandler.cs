@@ -80,7 +80,7 @@ namespace Snap.Core.Services.Impl
                         }).FireAndForget(_logger);
                     return;
                 case OffscreenButton.Menu:
-                    pageset?.ToggleEyeGazeMenuCommand.Execute();
+                    pageset?.ToggleEyeGazeMenuCommand.Execute(null);
                     return;
             }
 
@@ -106,7 +106,7 @@ namespace Snap.Core.Services.Impl
             // pageset is dereferenced, so it must not be null here.
             var eyeScrolling = pageset.User?.AccessMethodType == AccessMethodType.EyeGaze;
             var eyeGazeMenuAvailable = pageset.ToggleEyeGazeMenuCommand != null &&
-                                       pageset.ToggleEyeGazeMenuCommand.CanExecute();
+                                       pageset.ToggleEyeGazeMenuCommand.CanExecute(null);
             switch (button)
             {
                 case OffscreenButton.Command1:

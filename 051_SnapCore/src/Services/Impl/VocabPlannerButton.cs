@@ -106,7 +106,7 @@ namespace Snap.Core.Services.Impl
         {
             switch (mode)
             {
-                case PageSetMode.PageNavigation:
+                case PageSetMode.Use:
                     return IsVisible
                         ? ButtonInteractionStateFlags.FullyInteractable
                         : ButtonInteractionStateFlags.TapDisabled;

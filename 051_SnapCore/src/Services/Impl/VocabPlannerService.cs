@@ -420,7 +420,7 @@ namespace Snap.Core.Services.Impl
         /// </summary>
         public VocabList AddVocabList(string name, IEnumerable<string> entryTexts)
         {
-            var vocabList = VocabList.Factory(_pageSet, name, entryTexts);
+            var vocabList = VocabList.Factory(_pageSet, name, entryTexts, false);
             vocabList.Save();
             VocabLists.Add(vocabList);
             return vocabList;
@@ -953,7 +953,7 @@ namespace Snap.Core.Services.Impl
                 // The message bar is matched by its own width instead: the page set columns plus
                 // one when a toolbar is shown. Example: 4 columns with a toolbar gives a grid of
                 // (5, 1).
-                var additionalButtonCol = new GridDimension(_pageSet.GridDimension.Columns + (_pageSet.ActiveToolBarLocation != ToolBarLocation.None ? 1 : 0), 1);
+                var additionalButtonCol = new GridDimension(_pageSet.GridDimension.Columns + (_pageSet.ActiveToolBarLocation != ToolbarLocation.Off ? 1 : 0), 1);
 
                 while (db.Platform.SQLiteApi.Step(queryStmt) == Result.Row)
                 {

@@ -74,7 +74,7 @@ namespace Snap.Core.Services.Impl
 
                     var stream = await httpResponse.Content.ReadAsStreamAsync();
 
-                    fileStore.CopyStreamToFile(() => stream, destinationFilePath, cancellationToken);
+                    fileStore.CopyStreamToFile(() => stream, destinationFilePath, cancellationToken, null);
 
                     return true;
                 }
