@@ -11,11 +11,9 @@ namespace Snap.Core.ViewModels.Atlas
     using Snap.Core.Atlas.Interfaces;
     using Snap.Core.Atlas.Services;
     using Snap.Core.Common;
-    using Snap.Core.Data.Contracts.Services;
     using Snap.Core.EntityModel;
     using Snap.Core.Ioc;
     using Snap.Core.Locale;
-    using Snap.Core.Partitioning;
     using Snap.Core.Services;
     using Snap.Core.Utilities;
     using Snap.Core.ViewModels.Content;
@@ -25,7 +23,6 @@ namespace Snap.Core.ViewModels.Atlas
     using Briteza.Atlas.Types;
     using Briteza.DataStructures;
     using Briteza.LanguageModel.Core;
-    using Briteza.Markup;
     using BritezaAtlasAccessHighlightState = Briteza.Atlas.Types.BritezaAtlasAccessHighlightState;
 
     /// <summary>

@@ -14,7 +14,6 @@ namespace Snap.Core.ViewModels.Atlas
     using Snap.Core.ViewModels.Content;
     using Briteza.Access;
     using Briteza.DataStructures;
-    using Briteza.Markup;
 
     /// <summary>
     /// Dialog page hosting one Atlas activity. It closes with Ok when the activity asks to exit and

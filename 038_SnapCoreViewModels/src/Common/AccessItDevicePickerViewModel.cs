@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using Snap.Core.Locale;
-using Snap.Core.Logs;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Content;

@@ -9,7 +9,6 @@ using MvvmCross.Commands;
 using PropertyChanged;
 using Snap.Core.Common;
 using Snap.Core.Ioc;
-using Snap.Core.Navigation;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
 using Briteza.MediaFramework;

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using MvvmCross.Converters;
 using Snap.Core.Common;
-using Snap.Core.Element.Enums;
 using Snap.Core.Locale;
 using Briteza.DataStructures;
 

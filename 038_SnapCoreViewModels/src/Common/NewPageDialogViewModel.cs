@@ -9,7 +9,6 @@ using Briteza.LanguageModel.Core;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.Locale;
-using Snap.Core.Images;
 using Snap.Core.ViewModels.Editor;
 
 namespace Snap.Core.ViewModels.Common
@@ -381,6 +380,9 @@ namespace Snap.Core.ViewModels.Common
 
         ///<summary>New pages always have symbols that can be set.</summary>
         public bool CanEditSymbol => true;
+
+        ///<summary>Not set: choosing a symbol here does not confirm the dialog.</summary>
+        System.Windows.Input.ICommand ISymbolPickerViewModelDelegate.SelectSymbolAndConfirm => null;
 
         ///<summary>Returns the size used for new pages.</summary>
         public BritezaSize GetTargetSize()

@@ -13,7 +13,6 @@ using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
-using Snap.Core.UI.Commands;
 using Snap.Core.Utilities;
 
 namespace Snap.Core.ViewModels.Common

@@ -6,7 +6,6 @@ using MvvmCross.Commands;
 
 using Snap.Core.Common;
 using Snap.Core.Locale;
-using Snap.Core.UI.Commands;
 
 using Briteza.DataStructures;
 using Briteza.LanguageModel.Core;

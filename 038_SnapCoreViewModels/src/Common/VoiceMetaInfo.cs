@@ -9,7 +9,6 @@ using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
-using Snap.Core.Schema;
 using Snap.Core.Services;
 using Briteza.LanguageModel.Core;
 using Briteza.Tts;

@@ -1,5 +1,4 @@
 using Snap.Core.Common;
-using Snap.Core.Dispatch;
 using Snap.Core.Locale;
 using MvvmCross.Commands;
 using MvvmCross.Logging;

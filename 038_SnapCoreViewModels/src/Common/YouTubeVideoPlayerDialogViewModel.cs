@@ -15,7 +15,6 @@ using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Content;
 using Snap.Core.ViewModels.Utilities;
 using Briteza.Access;
-using Briteza.Access.Extensions;
 using Briteza.DataStructures;
 using Snap.Core.Services.Impl;
 using Snap.Core.MixPanel;

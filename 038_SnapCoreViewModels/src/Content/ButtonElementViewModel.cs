@@ -5,18 +5,14 @@ using System.Linq;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.Diagnostics;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
-using Snap.Core.Resources;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Utilities;
 using System.Linq.Expressions;
 using System.Windows.Input;
 using Snap.Core.Commands;
-using Snap.Core.Data.Services;
-using Snap.Core.EyeGaze;
 using Briteza.Access;
 using Briteza.Access.BasicAccess;
 using Briteza.DataStructures;
@@ -1001,7 +997,7 @@ namespace Snap.Core.ViewModels.Content
             this._pageSetBindingContext = new SimpleOneWayBindingContext<ButtonElementViewModel, EntityModel.IPageSet>(this, this.PageSet, PageSetBindingDescription);
             this._buttonBindingContext = new SimpleOneWayBindingContext<ButtonElementViewModel, EntityModel.Button>(this, this.Model, ButtonBindingDescription);
             this._gridElementBindingContext = new SimpleOneWayBindingContext<ButtonElementViewModel, GridElementViewModel>(this, this.Parent, GridElementBindingDescription);
-            this._powerUserSettingsBindingContext = new SimpleOneWayBindingContext<ButtonElementViewModel, EntityModel.PowerUserSettings>(this, this._globalSettings.PowerUser, PowerUserSettingsBindingDescription);
+            this._powerUserSettingsBindingContext = new SimpleOneWayBindingContext<ButtonElementViewModel, PowerUserSettings>(this, this._globalSettings.PowerUser, PowerUserSettingsBindingDescription);
         }
 
         /// <inheritdoc/>
@@ -1278,7 +1274,7 @@ namespace Snap.Core.ViewModels.Content
         private SimpleOneWayBindingContext<ButtonElementViewModel, global::Snap.Core.EntityModel.IPageSet> _pageSetBindingContext;
         private SimpleOneWayBindingContext<ButtonElementViewModel, global::Snap.Core.EntityModel.Button> _buttonBindingContext;
         private SimpleOneWayBindingContext<ButtonElementViewModel, GridElementViewModel> _gridElementBindingContext;
-        private SimpleOneWayBindingContext<ButtonElementViewModel, global::Snap.Core.EntityModel.PowerUserSettings> _powerUserSettingsBindingContext;
+        private SimpleOneWayBindingContext<ButtonElementViewModel, global::Snap.Core.PowerUserSettings> _powerUserSettingsBindingContext;
         private ILanguageModel _buttonLanguageModel;
         private ButtonCommandFlags _commandFlags;
         private int? customDwellTime;
@@ -1390,8 +1386,8 @@ namespace Snap.Core.ViewModels.Content
                 {vm => vm.GridElementVisible, vm => vm.Visible},
             };
 
-        private static readonly SimpleOneWayBindingDescription<ButtonElementViewModel, EntityModel.PowerUserSettings> PowerUserSettingsBindingDescription =
-            new SimpleOneWayBindingDescription<ButtonElementViewModel, EntityModel.PowerUserSettings>
+        private static readonly SimpleOneWayBindingDescription<ButtonElementViewModel, PowerUserSettings> PowerUserSettingsBindingDescription =
+            new SimpleOneWayBindingDescription<ButtonElementViewModel, PowerUserSettings>
             {
                 {vm => vm.PowerUserIsSymbolIdVisible, vm => vm.ShowSymbolIds},
             };

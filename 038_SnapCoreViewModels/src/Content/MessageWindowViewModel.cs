@@ -1,6 +1,6 @@
 using Snap.Core.Common;
 using Snap.Core.DataModel.Impl;
-using Snap.Core.DataModel.Impl.MessageWindow;
+using static Snap.Core.DataModel.Impl.MessageWindow;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.LanguageModel;

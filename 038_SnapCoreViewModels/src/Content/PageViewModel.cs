@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
-using Snap.Core.Accessibility;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;

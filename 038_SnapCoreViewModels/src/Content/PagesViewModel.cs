@@ -5,21 +5,15 @@ using MvvmCross.Commands;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
-using Snap.Core.Events;
 using Snap.Core.EventTracking;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
-using Snap.Core.Services.Analytics;
-using Snap.Core.Services.Snap.PageCommands;
-using Snap.Core.Settings;
-using Snap.Core.SymbolModel.Snap;
 using Snap.Core.ViewModels.Atlas;
 using Snap.Core.ViewModels.Common;
 using Briteza.SecondaryDisplay;
 using Snap.Core.EntityModel.Atlas;
 using Snap.Core.Locale;
 using SkiaSharp;
-using Snap.Core.Accessibility;
 
 namespace Snap.Core.ViewModels.Content;
 

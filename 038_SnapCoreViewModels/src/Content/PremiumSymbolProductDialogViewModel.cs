@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MvvmCross.Commands;
 using Snap.Core.Common;
-using Snap.Core.Events;
 using Snap.Core.Locale;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.ViewModels.Common;
@@ -94,6 +93,14 @@ public class PremiumSymbolProductDialogViewModel : ModalStoreViewModel
         }
         CanShowPurchaseDialogLookup[product] = true;
     }
+    /// <summary>
+    /// Never asked for: this dialog is always built with the product view model it shows.
+    /// </summary>
+    protected override StoreProductViewModel FactoryProductViewModel(SnapAppStoreProductType product)
+    {
+        return null;
+    }
+
     public override void Localize()
     {
         base.Localize();

@@ -2,7 +2,6 @@ using System;
 using MvvmCross.Commands;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.Events;
 using Snap.Core.ProductManagement.Snap;
 
 namespace Snap.Core.ViewModels.Content;

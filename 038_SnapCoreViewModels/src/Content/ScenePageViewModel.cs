@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Snap.Core.Accessibility;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.ViewModels.Common;

@@ -33,7 +33,6 @@ using Snap.Core.ViewModels.ScanGroupEditor;
 using Snap.Core.ViewModels.Utilities;
 using Snap.Core.ViewModels.VocabPlanner;
 using Snap.Core.ViewModels.Whiteboards;
-using Snap.Sync;
 using SQLite;
 using Briteza.Access;
 using Briteza.Access.BasicAccess;

@@ -2,7 +2,6 @@ using Briteza.Access;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.ViewModels.Common;
-using Snap.Utility;
 using PropertyChanged;
 
 namespace Snap.Core.ViewModels.Content

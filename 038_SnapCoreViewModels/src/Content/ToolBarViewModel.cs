@@ -1,5 +1,4 @@
 using MvvmCross.Commands;
-using Snap.Core.Actions;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;

@@ -6,7 +6,6 @@ using MvvmCross.Commands;
 using Snap.Core.Common;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
-using Snap.Core.Platform;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;

@@ -4,7 +4,6 @@ using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Logging;
-using Snap.Core.Resources;
 using Snap.Core.ViewModels.Common;
 
 namespace Snap.Core.ViewModels.DataTracking

@@ -52,7 +52,7 @@ namespace Snap.Core.ViewModels.Editor
 
         private PageSetMode _mode;
 
-        private PageSet _pageSet;
+        private EntityModel.PageSet _pageSet;
 
         private PageSetViewModel _pageSetViewModel;
 
@@ -158,7 +158,7 @@ namespace Snap.Core.ViewModels.Editor
             }
         }
 
-        private PageSet PageSet
+        private EntityModel.PageSet PageSet
         {
             get
             {

@@ -3,8 +3,6 @@ namespace Snap.Core.ViewModels.SymbolEditor;
 using System;
 using System.Linq.Expressions;
 using Snap.Core.Common;
-using Snap.Core.Data;
-using Snap.Core.IndexRow;
 using Snap.Core.SymbolEditor;
 using Snap.Core.SymbolEditor.Models.Tools;
 using Snap.Core.ViewModels.Common;

@@ -6,11 +6,9 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using Snap.Core.Common;
 using Snap.Core.Ioc;
-using Snap.Core.IndexRow;
 using Snap.Core.Services;
 using Snap.Core.SymbolEditor;
 using Snap.Core.SymbolEditor.Models.Tools;
-using Snap.Core.SymbolEditor.Models.Transformables;
 using Snap.Core.ViewModels.Common;
 
 public class FillToolViewModel: SnapViewModelBase

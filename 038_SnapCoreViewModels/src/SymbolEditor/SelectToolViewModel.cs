@@ -24,12 +24,12 @@ namespace Snap.Core.ViewModels.SymbolEditor
         /// Shared by every instance. The static constructor below fills it once, before any
         /// instance can build a binding context from it.
         /// </summary>
-        private static readonly SimpleOneWayBindingDescription<SelectToolViewModel, Editor> _bindingDescription = new();
+        private static readonly SimpleOneWayBindingDescription<SelectToolViewModel, Snap.Core.SymbolEditor.Editor> _bindingDescription = new();
 
         // bindings for editor
-        private readonly SimpleOneWayBindingContext<SelectToolViewModel, Editor> _bindingContext;
+        private readonly SimpleOneWayBindingContext<SelectToolViewModel, Snap.Core.SymbolEditor.Editor> _bindingContext;
         
-        private readonly Editor _editor;
+        private readonly Snap.Core.SymbolEditor.Editor _editor;
         private readonly IResourceService _resourceService;
 
         private Element? _selection;
@@ -63,7 +63,7 @@ namespace Snap.Core.ViewModels.SymbolEditor
 
         #region Constructors
 
-        public SelectToolViewModel(Editor editor)
+        public SelectToolViewModel(Snap.Core.SymbolEditor.Editor editor)
         {
             _editor = editor;
 

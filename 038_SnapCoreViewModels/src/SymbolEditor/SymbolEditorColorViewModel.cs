@@ -63,7 +63,7 @@ namespace Snap.Core.ViewModels.SymbolEditor
 
 	    private readonly Action<ModalResult> _callback;
         private readonly IDialogPresenter _dialogPresenter;
-        private readonly Editor _editor;
+        private readonly Snap.Core.SymbolEditor.Editor _editor;
         private readonly IGlobalSettings _globalSettings;
         private readonly IResourceService _resourceService;
 
@@ -82,7 +82,7 @@ namespace Snap.Core.ViewModels.SymbolEditor
 
         #region Constructors
 
-        public SymbolEditorColorViewModel(Editor editor, Action<ModalResult>? callback)
+        public SymbolEditorColorViewModel(Snap.Core.SymbolEditor.Editor editor, Action<ModalResult>? callback)
             : base(callback)
         {
             _editor = editor;

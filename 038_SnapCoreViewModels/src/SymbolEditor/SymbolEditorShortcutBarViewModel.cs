@@ -1,8 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using Snap.Core.Common;
-using Snap.Core.Downloaders;
-using Snap.Core.Events;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;

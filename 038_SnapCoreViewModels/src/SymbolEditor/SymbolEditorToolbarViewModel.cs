@@ -1,13 +1,10 @@
 using System.Linq.Expressions;
 using Snap.Core.Common;
-using Snap.Core.Downloaders;
-using Snap.Core.Events;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.SymbolEditor;
 using Snap.Core.SymbolEditor.Models.Tools;
-using Snap.Core.SymbolEditor.Helpers;
 using Snap.Core.ViewModels.Common;
 using Briteza.DataStructures;
 

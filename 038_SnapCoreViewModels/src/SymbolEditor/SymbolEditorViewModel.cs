@@ -2,7 +2,6 @@ using System;
 using Snap.Core.Common;
 using Snap.Core.Ioc;
 using Snap.Core.SymbolEditor;
-using Snap.Core.SymbolEditor.Helpers;
 using Snap.Core.ViewModels.Common;
 using Briteza.DataStructures;
 

@@ -6,7 +6,6 @@ using MvvmCross.Base;
 using MvvmCross.Presenters.Hints;
 using MvvmCross.ViewModels;
 using Snap.Core.Ioc;
-using Snap.Core.Logs;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
 

@@ -3,11 +3,9 @@ using System.Diagnostics.CodeAnalysis;
 using MvvmCross.Commands;
 using SkiaSharp;
 using Snap.Core.Common;
-using Snap.Core.Errors;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.WhiteBoard;
-using Snap.CoreSupport;
 
 namespace Snap.Core.ViewModels.Whiteboards;
 

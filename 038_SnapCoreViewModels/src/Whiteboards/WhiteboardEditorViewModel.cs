@@ -10,8 +10,6 @@ using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
 using Snap.Core.WhiteBoard;
-using Snap.Core.WhiteBoard.DoodleTools;
-using Snap.CoreSupport;
 using Briteza.DataStructures;
 
 namespace Snap.Core.ViewModels.Whiteboards;

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Snap.Core.Common;
-using Snap.Core.Errors;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using MvvmCross.Commands;
 using SkiaSharp;
-using Snap.Core.AppResources;
 using Snap.Core.Common;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;

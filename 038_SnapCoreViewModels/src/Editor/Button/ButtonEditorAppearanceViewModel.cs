@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using MvvmCross.Converters;
 using MvvmCross.ViewModels;
-using Snap.Core.Collections;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;

@@ -1,9 +1,7 @@
-using Snap.Core.Commands.Custom;
 using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
-using Snap.Core.Extensions;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Converters;
 using Snap.Core.ViewModels.Editor.Button.Content;
@@ -15,7 +13,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 using MvvmCross.ViewModels;
-using Snap.Core.Extensions;
 using SkiaSharp;
 
 namespace Snap.Core.ViewModels.Editor.Button

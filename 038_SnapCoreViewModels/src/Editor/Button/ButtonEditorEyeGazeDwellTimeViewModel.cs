@@ -6,7 +6,6 @@ using Snap.Core.ViewModels.Utilities;
 using System;
 using System.ComponentModel;
 using MvvmCross.ViewModels;
-using Snap.Core.Extensions;
 using SkiaSharp;
 
 namespace Snap.Core.ViewModels.Editor.Button

@@ -8,7 +8,6 @@ using Snap.Core.ContentGeneration;
 using Snap.Core.ContentGeneration.Impl;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
-using Snap.Core.Events.EventParams;
 using Snap.Core.IO;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
@@ -38,7 +37,7 @@ namespace Snap.Core.ViewModels.Editor.Button
         /// </summary>
         private readonly string _paramDelimClose = SnapContentTagUtils.ContentAttributeParamDelimiters.Item2;
         private readonly string _paramDelimOpen = SnapContentTagUtils.ContentAttributeParamDelimiters.Item1;
-        private Page _page;
+        private EntityModel.Page _page;
         private object _selectredTagAttribute;
         private object _selectredTag;
         private string _tagAttributeParameterLabel;

@@ -4,7 +4,6 @@ using Snap.Core.DataModel;
 using Snap.Core.Locale;
 using Snap.Core.Logging;
 using Snap.Core.ViewModels.Common;
-using Snap.Core.Utils;
 using Snap.Core.ViewModels.Utilities;
 using System;
 using Briteza.SymbolColoring.Json;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using MvvmCross.Commands;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
-using Snap.Core.Logic.Diagnostics;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
 

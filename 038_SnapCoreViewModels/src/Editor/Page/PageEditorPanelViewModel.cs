@@ -170,7 +170,7 @@ namespace Snap.Core.ViewModels.Editor.Page
         private readonly string _paramDelimOpen = ContentGeneration.Impl.SnapContentTagUtils.ContentAttributeParamDelimiters.Item1;
         private List<string> _availTagAttributes = new List<string>();
         private static readonly SimpleOneWayBindingDescription<PageEditorPowerUserViewModel, IPageSetEditor> EditorBindingDescription;
-        private static readonly SimpleOneWayBindingDescription<PageEditorPowerUserViewModel, PageSet> PageSetBindingDescription;
+        private static readonly SimpleOneWayBindingDescription<PageEditorPowerUserViewModel, EntityModel.PageSet> PageSetBindingDescription;
         private static readonly SimpleOneWayBindingDescription<PageEditorPowerUserViewModel, IPageSetNavigator> PageSetNavigatorBindingDescription;
         private readonly IDialogPresenter _dialogPresenter;
         private string _contentTag;
@@ -180,8 +180,8 @@ namespace Snap.Core.ViewModels.Editor.Page
         private ExportScanGroupsViewModel _exportScanGroupsViewModel;
         private List<ContentGeneration.IContentTag> _knownChildrenTags;
         private EntityModel.Page _page;
-        private PageSet _pageSet;
-        private SimpleOneWayBindingContext<PageEditorPowerUserViewModel, PageSet> _pageSetBindingContext;
+        private EntityModel.PageSet _pageSet;
+        private SimpleOneWayBindingContext<PageEditorPowerUserViewModel, EntityModel.PageSet> _pageSetBindingContext;
         private IPageSetNavigator _pageSetNavigator;
         private SimpleOneWayBindingContext<PageEditorPowerUserViewModel, IPageSetNavigator> _pageSetNavigatorBindingContext;
         private object _selectredTagAttribute;
@@ -475,7 +475,7 @@ namespace Snap.Core.ViewModels.Editor.Page
             }
         }
 
-        public PageSet PageSet
+        public EntityModel.PageSet PageSet
         {
             get { return _pageSet; }
             set

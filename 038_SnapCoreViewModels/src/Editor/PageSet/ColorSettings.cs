@@ -1,10 +1,7 @@
 using System.Linq.Expressions;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
-using Snap.Core.DataModel.Predictions;
 using Snap.Core.EntityModel;
-using Snap.Core.Extensions;
-using Snap.Core.ImageProcessing;
 using SkiaSharp;
 using Snap.Core.Locale;
 using Snap.Core.Services;

@@ -5,7 +5,6 @@ using static Snap.Core.EntityModel.PageSetUtilities;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.ProductManagement.Snap;
-using Snap.Core.Resources;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
 using Snap.Core.Utilities;

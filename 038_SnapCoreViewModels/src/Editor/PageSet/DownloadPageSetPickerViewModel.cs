@@ -33,7 +33,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             NextButtonLabel = Strings.Download;
         }
 
-        protected override string GetMyTobiiPeltemexPackagesKey()
+        protected override string GetMyZalreRiaPackagesKey()
         {
             return "MyTobiiPeltemexPageSets";
         }

@@ -8,7 +8,6 @@ using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
-using Snap.Core.Logger;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;

@@ -1,5 +1,4 @@
 using Snap.Core.Common;
-using Snap.Core.UserMessage;
 using Snap.Core.ViewModels.Converters;
 
 namespace Snap.Core.ViewModels.Editor.PageSet

@@ -10,7 +10,7 @@ using Snap.Core.ViewModels.Utilities;
 using Snap.Core.Services.Impl;
 using Snap.Core.Utilities;
 using Strings = Snap.Core.Locale.Strings;
-using StringExtensions = Snap.Core.Common.StringExtensions;
+using StringExtensions = Snap.Core.Utilities.StringExtensions;
 // ReSharper disable MemberCanBePrivate.Global
 
 namespace Snap.Core.ViewModels.Editor.Symbols;

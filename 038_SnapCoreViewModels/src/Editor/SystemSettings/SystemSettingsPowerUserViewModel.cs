@@ -16,7 +16,6 @@ using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
-using Snap.Core.Services.Discovery;
 using Snap.Core.Services.Impl;
 using Snap.Core.Tts;
 using Snap.Core.Utilities;

@@ -11,7 +11,6 @@ using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
-using Snap.Core.Models.DataTransfer;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
 using Snap.Core.ViewModels.Common;

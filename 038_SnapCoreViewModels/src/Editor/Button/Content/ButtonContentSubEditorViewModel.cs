@@ -973,6 +973,9 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
 
         public bool CanEditSymbol => ActiveContentType == ActiveContentType.Label;
 
+        // Not set: choosing a symbol here does not confirm the editor.
+        System.Windows.Input.ICommand ISymbolPickerViewModelDelegate.SelectSymbolAndConfirm => null;
+
         public BritezaSize GetTargetSize()
         {
             // Only selections that are element placements contribute to the target size.

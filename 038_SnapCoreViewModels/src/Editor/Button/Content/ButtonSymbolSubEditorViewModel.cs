@@ -282,6 +282,9 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
         /// </summary>
         bool ISymbolPickerViewModelDelegate.CanEditSymbol => true;
 
+        // Not set: choosing a symbol here does not confirm the editor.
+        System.Windows.Input.ICommand ISymbolPickerViewModelDelegate.SelectSymbolAndConfirm => null;
+
         public BritezaSize GetTargetSize()
         {
             // Only selections that are ElementPlacement instances count toward the target size;

@@ -460,6 +460,9 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
 
     bool ISymbolPickerViewModelDelegate.CanEditSymbol => true;
 
+    // Not set: choosing a symbol here does not confirm the editor.
+    System.Windows.Input.ICommand ISymbolPickerViewModelDelegate.SelectSymbolAndConfirm => null;
+
     /// <summary>
     /// Only selections that are ElementPlacement instances count toward the target size.
     /// </summary>

@@ -6,7 +6,6 @@ using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
-using Snap.Core.Events;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
@@ -352,6 +351,8 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
 
         bool ISymbolPickerViewModelDelegate.SymbolAutoSetBySearch { set { } }
         bool ISymbolPickerViewModelDelegate.CanEditSymbol => true;
+        // Not set: choosing a symbol here does not confirm the editor.
+        System.Windows.Input.ICommand ISymbolPickerViewModelDelegate.SelectSymbolAndConfirm => null;
 
         /// <summary>
         /// The size comes from the current selection and is raised to at least 512 in each

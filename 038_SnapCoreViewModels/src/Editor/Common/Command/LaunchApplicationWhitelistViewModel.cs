@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Snap.Core.Common;
-using Snap.Core.Common.Navigation;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;

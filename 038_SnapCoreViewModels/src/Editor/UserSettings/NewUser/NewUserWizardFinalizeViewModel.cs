@@ -20,6 +20,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
     using Briteza.Tts;
     using Tts;
     using Utilities;
+    using Snap.Core.Common;
     using Snap.Core.Storage;
 
     /// <summary>

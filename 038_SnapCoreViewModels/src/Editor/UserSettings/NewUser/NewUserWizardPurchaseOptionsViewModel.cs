@@ -7,6 +7,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
     using Locale;
     using MvvmCross.Commands;
     using Services;
+    using Snap.Core.Common;
 
     /// <summary>
     /// Wizard page offering three ways to continue. Each command records the choice in

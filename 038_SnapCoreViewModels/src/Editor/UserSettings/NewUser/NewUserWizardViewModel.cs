@@ -15,12 +15,12 @@ using Snap.Core.Logging;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
-using Snap.Core.Services.Network;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;
 using Briteza.Access;
 using Briteza.Device;
 using Microsoft.Extensions.Logging;
+using OperatingSystem = Briteza.Device.OperatingSystem;
 
 public class NewUserWizardViewModel : WizardViewModelBase
 {

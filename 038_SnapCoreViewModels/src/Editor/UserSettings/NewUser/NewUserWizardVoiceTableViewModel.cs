@@ -16,7 +16,6 @@ using System.Threading.Tasks;
 using Snap.Core.MixPanel;
 using Briteza.LanguageModel.Core;
 using Briteza.HardwareInfo;
-using Briteza.Device.Hardware;
 using Snap.Core.Services.Impl;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Tts;

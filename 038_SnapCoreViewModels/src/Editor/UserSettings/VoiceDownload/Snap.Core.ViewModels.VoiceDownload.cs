@@ -15,7 +15,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Snap.Core.EntityModel;
-using Snap.Core.Common.Sas;
 using Snap.Core.DataModel;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;

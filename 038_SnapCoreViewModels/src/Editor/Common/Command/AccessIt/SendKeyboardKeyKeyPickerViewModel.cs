@@ -6,6 +6,7 @@ using Snap.Core.Commands.AccessIt;
 using Snap.Core.DataModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
+using Snap.Core.Services;
 using Briteza.AccessIt;
 
 namespace Snap.Core.ViewModels.Editor.Common.Command.AccessIt;

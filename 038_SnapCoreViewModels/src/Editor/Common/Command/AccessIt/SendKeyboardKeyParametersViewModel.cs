@@ -11,6 +11,7 @@ using Snap.Core.Commands.AccessIt;
 using Snap.Core.DataModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
+using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
 using Briteza.AccessIt;
 

@@ -1,6 +1,5 @@
 using System;
 using MvvmCross.Core;
-using Snap.Core.Events;
 using Snap.Core.EntityModel;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
@@ -38,7 +37,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR
             Localize();
         }
 
-        public Snap.Core.EntityModel.RemoteButtonCollection RemoteButtons => _remote?.RemoteButtons;
+        public Snap.Core.RemoteButtonCollection RemoteButtons => _remote?.RemoteButtons;
 
         public RemoteButton SelectedRemoteButton
         {
