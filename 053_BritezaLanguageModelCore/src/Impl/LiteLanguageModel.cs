@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -31,12 +32,14 @@ namespace Briteza.LanguageModel.Core.Impl
         protected LiteLanguageModel(string rootPath,
             IWordPredictor wordPredictor, ISQLitePlatform sqlitePlatform, ISqliteUnicode sqliteUnicode,
             string name, string resourceName, DeepInflectionPredictorModelFactory deepInflectionPredictorModelFactory, ITokenizer tokenizer = null, 
-            bool useEnglishLexicon = false)
+            bool useEnglishLexicon = false, bool normalizeText = false)
         {
             var cultureInfo = new CultureInfo(name.ConformToDotNet());
 
-            var tokenNormalizer = new ConcreteTokenNormalizer(word => cultureInfo.TextInfo.ToLower(word),
-                word => word.Equals(CultureInfo.TextInfo.ToLower(word)));
+            // With normalizeText, words are also brought to composed Unicode form (NFC), so that
+            // accented letters typed as base letter and combining mark match the lexicon.
+            var tokenNormalizer = new ConcreteTokenNormalizer(word => cultureInfo.TextInfo.ToLower(normalizeText ? word.Normalize(NormalizationForm.FormC) : word),
+                word => word.Equals(CultureInfo.TextInfo.ToLower(normalizeText ? word.Normalize(NormalizationForm.FormC) : word)));
 
             // With useEnglishLexicon the lexicon comes from en_US, yet the inflector strings below
             // still load from resourceName.
