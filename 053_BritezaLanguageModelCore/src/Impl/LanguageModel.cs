@@ -1551,10 +1551,10 @@ namespace Briteza.LanguageModel.Core.Impl
 
         public class PosSubclassImpl : IPosSubclass
         {
-            public PosSubclassImpl(string className, string name)
+            public PosSubclassImpl(string pos, string subclass)
             {
-                ClassName = className;
-                Name = name;
+                ClassName = pos;
+                Name = subclass;
             }
 
             public string Name { get; }
@@ -1805,10 +1805,10 @@ namespace Briteza.LanguageModel.Core.Impl
             private readonly LanguageModel _languageModel;
             private readonly IReadOnlyList<KeyValuePair<IPosSubclass, IPosSubclass>> _orderedMapping;
 
-            public MappedInflector(LanguageModel languageModel, string name, string description, IEnumerable<KeyValuePair<string, string>> orderedPosSubclassNameMapping, IEnumerable<IInflector> additionalInflectors = null,
+            public MappedInflector(LanguageModel lm, string name, string description, IEnumerable<KeyValuePair<string, string>> map, IEnumerable<IInflector> additionalInflectors = null,
                 bool cacheInflections = false)
             {
-                _languageModel = languageModel;
+                _languageModel = lm;
                 Name = name;
                 Description = description;
                 var toList = additionalInflectors?.ToList();
@@ -1822,8 +1822,8 @@ namespace Briteza.LanguageModel.Core.Impl
                 // Subclass names must be unique across classes, because ToDictionary throws on a
                 // duplicate key. Every name in the mapping must exist, because the indexer throws
                 // otherwise.
-                var posSubclassMap = languageModel.Lexicon.PosClasses.SelectMany(x => x).ToDictionary(posSubclass => posSubclass.Name, posSubclass => posSubclass);
-                _orderedMapping = orderedPosSubclassNameMapping.Select(kvp => new KeyValuePair<IPosSubclass, IPosSubclass>(posSubclassMap[kvp.Key], posSubclassMap[kvp.Value])).ToList();
+                var posSubclassMap = lm.Lexicon.PosClasses.SelectMany(x => x).ToDictionary(posSubclass => posSubclass.Name, posSubclass => posSubclass);
+                _orderedMapping = map.Select(kvp => new KeyValuePair<IPosSubclass, IPosSubclass>(posSubclassMap[kvp.Key], posSubclassMap[kvp.Value])).ToList();
                 PosClassNames = new HashSet<string>(_orderedMapping.Select(kvp => kvp.Value.ClassName).Concat(_additionalInflectors.SelectMany(i => i.PosClassNames)));
             }
 

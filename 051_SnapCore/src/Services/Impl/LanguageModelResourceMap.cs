@@ -20,6 +20,7 @@ using Briteza.LanguageModel.Italian;
 using Briteza.LanguageModel.Czech;
 using Briteza.LanguageModel.Arabic;
 using Briteza.LanguageModel.Icelandic;
+using Briteza.LanguageModel.Japanese;
 using Briteza.LanguageModel.Bulgarian;
 using Briteza.LanguageModel.Lithuanian;
 using Briteza.LanguageModel.Finnish;

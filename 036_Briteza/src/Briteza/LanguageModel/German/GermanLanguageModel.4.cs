@@ -179,7 +179,7 @@ namespace Briteza.LanguageModel.German
                 if (!verbToken.IsLemmaForm("VERB", false))
                 {
                     if (sentence.Count != 4 ||
-                        !_germanLanguageModel.Lexicon.Lemmatize(verbToken.NormalizedText).SelectMany(t => t.Item2)
+                        !_germanLanguageModel.Lexicon.Lemmatize(verbToken.NormalizedText).Select(t => t.Item2)
                             .Distinct().Any(t => t.ToString().StartsWith("V")))
                     {
                         return null;

@@ -20,9 +20,9 @@ namespace Briteza.LanguageModel.German {
             private readonly IInflector _baseInflector;
             private readonly GermanLanguageModel _languageModel;
             public HashSet<string> PosClassNames { get; } = new HashSet<string>();
-            public DeterminerNominativeNeuterWrapperInflector(GermanLanguageModel germanLanguageModel, IInflector baseInflector, string name, string description) {
-                _languageModel = germanLanguageModel;
-                _baseInflector = baseInflector;
+            public DeterminerNominativeNeuterWrapperInflector(GermanLanguageModel lm, IInflector inflector, string name, string description) {
+                _languageModel = lm;
+                _baseInflector = inflector;
                 Name = name;
                 Description = description;
             }
@@ -60,9 +60,9 @@ namespace Briteza.LanguageModel.German {
             private readonly IInflector _baseInflector;
             private readonly GermanLanguageModel _languageModel;
             public HashSet<string> PosClassNames { get; } = new HashSet<string>();
-            public PrefixedWordWrapperInflector(GermanLanguageModel germanLanguageModel, IInflector baseInflector, string name, string description) {
-                _languageModel = germanLanguageModel;
-                _baseInflector = baseInflector;
+            public PrefixedWordWrapperInflector(GermanLanguageModel lm, IInflector inflector, string name, string description) {
+                _languageModel = lm;
+                _baseInflector = inflector;
                 Name = name;
                 Description = description;
             }
