@@ -41,6 +41,8 @@ namespace DataManager
         {
             if (stream == null)
                 return -1;
+            stream.RecordID = RecordID;
+            stream.DataLocation = AltStreams.Count;
             AltStreams.Add(stream);
             return AltStreams.Count - 1;
         }
@@ -70,6 +72,8 @@ namespace DataManager
                         return false;
                 }
                 AltStream stream = new AltStream(AltStream.Compress(memory.ToArray(), compression), compression);
+                stream.RecordID = RecordID;
+                stream.DataLocation = index;
                 if (index < AltStreams.Count)
                     AltStreams[index] = stream;
                 else
@@ -92,6 +96,43 @@ namespace DataManager
             }
 
             public RecordCompressionEnum Compression { get; }
+
+            /// <summary>
+            /// The id of the record that holds the stream.
+            /// </summary>
+            public int RecordID { get; internal set; }
+
+            /// <summary>
+            /// Where the stream lies in its record: its index among the record's streams.
+            /// </summary>
+            public long DataLocation { get; internal set; }
+
+            /// <summary>
+            /// The length of the data as stored.
+            /// </summary>
+            public long DataLength => _data.Length;
+
+            /// <summary>
+            /// Writes the stream's data, unpacked, to the file; false when the file cannot be
+            /// written.
+            /// </summary>
+            public bool Export(string fileName)
+            {
+                byte[] data = Compression == RecordCompressionEnum.ZipLib ? Decompress(_data) : _data;
+                try
+                {
+                    File.WriteAllBytes(fileName, data);
+                    return true;
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    return false;
+                }
+            }
 
             /// <summary>
             /// Hands the loader a reader over the stream's data, unpacked; returns what it returns.

@@ -44,6 +44,11 @@ namespace PelteMex.Rubicon.Input
             return false;
         }
 
+        public string GetVideo()
+        {
+            return null;
+        }
+
         public bool HasType(Type objType)
         {
             return _objects.ContainsKey(objType);

@@ -12,6 +12,11 @@ namespace PelteMex.AppManager
         MainWindow MainWindow { get; }
 
         /// <summary>
+        /// The open project file; null while none is open.
+        /// </summary>
+        ProjectSys.MpsManager ProjectManager { get; }
+
+        /// <summary>
         /// The mode the window runs in.
         /// </summary>
         ApplicationMode Mode { get; }

@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Xml;
+using System.Xml.XPath;
 using PelteMex.AppManager;
+using PelteMex.AtlasCore.Base.Input;
+using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.Rubicon.AppManager;
 
 namespace PelteMex.Atom
@@ -9,9 +14,15 @@ namespace PelteMex.Atom
     /// An element of a main window's tree: windows, pages, buttons and the like. Every atom
     /// belongs to one main window and covers its bounding box, which is relative to its parent.
     /// </summary>
-    public abstract class Atom
+    public abstract class Atom : IDisposable
     {
-        private readonly MainWindow _mainWindow;
+        public static string XmlNode_Name = "Name";
+        public static string XmlNode_Scannable = "Scannable";
+        public static string XmlNode_Locked = "Locked";
+        public static string XmlAttr_Value = "value";
+        private static string XmlNode_Atom = "atom";
+
+        protected readonly MainWindow _mainWindow;
 
         protected Atom(MainWindow mainWindow)
         {
@@ -144,5 +155,252 @@ namespace PelteMex.Atom
         {
             MainWindow?.Invalidate(ScreenRect);
         }
+
+        public virtual string FriendlyObjectName => "Atom";
+
+        /// <summary>
+        /// The name of the element the atom's data is saved in.
+        /// </summary>
+        public virtual string XmlNode_ObjectProp => XmlNode_Atom;
+
+        /// <summary>
+        /// The image drawn behind the atom; null when it has none.
+        /// </summary>
+        public virtual AtomImage BackgroundAtomImage => null;
+
+        /// <summary>
+        /// The properties the editor offers for the atom.
+        /// </summary>
+        public virtual IEnumerable<AtomPropertyDef> GetPropertyEnumerator()
+        {
+            yield break;
+        }
+
+        #region script events
+
+        /// <summary>
+        /// The handlers of the atom's script events, one per event.
+        /// </summary>
+        public Dictionary<ScriptEventType, Action<EventObjectSetting[]>> Events { get; } = new Dictionary<ScriptEventType, Action<EventObjectSetting[]>>();
+
+        /// <summary>
+        /// The events the atom raises; every atom raises HighlightStateChanged.
+        /// </summary>
+        public virtual ScriptEventType SupportedEventTypes => ScriptEventType.HighlightStateChanged;
+
+        /// <summary>
+        /// The event a new handler is meant for when the editor names none.
+        /// </summary>
+        public virtual ScriptEventType DefaultEventType => ScriptEventType.None;
+
+        /// <summary>
+        /// Runs the atom's handler for the event with the settings. An event the atom does not
+        /// support, or has no handler for, does nothing.
+        /// </summary>
+        public void HandleEvent(ScriptEventType eventType, EventObjectSetting[] settings)
+        {
+            if ((SupportedEventTypes & eventType) != eventType)
+                return;
+
+            if (Events.TryGetValue(eventType, out var handler))
+                handler(settings);
+        }
+
+        #endregion
+
+        #region capabilities and behaviour
+
+        public void AddCapabilities(Capability capabilities)
+        {
+            Capabilities |= capabilities;
+        }
+
+        public void RemoveCapabilities(Capability capabilities)
+        {
+            Capabilities &= ~capabilities;
+        }
+
+        public virtual bool Selectable
+        {
+            get => HasCapability(Capability.Selectable);
+            set
+            {
+                if (value)
+                    AddCapabilities(Capability.Selectable);
+                else
+                    RemoveCapabilities(Capability.Selectable);
+            }
+        }
+
+        /// <summary>
+        /// Tells the window's input method that the atoms it may scan have changed, so that it
+        /// builds its screen model again.
+        /// </summary>
+        protected void NotifyScanChange()
+        {
+            MainWindowHost?.ResetInputMethod();
+        }
+
+        public virtual void OnActivate(bool bActivate)
+        {
+        }
+
+        protected virtual void OnEnabled(bool enabled)
+        {
+        }
+
+        /// <summary>
+        /// Called when the window switches to another mode.
+        /// </summary>
+        public virtual void OnModeChanged(ApplicationMode oldMode, ApplicationMode newMode)
+        {
+        }
+
+        /// <summary>
+        /// Lets the atom choose the cursor shown over it, and say whether the point is in an area
+        /// that can be edited.
+        /// </summary>
+        public virtual void ClientCursor(Point p, bool bInDesignMode, ref AtomCursor cursor, ref bool bInEditableArea)
+        {
+        }
+
+        public virtual void OnMouseUp(MouseEventArgs e)
+        {
+        }
+
+        public virtual void OnDragEnter(DragEventArgs e)
+        {
+        }
+
+        public virtual void OnDragDrop(DragEventArgs e)
+        {
+        }
+
+        #endregion
+
+        #region persistence
+
+        /// <summary>
+        /// The atom's place in the project: the unique ids from the main window down to it.
+        /// </summary>
+        public string GetRefPath()
+        {
+            return Parent == null ? UniqueId : Parent.GetRefPath() + "/" + UniqueId;
+        }
+
+        /// <summary>
+        /// Registers the project media the atom uses with the project's media manager.
+        /// </summary>
+        public virtual void IncrementReferences(ProjectSys.MpsContext context)
+        {
+        }
+
+        /// <summary>
+        /// Writes an element with the name given and the value in its value attribute.
+        /// </summary>
+        protected static void WriteXmlValue(XmlWriter writer, string name, string value)
+        {
+            writer.WriteStartElement(name);
+            writer.WriteAttributeString(XmlAttr_Value, value);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Reads what Save writes: the name attribute and the value elements of the atom element.
+        /// </summary>
+        public virtual bool Load(XPathNavigator node, bool bDisplay)
+        {
+            return LoadAtomData(node);
+        }
+
+        private bool LoadAtomData(XPathNavigator node)
+        {
+            Name = node.GetAttribute(XmlNode_Name, string.Empty);
+
+            XPathNodeIterator nodes = node.SelectChildren(XPathNodeType.Element);
+            while (nodes.MoveNext())
+            {
+                string value = nodes.Current.GetAttribute(XmlAttr_Value, string.Empty);
+                switch (nodes.Current.Name)
+                {
+                    case "uniqueId":
+                        UniqueId = value;
+                        break;
+                    case "bounds":
+                        var parts = value.Split(',');
+                        BoundingBox = new Rectangle(XmlConvert.ToInt32(parts[0]), XmlConvert.ToInt32(parts[1]), XmlConvert.ToInt32(parts[2]), XmlConvert.ToInt32(parts[3]));
+                        break;
+                    case "capabilities":
+                        Capabilities = (Capability)XmlConvert.ToInt32(value);
+                        break;
+                    case "audioCue":
+                        AudioCue = value;
+                        break;
+                    case "scanOrder":
+                        ScanOrder = XmlConvert.ToInt32(value);
+                        break;
+                }
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the atom's own data in an element named XmlNode_ObjectProp of this class.
+        /// </summary>
+        public virtual void Save(XmlWriter writer)
+        {
+            writer.WriteStartElement(XmlNode_Atom);
+            writer.WriteAttributeString(XmlNode_Name, Name);
+            WriteXmlValue(writer, "uniqueId", UniqueId);
+            WriteXmlValue(writer, "bounds", string.Join(",", XmlConvert.ToString(BoundingBox.X), XmlConvert.ToString(BoundingBox.Y),
+                XmlConvert.ToString(BoundingBox.Width), XmlConvert.ToString(BoundingBox.Height)));
+            WriteXmlValue(writer, "capabilities", XmlConvert.ToString((int)Capabilities));
+            WriteXmlValue(writer, "audioCue", AudioCue);
+            WriteXmlValue(writer, "scanOrder", XmlConvert.ToString(ScanOrder));
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Loads the data of the base class from the element nested in node that Save wrote.
+        /// </summary>
+        protected bool LoadNestedAtom(XPathNavigator node, bool bDisplay)
+        {
+            XPathNodeIterator nodes = node.SelectChildren(XmlNode_Atom, string.Empty);
+            return !nodes.MoveNext() || LoadAtomData(nodes.Current);
+        }
+
+        #endregion
+
+        #region copy/dispose
+
+        /// <summary>
+        /// Takes over the source's data. A clone keeps the source's unique id; a copy is a new atom
+        /// and keeps its own.
+        /// </summary>
+        protected virtual void CopyOrClone(Atom sourceAtom, bool isCopy, bool fullCopy)
+        {
+            Name = sourceAtom.Name;
+            if (!isCopy)
+                UniqueId = sourceAtom.UniqueId;
+            BoundingBox = sourceAtom.BoundingBox;
+            Capabilities = sourceAtom.Capabilities;
+            DragType = sourceAtom.DragType;
+            GroupScanType = sourceAtom.GroupScanType;
+            ScanOrder = sourceAtom.ScanOrder;
+            AudioCue = sourceAtom.AudioCue;
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+
+        #endregion
     }
 }

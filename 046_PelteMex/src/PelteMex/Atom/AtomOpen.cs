@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Xml;
+using System.Xml.XPath;
 
 namespace PelteMex.Atom
 {
@@ -7,6 +10,8 @@ namespace PelteMex.Atom
     /// </summary>
     public class AtomOpen : Atom
     {
+        private static string XmlNode_Object = "atomOpen";
+
         public AtomOpen(MainWindow mainWindow) : base(mainWindow)
         {
         }
@@ -48,6 +53,72 @@ namespace PelteMex.Atom
 
             foreach (var child in Children)
                 child.AddToScreenModel(target, screenModel, selectAll, capabilities, flags, dragAtom);
+        }
+
+        public override string XmlNode_ObjectProp => XmlNode_Object;
+
+        /// <summary>
+        /// Whether a child of the type may be added.
+        /// </summary>
+        protected virtual bool CanAddChild(Atom child, Type type)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// The children switch mode with their container.
+        /// </summary>
+        public override void OnModeChanged(ApplicationMode oldMode, ApplicationMode newMode)
+        {
+            foreach (var child in Children)
+                child.OnModeChanged(oldMode, newMode);
+        }
+
+        /// <summary>
+        /// The children's media is registered with the container's.
+        /// </summary>
+        public override void IncrementReferences(ProjectSys.MpsContext context)
+        {
+            base.IncrementReferences(context);
+            foreach (var child in Children)
+                child.IncrementReferences(context);
+        }
+
+        /// <summary>
+        /// Reads the element Save writes: the atom data nested in it.
+        /// </summary>
+        public override bool Load(XPathNavigator node, bool bDisplay)
+        {
+            return LoadNestedAtom(node, bDisplay);
+        }
+
+        /// <summary>
+        /// Reads the data an atom without children saved (an AtomClosed element) into this one.
+        /// </summary>
+        protected bool LoadAtomClosedToAtomOpen(XPathNavigator node, bool bDisplay)
+        {
+            return LoadNestedAtom(node, bDisplay);
+        }
+
+        public override void Save(XmlWriter writer)
+        {
+            writer.WriteStartElement(XmlNode_Object);
+            base.Save(writer);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// The children are disposed with their container.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                foreach (var child in Children)
+                    child.Dispose();
+            }
+
+            base.Dispose(disposing);
         }
     }
 }

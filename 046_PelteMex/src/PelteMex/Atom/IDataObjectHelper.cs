@@ -14,6 +14,11 @@ namespace PelteMex.Atom
         bool HasSound();
         bool HasVideo();
         bool HasText();
+
+        /// <summary>
+        /// The file of the video carried; null when none is.
+        /// </summary>
+        string GetVideo();
         bool HasType(Type objType);
         object GetData(Type objType);
         T GetData<T>();

@@ -33,6 +33,16 @@ namespace PelteMex.Atom
         public new MainWindowHostBase MainWindowHost { get; }
 
         /// <summary>
+        /// The project shown in the window; null until the host sets one.
+        /// </summary>
+        public ProjectSys.MpsContext ProjectContext { get; set; }
+
+        /// <summary>
+        /// The media of the project shown in the window.
+        /// </summary>
+        public ProjectSys.MpsMediaCacheManager MediaManager => ProjectContext?.MediaManager;
+
+        /// <summary>
         /// The page shown now, or null when no page is open.
         /// </summary>
         public Page CurrentPage { get; protected set; }
@@ -71,9 +81,10 @@ namespace PelteMex.Atom
         /// <summary>
         /// Called by the host when it switches the window to another mode.
         /// </summary>
-        public virtual void OnModeChanged(ApplicationMode prevMode, ApplicationMode newMode)
+        public override void OnModeChanged(ApplicationMode prevMode, ApplicationMode newMode)
         {
             Mode = newMode;
+            base.OnModeChanged(prevMode, newMode);
         }
 
         /// <summary>
@@ -209,7 +220,7 @@ namespace PelteMex.Atom
         /// <summary>
         /// A press selects only when it is released over the atom it began on.
         /// </summary>
-        public void OnMouseUp(MouseEventArgs e)
+        public override void OnMouseUp(MouseEventArgs e)
         {
             if (_pressedAtom == null)
                 return;
@@ -268,7 +279,7 @@ namespace PelteMex.Atom
         {
         }
 
-        public void OnDragEnter(DragEventArgs e)
+        public override void OnDragEnter(DragEventArgs e)
         {
         }
 
@@ -276,7 +287,7 @@ namespace PelteMex.Atom
         {
         }
 
-        public void OnDragDrop(DragEventArgs e)
+        public override void OnDragDrop(DragEventArgs e)
         {
         }
 

@@ -36,7 +36,17 @@ namespace PelteMex.LWData
       Index = index;
     }
 
+    /// <summary>
+    /// Names an image the engine holds itself rather than a symbol.
+    /// </summary>
+    public SymbolReference(Atom.Render.IImage image)
+    {
+      Image = image;
+    }
+
     public string Identifier { get; set; }
+
+    public Atom.Render.IImage Image { get; }
 
     public int Index { get; }
 

@@ -21,6 +21,8 @@ namespace PelteMex.Rubicon.AppManager
 
         public MainWindow MainWindow { get; protected set; }
 
+        public ProjectSys.MpsManager ProjectManager { get; protected set; }
+
         public ApplicationMode Mode { get; protected set; }
 
         public Rectangle GetInvalidateRect() => _invalidateRect;
@@ -37,6 +39,18 @@ namespace PelteMex.Rubicon.AppManager
         /// Asks for the input method's highlight to be drawn now.
         /// </summary>
         public abstract void UpdateScreen();
+
+        /// <summary>
+        /// Called before and after a page is edited, with a name for the edit. Hosts that keep an
+        /// undo history record the edit here.
+        /// </summary>
+        public virtual void OnPrePageEdit(Page page, string name)
+        {
+        }
+
+        public virtual void OnPostPageEdit(Page page, string name)
+        {
+        }
 
         public virtual void ResetInputMethod()
         {

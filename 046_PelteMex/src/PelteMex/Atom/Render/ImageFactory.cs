@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace PelteMex.Atom.Render
 {
@@ -29,6 +30,23 @@ namespace PelteMex.Atom.Render
         {
             IImage image = Create();
             image.InitFromGifFile(fileName, frameIndex);
+            return image;
+        }
+
+        /// <summary>
+        /// Loads the image built into the engine under the name. The image stays invalid when the
+        /// engine holds no such image.
+        /// </summary>
+        public static IImage LoadFromResource(string resourceName)
+        {
+            IImage image = Create();
+            var assembly = typeof(ImageFactory).Assembly;
+            var fullName = Array.Find(assembly.GetManifestResourceNames(), n => Path.GetFileNameWithoutExtension(n).EndsWith(resourceName, StringComparison.Ordinal));
+            if (fullName != null)
+            {
+                using (var stream = assembly.GetManifestResourceStream(fullName))
+                    image.InitFromResourceStream(stream);
+            }
             return image;
         }
 
