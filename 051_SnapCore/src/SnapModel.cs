@@ -190,7 +190,7 @@ namespace Snap.Core
             {
                 // When the cache cannot be loaded or the token is already cancelled, the account
                 // service base address is returned instead of null.
-                return new ApplicationUri(link: QuadaDorApi.BaseAddress.AbsoluteUri);
+                return new ApplicationUri(null, QuadaDorApi.BaseAddress.AbsoluteUri, null, null, null, null);
             }
 
             var staticUriString = StaticUriToString(type);
@@ -449,7 +449,7 @@ namespace Snap.Core
 
                 if (newUser != null)
                 {
-                    userService.SetCurrentUser(newUser);
+                    userService.SetCurrentUser(newUser, PageSetMode.Use, false);
                 }
             }
         }

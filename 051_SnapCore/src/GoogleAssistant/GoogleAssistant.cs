@@ -146,7 +146,7 @@ namespace Snap.Core.GoogleAssistant
 					{
 						AudioData = data.ToArray(),
 						PlaybackDeviceId = user.Settings.GetAudioFeedbackDeviceId(),
-						Volume = user.GetVolume()
+						Volume = user.GetVolume(false)
 					}
 				}));
 		}

@@ -11,6 +11,6 @@ namespace Snap.Core.Services
         /// The bool reports the outcome; IsNativeAccessEnabled changes are announced through
         /// PropertyChanged.
         /// </summary>
-        Task<bool> SetNativeAccessEnabled(bool enabled, bool tryStartIfNotRunning);
+        Task<bool> SetNativeAccessEnabled(bool enabled, bool tryStartIfNotRunning = false);
     }
 }

@@ -43,7 +43,11 @@ namespace Snap.Core.Services
         /// UpdateOnTyping is zero and so is the default of an unset field.
         /// </summary>
         UpdateOnTyping = 0,
-        UpdateOnSpeaking = 1
+        UpdateOnSpeaking = 1,
+        /// <summary>
+        /// The whole sentence, rendered with its symbols, is shown at once as it changes.
+        /// </summary>
+        SentenceSymbolicBased = 2
     }
 
     /// <summary>

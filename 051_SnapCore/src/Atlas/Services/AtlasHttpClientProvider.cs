@@ -88,7 +88,7 @@ namespace Snap.Core.Atlas.Services
          // alive. Dispose releases both.
          _localeChangedWeakSubscription = new Localizer.LocaleChangedWeakSubscription(OnLocaleChanged);
 
-         _powerUserServerChangedEventSubscription = globalSettings.PowerUser.SafeWeakSubscribe<SnapServer>(nameof(IPowerUser.CurrentServer), OnCurrentServerChanged);
+         _powerUserServerChangedEventSubscription = globalSettings.PowerUser.SafeWeakSubscribe<SnapServer>(nameof(PowerUserSettings.CurrentServer), OnCurrentServerChanged);
          // Runs the locale handler once at start-up. Each client only gets a new header if it
          // already exists; clients created later get one in FactoryClient.
          OnLocaleChanged(this, new Localizer.LocaleChangedEventArgs { OldLocale = default, NewLocale = Strings.Culture?.Name });

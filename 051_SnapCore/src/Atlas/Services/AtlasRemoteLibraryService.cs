@@ -326,7 +326,7 @@ namespace Snap.Core.Atlas.Services
                     return false;
                 }
 
-                callback?.OnProgressChanged(conversionStatus.Progress, 100);
+                callback?.OnProgressChanged((long)conversionStatus.Progress, 100);
             }
 
             return true;

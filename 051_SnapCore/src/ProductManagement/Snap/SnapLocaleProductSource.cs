@@ -59,7 +59,7 @@ namespace Snap.Core.ProductManagement.Snap {
 
             var hardwareInfo = CoreIoc.Provider.Resolve<Briteza.HardwareInfo.IHardwareInfoProvider>().GetHardwareInfo();
             _hardwareId = hardwareInfo.HardwareIdentifier.Identifier;
-            _isBritezaHardware = hardwareInfo.IsZalreRiaHardware();
+            _isBritezaHardware = hardwareInfo.IsTobiiPeltemexHardware();
 
             var bundleId = CoreIoc.Provider.Resolve<IApplicationInfo>().GetBundleIdentifier();
             _isIosFullOrFreeApp = SnapProductHelper.IsIosFreeApp || SnapProductHelper.IsIosFullApp;
@@ -261,7 +261,7 @@ namespace Snap.Core.ProductManagement.Snap {
                     if(_operatingSystem == Briteza.Device.OperatingSystem.Windows){
                         eligibleForNuance = _isBritezaHardware;
                     }
-                    else if (_operatingSystem == Briteza.Device.OperatingSystem.Ios) {
+                    else if (_operatingSystem == Briteza.Device.OperatingSystem.iOS) {
                         var originalAppVersion = await _appStore.GetOriginalApplicationVersionAsync();
                         eligibleForNuance = _isIosFullOrFreeApp && (originalAppVersion == null || originalAppVersion <= _lastConsumerIosNuanceVersion);
                     }

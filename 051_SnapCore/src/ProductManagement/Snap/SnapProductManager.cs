@@ -66,8 +66,8 @@ namespace Snap.Core.ProductManagement.Snap
 
             if (_userService.CurrentUser != null)
             {
-                (_asyncLock.DoLockedOperation(ct => SetCurrentUserLockedAsync(_userService.CurrentUser, false), _asyncLockCts.Token)
-                    .FireAndForget(_logger));
+                _asyncLock.DoLockedOperation(ct => SetCurrentUserLockedAsync(_userService.CurrentUser, false), _asyncLockCts.Token)
+                    .FireAndForget(_logger);
             }
 
             (_asyncLock.DoLockedOperation(ct => InitSyncReceiptAsyncLocked(), _asyncLockCts.Token)).FireAndForget(_logger);
@@ -196,8 +196,8 @@ namespace Snap.Core.ProductManagement.Snap
 
         private void OnCurrentUserChanged(object sender, System.ComponentModel.PropertyChangedEventArgs propertyChangedEventArgs)
         {
-            (_asyncLock.DoLockedOperation(ct => SetCurrentUserLockedAsync(_userService.CurrentUser, true), _asyncLockCts.Token)
-                .FireAndForget(_logger));
+            _asyncLock.DoLockedOperation(ct => SetCurrentUserLockedAsync(_userService.CurrentUser, true), _asyncLockCts.Token)
+                .FireAndForget(_logger);
         }
 
         private async Task SetCurrentUserLockedAsync(IUser user, bool synchronizeReceipt)

@@ -118,7 +118,7 @@ namespace Snap.Core.ProductManagement.Snap
             var purchaseResult = await QuadaDor.TryOperation(() =>
                 _quadaDorApi.SetProductsPurchasedAndUpdateAttachmentAsync(localReceipt.PurchasedProductIds,
                     _hardwareId, localReceipt.DeviceId,
-                    registeredUserPrimaryPieIdentifier: "",
+                    legacyDeviceId: "",
                     _userService.CurrentUser.Settings.MyTbdEmailAddress,
                     _lifetimeCts.Token));
 

@@ -148,7 +148,7 @@ namespace Snap.Core.Services.Impl
             return LaunchApp(app, false);
         }
 
-        public Task<bool> LaunchApp(Uri appUri, bool availableOnClosedDevice)
+        public Task<bool> LaunchApp(Uri appUri, bool availableOnClosedDevice = false)
         {
             return LaunchApp(appUri, true, availableOnClosedDevice);
         }

@@ -214,7 +214,7 @@ namespace Snap.Core.Services.Impl
         /// Migration runs before the new properties are written, so the update applies to the
         /// migrated file.
         /// </summary>
-        public static LocalPageSetDescriptor InitializePageSetCopy(string newFilePath, IUser user, PageSetCopyInfo pageSetCopyInfo, PageSetSetupInfo? pageSetSetupInfo)
+        public static LocalPageSetDescriptor InitializePageSetCopy(string newFilePath, IUser user, PageSetCopyInfo pageSetCopyInfo, PageSetSetupInfo? pageSetSetupInfo = null)
         {
             var values = new LocalPageSetDescriptor(newFilePath);
             PageSet.MigrateDbIfNecessary(values, user);

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using Snap.Core.Atlas.Interfaces;
 using Snap.Core.Atlas.Services;
+using Snap.Core.Atlas.Services.Impl;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.DataModel.Impl;
@@ -133,7 +134,7 @@ namespace Snap.Core.Services.Impl
                 var hardwareInfo = CoreIoc.Provider.Resolve<IHardwareInfoProvider>().GetHardwareInfo();
                 var hardwareId = hardwareInfo.HardwareIdentifier.Identifier;
                 var appName = CoreIoc.Provider.Resolve<ISnapAppIdentitiesDelegate>().QuadaDorAppName;
-                var deviceType = hardwareInfo.GetMyTdDeviceType();
+                var deviceType = hardwareInfo.GetMisaDexDeviceType();
                 var deviceName = CoreIoc.Provider.Resolve<IDevice>().GetInfo().Name;
 
                 Descriptor = descriptor;
@@ -631,7 +632,7 @@ namespace Snap.Core.Services.Impl
                         {
                             _logger.LogInformation(
                                 "No voices (including fallback voice) found for the user's speaking voice collection; using a generic fallback voice.");
-                            queryResult.Add(VoiceCollection.FactoryLanguageGenericVoice());
+                            queryResult.Add(VoiceCollection.FactoryLanguageGenericVoice(null));
                         }
 
                         return queryResult;
@@ -681,7 +682,7 @@ namespace Snap.Core.Services.Impl
                                     "No voices (including fallback voice) found for this user's access method voice collection; using a generic fallback voice.");
                             }
 
-                            var fallbackFallback = VoiceCollection.FactoryLanguageGenericVoice();
+                            var fallbackFallback = VoiceCollection.FactoryLanguageGenericVoice(null);
                             fallbackFallback.AccessMethod = _userSettingsAccessMethodType;
                             queryResult.Add(fallbackFallback);
                         }

@@ -272,7 +272,7 @@ namespace Snap.Core.Services.Impl
 
             UserSettings settings = null;
 
-            using (IConnectionOwner<SQLite.Net.SQLiteConnection> owner = new ConcreteConnectionOwner<SQLite.Net.SQLiteConnection>(() =>
+            using (ConcreteConnectionOwner<SQLite.Net.SQLiteConnection> owner = new ConcreteConnectionOwner<SQLite.Net.SQLiteConnection>(() =>
             {
                 return new SQLite.Net.SQLiteConnection(
                     CoreIoc.Provider.Resolve<SQLite.Net.Interop.ISQLitePlatform>(),
@@ -484,7 +484,7 @@ namespace Snap.Core.Services.Impl
                 connectionLock = _currentUser.TemporarilyCloseConnections();
                 void CompletionHandlerWithDispose(bool success, Exception exception)
                 {
-                    progressCallback.OnCompleted(success, exception);
+                    progressCallback.OnOperationCompleted(success, exception);
                     connectionLock.Dispose();
                 }
                 progressExceptionAdapter = new ConcreteProgressOperationCallback(progressCallback.ProgressFrequencyRatio, progressCallback.OnProgressChanged, CompletionHandlerWithDispose);

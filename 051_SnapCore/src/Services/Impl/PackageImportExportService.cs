@@ -757,8 +757,8 @@ namespace Snap.Core.Services.Impl
          } );
 
          var tempPageSet = new PageSet( pageSetFile );
-         var currentPageSetPages = PageSetQueries.GetPageInfo( destinationPageSet, sort: PageSort.All, loadTraits: false );
-         var pagesToImport = PageSetQueries.GetPageInfo( tempPageSet, sort: PageSort.All, loadTraits: false )
+         var currentPageSetPages = PageSetQueries.GetPageInfo( destinationPageSet, sort: PageSort.All );
+         var pagesToImport = PageSetQueries.GetPageInfo( tempPageSet, sort: PageSort.All )
                                            .Where( page => page.PageUniqueId != tempPageSet.DashboardUniqueId )
                                            .ToList();
 

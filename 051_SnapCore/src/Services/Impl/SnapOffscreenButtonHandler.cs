@@ -170,7 +170,7 @@ namespace Snap.Core.Services.Impl
             // check if any command's feedback sound will overlap with the accessibility cues
             foreach (var command in commands)
             {
-                if (command.WillProduceSound())
+                if (command.WillProduceSound(null))
                     return false;
             }
 

@@ -152,7 +152,7 @@ namespace Snap.Core.Services.Impl
 
                 var webConn = CoreIoc.Provider.Resolve<IWebConnectionStatusService>();
                 var downloader = CoreIoc.Provider.Resolve<IWebFileDownloadService>();
-                var canReach = await webConn.CanReachHost(download.BinaryUrl);
+                var canReach = await webConn.CanReachHost(download.BinaryUrl, 3000);
                 if (!canReach)
                 {
                     return;
@@ -173,8 +173,9 @@ namespace Snap.Core.Services.Impl
                 var operation = await downloader.DownloadFile(
                     download.BinaryUrl,
                     downloadPath,
-                    withExtractFiles: false,
-                    operationId: null,
+                    System.Threading.CancellationToken.None,
+                    resumeIfFileExists: false,
+                    progressCallback: null,
                     logger: _logger);
                 if (!operation)
                 {

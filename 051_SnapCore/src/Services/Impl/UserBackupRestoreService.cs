@@ -396,7 +396,7 @@ namespace Snap.Core.Services.Impl
                         throw new IOException("Failed to copy user settings file");
 
                     // open the settings file to clear the quadaDor password
-                    tempPath.ClearQuadaDorPassword();
+                    IUserDescriptorExtensions.ClearQuadaDorPassword(tempPath);
                     return _fileStore.OpenRead(tempPath);
                 }
             }
@@ -688,7 +688,7 @@ namespace Snap.Core.Services.Impl
         private void ClearQuadaDorReceipt(IUserRestoreState restoreState)
         {
             // The receipt file is removed only from the extracted copy.
-            var brametoMyReceiptFilePath = Path.Combine(GetRootUserFolder(restoreState), LocalUserService.MyBrametoReceiptFileName);
+            var brametoMyReceiptFilePath = Path.Combine(GetRootUserFolder(restoreState), LocalUserService.MyTbdReceiptFileName);
 
             if (_fileStore.Exists(brametoMyReceiptFilePath))
                 _fileStore.TryDeleteFile(brametoMyReceiptFilePath);

@@ -449,7 +449,7 @@ namespace Snap.Core.Services.Impl
                 {
                     Token = new SpeechToken
                     {
-                        Speakable = new SpeakableText(textToSpeak, _voiceInfo.Language).ToSasSpeakable(),
+                        Speakable = new SpeakableText(textToSpeak, _voiceInfo.Language, null).ToSasSpeakable(),
                         Voice = _voiceInfo.ToSasVoiceInfo(),
                         Rate = _rate,
                         Volume = _volume

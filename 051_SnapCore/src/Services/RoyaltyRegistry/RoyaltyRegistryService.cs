@@ -70,7 +70,7 @@ internal sealed class RoyaltyRegistryService : IRoyaltyRegistryService
         // Falls back to "0.0" when the Speech SDK assembly version cannot be read.
         _microsoftSpeechVersion = Assembly.GetAssembly(typeof(Microsoft.CognitiveServices.Speech.SpeechSynthesizer))?.GetName().Version?.ToString() ?? "0.0";
         _powerUserServerChangedEventSubscription = globalSettings.PowerUser.SafeWeakSubscribe<SnapServer>(
-            nameof(IGlobalPowerUserSettings.CurrentServer), OnCurrentServerChanged);
+            nameof(PowerUserSettings.CurrentServer), OnCurrentServerChanged);
 
         // Persisted state is loaded before the accessory check, so a stored royalty type
         // suppresses it.
@@ -195,7 +195,7 @@ internal sealed class RoyaltyRegistryService : IRoyaltyRegistryService
         }
 
         // Map the device operating system to the registry's operating system type
-        var os = _device.GetInfo().OperatingSystem == Briteza.Device.OperatingSystem.Windows10 ? OperatingSystemType.Windows : OperatingSystemType.Android;
+        var os = _device.GetInfo().OperatingSystem == Briteza.Device.OperatingSystem.Windows ? OperatingSystemType.Windows : OperatingSystemType.Android;
         var environment = ResolveTargetEnvironment(_globalSettings);
         _royaltyRegistryProvider = new RoyaltyRegistryProvider(
             "snap",
@@ -215,14 +215,14 @@ internal sealed class RoyaltyRegistryService : IRoyaltyRegistryService
     /// </summary>
     /// <param name="globalSettings">The <see cref="IGlobalSettings" /> instance.</param>
     /// <returns>
-    /// <c>TargetEnvironment.Testing</c> if the current server is not set or set to old production,
+    /// <c>TargetEnvironment.Test</c> if the current server is not set or set to old production,
     /// otherwise <c>TargetEnvironment.Production</c>.
     /// </returns>
     public static TargetEnvironment ResolveTargetEnvironment(IGlobalSettings globalSettings)
     {
         var currentServer = globalSettings.GetCurrentSnapServer();
         return currentServer == SnapServer.None || currentServer == SnapServer.Old_Production ?
-            TargetEnvironment.Testing : TargetEnvironment.Production;
+            TargetEnvironment.Test : TargetEnvironment.Production;
     }
 
     private void ReadPersistentData()

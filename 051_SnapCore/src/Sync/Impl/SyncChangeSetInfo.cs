@@ -8,8 +8,8 @@ namespace Snap.Core.Sync.Impl
     /// </summary>
     public class SyncChangeSetInfo
     {
-        public SyncChangeSetInfo(SyncChangeStatus status, SyncValue currentSyncValue, IReadOnlyList<SyncableItemToken> serverChangeSetTokens,
-            IReadOnlyList<SyncableItemToken> clientChangeSetTokens, string error = null)
+        public SyncChangeSetInfo(SyncChangeStatus status, SyncValue currentSyncValue, IReadOnlyList<SyncableItemToken> serverChangeSetTokens = null,
+            IReadOnlyList<SyncableItemToken> clientChangeSetTokens = null, string error = null)
         {
             this.SyncChangeStatus = status;
             this.CurrentSyncValue = currentSyncValue;

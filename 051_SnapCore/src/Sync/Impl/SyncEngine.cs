@@ -123,7 +123,7 @@ namespace Snap.Core.Sync.Impl
             }
 
             // With 3 server tokens and 0 client tokens this is push only and operationType is
-            // Push. With 3 and 2 it is Both.
+            // Push. With 3 and 2 it is PushPull.
             var push = syncChangeSetInfo.ServerChangeSetTokens.Count > 0;
             var pull = syncChangeSetInfo.ClientChangeSetTokens.Count > 0;
             // Only a run that both pushes and pulls stamps the pushed change set with a fresh UTC
@@ -150,7 +150,7 @@ namespace Snap.Core.Sync.Impl
             }
 
             var operationType = push && pull
-                ? SyncOperationType.Both
+                ? SyncOperationType.PushPull
                 : pull ? SyncOperationType.Pull : SyncOperationType.Push;
 
             if (push)
@@ -284,12 +284,12 @@ namespace Snap.Core.Sync.Impl
                             return new SyncResult(
                                 operationType,
                                 false,
-                                new BritezaError("SyncError_Unknown"));
+                                new BritezaError("SyncError_Unknown", null));
                         case PageSetUtilities.PageSetVersionValidationResult.NewerVersion:
                             return new SyncResult(
                                 operationType,
                                 false,
-                                new BritezaError("SyncError_ClientVersion"));
+                                new BritezaError("SyncError_ClientVersion", null));
                         default:
                                 using (var changeSet = PageSet.ChangeSet.Open(clientChangeSetPath))
                                 {
