@@ -90,7 +90,8 @@ public enum ShareActions
     share_copy,
     share_sync,
     left_sync,
-    stop_sync
+    stop_sync,
+    none
 }
 
 /// <summary>

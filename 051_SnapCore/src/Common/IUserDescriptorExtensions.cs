@@ -66,7 +66,7 @@ namespace Snap.Core.Common
         ///     Clears the my TBD password given a settings file path where table 'UserSettings' exists
         /// </summary>
         /// <param name="settingsFilePath"></param>
-        public static void ClearQuadaDorPassword(string settingsFilePath)
+        public static void ClearQuadaDorPassword(this string settingsFilePath)
         {
             // Failures are swallowed, so the caller cannot tell whether the password was cleared.
             try

@@ -270,7 +270,7 @@ namespace Snap.Core.Common
         ///     it is launched.
         /// </param>
         [JsonConstructor]
-        public LaunchableWhitelistApplication(WhitelistApplication whitelistApplication, string commandLine)
+        public LaunchableWhitelistApplication(WhitelistApplication whitelistApplication, string commandLine = null)
             : base(commandLine, allowOnClosedDevice: true)
         {
             // Instances built here, including by JSON, are flagged as allowed on a closed device;
@@ -673,7 +673,7 @@ namespace Snap.Core.Common
         ///     it is launched.
         /// </param>
         [JsonConstructor]
-        public LaunchableStudentCenterApplication(string activityName, string commandLine)
+        public LaunchableStudentCenterApplication(string activityName, string commandLine = null)
             : base(WhitelistApplication.StudentCenter, commandLine)
         {
             ActivityName = activityName;

@@ -8,7 +8,7 @@ namespace Snap.Core.Common
 	/// </summary>
 	public class BritezaError
 	{
-		public BritezaError(string errorMessageKey, System.Exception exception)
+		public BritezaError(string errorMessageKey, System.Exception exception = null)
 		{
 			ErrorMessageKey = errorMessageKey;
 			ErrorMessage = Localizer.Instance.Localize(ErrorMessageKey, Strings.Culture);

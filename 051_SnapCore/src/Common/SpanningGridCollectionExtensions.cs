@@ -344,5 +344,55 @@ namespace Snap.Core.Common {
     /// <param name="toPosition">The new position that the item could be displaced to.</param>
     /// <returns>Returns <c>true</c> if the item can be displaced, otherwise returns <c>false</c>.</returns>
     public delegate bool CanDisplaceItemAtGridPositionDelegate(GridPosition itemPosition, GridPosition? toPosition);
+
+    /// <summary>
+    /// Row-major (sequential) addressing of the cells of a spanning grid collection: with 4 columns,
+    /// index 6 is column 2 of row 1.
+    /// </summary>
+    extension<T>(IReadOnlySpanningGridCollection<T> gridCollection) where T : class, ISpanable {
+      /// <summary>
+      /// The number of cells the allocated rows hold, one past the last sequential index.
+      /// </summary>
+      public int Maximum => gridCollection.Columns * gridCollection.TotalRows;
+
+      /// <summary>
+      /// The position of the cell with the given sequential index.
+      /// </summary>
+      public GridPosition SequentialIndexToGridPosition(int index) {
+        return new GridPosition(index % gridCollection.Columns, index / gridCollection.Columns);
+      }
+
+      /// <summary>
+      /// True when an item is stored at the position or spans over it.
+      /// </summary>
+      public bool PositionGridOccupied(GridPosition position) {
+        return gridCollection.GetPositionOfOccupyingItem(position, out _);
+      }
+
+      /// <summary>
+      /// Every cell of the allocated rows, in sequential order.
+      /// </summary>
+      public IEnumerable<GridPosition> SequentialGridPositionIterator() {
+        for (var index = 0; index < gridCollection.Maximum; index++) {
+          yield return gridCollection.SequentialIndexToGridPosition(index);
+        }
+      }
+
+      /// <summary>
+      /// The next position after the allocated rows when items are packed row by row: the first
+      /// cell of a new row.
+      /// </summary>
+      public GridPosition AlignedGridGenerator() {
+        return gridCollection.SequentialIndexToGridPosition(gridCollection.Maximum);
+      }
+
+      /// <summary>
+      /// The next position after the allocated rows when the last column of each row is kept for
+      /// navigation buttons; the first cell of a new row is never a navigation cell.
+      /// </summary>
+      public GridPosition NavigationGridGenerator() {
+        return gridCollection.SequentialIndexToGridPosition(gridCollection.Maximum);
+      }
+    }
   }
 }

@@ -7,7 +7,7 @@ namespace Snap.Core.Common
 	/// </summary>
 	public class UserSound : BritezaSound
 	{
-		public UserSound(byte[] data, SoundMetadata metadata) : base(data, metadata)
+		public UserSound(byte[] data, SoundMetadata metadata = null) : base(data, metadata)
 		{
 		}
 

@@ -167,7 +167,7 @@ namespace Snap.Core.Common
             AddRawTerm(terms, rawLanguageCode);
             AddRawTerm(terms, dotNetCode);
 
-            var cultureInfo = LanguageUtilities.TryGetCultureInfo(rawLanguageCode, useDefaultIfNotFound: true);
+            var cultureInfo = LanguageUtilities.TryGetCultureInfo(rawLanguageCode, checkForKnownInvalidCodes: true);
             if (cultureInfo != null)
             {
                 AddRawTerm(terms, cultureInfo.Name);

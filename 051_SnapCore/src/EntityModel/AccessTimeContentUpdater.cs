@@ -277,7 +277,7 @@ namespace Snap.Core.EntityModel
                 case AccessMethodType.Scanning:
                     switch (settings.ScanningScanType)
                     {
-                        case ScanType.Autoscan:
+                        case ScanType.AutoScan:
                             accessTime = AutoScanSpeed;
                             break;
                         case ScanType.Manual:
@@ -299,7 +299,7 @@ namespace Snap.Core.EntityModel
                         case GazeSelectionActivationMethod.Dwell:
                             accessTime = GazeSelectionDwellTime;
                             break;
-                        case GazeSelectionActivationMethod.ExternalSwitchPress:
+                        case GazeSelectionActivationMethod.Switch:
                             accessTime = GazeSelectionSwitchPressDuration;
                             break;
                         case GazeSelectionActivationMethod.Blink:

@@ -134,7 +134,7 @@ namespace Snap.Core.EntityModel
         /// Sets the <see cref="ManagedButtons"/> property based on the provided set of candidate buttons
         /// </summary>
         /// <param name="candidateButtons">The candidate buttons provided by the owner page</param>
-        public void UpdateManagedButtons(IEnumerable<Button> candidateButtons) => ManagedButtons = candidateButtons?.Where(IsManagedButton).ToList();
+        public void UpdateManagedButtons(IEnumerable<Button> candidateButtons = null) => ManagedButtons = candidateButtons?.Where(IsManagedButton).ToList();
 
         /// <summary>
         /// Forces content to update for all managed buttons

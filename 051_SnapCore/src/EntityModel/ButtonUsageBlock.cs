@@ -58,6 +58,32 @@ namespace Snap.Core.EntityModel
 			PageSet = ownerPageSet;
 		}
 
+		/// <summary>
+		/// The page holding the button of the block's first usage. Guid.Empty when the block has no
+		/// usages or that button is on no page.
+		/// </summary>
+		[Ignore]
+		public Guid PageUniqueId
+		{
+			get
+			{
+				var firstUsage = ButtonUsages.FirstOrDefault();
+				if (firstUsage == null)
+				{
+					return Guid.Empty;
+				}
+
+				return PageSet.Execute(db => db.Query<GenericObjectWrapper<Guid>>(PageUniqueIdOfButtonQuery, firstUsage.ButtonUniqueId)
+					.Select(row => row.Item).FirstOrDefault());
+			}
+		}
+
+		private static readonly string PageUniqueIdOfButtonQuery =
+			$"SELECT {TableColumn.Factory<Page, Guid>(page => page.UniqueId).FullColumnName} AS Item FROM {TableColumn.Factory<Button, int>(button => button.Id).TableName}" +
+			$" INNER JOIN {TableColumn.Factory<ElementReference, int>(reference => reference.Id).TableName} ON {TableColumn.Factory<ElementReference, int>(reference => reference.Id).FullColumnName} = {TableColumn.Factory<Button, int>(button => button.ElementReferenceId).FullColumnName}" +
+			$" INNER JOIN {TableColumn.Factory<Page, int>(page => page.Id).TableName} ON {TableColumn.Factory<Page, int>(page => page.Id).FullColumnName} = {TableColumn.Factory<ElementReference, int>(reference => reference.PageId).FullColumnName}" +
+			$" WHERE {TableColumn.Factory<Button, Guid>(button => button.UniqueId).FullColumnName} = ?";
+
 		[Ignore]
 		public SyncIdentifier SyncIdentifier => new SyncIdentifier(SyncableItemType.ButtonUsageBlock.ToString(), UniqueId.ToString());
 		[Ignore]

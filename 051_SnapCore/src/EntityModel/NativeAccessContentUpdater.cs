@@ -134,7 +134,7 @@ namespace Snap.Core.EntityModel
             // treated as unsupported.
             var accessMethodType = OwnerPage.PageSet.User?.AccessMethodType ?? AccessMethodType.None;
             // Desktop access needs both platform support and eye gaze as the user's access method.
-            var isDesktopAccessSupported = NativeAccessService.IsNativeAccessSupported && accessMethodType == AccessMethodType.EyeGaze;
+            var isDesktopAccessSupported = NativeAccessService.IsNativeAccessSupported && accessMethodType == AccessMethodType.GazeSelection;
             foreach (var button in ManagedButtons)
             {
                 string imgKey;

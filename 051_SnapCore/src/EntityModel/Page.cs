@@ -363,6 +363,18 @@ namespace Snap.Core.EntityModel
 
     public bool IsSignatureValid => Metadata.IsSignatureValid (UniqueId);
 
+    /// <summary>
+    /// Reads a column of this page's row that the page does not map, straight from the database
+    /// rather than from the cached page. A page set without that column gives defaultValue; a NULL
+    /// value reads as the default of T.
+    /// </summary>
+    public T NoCacheGet<T> (string columnName, T defaultValue)
+    {
+      return PageSet.Execute (db => Migration.DoesColumnExist (db, IdTableColumn.TableName, columnName)
+        ? db.ExecuteScalar<T> ($"SELECT [{columnName}] FROM [{IdTableColumn.TableName}] WHERE [{IdTableColumn.ColumnName}] = ?", Id)
+        : defaultValue);
+    }
+
     [Ignore]
     public PageLayout CurrentLayout
     {

@@ -194,6 +194,77 @@ namespace Snap.Core.EntityModel
         }
 
         /// <summary>
+        /// Moves the placement at each fromPositions[i] to toPositions[i] as one edit. The moved
+        /// item's own source is the last entry of fromPositions.
+        /// </summary>
+        private IEditOperation FactoryRepositionOperation(IReadOnlyList<GridPosition> fromPositions, IReadOnlyList<GridPosition> toPositions, string operationDescriptionKey)
+        {
+            return new ElementPlacementMoveOperation(this, fromPositions, toPositions, fromPositions.Last(), operationDescriptionKey);
+        }
+
+        /// <summary>
+        /// Collects, in row-major order, the placements that start between firstPosition and
+        /// lastPosition (both included). Rows whose last cell is covered by a one-column placement
+        /// starting on an earlier row go into downSpannedRows. It fails when such a placement covers
+        /// any other cell of the rows walked, when a placement starting before firstPosition reaches
+        /// into the walk, when a collected placement spans more than one row, or when a cell of the
+        /// walk holds nothing.
+        /// </summary>
+        private bool TryGetReflowPlacements(GridPosition firstPosition, GridPosition lastPosition,
+            out List<ElementPlacement> reflowPlacements, out HashSet<int> downSpannedRows)
+        {
+            reflowPlacements = new List<ElementPlacement>();
+            downSpannedRows = new HashSet<int>();
+
+            var gridCollection = GetGridCollection();
+            var columnCount = gridCollection.Columns;
+            var firstIndex = firstPosition.Row * columnCount + firstPosition.Column;
+            var lastIndex = lastPosition.Row * columnCount + lastPosition.Column;
+
+            for (var index = firstIndex; index <= lastIndex; index++)
+            {
+                var position = new GridPosition(index % columnCount, index / columnCount);
+                var placement = gridCollection.Get(position);
+                if (placement != null)
+                {
+                    if (placement.GridSpan.RowSpan > 1)
+                    {
+                        return false;
+                    }
+
+                    reflowPlacements.Add(placement);
+                    continue;
+                }
+
+                if (!gridCollection.GetPositionOfOccupyingItem(position, out var occupyingPosition))
+                {
+                    return false;
+                }
+
+                // Cells covered by a placement starting on the same row are part of that
+                // placement's span and shift with it, as long as it starts inside the walk.
+                if (occupyingPosition.Row == position.Row)
+                {
+                    if (occupyingPosition.Row * columnCount + occupyingPosition.Column < firstIndex)
+                    {
+                        return false;
+                    }
+
+                    continue;
+                }
+
+                if (position.Column != columnCount - 1 || gridCollection.Get(occupyingPosition).GridSpan.ColumnSpan != 1)
+                {
+                    return false;
+                }
+
+                downSpannedRows.Add(position.Row);
+            }
+
+            return true;
+        }
+
+        /// <summary>
         /// Places elementPlacement and drops every placement lying wholly inside its rectangle.
         /// Those dropped placements are returned so the caller can restore them. It throws if the
         /// rectangle crosses a screen boundary or only partly covers an existing placement.
@@ -713,9 +784,9 @@ namespace Snap.Core.EntityModel
             // The Guid constructor throws FormatException if the stored Id is not in a GUID
             // format.
             var otherPage = new Guid(otherPageId);
-            // Only the layout whose setting Id is 0 on the other page serves as the reference.
+            // Only the layout at language level 0 on the other page serves as the reference.
             var referenceLayout =
-                pageSet.LoadPage(otherPage, false).PageLayouts.FirstOrDefault(pl => pl.PageLayoutSetting.Id == 0);
+                pageSet.LoadPage(otherPage, false).PageLayouts.FirstOrDefault(pl => pl.PageLayoutSetting.LanguageLevel == 0);
             if (referenceLayout == null)
             {
                 if (errorLogAction != null)

@@ -890,5 +890,13 @@ namespace Snap.Core.EntityModel
         {
             return new AddElementOperation(this, element, gridPosition, gridSpan, visible, descriptionKey);
         }
+
+        /// <summary>
+        /// Adds a visible element of one cell at gridPosition.
+        /// </summary>
+        public IEditOperation FactoryAddElementOperation(IElement element, GridPosition gridPosition)
+        {
+            return FactoryAddElementOperation(element, gridPosition, GridSpan.Unit, true);
+        }
     }
 }

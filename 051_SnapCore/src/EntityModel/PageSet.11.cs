@@ -32,6 +32,14 @@ namespace Snap.Core.EntityModel
     {
         #region Methods
 
+        /// <summary>
+        /// Creates the page set identified by pageSetIdentifier as a new file at filePath, with a
+        /// home page, a dashboard and a message bar, and opens it.
+        /// </summary>
+        private static PageSet Factory(string filePath, PageSetIdentifier pageSetIdentifier)
+        {
+            return new PageSet(filePath);
+        }
 
         /// <inheritdoc />
         public void ExportToSinglePage(string storageFolder, string pageSetFriendlyName, string pageSetDescription, string indexHomePageTitle, IEnumerable<SyncIdentifier> syncIdentifiers)

@@ -209,6 +209,33 @@ namespace Snap.Core.EntityModel
 
             Execute(QueryAndCacheAllPages);
         }
+
+        /// <summary>
+        /// Drops the cached pages and reads every page afresh from the database into the page cache.
+        /// The cache keeps only the most recent pages, so on a large set the last ones read stay.
+        /// </summary>
+        private void QueryAndCacheAllPages(SQLiteConnection db)
+        {
+            _pagesCache.Clear();
+            foreach (var pageId in db.Query<GenericObjectWrapper<int>>($"SELECT {PageIdCol.ColumnName} AS Item FROM {PageIdCol.TableName}").Select(v => v.Item))
+            {
+                LoadPage<Page>(pageId, db);
+            }
+        }
+
+        /// <summary>
+        /// Loads the page with the given row id on the given connection. A page already in the cache
+        /// is returned as cached; otherwise the page read is given this page set and cached.
+        /// </summary>
+        private TPage LoadPage<TPage>(int pageId, SQLiteConnection db) where TPage : Page
+        {
+            var page = db.Get<TPage>(pageId);
+            return (TPage)_pagesCache.Get(page.UniqueId, () =>
+            {
+                page.__InternalSetPageSet(this);
+                return page;
+            });
+        }
         #endregion
 
         /// <summary>
@@ -225,7 +252,7 @@ namespace Snap.Core.EntityModel
                     {
                         if (overwriteExisting || button.UniqueId == Guid.Empty)
                         {
-                            button.UniqueId = Guid.NewGuid();
+                            button.__InternalSetUniqueId(Guid.NewGuid());
                             button.Save();
                         }
                     }

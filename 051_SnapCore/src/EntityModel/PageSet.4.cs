@@ -309,8 +309,8 @@ namespace Snap.Core.EntityModel
 					});
 
 					page.UpdateSyncValue(pageSyncValue);
-					// Recorded as a content change, not a configuration change.
-					SyncData.Update(db, SyncData.Factory(page, configurationUpdate: false));
+					// Recorded as a change, not a deletion.
+					SyncData.Update(db, SyncData.Factory(page, deleted: false));
 				}
 
 				UpdateSyncValue(pageSetSyncValue);
@@ -431,7 +431,7 @@ namespace Snap.Core.EntityModel
 
 			if (CoreIoc.Provider.TryResolve<IApplicationInfo>(out var info))
 			{
-				if (info.GetAppBuildProperties().ReleasePhase == ReleasePhase.PreRelease)
+				if (info.GetAppBuildProperties().ReleasePhase == ReleasePhase.PreProduction)
 				{
 					// Stamping runs only after a complete migration, and only when an
 					// IApplicationInfo is registered and reports a pre-release build.

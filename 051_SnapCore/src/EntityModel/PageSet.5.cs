@@ -120,12 +120,12 @@ namespace Snap.Core.EntityModel
               case SyncableItemType.ButtonUsageBlock:
                 // Usage blocks and vocab lists are read from this page set, not from the export.
                 // Only the pages they point to are exported.
-                var buttonUsageBlock = LoadButtonUsageBlock(new Guid(syncIdentifier.UniqueId));
+                var buttonUsageBlock = _buttonUsageTracker.GetBlock(new Guid(syncIdentifier.UniqueId));
                 syncUniqueIds.Add(buttonUsageBlock.PageUniqueId);
                 break;
 
               case SyncableItemType.VocabList:
-                var vocabList = LoadReferentialObject<VocabList>(new Guid(syncIdentifier.UniqueId));
+                var vocabList = GetVocabList(new Guid(syncIdentifier.UniqueId));
                 if (vocabList.MappedPageUniqueId != Guid.Empty)
                 {
                   syncUniqueIds.Add(vocabList.MappedPageUniqueId);

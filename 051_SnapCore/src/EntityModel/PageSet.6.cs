@@ -234,6 +234,16 @@ namespace Snap.Core.EntityModel
         }
 
         /// <summary>
+        /// Deletes the stored images and sounds that no saved holder points at any more, i.e. the
+        /// PageSetData rows whose RefCount has dropped to 0 or below.
+        /// </summary>
+        private void CompactDatabaseInTransaction(SQLite.Net.SQLiteConnection db)
+        {
+            var refCountColumn = Snap.Core.Common.TableColumn.Factory<PageSetData, int>(data => data.RefCount);
+            db.Execute("DELETE FROM " + refCountColumn.TableName + " WHERE " + refCountColumn.ColumnName + " <= 0", EmptyArgs);
+        }
+
+        /// <summary>
         /// Id is taken from the wrapped PageSetData row. The identifier and bytes passed to the
         /// base are the row's values at construction, while PageSetData keeps the row itself.
         /// </summary>

@@ -489,7 +489,7 @@ WHERE Button.UniqueId IS NULL OR Button.UniqueId = '{Guid.Empty}'";
 
                     PageSet.SetCommandsForButton(db, buttonId,
                         "{\"$type\":\"1\",\"$values\":[{\"$type\":\"43\"}]}",
-                        commandFlags:true);
+                        update:true);
                 }
 
                 // Update buttons which were Speak on Press (7) - to Text on Press (6)
@@ -500,7 +500,7 @@ WHERE Button.UniqueId IS NULL OR Button.UniqueId = '{Guid.Empty}'";
 
                     PageSet.SetCommandsForButton(db, buttonId,
                         "{\"$type\":\"1\",\"$values\":[{\"$type\":\"30\"}]}",
-                        commandFlags:true);
+                        update:true);
                 }
 
 
@@ -552,6 +552,63 @@ WHERE CommandSequence.SerializedCommands == ?)";
 
                 MigrateMessageBar(db);
             }
+        }
+
+        #endregion
+
+        #region [1.9 - 2.0] Steps whose schema changes this build does not hold
+
+        /// <summary>
+        /// Stands for a schema step from 1.8 up to 2.0 (the move from ButtonPlacement to element
+        /// placements and references) whose changes are not part of this build. It fails, so the
+        /// transaction rolls back and the page set stays at its old version instead of being
+        /// stamped with a version whose tables it lacks.
+        /// </summary>
+        private abstract class UnavailablePageSetDbMigrator : Migration.TransactMigratorBase
+        {
+            public override void MigrateInTransaction(SQLiteConnection db)
+            {
+                throw new NotSupportedException($"Page sets of schema version {InputVersion} cannot be migrated to {OutputVersion} by this build.");
+            }
+        }
+
+        private class PageSetDbMigrator_1_9 : UnavailablePageSetDbMigrator
+        {
+            public override Version InputVersion => V1_8;
+            public override Version OutputVersion => V1_9;
+        }
+
+        private class PageSetDbMigrator_1_10 : UnavailablePageSetDbMigrator
+        {
+            public override Version InputVersion => V1_9;
+            public override Version OutputVersion => V1_10;
+        }
+
+        private class PageSetDbMigrator_1_11 : UnavailablePageSetDbMigrator
+        {
+            public override Version InputVersion => V1_10;
+            public override Version OutputVersion => V1_11;
+        }
+
+        private class PageSetDbMigrator_1_12 : UnavailablePageSetDbMigrator
+        {
+            public override Version InputVersion => V1_11;
+            public override Version OutputVersion => V1_12;
+        }
+
+        private class PageSetDbMigrator_2_0 : UnavailablePageSetDbMigrator
+        {
+            public override Version InputVersion => V1_14;
+            public override Version OutputVersion => V2_0;
+        }
+
+        /// <summary>
+        /// The 1.8 step's message bar conversion, which is not part of this build either; it fails
+        /// like the steps above, so a 1.7 page set is left unchanged.
+        /// </summary>
+        private static void MigrateMessageBar(SQLiteConnection db)
+        {
+            throw new NotSupportedException("The 1.8 message bar migration is not part of this build.");
         }
 
         #endregion

@@ -735,8 +735,8 @@ namespace Snap.Core.EntityModel
                                 // stays valid.
                                 jcommand.Remove("AutoPlay");
 
-                                // AutoPlay true maps to PlayOnce and false to Nothing.
-                                jcommand.Add("VideoCompleteAction", new JValue(wasAutoPlay ? VideoCompleteAction.PlayOnce : VideoCompleteAction.Nothing));
+                                // AutoPlay true maps to PlayNext and false to None.
+                                jcommand.Add("VideoCompleteAction", new JValue(wasAutoPlay ? VideoCompleteAction.PlayNext : VideoCompleteAction.None));
 
                                 foundVideoCommand = true;
                             }

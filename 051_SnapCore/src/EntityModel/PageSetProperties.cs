@@ -1501,7 +1501,7 @@ namespace Snap.Core.EntityModel
 					{
 						// Both dwell methods use the pause message bar. Every other access method
 						// uses the share message bar.
-						if (accessMethodType == AccessMethodType.DwellMouse || accessMethodType == AccessMethodType.DwellFree)
+						if (accessMethodType == AccessMethodType.MouseDwell || accessMethodType == AccessMethodType.GazeSelection)
 						{
 							if (configurationInfo.TryGetValue(PauseMessageBar, out var pauseMsg))
 							{
@@ -1519,17 +1519,17 @@ namespace Snap.Core.EntityModel
 						}
 					}
 
-					// Only iOS and Windows have dashboard keys. DwellFree picks the gaze dashboard
+					// Only iOS and Windows have dashboard keys. GazeSelection picks the gaze dashboard
 					// and any other access method picks the touch one. Without an access method
 					// the dashboard is kept.
 					string dashBoardKey = null;
 					if (operatingSystem.HasValue)
 					{
-						if (operatingSystem == OperatingSystem.IOS)
+						if (operatingSystem == OperatingSystem.iOS)
 						{
 							if (accessMethodType.HasValue)
 							{
-								if (accessMethodType == AccessMethodType.DwellFree) dashBoardKey = iOSGazeDashboard;
+								if (accessMethodType == AccessMethodType.GazeSelection) dashBoardKey = iOSGazeDashboard;
 								else if (accessMethodType.HasValue) dashBoardKey = iOSTouchDashboard;
 							}
 						}
@@ -1537,7 +1537,7 @@ namespace Snap.Core.EntityModel
 						{
 							if (accessMethodType.HasValue)
 							{
-								if (accessMethodType == AccessMethodType.DwellFree) dashBoardKey = WindowsGazeDashboard;
+								if (accessMethodType == AccessMethodType.GazeSelection) dashBoardKey = WindowsGazeDashboard;
 								else if (accessMethodType.HasValue) dashBoardKey = WindowsTouchDashboard;
 							}
 						}

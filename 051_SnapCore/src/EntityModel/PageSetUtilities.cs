@@ -832,9 +832,9 @@ namespace Snap.Core.EntityModel
                         {
                             var symbolId = pair.Key;
                             var times = pair.Value;
-                            if (!skipPremiumMetacomSymbolChecks || !symbolId.IsPremiumSymbol(PageSetUtility.SymbolSetExtension.PremiumSymbols.Metacom))
+                            if (!skipPremiumMetacomSymbolChecks || !PageSetUtility.SymbolSetExtension.IsPremiumSymbol(symbolId, PageSetUtility.SymbolSetExtension.PremiumSymbols.Metacom))
                             {
-                                var productAssociation = symbolId.GetPremiumProductAssociation();
+                                var productAssociation = PageSetUtility.SymbolSetExtension.GetPremiumProductAssociation(symbolId);
                                 isSane = false;
                                 logAction?.Invoke($"\tSymbol Id {symbolId}, associated with product '{productAssociation}' was referenced {times} times");
                             }

@@ -4,9 +4,9 @@ namespace Snap.Core.EntityModel
     {
         None,
         Grid,
+        Base,
         /// <summary>
-        /// ToolBar is pinned at 3, so MessageBar, AtlasFolder and AtlasActivity are 4, 5 and 6; no
-        /// member has the value 2.
+        /// ToolBar is pinned at 3, so MessageBar, AtlasFolder and AtlasActivity are 4, 5 and 6.
         /// </summary>
         ToolBar = 3,
         MessageBar,

@@ -75,6 +75,33 @@ namespace Snap.Core.EntityModel
 
         public long SyncHash { get; private set; }
 
+        /// <summary>
+        /// The page the list is mapped to. Lists in this page set schema are mapped to no page, so
+        /// this is Guid.Empty.
+        /// </summary>
+        [Ignore]
+        public Guid MappedPageUniqueId => Guid.Empty;
+
+        /// <summary>
+        /// The page that replaces the next-page link for this list; Guid.Empty, as no list here
+        /// overrides it.
+        /// </summary>
+        [Ignore]
+        public Guid OverrideNextPageUniqueId => Guid.Empty;
+
+        /// <summary>
+        /// The page that replaces the previous-page link for this list; Guid.Empty, as no list here
+        /// overrides it.
+        /// </summary>
+        [Ignore]
+        public Guid OverridePreviousPageUniqueId => Guid.Empty;
+
+        /// <summary>
+        /// The commands a list sends its words with; lists in this schema keep none.
+        /// </summary>
+        [Ignore]
+        public IReadOnlyList<Commands.CommandHandler> SendingCommands => Array.Empty<Commands.CommandHandler>();
+
         #region Relationships
 
         // One Many: WordList->WordListEntry. This statement must appear before corresponding 'foreignkey' in many to one rleationship.

@@ -262,6 +262,11 @@ namespace Snap.Core.EntityModel
         #endregion
         #region Fields
 
+        /// <summary>
+        /// The name of the table that holds the voices.
+        /// </summary>
+        public static readonly string TableName = Common.TableColumn.Factory<Voice>(voice => voice.Id).TableName;
+
         private IPronunciationExceptionCollectionProvider _pronunciationCollectionProvider;
         private string _serializedVoiceInfo;
         private TtsVoiceInfo _voiceInfo;

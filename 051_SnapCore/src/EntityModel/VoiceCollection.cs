@@ -202,7 +202,7 @@ namespace Snap.Core.EntityModel
         /// <remarks>
         /// To get the voice for the currently active locale, use the <see cref="Locale.Strings.Culture"/> property on any of the <see cref="Locale.Strings"/> classes.
         /// </remarks>
-        public static Voice FactoryLanguageGenericVoice(string language)
+        public static Voice FactoryLanguageGenericVoice(string language = null)
         {
             // Info.Language falls back to the Locale.Strings culture name when language is null,
             // while Voice.Language stays null.

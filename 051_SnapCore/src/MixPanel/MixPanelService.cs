@@ -300,7 +300,7 @@ namespace Snap.Core.MixPanel
         }
 
         /// <summary>
-        /// Hardware for which IsZalreRiaHardware is true uses its own identifier. An empty
+        /// Hardware for which IsTobiiPeltemexHardware is true uses its own identifier. An empty
         /// identifier gives null, with no fallback to an accessory serial. Other hardware uses the
         /// first connected accessory's serial, whatever its type.
         /// </summary>
@@ -310,7 +310,7 @@ namespace Snap.Core.MixPanel
             {
                 var hardware = _hardwareInfoProvider.GetHardwareInfo();
 
-                if (hardware.IsZalreRiaHardware())
+                if (hardware.IsTobiiPeltemexHardware())
                 {
                     var id = hardware.HardwareIdentifier?.Identifier;
                     return string.IsNullOrEmpty(id) ? null : id;

@@ -71,7 +71,7 @@ namespace Snap.Core.Atlas.Services
             var contentList = new List<IAtlasLibraryItemDescriptor>();
             // Stamped on every descriptor, since the remote lists are rebuilt with the signed-in
             // owner's address.
-            string ownerEmailAddress = _user.Settings.MyBrametoEmailAddress;
+            string ownerEmailAddress = _user.Settings.MyTbdEmailAddress;
 
             fetchStateCallback?.Invoke(AtlasLibraryFetchState.Fetching);
 

@@ -153,7 +153,7 @@ namespace Snap.Core.EntityModel.PronunciationExceptions
             var matchingVoices = new List<TtsVoiceInfo>();
 
             var installedVoices = await CoreIoc.Provider.Resolve<ISnapSas>()
-                                               .GetInstalledVoicesAsync(false);
+                                               .GetInstalledVoicesAsync(false, System.Threading.CancellationToken.None);
 
             // Retrieve all pronunciations that have been modified for specified osName
             List<PronunciationGroup> ttsGroups = connectionOwner.Execute(

@@ -610,8 +610,8 @@ namespace Snap.Core.Services.Impl
 
         private static readonly TableColumn NameColumn = TableColumn.Factory<UserSettings, string>(userSettings => userSettings.Name);
         private static readonly TableColumn VersionColumn = TableColumn.Factory<UserSettings, string>(userSettings => userSettings.Version);
-        private static readonly TableColumn QuadaDorEmailColumn = TableColumn.Factory<UserSettings, string>(userSettings => userSettings.MyBrametoEmailAddress);
-        private static readonly TableColumn QuadaDorPasswordColumn = TableColumn.Factory<UserSettings, byte[]>(userSettings => userSettings.MyBrametoPassword);
+        private static readonly TableColumn QuadaDorEmailColumn = TableColumn.Factory<UserSettings, string>(userSettings => userSettings.MyTbdEmailAddress);
+        private static readonly TableColumn QuadaDorPasswordColumn = TableColumn.Factory<UserSettings, byte[]>(userSettings => userSettings.MyTbdPassword);
 
         /// <summary>
         /// Opens the settings database read-only. An empty table makes First() throw, which is
