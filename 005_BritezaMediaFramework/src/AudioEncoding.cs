@@ -9,6 +9,7 @@ namespace Briteza.MediaFramework
         PcmFloat32,
         PcmFloat64,
         PcmInt16,
-        PcmInt32
+        PcmInt32,
+        UnsignedInteger
     }
 }

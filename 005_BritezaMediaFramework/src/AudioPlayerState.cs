@@ -7,6 +7,7 @@ namespace Briteza.MediaFramework
     {
         Stopped = 0,
         Playing,
-        Paused
+        Paused,
+        Buffering
     }
 }

@@ -13,5 +13,8 @@ namespace Briteza.Access
         Unknown,
         LogOn,
         Calibrating,
+        Starting,
+        GazeRecognized,
+        ActivationRequested,
     }
 }

@@ -7,6 +7,7 @@ namespace Briteza.Device
     public enum OperatingSystem
     {
         Windows = 0,
-        iOS = 1
+        iOS = 1,
+        Android = 2
     }
 }

@@ -32,19 +32,19 @@ namespace Snap.Core
         {
             // The zero value of the enum is listed first, before the named methods.
             yield return 0;
-            yield return Briteza.Access.AccessMethodType.AccessKeys;
-            yield return Briteza.Access.AccessMethodType.BasicAccess;
-            yield return Briteza.Access.AccessMethodType.AdvancedSwitchAccess;
-            yield return Briteza.Access.AccessMethodType.TimedScanning;
-            yield return Briteza.Access.AccessMethodType.EyeGaze;
-            yield return Briteza.Access.AccessMethodType.CursorModeEyeTracker;
+            yield return Briteza.Access.AccessMethodType.TouchEnter;
+            yield return Briteza.Access.AccessMethodType.TouchExit;
+            yield return Briteza.Access.AccessMethodType.MouseDwell;
+            yield return Briteza.Access.AccessMethodType.Scanning;
+            yield return Briteza.Access.AccessMethodType.GazeSelection;
+            yield return Briteza.Access.AccessMethodType.AuditoryTouch;
         }
 
         public virtual bool IsAccessMethodAvailable(Briteza.Access.AccessMethodType accessMethod)
         {
             // Only eye gaze depends on hardware. Every other method is reported available whatever
             // the tracker state.
-            return accessMethod != Briteza.Access.AccessMethodType.EyeGaze || this.EyeControlWrapper.IsEyeTrackerConnected;
+            return accessMethod != Briteza.Access.AccessMethodType.GazeSelection || this.EyeControlWrapper.IsEyeTrackerConnected;
         }
 
         private void OnEyeTrackerOnConnectionStateChanged(object sender, bool e)

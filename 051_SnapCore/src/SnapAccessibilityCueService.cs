@@ -1,3 +1,4 @@
+using Snap.Core.LanguageModel;
 using Snap.Core.Storage;
 using Snap.Core.Tts;
 
@@ -45,12 +46,12 @@ namespace Snap.Core
                         return null;
                     return new Briteza.Sas.PlaybackContext()
                     {
-                        PlaybackMode = Briteza.Sas.PlaybackMode.Override,
+                        PlaybackMode = Briteza.Sas.PlaybackMode.Mix,
                         Token = new Briteza.Sas.AudioDataToken()
                         {
                             AudioData = this.AccessSelectionSound.Data,
                             PlaybackDeviceId = user.Settings.SpeechOutputDeviceId,
-                            Volume = user.GetVolume(speechFeedback: false)
+                            Volume = user.GetVolume(audioFeedback: false)
                         }
                     };
                 });
@@ -72,11 +73,11 @@ namespace Snap.Core
             bool flag = true;
             // isNavigationItem is called only when Entry is set. It selects the nav or non-nav
             // entry sound.
-            if (options.HasFlag(Briteza.Access.AccessibilityCueOptions.Entry))
+            if (options.HasFlag(Briteza.Access.AccessibilityCueOptions.EntranceBoundary))
                 this.PlayBoundaryFeedback(isNavigationItem.Invoke() ? AccessBoundaryFeedback.EntryNav : AccessBoundaryFeedback.EntryNoNav);
-            if (options.HasFlag(Briteza.Access.AccessibilityCueOptions.Exit))
+            if (options.HasFlag(Briteza.Access.AccessibilityCueOptions.ExitBoundary))
                 this.PlayBoundaryFeedback(AccessBoundaryFeedback.Exit);
-            if (options.HasFlag(Briteza.Access.AccessibilityCueOptions.AccessibilityCue))
+            if (options.HasFlag(Briteza.Access.AccessibilityCueOptions.Descriptive))
             {
                 this.PlayAccessibilityCue(audioCue, audioCueRecording, audioCueLanguage, finished);
                 flag = false;
@@ -105,13 +106,13 @@ namespace Snap.Core
                     // The selection sound uses the speech output device and non-speech volume.
                     return new Briteza.Sas.PlaybackContext()
                     {
-                        PlaybackMode = Briteza.Sas.PlaybackMode.Override,
+                        PlaybackMode = Briteza.Sas.PlaybackMode.Mix,
                         HaltMode = Briteza.Sas.HaltMode.None,
                         Token = new Briteza.Sas.AudioFileToken()
                         {
                             AudioFile = this._accessBoundaryFeedbackLookup[boundaryFeedbackType],
                             PlaybackDeviceId = user.Settings.GetAudioFeedbackDeviceId(),
-                            Volume = user.GetVolume(speechFeedback: true)
+                            Volume = user.GetVolume(audioFeedback: true)
                         }
                     };
                 });
@@ -119,7 +120,7 @@ namespace Snap.Core
 
         /// <summary>
         /// finished is invoked in each path: nothing to play, product refused, feedback suppressed,
-        /// or playback Pasted or Halted.
+        /// or playback ended or aborted.
         /// </summary>
         public void PlayAccessibilityCue(
             string audioCue,
@@ -147,7 +148,7 @@ namespace Snap.Core
                     tokenFunc = (u) => new Briteza.Sas.AudioDataToken()
                     {
                         AudioData = audioCueRecording.Data,
-                        Volume = u.GetVolume(speechFeedback: true)
+                        Volume = u.GetVolume(audioFeedback: true)
                     };
                 else
                     tokenFunc = u =>
@@ -164,7 +165,7 @@ namespace Snap.Core
                             Voice = voice.Info.ToSasVoiceInfo(),
                             Rate = voice.Rate,
                             Pitch = voice.Pitch,
-                            Volume = u.GetVolume(speechFeedback: true, languageOverride: audioCueLanguage)
+                            Volume = u.GetVolume(audioFeedback: true, language: audioCueLanguage)
                         };
                     };
                 // The token is kept so StopAccessibilityCue can cancel it. A later cue overwrites
@@ -186,8 +187,8 @@ namespace Snap.Core
                        return new Briteza.Sas.PlaybackContext()
                        {
                            Token = acc,
-                           PlaybackMode = Briteza.Sas.PlaybackMode.Delay,
-                           HaltMode = Briteza.Sas.HaltMode.Delay,
+                           PlaybackMode = Briteza.Sas.PlaybackMode.Queue,
+                           HaltMode = Briteza.Sas.HaltMode.Queue,
                            Tag = new FeedbackTokenState(),
                            PlaybackDelegate = (trigger, tag) =>
                            {
@@ -240,8 +241,8 @@ namespace Snap.Core
         }
 
         /// <summary>
-        /// Guards finished: only the Pasted or Halted triggers fire it, and only the first such
-        /// trigger.
+        /// Guards finished: only the PlaybackEnded or PlaybackAborted triggers fire it, and only the
+        /// first such trigger.
         /// </summary>
         private class FeedbackTokenState
         {
@@ -250,7 +251,7 @@ namespace Snap.Core
             public void TryFinish(Briteza.Sas.PlaybackTrigger trigger, System.Action finished)
             {
                 // Any other trigger is ignored and leaves the state unchanged.
-                if (this._hasFinished || trigger != Briteza.Sas.PlaybackTrigger.Pasted && trigger != Briteza.Sas.PlaybackTrigger.PlaybackAborted)
+                if (this._hasFinished || trigger != Briteza.Sas.PlaybackTrigger.PlaybackEnded && trigger != Briteza.Sas.PlaybackTrigger.PlaybackAborted)
                     return;
                 this._hasFinished = true;
                 finished.Invoke();

@@ -59,7 +59,7 @@ namespace Briteza.LanguageModel.Core
 		/// </summary>
 		TokenBinding GetBinding(IWordToken token1, IWordToken token2);
 		string GetSeparator(IWordToken token1, IWordToken token2);
-		bool IsCompleteSentence(IEnumerable<IWordToken> tokens, IWordToken nextToken);
+		bool IsCompleteSentence(IEnumerable<IWordToken> tokens, IWordToken nextToken = null);
 		bool IsInterwordPunctuation(string character);
 		bool IsOnlyInterwordPunctuation(string character);
 		IEnumerable<string> GetMorphemes(IEnumerable<IWordToken> wordTokens);

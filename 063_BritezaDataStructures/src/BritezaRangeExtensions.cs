@@ -41,6 +41,22 @@ namespace Briteza.DataStructures
         }
 
         /// <summary>
+        /// Cuts count elements off the start and keeps the end: (0,10) trimmed by 3 is (3,7).
+        /// </summary>
+        public static BritezaRange<int> TrimHead(this BritezaRange<int> range, int count)
+        {
+            return new BritezaRange<int>(range.Location + count, range.Length - count);
+        }
+
+        /// <summary>
+        /// Cuts count elements off the end and keeps the start: (0,10) trimmed by 3 is (0,7).
+        /// </summary>
+        public static BritezaRange<int> TrimTail(this BritezaRange<int> range, int count)
+        {
+            return new BritezaRange<int>(range.Location, range.Length - count);
+        }
+
+        /// <summary>
         /// A zero or negative length counts as empty.
         /// </summary>
         public static bool IsEmpty(this BritezaRange<int> range)

@@ -10,7 +10,7 @@ namespace Briteza.Tts
     {
         private readonly string _locale;
 
-        public SpeakableText(string text, string locale, long? key)
+        public SpeakableText(string text, string locale, long? key = null)
         {
             Text = text;
             _locale = locale;

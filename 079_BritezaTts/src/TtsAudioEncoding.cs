@@ -7,6 +7,8 @@ namespace Briteza.Tts
     {
         Unsupported,
         Pcm,
-        FloatPcm
+        FloatPcm,
+        UnsignedInteger,
+        SignedIntegerLittleEndian
     }
 }

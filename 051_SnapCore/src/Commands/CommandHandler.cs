@@ -63,7 +63,7 @@ namespace Snap.Core.Commands
             return true;
         }
 
-        public virtual bool WillProduceSound(Button button)
+        public virtual bool WillProduceSound(Button button = null)
         {
             return false;
         }

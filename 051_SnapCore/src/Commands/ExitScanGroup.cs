@@ -40,11 +40,11 @@ namespace Snap.Core.Commands
 
             // this will stop the scanning timer and clear the last scanned item.  the next time we enter a page, we will
             // restart at the top of the traversal graph.
-            accessMethod.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.ClearScanItemOnPageExit, null);
+            accessMethod.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.PageChangeStarted, null);
 
             // we need to indicate this is a new page even if it is the same page. this has the effect of stopping/starting
             // the timer.
-            accessMethod.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.NewPageEnter, null);
+            accessMethod.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.PageChangeEnded, null);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Snap.Core.Commands
         {
             // Calibration applies only to gaze interaction. Other access methods get a queued
             // notification and nothing is launched.
-            if (currentPageSet.User.Settings.AccessMethodType != AccessMethodType.GazeInteraction)
+            if (currentPageSet.User.Settings.AccessMethodType != AccessMethodType.GazeSelection)
             {
                 CoreIoc.Provider.Resolve<IUINotificationPublishingService>().QueueNotification(UINotification.Create(Strings.GazeInteractionOperationNotSupportedForAccessMethod));
                 return;

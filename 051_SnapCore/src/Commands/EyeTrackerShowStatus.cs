@@ -56,7 +56,7 @@ namespace Snap.Core.Commands
         {
             // Other access methods get a queued notification instead, and the applet is never
             // launched.
-            if (currentPageSet.User.Settings.AccessMethodType != AccessMethodType.EyeGaze)
+            if (currentPageSet.User.Settings.AccessMethodType != AccessMethodType.GazeSelection)
             {
                 var queueNotification = CoreIoc.Provider.Resolve<IUINotificationPublishingService>();
                 queueNotification.QueueNotification(UINotification.Create(Strings.GazeInteractionOperationNotSupportedForAccessMethod));

@@ -20,7 +20,7 @@ namespace Snap.Core.Commands
         /// <summary>
         /// One launcher instance is shared by every button of this type.
         /// </summary>
-        private static LaunchableWhitelistApplication Communicator { get; } = new LaunchableWhitelistApplication(WhitelistApplication.Communicator5);
+        private static LaunchableWhitelistApplication Communicator { get; } = new LaunchableWhitelistApplication(WhitelistApplication.Communicator5, null);
         private readonly ILogger _logger = CoreIoc.Provider.Resolve<ILogger<LaunchCommunicator>>();
 
         private const int CommunicatorSymbolId = 2810;

@@ -20,7 +20,7 @@ namespace Snap.Core.Commands
         /// <summary>
         /// One launcher instance is shared by every button of this type.
         /// </summary>
-        private static LaunchableWhitelistApplication Grid3 { get; } = new LaunchableWhitelistApplication(WhitelistApplication.Grid3);
+        private static LaunchableWhitelistApplication Grid3 { get; } = new LaunchableWhitelistApplication(WhitelistApplication.Grid3, null);
         private readonly ILogger _logger = CoreIoc.Provider.Resolve<ILogger<LaunchGrid>>();
 
         private const int GridSymbolId = 43614;

@@ -132,7 +132,7 @@ namespace Snap.Core.Commands
         {
             // ActivityName is null when LaunchActivity is false, so the launcher gets no activity
             // to open.
-            var studentCenter = new LaunchableStudentCenterApplication(ActivityName);
+            var studentCenter = new LaunchableStudentCenterApplication(ActivityName, null);
             studentCenter.Launch().FireAndForget(_logger);
         }
     }

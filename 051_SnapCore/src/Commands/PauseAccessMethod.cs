@@ -63,12 +63,12 @@ namespace Snap.Core.Commands
         /// </summary>
         public static bool CanAccessMethodBePaused(AccessMethodType type)
         {
-            // Only these four types are excluded, so any other type, including one added later,
+            // Only these types are excluded, so any other type, including one added later,
             // counts as pausable.
-            return type != AccessMethodType.Unknown &&
-                    type != AccessMethodType.Mouse &&
+            return type != AccessMethodType.Touch &&
+                    type != AccessMethodType.MouseDwell &&
                     type != AccessMethodType.Touch &&
-                    type != AccessMethodType.KeyboardGazeCursor;
+                    type != AccessMethodType.MouseDwell;
         }
     }
 }

@@ -105,7 +105,7 @@ namespace Snap.Core.Commands
                 case AccessMethodType.TouchExit:
                     SetTouchExitAccessTime(userSettings, AccessTimeMs);
                     break;
-                case AccessMethodType.CueDrivenTouch:
+                case AccessMethodType.AuditoryTouch:
                     SetAuditoryTouchAccessTime(userSettings, AccessTimeMs);
                     break;
             }
@@ -130,10 +130,10 @@ namespace Snap.Core.Commands
                     var scanType = userSettings.ScanningScanType;
                     switch (scanType)
                     {
-                        case ScanType.Auto:
+                        case ScanType.AutoScan:
                             return AccessMethodTimePresets.AutoScanSpeed;
                         case ScanType.OneSwitch:
-                        case ScanType.OneSwitchAuto:
+                        case ScanType.OneSwitchDwell:
                             return AccessMethodTimePresets.OneSwitchScanPauseTime;
                         case ScanType.Inverse:
                             return AccessMethodTimePresets.InverseScanSpeed;
@@ -153,7 +153,7 @@ namespace Snap.Core.Commands
                             return AccessMethodTimePresets.GazeMinBlinkTime;
                     }
                     break;
-                case AccessMethodType.CueDrivenTouch:
+                case AccessMethodType.AuditoryTouch:
                     return AccessMethodTimePresets.AuditoryTouchHoldTime;
             }
 
@@ -170,7 +170,7 @@ namespace Snap.Core.Commands
             {
                 case AccessMethodType.TouchEnter:
                 case AccessMethodType.TouchExit:
-                case AccessMethodType.CueDrivenTouch:
+                case AccessMethodType.AuditoryTouch:
                     return "HoldTime";
                 case AccessMethodType.MouseDwell:
                     return "DwellTime";
@@ -178,10 +178,10 @@ namespace Snap.Core.Commands
                     var scanType = userSettings.ScanningScanType;
                     switch (scanType)
                     {
-                        case ScanType.Auto:
+                        case ScanType.AutoScan:
                             return "AutoscanSpeed";
                         case ScanType.OneSwitch:
-                        case ScanType.OneSwitchAuto:
+                        case ScanType.OneSwitchDwell:
                             return "OneSwitchPauseTime";
                         case ScanType.Inverse:
                             return "Speed";
@@ -210,19 +210,19 @@ namespace Snap.Core.Commands
         {
             // Each setter saves right after its single assignment.
             userSettings.TouchEnterHoldTime = accessTimeMs;
-            userSettings.Save(broadcast: true);
+            userSettings.Save(bSaveChildren: true);
         }
 
         private static void SetTouchExitAccessTime(UserSettings userSettings, int accessTimeMs)
         {
             userSettings.TouchExitHoldTime = accessTimeMs;
-            userSettings.Save(broadcast: true);
+            userSettings.Save(bSaveChildren: true);
         }
 
         private static void SetAuditoryTouchAccessTime(UserSettings userSettings, int accessTimeMs)
         {
             userSettings.AuditoryTouchHoldTime = accessTimeMs;
-            userSettings.Save(broadcast: true);
+            userSettings.Save(bSaveChildren: true);
         }
 
         private static void SetScanningAccessTime(UserSettings userSettings, int accessTimeMs)
@@ -230,18 +230,18 @@ namespace Snap.Core.Commands
             // Scan types not listed here leave the settings unchanged and unsaved.
             switch (userSettings.ScanningScanType)
             {
-                case ScanType.Auto:
+                case ScanType.AutoScan:
                     userSettings.ScanningAutoscanMoveTime = accessTimeMs;
-                    userSettings.Save(broadcast: true);
+                    userSettings.Save(bSaveChildren: true);
                     break;
-                case ScanType.OneSwitchAuto:
+                case ScanType.OneSwitchDwell:
                 case ScanType.OneSwitch:
                     userSettings.ScanningOneSwitchPauseTime = accessTimeMs;
-                    userSettings.Save(broadcast: true);
+                    userSettings.Save(bSaveChildren: true);
                     break;
                 case ScanType.Inverse:
                     userSettings.ScanningInverseMoveTime = accessTimeMs;
-                    userSettings.Save(broadcast: true);
+                    userSettings.Save(bSaveChildren: true);
                     break;
             }
         }
@@ -249,7 +249,7 @@ namespace Snap.Core.Commands
         private static void SetMouseDwellAccessTime(UserSettings userSettings, int accessTimeMs)
         {
             userSettings.MouseDwellDwellTime = accessTimeMs;
-            userSettings.Save(broadcast: true);
+            userSettings.Save(bSaveChildren: true);
         }
 
         private static void SetGazeSelectionAccessTime(UserSettings userSettings, int accessTimeMs)

@@ -40,9 +40,9 @@ namespace Snap.Core.Commands
             IUser user = CoreIoc.Provider.Resolve<IUserService>().CurrentUser;
             var nativeAccessService = CoreIoc.Provider.Resolve<NativeAccessService>();
 
-            // A missing user or settings counts as Mouse and is refused; only HeadTracking can
+            // A missing user or settings counts as MouseDwell and is refused; only GazeSelection can
             // proceed.
-            if ((user?.Settings?.AccessMethodType ?? AccessMethodType.Mouse) != AccessMethodType.HeadTracking)
+            if ((user?.Settings?.AccessMethodType ?? AccessMethodType.MouseDwell) != AccessMethodType.GazeSelection)
             {
                 errorMessage = Strings.GazeInteractionOperationNotSupportedForAccessMethod;
             }

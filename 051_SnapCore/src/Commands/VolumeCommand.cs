@@ -78,7 +78,7 @@ namespace Snap.Core.Commands
             var snapMessageAlert = CoreIoc.Provider.Resolve<ISnapMessageAlert>();
             var shouldProceed = await snapMessageAlert
                 .ShowMessageDialog
-                .WithCancelButtonTextKey(nameof(Strings.CancelButtonText))
+                .WithCancelButtonTextKey(nameof(Strings.GenericCancel))
                 .WithAcceptButtonTextKey(nameof(Strings.AlertMaxVolumeThresholdContinueButtonText))
                 .WithMessageTextKey(nameof(Strings.AlertMaxVolumeThresholdMessageText))
                 .WithTitleKey(nameof(Strings.AlertMaxVolumeThresholdTitle))

@@ -29,7 +29,7 @@ namespace Snap.Core.Commands
         /// <inheritdoc />
         public IBritezaImage GetAutoPopulateImage(IPageSet pageSet, ILanguageModel languageModel)
         {
-            return pageSet.GetImage(atlasIndex: 0, symbolId: VolumeMuteSymbolId);
+            return pageSet.GetImage(pageSetImageId: 0, librarySymbolId: VolumeMuteSymbolId);
         }
 
         /// <inheritdoc/>

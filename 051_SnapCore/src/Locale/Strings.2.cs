@@ -1413,5 +1413,23 @@ namespace Snap.Core.Locale {
                 return ResourceManager.GetString("SpecialSettingsTitle", resourceCulture);
             }
         }
+
+        public static string AlertMaxVolumeThresholdContinueButtonText {
+            get {
+                return ResourceManager.GetString("AlertMaxVolumeThresholdContinueButtonText", resourceCulture);
+            }
+        }
+
+        public static string AlertMaxVolumeThresholdMessageText {
+            get {
+                return ResourceManager.GetString("AlertMaxVolumeThresholdMessageText", resourceCulture);
+            }
+        }
+
+        public static string AlertMaxVolumeThresholdTitle {
+            get {
+                return ResourceManager.GetString("AlertMaxVolumeThresholdTitle", resourceCulture);
+            }
+        }
     }
 }

@@ -63,7 +63,7 @@ namespace Snap.Core.Tts
         /// removeNonLicensed decides whether voices of unlicensed engines are left out of the
         /// result.
         /// </summary>
-        Task<IReadOnlyList<TtsVoiceInfo>> GetInstalledVoicesAsync(bool removeNonLicensed, CancellationToken cancellationToken);
+        Task<IReadOnlyList<TtsVoiceInfo>> GetInstalledVoicesAsync(bool removeNonLicensed, CancellationToken cancellationToken = default);
 
         Task VoicesLoaded();
 

@@ -23,16 +23,16 @@ namespace Snap.Core.Tts
         {
             switch (audioEncoding)
             {
-                case TtsAudioEncoding.SignedInteger:
-                    return AudioEncoding.SignedInteger;
-                case TtsAudioEncoding.Float:
-                    return AudioEncoding.Float;
+                case TtsAudioEncoding.Pcm:
+                    return AudioEncoding.PcmInt16;
+                case TtsAudioEncoding.FloatPcm:
+                    return AudioEncoding.PcmFloat32;
                 case TtsAudioEncoding.UnsignedInteger:
                     return AudioEncoding.UnsignedInteger;
-                // Little-endian signed input becomes plain SignedInteger, so the byte order is not
+                // Little-endian signed input becomes plain PcmInt16, so the byte order is not
                 // carried into the result.
                 case TtsAudioEncoding.SignedIntegerLittleEndian:
-                    return AudioEncoding.SignedInteger;
+                    return AudioEncoding.PcmInt16;
                 // Unmapped encodings become Unknown instead of throwing.
                 default:
                     return AudioEncoding.Unknown;

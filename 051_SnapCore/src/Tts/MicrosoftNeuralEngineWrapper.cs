@@ -84,7 +84,7 @@ internal sealed class MicrosoftNeuralEngineWrapper : IMicrosoftNeuralEngine
         /// </summary>
         public IEnumerable<VoicePath> GetVoicePaths()
         {
-            yield return new VoicePath(_installLocation, VoicePathType.VoiceData);
+            yield return new VoicePath(_installLocation, VoicePathType.User);
         }
     }
 }

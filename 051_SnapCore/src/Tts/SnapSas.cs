@@ -270,9 +270,9 @@ namespace Snap.Core.Tts
                     {
                         // These triggers change the queue, so the published state is refreshed
                         // before the user's delegate runs.
-                        if (trigger == PlaybackTrigger.PreActionStarted
-                            || trigger == PlaybackTrigger.RemovedFrontAction
-                            || trigger == PlaybackTrigger.PausedMidTransition)
+                        if (trigger == PlaybackTrigger.PlaybackBegan
+                            || trigger == PlaybackTrigger.PlaybackEnded
+                            || trigger == PlaybackTrigger.PlaybackAborted)
                         {
                             DefaultSequencerState = Sas.GetOrCreateSequencer(DefaultSequencer).GetCurrentState();
                         }
@@ -386,7 +386,7 @@ namespace Snap.Core.Tts
             // If the catalogue fetch fails, only installed voices are candidates.
             var downloadableVoices = voiceCatalogResult is { Success: true, Value: not null } ? voiceCatalogResult.Value : Enumerable.Empty<DownloadableTtsVoiceInfo>();
 
-            var languages = pageSetDescriptor.GetPrioritizedPageSetLanguageCodes();
+            var languages = PageSetUtilities.GetPrioritizedPageSetLanguageCodes(pageSetDescriptor);
             var seedVoice = currentUser.SpeechVoices[pageSetDescriptor.IsoLanguageCode];
 
             var voices = GetLanguageSpecificVoices(languages, seedVoice.Info, downloadableVoices, language =>
@@ -404,7 +404,7 @@ namespace Snap.Core.Tts
             {
                 foreach (var voice in voices)
                 {
-                    var speechVoice = Core.EntityModel.Voice.Factory(voice.Item1, voiceInfo: voice.Item2);
+                    var speechVoice = Core.EntityModel.Voice.Factory(voice.Item1, rate: null, volume: null, info: voice.Item2, accessMethod: null);
                     currentUser.SpeechVoices.Add(voice.Item1, speechVoice);
                 }
 

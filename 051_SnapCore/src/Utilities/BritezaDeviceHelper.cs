@@ -132,7 +132,7 @@ namespace Snap.Core.Utilities
 			var state = batteryStateProvider.CurrentState;
 			if(state != null)
 			{
-				if(state.Status == BatteryStatus.Charging || state.Status == BatteryStatus.Full)
+				if(state.Status == BatteryStatus.Charging || state.Status == BatteryStatus.Idle)
 				{
 					return state.BatteryPercentage;
 				}
@@ -195,13 +195,13 @@ namespace Snap.Core.Utilities
 			HardwareType type = HardwareInfo.HardwareType;
 			// These two types are always deprecated; the two below only when the eye tracker
 			// itself reports as deprecated.
-			if(type == HardwareType._2014___Mounted__Small ||
-			   type == HardwareType._2015___Mounted__Medium)
+			if(type == HardwareType.ISeries12 ||
+			   type == HardwareType.ISeries15)
 			{
 				return true;
 			}
 
-			return (type == HardwareType._2019__Mounted__Medium || type == HardwareType._2017__Tablet__Medium) && EyeControlWrapper.IsEyeTrackerDeprecated;
+			return (type == HardwareType.ISeries13 || type == HardwareType.Indi10) && EyeControlWrapper.IsEyeTrackerDeprecated;
 		}
 
 		private async static Task<bool> IsGibbonGazeWithEyeTrackingAsync(IHardwareLicensingServiceClient hardwareLicensingServiceClient = null)

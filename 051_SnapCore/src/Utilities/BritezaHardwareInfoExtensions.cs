@@ -11,9 +11,9 @@ namespace Snap.Core.Utilities
     {
       switch(hardwareInfo.HardwareType)
       {
-        case HardwareType.IPad:
-        case HardwareType.Android:
-        case HardwareType.GenericPC:
+        case HardwareType.IOSIPad:
+        case HardwareType.IOSIPhone:
+        case HardwareType.WindowsGeneric:
           return false;
         default:
           return true;
@@ -27,10 +27,10 @@ namespace Snap.Core.Utilities
     {
       switch(hardwareInfo.HardwareType)
       {
-        case HardwareType.I113x64:
-        case HardwareType.I116x64:
-        case HardwareType.I113Arm:
-        case HardwareType.I116Arm:
+        case HardwareType.ISeries13:
+        case HardwareType.ISeries16:
+        case HardwareType.ISeriesTD13:
+        case HardwareType.ISeriesTD16:
           return true;
         default:
           return false;
@@ -38,39 +38,39 @@ namespace Snap.Core.Utilities
     }
 
     /// <summary>
-    /// Types with no case here fall back to their enum name, so I113Arm and I116Arm yield "I113Arm"
-    /// and "I116Arm".
+    /// Types with no case here fall back to their enum name, so ISeriesTD13 and ISeriesTD16 yield
+    /// "ISeriesTD13" and "ISeriesTD16".
     /// </summary>
-    public static string GetMisaDexDeviceType(this IHardwareInfo hardwareInfo)
+    public static string GetMyTdDeviceType(this IHardwareInfo hardwareInfo)
     {
       switch(hardwareInfo.HardwareType)
       {
-        case HardwareType.IPad:
+        case HardwareType.IOSIPad:
           return "iPad";
-        case HardwareType.GenericPC:
+        case HardwareType.WindowsGeneric:
           return "GenericPC";
-        case HardwareType.I112x64:
+        case HardwareType.ISeries12:
           return "I12";
-        case HardwareType.I115x64:
+        case HardwareType.ISeries15:
           return "I15";
-        case HardwareType.I112Arm:
+        case HardwareType.ISeries12Plus:
           return "I12Plus";
-        case HardwareType.I115Arm:
+        case HardwareType.ISeries15Plus:
           return "I15Plus";
-        case HardwareType.I110x64:
+        case HardwareType.Indi10:
           return "Indi";
-        case HardwareType.I110GibbonTouch:
+        case HardwareType.I110FirstGeneration:
           return "GibbonTouch";
-        case HardwareType.I110Arm:
+        case HardwareType.Indi7:
           return "Indi7";
-        case HardwareType.I113x64:
+        case HardwareType.ISeries13:
           return "I113";
-        case HardwareType.I116x64:
+        case HardwareType.ISeries16:
           return "I116";
-        case HardwareType.SurfaceProFunded:
+        case HardwareType.EyeMobilePlus:
           return "SurfaceProFunded";
-        // This type maps to "I110Arm", while HardwareType.I110Arm itself maps to "Indi7".
-        case HardwareType.TobiiDeviceWithGibbonGazeHardware:
+        // This type maps to "I110Arm", while HardwareType.Indi7 maps to "Indi7".
+        case HardwareType.I110SecondGeneration:
           return "I110Arm";
         default:
           return hardwareInfo.HardwareType.ToString();

@@ -123,14 +123,14 @@ namespace Snap.Core.Utilities
 					// receives null.
 					if (!string.IsNullOrWhiteSpace(searchTerm))
 					{
-						if (searchMode == SymbolSearchMode.SymbolLibraries)
+						if (searchMode == SymbolSearchMode.SymbolLibrary)
 						{
 							_logger.LogInformation($@"DoPerformSearch in Symbol library and embedded content, Owner: {_ownerName}");
 							var embeddedSymbolResults = SearchEmbeddedImages(searchTerm, _pageSet, ct);
 							var languageModelSymbolSearchResults = await DoLanguageModelSymbolSearch(searchTerm, _pageSet, _languageModel, ct);
 							// Embedded results come first, so on a duplicate Image.Identifier the
 							// embedded entry is the one kept.
-							var allSymbolResults = embeddedSymbolResults.Concat(languageModelSymbolSearchResults).DistinctBy(x => x.Image.Identifier)
+							var allSymbolResults = SnapExtensions.DistinctBy(embeddedSymbolResults.Concat(languageModelSymbolSearchResults), x => x.Image.Identifier)
 								.Select(s => new SymbolLibrarySearchResult(TryColorizeImage(s.Image), s.SenseLabel)).AsReadOnlyList();
 							result = new SymbolSearchResult(searchTerm, allSymbolResults);
 						}
@@ -254,7 +254,7 @@ namespace Snap.Core.Utilities
 			ct.ThrowIfCancellationRequested();
 			// If ct is already canceled when Task.Run schedules, the task ends canceled without
 			// running.
-			return Task.Run(() =>
+			return Task.Run<IReadOnlyList<SymbolLibrarySearchResult>>(() =>
 			{
 				var orderedLibraries = _symbolService.LibrariesInstalled(_user.Settings?.PreferredLibraryOrder);
 

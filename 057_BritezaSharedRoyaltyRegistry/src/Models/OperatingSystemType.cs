@@ -13,6 +13,8 @@ namespace Briteza.Shared.RoyaltyRegistry.Models
         /// <summary>
         /// iOS = 1
         /// </summary>
-        iOS
+        iOS,
+
+        Android
     }
 }

@@ -23,7 +23,7 @@ namespace Snap.Core.Commands.AccessIt
                 if (!string.Equals(_text, value))
                 {
                     _text = value;
-                    OnFieldChanged(BindingData.Text);
+                    OnPropertyChanged(nameof(Text));
                 }
             }
         }

@@ -48,7 +48,7 @@ namespace Snap.Core.Commands.MessageWindow
                 // action is kept.
                 if (this._option == value) return;
                 this._option = value;
-                this.InvokePropertyChanged(nameof(this.Option));
+                this.OnPropertyChanged(nameof(this.Option));
                 // The action is rebuilt only after the change event is raised. A handler that asks
                 // for the image or key during that event still gets the previous option's action.
                 this._action = FactoryAction(this._option);

@@ -1,0 +1,13 @@
+namespace Snap.Core.Services
+{
+    /// <summary>
+    /// Shows a message dialog from the core. The platform registers the implementation.
+    /// </summary>
+    public interface ISnapMessageAlert
+    {
+        /// <summary>
+        /// A new dialog on each read; its texts are set by localization key before it is shown.
+        /// </summary>
+        ISnapMessageDialog ShowMessageDialog { get; }
+    }
+}
