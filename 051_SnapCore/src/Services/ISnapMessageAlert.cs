@@ -1,12 +1,12 @@
 namespace Snap.Core.Services
 {
     /// <summary>
-    /// Shows the app's message alerts.
+    /// Shows a message dialog from the core. The platform registers the implementation.
     /// </summary>
     public interface ISnapMessageAlert
     {
         /// <summary>
-        /// A new message dialog, to be set up and then shown.
+        /// A new dialog on each read; its texts are set by localization key before it is shown.
         /// </summary>
         ISnapMessageDialog ShowMessageDialog { get; }
     }

@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 namespace Snap.Core.Services
 {
     /// <summary>
-    /// A message dialog whose texts are given as localization keys; each With call returns the
-    /// same dialog.
+    /// A message dialog whose title, message and two buttons are given as localization keys.
+    /// Each With method returns the same dialog, so the calls chain.
     /// </summary>
     public interface ISnapMessageDialog
     {
@@ -17,7 +17,7 @@ namespace Snap.Core.Services
         ISnapMessageDialog WithCancelButtonTextKey(string cancelButtonTextKey);
 
         /// <summary>
-        /// True when the user accepted, false when the dialog was cancelled.
+        /// True when the user accepts, false when the dialog is cancelled.
         /// </summary>
         Task<bool> ShowAsync();
     }
