@@ -243,6 +243,49 @@ namespace Snap.Core.Common
         }
 
         /// <summary>
+        /// True when the index lies in the range: from its start up to, not including, its end.
+        /// </summary>
+        public static bool Contains(this BritezaRange<int> range, int index)
+        {
+            var normalized = range.Normalize();
+            return index >= normalized.Location && index < normalized.Location + normalized.Length;
+        }
+
+        extension(BritezaRange<int> range)
+        {
+            /// <summary>
+            /// The end of the range once it is normalized: location 10 with length -4 ends at 10.
+            /// </summary>
+            public int NormalizedEnd => range.Normalize().Location + range.Normalize().Length;
+        }
+
+        /// <summary>
+        /// The item at the index, or the default when the index is outside the sequence.
+        /// </summary>
+        public static T AtOrDefault<T>(this IEnumerable<T> enumerable, int index)
+        {
+            return index < 0 ? default : enumerable.ElementAtOrDefault(index);
+        }
+
+        /// <summary>
+        /// The item just before the first one equal to the given item; the default when the item is
+        /// first or missing.
+        /// </summary>
+        public static T ElementBefore<T>(this IEnumerable<T> enumerable, T item)
+        {
+            var previous = default(T);
+            foreach (var current in enumerable)
+            {
+                if (EqualityComparer<T>.Default.Equals(current, item))
+                {
+                    return previous;
+                }
+                previous = current;
+            }
+            return default;
+        }
+
+        /// <summary>
         /// Lazy, with one item of lookahead, and the source is enumerated once. An empty or
         /// single-item source yields nothing.
         /// </summary>

@@ -2,7 +2,7 @@ using System;
 
 namespace Snap.Core.DataModel
 {
-    public interface IConnectionOwner<TConnection> where TConnection : class
+    public interface IConnectionOwner<TConnection> : IDisposable where TConnection : class
     {
         TResult Execute<TResult>(Func<TConnection, TResult> operation);
 

@@ -1,3 +1,5 @@
+using Briteza.LanguageModel.Core;
+
 namespace Snap.Core.LanguageModel
 {
     /// <summary>
@@ -7,5 +9,11 @@ namespace Snap.Core.LanguageModel
     {
         string Value { get; }
         WhitespaceEdge Edge { get; }
+
+        /// <summary>
+        /// The word token this whitespace was given for (the word it separates from the next), or
+        /// null when it stands on its own.
+        /// </summary>
+        IWordToken WhitespaceProviderToken { get; set; }
     }
 }

@@ -1,7 +1,16 @@
+using Briteza.LanguageModel.Core;
+
 namespace Snap.Core.LanguageModel
 {
     public class LineBreak : IWhitespace
     {
+        /// <summary>
+        /// A trailing line break.
+        /// </summary>
+        public LineBreak() : this(WhitespaceEdge.Trailing)
+        {
+        }
+
         public LineBreak(WhitespaceEdge edge)
         {
             Edge = edge;
@@ -12,5 +21,6 @@ namespace Snap.Core.LanguageModel
         /// </summary>
         public string Value { get; } = "\n";
         public WhitespaceEdge Edge { get; }
+        public IWordToken WhitespaceProviderToken { get; set; }
     }
 }

@@ -34,5 +34,15 @@ namespace Snap.Core.LanguageModel
                     Append(enumerator.Current);
             }
         }
+
+        /// <summary>
+        /// Index of the word token the sentence takes its start from (0 for its own first word).
+        /// </summary>
+        public int SentenceProviderTokenIndex { get; set; }
+
+        /// <summary>
+        /// The sentence's word tokens in order.
+        /// </summary>
+        public IReadOnlyList<IWordToken> WordTokens => this;
     }
 }

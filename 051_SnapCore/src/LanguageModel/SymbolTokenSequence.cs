@@ -9,15 +9,15 @@ namespace Snap.Core.LanguageModel
 {
 public class SymbolTokenSequence : MultilingualTokenSequence<SymbolToken>
 {
-    public void Append(IEnumerable<IWordToken> wordTokens, IBritezaImage image, ILanguageModel languageModel, bool autoSymbolated, TokenBinding tokenBindingMask)
+    public void Append(IEnumerable<IWordToken> wordTokens, IBritezaImage image, ILanguageModel languageModel, bool autoSymbolated, TokenBinding tokenBinding = TokenBinding.All)
     {
-        DoAppend(wordTokens, image, languageModel, autoSymbolated, tokenBindingMask);
+        DoAppend(wordTokens, image, languageModel, autoSymbolated, tokenBinding);
         OnUpdate();
     }
 
-    public void Append(IWordToken wordToken, IBritezaImage image, ILanguageModel languageModel, bool autoSymbolated, TokenBinding tokenBindingMask)
+    public void Append(IWordToken wordToken, IBritezaImage image, ILanguageModel languageModel, bool autoSymbolated, TokenBinding tokenBinding = TokenBinding.All)
     {
-        DoAppend(wordToken, image, languageModel, autoSymbolated, tokenBindingMask);
+        DoAppend(wordToken, image, languageModel, autoSymbolated, tokenBinding);
         OnUpdate();
     }
 

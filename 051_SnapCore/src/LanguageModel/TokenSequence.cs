@@ -192,7 +192,7 @@ namespace Snap.Core.LanguageModel
 			return removedTokens;
 		}
 
-		public IReadOnlyList<T> GetLastBound(TokenBinding tokenBindingMask)
+		public IReadOnlyList<T> GetLastBound(TokenBinding tokenBindingMask = TokenBinding.All)
 		{
 			if (_tokens.Count == 0)
 			{
@@ -346,6 +346,27 @@ namespace Snap.Core.LanguageModel
 			}
 
 			return tokens;
+		}
+
+		/// <summary>
+		/// The whitespace at a code-point index of Text, looked up inside a nested word sequence when
+		/// the index falls on one; null on a word's text or outside Text.
+		/// </summary>
+		public IWhitespace GetWhitespaceAtIndex(int characterIndex)
+		{
+			if (characterIndex < 0 || characterIndex >= _sequence.Count)
+			{
+				return null;
+			}
+
+			var reference = _sequence[characterIndex];
+			if (reference.ReferenceType == ReferenceType.Token)
+			{
+				return (_tokens[reference.ReferenceIndex] as TokenSequence<IWordToken>)?.GetWhitespaceAtIndex(
+					characterIndex - GetRangeInTextForTokenAtIndex(reference.ReferenceIndex).Location);
+			}
+
+			return _whitespaces[reference.ReferenceIndex];
 		}
 
 		public int GetTokenIndexForCharacterAtIndex(int characterIndex, out bool betweenTokens)
@@ -554,6 +575,8 @@ namespace Snap.Core.LanguageModel
 			public WhitespaceEdge Edge => WhitespaceEdge.Trailing;
 
 			public string Value { get; }
+
+			public IWordToken WhitespaceProviderToken { get; set; }
 
 			#endregion
 		}

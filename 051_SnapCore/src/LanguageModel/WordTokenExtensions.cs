@@ -109,6 +109,15 @@ namespace Snap.Core.LanguageModel
             return token;
         }
 
+        /// <summary>
+        /// A plain copy of the token: its text, whitespace and format, without what a language
+        /// model keeps on its own tokens, so that another model can take it over.
+        /// </summary>
+        public static IWordToken Simplify(this IWordToken token)
+        {
+            return new PlainWordToken(token.Text).CopyWhitespace(new[] { token }).CopyFormat(token);
+        }
+
         public static IWordToken CopyFormat(this IWordToken token, IWordToken source)
         {
             return CopyFormat(token, source, null, null);

@@ -122,5 +122,16 @@ public static class WordTokenSequenceExtensions
         // 3, one leading and two trailing spaces, gives location 4, length 6.
         return new BritezaRange<int>(r1.Location - ws, r1.Length + ws + ws2);
     }
+
+    /// <summary>
+    /// The whitespace attached to the words, in text order: each word's leading whitespace, then
+    /// its trailing whitespace.
+    /// </summary>
+    public static List<IWhitespace> GetWhitespaces(this IEnumerable<IWordToken> wordTokens)
+    {
+        return wordTokens
+            .SelectMany(w => w.GetWhitespace(WhitespaceEdge.Leading).Concat(w.GetWhitespace(WhitespaceEdge.Trailing)))
+            .ToList();
+    }
 }
 }

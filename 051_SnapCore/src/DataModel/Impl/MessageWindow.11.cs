@@ -25,6 +25,33 @@ namespace Snap.Core.DataModel.Impl
         private delegate void TextCaretOperationDelegate(ITokenContext context, ref TrailingTokenBehavior firstTrailingTokenBehavior);
         private delegate IReadOnlyList<IWordToken> ModifyBoundWordTokensDelegate(IReadOnlyList<IWordToken> boundWordTokens,
             IEnumerable<IWordToken> precedingContextTokens, ref ILanguageModel languageModel, out bool resymbolate);
+        // What a delegate of ModifyLastBoundWordTokens gives back: the words to put in place of
+        // the last bound ones and the binding they were taken by.
+        private sealed class ModifyWordTokensResult
+        {
+            public TokenBinding ReplacementBinding { get; set; }
+            public IReadOnlyList<IWordToken> WordsToReplaceWith { get; set; }
+        }
+
+        // The select engine state bound to the window: whether what was just put in finishes a
+        // sentence that is to be spoken automatically.
+        private sealed class SelectEngineState
+        {
+            private readonly MessageWindow _owner;
+
+            public SelectEngineState(MessageWindow owner)
+            {
+                _owner = owner;
+            }
+
+            public bool IsCurrentStateReadyToSpeak => _owner.AutomaticallySpeakSentences &&
+                _owner.IsCompleteSentence(_owner.GetCurrentSentenceIndex(), _owner.GetActiveLanguageModel(), null);
+        }
+
+        private delegate void TokenRangeOperationDelegate(TokenPosition? start, TokenPosition? end);
+        private delegate (Briteza.DataStructures.BritezaRange<int> DeletedRange, TokenPosition Position, bool Reevaluate) TextDeletionDelegate(
+            SentenceTokenSequence sentences, SymbolTokenSequence symbols, IReadOnlyList<string> utterances, TokenPosition position,
+            ITokenContext tokenContext, IReadOnlyList<IWordToken> replacementWords, ILanguageModel updatedLanguageModel);
 
 
         private enum TrailingTokenBehavior
@@ -50,6 +77,10 @@ namespace Snap.Core.DataModel.Impl
 
         private sealed partial class arl
         {
+            public TokenStash stash;
+            public ITokenContext context;
+            public TextCaretOperationDelegate operation;
+
             internal IReadOnlyList<IWordToken> CollectPrecedingContextTokens(int contextSize, ref LeadTokenScope scope)
             {
                 // A non-positive size falls back to five tokens.

@@ -468,7 +468,7 @@ namespace Snap.Core.DataModel.Impl
         {
             // Nothing changes when no control state is set, unless caps lock also has to be
             // cleared. Caps lock survives unless clearCapsLockToo is set.
-            if (_keyboardControlState == KeyboardControlState.Unknown)
+            if (_keyboardControlState == KeyboardControlState.None)
             {
                 if (!clearCapsLockToo || !_capsLock)
                 {
@@ -476,7 +476,7 @@ namespace Snap.Core.DataModel.Impl
                 }
             }
 
-            _keyboardControlState = KeyboardControlState.Unknown;
+            _keyboardControlState = KeyboardControlState.None;
             if (clearCapsLockToo)
             {
                 _capsLock = false;
@@ -495,10 +495,10 @@ namespace Snap.Core.DataModel.Impl
         {
             if (_capsLock)
             {
-                // XOR means caps lock combined with an active Capitalization state cancels it.
-                // With caps lock on and Capitalization already set, the result lacks
-                // Capitalization.
-                KeyboardState = _keyboardControlState ^ KeyboardControlState.Capitalization;
+                // XOR means caps lock combined with an active Shift state cancels it.
+                // With caps lock on and Shift already set, the result lacks
+                // Shift.
+                KeyboardState = _keyboardControlState ^ KeyboardControlState.Shift;
                 return;
             }
 
@@ -865,7 +865,7 @@ namespace Snap.Core.DataModel.Impl
             }
         }
 
-        private void DoDeleteLastWord(TokenBinding tokenBinding)
+        private void DoDeleteLastWord(TokenBinding tokenBinding = TokenBinding.All)
         {
             // Delete <token> at position <trailing> so it's actually deleted and doesn't just
             // get bound into the next token even if the operation succeeds; the attachments
@@ -924,8 +924,8 @@ namespace Snap.Core.DataModel.Impl
             if (TryGetWhitespaceForCharacterIndex(Caret.EffectiveIndex - 1, out var value))
             {
                 leadingWhitespace = new Tuple<IWhitespace, IWordToken>(
-                    value.Whitespace,
-                    _sentences[value.SentenceIndex][value.TokenIndex]);
+                    value.whitespace,
+                    _sentences[value.sentenceTokenIndex][value.tokenIndex]);
             }
 
             PerformOperationAtTextCaret(
@@ -938,7 +938,7 @@ namespace Snap.Core.DataModel.Impl
                     var toRemove = Caret.Selection
                         ? Caret.Position.Length
                         : sentences
-                            .Subsequence(0, position.CurrentSentenceTokenIndex + 1)
+                            .Subsequence(0, position.SentenceIndex + 1)
                             .GetCodePointLength();
                     var deletionResults = DeleteUndoableText(
                         position,

@@ -179,11 +179,11 @@ namespace Snap.Core.DataModel.Impl
                     return true;
 
                 case (KeyCode.Number1, KeyModifier.Control):
-                    ToggleControlState(KeyboardControlState.Numbers);
+                    ToggleControlState(KeyboardControlState.Modifier1);
                     return true;
 
                 case (KeyCode.Number2, KeyModifier.Control):
-                    ToggleControlState(KeyboardControlState.Symbols);
+                    ToggleControlState(KeyboardControlState.Modifier2);
                     return true;
 
                 case (KeyCode.CapsLock, KeyModifier.None):
@@ -972,7 +972,7 @@ namespace Snap.Core.DataModel.Impl
             var keyboardTransliteration = languageModel.DefaultKeyboardTransliteration;
             if (keyboardTransliteration != null)
             {
-                var matches = keyboardTransliteration.Apply(inputText, ref transliteratedText);
+                var matches = keyboardTransliteration.Apply(inputText, out transliteratedText);
                 // When the transliteration matched, the count to speak becomes the code point
                 // length of the text described by the last match. With no matches, the caller's
                 // value is kept.

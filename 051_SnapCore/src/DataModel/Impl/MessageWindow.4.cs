@@ -31,7 +31,7 @@ namespace Snap.Core.DataModel.Impl
         /// Returns the range in Text of the new IWordTokens that are generated.
         /// </summary>
         private BritezaRange<int> ModifyLastBoundWordTokens(ModifyBoundWordTokensDelegate modifyDelegate,
-            TokenBinding tokenBindingMask)
+            TokenBinding tokenBindingMask = TokenBinding.All)
         {
             // An empty message is not an inconsistency, so it returns an empty range at 0.
             var symbolToken = _symbolTokens.LastOrDefault();
@@ -152,7 +152,7 @@ namespace Snap.Core.DataModel.Impl
                 // the limit. Otherwise the words are reinserted under the original symbol's image.
                 if (doAutosymbolate && newAllTokensList.Count < MaxAutoSymbolateTokensAtOnce)
                 {
-                    InsertTokens(newAllTokensList, remainingSymbolState, async: true);
+                    InsertTokens(newAllTokensList, remainingSymbolState, autoSymbolate: true);
                 }
                 else
                 {
@@ -354,6 +354,14 @@ namespace Snap.Core.DataModel.Impl
             return false;
         }
 
+        // The whitespace just before the caret and the word that carries it, or null.
+        private Tuple<IWhitespace, IWordToken> GetWhitespaceAndLastTokensAtLastCharacterIndex()
+        {
+            return TryGetWhitespaceForCharacterIndex(Caret.EffectiveIndex - 1, out var value)
+                ? new Tuple<IWhitespace, IWordToken>(value.whitespace, _sentences[value.sentenceTokenIndex][value.tokenIndex])
+                : null;
+        }
+
         private bool TryGetTokenPositionForCharacterIndex(int characterIndex, out TokenPosition position)
         {
             position = TokenPosition.None;
@@ -492,7 +500,7 @@ namespace Snap.Core.DataModel.Impl
 
         // This method is used to do a Token operation over the corresponding start/end whitespace in the window.
         private void PerformOperationAtTextCaret(bool replaceSelectedText,
-            bool undoable, TextCaretOperationDelegate operation)
+            bool undoable, TokenRangeOperationDelegate operation)
         {
             if (undoable)
             {
@@ -519,5 +527,283 @@ namespace Snap.Core.DataModel.Impl
                 }
             }
         }
+
+        // Modifies the last bound word tokens through a delegate that gets them and the words
+        // before them and returns the words to put in their place; those are symbolated again.
+        private BritezaRange<int> ModifyLastBoundWordTokens(
+            Func<IReadOnlyList<IWordToken>, IEnumerable<IWordToken>, ModifyWordTokensResult> modifyDelegate,
+            TokenBinding tokenBindingMask)
+        {
+            return ModifyLastBoundWordTokens(
+                (IReadOnlyList<IWordToken> words, IEnumerable<IWordToken> precedingWords, ref ILanguageModel model, out bool resymbolate) =>
+                {
+                    resymbolate = true;
+                    return modifyDelegate(words, precedingWords)?.WordsToReplaceWith;
+                },
+                tokenBindingMask);
+        }
+
+        private SelectEngineState BoundStateMachineSelectEngine => new SelectEngineState(this);
+
+        // Runs an edit of the sentences at the caret. With insertionPossible a selection is
+        // replaced: the edit goes in where the selection starts and the selected text, pushed
+        // after it, is removed by ReplaceSelectedText. Words put into an empty message take the
+        // active language model. Afterwards the symbol tokens follow the sentences and, with
+        // reevaluate, prediction, inflection and word editing are reset; reevaluate also makes the
+        // edit one undo step.
+        private void PerformOperationAtTextCaret(bool insertionPossible, bool reevaluate, Action operation)
+        {
+            PerformOperationAtTextCaret(insertionPossible, reevaluate, (start, end) =>
+            {
+                _sentences.DefaultLanguageModel = GetActiveLanguageModel();
+                var replacedLength = !insertionPossible || !start.HasValue || !end.HasValue
+                    ? 0
+                    : Caret.Selection ? Math.Abs(Caret.Position.Length) : 1;
+                if (replacedLength > 0)
+                {
+                    _caret = TextCaret.Factory(Caret.GetOrderedIndices().Location, 0, Caret.Overtype);
+                }
+
+                var caretBefore = _caret;
+                var textLength = _sentences.Text.GetCodePointLength();
+                operation();
+
+                // An operation that placed no caret leaves it moved by the change in text length
+                // from where the selection starts, kept within the text.
+                if (_caret.Equals(caretBefore))
+                {
+                    var newTextLength = _sentences.Text.GetCodePointLength();
+                    var caretIndex = Caret.GetOrderedIndices().Location + newTextLength - textLength;
+                    _caret = TextCaret.Factory(Math.Max(0, Math.Min(caretIndex, newTextLength)), 0, Caret.Overtype);
+                }
+
+                if (replacedLength > 0)
+                {
+                    _caret = TextCaret.Factory(Caret.EffectiveIndex, replacedLength, Caret.Overtype);
+                }
+                SynchronizeSymbolTokens();
+                OnUpdateTokens();
+                SetCaret(_caret, reevaluate, reevaluate, reevaluate);
+            });
+        }
+
+        // Runs an edit of word attachments at the caret. The operation is told whether the caret
+        // is at the end of the text, the caret index, the index the edit lands at and, with
+        // computeText, the message text. Afterwards the sentences are laid out again, the symbol
+        // tokens follow them and the caret moves by the change in text length; updateCaret decides
+        // whether that move resets prediction, inflection and word editing.
+        private void PerformOperationAtTextCaret(bool computeText, bool updateCaret, Action<bool, int, int, string> operation)
+        {
+            var textLength = _sentences.Text.GetCodePointLength();
+            var caretIndex = Caret.EffectiveIndex;
+            operation(caretIndex >= textLength, caretIndex, caretIndex, computeText ? _sentences.Text : null);
+
+            _sentences.Append(_sentences.RemoveLast(_sentences.Count));
+            SynchronizeSymbolTokens();
+            OnUpdateTokens();
+            SetCaret(TextCaret.Advance(Caret, _sentences.Text.GetCodePointLength() - textLength), updateCaret, updateCaret, updateCaret);
+        }
+
+        // Runs a deletion at the caret. The operation gets the sentences, the symbol tokens, the
+        // message split into utterances, the token position at the caret, the context around it,
+        // the words to put in place of the deleted text (none) and the context's language model.
+        // It returns the range it deleted, the position and whether to reevaluate; the caret goes
+        // to the start of the deleted range.
+        private void PerformOperationAtTextCaret(bool insertionPossible, bool reevaluate, TextDeletionDelegate operation)
+        {
+            PerformOperationAtTextCaret(insertionPossible, reevaluate, (start, end) =>
+            {
+                var position = start ?? TokenPosition.None;
+                var context = new TokenContextForCaret();
+                if (position.SentenceIndex >= 0 && position.SentenceIndex < _sentences.Count)
+                {
+                    var sentence = _sentences[position.SentenceIndex];
+                    var tokenLength = sentence[position.TokenIndex].Text.GetCodePointLength();
+                    context.LanguageModel = sentence.LanguageModel;
+                    context.SplitPosition = position.SplitIndex == 0 ? SplitPosition.Lead
+                        : position.SplitIndex >= tokenLength ? SplitPosition.Trail : SplitPosition.Middle;
+                    var leadingCount = context.SplitPosition == SplitPosition.Lead ? position.TokenIndex : position.TokenIndex + 1;
+                    context.LeadingContextTokens = sentence.Take(leadingCount).ToList();
+                    context.TrailingContextTokens = sentence.Skip(leadingCount).ToList();
+                }
+
+                var (deletedRange, _, reevaluateAfter) = operation(_sentences, _symbolTokens, _sentences.SplitText().ToList(), position,
+                    context, new List<IWordToken>(), context.LanguageModel);
+
+                SynchronizeSymbolTokens();
+                OnUpdateTokens();
+                SetCaret(TextCaret.Factory(deletedRange.Location, 0, Caret.Overtype), true, true, reevaluateAfter);
+            });
+        }
+
+        // Removes the text that was selected when an operation began. The operation leaves that
+        // text selected right after what it put in, so the current selection is removed and the
+        // caret stays where it starts.
+        private void ReplaceSelectedText(TokenPosition? start, TokenPosition? end)
+        {
+            if (!start.HasValue || !end.HasValue || !Caret.Selection)
+            {
+                return;
+            }
+
+            var (location, exclusiveEnd) = Caret.GetOrderedIndices();
+            _sentences.CommitDelete(new BritezaRange<int>(location, exclusiveEnd - location));
+            SynchronizeSymbolTokens();
+            OnUpdateTokens();
+            SetCaret(TextCaret.Factory(location, 0, Caret.Overtype), true, true, false);
+        }
+
+        // A word inserted at the caret as one undo step; the selection is replaced.
+        private void DoInsertWord(TextCaretOperationDelegate operation)
+        {
+            PerformStatefulOperation(() => DoPerformOperationAtTextCaret(true, operation));
+        }
+
+        // A typed character inserted at the caret; the selection is replaced. Undo steps for typing
+        // are kept by the editing state instead.
+        private void DoInsertCharacter(TextCaretOperationDelegate operation)
+        {
+            DoPerformOperationAtTextCaret(true, operation);
+        }
+
+        // Brings the symbol tokens in line with the words of the sentences: a symbol token whose
+        // words all still stand together, in order, is kept with its image; every other word gets
+        // an imageless symbol token, joined to the one before where the model binds them.
+        private void SynchronizeSymbolTokens()
+        {
+            var words = _sentences.SelectMany(s => s.Select(w => (Word: w, s.LanguageModel))).ToList();
+            var symbolTokens = _symbolTokens.ToList();
+            _symbolTokens.Clear();
+            for (var i = 0; i < words.Count;)
+            {
+                var index = i;
+                var symbolToken = symbolTokens.FirstOrDefault(st => st.Count > 0 && index + st.Count <= words.Count &&
+                                                                    st.Select((w, k) => ReferenceEquals(w, words[index + k].Word)).All(same => same));
+                if (symbolToken != null)
+                {
+                    _symbolTokens.Append(symbolToken);
+                    i += symbolToken.Count;
+                    continue;
+                }
+
+                _symbolTokens.Append(words[i].Word, null, words[i].LanguageModel, false);
+                i++;
+            }
+        }
+
+        // Gives the whitespace to the last word that starts before the code-point index, on the
+        // whitespace's edge, and lays the sentences out again from that word's sentence on. With no
+        // word before the index nothing is added.
+        private void AddWhitespace(SentenceTokenSequence sentences, IWhitespace whitespace, int characterIndex)
+        {
+            for (var s = sentences.Count - 1; s >= 0; s--)
+            {
+                var sentenceStart = sentences.GetRangeInTextForTokenAtIndex(s).Location;
+                for (var t = sentences[s].Count - 1; t >= 0; t--)
+                {
+                    if (sentenceStart + sentences[s].GetRangeInTextForTokenAtIndex(t).Location < characterIndex)
+                    {
+                        sentences[s][t].AddAttachment(whitespace);
+                        sentences.Append(sentences.RemoveLast(sentences.Count - s));
+                        return;
+                    }
+                }
+            }
+        }
+
+        // Code-point lengths of the word and of the sentence at the index (whitespace counts for
+        // the word it belongs to); both are 0 where no word is.
+        private (int TokenLength, int SentenceLength) GetSentenceTokenCharacterIndex(int characterIndex)
+        {
+            if (!TryGetTokenPositionForCharacterIndex(characterIndex, out var position) ||
+                position.SentenceIndex < 0 || position.SentenceIndex >= _sentences.Count)
+            {
+                return (0, 0);
+            }
+
+            var sentence = _sentences[position.SentenceIndex];
+            return (sentence[position.TokenIndex].Text.GetCodePointLength(), sentence.Text.GetCodePointLength());
+        }
+
+        // The words the caret selects: with a selection every word its text touches, otherwise
+        // the word the caret is in or just after.
+        private IReadOnlyList<(int SentenceIndex, int TokenIndex)> GetSelectedTokenPositions()
+        {
+            var (location, exclusiveEnd) = Caret.GetOrderedIndices();
+            var positions = new List<(int SentenceIndex, int TokenIndex)>();
+            for (var s = 0; s < _sentences.Count; s++)
+            {
+                var sentenceStart = _sentences.GetRangeInTextForTokenAtIndex(s).Location;
+                for (var t = 0; t < _sentences[s].Count; t++)
+                {
+                    var range = _sentences[s].GetRangeInTextForTokenAtIndex(t).Offset(sentenceStart);
+                    var selected = Caret.Selection
+                        ? range.Location < exclusiveEnd && location < range.Location + range.Length
+                        : range.Location < location && location <= range.Location + range.Length;
+                    if (selected)
+                    {
+                        positions.Add((s, t));
+                    }
+                }
+            }
+            return positions;
+        }
+
+        // Deletes text at the caret and returns the range it took out: the selection (length
+        // code points from its start) when there is one; otherwise the whitespace just before the
+        // caret when given, else the code point before the caret as long as it lies within the
+        // first length code points. The replacement words then go in where the text was.
+        private BritezaRange<int> DeleteUndoableText(TokenPosition position, ITokenContext tokenContext, int length,
+            Tuple<IWhitespace, IWordToken> leadingWhitespace, IReadOnlyList<IWordToken> replacementWords)
+        {
+            var (location, _) = Caret.GetOrderedIndices();
+            BritezaRange<int> deletedRange;
+            if (Caret.Selection)
+            {
+                deletedRange = new BritezaRange<int>(location, Math.Abs(length));
+                _sentences.CommitDelete(deletedRange);
+            }
+            else if (leadingWhitespace != null)
+            {
+                var whitespaceLength = leadingWhitespace.Item1.Value.GetCodePointLength();
+                deletedRange = new BritezaRange<int>(Math.Max(0, location - whitespaceLength), whitespaceLength);
+                leadingWhitespace.Item2.RemoveAttachment(leadingWhitespace.Item1);
+                _sentences.Append(_sentences.RemoveLast(_sentences.Count - Math.Max(0, position.SentenceIndex)));
+            }
+            else if (location > 0 && location <= length)
+            {
+                deletedRange = new BritezaRange<int>(location - 1, 1);
+                _sentences.CommitDelete(deletedRange);
+            }
+            else
+            {
+                deletedRange = new BritezaRange<int>(location, 0);
+            }
+
+            if (replacementWords.Count > 0)
+            {
+                _sentences.CommitInsert(replacementWords, tokenContext.LanguageModel, deletedRange.Location);
+            }
+            return deletedRange;
+        }
+
+        // Puts the inflected token in at the code-point index, never past the end of the
+        // sentences from startSentenceIndex up to endSentenceIndex; a word the index falls inside
+        // is not split, the token goes in before it.
+        private void AddInflectedToken(IWordToken inflectedToken, ILanguageModel languageModel, int startSentenceIndex,
+            int endSentenceIndex, int characterIndex)
+        {
+            var lastSentenceIndex = Math.Min(endSentenceIndex, _sentences.Count) - 1;
+            if (lastSentenceIndex >= startSentenceIndex && lastSentenceIndex >= 0)
+            {
+                var range = _sentences.GetRangeInTextForTokenAtIndex(lastSentenceIndex);
+                characterIndex = Math.Min(characterIndex, range.Location + range.Length);
+            }
+            _sentences.CommitInsert(new[] { inflectedToken }, languageModel, characterIndex);
+        }
+
+        // Autocapitalization as typed text gets it: the setting, unless caps lock already
+        // capitalizes everything.
+        private bool EffectiveAutocapitalize => Autocapitalize && !_capsLock;
     }
 }

@@ -286,7 +286,7 @@ namespace Snap.Core.DataModel.Impl
                 RetokenizeLastWord();
                 OnUpdateTokens();
 
-                ClearControlState(preserveEditMode: false);
+                ClearControlState(false);
                 if (forward)
                 {
                     _editingState = null;
@@ -515,7 +515,7 @@ namespace Snap.Core.DataModel.Impl
                     SasHelper.Play(SnapSas.DefaultSequencer, (_, user) => {
                         var context = new PlaybackContext()
                         {
-                            PlaybackMode = PlaybackMode.Concurrent,
+                            PlaybackMode = PlaybackMode.Mix,
                             HaltMode = user.Settings.SpeechInterruptsSpeech ? HaltMode.NonWhitespace : HaltMode.WhitespaceOnly,
                             Token = (recording == null) ? (ISasToken)new SpeechToken()
                             {
@@ -537,7 +537,7 @@ namespace Snap.Core.DataModel.Impl
                             {
                                 switch (trigger)
                                 {
-                                    case PlaybackTrigger.Opening:
+                                    case PlaybackTrigger.PlaybackBegan:
                                         IsSpeaking = true;
                                         // Recordings give no word events, so their whole group is
                                         // highlighted when playback opens. Synthesized speech is
@@ -547,16 +547,16 @@ namespace Snap.Core.DataModel.Impl
                                             HighlightTextAtRange(new BritezaRange<int>(position, speakableTokenSequence.OriginalText.GetCodePointLength()));
                                         }
                                         break;
-                                    case PlaybackTrigger.Done:
-                                        // Only the last group's Done clears IsSpeaking, so it
-                                        // stays set between queued groups. Closing always clears
+                                    case PlaybackTrigger.PlaybackEnded:
+                                        // Only the last group's PlaybackEnded clears IsSpeaking, so it
+                                        // stays set between queued groups. PlaybackAborted always clears
                                         // it.
                                         if (lastSentences)
                                         {
                                             IsSpeaking = false;
                                         }
                                         break;
-                                    case PlaybackTrigger.Closing:
+                                    case PlaybackTrigger.PlaybackAborted:
                                         IsSpeaking = false;
                                         break;
                                 }
@@ -588,7 +588,7 @@ namespace Snap.Core.DataModel.Impl
                 // if the original text up to the end of the current word matches the start of the
                 // current message within the visible range; otherwise it is cleared.
                 var coreTextRange = visibleTextRange.Intersect(new BritezaRange<int>(0, Text.GetCodePointLength()));
-                if (!coreTextRange.IsEmpty)
+                if (!coreTextRange.IsEmpty())
                 {
                     var textStr = Text.GetCharacters().Skip(coreTextRange.Location).Take(coreTextRange.Length).Combine("");
                     var textPart = textSpeakable.GetRangeInOriginalTextForRangeInReplacedText(new BritezaRange<int>(0, readTextEvent.TextOffset + readTextEvent.TextLength));

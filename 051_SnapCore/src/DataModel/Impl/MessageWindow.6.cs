@@ -25,7 +25,7 @@ namespace Snap.Core.DataModel.Impl
         /// Returns false when the range covers no sentences; otherwise returns the result of
         /// TryUseProduct, so nothing is queued when the product cannot be used.
         /// </summary>
-        private bool SpeakTextAtRange(BritezaRange<int> characterRange, bool notifyListeners, Action<IReadOnlyList<IWordToken>> willSpeakAction)
+        private bool SpeakTextAtRange(BritezaRange<int> characterRange, bool notifyListeners, Action<IReadOnlyList<IWordToken>> willSpeakAction = null)
         {
             int OffsetContextForLeadingWhitespace(int currentOffset, IWordToken token)
             {
@@ -85,8 +85,8 @@ namespace Snap.Core.DataModel.Impl
                 SasHelper.Play(SnapSas.DefaultSequencer, (context, user) => new PlaybackContext
                 {
                     HaltMode = user.Settings.SpeechInterruptsSpeech
-                        ? HaltMode.HaltPlayback | HaltMode.HaltPlaybackRamp | HaltMode.ClearQueue
-                        : HaltMode.WaitForAllPlaybackDone,
+                        ? HaltMode.All
+                        : HaltMode.None,
                 });
 
                 using (var languageModelGroups = sentencesToSpeak.SequentiallyGroupByLanguageModel().GetEnumerator())
@@ -150,7 +150,7 @@ namespace Snap.Core.DataModel.Impl
                                 var accessMethod = _ownerPageSet?.User?.AccessMethod;
                                 if (notifyListeners && accessMethod != null)
                                 {
-                                    accessMethod.OnScreenModelNotification(ScreenModelNotification.ActiveOutputContextChanged, null);
+                                    accessMethod.OnScreenModelNotification(ScreenModelNotification.SpeechStarted, null);
                                 }
 
                                 var playbackContext = new PlaybackContext
@@ -201,7 +201,7 @@ namespace Snap.Core.DataModel.Impl
                                                 if (notifyListeners)
                                                 {
                                                     SecondaryDisplayController.SpeakingFinished().FireAndForget(_logger);
-                                                    accessMethod?.OnScreenModelNotification(ScreenModelNotification.ActiveOutputContextEnded, null);
+                                                    accessMethod?.OnScreenModelNotification(ScreenModelNotification.SpeechEnded, null);
                                                 }
                                             }
                                         }
@@ -213,7 +213,7 @@ namespace Snap.Core.DataModel.Impl
                                             if (notifyListeners)
                                             {
                                                 SecondaryDisplayController.SpeakingFinished().FireAndForget(_logger);
-                                                accessMethod?.OnScreenModelNotification(ScreenModelNotification.ActiveOutputContextEnded, null);
+                                                accessMethod?.OnScreenModelNotification(ScreenModelNotification.SpeechEnded, null);
                                             }
                                         }
                                     },

@@ -69,6 +69,11 @@ namespace Snap.Core.DataModel.Impl
             }
 
             public bool IsSpeaking { get; }
+
+            /// <summary>
+            /// Set when a highlighted symbol stands for a word: its text has a letter or digit.
+            /// </summary>
+            public bool IsWord => SymbolTokensAndRanges.Any(t => t.Item1.Text.Any(char.IsLetterOrDigit));
         }
 
         public struct TextCaret
@@ -181,9 +186,9 @@ namespace Snap.Core.DataModel.Impl
                 if (contraction != null)
                 {
                     bool deterministicMatch = false;
-                    // A usage of Never merges unconditionally. Other usages merge only when they
+                    // A usage of Mandatory merges unconditionally. Other usages merge only when they
                     // do not rank above the requested usage and the shape test below holds.
-                    if (contractionUsage == ContractionUsage.Never)
+                    if (contractionUsage == ContractionUsage.Mandatory)
                     {
                         deterministicMatch = true;
                     }
@@ -259,12 +264,12 @@ namespace Snap.Core.DataModel.Impl
                 if (nLastTokensToSpeak != 0)
                 {
                     var rangeToSpeak = GetRangeInTextContentsForLastWordTokens(nLastTokensToSpeak);
-                    SpeakTextAtRange(rangeToSpeak, clear: false, willSpeakAction);
+                    SpeakTextAtRange(rangeToSpeak, false, willSpeakAction);
                 }
             }
         }
 
-        private void InsertTokens(IReadOnlyList<IWordToken> wordTokens, ILanguageModel languageModel, bool autoSymbolate)
+        private void InsertTokens(IReadOnlyList<IWordToken> wordTokens, ILanguageModel languageModel, bool autoSymbolate = true)
         {
             InsertTokens(wordTokens, languageModel, autoSymbolate, Autocapitalize);
         }
@@ -379,7 +384,7 @@ namespace Snap.Core.DataModel.Impl
             if (image != null)
             {
                 _sentences.Append(wordTokens, languageModel, autoCapitalize);
-                _symbolTokens.Append(wordTokens, image, languageModel, tokenBinding: TokenBinding.None);
+                _symbolTokens.Append(wordTokens, image, languageModel, autoSymbolated: false, tokenBinding: TokenBinding.None);
             }
             else
             {
@@ -675,6 +680,14 @@ namespace Snap.Core.DataModel.Impl
             public static TokenPosition Factory(int sentenceIdx, int tokenIdx, int splitIdx)
             {
                 return new TokenPosition {SentenceIndex = sentenceIdx, TokenIndex = tokenIdx, SplitIndex = splitIdx};
+            }
+
+            /// <summary>
+            /// The word the position is in, as the sentence sequence names it.
+            /// </summary>
+            public static implicit operator (int SentenceIndex, int TokenIndex)(TokenPosition position)
+            {
+                return (position.SentenceIndex, position.TokenIndex);
             }
         }
 

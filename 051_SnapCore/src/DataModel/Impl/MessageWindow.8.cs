@@ -15,7 +15,7 @@ namespace Snap.Core.DataModel.Impl
             /// tokens with only 3 and 4 bound give 4. No bound pair gives Count, one token gives 1,
             /// and an empty stash gives 0.
             /// </summary>
-            public int GetLastBound(Briteza.LanguageModel.Core.ILanguageModel languageModel, Briteza.LanguageModel.Core.TokenBinding tokenBindingMask)
+            public int GetLastBound(Briteza.LanguageModel.Core.ILanguageModel languageModel, Briteza.LanguageModel.Core.TokenBinding tokenBindingMask = Briteza.LanguageModel.Core.TokenBinding.All)
             {
                 if (_tokens.Count == 0)
                 {

@@ -435,7 +435,7 @@ namespace Snap.Core.DataModel.Impl
                             // Punctuation typed right after a word, with no whitespace or only
                             // spaces between them, strips the audio attachments from the last
                             // sentence.
-                            if (whitespaceAfterToken.Count == 0 || whitespaceAfterToken.All(w => w.Text.Equals(" ")))
+                            if (whitespaceAfterToken.Count == 0 || whitespaceAfterToken.All(w => w.Value.Equals(" ")))
                             {
                                 RemoveAudioAttachments(_sentences.LastOrDefault());
                             }

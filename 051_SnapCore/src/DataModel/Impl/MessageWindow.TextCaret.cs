@@ -45,6 +45,12 @@ namespace Snap.Core.DataModel.Impl
 			if (_caretOperationInProgress)
 				return;
 			_caretOperationInProgress = true;
+			var scope = new arl { operation = operation };
+
+			// Sentence-relative index of a caret index; the first sentence starts at 0.
+			int _getTokenPositionForTextCaretIndex(int textIndex, int sentenceIndex) => sentenceIndex == 0
+				? textIndex
+				: textIndex - _sentences.GetRangeInTextForTokenAtIndex(sentenceIndex).Location;
 
 			// Prepare operation
 			bool selecting = Caret.Selection;
@@ -226,7 +232,10 @@ namespace Snap.Core.DataModel.Impl
 				// Restore caret position
 				_caret = TextCaret.Factory(textIndex1, 1, _caret.Overtype);
 				// Perform caret operation
-				DoPerformOperationAtTextCaret(false, leadToken.PerformOperation);
+				DoPerformOperationAtTextCaret(false, new TrailingStashScope
+				{
+					leadToken = leadToken, trailToken = trailToken, trailStash = trailStash, caretScope = scope
+				}.ApplyOperationWithTrailingStash);
 				// Restore trail info, if necessary
 				if (string.IsNullOrEmpty(transcription) && trailInfoTokenTexts.Count > 0)
 				{
@@ -265,6 +274,7 @@ namespace Snap.Core.DataModel.Impl
 			// from the last sentence instead.
 			if (leadTokenPosition.HasValue && Caret.Position.Location < textUnicodeLength)
 				stash = StashContentsFromPosition(leadTokenPosition.Value);
+			scope.stash = stash;
 
 			// Retrieve context
 			TokenContextForCaret context = TokenContextForCaret.None;
@@ -342,6 +352,17 @@ namespace Snap.Core.DataModel.Impl
 					leadingTokenCount = ten;
 					// The leading reflects the last half of the tokens in the sentence
 					context.LeadingContextTokens = lastSentenceToken.Skip(lastSentenceToken.Count - ten).ToList();
+				}
+
+				IReadOnlyList<IWordToken> _getTrailingContext(int contextSize, IWordToken leadToken, ILanguageModel languageModel,
+					SymbolTokenStash tokens)
+				{
+					var leadScope = new LeadTokenScope
+					{
+						leadTokenPosition = leadTokenPos, firstStashLeadTokenTextLength = firstLeadTokenTextLength,
+						firstStashLeadToken = leadToken, firstStashLanguageModel = languageModel, firstStashTokens = tokens
+					};
+					return scope.CollectPrecedingContextTokens(contextSize, ref leadScope);
 				}
 
 				// Asks for twice as many trailing tokens as leading ones. This is zero when the
@@ -433,17 +454,18 @@ namespace Snap.Core.DataModel.Impl
 
 			// Yield operation
 			TrailingTokenBehavior behavior = TrailingTokenBehavior.Append;
+			scope.context = context;
 			operation(context, ref behavior);
 			// With no sentences left there is nothing to bind or push, so Append is forced.
 			if (_sentences.Count == 0)
 				behavior = TrailingTokenBehavior.Append;
 			// Check here to restore a possible binding
-			if (behavior == TrailingTokenBehavior.Start &&
+			if (behavior == TrailingTokenBehavior.Attach &&
 			    context.LanguageModel.AreBound(_sentences.LastOrDefault()?.LastOrDefault(),
 				    context.TrailingContextTokens.FirstOrDefault()))
 				behavior = TrailingTokenBehavior.Append;
-			if (behavior == TrailingTokenBehavior.Start && context.TrailingContextTokens.Count > 0)
-				ModifyLastBoundWordTokens(_caretOperationInsertionPusher);
+			if (behavior == TrailingTokenBehavior.Attach && context.TrailingContextTokens.Count > 0)
+				ModifyLastBoundWordTokens(scope.JoinTrailingContextToken);
 			else if (context.SplitPosition != null)
 			{
 				// Make sure to shave off the appended token, which was really the middle of the token from before

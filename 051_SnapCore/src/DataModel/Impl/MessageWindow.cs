@@ -362,7 +362,7 @@ namespace Snap.Core.DataModel.Impl
             {
                 // Every caret assignment through this setter reevaluates and checks caps lock;
                 // code that must avoid that writes the field directly.
-                SetCaret(value, reevaluate: true, checkCapLock: true, textCaret: true);
+                SetCaret(value, true, true, true);
             }
         }
 
@@ -674,7 +674,7 @@ namespace Snap.Core.DataModel.Impl
                         foreach (var token in insertion.WordTokens)
                         {
                             var previousSentence = _sentences.SkipLast(1).LastOrDefault();
-                            previousSentence.GetWhitespaces().Last().WhitespaceProviderToken = token;
+                            previousSentence?.GetWhitespaces().LastOrDefault()?.WhitespaceProviderToken = token;
                         }
 
                         // Otherwise the caret goes to the end of the inserted text.
@@ -690,7 +690,7 @@ namespace Snap.Core.DataModel.Impl
             if (orphanedWhitespace != null)
             {
                 // Runs only when a separating space was added inside the operation.
-                AddWhitespace(orphanedWhitespace);
+                AddWhitespace(orphanedWhitespace.Value);
             }
 
             TryAutoAdvance();
@@ -931,7 +931,7 @@ namespace Snap.Core.DataModel.Impl
                         foreach (var token in insertion.WordTokens)
                         {
                             var previousSentence = _sentences.SkipLast(1).LastOrDefault();
-                            previousSentence.GetWhitespaces().Last().WhitespaceProviderToken = token;
+                            previousSentence?.GetWhitespaces().LastOrDefault()?.WhitespaceProviderToken = token;
                         }
 
                         characterIndex = insertion.CharacterRange.NormalizedEnd;

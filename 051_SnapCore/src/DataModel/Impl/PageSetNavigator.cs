@@ -124,7 +124,7 @@ namespace Snap.Core.DataModel.Impl
                 var previousCurrentPage = CurrentPage;
                 _navigationStack.Pop();
 
-                if (_pageSet.Mode != PageSetMode.Planner)
+                if (_pageSet.Mode != PageSetMode.VocabPlannerEdit)
                 {
                     // Outside Planner mode, Atlas folder and activity pages are never landed on by
                     // going back; all consecutive ones are popped. If the stack empties,
