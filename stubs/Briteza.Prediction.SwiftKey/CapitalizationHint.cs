@@ -6,6 +6,7 @@ namespace Briteza.Prediction.SwiftKey
         LowerCase,
         InitialUpperCase,
         UpperCase,
-        ForceLowerCase
+        ForceLowerCase,
+        Automatic
     }
 }

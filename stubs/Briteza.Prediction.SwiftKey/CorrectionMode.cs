@@ -4,6 +4,7 @@ namespace Briteza.Prediction.SwiftKey
     public enum CorrectionMode
     {
         Default,
-        Aggressive
+        Aggressive,
+        Adaptive
     }
 }

@@ -10,7 +10,9 @@ namespace Briteza.Prediction.SwiftKey
 
         Task<IModelSetDescription> CreateModelSetDescription(string filePath);
 
-        Task<IModelSetDescription> CreateDynamicModelSetDescription(string filePath, int ngramOrder, string[] tags, DynamicModelType modelType);
+        // Snap.Core passes the path alone: an order of 0 and no tags leave both to the model file.
+        Task<IModelSetDescription> CreateDynamicModelSetDescription(string filePath, int ngramOrder = 0, string[] tags = null,
+            DynamicModelType modelType = DynamicModelType.PrimaryDynamicModel);
 
         Task<ITagSelector> CreateAllModelsTagSelector();
 

@@ -7,6 +7,6 @@ namespace Briteza.Prediction.SwiftKey
     {
         Task<ISequence> Split(string value);
 
-        Task<IContextCurrentWord> SplitContextCurrentWord(string value, int contextSize, bool atStartOfMessage);
+        Task<IContextCurrentWord> SplitContextCurrentWord(string value, int contextSize = 0, bool atStartOfMessage = false);
     }
 }

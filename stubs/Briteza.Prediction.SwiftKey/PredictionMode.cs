@@ -4,6 +4,7 @@ namespace Briteza.Prediction.SwiftKey
     public enum PredictionMode
     {
         CurrentWordPredict,
-        RetrospectiveCorrect
+        RetrospectiveCorrect,
+        Append
     }
 }

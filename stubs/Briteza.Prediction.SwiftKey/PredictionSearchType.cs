@@ -8,6 +8,9 @@ namespace Briteza.Prediction.SwiftKey
         Zhuyin,
         Cangjie,
         Stroke,
-        Japanese
+        Japanese,
+        Surface,
+        Concatenation,
+        CorrectionConcatenation
     }
 }

@@ -4,6 +4,7 @@ namespace Briteza.Prediction.SwiftKey
     public enum VerbatimMode
     {
         Disabled,
-        Enabled
+        Enabled,
+        Typed
     }
 }

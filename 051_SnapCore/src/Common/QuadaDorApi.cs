@@ -59,7 +59,7 @@ namespace Snap.Core.Common
             _applicationName = CoreIoc.Provider.Resolve<ISnapAppIdentitiesDelegate>().QuadaDorAppName;
             _operatingSystem = deviceInfo.OperatingSystem.ToString();
             _deviceId = hardwareInfo.HardwareIdentifier.Identifier;
-            _deviceType = hardwareInfo.GetMisaDexDeviceType();
+            _deviceType = hardwareInfo.GetMyTdDeviceType();
 
             _httpClientProvider = httpClientProvider;
             // Rebuilds the REST clients whenever ActiveClient changes. The subscription is

@@ -120,8 +120,8 @@ namespace Snap.Core.EntityModel
                 searchForceEnabled);
 
 
-            // With no user, the current method is treated as None.
-            var currentAccessMethodType = OwnerPage.PageSet.User?.AccessMethodType ?? AccessMethodType.None;
+            // With no user, the current method is treated as Touch.
+            var currentAccessMethodType = OwnerPage.PageSet.User?.AccessMethodType ?? AccessMethodType.Touch;
             var mainButtonCurrentText = GetName(NameConverter, currentAccessMethodType, false);
             var mainButtonCurrentImage = AccessMethodHelper.GetImages(currentAccessMethodType).Item1;
 

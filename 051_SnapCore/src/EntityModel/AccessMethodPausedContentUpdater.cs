@@ -119,10 +119,10 @@ namespace Snap.Core.EntityModel
                 string imageName;
                 string labelTextKey;
 
-                // When pausing isn't possible or the state is None or Accessing, every button
+                // When pausing isn't possible or the state is None or Stopped, every button
                 // shows the pause image and PauseDisabled. Toggles are disabled and display-only
                 // buttons enabled, unless CanToggleButtonDisabled forbids the change.
-                if (!canBePaused || amState == AccessMethodState.None || amState == AccessMethodState.Accessing)
+                if (!canBePaused || amState == AccessMethodState.None || amState == AccessMethodState.Stopped)
                 {
                     imageName = "AccessMethodPauseOutline.emf";
                     labelTextKey = "PauseDisabled";
@@ -159,13 +159,13 @@ namespace Snap.Core.EntityModel
         }
 
         /// <summary>
-        /// None, DirectSelect, Mouse and Touch can't be paused; every other method can.
+        /// Touch and MouseDwell can't be paused; every other method can.
         /// </summary>
         private static bool CanAccessMethodBePaused(AccessMethodType type)
         {
-            return type != AccessMethodType.None
-                   && type != AccessMethodType.DirectSelect
-                   && type != AccessMethodType.Mouse
+            return type != AccessMethodType.Touch
+                   && type != AccessMethodType.Touch
+                   && type != AccessMethodType.MouseDwell
                    && type != AccessMethodType.Touch;
         }
 

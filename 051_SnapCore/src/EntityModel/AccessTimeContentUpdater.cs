@@ -261,14 +261,14 @@ namespace Snap.Core.EntityModel
             // times come from the bound properties.
             switch (settings.AccessMethodType)
             {
-                // None, Manual scanning and any gaze method not listed leave accessTime at 0,
+                // Touch, two-switch scanning and any gaze method not listed leave accessTime at 0,
                 // shown as "0.0s".
-                case AccessMethodType.None:
-                    break;
                 case AccessMethodType.Touch:
+                    break;
+                case AccessMethodType.TouchEnter:
                     accessTime = TouchEnterHoldTime;
                     break;
-                case AccessMethodType.HoverTouch:
+                case AccessMethodType.TouchExit:
                     accessTime = TouchExitHoldTime;
                     break;
                 case AccessMethodType.MouseDwell:
@@ -280,11 +280,11 @@ namespace Snap.Core.EntityModel
                         case ScanType.AutoScan:
                             accessTime = AutoScanSpeed;
                             break;
-                        case ScanType.Manual:
+                        case ScanType.TwoSwitch:
                             break;
                         case ScanType.OneSwitch:
                         // Both switch scan types show the same pause time.
-                        case ScanType.ScannerSwitch:
+                        case ScanType.OneSwitchDwell:
                             accessTime = OneSwitchPauseTime;
                             break;
                         case ScanType.Inverse:

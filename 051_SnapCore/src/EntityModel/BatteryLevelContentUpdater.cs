@@ -135,7 +135,7 @@ namespace Snap.Core.EntityModel
 
             IBritezaImage image;
             // Any status other than the charging ones or Discharging shows the no-battery icon.
-            if (state?.Status == BatteryStatus.ChargingPowerAvailable || state?.Status == BatteryStatus.Charging)
+            if (state?.Status == BatteryStatus.Idle || state?.Status == BatteryStatus.Charging)
                 image = ResourceService.GetImage("battery_" + chargeColor + "_charging.emf");
             else if (state?.Status == BatteryStatus.Discharging)
                 image = ResourceService.GetImage("battery_" + chargeColor + ".emf");
@@ -156,7 +156,7 @@ namespace Snap.Core.EntityModel
                 // charge, or a not-available text.
                 button.CurrentLabel = state?.Status == BatteryStatus.Discharging && minutesRemaining != null ? 
                     GetMinutesRemainingString(minutesRemaining.Value, chargeText, button.LanguageModel.CultureInfo) : 
-                    state?.Status == BatteryStatus.Discharging || state?.Status == BatteryStatus.Charging || state?.Status == BatteryStatus.ChargingPowerAvailable ? 
+                    state?.Status == BatteryStatus.Discharging || state?.Status == BatteryStatus.Charging || state?.Status == BatteryStatus.Idle ? 
                     chargeRtlText :
                     Strings.BatteryInfoNotAvailable.Localize(button.LanguageModel.CultureInfo);
             }

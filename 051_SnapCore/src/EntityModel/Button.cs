@@ -557,7 +557,7 @@ namespace Snap.Core.EntityModel
             set
             {
                 _disabled = value;
-                Page?.PageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.Discontinuity, null);
+                Page?.PageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ButtonAccessibilityChanged, null);
             }
         }
         
@@ -2400,8 +2400,8 @@ namespace Snap.Core.EntityModel
             {
                 return new PlaybackContext
                 {
-                    PlaybackMode = PlaybackMode.Streaming,
-                    HaltMode = user.Settings.SpeechInterruptsSpeech ? HaltMode.AllContexts : HaltMode.CurrentContext,
+                    PlaybackMode = PlaybackMode.Auto,
+                    HaltMode = user.Settings.SpeechInterruptsSpeech ? HaltMode.All : HaltMode.None,
                     Token = new AudioDataToken
                     {
                         AudioData = OwnerButton.MessageRecording.Data,
@@ -2938,8 +2938,8 @@ namespace Snap.Core.EntityModel
         {
             return new PlaybackContext
             {
-                PlaybackMode = PlaybackMode.Streaming,
-                HaltMode = user.Settings.SpeechInterruptsSpeech ? HaltMode.AllContexts : HaltMode.CurrentContext,
+                PlaybackMode = PlaybackMode.Auto,
+                HaltMode = user.Settings.SpeechInterruptsSpeech ? HaltMode.All : HaltMode.None,
                 Token = new AudioDataToken
                 {
                     AudioData = MessageRecording.Data,
@@ -2952,7 +2952,7 @@ namespace Snap.Core.EntityModel
         {
             var accessMethod = Page?.PageSet?.User?.AccessMethod;
             // The access method is notified when the playback context is built.
-            accessMethod?.OnScreenModelNotification(ScreenModelNotification.InformationReferenced, null);
+            accessMethod?.OnScreenModelNotification(ScreenModelNotification.SpeechStarted, null);
 
             ISasToken token = GetSpeakingToken(user, LanguageModel, SecondaryDisplayController, textToSpeak);
             token.PlaybackDeviceId = user.Settings.SpeechOutputDeviceId;
@@ -2960,8 +2960,8 @@ namespace Snap.Core.EntityModel
             // The token is also passed as Tag so the delegate can reach its parser.
             return new PlaybackContext
             {
-                PlaybackMode = PlaybackMode.Streaming,
-                HaltMode = user.Settings.SpeechInterruptsSpeech ? HaltMode.AllContexts : HaltMode.CurrentContext,
+                PlaybackMode = PlaybackMode.Auto,
+                HaltMode = user.Settings.SpeechInterruptsSpeech ? HaltMode.All : HaltMode.None,
                 Token = token,
                 Tag = token,
                 PlaybackDelegate = (trigger, tag) =>
@@ -2980,7 +2980,7 @@ namespace Snap.Core.EntityModel
                         // Aborted and Completed both end the secondary display's speaking state
                         // and notify the access method.
                         SecondaryDisplayController.SpeakingFinished().FireAndForget(_logger);
-                        accessMethod?.OnScreenModelNotification(ScreenModelNotification.SpeakingFinished, null);
+                        accessMethod?.OnScreenModelNotification(ScreenModelNotification.SpeechEnded, null);
                     }
                 }
             };

@@ -130,9 +130,9 @@ namespace Snap.Core.EntityModel
                 return;
             }
 
-            // When there is no user, the access method counts as None, so desktop access is
+            // When there is no user, the access method counts as Touch, so desktop access is
             // treated as unsupported.
-            var accessMethodType = OwnerPage.PageSet.User?.AccessMethodType ?? AccessMethodType.None;
+            var accessMethodType = OwnerPage.PageSet.User?.AccessMethodType ?? AccessMethodType.Touch;
             // Desktop access needs both platform support and eye gaze as the user's access method.
             var isDesktopAccessSupported = NativeAccessService.IsNativeAccessSupported && accessMethodType == AccessMethodType.GazeSelection;
             foreach (var button in ManagedButtons)

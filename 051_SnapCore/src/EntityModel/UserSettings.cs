@@ -251,7 +251,7 @@ namespace Snap.Core.EntityModel
         /// The default value for whether Autoscan begins after speaking.
         /// </summary>
         public static readonly AutoScanAfterSpeaking DefaultAutoscanAfterSpeaking =
-            AutoScanAfterSpeaking.AfterFullMessage;
+            AutoScanAfterSpeaking.SpeakingFinished;
 
         /// <summary>
         /// The default value for Autoscan speaking full cue.
@@ -275,12 +275,12 @@ namespace Snap.Core.EntityModel
         /// <summary>
         /// The default scan passes value.
         /// </summary>
-        public static readonly ScanPasses DefaultScanPasses = ScanPasses.On;
+        public static readonly ScanPasses DefaultScanPasses = ScanPasses.Two;
 
         /// <summary>
         /// The default scan post pass action value.
         /// </summary>
-        public static readonly ScanPostPassAction DefaultScanPostPassAction = ScanPostPassAction.RestartItem;
+        public static readonly ScanPostPassAction DefaultScanPostPassAction = ScanPostPassAction.Reset;
 
         /// <summary>
         /// The default group scan value.
@@ -346,7 +346,7 @@ namespace Snap.Core.EntityModel
         /// <summary>
         /// The default value for the mouse-dwell SelectType setting.
         /// </summary>
-        public static readonly MouseDwellSelectType DefaultMouseDwellSelectType = MouseDwellSelectType.LeftClick;
+        public static readonly MouseDwellSelectType DefaultMouseDwellSelectType = MouseDwellSelectType.Dwell;
 
         /// <summary>
         /// The default value for PauseAccessMethodButtonEnabled.
@@ -2253,7 +2253,7 @@ namespace Snap.Core.EntityModel
 
             BritezaColor adjustedColor = null;
 
-            if ((highlightState == HighlightState.Focused) || (highlightState == HighlightState.Pressed))
+            if ((highlightState == HighlightState.Primary) || (highlightState == HighlightState.Primed))
             {
                 adjustedColor = (highlightType == AccessMethodHighlightType.Overlay)
                                     ? new BritezaColor(
@@ -2263,7 +2263,7 @@ namespace Snap.Core.EntityModel
                                         (byte)(primaryColor.A / 2))
                                     : primaryColor;
             }
-            else if (highlightState == HighlightState.Selected)
+            else if (highlightState == HighlightState.Secondary)
             {
                 // Check for null, just in case.
                 var color = primaryColor;
@@ -2286,7 +2286,7 @@ namespace Snap.Core.EntityModel
                         timing);
             }
             else if (GazeSelectionActivationMethod == GazeSelectionActivationMethod.Switch
-                || GazeSelectionActivationMethod == GazeSelectionActivationMethod.SwitchAndDwell)
+                || GazeSelectionActivationMethod == GazeSelectionActivationMethod.Blink)
             {
                 return AccessMethodSharpen.Create(
                     GetSharpenType(GazeSelectionStaticFeedbackType),

@@ -183,7 +183,7 @@ namespace Snap.Core.EntityModel
             {
                 return new PlaybackContext
                 {
-                    PlaybackMode = PlaybackMode.Loop,
+                    PlaybackMode = PlaybackMode.Queue,
                     Token = new AudioDataToken
                     {
                         AudioData = _alarmSound.Data,

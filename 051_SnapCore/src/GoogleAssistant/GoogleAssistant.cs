@@ -139,9 +139,9 @@ namespace Snap.Core.GoogleAssistant
 			_sas.Play(SnapSas.DefaultSequencer,
 				new SnapSas.SasHelperPlaybackQuery((PlaybackState state, IUser user) => new PlaybackContext
 				{
-					PlaybackMode = PlaybackMode.Primary,
+					PlaybackMode = PlaybackMode.Queue,
 					// Whilst Google do offer a volume option, which we could map to our userVoiceVolume setting, this requires the user to enable this option which I don't think we can do.
-					HaltMode = user.Settings.SpeechInterruptsSpeech ? HaltMode.Normal : HaltMode.Mute,
+					HaltMode = user.Settings.SpeechInterruptsSpeech ? HaltMode.All : HaltMode.None,
 					Token = new AudioDataToken
 					{
 						AudioData = data.ToArray(),

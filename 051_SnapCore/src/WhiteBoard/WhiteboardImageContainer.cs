@@ -190,9 +190,9 @@ namespace Snap.Core.WhiteBoard
 
         protected override void OnInputPressed(SKPoint localPt)
         {
-            // Only in Place mode does a press on the empty board clear the selection and restore
+            // Only in EditImages mode does a press on the empty board clear the selection and restore
             // the default tool.
-            if (ImageTool != ImageTool.Place) return;
+            if (ImageTool != ImageTool.EditImages) return;
 
             WhiteboardEditor.ClearSelection();
             WhiteboardEditor.RestoreDefaultTool();

@@ -39,7 +39,7 @@ namespace Snap.Core.Services.Impl
         public static void SetCoreFirstScanningAccessMethod(UserSettings userSettings, IGlobalSettings globalSettings)
         {
             userSettings.ScanningGroupScan = true;
-            userSettings.ScanningScanPattern = ScanPattern.RowByRow;
+            userSettings.ScanningScanPattern = ScanPattern.RowColumn;
             userSettings.ScanningScanBlankButtons = true;
         }
 

@@ -110,7 +110,7 @@ namespace Snap.Core.Services.Impl
 
             // this cannot be done in the shared IPC component, because we don't know if a user has eye tracking. The
             // shared IPC component has no knowledge of that.
-            if (_user.AccessMethodType == AccessMethodType.Gaze)
+            if (_user.AccessMethodType == AccessMethodType.GazeSelection)
             {
                 // Gaze users keep the screen awake only while gaze is recognized or activation is
                 // requested. In any other state the normal dimming and locking apply.
@@ -118,7 +118,7 @@ namespace Snap.Core.Services.Impl
                     accessMethodState == AccessMethodState.GazeRecognized ||
                     accessMethodState == AccessMethodState.ActivationRequested;
             }
-            else if (_user.AccessMethodType == AccessMethodType.MouseAndGaze)
+            else if (_user.AccessMethodType == AccessMethodType.MouseDwell)
             {
                 // Same rule as for Gaze.
                 _idleTimerController.IdleTimerDisabled =

@@ -134,7 +134,7 @@ namespace Snap.Core.Services.Impl
                 var hardwareInfo = CoreIoc.Provider.Resolve<IHardwareInfoProvider>().GetHardwareInfo();
                 var hardwareId = hardwareInfo.HardwareIdentifier.Identifier;
                 var appName = CoreIoc.Provider.Resolve<ISnapAppIdentitiesDelegate>().QuadaDorAppName;
-                var deviceType = hardwareInfo.GetMisaDexDeviceType();
+                var deviceType = hardwareInfo.GetMyTdDeviceType();
                 var deviceName = CoreIoc.Provider.Resolve<IDevice>().GetInfo().Name;
 
                 Descriptor = descriptor;

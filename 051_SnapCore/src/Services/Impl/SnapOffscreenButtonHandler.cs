@@ -104,7 +104,7 @@ namespace Snap.Core.Services.Impl
         protected override bool OnIsButtonEnabled(PageSet pageset, OffscreenButton button)
         {
             // pageset is dereferenced, so it must not be null here.
-            var eyeScrolling = pageset.User?.AccessMethodType == AccessMethodType.EyeGaze;
+            var eyeScrolling = pageset.User?.AccessMethodType == AccessMethodType.GazeSelection;
             var eyeGazeMenuAvailable = pageset.ToggleEyeGazeMenuCommand != null &&
                                        pageset.ToggleEyeGazeMenuCommand.CanExecute(null);
             switch (button)
