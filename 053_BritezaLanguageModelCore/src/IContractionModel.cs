@@ -30,5 +30,10 @@ namespace Briteza.LanguageModel.Core
 		// When interacting, after alternate interpretation, cancel and predict combination of words.
 		Avoid = 255, // Do not provide contraction regardless of unambiguity.
 		// Just normal processing of a pair of words, combining them naturally.
+
+		// Requested levels: with form contractions the common ones are made; without them only the
+		// mandatory ones.
+		UseFormContractions = Common,
+		DietSpeakFormContractions = Mandatory,
 	}
 }

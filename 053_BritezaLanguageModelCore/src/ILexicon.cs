@@ -22,6 +22,8 @@ namespace Briteza.LanguageModel.Core
 	{
 		None = 0,
 		DoNotAutoSymbolate = 1,
+		NoPronoun = 2,
+		Inflected = 4,
 	}
 
 	/// <summary>

@@ -13,6 +13,9 @@ namespace Briteza.LanguageModel.Core
 		All = ~0,
 		InterWordPunctuation = 1,
 		Elision = 2,
+		InflectionSource = 4,
+		Trailing = 8,
+		RightToLeft = 16,
 	}
 
 	public interface ITokenizer

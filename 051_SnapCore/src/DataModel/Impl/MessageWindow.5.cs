@@ -516,7 +516,7 @@ namespace Snap.Core.DataModel.Impl
                         var context = new PlaybackContext()
                         {
                             PlaybackMode = PlaybackMode.Mix,
-                            HaltMode = user.Settings.SpeechInterruptsSpeech ? HaltMode.NonWhitespace : HaltMode.WhitespaceOnly,
+                            HaltMode = user.Settings.SpeechInterruptsSpeech ? HaltMode.All : HaltMode.None,
                             Token = (recording == null) ? (ISasToken)new SpeechToken()
                             {
                                 PlaybackDeviceId = user.Settings.SpeechOutputDeviceId,

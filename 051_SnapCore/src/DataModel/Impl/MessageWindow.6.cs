@@ -155,7 +155,7 @@ namespace Snap.Core.DataModel.Impl
 
                                 var playbackContext = new PlaybackContext
                                 {
-                                    PlaybackMode = PlaybackMode.OverrideToken,
+                                    PlaybackMode = PlaybackMode.Mix,
                                     Token = recorded
                                         ? (ISasToken)new AudioDataToken
                                         {
