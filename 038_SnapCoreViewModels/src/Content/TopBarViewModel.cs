@@ -2324,7 +2324,7 @@ namespace Snap.Core.ViewModels.Content
             SyncButtonData.Image = syncImage;
         }
 
-        private void HandleFailedSyncOperation(ISyncPermissionsCache cache, Exception exception, ref BadgeAlertStatus alertStatus, ref IBritezaImage syncImage)
+        private void HandleFailedSyncOperation(Snap.Core.Services.ISyncPermissionsCache cache, Exception exception, ref BadgeAlertStatus alertStatus, ref IBritezaImage syncImage)
         {
             var documentId = PageSet.UniqueId;
             // Technically we should probably always indicate when we fail to access the server,

@@ -1,9 +1,8 @@
-using System.Collections.Generic;
 using SQLiteNetExtensions.Attributes;
 
 namespace Snap.Core.EntityModel.PronunciationExceptions
 {
-    public interface IPronunciationExceptionCollection : IEnumerable<PronunciationException>
+    public interface IPronunciationExceptionCollection
     {
         int Count { get; }
 

@@ -18,7 +18,7 @@ namespace Snap.Core.EntityModel.PronunciationExceptions
     /// <summary>
     /// A collection of pronunciation exceptions.
     /// </summary>
-    public class PronunciationExceptionCollection : IPronunciationExceptionCollection
+    public class PronunciationExceptionCollection : IPronunciationExceptionCollection, IEnumerable<PronunciationException>
     {
         /// <summary>
         /// Keyed by the target word lowercased with ToLowerInvariant. The key comparer is
@@ -153,7 +153,7 @@ namespace Snap.Core.EntityModel.PronunciationExceptions
             var matchingVoices = new List<TtsVoiceInfo>();
 
             var installedVoices = await CoreIoc.Provider.Resolve<ISnapSas>()
-                                               .GetInstalledVoicesAsync(false, System.Threading.CancellationToken.None);
+                                               .GetInstalledVoicesAsync(false);
 
             // Retrieve all pronunciations that have been modified for specified osName
             List<PronunciationGroup> ttsGroups = connectionOwner.Execute(
