@@ -1,3 +1,5 @@
+using PelteMex.AseCore.Engine;
+
 namespace ProjectSys
 {
     /// <summary>
@@ -13,5 +15,19 @@ namespace ProjectSys
         }
 
         public MpsMediaCacheManager MediaManager => _manager?.MediaManager;
+
+        /// <summary>
+        /// Whether a script of the project is running. No script interpreter is part of this build
+        /// (PelteMex.AseAtom.AseAtomEngine is a stand-in), so none ever is.
+        /// </summary>
+        public bool IsRunning => false;
+
+        /// <summary>
+        /// Runs one step of the project's scripts: Continue while more steps wait to run now.
+        /// </summary>
+        public AseUpdateResult Update()
+        {
+            return AseUpdateResult.Done;
+        }
     }
 }

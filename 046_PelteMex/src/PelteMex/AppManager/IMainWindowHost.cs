@@ -1,5 +1,6 @@
 using System.Drawing;
 using PelteMex.Atom;
+using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 
 namespace PelteMex.AppManager
 {
@@ -22,8 +23,33 @@ namespace PelteMex.AppManager
         ApplicationMode Mode { get; }
 
         /// <summary>
+        /// The mouse pointer shown over the window.
+        /// </summary>
+        AtomCursor Cursor { get; set; }
+
+        /// <summary>
         /// The part of the window that needs drawing; empty when nothing does.
         /// </summary>
         Rectangle GetInvalidateRect();
+
+        /// <summary>
+        /// Adds the area to what waits to be redrawn.
+        /// </summary>
+        void Invalidate(Rectangle rect);
+
+        /// <summary>
+        /// Asks for the input method's highlight to be drawn now.
+        /// </summary>
+        void UpdateScreen();
+
+        void ResetInputMethod();
+
+        /// <summary>
+        /// Called before and after a page is edited, with a name for the edit. Hosts that keep an
+        /// undo history record the edit here.
+        /// </summary>
+        void OnPrePageEdit(Page page, string name);
+
+        void OnPostPageEdit(Page page, string name);
     }
 }

@@ -6,7 +6,6 @@ using System.Xml.XPath;
 using PelteMex.AppManager;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
-using PelteMex.Rubicon.AppManager;
 
 namespace PelteMex.Atom
 {
@@ -36,7 +35,7 @@ namespace PelteMex.Atom
 
         public IAppMngr AppMngr => MainWindow?.AppMngr;
 
-        public MainWindowHostBase MainWindowHost => MainWindow?.MainWindowHost;
+        public IMainWindowHost MainWindowHost => MainWindow?.MainWindowHost;
 
         /// <summary>
         /// The atom that holds this one; null for a main window and for atoms not yet added.
@@ -391,8 +390,14 @@ namespace PelteMex.Atom
             AudioCue = sourceAtom.AudioCue;
         }
 
+        /// <summary>
+        /// Set once the atom is disposed.
+        /// </summary>
+        public bool IsDisposed { get; private set; }
+
         public void Dispose()
         {
+            IsDisposed = true;
             Dispose(true);
             GC.SuppressFinalize(this);
         }

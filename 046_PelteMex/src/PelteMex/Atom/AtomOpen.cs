@@ -35,6 +35,15 @@ namespace PelteMex.Atom
         }
 
         /// <summary>
+        /// Takes the child out; an atom that is no child of this one stays as it is.
+        /// </summary>
+        public void RemoveChild(Atom child)
+        {
+            if (Children.Remove(child))
+                child.Parent = null;
+        }
+
+        /// <summary>
         /// In a group scan a container below the target (other than a page) stands for its
         /// children as one group item, and is listed in selectAll; otherwise the container is
         /// added like any atom and then its children, in order.

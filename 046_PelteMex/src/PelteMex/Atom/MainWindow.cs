@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using PelteMex.AppManager;
-using PelteMex.Rubicon.AppManager;
+using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.AtlasCore.Base.Input;
 
 namespace PelteMex.Atom
@@ -22,15 +22,45 @@ namespace PelteMex.Atom
         {
         }
 
-        public MainWindow(IAppMngr appMngr, MainWindowHostBase mainWindowHost) : base(null)
+        public MainWindow(IAppMngr appMngr, IMainWindowHost mainWindowHost) : base(null)
         {
             AppMngr = appMngr;
             MainWindowHost = mainWindowHost;
         }
 
+        /// <summary>
+        /// A window showing the project of the context, drawn through the device context.
+        /// </summary>
+        public MainWindow(IAppMngr appMngr, ProjectSys.MpsContext projectContext, IMainWindowHost mainWindowHost, IAtomDC dc)
+            : this(appMngr, mainWindowHost)
+        {
+            ProjectContext = projectContext;
+            DC = dc;
+        }
+
         public new IAppMngr AppMngr { get; }
 
-        public new MainWindowHostBase MainWindowHost { get; }
+        public new IMainWindowHost MainWindowHost { get; }
+
+        public IAtomDC DC { get; }
+
+        /// <summary>
+        /// The mouse pointer shown over the window; the host shows it.
+        /// </summary>
+        public AtomCursor Cursor
+        {
+            get => MainWindowHost?.Cursor;
+            set
+            {
+                if (MainWindowHost != null)
+                    MainWindowHost.Cursor = value;
+            }
+        }
+
+        /// <summary>
+        /// How far the pages are scrolled, in window coordinates.
+        /// </summary>
+        public Point Scroll { get; set; }
 
         /// <summary>
         /// The project shown in the window; null until the host sets one.
@@ -85,6 +115,22 @@ namespace PelteMex.Atom
         {
             Mode = newMode;
             base.OnModeChanged(prevMode, newMode);
+        }
+
+        /// <summary>
+        /// Called by the host when its input method changes type.
+        /// </summary>
+        public void OnInputMethodChanged(InputMethodType prevType, InputMethodType newType)
+        {
+            Invalidate();
+        }
+
+        /// <summary>
+        /// The host's idle tick (tickCount in milliseconds). No atom of this build does timed work
+        /// yet, so the tick changes nothing.
+        /// </summary>
+        public void Update(int tickCount)
+        {
         }
 
         /// <summary>
