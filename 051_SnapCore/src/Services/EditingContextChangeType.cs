@@ -13,6 +13,8 @@ namespace Snap.Core.Services
         PageSettingsCategory,
         PageSetSettingsCategory,
         UserSettingsCategory,
-        SystemSettingsCategory
+        SystemSettingsCategory,
+        EditorViewType,
+        PageSet
     }
 }

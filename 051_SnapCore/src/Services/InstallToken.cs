@@ -88,6 +88,11 @@ namespace Snap.Core.Services
         /// </summary>
         IDownloadableItemInfo ItemInfo { get; }
 
+        /// <summary>
+        /// Download progress of the item, in percent.
+        /// </summary>
+        float DownloadPercentage { get; }
+
 
     }
 

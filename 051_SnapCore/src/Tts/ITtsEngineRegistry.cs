@@ -15,6 +15,8 @@ namespace Snap.Core.Tts
         VoiceKeeper,
         MicrosoftNeural,
         ElevenLabs,
+        AudioRecorder,
+        Android,
     }
 
     public interface ITtsEngineRegistry

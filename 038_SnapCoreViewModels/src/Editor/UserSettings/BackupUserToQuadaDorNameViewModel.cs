@@ -188,12 +188,12 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                     NameValidationResult result = ValidateBackupName(name);
                     // The extra validator is consulted only after the built-in checks pass, so the
                     // first failing result is the one reported.
-                    if (result == NameValidationResult.Valid && AdditionalNameValidator != null)
+                    if (result == NameValidationResult.Success && AdditionalNameValidator != null)
                     {
                         result = AdditionalNameValidator(name);
                     }
 
-                    if (result == NameValidationResult.Valid)
+                    if (result == NameValidationResult.Success)
                     {
                         // Name is published even while the server list is pending, but Next stays
                         // off until the recheck that follows the fetch.
@@ -216,7 +216,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                         return;
                     }
 
-                    errorText = NameValidator.ResultToString(result, NameValidationType.PackageName);
+                    errorText = NameValidator.ResultToString(result, NameValidationType.QuadaDorUserBackup);
                 }
             }
 
@@ -234,7 +234,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
             // backup titles on the account do. Backing up "Sam" while user "Sam" exists locally is
             // valid unless the account already holds a backup titled "sam". Other failures pass
             // through unchanged.
-            if (result == NameValidationResult.Valid || result == NameValidationResult.AlreadyExists)
+            if (result == NameValidationResult.Success || result == NameValidationResult.AlreadyExists)
             {
                 // Until the fetch completes this is empty, so no title can clash yet.
                 DownloadablePackageInfo[] backups = GetDownloadableBackups().ToArray();
@@ -244,7 +244,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                 }
                 else
                 {
-                    result = NameValidationResult.Valid;
+                    result = NameValidationResult.Success;
                 }
             }
 

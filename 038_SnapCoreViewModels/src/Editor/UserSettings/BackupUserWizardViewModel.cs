@@ -156,7 +156,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
         {
             if (destination == ExportDestination.Local)
             {
-                return _localViewModel = new ExportPackageLocalViewModel(userToBackup.FriendlyName, ImportExportType.UserBackup);
+                return _localViewModel = new ExportPackageLocalViewModel(userToBackup.FriendlyName, ImportExportType.User);
             }
 
             // The conflict page is considered only when backing up someone other than the current
@@ -165,7 +165,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
             // empty.
             if (currentUser.Descriptor.UniqueId != userToBackup.UniqueId)
             {
-                string currentEmail = currentUser.Settings.MyBrametoEmailAddress;
+                string currentEmail = currentUser.Settings.MyTbdEmailAddress;
                 string descriptorEmail = userToBackup.TryGetQuadaDorEmailAddress();
 
                 // if the MTD email address differ (and we both have one)

@@ -233,7 +233,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                     // The service reports the user's own name as AlreadyExists. That result is
                     // accepted when the name equals the descriptor's FriendlyName ignoring case,
                     // so renaming "Sam" to "sam" is allowed.
-                    if (result == NameValidationResult.Valid ||
+                    if (result == NameValidationResult.Success ||
                         (result == NameValidationResult.AlreadyExists && Descriptor.FriendlyName.Equals(name, StringComparison.CurrentCultureIgnoreCase)))
                     {
                         CanSave = true;
@@ -244,7 +244,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                     }
                     else
                     {
-                        errorText = NameValidator.ResultToString(result, NameValidationType.UserName);
+                        errorText = NameValidator.ResultToString(result, NameValidationType.User);
                     }
                 }
             }

@@ -258,7 +258,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
 
         private async System.Threading.Tasks.Task InitializeUris(CancellationToken cancellationToken)
         {
-            PrivacyPolicyUri = await _snapModel.GetStaticUri(SnapStaticUri.Privacy, cancellationToken);
+            PrivacyPolicyUri = await _snapModel.GetStaticUri(SnapStaticUri.PrivacyPolicy, cancellationToken);
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
             // Not awaited. The constructor returns while the URIs are still loading, so every URI
             // property starts as null and raises its change as each value arrives. A fault or
             // cancellation stops the sequence there and goes to FireAndForget with the logger.
-            TaskExtensions.FireAndForget(InitializeUris(_lifetimeCts.Token), _logger);
+            Snap.Core.Utilities.TaskExtensions.FireAndForget(InitializeUris(_lifetimeCts.Token), _logger);
 
             // Filling the labels here means a view binding right after construction sees text, not
             // nulls. Localize is also called again when the language changes.
@@ -86,31 +86,31 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
         /// Learn more about view partners
         /// </summary>
         public ICommand PartnersLearnMoreCommand =>
-            Commands.Get(() => _snapModel.LaunchStaticUri(SnapStaticUri.GoogleConsentPartnersLearnMore).FireAndForget(_logger));
+            Commands.Get(() => _snapModel.LaunchStaticUri(SnapStaticUri.GooglePartners).FireAndForget(_logger));
 
         /// <summary>
         /// Same for services
         /// </summary>
         public ICommand ServicesLearnMoreCommand =>
-            Commands.Get(() => _snapModel.LaunchStaticUri(SnapStaticUri.GoogleConsentServicesLearnMore).FireAndForget(_logger));
+            Commands.Get(() => _snapModel.LaunchStaticUri(SnapStaticUri.GoogleServicesPrivacy).FireAndForget(_logger));
 
         /// <summary>
         /// Same for guests
         /// </summary>
         public ICommand GuestsMyActivityCommand =>
-            Commands.Get(() => _snapModel.LaunchStaticUri(SnapStaticUri.GoogleConsentGuestsMyActivity).FireAndForget(_logger));
+            Commands.Get(() => _snapModel.LaunchStaticUri(SnapStaticUri.GoogleActivity).FireAndForget(_logger));
 
         /// <summary>
         /// Terms of service for the app
         /// </summary>
         public ICommand TermsOfServiceCommand =>
-            Commands.Get(() => _snapModel.LaunchStaticUri(SnapStaticUri.GoogleConsentTermsOfService).FireAndForget(_logger));
+            Commands.Get(() => _snapModel.LaunchStaticUri(SnapStaticUri.GoogleTermsOfService).FireAndForget(_logger));
 
         /// <summary>
         /// The privacy policy
         /// </summary>
         public ICommand PrivacyPolicyCommand =>
-            Commands.Get(() => _snapModel.LaunchStaticUri(SnapStaticUri.GoogleConsentPrivacyPolicy).FireAndForget(_logger));
+            Commands.Get(() => _snapModel.LaunchStaticUri(SnapStaticUri.GooglePrivacyPolicy).FireAndForget(_logger));
 
         /// <summary>
         /// The constructor never sets this, so the dialog opens in
@@ -630,11 +630,11 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
         {
             // The awaits run one after another in this fixed order. A failure or cancellation at
             // one step leaves that URI and every later one null.
-            GooglePartnersUri = await _snapModel.GetStaticUri(SnapStaticUri.GoogleConsentPartnersLearnMore, ct);
-            GoogleServicesUri = await _snapModel.GetStaticUri(SnapStaticUri.GoogleConsentServicesLearnMore, ct);
-            GoogleActivityUri = await _snapModel.GetStaticUri(SnapStaticUri.GoogleConsentGuestsMyActivity, ct);
-            GoogleTermsOfServicesUri = await _snapModel.GetStaticUri(SnapStaticUri.GoogleConsentTermsOfService, ct);
-            GooglePrivacyPolicyUri = await _snapModel.GetStaticUri(SnapStaticUri.GoogleConsentPrivacyPolicy, ct);
+            GooglePartnersUri = await _snapModel.GetStaticUri(SnapStaticUri.GooglePartners, ct);
+            GoogleServicesUri = await _snapModel.GetStaticUri(SnapStaticUri.GoogleServicesPrivacy, ct);
+            GoogleActivityUri = await _snapModel.GetStaticUri(SnapStaticUri.GoogleActivity, ct);
+            GoogleTermsOfServicesUri = await _snapModel.GetStaticUri(SnapStaticUri.GoogleTermsOfService, ct);
+            GooglePrivacyPolicyUri = await _snapModel.GetStaticUri(SnapStaticUri.GooglePrivacyPolicy, ct);
         }
     }
 }

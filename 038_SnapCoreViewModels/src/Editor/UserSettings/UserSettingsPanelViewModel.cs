@@ -123,15 +123,15 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                     viewModel = new UserSettingsViewModel(_editor);
                     break;
 
-                case UserSettingsCategory.Interfaces:
+                case UserSettingsCategory.Preferences:
                     viewModel = new UserSettingsPreferencesViewModel(_editor);
                     break;
 
-                case UserSettingsCategory.AccessMethods:
+                case UserSettingsCategory.AccessMethod:
                     viewModel = new AccessMethodSettingsViewModel(_editor);
                     break;
 
-                case UserSettingsCategory.DataTrackingOptIn:
+                case UserSettingsCategory.DataTracking:
                     viewModel = new UserSettingsDataTrackingViewModel(_editor);
                     break;
             }
@@ -150,10 +150,10 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
             // The same index is passed by ref through each call, so the order of these calls is
             // the order the categories are handled in.
             var index = 0;
-            UpdateCategory(ref index, UserSettingsCategory.User);
-            UpdateCategory(ref index, UserSettingsCategory.Interfaces);
-            UpdateCategory(ref index, UserSettingsCategory.AccessMethods);
-            UpdateCategory(ref index, UserSettingsCategory.DataTrackingOptIn);
+            UpdateCategory(ref index, UserSettingsCategory.User, true, null);
+            UpdateCategory(ref index, UserSettingsCategory.Preferences, true, null);
+            UpdateCategory(ref index, UserSettingsCategory.AccessMethod, true, null);
+            UpdateCategory(ref index, UserSettingsCategory.DataTracking, true, null);
         }
 
         private void SelectPrimaryCategory()

@@ -19,6 +19,7 @@ using Snap.Core.GoogleAssistant;
 using Snap.Core.GoogleAuthorization;
 using Snap.Core.Http;
 using Snap.Core.Ioc;
+using Snap.Core.Storage;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.Tts;
@@ -41,8 +42,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
         private static readonly SimpleOneWayBindingDescription<UserSettingsViewModel, EntityModel.UserSettings> SettingsBindingDescription =
             new SimpleOneWayBindingDescription<UserSettingsViewModel, EntityModel.UserSettings>
             {
-                { vm => vm.QuadaDorEmail,         m => m.MyBrametoEmailAddress },
-                { vm => vm.QuadaDorPasswordBytes, m => m.MyBrametoPassword     },
+                { vm => vm.QuadaDorEmail,         m => m.MyTbdEmailAddress },
+                { vm => vm.QuadaDorPasswordBytes, m => m.MyTbdPassword     },
             };
 
         /// <summary>
@@ -503,7 +504,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                 _ratePreviewState = value;
                 RaisePropertyChanged(nameof(RatePreviewState));
                 // The button image follows the state: pause while previewing and play otherwise.
-                RatePreviewStateImage = value == VoicePreviewState.Previewing ? _pauseImage : _playImage;
+                RatePreviewStateImage = value == VoicePreviewState.Playing ? _pauseImage : _playImage;
             }
         }
 
@@ -515,7 +516,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                 if (_pitchPreviewState == value) return;
                 _pitchPreviewState = value;
                 RaisePropertyChanged(nameof(PitchPreviewState));
-                PitchPreviewStateImage = value == VoicePreviewState.Previewing ? _pauseImage : _playImage;
+                PitchPreviewStateImage = value == VoicePreviewState.Playing ? _pauseImage : _playImage;
             }
         }
 
@@ -909,27 +910,27 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                         {
                             // Start shows the previewing state on the button that began the
                             // preview. Finish and Cancel both return it to previewed.
-                            if (trigger == PlaybackTrigger.Start)
+                            if (trigger == PlaybackTrigger.PlaybackBegan)
                             {
                                 if (isPitch)
                                 {
-                                    PitchPreviewState = VoicePreviewState.Previewing;
+                                    PitchPreviewState = VoicePreviewState.Playing;
                                 }
                                 else
                                 {
-                                    RatePreviewState = VoicePreviewState.Previewing;
+                                    RatePreviewState = VoicePreviewState.Playing;
                                 }
                             }
-                            else if (trigger == PlaybackTrigger.Finish ||
-                                     trigger == PlaybackTrigger.Cancel)
+                            else if (trigger == PlaybackTrigger.PlaybackEnded ||
+                                     trigger == PlaybackTrigger.PlaybackAborted)
                             {
                                 if (isPitch)
                                 {
-                                    PitchPreviewState = VoicePreviewState.Previewed;
+                                    PitchPreviewState = VoicePreviewState.ReadyToPlay;
                                 }
                                 else
                                 {
-                                    RatePreviewState = VoicePreviewState.Previewed;
+                                    RatePreviewState = VoicePreviewState.ReadyToPlay;
                                 }
 
                                 // Clearing the token here is the only way a later toggle can start

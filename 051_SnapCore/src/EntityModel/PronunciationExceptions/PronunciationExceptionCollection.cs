@@ -18,7 +18,7 @@ namespace Snap.Core.EntityModel.PronunciationExceptions
     /// <summary>
     /// A collection of pronunciation exceptions.
     /// </summary>
-    public class PronunciationExceptionCollection : IPronunciationExceptionCollection, IEnumerable<PronunciationException>
+    public class PronunciationExceptionCollection : IPronunciationExceptionCollection, IEnumerable<PronunciationException>, System.Collections.Specialized.INotifyCollectionChanged
     {
         /// <summary>
         /// Keyed by the target word lowercased with ToLowerInvariant. The key comparer is

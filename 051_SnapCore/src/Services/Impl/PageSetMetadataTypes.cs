@@ -16,7 +16,11 @@ namespace Snap.Core.Services.Impl
         Text = 4,
         PODD = 5,
         Gateway = 6,
-        Blank = 100
+        Blank = 100,
+        ParticipationOutcomes = 7,
+        CommunicationPageSetGeneral = 8,
+        Alphabet = 9,
+        Developer = 10
     }
 
     /// <summary>
@@ -52,6 +56,7 @@ namespace Snap.Core.Services.Impl
         Symbols = 1,
         Text = 2,
         Aphasia = 3,
-        BlankTemplate = 4
+        BlankTemplate = 4,
+        AAC = 5
     }
 }

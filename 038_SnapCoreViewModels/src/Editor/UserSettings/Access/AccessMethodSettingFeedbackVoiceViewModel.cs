@@ -791,13 +791,13 @@ public class AccessMethodSettingFeedbackVoiceViewModel : SnapViewModelBase, IPar
     {
         // Stopping is the default. Any change type not listed below cancels a running preview.
         var stop = true;
-        if (args.Type == EditingContextChangeType.ResourceUserSettingsCategory)
+        if (args.Type == EditingContextChangeType.UserSettingsCategory)
         {
             // Stays playing only if the new category is still audio feedback. The same rule
             // applies to the panel staying on user settings and the mode staying Edit. Editor view
             // type changes never stop it.
             stop = ((EditingContextUserSettingsCategoryChangedArgs)args).NewCategory !=
-                   UserSettingsCategory.AudioFeedback;
+                   UserSettingsCategory.AccessMethod;
         }
         else if (args.Type == EditingContextChangeType.SettingsPanel)
         {
@@ -863,7 +863,7 @@ public class AccessMethodSettingFeedbackVoiceViewModel : SnapViewModelBase, IPar
             },
             PlaybackDelegate = (trigger, tag) =>
             {
-                if (trigger == PlaybackTrigger.PlaybackStarted)
+                if (trigger == PlaybackTrigger.PlaybackBegan)
                 {
                     // The updater belongs to the command that was pressed, so only that control's
                     // state and icon change.
@@ -871,9 +871,9 @@ public class AccessMethodSettingFeedbackVoiceViewModel : SnapViewModelBase, IPar
                     return;
                 }
 
-                if (trigger is PlaybackTrigger.PlaybackFinished or PlaybackTrigger.PlaybackCancelled)
+                if (trigger is PlaybackTrigger.PlaybackEnded or PlaybackTrigger.PlaybackAborted)
                 {
-                    updater?.Invoke(VoicePreviewState.Paused);
+                    updater?.Invoke(VoicePreviewState.ReadyToPlay);
                     // Clearing the token here, rather than in the toggle, lets the next press
                     // start a fresh preview once playback has actually ended.
                     _previewToken = null;

@@ -446,6 +446,12 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
         }
 
         /// <summary>
+        /// True while the text is only the decimal separator, i.e. a number still being typed.
+        /// </summary>
+        private static bool IsAllowedLeadingDecimal(string value) =>
+            value == System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+
+        /// <summary>
         /// Lets a view reject a keystroke before it reaches ValueInputTextInSeconds. Empty text is
         /// accepted because deleting the last character can't be stopped.
         /// </summary>

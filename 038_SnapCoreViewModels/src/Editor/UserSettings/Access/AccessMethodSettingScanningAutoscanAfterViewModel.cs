@@ -33,9 +33,9 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                 EntityModel.UserSettings
             >()
             {
-                (vm => vm.ScanAfterSelection, m => m.ScanningAutoscanAfterSelection),
-                (vm => vm.ScanAfterPageChange, m => m.ScanningAutoscanAfterPageChange),
-                (vm => vm.ScanAfterSpeaking, m => m.ScanningAutoscanAfterSpeaking)
+                { vm => vm.ScanAfterSelection, m => m.ScanningAutoscanAfterSelection },
+                { vm => vm.ScanAfterPageChange, m => m.ScanningAutoscanAfterPageChange },
+                { vm => vm.ScanAfterSpeaking, m => m.ScanningAutoscanAfterSpeaking }
             };
 
         private SimpleOneWayBindingContext<
@@ -230,7 +230,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                         this,
                         CurrentUser.Settings,
                         BindingDescription,
-                        haveDebugInfo: true
+                        updateImmediately: true
                     );
                 }
             }

@@ -31,8 +31,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                 EntityModel.UserSettings
             >()
             {
-                (vm => vm.ScanPasses, m => m.ScanningScanPasses),
-                (vm => vm.ScanPostPassAction, m => m.ScanningScanPostPassAction)
+                { vm => vm.ScanPasses, m => m.ScanningScanPasses },
+                { vm => vm.ScanPostPassAction, m => m.ScanningScanPostPassAction }
             };
 
         private SimpleOneWayBindingContext<
@@ -275,7 +275,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                         this,
                         CurrentUser.Settings,
                         BindingDescription,
-                        haveDebugInfo: true
+                        updateImmediately: true
                     );
                 }
             }

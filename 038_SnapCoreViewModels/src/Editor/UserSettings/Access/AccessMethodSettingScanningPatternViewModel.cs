@@ -293,7 +293,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
 				// If no "ScanPasses" converter is registered or it returns a non-string, the count
 				// part is null and the result starts with ", ".
 				var scanPassesLabel = resolver.Find("ScanPasses") is IMvxValueConverter converter
-					? converter.Convert(ScanPasses, typeof(string), ValueConverterOption.None, Strings.Culture) as string
+					? converter.Convert(ScanPasses, typeof(string), ValueConverterOption.Name, Strings.Culture) as string
 					: null;
 
 				string action;

@@ -623,11 +623,11 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
 
                 switch (AutoscanAfterSpeaking)
                 {
-                    case AutoScanAfterSpeaking.Immediately:
+                    case AutoScanAfterSpeaking.Immediate:
                         selector = Strings.AutoScanAfterSpeakingImmediate;
                         break;
 
-                    case AutoScanAfterSpeaking.FinishedSpeaking:
+                    case AutoScanAfterSpeaking.SpeakingFinished:
                         selector = Strings.AutoScanAfterSpeakingSpeakingFinished;
                         break;
 
@@ -767,11 +767,11 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
             switch (subEditor)
             {
                 case AmsScanTypeSubEditorType.Switch1Input:
-                    SubEditorViewModel = new EnumPickerViewModel(this, nameof(Switch1Input), nameof(Strings.SwitchInputTitle), nameof(Strings.ScanTypeTitle), AccessMethodHelper.GetScanningSwitchHotKeys(), allowBackgroundTap: true);
+                    SubEditorViewModel = new EnumPickerViewModel(this, nameof(Switch1Input), nameof(Strings.SwitchInputTitle), nameof(Strings.ScanTypeTitle), AccessMethodHelper.GetScanningSwitchHotKeys());
                     break;
 
                 case AmsScanTypeSubEditorType.Switch2Input:
-                    SubEditorViewModel = new EnumPickerViewModel(this, nameof(Switch2Input), nameof(Strings.SwitchInputTitle), nameof(Strings.ScanTypeTitle), AccessMethodHelper.GetScanningSwitchHotKeys(), allowBackgroundTap: true);
+                    SubEditorViewModel = new EnumPickerViewModel(this, nameof(Switch2Input), nameof(Strings.SwitchInputTitle), nameof(Strings.ScanTypeTitle), AccessMethodHelper.GetScanningSwitchHotKeys());
                     break;
 
                 case AmsScanTypeSubEditorType.AutoscanSpeed:

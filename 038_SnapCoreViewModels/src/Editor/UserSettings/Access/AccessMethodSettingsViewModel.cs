@@ -19,6 +19,7 @@ using Snap.Core.ViewModels.Utilities;
 namespace Snap.Core.ViewModels.Editor.UserSettings.Access
 {
     using UserSettings = Snap.Core.EntityModel.UserSettings;
+    using Page = Snap.Core.EntityModel.Page;
 
     public partial class AccessMethodSettingsViewModel : SnapViewModelBase, IParentEditorViewModel
     {
@@ -285,7 +286,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                     // ms autoscan gives a 1500 ms cap and 1001 ms gives 500 ms. Other scan types
                     // get no limit.
                     HoldReleaseLimitingPropertyInfo lockedReleaseProperty = null;
-                    if (ScanningScanType == ScanType.Auto)
+                    if (ScanningScanType == ScanType.AutoScan)
                     {
                         lockedReleaseProperty = new HoldReleaseLimitingPropertyInfo(Strings.AutoscanSpeed, ScanningAutoscanTime / 2, true);
                     }
@@ -410,7 +411,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                 return;
             }
 
-            if (_scanningScanType == ScanType.Auto && ScanningReleaseTime > (ScanningAutoscanTime / 2))
+            if (_scanningScanType == ScanType.AutoScan && ScanningReleaseTime > (ScanningAutoscanTime / 2))
             {
                 ScanningReleaseTime = (ScanningAutoscanTime / 2);
             }

@@ -407,7 +407,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                 if (settings != null)
                 {
                     settings.TouchNavigationType = value;
-                    if (settings.AccessMethodType == AccessMethodType.None)
+                    if (settings.AccessMethodType == AccessMethodType.Touch)
                     {
                         // Follows the same rule as the AccessMethodType setter: buttons are used
                         // unless the type is Swipe. The page set preference and the user setting
@@ -1075,7 +1075,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
         {
             get
             {
-                return ScanningScanType != ScanType.ByTwoSwitches;
+                return ScanningScanType != ScanType.TwoSwitch;
             }
         }
 
@@ -1370,7 +1370,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                 var selectionTypeLabel = MouseDwellSelectTypeConverter.Convert(MouseDwellSelectType, typeof(string), null, null) as string;
 
                 string entryTimeLabel;
-                if (MouseDwellSelectType == MouseDwellSelectType.OnDwell)
+                if (MouseDwellSelectType == MouseDwellSelectType.Dwell)
                 {
                     entryTimeLabel = $"{((float)MouseDwellTime) / 1000:F1}s";
                 }
@@ -1616,13 +1616,13 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
             get
             {
                 var selectionTypeLabel = GazeActivationTypeConverter.Convert(GazeSelectionActivationMethod, typeof(string), null, null) as string;
-                if (GazeSelectionActivationMethod == GazeSelectionActivationMethod.OnGaze)
+                if (GazeSelectionActivationMethod == GazeSelectionActivationMethod.Blink)
                 {
                     return selectionTypeLabel;
                 }
 
                 string entryTimeLabel;
-                if (GazeSelectionActivationMethod == GazeSelectionActivationMethod.OnDwell)
+                if (GazeSelectionActivationMethod == GazeSelectionActivationMethod.Dwell)
                 {
                     entryTimeLabel = $"{((float)GazeSelectionDwellTime) / 1000:F1}s";
                 }
@@ -1698,10 +1698,10 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                 string typeLabel;
                 var noColorLabel = false;
 
-                if (GazeSelectionActivationMethod == GazeSelectionActivationMethod.OnDwell)
+                if (GazeSelectionActivationMethod == GazeSelectionActivationMethod.Dwell)
                 {
                     var feedbackType = GazeSelectionDwellFeedbackType;
-                    if (feedbackType == DwellFeedbackType.Progress)
+                    if (feedbackType == DwellFeedbackType.Invisible)
                     {
                         noColorLabel = true;
                     }
@@ -1711,7 +1711,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                 else
                 {
                     var feedbackType = GazeSelectionStaticFeedbackType;
-                    if (feedbackType == StaticFeedbackType.None)
+                    if (feedbackType == StaticFeedbackType.Invisible)
                     {
                         noColorLabel = true;
                     }
@@ -1775,10 +1775,10 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                 // && binds tighter than ||. So this reads as (OnSwitch and static feedback not
                 // None) or (OnDwell and dwell feedback not Progress). For OnGaze it is always
                 // false.
-                return GazeSelectionActivationMethod == GazeSelectionActivationMethod.OnSwitch &&
-                       GazeSelectionStaticFeedbackType != StaticFeedbackType.None ||
-                       GazeSelectionActivationMethod == GazeSelectionActivationMethod.OnDwell &&
-                       GazeSelectionDwellFeedbackType != DwellFeedbackType.Progress;
+                return GazeSelectionActivationMethod == GazeSelectionActivationMethod.Switch &&
+                       GazeSelectionStaticFeedbackType != StaticFeedbackType.Invisible ||
+                       GazeSelectionActivationMethod == GazeSelectionActivationMethod.Dwell &&
+                       GazeSelectionDwellFeedbackType != DwellFeedbackType.Invisible;
             }
         }
 
@@ -2843,7 +2843,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
         {
             get
             {
-                return AccessMethodType == AccessMethodType.Mouse;
+                return AccessMethodType == AccessMethodType.MouseDwell;
             }
         }
 

@@ -63,7 +63,7 @@ public class AccessMethodTypeInfo : ILocalizable, INotifyPropertyChanged
 
         // The converter returns object. The option argument selects the name or the description
         // text for the same type.
-        FriendlyName = (string?)converter.Convert(Type, null, ValueConverterOption.FriendlyName, null);
+        FriendlyName = (string?)converter.Convert(Type, null, ValueConverterOption.Name, null);
         Description = (string?)converter.Convert(Type, null, ValueConverterOption.Description, null);
 
         // Without a status key, Status keeps its current value, which is null unless set earlier.

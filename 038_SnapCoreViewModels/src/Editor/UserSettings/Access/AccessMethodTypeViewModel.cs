@@ -101,7 +101,7 @@ public sealed class AccessMethodTypeViewModel : LocalizablePropertyViewModel<Acc
 
             // Only gaze selection depends on the tracker. It stays in the list, marked not
             // installed with a status message, rather than being removed.
-            if (type == AccessMethodType.TobiiGazeSelection && !_eyeTracker.IsEyeTrackerConnected)
+            if (type == AccessMethodType.GazeSelection && !_eyeTracker.IsEyeTrackerConnected)
             {
                 statusKey = nameof(Strings.EyeTrackerNotConnectedShort);
                 isInstalled = false;

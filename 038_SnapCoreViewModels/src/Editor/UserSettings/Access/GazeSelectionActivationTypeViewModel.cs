@@ -340,7 +340,7 @@ public class GazeSelectionActivationTypeViewModel : SnapViewModelBase, IParentEd
     /// Shows/hides the switch input selection.
     /// </summary>
     public bool ShowSwitchInputSelection =>
-        GazeSelectionActivationMethod == GazeSelectionActivationMethod.GazeSelectionSingleSwitch;
+        GazeSelectionActivationMethod == GazeSelectionActivationMethod.Switch;
 
     public string? DwellLabel
     {

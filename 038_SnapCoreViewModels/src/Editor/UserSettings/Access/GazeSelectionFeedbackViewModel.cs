@@ -144,7 +144,7 @@ public class GazeSelectionFeedbackViewModel : SnapViewModelBase, IParentEditorVi
             if (CurrentUser?.Settings != null)
             {
                 CurrentUser.Settings.GazeSelectionActivationMethod = value;
-                CurrentUser.Settings.Save(withNotification: true);
+                CurrentUser.Settings.Save();
             }
 
             RaisePropertyChanged(() => GazeSelectionActivationMethod);
@@ -165,7 +165,7 @@ public class GazeSelectionFeedbackViewModel : SnapViewModelBase, IParentEditorVi
             if (CurrentUser?.Settings != null)
             {
                 CurrentUser.Settings.GazeSelectionDwellFeedbackType = value;
-                CurrentUser.Settings.Save(withNotification: true);
+                CurrentUser.Settings.Save();
             }
 
             RaisePropertyChanged(() => GazeSelectionDwellFeedbackType);
@@ -186,7 +186,7 @@ public class GazeSelectionFeedbackViewModel : SnapViewModelBase, IParentEditorVi
             if (CurrentUser?.Settings != null)
             {
                 CurrentUser.Settings.GazeSelectionStaticFeedbackType = value;
-                CurrentUser.Settings.Save(withNotification: true);
+                CurrentUser.Settings.Save();
             }
 
             RaisePropertyChanged(() => GazeSelectionStaticFeedbackType);
@@ -208,7 +208,7 @@ public class GazeSelectionFeedbackViewModel : SnapViewModelBase, IParentEditorVi
             if (CurrentUser?.Settings != null)
             {
                 CurrentUser.Settings.GazeSelectionFeedbackColor = value;
-                CurrentUser.Settings.Save(withNotification: true);
+                CurrentUser.Settings.Save();
             }
 
             RaisePropertyChanged(() => GazeSelectionFeedbackColor);
@@ -230,7 +230,7 @@ public class GazeSelectionFeedbackViewModel : SnapViewModelBase, IParentEditorVi
             if (CurrentUser?.Settings != null)
             {
                 CurrentUser.Settings.GazeSelectionFeedbackRadius = value;
-                CurrentUser.Settings.Save(withNotification: true);
+                CurrentUser.Settings.Save();
             }
 
             RaisePropertyChanged(() => GazeSelectionFeedbackRadius);

@@ -114,7 +114,7 @@ public class GazeSelectionOffscreenMenuViewModel : SnapViewModelBase, ILocalizab
             if (CurrentUser?.Settings != null)
             {
                 CurrentUser.Settings.GazeSelectionOffscreenPause = value;
-                CurrentUser.Settings.Save(withNotification: true);
+                CurrentUser.Settings.Save();
             }
 
             RaisePropertyChanged(() => OffscreenPause);
@@ -136,7 +136,7 @@ public class GazeSelectionOffscreenMenuViewModel : SnapViewModelBase, ILocalizab
             if (CurrentUser?.Settings != null)
             {
                 CurrentUser.Settings.GazeSelectionOffscreenNativeAccess = value;
-                CurrentUser.Settings.Save(withNotification: true);
+                CurrentUser.Settings.Save();
             }
 
             RaisePropertyChanged(() => OffscreenNativeAccess);
@@ -157,7 +157,7 @@ public class GazeSelectionOffscreenMenuViewModel : SnapViewModelBase, ILocalizab
             if (CurrentUser?.Settings != null)
             {
                 CurrentUser.Settings.GazeSelectionOffscreenSleep = value;
-                CurrentUser.Settings.Save(withNotification: true);
+                CurrentUser.Settings.Save();
             }
 
             RaisePropertyChanged(() => OffscreenSleep);

@@ -29,7 +29,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
             _windowsControlTypes = new List<WindowsControlTypeInfo>();
             foreach (WindowsControlMode type in Enum.GetValues(typeof(WindowsControlMode)))
             {
-                if (type != WindowsControlMode.None)
+                if (type != WindowsControlMode.Invalid)
                 {
                     var isTypeSupported = _eyeTracker.IsWindowsControlTypeSupported(type);
                     var isSelected = _eyeTracker.WindowsControlMode == type;

@@ -248,6 +248,12 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
             RaisePropertyChanged(nameof(Value));
         }
         
+        /// <summary>
+        /// True while the text is only the decimal separator, i.e. a number still being typed.
+        /// </summary>
+        private static bool IsAllowedLeadingDecimal(string value) =>
+            value == System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+
         public bool AllowValueInput(string value) =>
             string.IsNullOrEmpty(value) || IsAllowedLeadingDecimal(value) ||
             double.TryParse(value, out var _);

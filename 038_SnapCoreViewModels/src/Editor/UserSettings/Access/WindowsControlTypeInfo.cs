@@ -40,7 +40,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
         public void Localize()
         {
             var converter = new WindowsControlModeValueConverter();
-            FriendlyName = (string)converter.Convert(Type, null, ValueConverterOption.FriendlyName, null);
+            FriendlyName = (string)converter.Convert(Type, null, ValueConverterOption.Name, null);
             Description = (string)converter.Convert(Type, null, ValueConverterOption.Description, null);
             // Status stays empty when no key was given. Otherwise the key is localized, as for
             // unsupported modes.

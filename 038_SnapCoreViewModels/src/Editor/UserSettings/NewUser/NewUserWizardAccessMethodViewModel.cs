@@ -119,7 +119,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
 				if (_selectedAccessMethodItem != null)
 					_selectedAccessMethodItem.IsSelected = true;
 				// No selection maps to AccessMethodType.None.
-				SelectedAccessMethodType = _selectedAccessMethodItem?.AccessMethod ?? AccessMethodType.None;
+				SelectedAccessMethodType = _selectedAccessMethodItem?.AccessMethod ?? AccessMethodType.Touch;
 				NextEnabled = _selectedAccessMethodItem != null;
 				UpdateDescriptionText();
 				// Runs on every change, including the first selection made during construction

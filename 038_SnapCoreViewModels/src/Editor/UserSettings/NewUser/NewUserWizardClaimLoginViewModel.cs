@@ -179,20 +179,20 @@ public class NewUserWizardClaimLoginViewModel : NewUserWizardLoginViewModelBase
                     return;
                 
                 // "Manage Products" static page
-                var redirectUri = await SnapApplication.GetStaticUri(SnapStaticUri.ManageProductTokens);
+                var redirectUri = await SnapApplication.GetStaticUri(SnapStaticUri.QuadaDorTokens);
 
                 if (AppLauncher != null && redirectUri != null)
-                    await AppLauncher.LaunchAppEmbedded(redirectUri.Uri);
+                    await AppLauncher.LaunchAppEmbedded(redirectUri.Uri, false);
             }
         );
         
         SetUpProAccountCommand = new MvxAsyncCommand(async () =>
         {
             // "Set up pro account" static page
-            var redirectUri = await SnapApplication.GetStaticUri(SnapStaticUri.PartnerPurchase);
+            var redirectUri = await SnapApplication.GetStaticUri(SnapStaticUri.QuadaDorProAccount);
 
             if (AppLauncher != null && redirectUri != null)
-                await AppLauncher.LaunchAppEmbedded(redirectUri.Uri);
+                await AppLauncher.LaunchAppEmbedded(redirectUri.Uri, false);
         });
     }
 

@@ -96,7 +96,7 @@ public class NewUserWizardCommunicationTypeViewModel : NewUserWizardPageViewMode
 	/// <summary>
 	/// None whenever no option is chosen.
 	/// </summary>
-	public UserCommunicationType SelectedCommunicationType => _selectedCommunicationTypeItem?.CommunicationType ?? UserCommunicationType.None;
+	public UserCommunicationType SelectedCommunicationType => _selectedCommunicationTypeItem?.CommunicationType ?? UserCommunicationType.Unspecified;
 
 	public UserCommunicationTypeItem? SelectedCommunicationTypeItem
 	{
@@ -160,10 +160,10 @@ public class NewUserWizardCommunicationTypeViewModel : NewUserWizardPageViewMode
 	{
 		return type switch
 		{
-			UserCommunicationType.Symbol => _resourceService.GetImage("SymbolCommunicationType.png"),
+			UserCommunicationType.Symbols => _resourceService.GetImage("SymbolCommunicationType.png"),
 			UserCommunicationType.Text => _resourceService.GetImage("TextCommunicationType.png"),
 			UserCommunicationType.Aphasia => _resourceService.GetImage("AphasiaCommunicationType.png"),
-			UserCommunicationType.Blank => _resourceService.GetImage("BlankTemplateCommunicationType.png"),
+			UserCommunicationType.BlankTemplate => _resourceService.GetImage("BlankTemplateCommunicationType.png"),
 			_ => null,
 		};
 	}
@@ -175,8 +175,8 @@ public class NewUserWizardCommunicationTypeViewModel : NewUserWizardPageViewMode
 	{
 		return type switch
 		{
-			UserCommunicationType.Blank
-				or UserCommunicationType.Symbol
+			UserCommunicationType.BlankTemplate
+				or UserCommunicationType.Symbols
 				or UserCommunicationType.Text => "AllAges",
 			UserCommunicationType.Aphasia => "Adults",
 			_ => null,

@@ -77,7 +77,7 @@ public class NewUserWizardContentEngine
 			return false;
 		}
 
-		SelectedCommunicationType = UserCommunicationType.None;
+		SelectedCommunicationType = UserCommunicationType.Unspecified;
 		SelectedCategory = null;
 		SelectedPageSet = PageSetInfo.Empty;
 		// Assigned after the resets and before filtering, because the filter and the
@@ -264,7 +264,7 @@ public class NewUserWizardContentEngine
 					}
 				}
 
-				if (ps.Metadata.Category == PageSetCategory.ExpressCanada && selectedLanguage.TwoLetterISOLanguageName is "en" or "fr")
+				if (ps.Metadata.Category == PageSetCategory.Express && selectedLanguage.TwoLetterISOLanguageName is "en" or "fr")
 				{
 					// Express Canada has a singular "French-English Bilingual" page set that should show up for both languages
 					if (ps.Descriptor.ContentIdentifier == PageSetContentIdentifiers.ExpressCanadaFrenchEnglishBilingual18Identifier)
@@ -331,7 +331,7 @@ public class NewUserWizardContentEngine
 			.GetBundledPageSets()
 			.Where(ps =>
 			{
-				return !isIosEnterpriseApp || ps.Metadata.Category != PageSetCategory.MultiPoint;
+				return !isIosEnterpriseApp || ps.Metadata.Category != PageSetCategory.MotorPlanning;
 			});
 	}
 
@@ -380,7 +380,7 @@ public class NewUserWizardPageSetCategoryGrouping
 		return category switch
 		{
 			PageSetCategory.Express => SnapProduct.Express,
-			PageSetCategory.MultiPoint => SnapProduct.MultiPoint,
+			PageSetCategory.MotorPlanning => SnapProduct.MultiPoint,
 			_ => SnapProduct.Snap,
 		};
 	}

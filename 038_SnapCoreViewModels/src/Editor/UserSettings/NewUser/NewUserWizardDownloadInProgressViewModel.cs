@@ -29,7 +29,7 @@ public class NewUserWizardDownloadInProgressViewModel : ImportPackageDownloadVie
     private string downloadFilePath;
 
 
-    public NewUserWizardDownloadInProgressViewModel(NewUserWizardViewModel parentWizard, Version screenVersion = null) : base(ImportExportType.Restore, false)
+    public NewUserWizardDownloadInProgressViewModel(NewUserWizardViewModel parentWizard, Version screenVersion = null) : base(ImportExportType.PageSet, false)
     {
         _parentWizard = parentWizard;
         _fileStore = CoreIoc.Provider.Resolve<IFileStore>();

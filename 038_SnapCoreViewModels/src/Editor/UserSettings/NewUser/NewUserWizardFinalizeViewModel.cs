@@ -22,6 +22,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
     using Utilities;
     using Snap.Core.Common;
     using Snap.Core.Storage;
+    using Snap.Core.Utilities;
+    using Snap.Core.ViewModels.Content;
 
     /// <summary>
     /// This is the last part of the new user workflow, responsible for actually create a new user in a background task.
@@ -469,7 +471,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     // Any result other than Valid is turned into a user-facing state. That mapping
                     // may await an app store version lookup, so it runs without blocking this
                     // callback.
-                    if ( restoreState.ValidityResult != UserRestoreValidity.Valid )
+                    if ( restoreState.ValidityResult != UserRestoreValidity.OK )
                     {
                         HandleValidityError( restoreState.ValidityResult ).FireAndForget( _logger );
                         return;
@@ -521,7 +523,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                 // Order matters here. A deprecated device wins only when a store version was
                 // obtained and the device cannot reach it. If IAppUpdateService is not registered
                 // or returns null, that check is skipped and the store checks decide.
-                case UserRestoreValidity.TooNew:
+                case UserRestoreValidity.NewVersionRequired:
                 {
                     Version appStoreVersion = null;
                     if ( CoreIoc.Provider.TryResolve<IAppUpdateService>( out var appUpdateService ) )
@@ -546,7 +548,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
 
                 // The restore cannot be placed on this device, which is reported to the user as
                 // lack of space.
-                case UserRestoreValidity.NotAvailableOnDevice:
+                case UserRestoreValidity.NotEnoughSpace:
                 {
                     FinalizeState = FinalizeStatus.NotEnoughSpace;
                     break;
@@ -554,10 +556,10 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
 
                 // Every other value, including ones added to the enum later, is shown as a corrupt
                 // file.
-                case UserRestoreValidity.Corrupted:
-                case UserRestoreValidity.Empty:
-                case UserRestoreValidity.TooBig:
-                case UserRestoreValidity.Unknown:
+                case UserRestoreValidity.CorruptFile:
+                case UserRestoreValidity.InvalidPageSet:
+                case UserRestoreValidity.InvalidUserSettings:
+                case UserRestoreValidity.OtherError:
                 default:
                 {
                     FinalizeState = FinalizeStatus.CorruptFile;
@@ -582,11 +584,11 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
             else
             {
                 // Update UI to get user feedback and to resolve the restore conflicts.
-                if ( restoreState.UnresolvedConflicts.Contains( UserRestoreConflict.UserDuplicated ) )
+                if ( restoreState.UnresolvedConflicts.Contains( UserRestoreConflict.UserAlreadyExists ) )
                 {
                     FinalizeState = FinalizeStatus.UserAlreadyExists;
                 }
-                else if ( restoreState.UnresolvedConflicts.Contains( UserRestoreConflict.UserNameDuplicated ) )
+                else if ( restoreState.UnresolvedConflicts.Contains( UserRestoreConflict.UserNameAlreadyExists ) )
                 {
                     FinalizeState = FinalizeStatus.UserNameAlreadyExists;
                     // Seeds the editable name with a suggestion. The RawName setter revalidates it
@@ -662,7 +664,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
             var validationResult = _restoreState != null ? _restoreState.ValidateNewUserName( name ) : _userService.ValidateNewUserName( name );
             switch ( validationResult )
             {
-                case NameValidationResult.Valid:
+                case NameValidationResult.Success:
                 {
                     NewUserName = name;
                     EnableRestoreUserWithNewName = true;
@@ -671,7 +673,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     break;
                 }
 
-                case NameValidationResult.Empty:
+                case NameValidationResult.NullOrEmpty:
                 {
                     NewUserName = null;
                     EnableRestoreUserWithNewName = false;
@@ -681,9 +683,9 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                 }
 
                 case NameValidationResult.AlreadyExists:
-                case NameValidationResult.TooLong:
-                case NameValidationResult.ContainsInvalidCharacters:
-                case NameValidationResult.InvalidTransliit:
+                case NameValidationResult.MaxLengthExceeded:
+                case NameValidationResult.InvalidCharacters:
+                case NameValidationResult.SystemReserved:
                 {
                     NewUserName = null;
                     EnableRestoreUserWithNewName = false;
@@ -810,14 +812,14 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
             settings.AccessMethodType = newUserInfo.AccessMethod;
             // Must follow the access method assignment, because the navigation type is read from
             // these settings.
-            settings.UseButtonNavigation = AccessMethodHelper.GetActiveNavigationType( settings ) != ButtonNavigationType.Disabled;
+            settings.UseButtonNavigation = AccessMethodHelper.GetActiveNavigationType( settings ) != NavigationType.None;
 
             settings.MyTbdEmailAddress = newUserInfo.QuadaDorLoginToken?.LatestLoginInfo?.Email;
             if ( !string.IsNullOrEmpty( newUserInfo.QuadaDorLoginToken?.Password ) )
             {
                 // Stored as UTF-8 bytes passed through Scramble, and only when a password exists.
                 // Otherwise the factory default is kept.
-                settings.MyTbdPassword = Encoding.UTF8.GetBytes( newUserInfo.QuadaDorLoginToken.Password ).Scramble();
+                settings.MyTbdPassword = Utils.Scramble( Encoding.UTF8.GetBytes( newUserInfo.QuadaDorLoginToken.Password ) );
             }
 
             settings.Name = newUserInfo.Name;

@@ -177,7 +177,7 @@ public class NewUserWizardGridSizePickerViewModel : PropertyViewModel<NewUserWiz
     private static IEnumerable<GridDimensionInfo> GetGridDimensionOptions(Services.Impl.PageSetInfo pageSet)
     {
         var customGridDimensions = pageSet.Descriptor?.PreferredGridDimensions.ToList();
-        var options = customGridDimensions?.Any() == true
+        IEnumerable<GridDimensionInfo> options = customGridDimensions?.Any() == true
             ? customGridDimensions
             : GridDimensionInfo.StandardGridDimensions;
 

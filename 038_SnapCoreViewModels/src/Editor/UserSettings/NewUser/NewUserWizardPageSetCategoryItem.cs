@@ -63,7 +63,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
         {
             TitleText = (string)_titleValueConverter.Convert(Category, typeof(string), null, Strings.Culture);
             // The same converter gives the description when passed the Tooltip option.
-            DescriptionText = (string)_titleValueConverter.Convert(Category, typeof(string), ValueConverterOption.Tooltip, Strings.Culture);
+            DescriptionText = (string)_titleValueConverter.Convert(Category, typeof(string), ValueConverterOption.Description, Strings.Culture);
         }
 
         protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)

@@ -344,7 +344,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
 
                 var premiumSymbolProductViewModel = new StoreProductViewModel
                 (
-                    SnapAppStoreProductType.Wordbank,
+                    SnapAppStoreProductType.MetacomPerpetual,
                     CoreIoc.Provider.Resolve<IResourceService>().GetImage("Metacom_Icon_White.png"),
                     "MetacomSymbolsName",
                     holdUrl,
@@ -564,11 +564,11 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
             /// </summary>
             public static int CompareSymbolTypes(PageSetSymbolType symbolTypeX, PageSetSymbolType symbolTypeY)
             {
-                if (symbolTypeX == PageSetSymbolType.Pictographic && symbolTypeY != PageSetSymbolType.Pictographic)
+                if (symbolTypeX == PageSetSymbolType.PCS && symbolTypeY != PageSetSymbolType.PCS)
                 {
                     return -1;
                 }
-                if (symbolTypeY == PageSetSymbolType.Pictographic && symbolTypeX != PageSetSymbolType.Pictographic)
+                if (symbolTypeY == PageSetSymbolType.PCS && symbolTypeX != PageSetSymbolType.PCS)
                 {
                     return 1;
                 }

@@ -66,13 +66,13 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
         // Runs synchronously until the first await, so the list is already cleared and the status
         // is Retrieving before Localize fills in the text. PackageFilter must already be set,
         // because a failed fetch can end in UpdateFilteredPackages, which dereferences it.
-        this.FireAndForget(PopulateDownloadablePackagesAsync(), _logger);
+        PopulateDownloadablePackagesAsync().FireAndForget(_logger);
         Localize();
     }
 
     /// <summary>
     /// Gets or sets the selected package. Setting the value updates <see cref="PackageInfoItem.IsSelected"/>
-    /// and raises <see cref="AppEventIds.SelectedPackage"/> when the selection changes.
+    /// and raises <see cref="SelectedPackage"/> when the selection changes.
     /// </summary>
     public PackageInfoItem? SelectedPackage
     {
@@ -90,7 +90,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
             }
 
             _selectedPackage = value;
-            this.RaisePropertyChanged(AppEventIds.SelectedPackage);
+            this.RaisePropertyChanged(nameof(SelectedPackage));
 
             if (_selectedPackage != null)
             {
@@ -116,7 +116,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
             }
 
             field = value;
-            this.RaisePropertyChanged(AppEventIds.DownloadablePackages);
+            this.RaisePropertyChanged(nameof(DownloadablePackages));
         }
     }
 
@@ -134,7 +134,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
             }
 
             _downloadablePackageStatus = value;
-            this.RaisePropertyChanged(AppEventIds.DownloadablePackageStatus);
+            this.RaisePropertyChanged(nameof(DownloadablePackageStatus));
             UpdateInfoAndErrorText();
             ShowSpinner = _downloadablePackageStatus == DownloadableItemFetchState.Retrieving;
         }
@@ -150,7 +150,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
                 return;
             }
             field = value;
-            this.RaisePropertyChanged(AppEventIds.ShowSpinner);
+            this.RaisePropertyChanged(nameof(ShowSpinner));
         }
     }
 
@@ -168,7 +168,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
             }
 
             field = value;
-            this.RaisePropertyChanged(AppEventIds.InfoText);
+            this.RaisePropertyChanged(nameof(InfoText));
         }
     }
 
@@ -186,7 +186,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
             }
 
             field = value;
-            this.RaisePropertyChanged(AppEventIds.ErrorText);
+            this.RaisePropertyChanged(nameof(ErrorText));
         }
     }
 
@@ -221,7 +221,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
             }
 
             // Raised even when the same item is set again; in that case the selection is kept.
-            this.RaisePropertyChanged(AppEventIds.PackageFilter);
+            this.RaisePropertyChanged(nameof(PackageFilter));
         }
     }
 
@@ -239,7 +239,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
             }
 
             field = value;
-            this.RaisePropertyChanged(AppEventIds.SyncInfoViewModel);
+            this.RaisePropertyChanged(nameof(SyncInfoViewModel));
         }
     }
 
@@ -410,7 +410,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
             .Select(x => new PackageInfoItem(x, this))
             .ToList();
 
-        OperationResult<IReadOnlyList<ShareRequest>> shareRequestsResult = await _importService.GetShareRequestsAsync(ImportExportType.PageSets, cancellationToken);
+        OperationResult<IReadOnlyList<ShareRequest>> shareRequestsResult = await _importService.GetShareRequestsAsync(ImportExportType.PageSet, cancellationToken);
         if (!shareRequestsResult.Success)
         {
             DownloadablePackageStatus = DownloadableItemFetchState.NoConnection;
@@ -436,7 +436,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
     {
         // Any value other than UserBackups shows page sets. Either list is null until its fetch
         // completes.
-        DownloadablePackages = _selectedPackageFilter!.Value == RestorePackageFilter.UserBackups
+        DownloadablePackages = _selectedPackageFilter!.Value == RestorePackageFilter.User
             ? _downloadableUserBackups
             : _downloadablePageSets;
         UpdateInfoAndErrorText();
@@ -451,7 +451,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
             DownloadablePackageStatus = DownloadableItemFetchState.Retrieving;
             // The handler is removed above before fetching, so one reconnect triggers only one
             // retry.
-            this.FireAndForget(PopulateDownloadablePackagesAsync(), _logger);
+            PopulateDownloadablePackagesAsync().FireAndForget(_logger);
         }
     }
 
@@ -463,7 +463,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
             // filter.
             InfoText = DownloadablePackages?.Any() == true
                 ? string.Empty
-                : _selectedPackageFilter!.Value == RestorePackageFilter.UserBackups
+                : _selectedPackageFilter!.Value == RestorePackageFilter.User
                     ? Strings.NoUserRestorePackagesAvailable
                     : Strings.NoPageSetRestorePackagesAvailable;
             ErrorText = string.Empty;

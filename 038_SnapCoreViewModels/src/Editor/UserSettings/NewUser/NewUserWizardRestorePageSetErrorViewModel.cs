@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 
@@ -34,8 +35,8 @@ public sealed class NewUserWizardRestorePageSetErrorViewModel : NewUserWizardPag
         ShowNextButton = false;
         // Back is shown only for a newer schema and OK / Go Back only for an incompatible version.
         // Success shows neither, and Next is always hidden.
-        ShowBackButton = validationResult == PageSetVersionValidationResult.NewerPageSetSchema;
-        ShowOKGoBackButton = validationResult == PageSetVersionValidationResult.IncompatiblePageSetVersion;
+        ShowBackButton = validationResult == PageSetVersionValidationResult.NewerVersion;
+        ShowOKGoBackButton = validationResult == PageSetVersionValidationResult.Invalid;
         GoBackCommand = parentWizard.BackCommand;
         // SnapViewModel is resolved each time the command runs, not when this page is built.
         DownloadSnapCommand = new MvxAsyncCommand(() => CoreIoc.Provider.Resolve<SnapViewModel>().HandleAppUpdateRequestAsync());
@@ -62,7 +63,7 @@ public sealed class NewUserWizardRestorePageSetErrorViewModel : NewUserWizardPag
             }
 
             field = value;
-            this.RaisePropertyChanged(AppEventIds.StatusText);
+            this.RaisePropertyChanged(nameof(StatusText));
         }
     }
 
@@ -85,7 +86,7 @@ public sealed class NewUserWizardRestorePageSetErrorViewModel : NewUserWizardPag
             }
 
             field = value;
-            this.RaisePropertyChanged(AppEventIds.OKGoBackText);
+            this.RaisePropertyChanged(nameof(OKGoBackText));
         }
     }
 
@@ -108,7 +109,7 @@ public sealed class NewUserWizardRestorePageSetErrorViewModel : NewUserWizardPag
             }
 
             field = value;
-            this.RaisePropertyChanged(AppEventIds.ShowDownloadSnapButton);
+            this.RaisePropertyChanged(nameof(ShowDownloadSnapButton));
         }
     }
 
@@ -126,7 +127,7 @@ public sealed class NewUserWizardRestorePageSetErrorViewModel : NewUserWizardPag
             }
 
             field = value;
-            this.RaisePropertyChanged(AppEventIds.DownloadSnapText);
+            this.RaisePropertyChanged(nameof(DownloadSnapText));
         }
     }
 
@@ -149,7 +150,7 @@ public sealed class NewUserWizardRestorePageSetErrorViewModel : NewUserWizardPag
     {
         switch (_validationResult)
         {
-            case PageSetVersionValidationResult.NewerPageSetSchema:
+            case PageSetVersionValidationResult.NewerVersion:
                 Version? latestVersion = null;
                 // If the update service is not registered or returns no version, the device check
                 // is skipped and the store check decides.
@@ -175,11 +176,11 @@ public sealed class NewUserWizardRestorePageSetErrorViewModel : NewUserWizardPag
                     ShowDownloadSnapButton = true;
                 }
                 break;
-            case PageSetVersionValidationResult.IncompatiblePageSetVersion:
+            case PageSetVersionValidationResult.Invalid:
                 StatusText = Strings.ImportPageSetCorruptFileError;
                 break;
             // Success leaves StatusText null.
-            case PageSetVersionValidationResult.Success:
+            case PageSetVersionValidationResult.Valid:
                 break;
         }
     }

@@ -47,7 +47,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
 
             // The handler ignores its arguments, so calling it once with nulls brings the prompt,
             // texts and package picker in line with the token already present.
-            _loginTokenSubscription = _parentWizard.LoginHelper.SafeWeakSubscribe<QuadaDorLoginToken>(nameof(NewUserWizardLoginHelper.QuadaDorLoginToken), OnLoginHelperLoginTokenChanged);
+            _loginTokenSubscription = _parentWizard.LoginHelper.SafeWeakSubscribe<QuadaDorLoginToken>(nameof(NewUserWizardQuadaDorLoginHelper.QuadaDorLoginToken), OnLoginHelperLoginTokenChanged);
             OnLoginHelperLoginTokenChanged(null, null);
 
             Localize();
@@ -69,7 +69,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.prompt = value;
-                RaisePropertyChanged(PropertyNames.PromptText);
+                RaisePropertyChanged(nameof(PromptText));
             }
         }
 
@@ -85,7 +85,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.loginViewModel = value;
-                RaisePropertyChanged(PropertyNames.LoginViewModel);
+                RaisePropertyChanged(nameof(LoginViewModel));
             }
         }
 
@@ -99,7 +99,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.restoreFromLocalFileText = value;
-                RaisePropertyChanged(PropertyNames.RestoreFromLocalFileText);
+                RaisePropertyChanged(nameof(RestoreFromLocalFileText));
             }
         }
 
@@ -113,7 +113,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.loggedInAsText = value;
-                RaisePropertyChanged(PropertyNames.LoggedInAsText);
+                RaisePropertyChanged(nameof(LoggedInAsText));
             }
         }
 
@@ -129,7 +129,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.logoutText = value;
-                RaisePropertyChanged(PropertyNames.LogoutText);
+                RaisePropertyChanged(nameof(LogoutText));
             }
         }
 
@@ -148,8 +148,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                 _localRestoreStreamProvider = value;
                 // PackageType depends on this provider, so it is raised before the provider
                 // itself.
-                RaisePropertyChanged(PropertyNames.PackageType);
-                RaisePropertyChanged(PropertyNames.LocalRestoreStreamProvider);
+                RaisePropertyChanged(nameof(PackageType));
+                RaisePropertyChanged(nameof(LocalRestoreStreamProvider));
 
                 NextEnabled = _localRestoreStreamProvider != null;
                 if (NextEnabled)
@@ -175,8 +175,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.localRestoreFileExtension = value;
-                RaisePropertyChanged(PropertyNames.PackageType);
-                RaisePropertyChanged(PropertyNames.LocalRestoreFileExtension);
+                RaisePropertyChanged(nameof(PackageType));
+                RaisePropertyChanged(nameof(LocalRestoreFileExtension));
             }
         }
 
@@ -200,7 +200,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                 {
                     return PackagePickerViewModel.SelectedPackage.PackageType;
                 }
-                return ImportExportType.Unknown;
+                return ImportExportType.None;
             }
         }
 
@@ -214,8 +214,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.packagePickerViewModel = value;
-                RaisePropertyChanged(PropertyNames.PackageType);
-                RaisePropertyChanged(PropertyNames.PackagePickerViewModel);
+                RaisePropertyChanged(nameof(PackageType));
+                RaisePropertyChanged(nameof(PackagePickerViewModel));
             }
         }
 
@@ -282,7 +282,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
         private void OnLoginViewModelStateChanged(QuadaDorLoginToken loginToken)
         {
             // We shouldn't try to restore the login state before we've made any attempt at restoring one.
-            _parentWizard.LoginHelper.SetLoginToken(loginToken, restore: false);
+            _parentWizard.LoginHelper.SetLoginToken(loginToken, isFromLoginPage: false);
         }
 
         private void OnLoginHelperLoginTokenChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

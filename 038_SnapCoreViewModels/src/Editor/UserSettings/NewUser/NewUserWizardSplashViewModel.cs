@@ -58,7 +58,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.newUserText = value;
-                RaisePropertyChanged(PropertyNames.NewUserText);
+                RaisePropertyChanged(nameof(NewUserText));
             }
         }
 
@@ -72,7 +72,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.newUserDescriptionText = value;
-                RaisePropertyChanged(PropertyNames.NewUserDescriptionText);
+                RaisePropertyChanged(nameof(NewUserDescriptionText));
             }
         }
 
@@ -86,7 +86,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.newUserButtonText = value;
-                RaisePropertyChanged(PropertyNames.NewUserButtonText);
+                RaisePropertyChanged(nameof(NewUserButtonText));
             }
         }
 
@@ -102,7 +102,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.restorePackageText = value;
-                RaisePropertyChanged(PropertyNames.RestorePackageText);
+                RaisePropertyChanged(nameof(RestorePackageText));
             }
         }
 
@@ -116,7 +116,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.restorePackageDescriptionText = value;
-                RaisePropertyChanged(PropertyNames.RestorePackageDescriptionText);
+                RaisePropertyChanged(nameof(RestorePackageDescriptionText));
             }
         }
 
@@ -130,7 +130,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.restoreButtonText = value;
-                RaisePropertyChanged(PropertyNames.RestoreButtonText);
+                RaisePropertyChanged(nameof(RestoreButtonText));
             }
         }
 
@@ -146,7 +146,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.restorePackage = value;
-                RaisePropertyChanged(PropertyNames.RestorePackage);
+                RaisePropertyChanged(nameof(RestorePackage));
             }
         }
 

@@ -55,7 +55,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.prompt = value;
-                RaisePropertyChanged(PropertyNames.PromptText);
+                RaisePropertyChanged(nameof(PromptText));
             }
         }
 
@@ -69,7 +69,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.nameLabel = value;
-                RaisePropertyChanged(PropertyNames.NameLabel);
+                RaisePropertyChanged(nameof(NameLabel));
             }
         }
 
@@ -83,7 +83,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.errorMessage = value;
-                RaisePropertyChanged(PropertyNames.ErrorMessage);
+                RaisePropertyChanged(nameof(ErrorMessage));
             }
         }
 
@@ -99,7 +99,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.name = value;
-                RaisePropertyChanged(PropertyNames.Name);
+                RaisePropertyChanged(nameof(Name));
             }
         }
 
@@ -114,7 +114,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 _rawName = value;
-                RaisePropertyChanged(PropertyNames.RawName);
+                RaisePropertyChanged(nameof(RawName));
 
                 // Name holds only the trimmed, valid form of RawName and is null otherwise.
                 UpdateName(_rawName);
@@ -131,7 +131,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 this.languageLabel = value;
-                RaisePropertyChanged(PropertyNames.LanguageLabel);
+                RaisePropertyChanged(nameof(LanguageLabel));
             }
         }
 
@@ -152,7 +152,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                 }
 
                 languageViewModel = value;
-                RaisePropertyChanged(PropertyNames.LanguageViewModel);
+                RaisePropertyChanged(nameof(LanguageViewModel));
             }
         }
 
@@ -167,7 +167,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     return;
 
                 showLanguagePicker = value;
-                RaisePropertyChanged(PropertyNames.ShowLanguagePicker);
+                RaisePropertyChanged(nameof(ShowLanguagePicker));
             }
         }
 
@@ -194,19 +194,19 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
 
             switch (validationResult)
             {
-                case NameValidationResult.Valid:
+                case NameValidationResult.Success:
                     Name = name;
                     ErrorMessage = null;
                     break;
                 // The default name shows no error, yet Next stays disabled.
-                case NameValidationResult.IsDefault:
+                case NameValidationResult.NullOrEmpty:
                     Name = null;
                     ErrorMessage = null;
                     break;
-                case NameValidationResult.RestrictedChar:
-                case NameValidationResult.TooLong:
-                case NameValidationResult.Blank:
-                case NameValidationResult.TooSimple:
+                case NameValidationResult.InvalidCharacters:
+                case NameValidationResult.MaxLengthExceeded:
+                case NameValidationResult.SystemReserved:
+                case NameValidationResult.AlreadyExists:
                     Name = null;
                     ErrorMessage = NameValidator.ResultToString(validationResult, NameValidationType.User);
                     break;
@@ -214,7 +214,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
 
             // Only Valid enables Next. A result not listed above leaves Name and ErrorMessage
             // unchanged.
-            NextEnabled = validationResult == NameValidationResult.Valid;
+            NextEnabled = validationResult == NameValidationResult.Success;
         }     
 
         private void OpenLanguageEditor()
@@ -275,7 +275,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     // into one entry.
                     string iso = key.ConformToIso();
                     if (!uniqueLanguages.ContainsKey(iso))
-                        uniqueLanguages.Add(iso, new LanguageInfoItem(new LanguageInfo(iso, LanguageSupport.Full), false));
+                        uniqueLanguages.Add(iso, new LanguageInfoItem(new LanguageInfo(iso, LanguageSupport.All), false));
                 }
             }
 

@@ -378,7 +378,7 @@ public class NewUserWizardViewModel : WizardViewModelBase
                     var downloadResult = PageSetUtilities.ValidatePageSetVersion(_restoreVm.LocalRestoreStreamProvider,
                         out var descriptor);
 
-                    if (downloadResult == PageSetUtilities.PageSetVersionValidationResult.IsCompatible)
+                    if (downloadResult == PageSetUtilities.PageSetVersionValidationResult.Valid)
                     {
                         var bundledPageSetService = CoreIoc.Provider.Resolve<IBundledPageSetService>();
                         // ReSharper disable once PossibleNullReferenceException
@@ -410,7 +410,7 @@ public class NewUserWizardViewModel : WizardViewModelBase
                 var downloadResult =
                     PageSetUtilities.ValidatePageSetVersion(_downloadVm.DownloadFilePath, out var descriptor);
 
-                if (downloadResult == PageSetUtilities.PageSetVersionValidationResult.IsCompatible)
+                if (downloadResult == PageSetUtilities.PageSetVersionValidationResult.Valid)
                 {
                     var bundledPageSetService = CoreIoc.Provider.Resolve<IBundledPageSetService>();
                     var originalPageSet = bundledPageSetService.GetBundledPageSet(descriptor!.ContentIdentifier);
@@ -472,7 +472,7 @@ public class NewUserWizardViewModel : WizardViewModelBase
     /// </summary>
     protected override void OnClosing(ModalResult result)
     {
-        if (result == ModalResult.HandlerAssigned)
+        if (result == ModalResult.Ok)
         {
             _setUserAndClose.Invoke(_newUserDescriptor, _isRestore);
         }
@@ -754,7 +754,7 @@ public class NewUserWizardViewModel : WizardViewModelBase
             isSyncPackage,
             syncEnabled,
             gridDimension,
-            _accessMethodVm?.SelectedAccessMethodType ?? AccessMethodType.Direct,
+            _accessMethodVm?.SelectedAccessMethodType ?? AccessMethodType.Touch,
             _voiceVm?.VoiceSelectionViewModel.GetDownloadableVoices());
     }
 
@@ -826,7 +826,7 @@ public class NewUserWizardViewModel : WizardViewModelBase
         // choice is never overridden.
         if (await BritezaDeviceHelper.IsEyeGazeEnabledDeviceAsync(_device, null, _eyeTracker) && _accessMethodVm is null)
         {
-            _contentEngine.SetAccessMethod(AccessMethodType.EyeGaze);
+            _contentEngine.SetAccessMethod(AccessMethodType.GazeSelection);
         }
     }
 
@@ -936,7 +936,7 @@ public class NewUserWizardViewModel : WizardViewModelBase
 
     private void OnFinalizeFinished(FinalizeResult result, IUserDescriptor newUserDescriptor, bool isRestore)
     {
-        if (result == FinalizeResult.Succeeded)
+        if (result == FinalizeResult.Success)
         {
             _newUserDescriptor = newUserDescriptor;
             _isRestore = isRestore;

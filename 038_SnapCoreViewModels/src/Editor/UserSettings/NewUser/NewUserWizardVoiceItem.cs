@@ -8,6 +8,7 @@ using PropertyChanged;
 using Snap.Core.Common;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
+using Snap.Core.Store;
 using Snap.Core.Services.Impl;
 using Snap.Core.Tts;
 using Snap.Core.ViewModels.Common;
@@ -28,7 +29,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
         readonly CommandDictionary _commands = new CommandDictionary();
 
         IVoicePreviewToken _previewToken;
-        VoicePreviewState _previewState = VoicePreviewState.Stopped;
+        VoicePreviewState _previewState = VoicePreviewState.ReadyToPlay;
         IReadOnlyList<string> _cachedSearchableTerms;
 
         /// <summary>

@@ -331,7 +331,7 @@ public class NewUserWizardVoiceTableViewModel : PropertyViewModel<NewUserWizardV
         var hwInfo = _hardwareInfoProvider.GetHardwareInfo();
         // The novelty-name check applies only to iPad and iPhone. Native voices on other hardware
         // are kept.
-        if (!(hwInfo.HardwareType is HardwareType.Ipad or HardwareType.IPhone))
+        if (!(hwInfo.HardwareType is HardwareType.IOSIPad or HardwareType.IOSIPhone))
             return true;
 
         // Check for novelty voice names (iOS)
@@ -366,10 +366,12 @@ public class NewUserWizardVoiceTableViewModel : PropertyViewModel<NewUserWizardV
             case TtsEngineKind.Android:
                 return false;
 
-            case TtsEngineKind.Kernel:
-            case TtsEngineKind.Cereproc:
-            case TtsEngineKind.MacOS:
-            case TtsEngineKind.OpenAi:
+            case TtsEngineKind.Native:
+            case TtsEngineKind.Welderia:
+            case TtsEngineKind.WelderiaMov:
+            case TtsEngineKind.MicrosoftNeural:
+            case TtsEngineKind.Nuance:
+            case TtsEngineKind.VoiceKeeper:
             case TtsEngineKind.ElevenLabs:
                 return true;
 
@@ -384,7 +386,7 @@ public class NewUserWizardVoiceTableViewModel : PropertyViewModel<NewUserWizardV
     {
         _fetchVoicesCts = new CancellationTokenSource();
         var installedVoices = await _sasHelper.GetInstalledVoicesAsync(
-            includeMetadata: true,
+            removeNonLicensed: false,
             cancellationToken: _fetchVoicesCts.Token);
 
         // Dispose may cancel while installed voices are loading. In that case no items or
@@ -396,7 +398,7 @@ public class NewUserWizardVoiceTableViewModel : PropertyViewModel<NewUserWizardV
         // TrackVoiceSelected in Dispose.
         _mixPanelService.TrackVoicePickerOpened(
             _logger,
-            MixPanelVoicePickerContext.NewUser,
+            MixPanelVoicePickerContext.NewUserWizard,
             installedVoices.Count,
             Value?.InstalledVoiceInfo,
             _mixPanelState,

@@ -289,7 +289,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
             {
                 // On only when both filters are unset, for example Gender NA with Age Any. Any
                 // other combination reads as Off.
-                if (Gender != VoiceGender.NA || Age != VoiceAge.Any) return ShowAll.Off;
+                if (Gender != VoiceGender.Unknown || Age != VoiceAge.Unknown) return ShowAll.Off;
                 return ShowAll.On;
             }
 
@@ -297,8 +297,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
             {
                 if (value == ShowAll.On)
                 {
-                    Gender = VoiceGender.NA;
-                    Age = VoiceAge.Any;
+                    Gender = VoiceGender.Unknown;
+                    Age = VoiceAge.Unknown;
                 }
 
                 // This is raised even when the value is Off, which changes no filter. The bound
@@ -326,7 +326,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
         /// </summary>
         public VoiceGender Gender
         {
-            get => VoiceSelectionViewModel?.GenderFilter ?? VoiceGender.NA;
+            get => VoiceSelectionViewModel?.GenderFilter ?? VoiceGender.Unknown;
             set
             {
                 // The getter returns NA while the table is null, so setting NA without a table
@@ -368,7 +368,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
         /// </summary>
         public VoiceAge Age
         {
-            get => VoiceSelectionViewModel?.AgeFilter ?? VoiceAge.Any;
+            get => VoiceSelectionViewModel?.AgeFilter ?? VoiceAge.Unknown;
             set
             {
                 if (Age == value) return;
@@ -553,7 +553,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
 
         private void UpdateErrorText()
         {
-            var hasError = _downloadableVoiceStatus == DownloadableItemFetchState.QueryCompleteHasError;
+            var hasError = _downloadableVoiceStatus == DownloadableItemFetchState.NoConnection;
             ErrorText = hasError
                 ? Strings.QuadaDorErrorCode_CheckConnection
                 : string.Empty;
@@ -579,7 +579,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
 
             // The field is non-null only while a dialog is open. OnProductStateChanged relies on
             // this, and the result callback reads the field to close this dialog.
-            _voiceEngineDialogViewModel = new VoiceEngineProductDialogViewModel(SnapAppStoreProductType.Speech,
+            _voiceEngineDialogViewModel = new VoiceEngineProductDialogViewModel(SnapAppStoreProductType.SpeechSubscriptionMonthly,
                 result =>
                 {
                     dialogPresenter.CloseDialog(_voiceEngineDialogViewModel);
@@ -626,13 +626,13 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
 
         private static IEnumerable<Enum> GetAvailableVoiceGenders()
         {
-            return Enum.GetValues(typeof(VoiceGender)).Cast<Enum>().Where(x => (VoiceGender)(object)x != VoiceGender.NA);
+            return Enum.GetValues(typeof(VoiceGender)).Cast<Enum>().Where(x => (VoiceGender)(object)x != VoiceGender.Unknown);
         }
 
         private static IEnumerable<Enum> GetAvailableVoiceAges()
         {
             // Any is represented by the show-all button. Child is never offered as an age choice.
-            return Enum.GetValues(typeof(VoiceAge)).Cast<Enum>().Where(x => (VoiceAge)(object)x != VoiceAge.Any && (VoiceAge)(object)x != VoiceAge.Child);
+            return Enum.GetValues(typeof(VoiceAge)).Cast<Enum>().Where(x => (VoiceAge)(object)x != VoiceAge.Unknown && (VoiceAge)(object)x != VoiceAge.Child);
         }
         #endregion
     }

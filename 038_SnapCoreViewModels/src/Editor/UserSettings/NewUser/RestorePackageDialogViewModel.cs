@@ -275,7 +275,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
         private void UpdateFilteredPackages()
         {
             // Any filter other than UserBackups shows the page-set list.
-            PackageItems = _selectedPackageFilter.Value == RestorePackageFilter.UserBackups ? UserBackupItems : PageSetItems;
+            PackageItems = _selectedPackageFilter.Value == RestorePackageFilter.User ? UserBackupItems : PageSetItems;
         }
     }
 }

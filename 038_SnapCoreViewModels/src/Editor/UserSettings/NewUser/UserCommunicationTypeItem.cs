@@ -100,7 +100,7 @@ public class UserCommunicationTypeItem : ILocalizable, INotifyPropertyChanged
 	/// </summary>
 	public void Localize()
 	{
-		Description = (string)_communicationTypeValueConverter.Convert(CommunicationType, typeof(string), ValueConverterOption.None, Strings.Culture);
+		Description = (string)_communicationTypeValueConverter.Convert(CommunicationType, typeof(string), ValueConverterOption.Name, Strings.Culture);
 		AgeLabel = Localizer.Instance.Localize(_ageLabelKey, Strings.Culture);
 	}
 

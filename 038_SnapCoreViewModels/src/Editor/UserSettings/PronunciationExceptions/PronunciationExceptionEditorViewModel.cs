@@ -9,6 +9,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
     using Snap.Core.EntityModel.PronunciationExceptions;
     using Snap.Core.EntityModel.PronunciationExceptions.Replacement;
     using Snap.Core.Ioc;
+    using Snap.Core.Storage;
     using Snap.Core.LanguageModel;
     using Snap.Core.Locale;
     using Snap.Core.Services;
@@ -153,8 +154,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._playState = value;
-                this.RaisePropertyChanged(ViewModelProperties.TogglePreviewCommand);
-                this.RaisePropertyChanged(ViewModelProperties.PlayState);
+                this.RaisePropertyChanged(nameof(TogglePreviewCommand));
+                this.RaisePropertyChanged(nameof(PlayState));
                 // Shows the stop image while playing and the listen image in every other state.
                 this.PreviewStateImage = value == PronunciationExceptionPreviewState.Playing ? this._stopImage : this._listenImage;
             }
@@ -170,7 +171,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._previewStateImage = value;
-                this.RaisePropertyChanged(ViewModelProperties.PreviewStateImage);
+                this.RaisePropertyChanged(nameof(PreviewStateImage));
             }
         }
 
@@ -186,8 +187,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._targetWord = value;
-                this.RaisePropertyChanged(ViewModelProperties.SaveCommand);
-                this.RaisePropertyChanged(ViewModelProperties.TargetWord);
+                this.RaisePropertyChanged(nameof(SaveCommand));
+                this.RaisePropertyChanged(nameof(TargetWord));
                 // Save's CanExecute depends on TargetWord, so the button must re-evaluate after
                 // every edit.
                 this.SaveCommand.RaiseCanExecuteChanged();
@@ -204,9 +205,9 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._replacementWord = value;
-                this.RaisePropertyChanged(ViewModelProperties.TogglePreviewCommand);
-                this.RaisePropertyChanged(ViewModelProperties.SaveCommand);
-                this.RaisePropertyChanged(ViewModelProperties.ReplacementWord);
+                this.RaisePropertyChanged(nameof(TogglePreviewCommand));
+                this.RaisePropertyChanged(nameof(SaveCommand));
+                this.RaisePropertyChanged(nameof(ReplacementWord));
                 // The CanExecute of both commands depends on ReplacementWord.
                 this.TogglePreviewCommand.RaiseCanExecuteChanged();
                 this.SaveCommand.RaiseCanExecuteChanged();
@@ -272,7 +273,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._title = value;
-                this.RaisePropertyChanged(ViewModelProperties.Title);
+                this.RaisePropertyChanged(nameof(Title));
             }
         }
 
@@ -286,7 +287,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._doneButtonLabel = value;
-                this.RaisePropertyChanged(ViewModelProperties.DoneButtonLabel);
+                this.RaisePropertyChanged(nameof(DoneButtonLabel));
             }
         }
 
@@ -300,7 +301,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._cancelButtonLabel = value;
-                this.RaisePropertyChanged(ViewModelProperties.CancelButtonLabel);
+                this.RaisePropertyChanged(nameof(CancelButtonLabel));
             }
         }
 
@@ -314,7 +315,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._wordLabel = value;
-                this.RaisePropertyChanged(ViewModelProperties.WordLabel);
+                this.RaisePropertyChanged(nameof(WordLabel));
             }
         }
 
@@ -328,7 +329,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._pronunciationLabel = value;
-                this.RaisePropertyChanged(ViewModelProperties.PronunciationLabel);
+                this.RaisePropertyChanged(nameof(PronunciationLabel));
             }
         }
 
@@ -342,7 +343,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._errorLabel = value;
-                this.RaisePropertyChanged(ViewModelProperties.ErrorLabel);
+                this.RaisePropertyChanged(nameof(ErrorLabel));
             }
         }
         public IPageSetEditor Editor
@@ -355,7 +356,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._editor = value;
-                this.RaisePropertyChanged(ViewModelProperties.Editor);
+                this.RaisePropertyChanged(nameof(Editor));
             }
         }
         public void Localize()
@@ -444,7 +445,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                 string pronunciation = ((IPageSetManagement)user).PageSet.LanguageModel.ReplaceWords(this.ReplacementWord, x => resolutionContext.GetPronunciationForWord(x));
                 return new PlaybackContext
                 {
-                    PlaybackMode = PlaybackMode.TextToSpeechAsync,
+                    PlaybackMode = PlaybackMode.Auto,
                     PlaybackDelegate = playbackDelegate,
                     Token = new SpeechToken
                     {
@@ -477,8 +478,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
             // Complete and Cancel mean Stopped. Any other trigger means playback is running.
             switch (trigger)
             {
-                case PlaybackTrigger.Complete:
-                case PlaybackTrigger.Cancel:
+                case PlaybackTrigger.PlaybackEnded:
+                case PlaybackTrigger.PlaybackAborted:
                     {
                         this.PlayState = PronunciationExceptionPreviewState.Stopped;
                         return;

@@ -89,7 +89,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._voicesWithPronunciationExceptions = value;
-                this.RaisePropertyChanged(ViewModelProperties.VoicesWithPronunciationExceptions);
+                this.RaisePropertyChanged(nameof(VoicesWithPronunciationExceptions));
             }
         }
 
@@ -104,8 +104,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                 }
 
                 this._selectedVoice = value;
-                this.RaisePropertyChanged(ViewModelProperties.SaveCommand);
-                this.RaisePropertyChanged(ViewModelProperties.SelectedVoice);
+                this.RaisePropertyChanged(nameof(SaveCommand));
+                this.RaisePropertyChanged(nameof(SelectedVoice));
                 // Save's CanExecute depends on SelectedVoice being non-null.
                 this.SaveCommand.RaiseCanExecuteChanged();
 
@@ -135,7 +135,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._title = value;
-                this.RaisePropertyChanged(ViewModelProperties.Title);
+                this.RaisePropertyChanged(nameof(Title));
             }
         }
 
@@ -149,7 +149,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._importButtonLabel = value;
-                this.RaisePropertyChanged(ViewModelProperties.ImportButtonLabel);
+                this.RaisePropertyChanged(nameof(ImportButtonLabel));
             }
         }
 
@@ -163,7 +163,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._cancelButtonLabel = value;
-                this.RaisePropertyChanged(ViewModelProperties.CancelButtonLabel);
+                this.RaisePropertyChanged(nameof(CancelButtonLabel));
             }
         }
         public IPageSetEditor Editor
@@ -176,7 +176,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
                     return;
                 }
                 this._editor = value;
-                this.RaisePropertyChanged(ViewModelProperties.Editor);
+                this.RaisePropertyChanged(nameof(Editor));
             }
         }
         public void Localize()

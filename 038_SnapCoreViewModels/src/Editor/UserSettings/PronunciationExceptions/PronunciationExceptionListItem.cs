@@ -5,6 +5,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
     using Snap.Core.EntityModel.PronunciationExceptions;
     using Snap.Core.Locale;
     using Snap.Core.Services;
+    using Snap.Core.Store;
     using Snap.Core.ViewModels.Common;
     using Briteza.Tts;
 

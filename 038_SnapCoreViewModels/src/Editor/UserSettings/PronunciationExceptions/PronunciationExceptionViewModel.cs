@@ -95,7 +95,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
 		{
 			// Only Completed and Interrupted end playback. Every other trigger is treated as
 			// playing.
-			if (trigger == PlaybackTrigger.Completed || trigger == PlaybackTrigger.Interrupted)
+			if (trigger == PlaybackTrigger.PlaybackEnded || trigger == PlaybackTrigger.PlaybackAborted)
 				PlayState = PronunciationExceptionPreviewState.Stopped;
 			else
 				PlayState = PronunciationExceptionPreviewState.Playing;

@@ -9,6 +9,7 @@ using Snap.Core.Services;
 using Snap.Core.Tts;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
+using Snap.Core.Storage;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.Locale;
 using Snap.Core.DataModel;
@@ -322,7 +323,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
 
 					       return new PlaybackContext
 					              {
-						              PlaybackMode = PlaybackMode.Speak,
+						              PlaybackMode = PlaybackMode.Auto,
 						              PlaybackDelegate = playbackDelegate,
 						              Token = new SpeechToken
 						                      {

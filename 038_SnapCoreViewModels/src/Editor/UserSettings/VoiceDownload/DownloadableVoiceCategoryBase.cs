@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 using Snap.Core.Locale;
 using Snap.Core.Services;

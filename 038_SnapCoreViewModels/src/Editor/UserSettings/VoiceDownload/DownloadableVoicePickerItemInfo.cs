@@ -43,7 +43,7 @@ public class DownloadableVoicePickerItemInfo : InstalledOrDownloadableVoicePicke
         _previewService = CoreIoc.Provider.Resolve<IVoicePreviewService>();
         _voiceInfo = voiceInfo;
 
-        PreviewState = VoicePreviewState.Stopped;
+        PreviewState = VoicePreviewState.ReadyToPlay;
 
         var resourceService = CoreIoc.Provider.Resolve<IResourceService>();
 
@@ -61,19 +61,19 @@ public class DownloadableVoicePickerItemInfo : InstalledOrDownloadableVoicePicke
             // Each download replaces _installToken. Its state and progress are then followed
             // through weak subscriptions until OnInstallCompleted releases them.
             _installToken = downloader.InstallItemAsync(_voiceInfo, null, OnInstallCompleted);
-            _stateChangedSubscription = _installToken.SafeWeakSubscribe(it => it.State, OnInstallStateChanged);
-            _downloadProgressSubscription = _installToken.SafeWeakSubscribe(it => it.DownloadPercentage, OnDownloadProgressChanged);
+            _stateChangedSubscription = _installToken.SafeWeakSubscribe<InstallState>(nameof(IInstallToken.State), OnInstallStateChanged);
+            _downloadProgressSubscription = _installToken.SafeWeakSubscribe<float>(nameof(IInstallToken.DownloadPercentage), OnDownloadProgressChanged);
 
             InstallState = _installToken.State;
 
             UpdateStateLabels();
-        }, () => InstallState is InstallState.NotInstalled or InstallState.Success or InstallState.Failed);
+        }, () => InstallState is InstallState.AvailableForDownload or InstallState.Installed or InstallState.Failed);
 
         CancelDownloadCommand = new MvxCommand(() =>
         {
             // Does nothing if no install token is held.
             _installToken?.CancelInstallation();
-        }, () => InstallState is InstallState.Downloading or InstallState.Installing or InstallState.Waiting or InstallState.Connecting);
+        }, () => InstallState is InstallState.DownloadInProgress or InstallState.InstallInProgress or InstallState.DownloadQueued or InstallState.Connecting);
 
         Localize();
     }
@@ -89,8 +89,8 @@ public class DownloadableVoicePickerItemInfo : InstalledOrDownloadableVoicePicke
         // For an existing token, completion arrives through the event. OnInstallCompleted and
         // Dispose unhook it again.
         _installToken.InstallCompleted += OnInstallCompleted;
-        _stateChangedSubscription = _installToken.SafeWeakSubscribe(it => it.State, OnInstallStateChanged);
-        _downloadProgressSubscription = _installToken.SafeWeakSubscribe(it => it.DownloadPercentage, OnDownloadProgressChanged);
+        _stateChangedSubscription = _installToken.SafeWeakSubscribe<InstallState>(nameof(IInstallToken.State), OnInstallStateChanged);
+        _downloadProgressSubscription = _installToken.SafeWeakSubscribe<float>(nameof(IInstallToken.DownloadPercentage), OnDownloadProgressChanged);
 
         InstallState = installToken.State;
 
@@ -265,7 +265,7 @@ public class DownloadableVoicePickerItemInfo : InstalledOrDownloadableVoicePicke
         InvokeOnMainThread(() =>
         {
             // Once the token has been released, the state reads as NotInstalled.
-            InstallState = _installToken?.State ?? InstallState.NotInstalled;
+            InstallState = _installToken?.State ?? InstallState.AvailableForDownload;
             UpdateStateLabels();
 
             DownloadActionImage = _installState == InstallState.Failed
@@ -282,12 +282,12 @@ public class DownloadableVoicePickerItemInfo : InstalledOrDownloadableVoicePicke
     {
         switch(InstallState)
         {
-        case InstallState.NotInstalled:
+        case InstallState.AvailableForDownload:
             ProgressText = string.Empty;
             InstallStateText = string.Empty;
             DownloadActionText = Strings.Download;
             break;
-        case InstallState.Waiting:
+        case InstallState.DownloadQueued:
             ProgressText = Strings.Waiting;
             InstallStateText = string.Empty;
             DownloadActionText = string.Empty;
@@ -297,23 +297,23 @@ public class DownloadableVoicePickerItemInfo : InstalledOrDownloadableVoicePicke
             InstallStateText = string.Empty;
             DownloadActionText = string.Empty;
             break;
-        case InstallState.Downloading:
+        case InstallState.DownloadInProgress:
             // The percentage is truncated, not rounded: 42.9 shows as "42%".
             ProgressText = $"{(int) DownloadPercentage}%";
             InstallStateText = string.Empty;
             DownloadActionText = string.Empty;
             break;
-        case InstallState.Success:
+        case InstallState.Installed:
             ProgressText = string.Empty;
             InstallStateText = string.Empty;
             DownloadActionText = string.Empty;
             break;
-        case InstallState.Installing:
+        case InstallState.InstallInProgress:
             ProgressText = string.Empty;
             InstallStateText = Strings.Installing;
             DownloadActionText = string.Empty;
             break;
-        case InstallState.Cancelled:
+        case InstallState.Downloaded:
             ProgressText = string.Empty;
             InstallStateText = string.Empty;
             DownloadActionText = string.Empty;

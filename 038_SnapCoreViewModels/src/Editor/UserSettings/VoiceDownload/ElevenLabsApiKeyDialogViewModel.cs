@@ -233,7 +233,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
                 // editable, showing the error.
                 if (scopes.IsValidForTts())
                 {
-                    _mixPanelService.TrackElevenLabsLogin(Logger);
+                    _mixPanelService.TrackElevenLabsLogin(Logger, true);
                     Result = ElevenLabsApiKeyValidationResultResult.Authorized;
                     Close(ModalResult.Ok);
                 }

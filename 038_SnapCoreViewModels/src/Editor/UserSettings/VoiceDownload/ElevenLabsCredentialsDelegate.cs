@@ -51,7 +51,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
                 var scopes = await _engine.ValidateApiKeyAsync(ct);
                 // User info needs the UserRead scope. A key without it is reported as invalid
                 // before any user info request.
-                if (!scopes.HasFlag(ElevenLabsApiScopes.UserRead))
+                if (!scopes.HasFlag(ElevenLabsApiScopes.User))
                     return new CredentialsState { Status = CredentialsStatus.Error, ErrorMessage = Strings.ElevenLabsInvalidApiKey };
 
                 //only able to do this test if the api key has the include userread scope

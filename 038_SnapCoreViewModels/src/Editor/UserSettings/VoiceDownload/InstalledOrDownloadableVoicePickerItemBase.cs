@@ -6,6 +6,7 @@ using Snap.Core.Common;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
+using Snap.Core.Store;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;
 
@@ -42,7 +43,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
         /// </summary>
         private IReadOnlyList<string>? _cachedSearchableTerms;
 
-        private VoicePreviewState _previewState = VoicePreviewState.None;
+        private VoicePreviewState _previewState = VoicePreviewState.ReadyToPlay;
 
         protected InstalledOrDownloadableVoicePickerItemBase(string displayName, string engineId, string language, VoiceAge age, VoiceGender gender)
         {
@@ -58,7 +59,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
             _listenImage = images.GetImage("listen_teal.emf");
 
             DisplayName = displayName.CapitalizeFirstLetter();
-            LanguageFlag = language.GetImageForLanguageCode(DisplayName, engineId);
+            LanguageFlag = ResourceHelper.GetImageForLanguageCode(language, DisplayName, engineId);
             EngineId = engineId;
             Age = age;
             Gender = gender;
@@ -94,7 +95,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
             protected set
             {
                 _previewState = value;
-                PreviewStateImage = value is VoicePreviewState.Playing or VoicePreviewState.Preparing
+                PreviewStateImage = value is VoicePreviewState.Playing or VoicePreviewState.Downloading
                     ? _stopImage
                     : _listenImage;
             }
@@ -111,7 +112,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
 
         public override void Localize()
         {
-            DescriptionText = Age.GetDescriptionText(Gender, EngineId, LanguageKey);
+            DescriptionText = TtsVoiceInfoExtensions.GetDescriptionText(Age, Gender, EngineId, LanguageKey);
             _cachedSearchableTerms = null;
         }
 

@@ -20,7 +20,7 @@ public sealed class PurchasableVoicePickerItemInfo : InstalledOrDownloadableVoic
 		// This stays null when the caller passes an implementation other than
 		// DownloadableTtsVoiceInfo. The item then has no playable preview.
 		_voiceInfo = voiceInfo as DownloadableTtsVoiceInfo;
-		PreviewState = VoicePreviewState.Stopped;
+		PreviewState = VoicePreviewState.ReadyToPlay;
 
 		// Localized in the constructor so the item shows text as soon as it is added to a
 		// category.

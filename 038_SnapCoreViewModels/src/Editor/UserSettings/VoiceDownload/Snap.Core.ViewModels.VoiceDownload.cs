@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using Snap.Core.Common;
 using MvvmCross.Commands;
@@ -944,7 +945,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
                     installedVoices.Count,
                     Value,
                     _mixPanelState,
-                    ref _mixPanelState);
+                    out _mixPanelState);
             }
 
             InvokeOnMainThread(() =>
@@ -995,11 +996,11 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
                 _purchasableVoicesCurrentLocaleCategory = new PurchasableVoicesCurrentLocaleCategory(
                     voiceDownloaderService,
                     OnMorePurchasableVoicesSelected,
-                    headerTextKey: purchasableHeaderTextKey,
+                    titleKey: purchasableHeaderTextKey,
                     _primaryCulture);
                 _purchasableVoicesOtherLocalesCategory = new PurchasableVoicesOtherLocalesCategory(
                     voiceDownloaderService,
-                    headerTextKey: purchasableHeaderTextKey,
+                    titleKey: purchasableHeaderTextKey,
                     _primaryCulture);
 
                 _nativeVoicesLinkCategory = new NativeVoicesLinkCategory(OnNativeVoicesSelected);
@@ -1245,7 +1246,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
             var isAboutToClose = true;
             if (args.Type == EditingContextChangeType.UserSettingsCategory)
             {
-                isAboutToClose = ((EditingContextUserSettingsCategoryChangedArgs)args).NewCategory != UserSettingsCategory.Voice;
+                isAboutToClose = ((EditingContextUserSettingsCategoryChangedArgs)args).NewCategory != UserSettingsCategory.User;
             }
             else if (args.Type == EditingContextChangeType.SettingsPanel)
             {
@@ -1253,7 +1254,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
             }
             else if (args.Type == EditingContextChangeType.Mode)
             {
-                isAboutToClose = ((EditingContextModeChangedArgs)args).NewMode is not PageSetMode.UserSettings;
+                isAboutToClose = ((EditingContextModeChangedArgs)args).NewMode is not PageSetMode.Edit;
             }
             else if (args.Type == EditingContextChangeType.PageSet)
             {

@@ -358,4 +358,16 @@ public partial class VoiceAccountViewModel : SnapViewModelBase, IDisposable, ILo
 		}
 		return string.Format(Strings.VoiceAccountLoginInfoFormat, credentials.Username);
 	}
+
+	/// <summary>
+	/// Used share of the token limit in whole percent. A missing count or limit, or a limit of 0,
+	/// gives 0.
+	/// </summary>
+	private static int CalculateUsedTokensPercentage(double? tokenCount, double? tokenLimit)
+	{
+		if (tokenCount is not { } count || tokenLimit is not { } limit || limit <= 0)
+			return 0;
+
+		return (int)Math.Round(count / limit * 100);
+	}
 }

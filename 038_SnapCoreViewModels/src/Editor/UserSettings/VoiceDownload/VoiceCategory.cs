@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using Snap.Core.Locale;
@@ -35,8 +36,8 @@ public abstract class VoiceCategory : ObservableCollection<VoicePickerItemInfoBa
 
 			_headerText = value;
 			// Key mirrors HeaderText for IGrouping, so both change notifications are raised.
-			OnPropertyChanged(nameof(Key));
-			OnPropertyChanged(nameof(HeaderText));
+			OnPropertyChanged(new PropertyChangedEventArgs(nameof(Key)));
+			OnPropertyChanged(new PropertyChangedEventArgs(nameof(HeaderText)));
 		}
 	}
 

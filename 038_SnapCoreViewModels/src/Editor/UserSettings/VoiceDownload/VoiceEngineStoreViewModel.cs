@@ -51,7 +51,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
         private bool _productsLoaded;
 
         public VoiceEngineStoreViewModel(Action resultAction)
-            : base(SnapAppStoreProductType.Main, result =>
+            : base(SnapAppStoreProductType.Unknown, result =>
             {
                 resultAction?.Invoke();
             })
@@ -316,7 +316,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
                     hideInfo = false;
                 }
 
-                SpeechProductViewModel = new StoreProductViewModel(SnapAppStoreProductType.Speech,
+                SpeechProductViewModel = new StoreProductViewModel(SnapAppStoreProductType.SpeechSubscriptionMonthly,
                                                                    Ioc.CoreIoc.Provider.Resolve<IResourceService>().GetImage("CoreFirstLogo.png"),
                                                                    nameKey,
                                                                    infoKey,
@@ -336,12 +336,12 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
 
         private void LaunchWelderiaMovWebsite()
         {
-            Ioc.CoreIoc.Provider.Resolve<SnapApplication>().LaunchStaticUri(SnapStaticUri.WelderiaMovDotCom).FireAndForget();
+            Ioc.CoreIoc.Provider.Resolve<SnapApplication>().LaunchStaticUri(SnapStaticUri.WelderiaMovAccount).FireAndForget();
         }
 
         private void LaunchElevenLabsWebsite()
         {
-            Ioc.CoreIoc.Provider.Resolve<SnapApplication>().LaunchStaticUri(SnapStaticUri.ElevenLabsDotCom).FireAndForget();
+            Ioc.CoreIoc.Provider.Resolve<SnapApplication>().LaunchStaticUri(SnapStaticUri.ElevenLabsApiKey).FireAndForget();
         }
     }
 }

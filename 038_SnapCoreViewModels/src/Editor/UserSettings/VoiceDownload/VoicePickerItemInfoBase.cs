@@ -1,9 +1,10 @@
 using Snap.Core.Locale;
 using System.Globalization;
+using MvvmCross.ViewModels;
 
 namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
 {
-    public abstract class VoicePickerItemInfoBase : ILocalizable
+    public abstract class VoicePickerItemInfoBase : MvxNotifyPropertyChanged, ILocalizable
     {
         public abstract VoicePickerItemType Type { get; }
 

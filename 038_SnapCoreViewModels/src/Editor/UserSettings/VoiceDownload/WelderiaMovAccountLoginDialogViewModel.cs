@@ -470,6 +470,6 @@ public class WelderiaMovAccountLoginDialogViewModel : ModalViewModel, ILocalizab
         var snapApplication = CoreIoc.Provider.Resolve<SnapApplication>();
 
         // The launch is not awaited, so the dialog is never held up by it.
-        snapApplication.LaunchStaticUri(SnapStaticUri.WelderiaMov).FireAndForget(_logger);
+        snapApplication.LaunchStaticUri(SnapStaticUri.WelderiaMovAccount).FireAndForget(_logger);
     }
 }
