@@ -27,5 +27,6 @@ public enum ActiveContentType
     SpeechVolume,
     Time,
     VocabularyPlannerState,
-    Year
+    Year,
+    Mixed
 }

@@ -21,5 +21,17 @@ public enum WhitelistApplication
     TDSwitcher,
     SensoryEyeFx2,
     TDTalk,
-    Shortcuts
+    Shortcuts,
+    Pictures,
+    InternetExplorer,
+    Music,
+    Store,
+    VideoCall,
+    VideoPlayer,
+    Videos,
+    Weather,
+    Calculator,
+    CalendarCxe,
+    Maps,
+    Email
 }

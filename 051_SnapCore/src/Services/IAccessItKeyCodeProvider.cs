@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Globalization;
+using Briteza.AccessIt;
 
 namespace Snap.Core.Services
 {
@@ -10,5 +12,9 @@ namespace Snap.Core.Services
         bool TryGetTextForKeyCodesWithCulture(byte[] keyCodes, CultureInfo culture, out string text);
 
         bool TryGetKeyCodesForTextWithCulture(string text, CultureInfo culture, out byte[] keyCodes);
+
+        bool TryGetTextForKeyCodes(byte[] keyCodes, out string text);
+
+        IEnumerable<KeyboardEvent> GetKeyCodeEvents();
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using MvvmCross.Base;
 
 namespace MvvmCross.ViewModels
@@ -25,11 +26,13 @@ namespace MvvmCross.ViewModels
         }
 
         /// <summary>
-        /// Raises for the property the expression reads, as in () => Name.
+        /// Raises for the property the expression reads, as in () => Name. The change is raised
+        /// before this returns; the returned task is already complete, so callers may await it.
         /// </summary>
-        public void RaisePropertyChanged<T>(Expression<Func<T>> property)
+        public Task RaisePropertyChanged<T>(Expression<Func<T>> property)
         {
             RaisePropertyChanged(GetPropertyName(property));
+            return Task.CompletedTask;
         }
 
         public void RaisePropertyChanged(PropertyChangedEventArgs changedArgs)

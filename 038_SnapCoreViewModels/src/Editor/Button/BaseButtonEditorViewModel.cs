@@ -148,11 +148,11 @@ namespace Snap.Core.ViewModels.Editor.Button
 
 				if (isElementPlacement)
 				{
-					operations.Add(new PropertyEditOperation<ElementPlacement>(selection.ElementPlacement, property, newValue));
+					operations.Add(new PropertyEditOperation<ElementPlacement>(selection.ElementPlacement, property, newValue, string.Empty));
 				}
 				else
 				{
-					operations.Add(new PropertyEditOperation<EntityModel.Button>(selection.Button, property, newValue));
+					operations.Add(new PropertyEditOperation<EntityModel.Button>(selection.Button, property, newValue, string.Empty));
 				}
 			}
 
@@ -235,7 +235,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 			{
 				if ((ButtonContentType)currentValue != (ButtonContentType)newValue)
 				{
-					resolvedValue = ButtonContentType.Mixed;
+					resolvedValue = ButtonContentType.None;
 					return true;
 				}
 			}
@@ -295,7 +295,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 		/// <summary>
 		/// Helper method that will iterate through the given buttons and perform the given op
 		/// </summary>
-		protected void AddOperationForEachButton(List<ButtonSelections.ButtonSelection> source, Delegate op, string opDescKey)
+		protected void AddOperationForEachButton(List<ButtonSelections.ButtonSelection> source, ButtonEditingOperation op, string opDescKey)
 		{
 			// An empty or null source, or a null delegate, records nothing.
 			if (source == null || source.Count == 0 || op == null)
@@ -369,7 +369,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 					}
 					else
 					{
-						var propertyOwnership = ButtonPropertyOwnership.Any;
+						var propertyOwnership = ButtonPropertyOwnership.Command;
 						if (cmdCopy is IButtonPropertyOwnershipSource ownershipSource)
 						{
 							propertyOwnership = ownershipSource.PropertyOwnership;
@@ -444,7 +444,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 		private static bool AddedCommandShouldSetActiveContent(IButton button, CommandHandler addedCommand, out ActiveContentType toType)
 		{
 			toType = button.ActiveContentType;
-			if (button.ActiveContentType != ActiveContentType.Keyboard)
+			if (button.ContentType != ButtonContentType.Keyboard)
 			{
 				return false;
 			}
@@ -452,37 +452,37 @@ namespace Snap.Core.ViewModels.Editor.Button
 			switch (addedCommand)
 			{
 				case PauseAccessMethod _:
-					toType = ActiveContentType.Pause;
+					toType = ActiveContentType.AccessMethodPauseState;
 					break;
 				case ToggleChatMode _:
 					toType = ActiveContentType.ChatMode;
 					break;
 				case VolumeMute _:
-					toType = ActiveContentType.Mute;
+					toType = ActiveContentType.SpeechMuteUnmute;
 					break;
 				case FeedbackVolumeMute _:
-					toType = ActiveContentType.FeedbackMute;
+					toType = ActiveContentType.FeedbackMuteUnmute;
 					break;
 				case SpeakMessageWindow _:
-					toType = ActiveContentType.SpeakMessageWindow;
+					toType = ActiveContentType.SpeakingState;
 					break;
 				case PartnerWindowTogglePower _:
-					toType = ActiveContentType.PartnerWindowPower;
+					toType = ActiveContentType.PartnerWindowPowerState;
 					break;
 				case OpenCurrentAtlasActivity _:
-					toType = ActiveContentType.CurrentAtlasActivity;
+					toType = ActiveContentType.CurrentBoardmakerActivity;
 					break;
 				case ToggleDesktopAccess _:
-					toType = ActiveContentType.DesktopAccess;
+					toType = ActiveContentType.DesktopAccessState;
 					break;
 				case UndoMessageWindow _:
-					toType = ActiveContentType.UndoMessageWindow;
+					toType = ActiveContentType.MessageWindowUndoState;
 					break;
 				case RedoMessageWindow _:
-					toType = ActiveContentType.RedoMessageWindow;
+					toType = ActiveContentType.MessageWindowRedoState;
 					break;
 				case ToggleVocabularyPlanner _:
-					toType = ActiveContentType.VocabularyPlanner;
+					toType = ActiveContentType.VocabularyPlannerState;
 					break;
 				case ChangeAccessMethod _:
 					toType = ActiveContentType.AccessMethod;

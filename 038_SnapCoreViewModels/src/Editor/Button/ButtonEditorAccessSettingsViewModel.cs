@@ -150,7 +150,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 		{
 			// Only the eye-gaze sub-editor exists. Other values leave the current sub-editor in
 			// place.
-			if (subEditor == ButtonEditorAccessSettingsSubEditorType.EyeGazeSubEditor)
+			if (subEditor == ButtonEditorAccessSettingsSubEditorType.EyeGazeDwellTime)
 			{
 				SubEditorViewModel =
 					new ButtonEditorEyeGazeDwellTimeViewModel(Editor, ButtonSelections, nameof(Strings.AccessMethod));

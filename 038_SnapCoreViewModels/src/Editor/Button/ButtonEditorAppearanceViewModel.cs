@@ -780,7 +780,7 @@ namespace Snap.Core.ViewModels.Editor.Button
         /// </summary>
         public string LiveLabelSmartSymLayout => _smartSymLayoutConverter == null
             ? SmartSymLayout.ToString()
-            : _smartSymLayoutConverter.Convert(SmartSymLayout, typeof(string), ValueConverterOption.None, Strings.Culture) as string;
+            : _smartSymLayoutConverter.Convert(SmartSymLayout, typeof(string), ValueConverterOption.Name, Strings.Culture) as string;
 
         public LinkIndicatorStyle? LinkIndicatorStyle
         {
@@ -800,7 +800,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 
         public string LiveLabelLinkIndicatorStyle => _buttonLinkIndicatorStyeConverter == null
             ? LinkIndicatorStyle.ToString()
-            : _buttonLinkIndicatorStyeConverter.Convert(LinkIndicatorStyle, typeof(string), ValueConverterOption.None, Strings.Culture) as string;
+            : _buttonLinkIndicatorStyeConverter.Convert(LinkIndicatorStyle, typeof(string), ValueConverterOption.Name, Strings.Culture) as string;
 
         /// <summary>
         /// Overridden only to pass the base value through.

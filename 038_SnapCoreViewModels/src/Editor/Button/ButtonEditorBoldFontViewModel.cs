@@ -108,7 +108,7 @@ namespace Snap.Core.ViewModels.Editor.Button
                 // explicit value, so BoldFontUsesDefault becomes false.
                 var fontStyle = value
                     ? BritezaFontStyle.Bold
-                    : BritezaFontStyle.Normal;
+                    : BritezaFontStyle.None;
 
                 ButtonSelections.FontStyle = fontStyle;
                 RaisePropertyChanged(() => EffectiveBoldFont);

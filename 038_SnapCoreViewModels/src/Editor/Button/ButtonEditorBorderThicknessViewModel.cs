@@ -161,6 +161,15 @@ namespace Snap.Core.ViewModels.Editor.Button
                 float.TryParse(value, out _);
         }
 
+        /// <summary>
+        /// True for a lone decimal separator ("." or the current culture's), the text a user has
+        /// typed before the digits that follow it.
+        /// </summary>
+        private static bool IsAllowedLeadingDecimal(string value)
+        {
+            return value == "." || value == System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+        }
+
         private void UpdateBorderThickness(float value)
         {
             _borderThickness = SanitizeAndUpdateBorderThickness(value);

@@ -22,7 +22,7 @@ namespace Snap.Core.ViewModels.Editor.Button
     /// step with ButtonSelections, and it opens the content editor or type picker that matches the
     /// chosen type.
     /// </summary>
-    public class ButtonEditorContentViewModel : BaseButtonEditorViewModel
+    public class ButtonEditorContentViewModel : BaseButtonEditorViewModel, IParentEditorViewModel
     {
         #region Private Members
 
@@ -34,7 +34,7 @@ namespace Snap.Core.ViewModels.Editor.Button
         private static readonly Dictionary<ButtonContentType, IEnumerable<string>> ButtonTypeLanguageFilterDictionary =
             new Dictionary<ButtonContentType, IEnumerable<string>>
             {
-                { ButtonContentType.CustomTextMessage, new List<string>{ "es", "it" } }
+                { ButtonContentType.ImpliedSubject, new List<string>{ "es", "it" } }
             };
 
         /// <summary>
@@ -87,17 +87,17 @@ namespace Snap.Core.ViewModels.Editor.Button
 
             buttonSelections
                 ?.RegisterModelUpdater(
-                    p => p.ContentType,
+                    nameof(ButtonSelections.ContentType),
                     OnUpdateModelContentType);
 
             buttonSelections
                 ?.RegisterModelUpdater(
-                    p => p.ActiveContentType,
+                    nameof(ButtonSelections.ActiveContentType),
                     OnUpdateModelActiveContentType);
 
             // Command sequences need their own resolver so they are compared command by command.
             // All other properties go to the general resolver below.
-            buttonSelections?.RegisterConflictResolver(p => p.CommandSequence,
+            buttonSelections?.RegisterConflictResolver(nameof(ButtonSelections.CommandSequence),
                 CommandSequenceConflictResolver);
             buttonSelections?.RegisterConflictResolver(OnPropertyConflictResolution);
 
@@ -232,11 +232,11 @@ namespace Snap.Core.ViewModels.Editor.Button
             // ContentEditingVisible becomes false.
             switch (_contentType)
             {
-                case ButtonContentType.Command:
+                case ButtonContentType.Regular:
                     ContentTypeEditorViewModel = new ActionButtonEditorViewModel(Editor, ButtonSelections, this);
                     break;
-                case ButtonContentType.AlphabetMessage:
-                case ButtonContentType.CustomTextMessage:
+                case ButtonContentType.Grammar:
+                case ButtonContentType.ImpliedSubject:
                     // Both message types share one editor, configured for the label.
                     ContentTypeEditorViewModel = new CommonMessageButtonEditorViewModel(Editor, ButtonSelections,
                         ContentEditorConfiguration.Label);
@@ -244,7 +244,7 @@ namespace Snap.Core.ViewModels.Editor.Button
                 case ButtonContentType.Inflector:
                     ContentTypeEditorViewModel = new InflectorButtonEditorViewModel(Editor, ButtonSelections, this);
                     break;
-                case ButtonContentType.PageGroupHintPredictor:
+                case ButtonContentType.Predictor:
                     ContentTypeEditorViewModel = new PredictorButtonEditorViewModel(Editor, ButtonSelections, this);
                     break;
                 case ButtonContentType.Keyboard:
@@ -275,7 +275,7 @@ namespace Snap.Core.ViewModels.Editor.Button
                     ?.UnRegisterModelUpdater(OnUpdateModelContentType);
                 this.ButtonSelections
                     ?.UnRegisterModelUpdater(OnModelUpdate);
-                this.ButtonSelections?.UnRegisterConflictResolver(p => p.CommandSequence, CommandSequenceConflictResolver);
+                this.ButtonSelections?.UnRegisterConflictResolver(nameof(ButtonSelections.CommandSequence), CommandSequenceConflictResolver);
                 this.ButtonSelections?.UnRegisterConflictResolver(true);
                 this.ButtonSelections?.UnRegisterCommandSequenceUpdater(CommandSequenceUpdateHandler);
 
@@ -366,7 +366,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 
         public bool ContentTypeConflicted
         {
-            get { return _contentType == ButtonContentType.Conflicted; }
+            get { return _contentType == ButtonContentType.None; }
         }
 
         public bool ContentEditingVisible
@@ -490,15 +490,15 @@ namespace Snap.Core.ViewModels.Editor.Button
         /// </summary>
         public void ShowSubEditor(ButtonEditorContentSubEditorType subEditor)
         {
-            if (subEditor == ButtonEditorContentSubEditorType.ContentKeyPicker)
+            if (subEditor == ButtonEditorContentSubEditorType.ContentType)
             {
                 // Every type except None is offered, with Command moved to the front and the rest
                 // kept in enum declaration order.
                 var enabledButtonTypes = new List<ButtonContentType>(Enum.GetValues(typeof(ButtonContentType)).Cast<ButtonContentType>());
                 enabledButtonTypes.Remove(ButtonContentType.None);
 
-                enabledButtonTypes.Remove(ButtonContentType.Command);
-                enabledButtonTypes.Insert(0, ButtonContentType.Command);
+                enabledButtonTypes.Remove(ButtonContentType.Regular);
+                enabledButtonTypes.Insert(0, ButtonContentType.Regular);
 
                 foreach (var buttonContentType in Enum.GetValues(typeof(ButtonContentType)).Cast<ButtonContentType>())
                 {
@@ -513,7 +513,7 @@ namespace Snap.Core.ViewModels.Editor.Button
                 // The picker writes its choice into ContentType, which rebuilds the editor.
                 // OnContentTypeSelected then closes the picker.
                 SubEditorViewModel = new ButtonEditorTypePickerViewModel(enabledButtonTypes, this,
-                    p => p.ContentType, p => p.ButtonContentTitleLabel,
+                    nameof(ContentType), nameof(Strings.ButtonContentTitleLabel),
                     OnContentTypeSelected);
             }
         }

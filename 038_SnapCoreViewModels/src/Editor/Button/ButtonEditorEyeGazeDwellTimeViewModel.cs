@@ -46,12 +46,12 @@ namespace Snap.Core.ViewModels.Editor.Button
             // The initial value is copied before subscribing. Later model changes arrive through
             // the weak subscription.
             EyeGazeDwellTime = buttonSelections.EyeGazeDwellTime;
-            _buttonSelectionsEyeGazeDwellTimeChangedEventSubscription = this.ButtonSelections.SafeWeakSubscribe(vm => vm.EyeGazeDwellTime,
+            _buttonSelectionsEyeGazeDwellTimeChangedEventSubscription = this.ButtonSelections.SafeWeakSubscribe<int?>(nameof(ButtonSelections.EyeGazeDwellTime),
                 OnButtonSelectionsEyeGazeDwellTimeChanged);
 
             // Edits written to ButtonSelections.EyeGazeDwellTime are turned into model changes by
             // the shared OnModelUpdate.
-            this.ButtonSelections.RegisterModelUpdater(p => p.EyeGazeDwellTime, OnModelUpdate);
+            this.ButtonSelections.RegisterModelUpdater(nameof(ButtonSelections.EyeGazeDwellTime), OnModelUpdate);
 
             Localize();
         }

@@ -227,7 +227,7 @@ namespace Snap.Core.ViewModels.Editor.Button
                         // and the getter keeps returning false.
                         Link updatedLinkCommand = (Link) _currentLinkCommand.DeepCopy();
                         updatedLinkCommand.IsVisit = value;
-                        ButtonSelections.ReplaceCommandWith(updatedLinkCommand);
+                        ButtonSelections.ReplaceCommandWith(updatedLinkCommand, 0);
                     }
 
                     RaisePropertyChanged(() => IsVisit);
@@ -386,7 +386,7 @@ namespace Snap.Core.ViewModels.Editor.Button
                         if (_currentLinkCommand != null)
                         {
                             // Navigation is skipped when there is no editor or page set.
-                            _editor?.PageSet?.Navigator.GotoPageUniqueId(_currentLinkCommand.LinkedPageId);
+                            _editor?.PageSet?.Navigator.GotoPageUniqueId(_currentLinkCommand.LinkedPageId, false);
                         }
                     }
                     , () => HasNonConflictedLink
@@ -424,7 +424,7 @@ namespace Snap.Core.ViewModels.Editor.Button
                         // button.
                         if (!HasConflictedLinks && _currentLinkCommand != null)
                         {
-                            ButtonSelections.RemoveCommand(_currentLinkCommand);
+                            ButtonSelections.RemoveCommand(_currentLinkCommand, 0);
                         }
                         else
                         {
@@ -585,14 +585,14 @@ namespace Snap.Core.ViewModels.Editor.Button
 
         private void OnNewPageDialogEnded(ModalResult result)
         {
-            if (result == ModalResult.OK)
+            if (result == ModalResult.Ok)
             {
                 string pageName = _newPageDialogViewModel.PageName;
                 IBritezaImage pageSymbol = _newPageDialogViewModel.PageSymbol;
 
-                // The new page is created as a dynamic page in the language of the current
+                // The new page is created as a grid page in the language of the current
                 // selection before the link to it is added.
-                var newPage = _editor.PageSet.FactoryPage(PageType.Dynamic, pageName, pageSymbol, GetLanguage(ButtonSelections));
+                var newPage = _editor.PageSet.FactoryPage(PageType.Grid, pageName, pageSymbol, GetLanguage(ButtonSelections));
                 AddPageLink(newPage.UniqueId);
             }
 
@@ -603,7 +603,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 
         private void OnExistingPageModalEnded(ModalResult result)
         {
-            if (result == ModalResult.OK)
+            if (result == ModalResult.Ok)
             {
                 Guid selectedPageUniqueId = _pagePickerDialogViewModel.SelectedPageInfo.PageUniqueId;
 
@@ -661,7 +661,7 @@ namespace Snap.Core.ViewModels.Editor.Button
             var action = LinkCreationChooserViewModel.Action;
             LinkCreationChooserViewModel = null;
 
-            if (result == ModalResult.OK)
+            if (result == ModalResult.Ok)
             {
                 if (action == LinkCreationChooserViewModel.LinkCreationAction.NewPage)
                 {
@@ -705,7 +705,7 @@ namespace Snap.Core.ViewModels.Editor.Button
             ImportPagesSourceChooserViewModel_EditLink = null;
             LinkCreationChooserViewModel = null;
 
-            if (result == ModalResult.OK)
+            if (result == ModalResult.Ok)
             {
                 // Only the online source requires a login; a local import opens the wizard
                 // directly.
@@ -727,7 +727,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 
         private void OnImportPagesModalEnded(ModalResult result)
         {
-            if (result == ModalResult.OK)
+            if (result == ModalResult.Ok)
             {
                 AddPageLink(_importPagesWizardViewModel.LinkedPage.PageUniqueId);
             }
@@ -832,7 +832,7 @@ namespace Snap.Core.ViewModels.Editor.Button
                 {
                     operations.Add(FactoryEditOperation(buttonSelection.Button.CommandSequence, editOperation, command, "ChangeActionsOperationDescription"));
 
-                    IEditOperation autoPopulateEditOperation = ButtonAutoPopulateHelper.AutoPopulateButtonIfNecessary(buttonSelection.Button, command as IButtonAutoPopulator, pageLayout.Page);
+                    IEditOperation autoPopulateEditOperation = ButtonAutoPopulateHelper.AutoPopulateButtonIfNecessary(buttonSelection.Button, command as IButtonAutoPopulator, pageLayout.Page, ButtonPropertyOwnership.Command);
                     if (autoPopulateEditOperation != null)
                     {
                         operations.Add(autoPopulateEditOperation);
@@ -866,11 +866,11 @@ namespace Snap.Core.ViewModels.Editor.Button
                 }
             }
 
-            // On Add, a button without a link gets the new command inserted at position 0. A
+            // On Insert, a button without a link gets the new command inserted at position 0. A
             // button that already has a link gets that last link replaced in place. The oldIndex
             // and newIndex passed to the handler are never used here; positions come from each
             // button's own sequence.
-            if (editOperation == CommandEditOperation.Add)
+            if (editOperation == CommandEditOperation.Insert)
             {
                 return existingLink == null 
                     ? targetSequence.FactoryCommandSequenceEditOperation(editOperation, command, 0, 0, descKey) 

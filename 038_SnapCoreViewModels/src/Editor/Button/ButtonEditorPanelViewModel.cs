@@ -325,8 +325,8 @@ namespace Snap.Core.ViewModels.Editor.Button
                 return;
             }
 
-            // Throws if the page-set panel has no StyleOptions category.
-            pageSetEditorPanelViewModel.SelectedCategory = pageSetEditorPanelViewModel.Categories.First(i => i.Value == PageSetSettingsCategory.StyleOptions);
+            // Throws if the page-set panel has no Style category.
+            pageSetEditorPanelViewModel.SelectedCategory = pageSetEditorPanelViewModel.Categories.First(i => i.Value == PageSetSettingsCategory.Style);
         }
 
         private void UpdateCategories()
@@ -335,11 +335,11 @@ namespace Snap.Core.ViewModels.Editor.Button
             // The ordinal is passed by ref through each call in this order. Content, Link and
             // Preferences are hidden while any message-bar element is selected. Appearance and
             // AccessSettings are always passed as visible.
-            UpdateCategory(ref ordinal, ButtonEditorCategory.Content, !IsEditingMessageBar);
-            UpdateCategory(ref ordinal, ButtonEditorCategory.Appearance);
-            UpdateCategory(ref ordinal, ButtonEditorCategory.Link, !IsEditingMessageBar);
-            UpdateCategory(ref ordinal, ButtonEditorCategory.AccessSettings);
-            UpdateCategory(ref ordinal, ButtonEditorCategory.Preferences, !IsEditingMessageBar);
+            UpdateCategory(ref ordinal, ButtonEditorCategory.Content, !IsEditingMessageBar, null);
+            UpdateCategory(ref ordinal, ButtonEditorCategory.Appearance, true, null);
+            UpdateCategory(ref ordinal, ButtonEditorCategory.Link, !IsEditingMessageBar, null);
+            UpdateCategory(ref ordinal, ButtonEditorCategory.AccessSettings, true, null);
+            UpdateCategory(ref ordinal, ButtonEditorCategory.Preferences, !IsEditingMessageBar, null);
             UpdateCategory(ref ordinal, ButtonEditorCategory.PowerUser, PowerUser, SelectPrimaryCategory);
         }
 

@@ -262,10 +262,10 @@ namespace Snap.Core.ViewModels.Editor.Button
                     return;
                 }
 
-                // Only TextSubstitution takes a parameter. This is decided before the value is
+                // Only LclId takes a parameter. This is decided before the value is
                 // stored, and any parameter typed for another attribute is discarded.
                 CurrentAttributeTakesParameters = value != null &&
-                                                  value.ToString().Equals(nameof(BtnAttribute.TextSubstitution));
+                                                  value.ToString().Equals(nameof(BtnAttribute.LclId));
 
                 if (!CurrentAttributeTakesParameters)
                 {
@@ -449,10 +449,10 @@ namespace Snap.Core.ViewModels.Editor.Button
                 var contentTagChangeOps = group
                     .Select(buttonSelection =>
                         buttonSelection.Button.FactoryButtonContentTagOperation((string)newValue,
-                            nameof(ButtonContentTagChangeDescription))).ToList<IEditOperation>();
+                            nameof(Strings.ButtonContentTagChangeDescription))).ToList<IEditOperation>();
 
                 var editOperation = new ViewModelEditElementPlacementsOperation(
-                    pageLayout.Page.FactoryBatchEditOperation(contentTagChangeOps, nameof(ButtonContentTagChangeDescription)),
+                    pageLayout.Page.FactoryBatchEditOperation(contentTagChangeOps, nameof(Strings.ButtonContentTagChangeDescription)),
                     pageLayout,
                     () => group.Select(bs => bs.ElementPlacement.GridPosition), 
                     _editor, 

@@ -74,10 +74,10 @@ namespace Snap.Core.ViewModels.Editor.Button
             buttonSelections?.RegisterConflictResolver(OnPropertyConflictResolution);
             buttonSelections?.RegisterCommandSequenceUpdater(CommandSequenceUpdateHandler);
 
-            // With bindNow the current model values are pushed into the properties at once, so
+            // With updateImmediately the current model values are pushed into the properties at once, so
             // their setters run during construction.
             _buttonSelectionsBinding = new SimpleOneWayBindingContext<ButtonEditorPreferencesViewModel, ButtonSelections>(this,
-                    buttonSelections, ButtonSelectionsBindingDescription, bindNow: true);
+                    buttonSelections, ButtonSelectionsBindingDescription, updateImmediately: true);
 
             // Runs last so that Title and LanguageTitle are filled once the service and bindings
             // exist.
@@ -182,7 +182,7 @@ namespace Snap.Core.ViewModels.Editor.Button
                 // For non-text buttons, choosing the inherited default (compared ignoring case)
                 // stores null. The button then keeps following later page or page-set changes.
                 // Text buttons always store the chosen value explicitly.
-                if (ButtonContentType != ButtonContentType.Text)
+                if (ButtonContentType != ButtonContentType.Inflector)
                 {
                     ButtonLanguage = string.Equals(value, EffectiveDefaultLanguage, StringComparison.OrdinalIgnoreCase)
                         ? null
@@ -301,8 +301,8 @@ namespace Snap.Core.ViewModels.Editor.Button
             // as a string.
             AddOperationForEachButton(source, (button, opDescKey) =>
             {
-                return button.FactoryChangeButtonLanguageOperation((string)newValue, nameof(Shared.Resources.ProgressText.ChangeButtonLanguageDescription));
-            }, nameof(Shared.Resources.ProgressText.ChangeButtonLanguageDescription));
+                return button.FactoryChangeButtonLanguageOperation((string)newValue, nameof(Strings.ChangeButtonLanguageDescription));
+            }, nameof(Strings.ChangeButtonLanguageDescription));
         }
         #endregion
 
@@ -314,7 +314,7 @@ namespace Snap.Core.ViewModels.Editor.Button
             DefaultButtonLanguageTag = ButtonLanguage == null ? Strings.DefaultWithParens : null;
 
             // The label names the effective language, so an inherited language is still displayed.
-            LanguageLabel = new LanguageInfo(EffectiveButtonLanguage, LanguageSupport.BriteZa).GetDisplayNameForTargetLanguage();
+            LanguageLabel = new LanguageInfo(EffectiveButtonLanguage, LanguageSupport.LanguageModel).GetDisplayNameForTargetLanguage();
         }
 
         private void UpdateLanguageBindings()
@@ -334,8 +334,8 @@ namespace Snap.Core.ViewModels.Editor.Button
                 //Listen for changes to the page set language and for changes to the current page.
                 //We also need to listen to changes to the page's language directly as we need to be able to un-subscribe when we switch between pages
                 _pageSetLanguageBinding = Editor.PageSet.SafeWeakSubscribe<string>(nameof(IPageSet.Language), OnLanguageChanged);
-                _currentPageBinding = Editor.PageSet.Navigator.SafeWeakSubscribe<Page>(nameof(IPageNavigator.CurrentPage), OnCurrentPageChanged);
-                _pageLanguageBinding = Editor.PageSet.Navigator.CurrentPage.SafeWeakSubscribe<string>(nameof(IPage.Language), OnLanguageChanged);
+                _currentPageBinding = Editor.PageSet.Navigator.SafeWeakSubscribe<EntityModel.Page>(nameof(IPageSetNavigator.CurrentPage), OnCurrentPageChanged);
+                _pageLanguageBinding = Editor.PageSet.Navigator.CurrentPage.SafeWeakSubscribe<string>(nameof(EntityModel.Page.Language), OnLanguageChanged);
             }
         }
         /// <summary>
@@ -366,7 +366,7 @@ namespace Snap.Core.ViewModels.Editor.Button
             // Re-read immediately, because the new page may have a different language before any
             // change event fires.
             PageLanguage = Editor.PageSet.Navigator.CurrentPage.Language;
-            _pageLanguageBinding = Editor.PageSet.Navigator.CurrentPage.SafeWeakSubscribe<string>(nameof(IPage.Language), OnLanguageChanged);
+            _pageLanguageBinding = Editor.PageSet.Navigator.CurrentPage.SafeWeakSubscribe<string>(nameof(EntityModel.Page.Language), OnLanguageChanged);
         }
         #endregion
     }

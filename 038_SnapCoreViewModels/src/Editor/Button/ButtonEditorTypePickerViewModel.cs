@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
+using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Converters;
@@ -89,7 +90,7 @@ namespace Snap.Core.ViewModels.Editor.Button
             foreach (var contentType in _availableButtonContentTypes)
             {
                 // "as string" yields null if the converter returns something other than a string.
-                var friendlyName = buttonContentTypeConverter.Convert(contentType, typeof(string), ValueConverterOption.FriendlyName, null) as string;
+                var friendlyName = buttonContentTypeConverter.Convert(contentType, typeof(string), ValueConverterOption.Name, null) as string;
                 var description = buttonContentTypeConverter.Convert(contentType, typeof(string), ValueConverterOption.Description, null) as string;
                 ButtonTypes.Add(new ButtonTypeInfo(contentType, friendlyName, description, infoImage, checkmarkImage, OnShowButtonTypeInfo));
             }

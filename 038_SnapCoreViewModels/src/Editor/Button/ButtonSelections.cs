@@ -176,7 +176,7 @@ namespace Snap.Core.ViewModels.Editor.Button
         {
             // While the active content is not Button, reads show CurrentImage. The setter still
             // writes _image, so a value set then only appears after switching back.
-            get => ActiveContentType == ActiveContentType.Button ? _image : CurrentImage;
+            get => ActiveContentType == ActiveContentType.None ? _image : CurrentImage;
             set
             {
                 if (Equals(_image, value))
@@ -284,7 +284,7 @@ namespace Snap.Core.ViewModels.Editor.Button
         {
             // While the active content is not Button, reads show CurrentLabel. The setter still
             // writes _label, so a value set then only appears after switching back.
-            get => ActiveContentType == ActiveContentType.Button ? _label : CurrentLabel;
+            get => ActiveContentType == ActiveContentType.None ? _label : CurrentLabel;
             set
             {
                 if (string.Equals(_label, value, StringComparison.Ordinal))
@@ -848,7 +848,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 
             public IBritezaImage Image
             {
-                get => ActiveContentType == ActiveContentType.Button ? _image : CurrentImage;
+                get => ActiveContentType == ActiveContentType.None ? _image : CurrentImage;
                 set
                 {
                     if (Equals(_image, value))
@@ -1000,7 +1000,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 
             public string Label
             {
-                get => ActiveContentType == ActiveContentType.Button ? _label : CurrentLabel;
+                get => ActiveContentType == ActiveContentType.None ? _label : CurrentLabel;
                 set
                 {
                     if (string.Equals(_label, value, StringComparison.Ordinal))
@@ -1297,7 +1297,7 @@ namespace Snap.Core.ViewModels.Editor.Button
         {
             _suppressUpdate = true;
             // No command applies here, so null and zero indexes are passed.
-            _commandSequenceUpdateHandler?.Invoke(_selectedButtons, EntityModel.CommandEditOperation.ClearCommands,
+            _commandSequenceUpdateHandler?.Invoke(_selectedButtons, EntityModel.CommandEditOperation.Clear,
                 null, 0, 0);
             _suppressUpdate = false;
             HandleInternalCommandSequenceChange();
@@ -1308,7 +1308,7 @@ namespace Snap.Core.ViewModels.Editor.Button
             _suppressUpdate = true;
             // No command applies here, so null and zero indexes are passed.
             _commandSequenceUpdateHandler?.Invoke(_selectedButtons,
-                EntityModel.CommandEditOperation.RemovedLinkCommands, null, 0, 0);
+                EntityModel.CommandEditOperation.RemoveLinks, null, 0, 0);
             _suppressUpdate = false;
             HandleInternalCommandSequenceChange();
         }

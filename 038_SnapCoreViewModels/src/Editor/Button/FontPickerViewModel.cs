@@ -30,9 +30,9 @@ namespace Snap.Core.ViewModels.Editor.Button
             // Font is seeded from the selection before subscribing, so the first value is in place
             // when the view binds.
             Font = ButtonSelections.FontFamily;
-            _buttonSelectionsFontChangedEventSubscription = ButtonSelections.SafeWeakSubscribe(() => ButtonSelections.FontFamily, OnButtonSelectionsFontChanged);
+            _buttonSelectionsFontChangedEventSubscription = ButtonSelections.SafeWeakSubscribe<string>(nameof(ButtonSelections.FontFamily), OnButtonSelectionsFontChanged);
             ButtonSelections.RegisterModelUpdater("FontFamily", OnModelUpdate);
-            FontCollection = new Common.FontCollection();
+            FontCollection = new ViewModels.FontCollection();
             Localize();
         }
 

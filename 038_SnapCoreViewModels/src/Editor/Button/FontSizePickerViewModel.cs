@@ -28,7 +28,7 @@ namespace Snap.Core.ViewModels.Editor.Button
         {
             _parentTitleKey = parentTitleKey;
             FontSize = ButtonSelections.FontSize;
-            _buttonSelectionsFontSizeChangedEventSubscription = ButtonSelections.SafeWeakSubscribe(() => FontSize, OnButtonSelectionsFontSizeChanged);
+            _buttonSelectionsFontSizeChangedEventSubscription = ButtonSelections.SafeWeakSubscribe<float?>(nameof(ButtonSelections.FontSize), OnButtonSelectionsFontSizeChanged);
             ButtonSelections.RegisterModelUpdater("FontSize", OnModelUpdate);
             Localize();
         }
@@ -136,13 +136,13 @@ namespace Snap.Core.ViewModels.Editor.Button
             Title = Strings.LabelFontSizeTitle;
             ParentTitle = Localizer.Instance.Localize(_parentTitleKey, Strings.Culture);
             // The label names the default size by its listed name rather than by the raw number.
-            var defaultFontData = Common.FontSizeInfo.FindFontSizeInfo(DefaultFontSize);
+            var defaultFontData = ViewModels.FontSizeInfo.FindFontSizeInfo(DefaultFontSize);
             var defaultFontName = defaultFontData.Name;
             FontSizeUsesDefaultLabel = string.Format(Strings.MatchPageSetFormatWithValue, defaultFontName);
             // Localize is called on the FontSizeInfo type and FontSizes reads a static list, so
             // the names are shared by all instances. FontSizes is re-raised so the view reads the
             // new names.
-            Common.FontSizeInfo.Localize();
+            ViewModels.FontSizeInfo.Localize();
             RaisePropertyChanged(nameof(FontSizes));
         }
 

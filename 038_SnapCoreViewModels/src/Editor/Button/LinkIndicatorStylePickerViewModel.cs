@@ -33,7 +33,7 @@ namespace Snap.Core.ViewModels.Editor.Button
         public LinkIndicatorStylePickerViewModel(IPageSetEditor editor, ButtonSelections buttonSelections) : base(editor, buttonSelections)
         {
             _buttonLinkIndicatorStyeConverter = new Converters.ButtonLinkIndicatorStyleValueConverter();
-            _linkIndicatorStyleChangedSubscription = buttonSelections.SafeWeakSubscribe(() => buttonSelections.LinkIndicatorStyle, OnButtonSelectionsLinkIndicatorStyleChanged);
+            _linkIndicatorStyleChangedSubscription = buttonSelections.SafeWeakSubscribe<LinkIndicatorStyle?>(nameof(ButtonSelections.LinkIndicatorStyle), OnButtonSelectionsLinkIndicatorStyleChanged);
             buttonSelections.RegisterModelUpdater(nameof(ButtonSelections.LinkIndicatorStyle), OnModelUpdate);
 
             // The options must be built before any FindEnumItem call, because FindEnumItem returns

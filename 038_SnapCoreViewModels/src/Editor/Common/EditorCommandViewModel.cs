@@ -310,7 +310,7 @@ namespace Snap.Core.ViewModels.Editor.Common
         public IMvxViewModel SubEditorViewModel
         {
             // While a parameters editor is open it wins over the picker.
-            get => _commandParametersEditorViewModel ?? CommandPickerViewModel;
+            get => (IMvxViewModel)_commandParametersEditorViewModel ?? CommandPickerViewModel;
             set
             {
                 if (Equals(SubEditorViewModel, value))

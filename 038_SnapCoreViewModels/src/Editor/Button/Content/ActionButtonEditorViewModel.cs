@@ -438,12 +438,12 @@ public class ActionButtonEditorViewModel
         // Any change other than the two exceptions below closes the parameter editor. Closing it
         // also commits or drops the command being edited.
         var dismiss = true;
-        if (args.Type == EditingContextChangeType.SettingsPanelModeChanged)
+        if (args.Type == EditingContextChangeType.SettingsPanel)
         {
             //ignore this message, since the header view changing modes does not necessitate dismissing the button editor view
             dismiss = ((EditingContextSettingsPanelChangedArgs)args).NewPanelMode != EditorPanelMode.Footer;
         }
-        else if (args.Type == EditingContextChangeType.ModeChanged)
+        else if (args.Type == EditingContextChangeType.Mode)
         {
             //ignore this message, since we need the button editor (typically for simple buttons) where the message is actually set up.
             dismiss = ((EditingContextModeChangedArgs)args).NewMode != PageSetMode.Edit;
@@ -646,7 +646,7 @@ public class ActionButtonEditorViewModel
 
     private void OnCommandConflictModalEnded(ModalResult modalResult)
     {
-        if (modalResult == ModalResult.OkButton)
+        if (modalResult == ModalResult.Ok)
         {
             //the users wants to replace the conflicted commands
             ButtonSelections.ClearCommands();

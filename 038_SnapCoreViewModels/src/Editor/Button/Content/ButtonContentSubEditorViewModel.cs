@@ -223,7 +223,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
 
         public ContentEditorViewModel ContentEditorViewModel { get; }
 
-        public bool ShowLabelAndImageHeading => ButtonContentType == ButtonContentType.LabelAndImage;
+        public bool ShowLabelAndImageHeading => ButtonContentType == ButtonContentType.Regular;
 
         public ButtonPropertyOwnership LabelOwnership
         {
@@ -476,7 +476,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
         /// </summary>
         public bool AllowModelPropertyUpdate(PropertyInfo propertyInfo)
         {
-            if (ActiveContentType == ActiveContentType.Unspecified && IsActiveContentControlledProperty(propertyInfo))
+            if (ActiveContentType == ActiveContentType.Mixed && IsActiveContentControlledProperty(propertyInfo))
             {
                 return false;
             }
@@ -562,12 +562,12 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
 
             if (ButtonSelections.LabelOwnership != ButtonPropertyOwnership.User && !ButtonSelections.IsPropertyConflicted(nameof(ButtonSelections.Label)))
             {
-                ButtonSelections.LabelOwnership = string.IsNullOrEmpty(ButtonSelections.Label) ? ButtonPropertyOwnership.Default : ButtonPropertyOwnership.Custom;
+                ButtonSelections.LabelOwnership = string.IsNullOrEmpty(ButtonSelections.Label) ? ButtonPropertyOwnership.NotSet : ButtonPropertyOwnership.User;
             }
 
             if (ButtonSelections.ImageOwnership != ButtonPropertyOwnership.User && !ButtonSelections.IsPropertyConflicted(nameof(ButtonSelections.Image)))
             {
-                ButtonSelections.ImageOwnership = ButtonSelections.Image == null ? ButtonPropertyOwnership.Default : ButtonPropertyOwnership.Custom;
+                ButtonSelections.ImageOwnership = ButtonSelections.Image == null ? ButtonPropertyOwnership.NotSet : ButtonPropertyOwnership.User;
             }
         }
 
@@ -653,12 +653,12 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
 
         private void OnUpdateModelMessageRecording(List<ButtonSelections.ButtonSelection> source, PropertyChangedEventArgs propertyChangedEventArgs, object newValue, bool isElementPlacement)
         {
-            UpdateModelRecording(source, nameof(Strings.MessageRecordingChangeDescription), (IBritezaSound?)newValue, ButtonAudioType.Speech);
+            UpdateModelRecording(source, nameof(Strings.MessageRecordingChangeDescription), (IBritezaSound?)newValue, ButtonAudioType.Message);
         }
 
         private void OnUpdateModelAudioCueRecording(List<ButtonSelections.ButtonSelection> source, PropertyChangedEventArgs propertyChangedEventArgs, object newValue, bool isElementPlacement)
         {
-            UpdateModelRecording(source, nameof(Strings.AudioCueRecordingChangeDescription), (IBritezaSound?)newValue, ButtonAudioType.FeedbackAudio);
+            UpdateModelRecording(source, nameof(Strings.AudioCueRecordingChangeDescription), (IBritezaSound?)newValue, ButtonAudioType.AudioCue);
         }
 
         private void UpdateModelRecording(List<ButtonSelections.ButtonSelection> source, string descriptionKey, IBritezaSound? recording, ButtonAudioType type)
@@ -669,8 +669,8 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                 // sets it to null, not false.
                 bool? useRecordingValue = recording != null ? true : null;
                 var isSame =
-                    type == ButtonAudioType.Speech && button.UseMessageRecording == useRecordingValue ||
-                    type == ButtonAudioType.FeedbackAudio && button.UseAudioCueRecording == useRecordingValue;
+                    type == ButtonAudioType.Message && button.UseMessageRecording == useRecordingValue ||
+                    type == ButtonAudioType.AudioCue && button.UseAudioCueRecording == useRecordingValue;
 
                 // If the button already holds that flag value, only the audio change is recorded.
                 // This keeps a no-op property edit out of the undo history.
@@ -681,7 +681,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                     return button.Page.FactoryBatchEditOperation(operations, "");
                 }
 
-                var propertyName = type == ButtonAudioType.Speech ? nameof(EntityModel.Button.UseMessageRecording) : nameof(EntityModel.Button.UseAudioCueRecording);
+                var propertyName = type == ButtonAudioType.Message ? nameof(EntityModel.Button.UseMessageRecording) : nameof(EntityModel.Button.UseAudioCueRecording);
                 var propertyInfo = typeof(EntityModel.Button).GetRuntimeProperty(propertyName);
                 // The audio change and the flag change go into one batch per button, so a single
                 // undo restores both together.
@@ -694,7 +694,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
 
         /// <summary>
         /// A mode is written back to the selection only when its editor exists and the mode is
-        /// neither None nor SoundFile. Before the constructor assigns ContentEditorViewModel, the
+        /// neither NoSoundNoText nor EditingDisabled. Before the constructor assigns ContentEditorViewModel, the
         /// callers pass null here, so nothing set earlier is written back.
         /// </summary>
         private static bool CanUpdateModelRecordingMode(TextOrSoundMode mode, TextOrSoundViewModel? viewModel)
@@ -704,7 +704,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                 return false;
             }
 
-            if (mode == TextOrSoundMode.None || mode == TextOrSoundMode.SoundFile)
+            if (mode == TextOrSoundMode.NoSoundNoText || mode == TextOrSoundMode.EditingDisabled)
             {
                 return false;
             }
@@ -758,9 +758,9 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                 return;
             }
 
-            // Picking an image removes only the Auto layout. Any other layout is kept, and a null
+            // Picking an image removes only the TextOnly layout. Any other layout is kept, and a null
             // image changes nothing.
-            if (ButtonSelections.SmartSymLayout == SmartSymLayout.Auto)
+            if (ButtonSelections.SmartSymLayout == SmartSymLayout.TextOnly)
             {
                 ButtonSelections.SmartSymLayout = null;
             }
@@ -827,7 +827,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
         public bool ContentEditorSymbolPickerVisible => true;
         public bool ContentEditorMessageVisible { get; }
         public bool ContentEditorAudioCueVisible { get; }
-        public bool ContentEditorActiveTypePickerVisible => ButtonContentType == ButtonContentType.Template;
+        public bool ContentEditorActiveTypePickerVisible => ButtonContentType == ButtonContentType.Regular;
         #endregion Si-props
 
         #region Second level props (direct map to backing fields)
@@ -884,7 +884,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             get
             {
                 // Only Custom reads as true. Default, Model and User all read as false.
-                return LabelOwnership == ButtonPropertyOwnership.Custom;
+                return LabelOwnership == ButtonPropertyOwnership.User;
             }
             set
             {
@@ -894,7 +894,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                 }
 
                 // Clearing this sets Default, even if the ownership was User or Model before.
-                LabelOwnership = value ? ButtonPropertyOwnership.Custom : ButtonPropertyOwnership.Default;
+                LabelOwnership = value ? ButtonPropertyOwnership.User : ButtonPropertyOwnership.NotSet;
                 RaisePropertyChanged(nameof(LabelSetByUser));
             }
         }
@@ -935,7 +935,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             get
             {
                 // This is true for every ownership except Custom, including Model and User.
-                return !(ImageOwnership == ButtonPropertyOwnership.Custom);
+                return !(ImageOwnership == ButtonPropertyOwnership.User);
             }
             set
             {
@@ -944,7 +944,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                     return;
                 }
 
-                ImageOwnership = value ? ButtonPropertyOwnership.Default : ButtonPropertyOwnership.Custom;
+                ImageOwnership = value ? ButtonPropertyOwnership.NotSet : ButtonPropertyOwnership.User;
                 RaisePropertyChanged(nameof(SymbolFollowsSearchTerm));
             }
         }
@@ -966,12 +966,12 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                 {
                     // Model ownership keeps SymbolFollowsSearchTerm true. Setting this back to
                     // false leaves the ownership unchanged.
-                    ImageOwnership = ButtonPropertyOwnership.Model;
+                    ImageOwnership = ButtonPropertyOwnership.SymbolSearch;
                 }
             }
         }
 
-        public bool CanEditSymbol => ActiveContentType == ActiveContentType.Label;
+        public bool CanEditSymbol => ActiveContentType == ActiveContentType.None;
 
         // Not set: choosing a symbol here does not confirm the editor.
         System.Windows.Input.ICommand ISymbolPickerViewModelDelegate.SelectSymbolAndConfirm => null;

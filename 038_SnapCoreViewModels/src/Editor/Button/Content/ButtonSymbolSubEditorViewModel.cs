@@ -68,7 +68,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                 if (Equals(_standaloneSymbolPickerViewModel, value))
                     return;
                 _standaloneSymbolPickerViewModel = value;
-                RaisePropertyChanged(PropertyNameFor.StandaloneSymbolPickerViewModel());
+                RaisePropertyChanged(nameof(StandaloneSymbolPickerViewModel));
             }
         }
 
@@ -82,7 +82,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (string.Equals(_imageHeadingLabel, value, System.StringComparison.Ordinal)) return;
                 _imageHeadingLabel = value;
-                RaisePropertyChanged(PropertyNameFor.ImageHeadingLabel());
+                RaisePropertyChanged(nameof(ImageHeadingLabel));
             }
         }
 
@@ -96,7 +96,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (string.Equals(_label, value, System.StringComparison.Ordinal)) return;
                 _label = value;
-                RaisePropertyChanged(PropertyNameFor.Label());
+                RaisePropertyChanged(nameof(Label));
             }
         }
 
@@ -112,8 +112,8 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                 _imageOwnership = value;
                 // SymbolFollowsSearchTerm is computed from ImageOwnership, so it is raised along
                 // with it.
-                RaisePropertyChanged(PropertyNameFor.SymbolFollowsSearchTerm());
-                RaisePropertyChanged(PropertyNameFor.ImageOwnership());
+                RaisePropertyChanged(nameof(SymbolFollowsSearchTerm));
+                RaisePropertyChanged(nameof(ImageOwnership));
 
                 // Written to the selections after notifying. When the binding copies the same
                 // value back, the equality check above returns early, so the two sides do not
@@ -188,7 +188,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             /*clear the PSL upon symbol selection so that SmartSym will update
                          necessary if user has selected "No Symbol" (clearing the layout to None) and then
                          picks a symbol from the symbol browser*/
-            if (ButtonSelections.SmartSymLayout == SmartSymLayout.None)
+            if (ButtonSelections.SmartSymLayout == SmartSymLayout.TextOnly)
                 ButtonSelections.SmartSymLayout = null;
         }
 
@@ -199,7 +199,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (Equals(_image, value)) return;
                 _image = value;
-                RaisePropertyChanged(PropertyNameFor.Image());
+                RaisePropertyChanged(nameof(Image));
 
                 // The write to the selections triggers the registered "Image" updater, which
                 // records the edit.
@@ -217,7 +217,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (string.Equals(_symbolSearchTerm, value, System.StringComparison.Ordinal)) return;
                 _symbolSearchTerm = value;
-                RaisePropertyChanged(PropertyNameFor.SymbolSearchTerm());
+                RaisePropertyChanged(nameof(SymbolSearchTerm));
             }
         }
 
@@ -228,7 +228,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (Equals(_languageModel, value)) return;
                 _languageModel = value;
-                RaisePropertyChanged(PropertyNameFor.LanguageModel());
+                RaisePropertyChanged(nameof(LanguageModel));
             }
         }
 
@@ -240,7 +240,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
         {
             // Both Default and Auto count as following; only Custom does not. For example, Auto
             // reads as true here.
-            get => ImageOwnership != ButtonPropertyOwnership.Custom;
+            get => ImageOwnership != ButtonPropertyOwnership.User;
             set
             {
                 if (SymbolFollowsSearchTerm == value)
@@ -248,8 +248,8 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
 
                 // Turning the switch on gives Default, not Auto. Auto is set only through
                 // SymbolAutoSetBySearch.
-                ImageOwnership = value ? ButtonPropertyOwnership.Default : ButtonPropertyOwnership.Custom;
-                RaisePropertyChanged(PropertyNameFor.SymbolFollowsSearchTerm());
+                ImageOwnership = value ? ButtonPropertyOwnership.NotSet : ButtonPropertyOwnership.User;
+                RaisePropertyChanged(nameof(SymbolFollowsSearchTerm));
             }
         }
 
@@ -268,10 +268,10 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
 
                 _symbolAutoSetBySearch = value;
 
-                RaisePropertyChanged(PropertyNameFor.SymbolAutoSetBySearch());
+                RaisePropertyChanged(nameof(SymbolAutoSetBySearch));
                 if (value)
                 {
-                    ImageOwnership = ButtonPropertyOwnership.Auto;
+                    ImageOwnership = ButtonPropertyOwnership.SymbolSearch;
                 }
 
             }

@@ -51,7 +51,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (Equals(_contentTypeHandler, value)) return;
                 _contentTypeHandler = value;
-                RaisePropertyChanged(PropertyNameFor.ContentTypeHandler());
+                RaisePropertyChanged(nameof(ContentTypeHandler));
 
                 // The write to the selections triggers OnUpdateModelContentTypeHandler, which
                 // records the edit.

@@ -67,7 +67,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (string.Equals(_inflectionTypeHeadingLabel, value, StringComparison.Ordinal)) return;
                 _inflectionTypeHeadingLabel = value;
-                RaisePropertyChanged(PropertyNameFor.InflectionTypeHeadingLabel());
+                RaisePropertyChanged(nameof(InflectionTypeHeadingLabel));
             }
         }
 
@@ -81,7 +81,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (string.Equals(_labelOptionHeadingLabel, value, StringComparison.Ordinal)) return;
                 _labelOptionHeadingLabel = value;
-                RaisePropertyChanged(PropertyNameFor.LabelOptionHeadingLabel());
+                RaisePropertyChanged(nameof(LabelOptionHeadingLabel));
             }
         }
 
@@ -95,7 +95,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (string.Equals(_showInflectedWordLabel, value, StringComparison.Ordinal)) return;
                 _showInflectedWordLabel = value;
-                RaisePropertyChanged(PropertyNameFor.ShowInflectedWordLabel());
+                RaisePropertyChanged(nameof(ShowInflectedWordLabel));
             }
         }
 
@@ -109,7 +109,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (string.Equals(_inflectionTargetTitle, value, StringComparison.Ordinal)) return;
                 _inflectionTargetTitle = value;
-                RaisePropertyChanged(PropertyNameFor.InflectionTargetTitle());
+                RaisePropertyChanged(nameof(InflectionTargetTitle));
             }
         }
 
@@ -121,8 +121,8 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                 if (Equals(_languageModel, value)) return;
                 _languageModel = value;
                 // InflectorTypeLabel depends on LanguageModel, so it is raised too.
-                RaisePropertyChanged(PropertyNameFor.InflectorTypeLabel());
-                RaisePropertyChanged(PropertyNameFor.LanguageModel());
+                RaisePropertyChanged(nameof(InflectorTypeLabel));
+                RaisePropertyChanged(nameof(LanguageModel));
             }
         }
 
@@ -137,7 +137,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (Equals(_buttonContentSubEditorViewModel, value)) return;
                 _buttonContentSubEditorViewModel = value;
-                RaisePropertyChanged(PropertyNameFor.ButtonContentSubEditorViewModel());
+                RaisePropertyChanged(nameof(ButtonContentSubEditorViewModel));
             }
         }
 
@@ -152,7 +152,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (Equals(_buttonSymbolSubEditorViewModel, value)) return;
                 _buttonSymbolSubEditorViewModel = value;
-                RaisePropertyChanged(PropertyNameFor.ButtonSymbolSubEditorViewModel());
+                RaisePropertyChanged(nameof(ButtonSymbolSubEditorViewModel));
             }
         }
 
@@ -177,7 +177,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (string.Equals(_conflictedInflectorTypesLabel, value, StringComparison.Ordinal)) return;
                 _conflictedInflectorTypesLabel = value;
-                RaisePropertyChanged(PropertyNameFor.ConflictedInflectorTypesLabel());
+                RaisePropertyChanged(nameof(ConflictedInflectorTypesLabel));
             }
         }
 
@@ -196,7 +196,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                 // then swapped to match the new value.
                 ButtonSelections.ContentTypeHandler = MakeModifiedContentTypeHandler(ShowInflectionPropertyInfo, value);
                 UpdateContentOrSymbolEditor();
-                RaisePropertyChanged(PropertyNameFor.ShowInflection());
+                RaisePropertyChanged(nameof(ShowInflection));
             }
         }
 
@@ -219,9 +219,9 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                     MakeModifiedContentTypeHandler(InflectorPropertyInfo, value);
                 // The type and description labels are computed from Inflector, so they are raised
                 // with it.
-                RaisePropertyChanged(PropertyNameFor.InflectorTypeLabel());
-                RaisePropertyChanged(PropertyNameFor.InflectorDescriptionLabel());
-                RaisePropertyChanged(PropertyNameFor.Inflector());
+                RaisePropertyChanged(nameof(InflectorTypeLabel));
+                RaisePropertyChanged(nameof(InflectorDescriptionLabel));
+                RaisePropertyChanged(nameof(Inflector));
             }
         }
 
@@ -239,7 +239,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
                 // Any value other than InflectGrammarButtons maps to false.
                 var preInflect = value == InflectionTarget.InflectGrammarButtons;
                 PreInflect = preInflect;
-                RaisePropertyChanged(PropertyNameFor.InflectionTarget());
+                RaisePropertyChanged(nameof(InflectionTarget));
             }
         }
 
@@ -256,9 +256,9 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
 
                 // EnableShowInflectedWord and InflectionTarget are both computed from PreInflect,
                 // so they are raised with it.
-                RaisePropertyChanged(PropertyNameFor.EnableShowInflectedWord());
-                RaisePropertyChanged(PropertyNameFor.InflectionTarget());
-                RaisePropertyChanged(PropertyNameFor.PreInflect());
+                RaisePropertyChanged(nameof(EnableShowInflectedWord));
+                RaisePropertyChanged(nameof(InflectionTarget));
+                RaisePropertyChanged(nameof(PreInflect));
             }
         }
 

@@ -42,7 +42,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (Equals(_inflectorCollection, value)) return;
                 _inflectorCollection = value;
-                RaisePropertyChanged(PropertyNameFor.InflectorCollection());
+                RaisePropertyChanged(nameof(InflectorCollection));
             }
         }
 
@@ -55,7 +55,7 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
             {
                 if (Equals(_editor, value)) return;
                 _editor = value;
-                RaisePropertyChanged(PropertyNameFor.Editor());
+                RaisePropertyChanged(nameof(Editor));
             }
         }
 

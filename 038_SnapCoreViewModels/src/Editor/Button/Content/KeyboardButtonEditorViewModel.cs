@@ -146,10 +146,10 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
         // Visit options
         this.VisitOptionsViewModel = new VisitOptionsViewModel(this);
 
-        // Built last because with fireInitialBindingWhenTargetIsSet the selections' current values
+        // Built last because with updateImmediately the selections' current values
         // can be pushed into this view model's setters, and those setters use MessageViewModel,
         // SymbolPickerViewModel and ButtonSelections.
-        this._buttonSelectionsBinding = new SimpleOneWayBindingContext<KeyboardButtonEditorViewModel, ButtonSelections>(this, buttonSelections, ButtonSelectionsBindingDescription, fireInitialBindingWhenTargetIsSet: true);
+        this._buttonSelectionsBinding = new SimpleOneWayBindingContext<KeyboardButtonEditorViewModel, ButtonSelections>(this, buttonSelections, ButtonSelectionsBindingDescription, updateImmediately: true);
 
         this.Localize();
     }
@@ -242,7 +242,7 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
     /// </summary>
     private UseRecordingNullableBoolToTextOrSoundModeConverter RecordingStateConverter => this._recordingStateConverter ?? (this._recordingStateConverter = new UseRecordingNullableBoolToTextOrSoundModeConverter());
 
-    public bool ShowMessageRow => this.KeyType == KeyType.Character;
+    public bool ShowMessageRow => this.KeyType == KeyType.RegularKey;
 
     public string Label {
         get => this._label;
@@ -279,13 +279,13 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
     }
 
     public bool LabelSetByUser {
-        get => this.LabelOwnership == ButtonPropertyOwnership.StronglyOwned;
+        get => this.LabelOwnership == ButtonPropertyOwnership.User;
         set {
             if (this.LabelSetByUser == value) {
                 return;
             }
 
-            this.LabelOwnership = value ? ButtonPropertyOwnership.StronglyOwned : ButtonPropertyOwnership.Unowned;
+            this.LabelOwnership = value ? ButtonPropertyOwnership.User : ButtonPropertyOwnership.NotSet;
             this.RaisePropertyChanged(nameof(this.LabelSetByUser));
         }
     }
@@ -323,8 +323,8 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
     public override ContentTypeHandlerBase ContentTypeHandler => base.ContentTypeHandler;
 
     public KeyType KeyType {
-        // A null handler value reads as KeyType.None.
-        get => (KeyType?)this.GetContentTypeHandlerValue(KeyTypePropertyInfo) ?? KeyType.None;
+        // A null handler value reads as KeyType.RegularKey.
+        get => (KeyType?)this.GetContentTypeHandlerValue(KeyTypePropertyInfo) ?? KeyType.RegularKey;
         set {
             if (this.KeyType == value) {
                 return;
@@ -404,7 +404,7 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
 
     public IBritezaImage KeyTypeImage { get; }
 
-    public bool LabelIsEnabled => this.KeyType == KeyType.Character;
+    public bool LabelIsEnabled => this.KeyType == KeyType.RegularKey;
 
     public IBritezaImage Image {
         get => this._image;
@@ -429,14 +429,14 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
 
     public bool SymbolFollowsSearchTerm {
         // Both Unowned and Borrowed images follow the search term. Only StronglyOwned stops it.
-        get => !(this.ImageOwnership == ButtonPropertyOwnership.StronglyOwned);
+        get => !(this.ImageOwnership == ButtonPropertyOwnership.User);
         set {
             if (this.SymbolFollowsSearchTerm == value) {
                 return;
             }
 
             // Turning following back on yields Unowned, not Borrowed.
-            this.ImageOwnership = value ? ButtonPropertyOwnership.Unowned : ButtonPropertyOwnership.StronglyOwned;
+            this.ImageOwnership = value ? ButtonPropertyOwnership.NotSet : ButtonPropertyOwnership.User;
             this.RaisePropertyChanged(nameof(this.SymbolFollowsSearchTerm));
         }
     }
@@ -453,7 +453,7 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
             this.RaisePropertyChanged(nameof(this.SymbolAutoSetBySearch));
             // Setting this to false leaves ImageOwnership unchanged.
             if (value) {
-                this.ImageOwnership = ButtonPropertyOwnership.Borrowed;
+                this.ImageOwnership = ButtonPropertyOwnership.SymbolSearch;
             }
         }
     }
@@ -496,7 +496,7 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
             return false;
         }
 
-        if (mode == TextOrSoundMode.None || mode == TextOrSoundMode.TextToSpeech) {
+        if (mode == TextOrSoundMode.NoSoundNoText || mode == TextOrSoundMode.EditingDisabled) {
             return false;
         }
 
@@ -530,16 +530,16 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
                 if ((type != ButtonAudioType.Message || button.UseMessageRecording == useAudioRecording)
                     && (type != ButtonAudioType.AudioCue || button.UseAudioCueRecording == useAudioRecording)
                 ) {
-                    return button.Page.FactoryBatchEditOperation(ops);
+                    return button.Page.FactoryBatchEditOperation(ops, "");
                 }
 
                 // The property is chosen by name, so the names must match the Button properties.
                 var usePropertyName = type == ButtonAudioType.Message ? nameof(Snap.Core.EntityModel.Button.UseMessageRecording) : nameof(Snap.Core.EntityModel.Button.UseAudioCueRecording);
                 var usePropertyInfo = typeof(Snap.Core.EntityModel.Button).GetRuntimeProperty(usePropertyName);
 
-                ops.Add(new DataModel.Impl.PropertyEditOperation<Snap.Core.EntityModel.Button>(button, usePropertyInfo, useAudioRecording));
+                ops.Add(new DataModel.Impl.PropertyEditOperation<Snap.Core.EntityModel.Button>(button, usePropertyInfo, useAudioRecording, string.Empty));
 
-                return button.Page.FactoryBatchEditOperation(ops);
+                return button.Page.FactoryBatchEditOperation(ops, "");
             },
             descriptionKey);
 
@@ -550,7 +550,7 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
         if (subEditor == KeyboardButtonEditorSubEditorType.KeyType) {
             // EnumPickerViewModel binds by property name, so these nameof values must stay in line
             // with the properties.
-            this.SubEditorViewModel = new EnumPickerViewModel(this, nameof(KeyType), nameof(KeyType), nameof(ButtonContentTitleLabel), valueConverter: KeyTypeValueConverter, originatorIsModal: true);
+            this.SubEditorViewModel = new EnumPickerViewModel(this, nameof(KeyType), nameof(KeyType), nameof(Strings.ButtonContentTitleLabel), converter: KeyTypeValueConverter);
         }
     }
 
@@ -610,10 +610,10 @@ public class KeyboardButtonEditorViewModel : ContentTypeEditorViewModelBase, ISy
     }
 
     private void OnImageReselected(IBritezaImage image) {
-        // Only a non-null image on a BlackAndWhiteSmartSym layout clears the layout. A null layout
+        // Only a non-null image on a TextOnly layout clears the layout. A null layout
         // also fails the pattern and returns early.
         if (image is null ||
-            (this.ButtonSelections.SmartSymLayout is SmartSymLayout.BlackAndWhiteSmartSym) is false) {
+            (this.ButtonSelections.SmartSymLayout is SmartSymLayout.TextOnly) is false) {
             return;
         }
         this.ButtonSelections.SmartSymLayout = null;
@@ -676,8 +676,8 @@ public class PredictorButtonEditorViewModel : ContentTypeEditorViewModelBase {
     }
 
     public PredictorButtonType PredictorType {
-        // A null handler value reads as PredictorButtonType.User.
-        get => (PredictorButtonType?)this.GetContentTypeHandlerValue(PredictorTypePropertyInfo) ?? PredictorButtonType.User;
+        // A null handler value reads as PredictorButtonType.Normal.
+        get => (PredictorButtonType?)this.GetContentTypeHandlerValue(PredictorTypePropertyInfo) ?? PredictorButtonType.Normal;
         set {
             if (this.PredictorType == value) {
                 return;
@@ -698,7 +698,7 @@ public class PredictorButtonEditorViewModel : ContentTypeEditorViewModelBase {
 
     public void ShowSubEditor(PredictorButtonEditorSubEditorType subEditor) {
         if (subEditor == PredictorButtonEditorSubEditorType.PredictorType) {
-            this.SubEditorViewModel = new EnumPickerViewModel(this, nameof(PredictorType), nameof(PredictorTypeTitle), nameof(ButtonContentTitleLabel), valueConverter: PredictorTypeValueConverter, originatorIsModal: true);
+            this.SubEditorViewModel = new EnumPickerViewModel(this, nameof(PredictorType), nameof(PredictorTypeTitle), nameof(Strings.ButtonContentTitleLabel), converter: PredictorTypeValueConverter);
         }
     }
 

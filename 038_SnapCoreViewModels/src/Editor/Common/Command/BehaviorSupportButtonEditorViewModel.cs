@@ -382,7 +382,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         public TextOrSoundMode Mode
         {
             // Reads Text when ButtonData is null.
-            get => ButtonData?.MessageMode ?? TextOrSoundMode.Text;
+            get => ButtonData?.MessageMode ?? TextOrSoundMode.NoSound;
             set
             {
                 if (Mode == value) { return; }

@@ -55,7 +55,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         private static string GetName(AccessMethodTypeValueConverter converter, AccessMethodType accessMethod)
         {
             // No target type is given. AsItemName selects the item-name form of the text.
-            return converter.Convert(accessMethod, null, ValueConverterOption.AsItemName, null) as string;
+            return converter.Convert(accessMethod, null, ValueConverterOption.Name, null) as string;
         }
     }
 }

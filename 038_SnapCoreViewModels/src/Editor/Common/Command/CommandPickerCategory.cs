@@ -46,7 +46,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
                 }
 
                 _name = value;
-                OnPropertyChanged(nameof(Name));
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(Name)));
             }
         }
 
@@ -63,7 +63,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
                 }
 
                 _nameLowered = value;
-                OnPropertyChanged(nameof(NameLowered));
+                OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(NameLowered)));
             }
         }
 

@@ -174,21 +174,21 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         /// </summary>
         private static readonly List<CommandCategoryType> CommandCategoryOrder = new List<CommandCategoryType>{
             CommandCategoryType.Favorites,
-            CommandCategoryType.Links,
-            CommandCategoryType.Ado,
-            CommandCategoryType.Audio,
-            CommandCategoryType.Bmfc,
+            CommandCategoryType.Navigation,
+            CommandCategoryType.AccessMethod,
+            CommandCategoryType.VolumeControl,
+            CommandCategoryType.BoardmakerActivities,
             CommandCategoryType.Device,
-            CommandCategoryType.Environment,
-            CommandCategoryType.PNS,
-            CommandCategoryType.Google,
-            CommandCategoryType.Keyboard,
-            CommandCategoryType.ReportSettings,
-            CommandCategoryType.Text,
-            CommandCategoryType.WebFilterProvider,
-            CommandCategoryType.Windows,
-            CommandCategoryType.Pmf,
-            CommandCategoryType.Pomf,
+            CommandCategoryType.EnvironmentalControl,
+            CommandCategoryType.VocabularyPlanner,
+            CommandCategoryType.Media,
+            CommandCategoryType.AccessIt,
+            CommandCategoryType.Speaking,
+            CommandCategoryType.MessageWindow,
+            CommandCategoryType.BehaviorSupports,
+            CommandCategoryType.LaunchApps,
+            CommandCategoryType.PartnerWindow,
+            CommandCategoryType.PartnerWindow,
             CommandCategoryType.SearchResults,
             CommandCategoryType.PowerUser
         };
@@ -486,7 +486,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
                 //This page doesn't have vocabplanner capabilities so don't allow Predict N Speak Capability command buttons
                 if(!_editor.PageSet.HasVocabPlannerCapability)
                 {
-                    CommandCategory predictNSpeak = categories.Find(category => category.CategoryType == CommandCategoryType.PNS);
+                    CommandCategory predictNSpeak = categories.Find(category => category.CategoryType == CommandCategoryType.VocabularyPlanner);
                     if (predictNSpeak != null)
                     {
                         categories.Remove(predictNSpeak);
@@ -737,7 +737,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
             _dialogPresenter.CloseDialog(_commandCategoryDialogViewModel);
             _commandCategoryDialogViewModel = null;
             
-            if (result == ModalResult.OK)
+            if (result == ModalResult.Ok)
             {
                 SelectedCommandPickerItem = item;
             }

@@ -3,6 +3,7 @@ using Snap.Core.Commands.AccessIt;
 using Snap.Core.DataModel;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Converters;
+using Snap.Core.ViewModels.Editor.Common.Command.AccessIt;
 using Snap.Core.Commands.MessageWindow;
 
 namespace Snap.Core.ViewModels.Editor.Common.Command

@@ -25,7 +25,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         /// <param name="onDone">Action to perform when the view model has finished editing.</param>
         public EnumPickerCommandParametersEditorViewModel(CommandHandler command, string propertyName, string titleKey, 
                                                           string parentTitleKey, Action onDone)
-            : base(command, propertyName, titleKey, parentTitleKey, autoPushValueChange: true)
+            : base(command, propertyName, titleKey, parentTitleKey)
         {
             _onDone = onDone;
             // Runs after the base constructor, so the title keys are already in place when the

@@ -77,12 +77,12 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
             // stays true.
             BehaviorSupportButtonEditorViewModel vm = (BehaviorSupportButtonEditorViewModel)CurrentPage.ViewModel;
             ContentEditorViewModel contentEditorViewModel = vm.ContentEditorViewModel;
-            if (contentEditorViewModel.MessageViewModel?.Mode == TextOrSoundMode.Speech)
+            if (contentEditorViewModel.MessageViewModel?.Mode == TextOrSoundMode.Sound)
             {
                 contentEditorViewModel.MessageViewModel.StopCommand.Execute();  // Ensure the message is stopped before saving.
             }
 
-            if (contentEditorViewModel.AudioCueViewModel?.Mode == TextOrSoundMode.Speech)
+            if (contentEditorViewModel.AudioCueViewModel?.Mode == TextOrSoundMode.Sound)
             {
                 contentEditorViewModel.AudioCueViewModel.StopCommand.Execute();  // Ensure the audio is stopped before saving.
             }

@@ -19,7 +19,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         private readonly List<WhitelistApplicationItem> _whitelistApplications;
 
         public LaunchApplicationWhitelistViewModel(object ownerInstance, string propertyName)
-            : base(ownerInstance, propertyName)
+            : base(ownerInstance, propertyName, null, null)
         {
             _whitelistApplications = new List<WhitelistApplicationItem>();
             // Must be assigned before the list is filled, because every item built by

@@ -229,7 +229,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
             {
                 // Both picker commands reuse this field and share one callback; the callback tells
                 // them apart by the picker's CreateCopy flag.
-                _pagePickerDialogViewModel = new PagePickerDialogViewModel(Editor, "LinkToExistingPageTitle", OnExistingPageModalEnded);
+                _pagePickerDialogViewModel = new PagePickerDialogViewModel(Editor, "LinkToExistingPageTitle", OnExistingPageModalEnded, false);
                 _dialogPresenter.ShowDialog(new StandardDialogInfo(_pagePickerDialogViewModel));
             });
 
@@ -438,7 +438,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
                 IBritezaImage newPageSymbol = _newPageDialogViewModel.PageSymbol;
                 // The new page is created in the language given by GetLanguage, so a neutral model
                 // gets its fixed name instead of its Name.
-                EntityModel.Page newPage = Editor.PageSet.FactoryPage(PageType.Visible, newPageName, newPageSymbol, GetLanguage(_languageModel));
+                EntityModel.Page newPage = Editor.PageSet.FactoryPage(PageType.Grid, newPageName, newPageSymbol, GetLanguage(_languageModel));
                 UpdatePageLink(newPage.UniqueId);
             }
 
@@ -613,7 +613,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
             // We need a cancellation token for the login request
             _loginCancellationTokenSource = new CancellationTokenSource();
 
-            QuadaDorOperationResult<bool> loginResult = await QuadaDor.TryOperation(() => user.EnsureUserLoggedIn(_loginCancellationTokenSource.Token));
+            OperationResult<bool> loginResult = await QuadaDor.TryOperation(() => user.EnsureUserLoggedIn(_loginCancellationTokenSource.Token));
 
             // The result's Value is the sign-in outcome; callers go on only when it is true.
             return loginResult.Value;

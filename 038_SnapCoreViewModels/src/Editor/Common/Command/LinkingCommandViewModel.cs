@@ -68,7 +68,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         {
             // Layout direction is read on each call, so a direction change shows only after the
             // next command change.
-            bool isRtl = SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.Rtl;
+            bool isRtl = SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.RightToLeft;
             string linkIconName = isRtl ? "link_black_rtl.emf" : "link_black.emf";
             string visitIconName = isRtl ? "visit_black_rtl.emf" : "visit_black.emf";
             return isVisit ? _resourceService.GetImage(visitIconName) : _resourceService.GetImage(linkIconName);

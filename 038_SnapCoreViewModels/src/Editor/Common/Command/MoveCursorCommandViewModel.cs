@@ -30,24 +30,24 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
                                                                                                                 {
                                                                                                                     MoveCursorOption.Up,
                                                                                                                     MoveCursorOption.Down,
-                                                                                                                    MoveCursorOption.Left,
-                                                                                                                    MoveCursorOption.Right,
+                                                                                                                    MoveCursorOption.Backward,
+                                                                                                                    MoveCursorOption.Forward,
                                                                                                                 }),
                                                                                                             new KeyValuePair<string, IEnumerable<Enum>>(null,
                                                                                                                 new Enum[]
                                                                                                                 {
-                                                                                                                    MoveCursorOption.PreviousWord,
+                                                                                                                    MoveCursorOption.PrevWord,
                                                                                                                     MoveCursorOption.NextWord,
-                                                                                                                    MoveCursorOption.StartOfLine,
+                                                                                                                    MoveCursorOption.BeginningOfLine,
                                                                                                                     MoveCursorOption.EndOfLine,
                                                                                                                 }),
                                                                                                             new KeyValuePair<string, IEnumerable<Enum>>(null,
                                                                                                                 new Enum[]
                                                                                                                 {
-                                                                                                                    MoveCursorOption.PreviousParagraph,
-                                                                                                                    MoveCursorOption.NextParagraph,
-                                                                                                                    MoveCursorOption.StartOfDocument,
-                                                                                                                    MoveCursorOption.EndOfDocument,
+                                                                                                                    MoveCursorOption.PrevSentence,
+                                                                                                                    MoveCursorOption.NextSentence,
+                                                                                                                    MoveCursorOption.BeginningOfMessageWindow,
+                                                                                                                    MoveCursorOption.EndOfMessageWindow,
                                                                                                                 }),
                                                                                                             new KeyValuePair<string, IEnumerable<Enum>>(null,
                                                                                                                 new Enum[]

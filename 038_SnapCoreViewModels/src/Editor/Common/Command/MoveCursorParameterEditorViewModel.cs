@@ -58,19 +58,19 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         private static readonly List<KeyValuePair<string, IEnumerable<Enum>>> GroupedOptions = new List<KeyValuePair<string, IEnumerable<Enum>>>()
         {
             new (null, new Enum[] {
-                    MoveCursorOption.CursorUp, MoveCursorOption.ActiveArea, MoveCursorOption.Message , MoveCursorOption.CursorDown
+                    MoveCursorOption.Up, MoveCursorOption.PageUp, MoveCursorOption.PageDown , MoveCursorOption.Down
                 }
             ),
             new (null, new Enum[] {
-                    MoveCursorOption.FirstSentence, MoveCursorOption.NextSentence, MoveCursorOption.PreviousSentence , MoveCursorOption.LastSentence
+                    MoveCursorOption.BeginningOfMessageWindow, MoveCursorOption.NextSentence, MoveCursorOption.PrevSentence , MoveCursorOption.EndOfMessageWindow
                 }
             ),
             new (null, new Enum[] {
-                 MoveCursorOption.Left, MoveCursorOption.Right, MoveCursorOption.Previous, MoveCursorOption.Next
+                 MoveCursorOption.Backward, MoveCursorOption.Forward, MoveCursorOption.PrevWord, MoveCursorOption.NextWord
                 }
             ),
             new (null, new Enum[] {
-                MoveCursorOption.First, MoveCursorOption.Last
+                MoveCursorOption.BeginningOfLine, MoveCursorOption.EndOfLine
                 }
             ),
         };

@@ -295,7 +295,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
 
     public IMvxCommand OpenBoardmakerOnlineCommand => Commands.Get(()
         => CoreIoc.Provider.Resolve<SnapApplication>()
-                  .LaunchStaticUri(SnapStaticUri.BoardmakerLaunchUrl).FireAndForget(_logger));
+                  .LaunchStaticUri(SnapStaticUri.BoardmakerOnline).FireAndForget(_logger));
 
     public IMvxCommand DoneCommand => AsyncCommands.Get(async () =>
                                                         {
@@ -426,9 +426,9 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
     {
       switch (activityFetchStatus)
       {
-        // Downloading gets its own first-time loading text; every other state shows the generic
+        // PerformingOneTimeInit gets its own first-time loading text; every other state shows the generic
         // folder loading text.
-        case AtlasLibraryFetchState.Downloading:
+        case AtlasLibraryFetchState.PerformingOneTimeInit:
           FetchingContentsText = Strings.LoadingBoardmakerContentFirstTime;
           break;
         default:
@@ -447,8 +447,8 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       switch (command.LibraryItemType)
       {
         case AtlasLibraryItemType.Folder:
-        // Web support content is represented as a folder item.
-        case AtlasLibraryItemType.WebSupportContent:
+        // An activity set is represented as a folder item.
+        case AtlasLibraryItemType.ActivitySet:
           return new AtlasLibraryFolder(command.Id, command.ParentFolderId, command.Name, null, null, null);
 
         default:

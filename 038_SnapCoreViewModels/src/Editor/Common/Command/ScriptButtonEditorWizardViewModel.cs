@@ -42,7 +42,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
 
 		protected override void OnClosing(ModalResult result)
 		{
-			if (result == ModalResult.OK)
+			if (result == ModalResult.Ok)
 			{
 				// Only OK saves the current page. Other pages save through the SaveCurrentPageData
 				// callback handed to each editor.
@@ -59,10 +59,10 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
 
 			// Sequenced audio is stopped before saving so no playback continues after the page
 			// closes.
-			if (contentEditor.MessageViewModel?.Mode == TextOrSoundMode.SequencedAudio)
+			if (contentEditor.MessageViewModel?.Mode == TextOrSoundMode.Sound)
 				contentEditor.MessageViewModel.StopCommand.Execute();
 
-			if (contentEditor.AudioCueViewModel?.Mode == TextOrSoundMode.SequencedAudio)
+			if (contentEditor.AudioCueViewModel?.Mode == TextOrSoundMode.Sound)
 				contentEditor.AudioCueViewModel.StopCommand.Execute();
 
 			var buttonData = editor.ButtonData;

@@ -32,54 +32,54 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
                                                                                      new KeyValuePair<string, IEnumerable<Enum>>(null,
                                                                                                                                  new Enum[]
                                                                                                                                  {
-                                                                                                                                     SelectTextOption.SelectUp,
-                                                                                                                                     SelectTextOption.SelectDown,
-                                                                                                                                     SelectTextOption.SelectLeft,
-                                                                                                                                     SelectTextOption.SelectRight,
+                                                                                                                                     SelectTextOption.ExtendUp,
+                                                                                                                                     SelectTextOption.ExtendDown,
+                                                                                                                                     SelectTextOption.ExtendBackward,
+                                                                                                                                     SelectTextOption.ExtendForward,
                                                                                                                                  }),
                                                                                      new KeyValuePair<string, IEnumerable<Enum>>(null,
                                                                                                                                  new Enum[]
                                                                                                                                  {
-                                                                                                                                     SelectTextOption.SelectPreviousWord,
-                                                                                                                                     SelectTextOption.SelectNextWord,
-                                                                                                                                     SelectTextOption.SelectStartOfLine,
-                                                                                                                                     SelectTextOption.SelectEndOfLine,
+                                                                                                                                     SelectTextOption.ExtendPrevWord,
+                                                                                                                                     SelectTextOption.ExtendNextWord,
+                                                                                                                                     SelectTextOption.ExtendBeginningOfLine,
+                                                                                                                                     SelectTextOption.ExtendEndOfLine,
                                                                                                                                  }),
                                                                                      new KeyValuePair<string, IEnumerable<Enum>>(null,
                                                                                                                                  new Enum[]
                                                                                                                                  {
-                                                                                                                                     SelectTextOption.SelectPreviousParagraph,
-                                                                                                                                     SelectTextOption.SelectNextParagraph,
-                                                                                                                                     SelectTextOption.SelectStartOfDocument,
-                                                                                                                                     SelectTextOption.SelectEndOfDocument,
+                                                                                                                                     SelectTextOption.ExtendPageUp,
+                                                                                                                                     SelectTextOption.ExtendPageDown,
+                                                                                                                                     SelectTextOption.ExtendBeginningOfMessageWindow,
+                                                                                                                                     SelectTextOption.ExtendEndOfMessageWindow,
                                                                                                                                  }),
                                                                                      new KeyValuePair<string, IEnumerable<Enum>>(null,
                                                                                                                                  new Enum[]
                                                                                                                                  {
-                                                                                                                                     SelectTextOption.SelectTo,
-                                                                                                                                     SelectTextOption.SelectThroughSearchString,
-                                                                                                                                     SelectTextOption.SelectParagraph,
+                                                                                                                                     SelectTextOption.MoveUp,
+                                                                                                                                     SelectTextOption.MoveDown,
+                                                                                                                                     SelectTextOption.Cancel,
                                                                                                                                      SelectTextOption.SelectAll,
                                                                                                                                  }),
                                                                                      new KeyValuePair<string, IEnumerable<Enum>>(null,
                                                                                                                                  new Enum[]
                                                                                                                                  {
-                                                                                                                                     SelectTextOption.SelectPreviousSentence,
-                                                                                                                                     SelectTextOption.SelectNextSentence,
-                                                                                                                                     SelectTextOption.SelectStartOfSentence,
-                                                                                                                                     SelectTextOption.SelectEndOfSentence,
+                                                                                                                                     SelectTextOption.ExtendPrevSentence,
+                                                                                                                                     SelectTextOption.ExtendNextSentence,
+                                                                                                                                     SelectTextOption.MovePrevSentence,
+                                                                                                                                     SelectTextOption.MoveNextSentence,
                                                                                                                                  }),
                                                                                      new KeyValuePair<string, IEnumerable<Enum>>(null,
                                                                                                                                  new Enum[]
                                                                                                                                  {
-                                                                                                                                     SelectTextOption.SelectMatchingText,
-                                                                                                                                     SelectTextOption.SelectBetween,
+                                                                                                                                     SelectTextOption.MoveBackward,
+                                                                                                                                     SelectTextOption.MoveForward,
                                                                                                                                  }),
                                                                                      new KeyValuePair<string, IEnumerable<Enum>>(null,
                                                                                                                                  new Enum[]
                                                                                                                                  {
-                                                                                                                                     SelectTextOption.SelectPreviousTextSegment,
-                                                                                                                                     SelectTextOption.SelectNextTextSegment,
+                                                                                                                                     SelectTextOption.MovePrevWord,
+                                                                                                                                     SelectTextOption.MoveNextWord,
                                                                                                                                  }),
                                                                                  };
 

@@ -134,10 +134,10 @@ public class SendMouseClicksParametersViewModel : SnapViewModelBase, ICommandPar
 
 
     /// <summary>
-    /// Hold applies only to click types other than MouseUp. Switching to MouseUp disables the
+    /// Hold applies only to click types other than LeftDouble. Switching to LeftDouble disables the
     /// option but leaves the stored Hold value as it is.
     /// </summary>
-    public bool IsHoldClickEnabled => MouseClickType != AccessItClickType.MouseUp;
+    public bool IsHoldClickEnabled => MouseClickType != AccessItClickType.LeftDouble;
 
     public AccessItClickType MouseClickType
     {

@@ -393,7 +393,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.AccessIt
         {
             // When the command is not valid, distance stays 0, the input text stays null and the
             // indicator is centred.
-            if (_command.IsValid())
+            if (_command.IsValid(Editor?.PageSet))
             {
                 // Writes the field, not the property, so no notification is raised and command X
                 // and Y are not recomputed during construction.

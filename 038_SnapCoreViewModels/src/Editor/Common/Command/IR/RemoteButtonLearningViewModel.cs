@@ -128,7 +128,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR
         /// Error details are appended after the converted status. They are emptied on every
         /// successful start or send, but a learning success does not clear them.
         /// </summary>
-        public string LearningStatusLabel => (_learningStatusConverter?.Convert(LearningStatus, typeof(string), ValueConverterOption.None, Strings.Culture) as string) + " " + _learningErrorDetails;
+        public string LearningStatusLabel => (_learningStatusConverter?.Convert(LearningStatus, typeof(string), ValueConverterOption.Name, Strings.Culture) as string) + " " + _learningErrorDetails;
         public BritezaColor StatusColor
         {
             get
@@ -369,7 +369,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR
         /// <summary>
         /// Chooses wording by where the device's receiver is described: bottom, top, back, or
         /// generic. This runs only from Localize, so a recording made while the modal is open does
-        /// not switch it to the re-record wording. HardwareType.None leaves the text unset without
+        /// not switch it to the re-record wording. HardwareType.Unknown leaves the text unset without
         /// logging.
         /// </summary>
         private void InitializeInstructionsText()
@@ -378,7 +378,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR
             
             switch (HardwareType)
             {
-                case HardwareType.None:
+                case HardwareType.Unknown:
                     return;
                 case HardwareType.Tablet70In1:
                 case HardwareType.Tablet95In1:
@@ -393,7 +393,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR
                 case HardwareType.TdXpress:
                     LearnInstructionsText = hasLearnedData? Strings.RemoteButtonLearnInstructionsRerecordTop : Strings.RemoteButtonLearnInstructionsRecordTop;
                     return;
-                case HardwareType.IPad:
+                case HardwareType.IOSIPad:
                 case HardwareType.Ipad702:
                 case HardwareType.MiniPC702:
                 case HardwareType.MiniPowerlink702:
@@ -436,7 +436,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR
             }
 
             var licenseOptions = await client.GetLicensedOptionsAsync();
-            if (!licenseOptions.HasFlag(SnapHardwareLicensedOptions.RemoteIr))
+            if (!licenseOptions.HasFlag(SnapHardwareLicensedOptions.IR))
             {
                 IsLicensed = false;
                 // Shows the red licensing status in place of None.

@@ -147,7 +147,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR
         {
             // The remote is added to the collection before its editor opens. It stays in the
             // collection even if the user leaves the editor without making changes.
-            var newRemote = _remoteCollection.Add(GenerateNewRemoteName());
+            var newRemote = _remoteCollection.Add(GenerateNewRemoteName(), System.Guid.Empty);
             SubEditorViewModel = new RemoteEditorViewModel(newRemote, true, "Remote");
         });
 
