@@ -7,6 +7,7 @@ namespace Snap.Core
     {
         DeviceConnected,
         DeviceDisconnected,
-        BluetoothNotAvailable
+        BluetoothNotAvailable,
+        FailedNotSend
     }
 }

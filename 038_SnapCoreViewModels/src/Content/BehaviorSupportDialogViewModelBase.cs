@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Extensions.Logging;
 using Snap.Core.Commands;
 using Snap.Core.Common;
@@ -9,6 +10,7 @@ using Snap.Core.Locale;
 using Snap.Core.LanguageModel;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
+using Snap.Core.Storage;
 using Snap.Core.Tts;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Common;
@@ -16,6 +18,7 @@ using Briteza.Access;
 using Briteza.DataStructures;
 using Briteza.LanguageModel.Core;
 using Briteza.Sas;
+using Briteza.Tts;
 using SnapSas = Snap.Core.Tts.SnapSas;
 
 namespace Snap.Core.ViewModels.Content;
@@ -178,7 +181,7 @@ public abstract class BehaviorSupportDialogViewModelBase : AccessibleDialogViewM
             void SpeakOrPlayMessage() => _speakingToken = SasHelper.Play(SnapSas.DefaultSequencer, (state, user) =>
             {
                 // ShowUi here is paired with HideUi when playback finishes or is cancelled.
-                AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ShowUi);
+                AccessMethod?.OnScreenModelNotification(ScreenModelNotification.SpeechStarted, null);
                 var result = new PlaybackContext();
                 if (buttonData.MessageMode.HasSound())
                 {
@@ -194,13 +197,13 @@ public abstract class BehaviorSupportDialogViewModelBase : AccessibleDialogViewM
                 }
                 result.Token.Volume = user.GetVolume(false, LanguageModel.CultureInfo.Name);
                 result.Token.PlaybackDeviceId = user.Settings.SpeechOutputDeviceId;
-                result.PlaybackMode = PlaybackMode.CutOff;
-                result.HaltMode = HaltMode.Complete;
+                result.PlaybackMode = PlaybackMode.Auto;
+                result.HaltMode = HaltMode.All;
                 result.PlaybackDelegate = (trigger, tag) =>
                 {
                     // This branch handles spoken text only. For recorded sound, WillPlay falls
                     // through and matches neither branch, so nothing happens.
-                    if (trigger == PlaybackTrigger.WillPlay && !buttonData.MessageMode.HasSound())
+                    if (trigger == PlaybackTrigger.PlaybackBegan && !buttonData.MessageMode.HasSound())
                     {
                         var parser = (tag as SpeechToken)?.Tag as SentenceTokenSequenceParser;
                         if (parser == null)
@@ -209,7 +212,7 @@ public abstract class BehaviorSupportDialogViewModelBase : AccessibleDialogViewM
                         return;
                     }
 
-                    if (trigger == PlaybackTrigger.Finished || trigger == PlaybackTrigger.Cancelled)
+                    if (trigger == PlaybackTrigger.PlaybackEnded || trigger == PlaybackTrigger.PlaybackAborted)
                     {
                         // Only the latest selection may clear the highlight. Without this check, a
                         // cut-off earlier playback finishing late would un-highlight the button
@@ -220,7 +223,7 @@ public abstract class BehaviorSupportDialogViewModelBase : AccessibleDialogViewM
                         }
 
                         SecondaryDisplayController.SpeakingFinished().FireAndForget(_logger);
-                        AccessMethod?.OnScreenModelNotification(ScreenModelNotification.HideUi);
+                        AccessMethod?.OnScreenModelNotification(ScreenModelNotification.SpeechEnded, null);
                     }
                 };
                     
@@ -248,13 +251,13 @@ public abstract class BehaviorSupportDialogViewModelBase : AccessibleDialogViewM
                             Volume = user.GetVolume(voice),
                             PlaybackDeviceId = user.Settings.SpeechOutputDeviceId,
                         },
-                        PlaybackMode = PlaybackMode.CutOff,
-                        HaltMode = HaltMode.Complete,
+                        PlaybackMode = PlaybackMode.Auto,
+                        HaltMode = HaltMode.All,
                         PlaybackDelegate = (trigger, tag) =>
                         {
                             // The message follows only when the title finishes normally. If the
                             // title is cancelled, the message never plays.
-                            if (trigger == PlaybackTrigger.Finished)
+                            if (trigger == PlaybackTrigger.PlaybackEnded)
                             {
                                 SpeakOrPlayMessage();
                             }

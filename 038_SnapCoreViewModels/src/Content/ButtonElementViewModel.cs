@@ -437,9 +437,9 @@ namespace Snap.Core.ViewModels.Content
                             return ButtonVisibilityState.Hidden;
                         }
 
-                    case PageSetMode.Copy:
+                    case PageSetMode.CopyTo:
                     case PageSetMode.Edit:
-                    case PageSetMode.Setup:
+                    case PageSetMode.Search:
                         {
                             return ButtonVisibilityState.Dimmed;
                         }
@@ -452,7 +452,7 @@ namespace Snap.Core.ViewModels.Content
         /// Or bound to the the model, from <see cref="ButtonBindingDescription"/>. Dependent bindings will be computed
         /// appropriately.
         /// </summary>
-        public IBritezaImage IndicatorImage => indicatorImage.Item2 || LinkIndicatorStyle == LinkIndicatorStyle.Indicator ? indicatorImage.Item1 : null;
+        public IBritezaImage IndicatorImage => indicatorImage.Item2 || LinkIndicatorStyle == LinkIndicatorStyle.Icons ? indicatorImage.Item1 : null;
 
         /// <summary>
         /// Intended for be bound to the the page set default, from <see cref="PageSetBindingDescription"/>.
@@ -475,7 +475,7 @@ namespace Snap.Core.ViewModels.Content
         /// Or bound to the the model, from <see cref="ButtonBindingDescription"/>. Dependent bindings will be computed
         /// appropriately.
         /// </summary>
-        public ButtonStyle ButtonStyle => buttonStyle.Item2 || LinkIndicatorStyle == LinkIndicatorStyle.Background ? buttonStyle.Item1 : ButtonStyle.Standard;
+        public ButtonStyle ButtonStyle => buttonStyle.Item2 || LinkIndicatorStyle == LinkIndicatorStyle.Folders ? buttonStyle.Item1 : ButtonStyle.Standard;
 
         /// <summary>
         /// Intended for be bound to the the page set default, from <see cref="PageSetBindingDescription"/>.
@@ -518,7 +518,7 @@ namespace Snap.Core.ViewModels.Content
         /// <summary>
         /// Badges are hidden on transient pages and in copy mode.
         /// </summary>
-        public bool CanShowUsageCount => !(Page is TransientPage) && Mode != PageSetMode.Copy;
+        public bool CanShowUsageCount => !(Page is TransientPage) && Mode != PageSetMode.CopyTo;
 
         public override bool CanMove => true;
 
@@ -528,10 +528,10 @@ namespace Snap.Core.ViewModels.Content
             {
                 // Copy mode always plays feedback, because taps there select a copy target instead
                 // of running commands.
-                if (this.Page.Mode == PageSetMode.Copy)
+                if (this.Page.Mode == PageSetMode.CopyTo)
                     return true;
 
-                if (this.Button.CommandFlags.HasFlag(ButtonCommandFlags.Sequence))
+                if (this.Button.CommandFlags.HasFlag(ButtonCommandFlags.HasCommands))
                 {
                     // If any command in the sequence makes a sound, the feedback sound is
                     // suppressed so that the two do not overlap.
@@ -557,7 +557,7 @@ namespace Snap.Core.ViewModels.Content
             {
                 // Without the Sequence flag, only the content type handler is asked, and a missing
                 // handler means no screen change.
-                if (!this.CommandFlags.HasFlag(ButtonCommandFlags.Sequence))
+                if (!this.CommandFlags.HasFlag(ButtonCommandFlags.HasCommands))
                 {
                     return this.Button.ContentTypeHandler?.WillChangeScreen ?? false;
                 }
@@ -653,20 +653,20 @@ namespace Snap.Core.ViewModels.Content
                 // The Finish override is applied last, so it can lift only the base state and
                 // never a Hidden or access-method block.
                 if (this.ButtonVisibilityState == ButtonVisibilityState.Hidden)
-                    return AccessibilityState.Disabled;
+                    return AccessibilityState.Inactive;
 
-                if (this.Page.Mode == PageSetMode.Copy)
-                    return this.Disabled ? AccessibilityState.Disabled : AccessibilityState.Idle;
+                if (this.Page.Mode == PageSetMode.CopyTo)
+                    return this.Disabled ? AccessibilityState.Inactive : AccessibilityState.Active;
 
                 // If the currently selected access method will be blocked by
                 // this button, mark it as updateable but disabled.
                 if (!this.ActiveForAccessMethod(this.PageSet?.User?.AccessMethodType))
-                    return AccessibilityState.Disabled;
+                    return AccessibilityState.Inactive;
 
                 var baseState = base.AccessibilityState;
 
-                if (baseState == AccessibilityState.Disabled && this.Button.ContentType == ButtonContentType.Finish)
-                    return AccessibilityState.Idle; // the exit button is always enabled for the user even when command extends visitmode.
+                if (baseState == AccessibilityState.Inactive && this.Button.ContentType == ButtonContentType.Simple)
+                    return AccessibilityState.Active; // the exit button is always enabled for the user even when command extends visitmode.
                 return baseState;
             }
         }
@@ -711,22 +711,22 @@ namespace Snap.Core.ViewModels.Content
 
             switch (layout)
             {
-                case SmartSymLayout.SymbolBottomRight:
+                case SmartSymLayout.TextLeftImageRight:
                     x = boundsRight - inset * 2.5f;
                     y = boundsBottom - 2.5f * inset;
                     width = inset * 2f;
                     height = inset * 2f;
                     break;
-                case SmartSymLayout.SymbolBottomLeft:
+                case SmartSymLayout.TextTopImageBottom:
                     x = boundsLeft + inset * 0.5f;
                     y = boundsBottom - inset * 2.5f;
                     width = inset * 2f;
                     height = inset * 2f;
                     break;
-                case SmartSymLayout.SymbolOnly:
-                case SmartSymLayout.LabelOnly:
-                case SmartSymLayout.LabelDouble:
-                case SmartSymLayout.LabelRight:
+                case SmartSymLayout.ImageOnly:
+                case SmartSymLayout.TextOnly:
+                case SmartSymLayout.TextBottomImageTop:
+                case SmartSymLayout.TextRightImageLeft:
                 default:
                     x = boundsRight - inset * 2.5f;
                     y = boundsTop + inset * 0.5f;
@@ -758,22 +758,22 @@ namespace Snap.Core.ViewModels.Content
 
             switch (layout)
             {
-                case SmartSymLayout.SymbolBottomRight:
+                case SmartSymLayout.TextLeftImageRight:
                     x = boundsLeft + inset * 0.5f;
                     y = boundsBottom - inset * 2.5f;
                     width = inset * 2f;
                     height = inset * 2f;
                     break;
-                case SmartSymLayout.SymbolBottomLeft:
+                case SmartSymLayout.TextTopImageBottom:
                     x = boundsRight - inset * 2.5f;
                     y = boundsBottom - 2.5f * inset;
                     width = inset * 2f;
                     height = inset * 2f;
                     break;
-                case SmartSymLayout.SymbolOnly:
-                case SmartSymLayout.LabelOnly:
-                case SmartSymLayout.LabelDouble:
-                case SmartSymLayout.LabelRight:
+                case SmartSymLayout.ImageOnly:
+                case SmartSymLayout.TextOnly:
+                case SmartSymLayout.TextBottomImageTop:
+                case SmartSymLayout.TextRightImageLeft:
                 default:
                     x = boundsLeft + inset * 0.5f;
                     y = boundsTop + inset * 0.5f;
@@ -794,11 +794,11 @@ namespace Snap.Core.ViewModels.Content
             // Both badges are always measured, even when hidden. The cross-axis size takes the
             // larger of the two whether or not each one is shown.
             var usageCountBadgeSize = measureCountText().Pad(
-                horizontalPadding: UsageCountHorizontalPadding + UsageCountInset,
-                verticalPadding: UsageCountVerticalPadding + UsageCountInset);
+                xPadding: UsageCountHorizontalPadding + UsageCountInset,
+                yPadding: UsageCountVerticalPadding + UsageCountInset);
             var modelingCountBadgeSize = measureModelingCountText().Pad(
-                horizontalPadding: UsageCountHorizontalPadding + UsageCountInset,
-                verticalPadding: UsageCountVerticalPadding + UsageCountInset);
+                xPadding: UsageCountHorizontalPadding + UsageCountInset,
+                yPadding: UsageCountVerticalPadding + UsageCountInset);
 
             var inset = GridViewModel.GridLayoutValues.ComputeMarginFactor();
             var boundsRight = boundsLeft + boundsWidth;
@@ -813,7 +813,7 @@ namespace Snap.Core.ViewModels.Content
                 // inset. Example: shown widths 30 and 40 plus spacing 7 give width 77, so in a
                 // 100-wide button x = left + 11.5 before rounding. If neither badge is shown, the
                 // width is 0.
-                case SmartSymLayout.SymbolOnly:
+                case SmartSymLayout.ImageOnly:
                     if (this.PageSetShowUsageCount)
                         width += usageCountBadgeSize.Width;
                     if (this.PageSetShowModelingUsageCount)
@@ -827,7 +827,7 @@ namespace Snap.Core.ViewModels.Content
                 // In the other layouts the badges are stacked, and the stack is centred
                 // vertically. SymbolBottomLeft pins the stack to the left inset, and the default
                 // case pins it to the right inset.
-                case SmartSymLayout.SymbolBottomLeft:
+                case SmartSymLayout.TextTopImageBottom:
                     if (this.PageSetShowUsageCount)
                         height += usageCountBadgeSize.Height;
                     if (this.PageSetShowModelingUsageCount)
@@ -865,8 +865,8 @@ namespace Snap.Core.ViewModels.Content
             // gives 65. The tab is anchored at the top-right corner.
             var cornerSize = Math.Min(65f, Math.Min(GridLayoutValues.NominalSize.Width, GridLayoutValues.NominalSize.Height) * 0.4f);
             return new BritezaRect(
-                x: boundsLeft + boundsWidth - cornerSize,
-                y: boundsTop,
+                left: boundsLeft + boundsWidth - cornerSize,
+                top: boundsTop,
                 width: cornerSize,
                 height: cornerSize);
         }
@@ -881,24 +881,24 @@ namespace Snap.Core.ViewModels.Content
 
             // When several flags are set, only one image is returned, in priority order Visit,
             // JumpTo, GoBack, UrlLink. With none of these flags the result is null.
-            if (flags.HasFlag(ButtonCommandFlags.Visit))
+            if (flags.HasFlag(ButtonCommandFlags.VisitIcon))
             {
-                return resourceService.GetImage(indicatorSet[ButtonCommandFlags.Visit]);
+                return resourceService.GetImage(indicatorSet[ButtonCommandFlags.VisitIcon]);
             }
 
-            if (flags.HasFlag(ButtonCommandFlags.JumpTo))
+            if (flags.HasFlag(ButtonCommandFlags.NavigateIcon))
             {
-                return resourceService.GetImage(indicatorSet[ButtonCommandFlags.JumpTo]);
+                return resourceService.GetImage(indicatorSet[ButtonCommandFlags.NavigateIcon]);
             }
 
-            if (flags.HasFlag(ButtonCommandFlags.GoBack))
+            if (flags.HasFlag(ButtonCommandFlags.NavigateBackIcon))
             {
-                return resourceService.GetImage(indicatorSet[ButtonCommandFlags.GoBack]);
+                return resourceService.GetImage(indicatorSet[ButtonCommandFlags.NavigateBackIcon]);
             }
             
-            if (flags.HasFlag(ButtonCommandFlags.UrlLink))
+            if (flags.HasFlag(ButtonCommandFlags.AtlasIcon))
             {
-                return resourceService.GetImage(indicatorSet[ButtonCommandFlags.UrlLink]);
+                return resourceService.GetImage(indicatorSet[ButtonCommandFlags.AtlasIcon]);
             }
 
             return null;
@@ -917,9 +917,9 @@ namespace Snap.Core.ViewModels.Content
                 return this._resourceService.GetImage(indicatorSet[ButtonVisualStateFlags.NotPresent]);
             }
 
-            if (flags.HasFlag(ButtonVisualStateFlags.ForceVisible))
+            if (flags.HasFlag(ButtonVisualStateFlags.ForcedVisible))
             {
-                return this._resourceService.GetImage(indicatorSet[ButtonVisualStateFlags.ForceVisible]);
+                return this._resourceService.GetImage(indicatorSet[ButtonVisualStateFlags.ForcedVisible]);
             }
 
             return null;
@@ -927,14 +927,14 @@ namespace Snap.Core.ViewModels.Content
 
         public static ButtonStyle GetButtonStyle(ButtonCommandFlags flags)
         {
-            if (flags.HasFlag(ButtonCommandFlags.Visit) || flags.HasFlag(ButtonCommandFlags.JumpTo))
+            if (flags.HasFlag(ButtonCommandFlags.VisitIcon) || flags.HasFlag(ButtonCommandFlags.NavigateIcon))
                return ButtonStyle.Folder;
             return ButtonStyle.Standard;
         }
 
         public static bool GetHasCornerTab(ButtonCommandFlags flags)
         {
-            return flags.HasFlag(ButtonCommandFlags.Visit) || flags.HasFlag(ButtonCommandFlags.JumpTo);
+            return flags.HasFlag(ButtonCommandFlags.VisitIcon) || flags.HasFlag(ButtonCommandFlags.NavigateIcon);
         }
 
         public static bool TryGetSymbolIdFromImage(IBritezaImage image, out int symbolId)
@@ -1010,9 +1010,9 @@ namespace Snap.Core.ViewModels.Content
             {
                 return true;
             }
-            else if (this.Page.Mode == PageSetMode.Copy)
+            else if (this.Page.Mode == PageSetMode.CopyTo)
             {
-                if (this.Page.PageType == PageType.Jump)
+                if (this.Page.PageType == PageType.AtlasActivity)
                 {
                     return false;
                 }
@@ -1022,7 +1022,7 @@ namespace Snap.Core.ViewModels.Content
                 }
             }
 
-            var flags = this.ButtonModeStateDelegate?.GetButtonInteractionStateFlagsForMode(this.Page.Mode) ?? ButtonInteractionStateFlags.None;
+            var flags = this.ButtonModeStateDelegate?.GetButtonInteractionStateFlagsForMode(this.Page.Mode) ?? ButtonInteractionStateFlags.FullyInteractable;
             if (flags.HasFlag(ButtonInteractionStateFlags.NotLive))
             {
                 return false;
@@ -1038,12 +1038,12 @@ namespace Snap.Core.ViewModels.Content
             {
                 this.Parent.SelectForEditing();
             }
-            else if (this.Page.Mode == PageSetMode.Copy)
+            else if (this.Page.Mode == PageSetMode.CopyTo)
             {
                 // FilteredIndex pages pass CanSingleTap in copy mode, but the tap does nothing
                 // here.
-                if (this.Page.PageType == PageType.FilteredIndex
-                    || this.Page.PageType == PageType.Jump)
+                if (this.Page.PageType == PageType.AtlasFolder
+                    || this.Page.PageType == PageType.AtlasActivity)
                 {
                     // Adding commands to jump pages is not currently supported.
                     return;
@@ -1064,7 +1064,8 @@ namespace Snap.Core.ViewModels.Content
                     Button.FactoryCopyMessageWindowToButtonOperation(this.PageSet.MessageWindow.GetEffectiveText(), "CopyMessageWindowToButtonChangeDescription"),
                     this.PageLayout,
                     () => GridPosition.AsEnumerable(),
-                    this.PageSet.Editor);
+                    this.PageSet.Editor,
+                    (pageLayout, gridPositions) => this.PageSetViewModel?.MakeGridPositionsVisible(pageLayout, gridPositions));
                 this.PageSet.CopyToMode.SelectCopyTarget(op, this.PageLayout.Page, this.GridPosition);
             }
             else
@@ -1085,7 +1086,7 @@ namespace Snap.Core.ViewModels.Content
         {
             // Only an explicit NoDoubleTap flag blocks a double tap. With no delegate, double taps
             // are always allowed.
-            var flags = this.ButtonModeStateDelegate?.GetButtonInteractionStateFlagsForMode(this.Page.Mode) ?? ButtonInteractionStateFlags.None;
+            var flags = this.ButtonModeStateDelegate?.GetButtonInteractionStateFlagsForMode(this.Page.Mode) ?? ButtonInteractionStateFlags.FullyInteractable;
             if (flags.HasFlag(ButtonInteractionStateFlags.NoDoubleTap))
             {
                 return false;
@@ -1171,12 +1172,12 @@ namespace Snap.Core.ViewModels.Content
             // blank when the other two conditions hold.
             bool IsBlankButton()
             {
-                if (this.Button.ContentType != ButtonContentType.Blank)
+                if (this.Button.ContentType != ButtonContentType.Regular)
                 {
                     return false;
                 }
 
-                if (this.CommandFlags.HasFlag(ButtonCommandFlags.Sequence))
+                if (this.CommandFlags.HasFlag(ButtonCommandFlags.HasCommands))
                 {
                     return this.Button.CommandSequence.Commands.All(cmd => cmd is DoMessage)
                         && string.IsNullOrEmpty(this.Button.GetTextToSpeak())
@@ -1202,7 +1203,7 @@ namespace Snap.Core.ViewModels.Content
                     var isBlankButton = IsBlankButton();
                     return !isBlankButton || (isBlankButton && this.PageSet.User.Settings.ScanningScanBlankButtons);
 
-                case AccessMethodType.DirectSelect:
+                case AccessMethodType.MouseDwell:
                     return !IsBlankButton();
 
                 default:
@@ -1288,17 +1289,17 @@ namespace Snap.Core.ViewModels.Content
         /// </summary>
         private static readonly Dictionary<ButtonCommandFlags, string> _indicatorImages = new Dictionary<ButtonCommandFlags, string>
                                     {
-                                        {ButtonCommandFlags.JumpTo, "JumpTo_TwoColors.emf"},
-                                        {ButtonCommandFlags.Visit, "Visit_TwoColors.emf"},
-                                        {ButtonCommandFlags.GoBack, "JumpTo_TwoColors_flipped.emf"},
-                                        {ButtonCommandFlags.UrlLink, "atlas_indicator.emf"},
+                                        {ButtonCommandFlags.NavigateIcon, "JumpTo_TwoColors.emf"},
+                                        {ButtonCommandFlags.VisitIcon, "Visit_TwoColors.emf"},
+                                        {ButtonCommandFlags.NavigateBackIcon, "JumpTo_TwoColors_flipped.emf"},
+                                        {ButtonCommandFlags.AtlasIcon, "atlas_indicator.emf"},
                                     };
         private static readonly Dictionary<ButtonCommandFlags, string> _indicatorImagesRtl = new Dictionary<ButtonCommandFlags, string>
                                         {
-                                            {ButtonCommandFlags.JumpTo, "JumpTo_TwoColors_flipped.emf"},
-                                            {ButtonCommandFlags.Visit, "Visit_TwoColors_rtl.emf"},
-                                            {ButtonCommandFlags.GoBack, "JumpTo_TwoColors.emf"},
-                                            {ButtonCommandFlags.UrlLink, "atlas_indicator.emf"},
+                                            {ButtonCommandFlags.NavigateIcon, "JumpTo_TwoColors_flipped.emf"},
+                                            {ButtonCommandFlags.VisitIcon, "Visit_TwoColors_rtl.emf"},
+                                            {ButtonCommandFlags.NavigateBackIcon, "JumpTo_TwoColors.emf"},
+                                            {ButtonCommandFlags.AtlasIcon, "atlas_indicator.emf"},
                                         };
 
         /// <summary>
@@ -1308,12 +1309,12 @@ namespace Snap.Core.ViewModels.Content
         private static readonly Dictionary<ButtonVisualStateFlags, string> _modeStateIndicatorImages = new Dictionary<ButtonVisualStateFlags, string>
                                     {
                                         {ButtonVisualStateFlags.NotPresent, "vocab_planner_np.emf"},
-                                        {ButtonVisualStateFlags.ForceVisible, "vocab_planner_forced_visible.emf"},
+                                        {ButtonVisualStateFlags.ForcedVisible, "vocab_planner_forced_visible.emf"},
                                     };
         private static readonly Dictionary<ButtonVisualStateFlags, string> _modeStateIndicatorImagesRtl = new Dictionary<ButtonVisualStateFlags, string>
                                         {
                                             {ButtonVisualStateFlags.NotPresent, "vocab_planner_np.emf"},
-                                            {ButtonVisualStateFlags.ForceVisible, "vocab_planner_forced_visible.emf"}
+                                            {ButtonVisualStateFlags.ForcedVisible, "vocab_planner_forced_visible.emf"}
                                         };
 
         /// <summary>

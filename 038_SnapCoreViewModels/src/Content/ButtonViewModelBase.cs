@@ -170,5 +170,24 @@ namespace Snap.Core.ViewModels.Content
         {
         }
         #endregion
+
+        /// <summary>
+        /// Raises PropertyChanged with a shared change notification, through the reflection-based
+        /// SafeRaisePropertyChanged, since the event is declared on a base class.
+        /// </summary>
+        protected void RaisePropertyChanged(System.ComponentModel.PropertyChangedEventArgs changedArgs)
+        {
+            this.SafeRaisePropertyChanged(changedArgs.PropertyName);
+        }
+
+        /// <summary>
+        /// The change notifications this view model raises, one shared instance per property.
+        /// </summary>
+        private static class PropertyChangedArgs
+        {
+            public static readonly System.ComponentModel.PropertyChangedEventArgs DoubleTapped = new System.ComponentModel.PropertyChangedEventArgs(nameof(DoubleTapped));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs Mode = new System.ComponentModel.PropertyChangedEventArgs(nameof(Mode));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs PageBackgroundColor = new System.ComponentModel.PropertyChangedEventArgs(nameof(PageBackgroundColor));
+        }
     }
 }

@@ -140,5 +140,16 @@ namespace Snap.Core.ViewModels.Content
             ThenButtonData = InitializeButton(_firstThenCommand.ThenButtonData,
                 _firstThenCommand.SpeakHeaders, ThenTitleText);
         }
+
+        /// <summary>
+        /// The change notifications this view model raises, one shared instance per property.
+        /// </summary>
+        private static class PropertyChangedArgs
+        {
+            public static readonly System.ComponentModel.PropertyChangedEventArgs FirstButtonData = new System.ComponentModel.PropertyChangedEventArgs(nameof(FirstButtonData));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs FirstTitleText = new System.ComponentModel.PropertyChangedEventArgs(nameof(FirstTitleText));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs ThenButtonData = new System.ComponentModel.PropertyChangedEventArgs(nameof(ThenButtonData));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs ThenTitleText = new System.ComponentModel.PropertyChangedEventArgs(nameof(ThenTitleText));
+        }
     }
 }

@@ -252,5 +252,21 @@ namespace Snap.Core.ViewModels.Content
                 _ => GhostButtonChoice.None
             };
         }
+
+        /// <summary>
+        /// The change notifications this view model raises, one shared instance per property.
+        /// </summary>
+        private static class PropertyChangedArgs
+        {
+            public static readonly System.ComponentModel.PropertyChangedEventArgs AddButtonLabel = new System.ComponentModel.PropertyChangedEventArgs(nameof(AddButtonLabel));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs AddMessageWindowLabel = new System.ComponentModel.PropertyChangedEventArgs(nameof(AddMessageWindowLabel));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs CancelLabel = new System.ComponentModel.PropertyChangedEventArgs(nameof(CancelLabel));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs Choice = new System.ComponentModel.PropertyChangedEventArgs(nameof(Choice));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs ImportAndLinkToPageLabel = new System.ComponentModel.PropertyChangedEventArgs(nameof(ImportAndLinkToPageLabel));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs ImportPagesSourceChooserViewModel = new System.ComponentModel.PropertyChangedEventArgs(nameof(ImportPagesSourceChooserViewModel));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs LinkToCopyOfPageLabel = new System.ComponentModel.PropertyChangedEventArgs(nameof(LinkToCopyOfPageLabel));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs LinkToExistingPageLabel = new System.ComponentModel.PropertyChangedEventArgs(nameof(LinkToExistingPageLabel));
+            public static readonly System.ComponentModel.PropertyChangedEventArgs LinkToNewPageLabel = new System.ComponentModel.PropertyChangedEventArgs(nameof(LinkToNewPageLabel));
+        }
     }
 }

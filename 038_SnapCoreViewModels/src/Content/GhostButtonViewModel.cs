@@ -64,12 +64,12 @@ namespace Snap.Core.ViewModels.Content
         /// Ghost button group uses a group and a single tap behavior. State should stay as
         /// None to avoid interactions such as Select/HitPoint not bubbling up to group.
         /// </summary>
-        public override AccessibilityState AccessibilityState => AccessibilityState.None;
+        public override AccessibilityState AccessibilityState => AccessibilityState.Active;
 
         /// <summary>
         /// If true, this ghost spot will show nothing and not respond to anything during Talk mode.
         /// </summary>
-        public bool Hidden => Mode == PageSetMode.Talk;
+        public bool Hidden => Mode == PageSetMode.Use;
 
         /// <inheritdoc />
         protected override void OnSingleTap()
@@ -118,7 +118,7 @@ namespace Snap.Core.ViewModels.Content
             // only on a Speak page that has no message window yet and whose page set's active
             // message bar is not visible.
             return option != GhostButtonChoice.AddMessageWindow
-                   || Page.PageType == PageType.Speak && !Page.MessageWindows.Any() && !PageSet.ActiveMessageBarVisible;
+                   || Page.PageType == PageType.Grid && !Page.MessageWindows.Any() && !PageSet.ActiveMessageBarVisible;
         }
 
         private async void OnGhostButtonOptionsModalEnded(ModalResult modalResult)
@@ -143,7 +143,7 @@ namespace Snap.Core.ViewModels.Content
             }
             else if (choice == GhostButtonChoice.LinkToExistingPage)
             {
-                _pagePickerDialogViewModel = new PagePickerDialogViewModel(PageSet.Editor, "LinkToExistingPageTitle", OnExistingPageModalEnded);
+                _pagePickerDialogViewModel = new PagePickerDialogViewModel(PageSet.Editor, "LinkToExistingPageTitle", OnExistingPageModalEnded, false);
                 _dialogPresenter.ShowDialog(new StandardDialogInfo(_pagePickerDialogViewModel));
             }
             else if (choice == GhostButtonChoice.LinkToCopyOfExistingPage)
@@ -226,7 +226,7 @@ namespace Snap.Core.ViewModels.Content
 
             if (modalResult == ModalResult.Ok)
             {
-                Page newPage = PageSet.FactoryPage(PageType.Speak, name, image, Page.Language);
+                Page newPage = PageSet.FactoryPage(PageType.Grid, name, image, Page.Language);
                 // A null page means no page was created, so no link button is added.
                 if (newPage == null)
                 {

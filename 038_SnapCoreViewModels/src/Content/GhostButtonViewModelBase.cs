@@ -89,7 +89,7 @@ namespace Snap.Core.ViewModels.Content
             ((PersistedElement)blankButton).BackgroundColor = BritezaColors.White;
             blankButton.BorderColor = null;
             blankButton.BorderThickness = 0;
-            blankButton.ContentType = ButtonContentType.All;
+            blankButton.ContentType = ButtonContentType.Regular;
 
             return blankButton;
         }
@@ -111,7 +111,7 @@ namespace Snap.Core.ViewModels.Content
 
             // Returns null when nothing needs populating. Otherwise the operation runs right away
             // on the button before it is placed, not as a separate editing operation.
-            IEditOperation autoPopulateGoToPageOperation = ButtonAutoPopulateHelper.AutoPopulateButtonIfNecessary(linkButton, link, ownerPage, ButtonPropertyOwnership.Inferred);
+            IEditOperation autoPopulateGoToPageOperation = ButtonAutoPopulateHelper.AutoPopulateButtonIfNecessary(linkButton, link, ownerPage, ButtonPropertyOwnership.Command);
 
             autoPopulateGoToPageOperation?.ExecuteAndInvert();
 

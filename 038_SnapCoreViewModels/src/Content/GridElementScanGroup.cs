@@ -70,7 +70,7 @@ namespace Snap.Core.ViewModels.Content
         /// Gets the <see cref="AccessibilityState" /> for this <see cref="ScanGroup" />.
         /// i.e. Visible/Hidden/Active/None.
         /// </summary>
-        public AccessibilityState AccessibilityState => AccessibilityState.Visible;
+        public AccessibilityState AccessibilityState => AccessibilityState.Active;
 
         /// <summary>
         /// Causes this <see cref="IAccessibilityItem" /> to become highlighted for the given <see cref="highlightInfo" />.
@@ -81,11 +81,11 @@ namespace Snap.Core.ViewModels.Content
             // Only the first child keeps the Implicit and Passthrough flags. The others get the
             // same state with both flags cleared and a null third argument, so the implicit
             // behaviour happens once per group.
-            if (highlightInfo.Options.HasFlag(HighlightOptions.Implicit))
+            if (highlightInfo.Options.HasFlag(HighlightOptions.GroupHighlight))
             {
                 for (var i = 0; i < _items.Count; i++)
                 {
-                    _items[i].AccessibilityHighlight(i == 0 ? highlightInfo : new HighlightInfo(highlightInfo.State, highlightInfo.Options & ~(HighlightOptions.Implicit | HighlightOptions.Passthrough), null));
+                    _items[i].AccessibilityHighlight(i == 0 ? highlightInfo : new HighlightInfo(highlightInfo.State, highlightInfo.Options & ~(HighlightOptions.GroupHighlight | HighlightOptions.Featured), null));
                 }
             }
             else

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
@@ -168,7 +169,7 @@ namespace Snap.Core.ViewModels.Content
             set
             {
                 // Equal values return early to avoid redundant change notifications.
-                if (AccessibilityBounds == value)
+                if (EqualityComparer<BritezaAccessRect>.Default.Equals(AccessibilityBounds, value))
                 {
                     return;
                 }

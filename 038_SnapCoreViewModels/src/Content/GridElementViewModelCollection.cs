@@ -84,7 +84,7 @@ internal class GridElementViewModelCollection
 
                 // Lazy initialization: Only create ElementPlacementViewModels for positions
                 // that are currently visible based on the appropriate visibility filter
-                Func<ElementPlacement, bool> initialVisibilityFilter = PageLayoutMode == PageSetMode.Main
+                Func<ElementPlacement, bool> initialVisibilityFilter = PageLayoutMode == PageSetMode.Use
                     ? (ElementPlacement ep) => ep != null && ep.IsVisibleForMode(PageLayoutMode)
                     : (ElementPlacement ep) => ep != null;
 
@@ -136,7 +136,7 @@ internal class GridElementViewModelCollection
 
             // Any mode other than Main shows every placement. Except skips positions that already
             // have a view model, so none is created twice.
-            if (_pageLayoutMode != PageSetMode.Main)
+            if (_pageLayoutMode != PageSetMode.Use)
             {
                 var nonVisiblePositions = _sourcePageLayout.ElementPlacements
                     .GetPositions(ep => ep != null)
@@ -155,8 +155,8 @@ internal class GridElementViewModelCollection
                 OnAddedItems(
                     addedElementPlacementViewModels, nonVisiblePositions);
             }
-            else if ((previousPageLayoutMode != PageSetMode.Main &&
-                      previousPageLayoutMode != PageSetMode.ButtonMode))
+            else if ((previousPageLayoutMode != PageSetMode.Use &&
+                      previousPageLayoutMode != PageSetMode.VocabPlannerEdit))
             {
                 // Going back to Main from a mode that created every placement: drop the placements
                 // hidden for Main in the visible rows, and every placement past them, so the lazy
@@ -193,7 +193,7 @@ internal class GridElementViewModelCollection
 
                 OnRemovedItems(removedItems, removedPositions);
             }
-            else if (previousPageLayoutMode == PageSetMode.ButtonMode && _pageLayoutMode == PageSetMode.Main)
+            else if (previousPageLayoutMode == PageSetMode.VocabPlannerEdit && _pageLayoutMode == PageSetMode.Use)
             {
                 // ButtonMode to Main: within the visible rows, this removes placements hidden for
                 // Main, except those that were already hidden for ButtonMode. Rows past the
@@ -298,7 +298,7 @@ internal class GridElementViewModelCollection
     private void OnButtonModeStateDelegateOwnerChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
     {
         // The planner setting only changes visibility in Main. Other modes keep every placement.
-        if (PageLayoutMode != PageSetMode.Main)
+        if (PageLayoutMode != PageSetMode.Use)
         {
             return;
         }

@@ -104,14 +104,14 @@ namespace Snap.Core.ViewModels.Content
                         // axis follows the touch, and the other axis keeps the rounded anchor.
                         int newColumn = (offSetX > 0 ? gridPosition.Column + 1 : gridPosition.Column);
                         return new GridCursorPosition { GridPosition = new GridPosition(newColumn, rowRounded),
-                            GridInsertionType = GridInsertionType.Columns, 
+                            GridInsertionType = GridInsertionType.BeforeColumn, 
                             GridSpan = gridSpan };
                     }
                     else
                     {
                         int newRow = (offsetY > 0 ? gridPosition.Row + 1 : gridPosition.Row);
                         return new GridCursorPosition { GridPosition = new GridPosition(columnRounded, newRow),
-                            GridInsertionType = GridInsertionType.Rows, 
+                            GridInsertionType = GridInsertionType.BeforeRow, 
                             GridSpan = gridSpan };
                     }
                 }
@@ -132,13 +132,13 @@ namespace Snap.Core.ViewModels.Content
 
                     if (Math.Abs(offSetX) > Math.Abs(offsetY))
                     {
-                        insertionType = GridInsertionType.Columns;
+                        insertionType = GridInsertionType.BeforeColumn;
                         if (offSetX > 0)
                             newColumn++;
                     }
                     else
                     {
-                        insertionType = GridInsertionType.Rows;
+                        insertionType = GridInsertionType.BeforeRow;
                         if (offsetY > 0)
                             newRow++;
                     }
@@ -208,7 +208,7 @@ namespace Snap.Core.ViewModels.Content
 
             switch(gridCursorPosition.GridInsertionType)
             {
-                case GridInsertionType.Columns:
+                case GridInsertionType.BeforeColumn:
                     // This returns a zero-width line centred in the gap left of the column. It
                     // spans the item's rows.
                     return
@@ -218,7 +218,7 @@ namespace Snap.Core.ViewModels.Content
                                     0.0f,
                                     NominalSize.Height*gridCursorPosition.GridSpan.RowSpan +
                                      Margin*(gridCursorPosition.GridSpan.RowSpan - 1));
-                case GridInsertionType.Rows:
+                case GridInsertionType.BeforeRow:
 
                     float Y;
                     // On the first row of a page, the gap above is the page's offset plus

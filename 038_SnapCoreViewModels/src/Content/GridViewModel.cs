@@ -156,7 +156,7 @@ namespace Snap.Core.ViewModels.Content
         /// </summary>
         public bool SearchScrollButtonIsSelectable
         {
-            get { return LiveAccessMethodType == AccessMethodType.Touchscreen; }
+            get { return LiveAccessMethodType == AccessMethodType.Touch; }
         }
 
         public IReadOnlyObservableMappedCollection<GridElementViewModel, GridPosition> GridElementViewModels
@@ -183,7 +183,7 @@ namespace Snap.Core.ViewModels.Content
                 this.RaisePropertyChanged(() => ActiveScrollIndicatorLocation);
                 this.RaisePropertyChanged(() => Mode);
 
-                if (_mode == PageSetMode.Editing)
+                if (_mode == PageSetMode.Edit)
                 {
                     CreateEditorBindings();
                 }
@@ -320,9 +320,9 @@ namespace Snap.Core.ViewModels.Content
 
                 switch (PageLayout.Page.PageType)
                 {
-                    case PageType.Standard:
+                    case PageType.Grid:
                         return PageBackgroundColor ?? PageSetPageBackgroundColor;
-                    case PageType.Toolbar:
+                    case PageType.ToolBar:
                         return PageSetToolbarBackgroundColor;
                     case PageType.MessageBar:
                         return PageSetMessageBarBackgroundColor;
@@ -483,18 +483,18 @@ namespace Snap.Core.ViewModels.Content
             {
                 switch (PageLayout.Page.PageType)
                 {
-                    case PageType.Scratchpad:
+                    case PageType.Base:
                     case PageType.MessageBar:
                         return ScrollIndicatorLocation.None;
 
                     default:
                         var toolbarLocation = PageSetToolbarLocation;
 
-                        if (PageLayout.Page.PageType == PageType.Toolbar)
+                        if (PageLayout.Page.PageType == PageType.ToolBar)
                         {
                             switch (toolbarLocation)
                             {
-                                case ToolbarLocation.None:
+                                case ToolbarLocation.Off:
                                     return ScrollIndicatorLocation.None;
                                 case ToolbarLocation.Left:
                                     return ScrollIndicatorLocation.Left;
@@ -506,7 +506,7 @@ namespace Snap.Core.ViewModels.Content
                         switch (toolbarLocation)
                         {
                             case ToolbarLocation.Left:
-                            case ToolbarLocation.None:
+                            case ToolbarLocation.Off:
                             default:
                                 return ScrollIndicatorLocation.Right;
                             case ToolbarLocation.Right:
@@ -541,7 +541,7 @@ namespace Snap.Core.ViewModels.Content
                         break;
                 }
                
-                if (Mode == PageSetMode.Editing || Mode == PageSetMode.Dock)
+                if (Mode == PageSetMode.Edit || Mode == PageSetMode.VocabPlannerEdit)
                 {
                     if (which != ScrollIndicatorLocation.Left)
                         return ScrollIndicatorLocation.EditRight;
@@ -1191,16 +1191,16 @@ namespace Snap.Core.ViewModels.Content
             {
                 switch (PageLayout.Page.PageType)
                 {
-                    case PageType.Standard:
-                    case PageType.Expansion:
-                    case PageType.PopUp:
+                    case PageType.Grid:
+                    case PageType.AtlasActivity:
+                    case PageType.AtlasFolder:
                         return PageGridLayoutValues;
-                    case PageType.Toolbar:
+                    case PageType.ToolBar:
                         return ToolbarGridLayoutValues;
                     case PageType.MessageBar:
                         return MessageBarGridLayoutValues;
                     // Scratchpad pages have no entry here and get null.
-                    case PageType.Scratchpad:
+                    case PageType.Base:
                     default:
                         return null;
                 }
@@ -1243,7 +1243,7 @@ namespace Snap.Core.ViewModels.Content
                 {
                     case ElementType.Button:
                         return new ButtonElementViewModel(parent, model.GetAs<Button>());
-                    case ElementType.Message:
+                    case ElementType.MessageWindow:
                         return new MessageWindowElementViewModel(parent, model.GetAs<MessageWindowElement>(), _dialogPresenter);
                     case ElementType.Transient:
                         return FactoryTransientElementViewModel(parent, model);
@@ -1280,7 +1280,7 @@ namespace Snap.Core.ViewModels.Content
         {
             // In InitialSetup mode, ghost buttons get the copy-to variant instead of the editing
             // one.
-            return PageLayout.Page.Mode == PageSetMode.InitialSetup
+            return PageLayout.Page.Mode == PageSetMode.CopyTo
                 ? new CopyToGhostButtonViewModel(parent, model)
                 : new GhostButtonViewModel(parent, model, _dialogPresenter);
         }
@@ -1524,7 +1524,7 @@ namespace Snap.Core.ViewModels.Content
                 return GetReservedRepositionGridPositionsForPageType().Any(gp => candidateGridRect.Contains(gp));
             }
 
-            if (validatedGridCursorPosition.GridInsertionType == GridInsertionType.None || IsGridCursorPositionReserved())
+            if (validatedGridCursorPosition.GridInsertionType == GridInsertionType.Invalid || IsGridCursorPositionReserved())
             {
                 _proposedReposition = null;
             }
@@ -1545,7 +1545,7 @@ namespace Snap.Core.ViewModels.Content
                 PageLayout.PageLayoutSetting.GridDimension.Columns, PageLayout.PageLayoutSetting.GridDimension.Rows, PageLayout.VisibleScreens, false);
             var ret = ProposeReposition(gridCursorPosition, itemToMove);
 
-            if (ret.GridInsertionType == GridInsertionType.None && itemToMove.GridSpan.Area > 1 && (gridCursorPosition.GridInsertionType == GridInsertionType.Move || gridCursorPosition.GridInsertionType == GridInsertionType.Swap))
+            if (ret.GridInsertionType == GridInsertionType.Invalid && itemToMove.GridSpan.Area > 1 && (gridCursorPosition.GridInsertionType == GridInsertionType.Swap || gridCursorPosition.GridInsertionType == GridInsertionType.Swap))
             {
                 gridCursorPosition = GridLayoutValues.GridCursorPositionForDrag(dragItemRect, dragItemTouchPoint,
                     PageLayout.PageLayoutSetting.GridDimension.Columns, PageLayout.PageLayoutSetting.GridDimension.Rows, PageLayout.VisibleScreens, true);
@@ -1645,7 +1645,7 @@ namespace Snap.Core.ViewModels.Content
             if (gridRect.Equals(newGridRect))
             {
                 _proposedResize = null;
-                return new GridCursorPosition { GridInsertionType = GridInsertionType.None };
+                return new GridCursorPosition { GridInsertionType = GridInsertionType.Invalid };
             }
 
             int leftOffset, rightOffset, topOffset, bottomOffset;
@@ -1659,12 +1659,12 @@ namespace Snap.Core.ViewModels.Content
             if (resizeOperation == null)
             {
                 _proposedResize = null;
-                return new GridCursorPosition { GridInsertionType = GridInsertionType.None };
+                return new GridCursorPosition { GridInsertionType = GridInsertionType.Invalid };
             }
 
             var gridCursorPosition = new GridCursorPosition
             {
-                GridInsertionType = GridInsertionType.Resize,
+                GridInsertionType = GridInsertionType.Swap,
                 GridPosition = newGridRect.GridPosition,
                 GridSpan = newGridRect.GridSpan
             };
@@ -1850,7 +1850,7 @@ namespace Snap.Core.ViewModels.Content
         /// </summary>
         public void PerformRandomDragNDrop(Random random = null, int screenLimit = 0, Tuple<BritezaPoint, BritezaPoint> dragPoints = null)
         {
-            if (PageLayout.Mode != PageSetMode.Editing)
+            if (PageLayout.Mode != PageSetMode.Edit)
                 return;
 
             if (random == null && dragPoints == null)
@@ -1879,7 +1879,7 @@ namespace Snap.Core.ViewModels.Content
                 var dragStartPosition = GridLayoutValues.GridPositionForPoint(dragStartPoint, visibleColumns, visibleRows, visibleScreens, out x, out y);
 
                 GridPosition itemToMove = new GridPosition();
-                if (!PageLayout.ElementPlacements.GetPositionOfOccupyingItem(dragStartPosition, ref itemToMove))
+                if (!PageLayout.ElementPlacements.GetPositionOfOccupyingItem(dragStartPosition, out itemToMove))
                 {
                     if (dragPoints != null)
                         return;
@@ -1914,7 +1914,7 @@ namespace Snap.Core.ViewModels.Content
                 // ProposeDragReposition expects.
                 var dragDropPoint = new BritezaPoint(dragEndPoint.X - newFrame.Location.X, dragEndPoint.Y - newFrame.Location.Y);
                 var proposal = ProposeDragReposition(newFrame, dragDropPoint, vm);
-                if (proposal.GridInsertionType == GridInsertionType.None)
+                if (proposal.GridInsertionType == GridInsertionType.Invalid)
                 {
                     if (dragPoints != null)
                         return;

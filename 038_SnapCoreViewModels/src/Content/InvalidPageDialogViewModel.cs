@@ -104,7 +104,7 @@ public sealed class InvalidPageDialogViewModel : ModalViewModel, IDisposable, IL
 
     public void Localize()
     {
-        var isTampered = _pageDrmStatus == PageDrmStatus.Invalid;
+        var isTampered = _pageDrmStatus == PageDrmStatus.Tampered;
 
         Title = isTampered
             ? Strings.PageTamperedTitle

@@ -39,7 +39,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
                     null,
                     0,
                     null,
-                    ActiveContentType.Never,
+                    ActiveContentType.None,
                     typeof(SpeakMessageWindow))
             },
             {
@@ -49,7 +49,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
                     "ClearAll_Light.emf",
                     190001,
                     "ClearAll_Light_rtl.emf",
-                    ActiveContentType.Always,
+                    ActiveContentType.None,
                     typeof(ClearMessageWindow))
             },
             {
@@ -59,7 +59,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
                     "DeleteWord_Light.emf",
                     190004,
                     "DeleteWord_Light_rtl.emf",
-                    ActiveContentType.Always,
+                    ActiveContentType.None,
                     typeof(DeleteText))
             },
             {
@@ -78,7 +78,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
                     43778,
                     "copy_mw_to_button.emf",
                     0, null,
-                    ActiveContentType.Always,
+                    ActiveContentType.None,
                     typeof(CopyMessageWindowToButton))
             },
             {
@@ -88,7 +88,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
                     "Share_Light.emf",
                     190072,
                     "Share_Light_rtl.emf",
-                    ActiveContentType.Always,
+                    ActiveContentType.None,
                     typeof(Share))
             },
             {
@@ -98,7 +98,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
                     null,
                     0,
                     null,
-                    ActiveContentType.CanUndo,
+                    ActiveContentType.MessageWindowUndoState,
                     typeof(UndoMessageWindow))
             },
             {
@@ -108,7 +108,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
                     null,
                     0,
                     null,
-                    ActiveContentType.CanRedo,
+                    ActiveContentType.MessageWindowRedoState,
                     typeof(RedoMessageWindow))
             },
             {
@@ -118,7 +118,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
                     null,
                     0,
                     null,
-                    ActiveContentType.AccessMethodPaused,
+                    ActiveContentType.AccessMethodPauseState,
                     typeof(PauseAccessMethod))
             },
             {
@@ -128,7 +128,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
                     null,
                     0,
                     null,
-                    ActiveContentType.VocabularyPlannerOn,
+                    ActiveContentType.VocabularyPlannerState,
                     typeof(ToggleVocabularyPlanner))
             },
         };
@@ -149,7 +149,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
             if (Equals(_messageBarButtonChooserViewModel, value))
                 return;
             _messageBarButtonChooserViewModel = value;
-            NotifyPropertyChanged();
+            RaisePropertyChanged(() => MessageBarButtonChooserViewModel);
         }
     }
 
@@ -184,7 +184,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
         if (elementPlacement == null)
         {
             // No existing button: copy the colors and layout of another button on the page.
-            ElementPlacement buttonExample = Page.CurrentLayout.ElementPlacements.FirstOrDefault(ep => ep.Element.ElementType == ElementType.Normal);
+            ElementPlacement buttonExample = Page.CurrentLayout.ElementPlacements.FirstOrDefault(ep => ep.Element.ElementType == ElementType.Button);
             // The first Normal element may not convert to a Button. In that case the fixed colors
             // below are used and SmartSymLayout keeps its default.
             if (buttonExample != null && buttonExample.Element.TryGetAs(out Button buttonExampleElem))
@@ -211,7 +211,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
             {
                 GridPosition = GridPosition,
                 GridSpan = GridSpan.Unit,
-                GridInsertionType = GridInsertionType.Normal
+                GridInsertionType = GridInsertionType.Swap
             };
 
             // Nothing is changed when the move cannot be placed (insertion type None), not even
@@ -219,7 +219,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
             gridCursorPosition = PageLayout.ProposeRepositionOperation(containerGridPosition, gridCursorPosition,
                 "MoveButtonOperationDescription", out var moveFactory);
 
-            if (gridCursorPosition.GridInsertionType == GridInsertionType.None)
+            if (gridCursorPosition.GridInsertionType == GridInsertionType.Invalid)
             {
                 return;
             }
@@ -241,7 +241,7 @@ public class MessageBarGhostButtonViewModel : GhostButtonViewModelBase
     {
         // Placements in row 0 and non-Normal elements are never reused.
         var existingCandidates = Page.CurrentLayout.ElementPlacements
-            .Where(ep => ep.GridPosition.Row != 0 && ep.Element.ElementType == ElementType.Normal);
+            .Where(ep => ep.GridPosition.Row != 0 && ep.Element.ElementType == ElementType.Button);
 
         var data = ChoiceData[choice];
         // Matches on the exact runtime type of any command in the button's sequence, so a subclass

@@ -430,7 +430,7 @@ namespace Snap.Core.ViewModels.Content
 
         public AccessibilityState AccessibilityState
         {
-            get { return MessageWindowViewModel?.AccessibilityState ?? AccessibilityState.Hidden; }
+            get { return MessageWindowViewModel?.AccessibilityState ?? AccessibilityState.Inactive; }
         }
 
         public BritezaAccessRect AccessibilityBounds
@@ -595,12 +595,12 @@ namespace Snap.Core.ViewModels.Content
         /// </summary>
         private void OnTapped()
         {
-            if (Page.Mode == PageSetMode.Update)
+            if (Page.Mode == PageSetMode.Edit)
             {
                 Parent.SelectForEditing();
                 return;
             }
-            if (Page.Mode == PageSetMode.ViewOnly)
+            if (Page.Mode == PageSetMode.CopyTo)
                 return;
 
             MessageWindowViewModel?.SingleTappedCommand?.Execute();
@@ -626,7 +626,7 @@ namespace Snap.Core.ViewModels.Content
 
         private bool CanDoubleTap()
         {
-            return Page.Mode == PageSetMode.Update;
+            return Page.Mode == PageSetMode.Edit;
         }
 
         /// <summary>

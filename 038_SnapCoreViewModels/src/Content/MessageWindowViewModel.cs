@@ -495,20 +495,20 @@ public abstract class MessageWindowViewModel : AccessibilitySelectableViewModel,
         {
             // Checks run in order. A base NoAccess wins. A missing user or Creator mode also
             // blocks selection.
-            if (base.AccessibilityState == AccessibilityState.NoAccess)
-                return AccessibilityState.NoAccess;
+            if (base.AccessibilityState == AccessibilityState.Inactive)
+                return AccessibilityState.Inactive;
 
-            if (PageSet?.User == null || PageSet.Mode == PageSetMode.Creator)
-                return AccessibilityState.NoAccess;
+            if (PageSet?.User == null || PageSet.Mode == PageSetMode.Edit)
+                return AccessibilityState.Inactive;
 
             AccessMethodType accessMethodType = PageSet.User.AccessMethodType;
 
             // With the speak button shown, gaze and direct-select users select that button instead
             // of the bar. Other access methods keep the bar enabled.
-            if (SpeakButtonVisible && accessMethodType is AccessMethodType.Gaze or AccessMethodType.DirectSelect)
-                return AccessibilityState.NoAccess;
+            if (SpeakButtonVisible && accessMethodType is AccessMethodType.GazeSelection or AccessMethodType.MouseDwell)
+                return AccessibilityState.Inactive;
 
-            return AccessibilityState.Enabled;
+            return AccessibilityState.Active;
         }
     }
 
@@ -588,7 +588,7 @@ public abstract class MessageWindowViewModel : AccessibilitySelectableViewModel,
     private void UpdateBlinkCaret(bool appActive)
     {
         // Blinking needs all three: no open dialog, Run mode and an active app.
-        BlinkCaret = (_dialogPresenter.CurrentDialog == null) && (_pageSetMode == PageSetMode.Run) && appActive;
+        BlinkCaret = (_dialogPresenter.CurrentDialog == null) && (_pageSetMode == PageSetMode.Use) && appActive;
     }
 
     private void UpdateShowCaret()
@@ -596,7 +596,7 @@ public abstract class MessageWindowViewModel : AccessibilitySelectableViewModel,
         // Preview mode and printing always hide the caret. Otherwise it shows only when
         // always-show is on or the caret is not a bare insertion point at the end. This
         // dereferences PageSetViewModel, so it must be non-null by the time any caller runs this.
-        ShowCaret = _pageSetMode != PageSetMode.Preview && !PageSetViewModel.PrintingMode && (AlwaysShowMessageWindowCaret || !CaretIsAtEnd());
+        ShowCaret = _pageSetMode != PageSetMode.CopyTo && !PageSetViewModel.PrintingMode && (AlwaysShowMessageWindowCaret || !CaretIsAtEnd());
     }
 
     private bool CaretIsAtEnd()

@@ -159,7 +159,7 @@ namespace Snap.Core.ViewModels.Content
         /// <summary>
         /// Gets a value indicating whether the buy button should be visible.
         /// </summary>
-        public bool ShowBuyButton => ProductState == StoreProductState.CanPurchase && !HasProductRequestError;
+        public bool ShowBuyButton => ProductState == StoreProductState.Available && !HasProductRequestError;
 
         /// <summary>
         /// Gets a value indicating whether the user is currently interacting with the buy/restore buttons.

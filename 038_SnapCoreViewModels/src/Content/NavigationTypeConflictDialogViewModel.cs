@@ -2,6 +2,7 @@ namespace Snap.Core.ViewModels.Content
 {
     using System;
     using MvvmCross.Commands;
+    using Snap.Core.Common;
     using Snap.Core.EntityModel;
     using Snap.Core.Locale;
     using Snap.Core.ViewModels.Common;
@@ -44,12 +45,12 @@ namespace Snap.Core.ViewModels.Content
                 // with button navigation on, otherwise continuous navigation with buttons off.
                 if (pageSet.PreferNavigationButtons.Value)
                 {
-                    pageSet.User.Settings.TouchNavigationType = NavigationType.ExplorationButtons;
+                    pageSet.User.Settings.TouchNavigationType = NavigationType.NavigationButtons;
                     pageSet.User.Settings.UseButtonNavigation = true;
                 }
                 else
                 {
-                    pageSet.User.Settings.TouchNavigationType = NavigationType.Continuous; // User must not prefer buttons
+                    pageSet.User.Settings.TouchNavigationType = NavigationType.Swipe; // User must not prefer buttons
                     pageSet.User.Settings.UseButtonNavigation = false;
                 }
 
@@ -70,7 +71,7 @@ namespace Snap.Core.ViewModels.Content
                 // Switches a non-touch user to touch with continuous navigation and no buttons,
                 // which matches a page set that does not prefer buttons.
                 pageSet.User.Settings.AccessMethodType = AccessMethodType.Touch; // Sets access method
-                pageSet.User.Settings.TouchNavigationType = NavigationType.Continuous; // Sets access method + navigation method
+                pageSet.User.Settings.TouchNavigationType = NavigationType.Swipe; // Sets access method + navigation method
                 pageSet.User.Settings.UseButtonNavigation = false; // Sets access method + navigation method + navigation buttons
                 pageSet.User.Settings.Save(true);
                 close();

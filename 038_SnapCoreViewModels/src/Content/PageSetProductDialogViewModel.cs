@@ -26,7 +26,7 @@ namespace Snap.Core.ViewModels.Content
         protected override StoreProductViewModel FactoryProductViewModel(SnapAppStoreProductType product){
             // Only the Podd and Gateway page set products pass this check, so exactly one branch
             // below always sets the icon and both text keys.
-            if(product != SnapAppStoreProductType.PoddPageSetProduct && product != SnapAppStoreProductType.GatewayPageSetProduct){
+            if(product != SnapAppStoreProductType.PODDPerpetual && product != SnapAppStoreProductType.GatewayPerpetual){
                 throw new System.ArgumentException($"{product} is not a valid PageSet product");
             }
             var os = CoreIoc.Provider.Resolve<IDevice>().GetInfo().OperatingSystem;
@@ -44,7 +44,7 @@ namespace Snap.Core.ViewModels.Content
             string nameKey = null;
             string descriptionKey = null;
 
-            if (product == SnapAppStoreProductType.PoddPageSetProduct){
+            if (product == SnapAppStoreProductType.PODDPerpetual){
                 icon = CoreIoc.Provider.Resolve<IResourceService>().GetImage("PODD_Icon_White.png");
                 nameKey = "PoddPageSetName";
                 // On iOS the description is always the activation-key text, whatever the speech
@@ -55,7 +55,7 @@ namespace Snap.Core.ViewModels.Content
                 }else{
                     descriptionKey = isSpeech ? "PoddSubscriptionDescription" : "PoddNoSpeechSubscriptionDescription";
                 }
-            }else if(product == SnapAppStoreProductType.GatewayPageSetProduct){
+            }else if(product == SnapAppStoreProductType.GatewayPerpetual){
                 icon = CoreIoc.Provider.Resolve<IResourceService>().GetImage("Gateway_Icon_White.png");
                 nameKey = "GatewayPageSetName";
                 if(os == OperatingSystem.iOS){

@@ -460,8 +460,8 @@ public class PageSetViewModel : SnapViewModelBase, IPageSetViewModel, IAccessibi
     /// </summary>
     public AccessibilityState AccessibilityState =>
         _pageUiState == PageUiState.Loading || _pageUiState == PageUiState.BeginScroll
-            ? AccessibilityState.Busy
-            : AccessibilityState.Normal;
+            ? AccessibilityState.Inactive
+            : AccessibilityState.Active;
 
     void IAccessibilityItem.AccessibilityHighlight(HighlightInfo highlightInfo)
     {
@@ -482,17 +482,17 @@ public class PageSetViewModel : SnapViewModelBase, IPageSetViewModel, IAccessibi
     /// </summary>
     public void BuildAccessibilityModel(List<IAccessibilityItem> model, bool grouped)
     {
-        if (MessageBarViewModel?.AccessibilityState == AccessibilityState.Normal)
+        if (MessageBarViewModel?.AccessibilityState == AccessibilityState.Active)
         {
             MessageBarViewModel.BuildAccessibilityModel(model, grouped);
         }
 
-        if (ToolBarViewModel?.AccessibilityState == AccessibilityState.Normal)
+        if (ToolBarViewModel?.AccessibilityState == AccessibilityState.Active)
         {
             ToolBarViewModel.BuildAccessibilityModel(model, grouped);
         }
 
-        if (PagesViewModel?.CurrentPageViewModel?.AccessibilityState == AccessibilityState.Normal)
+        if (PagesViewModel?.CurrentPageViewModel?.AccessibilityState == AccessibilityState.Active)
         {
             PagesViewModel?.CurrentPageViewModel?.BuildAccessibilityModel(model, grouped);
         }
@@ -510,11 +510,11 @@ public class PageSetViewModel : SnapViewModelBase, IPageSetViewModel, IAccessibi
     /// visible.
     /// </summary>
     bool IKeyboardFilter.CanHandleKeyEvent(IKeyEvent args) =>
-        PageSet.Mode == PageSetMode.Active &&
+        PageSet.Mode == PageSetMode.Use &&
         PageSet.ActiveMessageWindowVisible;
 
     bool IKeyboardFilter.CanHandleCharacterEvent(ICharacterEvent args) =>
-        PageSet.Mode == PageSetMode.Active &&
+        PageSet.Mode == PageSetMode.Use &&
         PageSet.ActiveMessageWindowVisible;
 
     public void Localize()
@@ -535,7 +535,7 @@ public class PageSetViewModel : SnapViewModelBase, IPageSetViewModel, IAccessibi
     /// </summary>
     private void UpdateToolBarViewModel(Page page)
     {
-        if (ToolBarLocation == ToolbarLocation.Hide || page == null)
+        if (ToolBarLocation == ToolbarLocation.Off || page == null)
         {
             ToolBarViewModel = null;
         }
@@ -767,9 +767,9 @@ public class PageSetViewModel : SnapViewModelBase, IPageSetViewModel, IAccessibi
 
         if (pageLayout.Page.PageType == PageType.ToolBar)
         {
-            pageViewModel = ToolBarLocation == ToolbarLocation.Hide ? null : ToolBarViewModel;
+            pageViewModel = ToolBarLocation == ToolbarLocation.Off ? null : ToolBarViewModel;
         }
-        else if (pageLayout.Page.PageType == PageType.Normal)
+        else if (pageLayout.Page.PageType == PageType.Grid)
         {
             pageViewModel = PagesViewModel.CurrentPageViewModel as PageViewModel;
         }
@@ -799,9 +799,9 @@ public class PageSetViewModel : SnapViewModelBase, IPageSetViewModel, IAccessibi
 
         if (page.PageType == PageType.ToolBar)
         {
-            pageViewModel = ToolBarLocation == ToolbarLocation.Hide ? null : ToolBarViewModel;
+            pageViewModel = ToolBarLocation == ToolbarLocation.Off ? null : ToolBarViewModel;
         }
-        else if (page.PageType == PageType.Normal)
+        else if (page.PageType == PageType.Grid)
         {
             pageViewModel = PagesViewModel.CurrentPageViewModel as PageViewModel;
         }
@@ -831,19 +831,19 @@ public class PageSetViewModel : SnapViewModelBase, IPageSetViewModel, IAccessibi
         // is only stored and forwarded.
         if (state == PageUiState.Loading)
         {
-            PageSet.User.AccessMethod?.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.LayoutChanged);
+            PageSet.User.AccessMethod?.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.PageChangeStarted, null);
         }
         else if (state == PageUiState.Visible)
         {
-            PageSet.User.AccessMethod?.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.FinishedLayout);
+            PageSet.User.AccessMethod?.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.PageChangeEnded, null);
         }
         else if (state == PageUiState.BeginScroll)
         {
-            PageSet.User.AccessMethod?.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.BeginScroll);
+            PageSet.User.AccessMethod?.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.ScrollStarted, null);
         }
         else if (state == PageUiState.EndScroll)
         {
-            PageSet.User.AccessMethod?.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.EndScroll);
+            PageSet.User.AccessMethod?.OnScreenModelNotification(Briteza.Access.ScreenModelNotification.ScrollEnded, null);
         }
 
         PageUiStateChanged?.Invoke(state, pageType);
@@ -857,12 +857,12 @@ public class PageSetViewModel : SnapViewModelBase, IPageSetViewModel, IAccessibi
     {
         switch (state)
         {
-            case VocabPlannerChangeState.Active:
-                NotifyPageUiStateChanged(PageUiState.Loading, PageType.Normal);
+            case VocabPlannerChangeState.ChangeStarted:
+                NotifyPageUiStateChanged(PageUiState.Loading, PageType.Grid);
                 break;
 
-            case VocabPlannerChangeState.Inactive:
-                NotifyPageUiStateChanged(PageUiState.Visible, PageType.Normal);
+            case VocabPlannerChangeState.ChangeEnded:
+                NotifyPageUiStateChanged(PageUiState.Visible, PageType.Grid);
                 break;
         }
     }

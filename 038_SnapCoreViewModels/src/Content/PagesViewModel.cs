@@ -112,15 +112,15 @@ public class PagesViewModel : SnapViewModelBase, IDisposable
             {
                 CurrentPageViewModel = cachedPage;
             }
-            else if (_currentPageEntity?.PageType == PageType.Snap)
+            else if (_currentPageEntity?.PageType == PageType.Grid)
             {
                 CurrentPageViewModel = new PageViewModel(PageSetViewModel, _currentPageEntity);
             }
-            else if (_currentPageEntity?.PageType == PageType.AtlasLibraryFolder)
+            else if (_currentPageEntity?.PageType == PageType.AtlasFolder)
             {
                 CurrentPageViewModel = new AtlasLibraryFolderPageViewModel(PageSetViewModel, _currentPageEntity);
             }
-            else if (_currentPageEntity?.PageType == PageType.AtlasLibraryActivity)
+            else if (_currentPageEntity?.PageType == PageType.AtlasActivity)
             {
                 CurrentPageViewModel = new AtlasLibraryActivityPageViewModel(_dialogPresenter,_resourceService,(_currentPageEntity as AtlasLibraryActivityPage), PageSetViewModel);
             }
@@ -149,7 +149,7 @@ public class PagesViewModel : SnapViewModelBase, IDisposable
     public void RefreshPremiumSymbolStatus(SnapProduct associatedProduct, bool enabled)
     {
         // Only Snap pages carry premium symbols. For other page types this does nothing.
-        if (CurrentPageEntity?.PageType == PageType.Snap)
+        if (CurrentPageEntity?.PageType == PageType.Grid)
         {
             (CurrentPageViewModel as PageViewModel)?.RefreshPremiumSymbolStatus(associatedProduct, enabled);
         }

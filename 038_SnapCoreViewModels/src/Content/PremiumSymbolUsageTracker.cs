@@ -50,7 +50,7 @@ internal sealed class PremiumSymbolUsageTracker
 
         foreach (var product in finalList)
         {
-            var storeProduct = SnapAppStoreProductType.None;
+            var storeProduct = SnapAppStoreProductType.Unknown;
 
             if (product == SnapProduct.Premium15000Symbols)
             {
@@ -68,7 +68,7 @@ internal sealed class PremiumSymbolUsageTracker
             _host.ForceShowPurchaseDialogForProduct(storeProduct);
 
             _premiumSymbolUsagePageCounts[product] = PagesThatCanUsePremiumSymbolsPriorToNotification;
-            MaybeShowPremiumSymbolUsageMessageForProduct(product, PageUiState.Visible, PageType.Snap);
+            MaybeShowPremiumSymbolUsageMessageForProduct(product, PageUiState.Visible, PageType.Grid);
         }
     }
 
@@ -117,7 +117,7 @@ internal sealed class PremiumSymbolUsageTracker
             return;
         }
 
-        if (pageType != PageType.Snap)
+        if (pageType != PageType.Grid)
         {
             return;
         }
@@ -180,7 +180,7 @@ internal sealed class PremiumSymbolUsageTracker
                             // The count resets even when the dialog is suppressed for this
                             // product, so the product is checked again only after further pages.
                             _premiumSymbolUsagePageCounts[product] = 0;
-                            var menuProduct = SnapAppStoreProductType.None;
+                            var menuProduct = SnapAppStoreProductType.Unknown;
 
                             if (product == SnapProduct.Premium15000Symbols)
                             {
@@ -191,7 +191,7 @@ internal sealed class PremiumSymbolUsageTracker
                                 menuProduct = SnapAppStoreProductType.PremiumUnlimitedSymbol;
                             }
 
-                            if (menuProduct != SnapAppStoreProductType.None && _host.CanShowPurchaseDialogForProduct(menuProduct))
+                            if (menuProduct != SnapAppStoreProductType.Unknown && _host.CanShowPurchaseDialogForProduct(menuProduct))
                             {
                                 _host.ShowPremiumSymbolPurchaseMenu(menuProduct);
                             }

@@ -48,7 +48,7 @@ namespace Snap.Core.ViewModels.Content
                 }
 
                 _modelUseDefault = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(() => ModelUseDefault);
                 // Every Model setter recomputes the effective style, so each bound page set change
                 // shows at once.
                 UpdateScrollButtonStyle();
@@ -69,7 +69,7 @@ namespace Snap.Core.ViewModels.Content
                 }
 
                 _modelBackgroundColor = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(() => ModelBackgroundColor);
                 UpdateScrollButtonStyle();
             }
         }
@@ -88,7 +88,7 @@ namespace Snap.Core.ViewModels.Content
                 }
 
                 _modelBorderColor = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(() => ModelBorderColor);
                 UpdateScrollButtonStyle();
             }
         }
@@ -107,7 +107,7 @@ namespace Snap.Core.ViewModels.Content
                 }
 
                 _modelArrowColor = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(() => ModelArrowColor);
                 UpdateScrollButtonStyle();
             }
         }
@@ -126,7 +126,7 @@ namespace Snap.Core.ViewModels.Content
                 }
 
                 _modelBorderWidth = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(() => ModelBorderWidth);
                 UpdateScrollButtonStyle();
             }
         }
@@ -170,7 +170,7 @@ namespace Snap.Core.ViewModels.Content
                 }
 
                 _effectiveBackgroundColor = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(() => EffectiveBackgroundColor);
             }
         }
 
@@ -185,7 +185,7 @@ namespace Snap.Core.ViewModels.Content
                 }
 
                 _effectiveBorderColor = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(() => EffectiveBorderColor);
             }
         }
 
@@ -200,7 +200,7 @@ namespace Snap.Core.ViewModels.Content
                 }
 
                 _effectiveArrowColor = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(() => EffectiveArrowColor);
             }
         }
 
@@ -215,7 +215,7 @@ namespace Snap.Core.ViewModels.Content
                 }
 
                 _effectiveBorderWidth = value;
-                RaisePropertyChanged();
+                RaisePropertyChanged(() => EffectiveBorderWidth);
             }
         }
 
@@ -234,14 +234,14 @@ namespace Snap.Core.ViewModels.Content
         {
             get
             {
-                if (Page.Mode == PageSetMode.Normal)
+                if (Page.Mode == PageSetMode.Use)
                 {
-                    return Page.PageType != PageType.Dashboard
+                    return Page.PageType != PageType.Grid
                                ? AccessibilityState.Inactive
-                               : AccessibilityState.Normal;
+                               : AccessibilityState.Active;
                 }
 
-                return AccessibilityState.Normal;
+                return AccessibilityState.Active;
             }
         }
 

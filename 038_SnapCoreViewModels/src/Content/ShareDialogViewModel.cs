@@ -219,7 +219,7 @@ namespace Snap.Core.ViewModels.Content
         private void ShowTargetSelectionLayout()
         {
             // The confirmation items stay allocated after Cancel but leave the grid.
-            GridViewModel.RemoveGridItems(_confirmShareTargetViewModel, _confirmShareButton, _cancelButton);
+            GridViewModel.RemoveGridItems(new IGridItem[] { _confirmShareTargetViewModel, _confirmShareButton, _cancelButton });
             GridViewModel.AddGridItem(_shareOptionsViewModel);
 
             UpdateGridLayout();
@@ -241,7 +241,7 @@ namespace Snap.Core.ViewModels.Content
             _confirmShareTargetViewModel.ReadOnlyButtonViewModel.Image = _selectedAction.GetShareDestinationImage(PageSetViewModel.PageSet);
 
             GridViewModel.RemoveGridItem(_shareOptionsViewModel);
-            GridViewModel.AddGridItems(_confirmShareTargetViewModel, _confirmShareButton, _cancelButton);
+            GridViewModel.AddGridItems(new IGridItem[] { _confirmShareTargetViewModel, _confirmShareButton, _cancelButton });
 
             UpdateGridLayout();
         }
@@ -334,7 +334,7 @@ namespace Snap.Core.ViewModels.Content
             _titleButton = new GridAlignedButtonViewModel
             {
                 PageSet = PageSetViewModel.PageSet,
-                SmartSymLayout = SmartSymLayout.ImageAboveLabel,
+                SmartSymLayout = SmartSymLayout.TextBottomImageTop,
                 GrammarIsRightToLeft = isRtlLanguage,
                 SingleTappedCommand = new BritezaCommand(() => { }, () => PageSet?.User?.Settings.GetUseAudioFeedback() ?? false),
                 XHighlightScale = 0,

@@ -357,7 +357,7 @@ namespace Snap.Core.ViewModels.Content {
                 // One extra column is added for the toolbar and one extra row for the message bar.
                 // Example: a 3x3 page set with both shown gives 4x4. This value is computed, so
                 // setters that change its inputs raise its notification themselves.
-                int columns = _toolBarLocation == ToolbarLocation.None
+                int columns = _toolBarLocation == ToolbarLocation.Off
                     ? _pageSetGridDimension.Columns
                     : _pageSetGridDimension.Columns + 1;
                 int rows = _messageBarVisible
@@ -434,7 +434,7 @@ namespace Snap.Core.ViewModels.Content {
             UpdateTopBarRect();
             // The editor top bar height is used for the strip reserved at the right and at the
             // bottom.
-            float editorBarHeight = _editorVisibilityState == EditorVisibilityState.None
+            float editorBarHeight = _editorVisibilityState == EditorVisibilityState.Hidden
                 ? 0
                 // This assumes that the editor TopBar is the same height as the primary TopBar
                 : EDITOR_TOPBAR_HEIGHT;
@@ -503,7 +503,7 @@ namespace Snap.Core.ViewModels.Content {
             int cols, rows;
             // When neither bar is shown, the margin comes from the grid page dimension instead of
             // the content-area dimension.
-            if (_toolBarLocation != ToolbarLocation.None || _messageBarVisible) {
+            if (_toolBarLocation != ToolbarLocation.Off || _messageBarVisible) {
                 GridDimension dim = ContentAreaGridDimension;
                 cols = dim.Columns;
                 rows = dim.Rows;
@@ -566,7 +566,7 @@ namespace Snap.Core.ViewModels.Content {
 
             // We calculate these two values and use the larger one as the margin between pages.
             float gridMarginA = (contentRect.Width
-                - ((_toolBarLocation != ToolbarLocation.None) ? ToolBarRect.Width : 0)
+                - ((_toolBarLocation != ToolbarLocation.Off) ? ToolBarRect.Width : 0)
                 - (2 * sizingFactor * gridMargin))
                 / (gridPageCols + (MarginFactor * gridPageCols) - 1);
             float gridMarginB = (contentRect.Height
@@ -588,7 +588,7 @@ namespace Snap.Core.ViewModels.Content {
             BritezaSize sizeGridPage = new BritezaSize(gridPageWidthF > 0 ? gridPageWidthF : 0, gridPageHeightF > 0 ? gridPageHeightF : 0);
 
             // Calculate the origin
-            float x0 = _toolBarLocation != ToolbarLocation.None ? gridMargin * 0.5f : outerMargin;
+            float x0 = _toolBarLocation != ToolbarLocation.Off ? gridMargin * 0.5f : outerMargin;
             float y0 = _messageBarVisible ? gridMargin * 0.5f : outerMargin;
             BritezaPoint origin = new BritezaPoint(x0, y0);
 
@@ -603,7 +603,7 @@ namespace Snap.Core.ViewModels.Content {
             GridPageLayoutValues = gridPageLayoutValues;
 
             float editorLeft;
-            if (_toolBarLocation == ToolbarLocation.Bottom) {
+            if (_toolBarLocation == ToolbarLocation.Left) {
                 // The pages run from the message bar bottom to the editor top, or are 0 high when
                 // the editor covers them. Here they start at the toolbar's right edge.
                 PagesViewRect = new BritezaRect(toolbarRect.Right, MessageBarRect.Bottom,
@@ -612,7 +612,7 @@ namespace Snap.Core.ViewModels.Content {
                         ? 0
                         : EditorRect.Top - contentRect.Top - MessageBarRect.Height);
                 editorLeft = PagesViewRect.Right;
-            } else if (_toolBarLocation == ToolbarLocation.Left) {
+            } else if (_toolBarLocation == ToolbarLocation.Right) {
                 float newHeight = EditorRect.Top < MessageBarRect.Bottom
                     ? 0
                     : EditorRect.Top - contentRect.Top - MessageBarRect.Height;
@@ -697,7 +697,7 @@ namespace Snap.Core.ViewModels.Content {
             }
             GridLayoutValues toolBarLayoutValues = new GridLayoutValues();
             toolBarLayoutValues.GridDimension = new GridDimension(numberOfBarCols, numberOfBarRows);
-            if (_toolBarLocation == ToolbarLocation.Bottom) {
+            if (_toolBarLocation == ToolbarLocation.Left) {
                 // The width is outer margin + cells + inner gaps + half a margin. Example: one
                 // 232-wide column with marginFinal 10 gives 5+232+0+5 = 242.
                 ToolBarRect = new BritezaRect(contentRect.Left, messageBarRect.Bottom,
@@ -707,10 +707,10 @@ namespace Snap.Core.ViewModels.Content {
                 toolBarLayoutValues.Margin = Margin;
                 toolBarLayoutValues.NominalSize = nominalSize;
                 toolBarLayoutValues.FinalMargin = new BritezaSize(marginFinal * 0.5f, outerMargin);
-            } else if (_toolBarLocation == ToolbarLocation.Left) {
+            } else if (_toolBarLocation == ToolbarLocation.Right) {
                 float toolbarWidth = (outerMargin + nominalSize.Width * numberOfBarCols + marginFinal * (numberOfBarCols - 1))
                     + 0.5f * marginFinal;
-                float editorTopBarHeight = _editorVisibilityState == EditorVisibilityState.None ? 0 : EDITOR_TOPBAR_HEIGHT;
+                float editorTopBarHeight = _editorVisibilityState == EditorVisibilityState.Hidden ? 0 : EDITOR_TOPBAR_HEIGHT;
                 // This branch anchors the bar at the window's right edge, just inside the editor
                 // bar.
                 ToolBarRect = new BritezaRect(_windowRect.Right - toolbarWidth - editorTopBarHeight, messageBarRect.Bottom,

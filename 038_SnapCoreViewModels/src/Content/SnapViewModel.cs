@@ -630,7 +630,7 @@ namespace Snap.Core.ViewModels.Content
 
         void OnAppFailedToLaunch(LaunchableApplication launchable, AppLaunchFailureReason reason)
         {
-            if (reason == AppLaunchFailureReason.NotAvailable)
+            if (reason == AppLaunchFailureReason.PlatformNotSupported)
             {
                 _notificationPublishingService.QueueNotification(UINotification.Create(launchable.NotAvailableString));
             }
@@ -638,7 +638,7 @@ namespace Snap.Core.ViewModels.Content
             {
                 _notificationPublishingService.QueueNotification(UINotification.Create(launchable.NotInstalledString));
             }
-            else if (reason == AppLaunchFailureReason.NotAvailableOnClosedDevice)
+            else if (reason == AppLaunchFailureReason.ClosedDevice)
             {
                 _notificationPublishingService.QueueNotification(UINotification.Create(launchable.NotAvailableOnClosedDeviceString));
             }
@@ -844,7 +844,7 @@ namespace Snap.Core.ViewModels.Content
                         _onScanGroupEditorClosedTimer?.Dispose();
                         _onScanGroupEditorClosedTimer = null;
 
-                        PageSet.Mode = PageSetMode.Setup;
+                        PageSet.Mode = PageSetMode.Edit;
                         EditorPanelViewModel.EditorPanelMode = EditorPanelMode.Scan;
                         EditorVisibilityState = _preScanGroupEditorVisibilityState;
                         Localize();
@@ -892,7 +892,7 @@ namespace Snap.Core.ViewModels.Content
         {
             // The order of appending sets the order of the model: offscreen items first, then
             // either the top dialog alone, or the top bar, the page set and the copy-to view.
-            if (_offscreenViewModel is { AccessibilityState: AccessibilityState.None })
+            if (_offscreenViewModel is { AccessibilityState: AccessibilityState.Active })
             {
                 ((IAccessibilityGroup)_offscreenViewModel).BuildAccessibilityModel(model, grouped);
             }
@@ -900,18 +900,18 @@ namespace Snap.Core.ViewModels.Content
             // An open dialog that is itself an accessibility group replaces the rest of the
             // screen, so nothing behind it is added.
             if (_dialogPresenter.CurrentDialog?.Dialog is IAccessibilityGroup topDialog &&
-                    topDialog.AccessibilityState == AccessibilityState.None)
+                    topDialog.AccessibilityState == AccessibilityState.Active)
             {
                 topDialog.BuildAccessibilityModel(model, grouped);
                 return;
             }
 
-            if (TopBarViewModel is { AccessibilityState: AccessibilityState.None })
+            if (TopBarViewModel is { AccessibilityState: AccessibilityState.Active })
             {
                 TopBarViewModel.BuildAccessibilityModel(model, grouped);
             }
 
-            if (PageSetViewModel.AccessibilityState == AccessibilityState.None)
+            if (PageSetViewModel.AccessibilityState == AccessibilityState.Active)
             {
                 PageSetViewModel.BuildAccessibilityModel(model, grouped);
             }
@@ -939,7 +939,7 @@ namespace Snap.Core.ViewModels.Content
             }
         }
 
-        public AccessibilityState AccessibilityState => AccessibilityState.None;
+        public AccessibilityState AccessibilityState => AccessibilityState.Active;
 
         public void AccessibilityHighlight(HighlightInfo highlightInfo) { }
 
@@ -1187,7 +1187,7 @@ namespace Snap.Core.ViewModels.Content
 
                 // About to change modes, so we want to tell s.a.s to clear everything it's currently put in the builder, and
                 // also cancel any currently playing and queued audio
-                if (_mode != PageSetMode.None && _mode != PageSetMode.Vocab)
+                if (_mode != PageSetMode.None && _mode != PageSetMode.VocabPlannerEdit)
                 {
                     CoreIoc.Provider.Resolve<ISnapSas>().Sas.HaltAll();
                 }
@@ -1199,9 +1199,9 @@ namespace Snap.Core.ViewModels.Content
 
                 EditorPanelViewModel.Mode = _mode;
                 // Only Setup expands the editor; every other mode collapses it.
-                EditorVisibilityState = _mode == PageSetMode.Setup ? EditorVisibilityState.Expanded : EditorVisibilityState.Collapsed;
+                EditorVisibilityState = _mode == PageSetMode.Edit ? EditorVisibilityState.Expanded : EditorVisibilityState.Collapsed;
 
-                if (value == PageSetMode.VocabPlanner)
+                if (value == PageSetMode.VocabPlannerEdit)
                 {
                     // The planner's close callback clears this property, which rebuilds the panels
                     // and returns the page set to Use.
@@ -1242,7 +1242,7 @@ namespace Snap.Core.ViewModels.Content
 
                 // The access method is told before the copy-to state changes, both when entering
                 // and when leaving.
-                AccessMethod?.OnScreenModelNotification(ScreenModelNotification.CopyToRefreshed);
+                AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ModeChangeStarted, null);
 
                 if (_copyToMode != null)
                 {
@@ -1346,16 +1346,16 @@ namespace Snap.Core.ViewModels.Content
 
         public void AccessibilityHighlight(ScanMenuItem menuItem, HighlightInfo highlightInfo, BritezaAccessRect proposedBounds)
         {
-            if (menuItem == ScanMenuItem.UpSelectionLevel)
+            if (menuItem == ScanMenuItem.Up)
             {
                 // The up-level overlay exists only while that item is highlighted.
-                ScanningUpLevelViewModel = highlightInfo.State == HighlightState.Highlighted ? new ScanningUpLevelViewModel(proposedBounds) : null;
+                ScanningUpLevelViewModel = highlightInfo.State == HighlightState.Primary ? new ScanningUpLevelViewModel(proposedBounds) : null;
             }
         }
 
         public void PlayAccessibilityCue(ScanMenuItem menuItem, AccessibilityCueOptions options, Action finished)
         {
-            if (menuItem == ScanMenuItem.UpSelectionLevel)
+            if (menuItem == ScanMenuItem.Up)
             {
                 var language = PageSet?.Navigator?.CurrentPage?.LanguageModel;
                 // The cue uses the current page's language. With no page, the culture and language
@@ -1416,9 +1416,9 @@ namespace Snap.Core.ViewModels.Content
             {
                 switch (notification)
                 {
-                    case AccessItNotification.ConnectedSuccess:
+                    case AccessItNotification.DeviceConnected:
                         return UINotification.Create(Strings.AccessItConnectedMessage);
-                    case AccessItNotification.Disconnected:
+                    case AccessItNotification.DeviceDisconnected:
                         return UINotification.Create(Strings.AccessItDisconnectedMessage);
                     case AccessItNotification.FailedNotSend:
                         return UINotification.Create(Strings.AccessItFailureToSendMessage);
@@ -1684,7 +1684,7 @@ namespace Snap.Core.ViewModels.Content
                 NewUserWizardViewModel = null;
 
                 // Do not start hardware scan if we're just hopping around in the new user wizard. 
-                var isEyeGazeEnabledDeviceTask = isInitialUser && _userService.CurrentUser.Settings.AccessMethodType == AccessMethodType.EyeTracking
+                var isEyeGazeEnabledDeviceTask = isInitialUser && _userService.CurrentUser.Settings.AccessMethodType == AccessMethodType.GazeSelection
                     ? BritezaDeviceHelper.IsEyeGazeEnabledDeviceAsync() 
                     : Task.FromResult(false);
 
@@ -1727,7 +1727,7 @@ namespace Snap.Core.ViewModels.Content
                             return;
                         }
 
-                        _premiumSymbolUsageTracker.MaybeShowPremiumSymbolUsageMessage(PageUiState.Visible, PageType.Page);
+                        _premiumSymbolUsageTracker.MaybeShowPremiumSymbolUsageMessage(PageUiState.Visible, PageType.Grid);
                     });
                 }
                 else
@@ -1743,7 +1743,7 @@ namespace Snap.Core.ViewModels.Content
 
             // A passcode is asked for only outside Setup, and only when editing is
             // passcode-protected and sync is not.
-            if (PageSet.Mode != PageSetMode.Setup && _globalSettings.PasscodeForEditing && !_globalSettings.PasscodeForSync)
+            if (PageSet.Mode != PageSetMode.Edit && _globalSettings.PasscodeForEditing && !_globalSettings.PasscodeForSync)
             {
                 // The live access method type is saved and Touch is used during entry. Cancel
                 // restores the saved type; Ok goes on into editing.
@@ -1801,9 +1801,9 @@ namespace Snap.Core.ViewModels.Content
 
             // Each step changes state only when it differs. The method then drills down to the
             // page set picker and starts a download.
-            if (PageSet.Mode != PageSetMode.Setup)
+            if (PageSet.Mode != PageSetMode.Edit)
             {
-                PageSet.Mode = PageSetMode.Setup;
+                PageSet.Mode = PageSetMode.Edit;
             }
 
             if (EditorVisibilityState != EditorVisibilityState.Expanded)
@@ -1869,7 +1869,7 @@ namespace Snap.Core.ViewModels.Content
             }
 
             // Get the URI
-            var uri = await _snapApplication.GetStaticUri(SnapStaticUri.EndUserLicenseAgreement, CancellationToken.None).ConfigureAwait(false);
+            var uri = await _snapApplication.GetStaticUri(SnapStaticUri.Eula, CancellationToken.None).ConfigureAwait(false);
             _eulaDialogViewModel = new WebDialogViewModel("EndUserLicenceAgreement", uri.Uri, result =>
             {
                 if (result == ModalResult.Ok)
@@ -1975,7 +1975,7 @@ namespace Snap.Core.ViewModels.Content
                 return;
             }
 
-            if (_mode != PageSetMode.Setup)
+            if (_mode != PageSetMode.Edit)
             {
                 return;
             }
@@ -2058,15 +2058,15 @@ namespace Snap.Core.ViewModels.Content
 
                 // Unauthorized always blocks the page. UpgradeRequired blocks it only when
                 // IsPreReleaseContentRestricted holds.
-                if (productInfo.DrmStatus == PageDrmStatus.Unauthorized ||
-                    (productInfo.DrmStatus == PageDrmStatus.UpgradeRequired && IsPreReleaseContentRestricted()))
+                if (productInfo.DrmStatus == PageDrmStatus.Tampered ||
+                    (productInfo.DrmStatus == PageDrmStatus.PreRelease && IsPreReleaseContentRestricted()))
                 {
                     ShowInvalidPageDialog(productInfo.DrmStatus);
                     return true;
                 }
 
                 // Locked pages offer the page set purchase instead.
-                if (productInfo.DrmStatus == PageDrmStatus.Locked)
+                if (productInfo.DrmStatus == PageDrmStatus.NotLicensed)
                 {
                     ShowPageSetProductDialog(productInfo.Product.GetValueOrDefault());
                     return true;
@@ -2093,7 +2093,7 @@ namespace Snap.Core.ViewModels.Content
                 return false;
             }
 
-            if (Mode == PageSetMode.Setup || Mode == PageSetMode.None)
+            if (Mode == PageSetMode.Edit || Mode == PageSetMode.None)
             {
                 return false;
             }
@@ -2110,7 +2110,7 @@ namespace Snap.Core.ViewModels.Content
 
         void ShowPageSetProductDialog(SnapProduct product)
         {
-            var productType = SnapAppStoreProductType.None;
+            var productType = SnapAppStoreProductType.Unknown;
 
             // Only these two products have a store entry; any other product is ignored.
             if (product == SnapProduct.MetacomPageSet)
@@ -2122,7 +2122,7 @@ namespace Snap.Core.ViewModels.Content
                 productType = SnapAppStoreProductType.CoreFirstPageSet;
             }
 
-            if (productType == SnapAppStoreProductType.None)
+            if (productType == SnapAppStoreProductType.Unknown)
             {
                 return;
             }
@@ -2159,7 +2159,7 @@ namespace Snap.Core.ViewModels.Content
                     }
                     else
                     {
-                        PageSet.Mode = PageSetMode.Setup;
+                        PageSet.Mode = PageSetMode.Edit;
                     }
                 }
             }
@@ -2181,8 +2181,8 @@ namespace Snap.Core.ViewModels.Content
             {
                 // Handle Upgrade Required & Unauthorized
 
-                case PageDrmStatus.UpgradeRequired:
-                case PageDrmStatus.Unauthorized:
+                case PageDrmStatus.PreRelease:
+                case PageDrmStatus.Tampered:
                     // Touch is forced only in modes that support an access method. On close the
                     // settings value is restored and the page is left, going back or into Setup.
                     var prevAccessMethod = User.Settings.AccessMethodType;
@@ -2207,7 +2207,7 @@ namespace Snap.Core.ViewModels.Content
                         }
                         else
                         {
-                            PageSet.Mode = PageSetMode.Setup;
+                            PageSet.Mode = PageSetMode.Edit;
                         }
                     }, pageDescription.PageName, PageSet.Navigator.CanNavigateBack(), pageDrmStatus);
 
@@ -2222,7 +2222,7 @@ namespace Snap.Core.ViewModels.Content
         /// builds are never restricted.
         /// </summary>
         bool IsPreReleaseContentRestricted() =>
-            AppBuildProperties.ReleasePhase != ReleasePhase.Released &&
+            AppBuildProperties.ReleasePhase != ReleasePhase.Production &&
             _globalSettings.PowerUser.IsEnabled &&
             !_globalSettings.PowerUser.OverrideAllowPreReleaseContent;
 
@@ -2379,7 +2379,7 @@ namespace Snap.Core.ViewModels.Content
             StoreProductViewModel storeProductViewModel = null;
 
             // Only PremiumSymbols has a purchase menu; other products return here.
-            if (product == SnapAppStoreProductType.PremiumSymbols)
+            if (product == SnapAppStoreProductType.MetacomPerpetual)
             {
                 var deviceOS = CoreIoc.Provider.Resolve<IDevice>().GetInfo().OperatingSystem;
                 var metacomPurchaseNeeded = false;
@@ -2394,7 +2394,7 @@ namespace Snap.Core.ViewModels.Content
                     utilizedMetacomKey = "MetacomActivationKeyNotificationText";
                 }
 
-                storeProductViewModel = new StoreProductViewModel(SnapAppStoreProductType.PremiumSymbols,
+                storeProductViewModel = new StoreProductViewModel(SnapAppStoreProductType.MetacomPerpetual,
                     _resourceService.GetImage("Metacom_Icon_White.png"), "MetacomSymbolsName", utilizedMetacomKey,
                     metacomPurchaseNeeded, showGenericPremiumSymbolMessage);
             }
@@ -2410,7 +2410,7 @@ namespace Snap.Core.ViewModels.Content
                 User.AccessMethodType = prevAccessMethod;
             }
 
-            _premiumSymbolViewModel = new PremiumSymbolProductDialogViewModel(storeProductViewModel, PageSet.Mode != PageSetMode.Setup,true,ModalResultCallback);
+            _premiumSymbolViewModel = new PremiumSymbolProductDialogViewModel(storeProductViewModel, PageSet.Mode != PageSetMode.Edit,true,ModalResultCallback);
 
             _dialogPresenter.ShowDialog(new StandardDialogInfo(_premiumSymbolViewModel));
         }

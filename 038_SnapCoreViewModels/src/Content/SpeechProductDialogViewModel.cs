@@ -13,7 +13,7 @@ namespace Snap.Core.ViewModels.Content
   public class SpeechProductDialogViewModel : ModalStoreViewModel
   {
     public SpeechProductDialogViewModel(System.Action<ModalResult> resultAction)
-      : base(SnapAppStoreProductType.SpeakingPurchase, resultAction)
+      : base(SnapAppStoreProductType.SpeakingPerpetual, resultAction)
     {
 
     }

@@ -92,9 +92,9 @@ namespace Snap.Core.ViewModels.Content
             _globalSettings = globalSettings;
             _dialogPresenter = dialogPresenter;
             TitleColor = BritezaColors.White;
-            // Initial colours are those of Control mode. No page is set yet, so OnAtlasLibraryPage
+            // Initial colours are those of Use mode. No page is set yet, so OnAtlasLibraryPage
             // is false and the bar is Charcoal.
-            UpdateBackgroundColors(PageSetMode.Control);
+            UpdateBackgroundColors(PageSetMode.Use);
 
             var res = CoreIoc.Provider.Resolve<IResourceService>();
 
@@ -200,9 +200,9 @@ namespace Snap.Core.ViewModels.Content
                 PlaySelectionFeedbackSound = false,
                 SingleTappedCommand = new BritezaCommand(() =>
             {
-                // Any mode other than Control goes to Control, and Control goes to Use.
-                // DoneButtonHidden keeps the button visible only in Use mode.
-                Mode = Mode != PageSetMode.Control ? PageSetMode.Control : PageSetMode.Use;
+                // Any mode other than Use goes to Use, and Use goes to Edit.
+                // DoneButtonHidden keeps the button visible only in Edit mode.
+                Mode = Mode != PageSetMode.Use ? PageSetMode.Use : PageSetMode.Edit;
             },
                 () => PageSet != null),
             };
@@ -228,7 +228,7 @@ namespace Snap.Core.ViewModels.Content
                 if (_accessMethod != null)
                 {
                     // Any state other than Running, not just paused, is answered with Start.
-                    if (_accessMethod.State == AccessMethodState.Running)
+                    if (_accessMethod.State == AccessMethodState.Started)
                     {
                         _accessMethod.Pause();
                     }
@@ -265,7 +265,7 @@ namespace Snap.Core.ViewModels.Content
                 PlaySelectionFeedbackSound = true,
                 Image = res.GetImage("white_x.emf"),
                 SingleTappedCommand = new BritezaCommand(StopVisualTimer,
-                    () => VisualTimerState != VisualTimerState.Cleared)
+                    () => VisualTimerState != VisualTimerState.Idle)
             };
 
             LightbulbButtonData = new AccessibilitySelectableViewModel
@@ -623,9 +623,9 @@ namespace Snap.Core.ViewModels.Content
                 }
 
                 // Without a page set the current page is cleared and the mode falls back to
-                // Control.
+                // Use.
                 CurrentPage = null;
-                Mode = PageSetMode.Control;
+                Mode = PageSetMode.Use;
             }
         }
 
@@ -1321,12 +1321,12 @@ namespace Snap.Core.ViewModels.Content
 
         /// <summary>
         /// Sync is hidden in Search mode, while the visual timer runs, while a token is fetched, on
-        /// Atlas library pages, and in Control mode unless EnableSyncInUseMode is set.
+        /// Atlas library pages, and in Use mode unless EnableSyncInUseMode is set.
         /// </summary>
         public bool SyncButtonHidden => Mode == PageSetMode.Search
-                                        || VisualTimerState != VisualTimerState.Cleared
+                                        || VisualTimerState != VisualTimerState.Idle
                                         || SyncFetchingToken
-                                        || !EnableSyncInUseMode && Mode == PageSetMode.Control
+                                        || !EnableSyncInUseMode && Mode == PageSetMode.Use
                                         || OnAtlasLibraryPage;
 
         /// <summary>
@@ -1354,7 +1354,7 @@ namespace Snap.Core.ViewModels.Content
         /// SpeechEnabled starts as true, so this button stays hidden until the purchase status says
         /// otherwise.
         /// </summary>
-        public bool SpeechDisabledButtonHidden => SpeechEnabled || VisualTimerState != VisualTimerState.Cleared;
+        public bool SpeechDisabledButtonHidden => SpeechEnabled || VisualTimerState != VisualTimerState.Idle;
 
         private bool _animateSpeechDisabledButton = false;
         public bool AnimateSpeechDisabledButton
@@ -1411,8 +1411,8 @@ namespace Snap.Core.ViewModels.Content
         public bool PartnerWindowHidden => SecondaryDisplayViewModel == null || OnAtlasLibraryPage;
 
         public bool LightbulbButtonHidden => Mode == PageSetMode.Search
-                                             || VisualTimerState != VisualTimerState.Cleared
-                                             || !EnableLightbulbInUseMode && Mode == PageSetMode.Control
+                                             || VisualTimerState != VisualTimerState.Idle
+                                             || !EnableLightbulbInUseMode && Mode == PageSetMode.Use
                                              || OnAtlasLibraryPage;
 
         private bool _networkButtonHidden;
@@ -1432,27 +1432,27 @@ namespace Snap.Core.ViewModels.Content
 
         public bool SearchButtonHidden => OnAtlasLibraryPage;
 
-        public bool SettingsButtonHidden => Mode != PageSetMode.Control
+        public bool SettingsButtonHidden => Mode != PageSetMode.Use
                                             || OnAtlasLibraryPage
-                                            || VisualTimerState != VisualTimerState.Cleared;
+                                            || VisualTimerState != VisualTimerState.Idle;
 
-        public bool DoneButtonHidden => Mode != PageSetMode.Use
+        public bool DoneButtonHidden => Mode != PageSetMode.Edit
                                         || OnAtlasLibraryPage
-                                        || VisualTimerState != VisualTimerState.Cleared;
+                                        || VisualTimerState != VisualTimerState.Idle;
 
         public bool SearchBarHidden => Mode != PageSetMode.Search
                                     || OnAtlasLibraryPage
-                                    || VisualTimerState != VisualTimerState.Cleared;
+                                    || VisualTimerState != VisualTimerState.Idle;
 
         /// <summary>
         /// These buttons appear only on Atlas library pages and only while the visual timer is
         /// cleared.
         /// </summary>
         public bool BoardmakerButtonsHidden => !OnAtlasLibraryPage
-                                        || VisualTimerState != VisualTimerState.Cleared;
+                                        || VisualTimerState != VisualTimerState.Idle;
 
         public bool BoardmakerActivityManagerHidden => !OnAtlasLibraryPage
-                                               || VisualTimerState != VisualTimerState.Cleared;
+                                               || VisualTimerState != VisualTimerState.Idle;
 
         /// <summary>
         /// The warning shows only for pages whose metadata is marked pre-release. It is hidden in
@@ -1461,13 +1461,13 @@ namespace Snap.Core.ViewModels.Content
         public bool PreReleaseContentWarningButtonHidden => _currentPage?.Metadata == null
                                                             || !_currentPage.Metadata.IsPreReleaseMetadata()
                                                             || Mode == PageSetMode.Search
-                                                            || VisualTimerState != VisualTimerState.Cleared
+                                                            || VisualTimerState != VisualTimerState.Idle
                                                             || OnAtlasLibraryPage;
 
         public bool VocabPlannerButtonHidden => !CanVocabPlan
                                                 || Mode == PageSetMode.Search
                                                 || OnAtlasLibraryPage
-                                                || VisualTimerState != VisualTimerState.Cleared;
+                                                || VisualTimerState != VisualTimerState.Idle;
 
         private bool _isModeling;
         public bool IsModeling
@@ -1522,7 +1522,7 @@ namespace Snap.Core.ViewModels.Content
                 RaisePropertyChanged(() => AccessMethodState);
                 // Any state other than Running shows the play image, matching the button, which
                 // starts the access method in every non-running state.
-                PauseAccessMethodButtonData.Image = _accessMethodState == AccessMethodState.Running ? _pauseAccessMethodImg : _playAccessMethodImg;
+                PauseAccessMethodButtonData.Image = _accessMethodState == AccessMethodState.Started ? _pauseAccessMethodImg : _playAccessMethodImg;
             }
         }
 
@@ -1703,8 +1703,8 @@ namespace Snap.Core.ViewModels.Content
         private bool CanVocabPlan => PageSet?.HasVocabPlannerCapability == true;
 
         private bool OnAtlasLibraryPage =>
-            CurrentPage?.PageType == PageType.AtlasFolderPage ||
-            CurrentPage?.PageType == PageType.AtlasActivityPage;
+            CurrentPage?.PageType == PageType.AtlasFolder ||
+            CurrentPage?.PageType == PageType.AtlasActivity;
 
         private BritezaAccessRect _accessibilityBounds;
         public BritezaAccessRect AccessibilityBounds
@@ -1735,11 +1735,11 @@ namespace Snap.Core.ViewModels.Content
                     // Unavailable and scanning skips it. Every other access method sees it
                     // ungrouped.
                     return pageSet.User.Settings.ScanningScanTopBar
-                               ? AccessibilityState.UnGrouped
-                               : AccessibilityState.Unavailable;
+                               ? AccessibilityState.Active
+                               : AccessibilityState.Inactive;
                 }
 
-                return AccessibilityState.UnGrouped;
+                return AccessibilityState.Active;
             }
         }
 
@@ -1768,22 +1768,22 @@ namespace Snap.Core.ViewModels.Content
         {
             // Only back, home, dashboard and visual-timer cancel are offered, in this order, which
             // sets their order in the model.
-            if (BackButtonData.AccessibilityState == AccessibilityState.UnGrouped)
+            if (BackButtonData.AccessibilityState == AccessibilityState.Active)
             {
                 model.Add(BackButtonData);
             }
 
-            if (HomeButtonData.AccessibilityState == AccessibilityState.UnGrouped)
+            if (HomeButtonData.AccessibilityState == AccessibilityState.Active)
             {
                 model.Add(HomeButtonData);
             }
 
-            if (DashboardButtonData.AccessibilityState == AccessibilityState.UnGrouped)
+            if (DashboardButtonData.AccessibilityState == AccessibilityState.Active)
             {
                 model.Add(DashboardButtonData);
             }
 
-            if (VisualTimerCancelButtonData.AccessibilityState == AccessibilityState.UnGrouped)
+            if (VisualTimerCancelButtonData.AccessibilityState == AccessibilityState.Active)
             {
                 model.Add(VisualTimerCancelButtonData);
             }
@@ -1992,8 +1992,8 @@ namespace Snap.Core.ViewModels.Content
                 // _prevAccessMethod and _passcodeViewModel are single fields shared by every
                 // caregiver flow in this class. Only one such flow can be in progress at a time,
                 // or the later one overwrites what the earlier one saved.
-                _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
                 // The access method is forced to Default while the passcode is entered. Only a
                 // cancelled passcode restores the saved value; on Ok the mode change follows with
                 // the access method still at Default.
@@ -2004,7 +2004,7 @@ namespace Snap.Core.ViewModels.Content
 
                     if (result == ModalResult.Ok)
                     {
-                        Mode = PageSetMode.Use;
+                        Mode = PageSetMode.Edit;
                         return;
                     }
 
@@ -2016,7 +2016,7 @@ namespace Snap.Core.ViewModels.Content
                 return;
             }
 
-            Mode = PageSetMode.Use;
+            Mode = PageSetMode.Edit;
         }
 
         private void TryTopBarNavigationButton(int buttonId)
@@ -2041,11 +2041,11 @@ namespace Snap.Core.ViewModels.Content
                 }
                 else if (buttonId == PageSetSearchEngine.TopBarDashboardButtonId)
                 {
-                    PageSet?.Navigator.OpenDashboard();
+                    PageSet?.Navigator.OpenDashboard(false);
                 }
                 return;
             }
-            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
+            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
             // Unlike the other passcode flows, the saved access method is restored before the
             // result is checked. Navigation on Ok therefore runs with the user's own access method
             // back in place.
@@ -2067,12 +2067,12 @@ namespace Snap.Core.ViewModels.Content
                     }
                     else if (buttonId == PageSetSearchEngine.TopBarDashboardButtonId)
                     {
-                        PageSet?.Navigator.OpenDashboard();
+                        PageSet?.Navigator.OpenDashboard(false);
                     }
                 }
             }
 
-            PageSet.User.AccessMethodType = AccessMethodType.Default;
+            PageSet.User.AccessMethodType = AccessMethodType.Touch;
             _passcodeViewModel = new PasscodeViewModel(OnPasscodeModalEnded, PasscodeMode.Entry);
             _dialogPresenter.ShowDialog(new StandardDialogInfo(_passcodeViewModel));
         }
@@ -2082,10 +2082,10 @@ namespace Snap.Core.ViewModels.Content
             // The access method is switched to Default whenever the mode supports one, even when
             // no passcode is needed. It is restored in OnSearchModalEnded only if no result was
             // chosen.
-            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
+            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
             if (PageSet.ModeSupportsAccessMethod())
             {
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
                 if (_globalSettings.PasscodeForSearch)
                 {
                     void OnPasscodeModalEnded(ModalResult result)
@@ -2153,8 +2153,8 @@ namespace Snap.Core.ViewModels.Content
 
             if (PageSet.ModeSupportsAccessMethod() && _globalSettings.PasscodeForEditing)
             {
-                _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
                 void OnPasscodeModalEnded(ModalResult result)
                 {
                     _dialogPresenter.CloseDialog(_passcodeViewModel);
@@ -2162,7 +2162,7 @@ namespace Snap.Core.ViewModels.Content
 
                     if (result == ModalResult.Ok)
                     {
-                        Mode = PageSetMode.VocabPlan;
+                        Mode = PageSetMode.VocabPlannerEdit;
                         return;
                     }
 
@@ -2175,7 +2175,7 @@ namespace Snap.Core.ViewModels.Content
                 return;
             }
 
-            Mode = PageSetMode.VocabPlan;
+            Mode = PageSetMode.VocabPlannerEdit;
         }
 
         private void OnNavigatingTopBarButtonSelected(int buttonId)
@@ -2188,10 +2188,10 @@ namespace Snap.Core.ViewModels.Content
                 return;
             }
 
-            if (Mode == PageSetMode.Control)
+            if (Mode == PageSetMode.Use)
             {
-                // Only Control mode notifies the access method that a selection is complete.
-                _accessMethod?.OnScreenModelNotification(ScreenModelNotification.VocalConstraintSelectionComplete, null);
+                // Only Use mode notifies the access method that a selection is complete.
+                _accessMethod?.OnScreenModelNotification(ScreenModelNotification.SystemButtonSelected, null);
             }
         }
 
@@ -2312,7 +2312,7 @@ namespace Snap.Core.ViewModels.Content
                 // action marks changes as available.
                 if (shareRequestsResult.Success)
                 {
-                    if (shareRequestsResult.Value.Any(sr => sr.Action == ShareActions.Share))
+                    if (shareRequestsResult.Value.Any(sr => sr.Action == ShareActions.share_sync))
                     {
                         alertStatus |= BadgeAlertStatus.SyncChangesAvailable;
                     }
@@ -2343,10 +2343,10 @@ namespace Snap.Core.ViewModels.Content
 
         private void TryStartSync()
         {
-            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
+            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
             if (PageSet.ModeSupportsAccessMethod())
             {
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
                 if (_globalSettings.PasscodeForSync)
                 {
                     void OnPasscodeModalEnded(ModalResult result)
@@ -2374,10 +2374,10 @@ namespace Snap.Core.ViewModels.Content
 
         private void TryShowDataTrackingFlyout()
         {
-            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
+            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
             if (PageSet.ModeSupportsAccessMethod())
             {
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
                 if (_globalSettings.PasscodeForDataTracking)
                 {
                     void OnPasscodeModalEnded(ModalResult result)
@@ -2403,10 +2403,10 @@ namespace Snap.Core.ViewModels.Content
 
         private void TryShowBoardmakerActivityManagerFlyout()
         {
-            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
+            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
             if (PageSet.ModeSupportsAccessMethod())
             {
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
                 // This flow, like purchase, Boardmaker Online and pre-release warning, is gated by
                 // the general PasscodeEnabled setting, not a feature-specific one.
                 if (_globalSettings.PasscodeEnabled)
@@ -2437,8 +2437,8 @@ namespace Snap.Core.ViewModels.Content
             if (PageSet.ModeSupportsAccessMethod() &&
                 _globalSettings.PasscodeEnabled)
             {
-                _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
 
                 void OnPasscodeModelEnded(ModalResult result)
                 {
@@ -2469,8 +2469,8 @@ namespace Snap.Core.ViewModels.Content
             if (PageSet.ModeSupportsAccessMethod() &&
   _globalSettings.PasscodeEnabled)
             {
-                _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
 
                 void OnPasscodeModelEnded(ModalResult result)
                 {
@@ -2506,10 +2506,10 @@ namespace Snap.Core.ViewModels.Content
 
         private void ShowNavigationTypeConflictDialog()
         {
-            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
+            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
             if (PageSet.ModeSupportsAccessMethod())
             {
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
             }
             void OnOkButtonClicked()
             {
@@ -2679,17 +2679,17 @@ namespace Snap.Core.ViewModels.Content
         private void LaunchBoardmakerOnline()
         {
             CoreIoc.Provider.Resolve<SnapApplication>()
-                .LaunchStaticUri(SnapStaticUri.Boardmaker).FireAndForget(_logger);
+                .LaunchStaticUri(SnapStaticUri.BoardmakerOnline).FireAndForget(_logger);
         }
 
         private void ShowPreReleaseContentWarning()
         {
             // This saves the access method a second time. On the passcode path the caller has
             // already restored it, so the value saved here is the real method and not Default.
-            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
+            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
             if (PageSet.ModeSupportsAccessMethod())
             {
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
             }
 
             void OnPreReleaseContentWarningClosed(ModalResult modalResult)
@@ -2820,7 +2820,7 @@ namespace Snap.Core.ViewModels.Content
                 var shareRequestsResult = await QuadaDor.TryOperation(() => quadaDorApi.GetShareRequestsAsync(_syncCts.Token));
                 if (shareRequestsResult.Success)
                 {
-                    if (shareRequestsResult.Value.Any(sr => sr.Action == ShareActions.Share))
+                    if (shareRequestsResult.Value.Any(sr => sr.Action == ShareActions.share_sync))
                     {
                         alertStatus |= BadgeAlertStatus.SyncChangesAvailable;
                     }
@@ -2838,10 +2838,10 @@ namespace Snap.Core.ViewModels.Content
 
         private void TryShowPurchaseMenu(SnapProduct whichProduct)
         {
-            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
+            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
             if (PageSet.ModeSupportsAccessMethod())
             {
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
                 if (_globalSettings.PasscodeEnabled)
                 {
                     void OnPasscodeModalEnded(ModalResult result)
@@ -2886,10 +2886,10 @@ namespace Snap.Core.ViewModels.Content
 
         private void TryShowLightbulb()
         {
-            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Default;
+            _prevAccessMethod = _accessMethod?.Type ?? AccessMethodType.Touch;
             if (PageSet.ModeSupportsAccessMethod())
             {
-                PageSet.User.AccessMethodType = AccessMethodType.Default;
+                PageSet.User.AccessMethodType = AccessMethodType.Touch;
                 if (_globalSettings.PasscodeForLightbulb)
                 {
                     void OnPasscodeModalEnded(ModalResult result)
@@ -3040,15 +3040,15 @@ namespace Snap.Core.ViewModels.Content
         }
         private void UpdateBackgroundColors(PageSetMode mode)
         {
-            // The timer fill is reset to red on every call. Only Control mode on an Atlas library
+            // The timer fill is reset to red on every call. Only Use mode on an Atlas library
             // page uses black instead.
             VisualTimerBackgroundColor = BritezaColors.RedVisualTimerSemiTransparentFill;
             switch (mode)
             {
-                case PageSetMode.Use:
+                case PageSetMode.Edit:
                     BackgroundColor = BritezaColors.Teal;
                     break;
-                case PageSetMode.Control:
+                case PageSetMode.Use:
                     if (OnAtlasLibraryPage)
                     {
                         BackgroundColor = BritezaColors.AtlasGreen;

@@ -25,7 +25,7 @@ public class VoiceEngineProductDialogViewModel : ModalStoreViewModel
 
         switch (product)
         {
-            case SnapAppStoreProductType.VoiceEngine:
+            case SnapAppStoreProductType.NuancePerpetual:
             {
                 var iDevice = CoreIoc.Provider.Resolve<IDevice>()
                     .GetInfo();

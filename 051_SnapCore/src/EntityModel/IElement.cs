@@ -9,7 +9,8 @@ namespace Snap.Core.EntityModel
         /// </summary>
         Button,
         MessageWindow,
-        Transient
+        Transient,
+        Undefined
     }
     public interface IElement
     {

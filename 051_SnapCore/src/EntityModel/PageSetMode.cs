@@ -9,6 +9,7 @@ namespace Snap.Core.EntityModel
         Edit,
         Search,
         CopyTo,
-        VocabPlannerEdit
+        VocabPlannerEdit,
+        None
     }
 }

@@ -18,6 +18,10 @@ namespace Snap.Core.ProductManagement.Snap
         SpeechSubscriptionMonthly,
         PODDSubscriptionMonthly,
         GatewaySubscriptionMonthly,
-        MetacomSubscriptionMonthly
+        MetacomSubscriptionMonthly,
+        Premium15000Symbols,
+        PremiumUnlimitedSymbol,
+        MetacomPageSet,
+        CoreFirstPageSet
     }
 }
