@@ -20,6 +20,10 @@ namespace Snap.Core.ProductManagement.Snap
         GatewaySubscriptionMonthly,
         MetacomSubscriptionMonthly,
         Unlock,
-        PageSetSubscription
+        PageSetSubscription,
+        Premium15000Symbols,
+        PremiumUnlimitedSymbol,
+        MetacomPageSet,
+        CoreFirstPageSet
     }
 }
