@@ -111,7 +111,7 @@ namespace Snap.Core.ViewModels.Editor
             ToggleCollapsedButtonImage = _collapsed ? _collapsedImage : _expandedImage;
 
             // Setup notification.
-            _snapLayout.SafeWeakSubscribe(() => _snapLayout.BottomAttachedKeyboardHeight, (sender, args) =>
+            _snapLayout.SafeWeakSubscribe<float>(nameof(_snapLayout.BottomAttachedKeyboardHeight), (sender, args) =>
             {
                 // Synchronize grabber.
                 RaisePropertyChanged(() => ShowGrabber);

@@ -43,8 +43,8 @@ namespace Snap.Core.ViewModels.Editor
             EditorSidePanelViewModel = editorSidePanelViewModel;
             // Only changes to ButtonVisibility are observed. The subscription is kept so Dispose
             // can detach it, and it is weak so the side panel does not keep this object alive.
-            _buttonVisibilitySubscription = EditorSidePanelViewModel.SafeWeakSubscribe(
-                                                () => EditorSidePanelViewModel.ButtonVisibility,
+            _buttonVisibilitySubscription = EditorSidePanelViewModel.SafeWeakSubscribe<bool>(
+                                                nameof(EditorSidePanelViewModel.ButtonVisibility),
                                                 OnButtonVisibilityChanged);
             // Localize runs last because UpdateVisibilityLabel reads EditorSidePanelViewModel,
             // which has to be assigned first.

@@ -291,7 +291,7 @@ public class EditorSidePanelViewModel : SnapViewModelBase, IDisposable, ILocaliz
 
             // Page selection starts only after the dialog is shown. It runs unawaited, and
             // failures go to the logger.
-            _printWizardViewModel.SelectPagesAsync(Editor.PageSet.Navigator.CurrentPage.UniqueId).FireAndForget(_logger);
+            _printWizardViewModel.SelectPagesAsync(new[] { Editor.PageSet.Navigator.CurrentPage.UniqueId }).FireAndForget(_logger);
         }, () => CanPrint);
 
         _snapViewModelBindingContext = new SimpleOneWayBindingContext<EditorSidePanelViewModel, SnapViewModel>(this, snapViewModel, SnapViewModelBindingDescription);
@@ -401,8 +401,8 @@ public class EditorSidePanelViewModel : SnapViewModelBase, IDisposable, ILocaliz
 
                 // Delete availability depends on whether the navigator is on the home or keyboard
                 // page. These subscriptions re-query DeleteCommand when either changes.
-                _homePageSubscription = _editor.PageSet.Navigator.SafeWeakSubscribe<bool>(nameof(PageNavigator.IsOnPageSetHome), OnIsOnHomeOrKeyboardPageChanged);
-                _keyboardPageSubscription = _editor.PageSet.Navigator.SafeWeakSubscribe<bool>(nameof(PageNavigator.IsOnPageSetKeyboard), OnIsOnHomeOrKeyboardPageChanged);
+                _homePageSubscription = _editor.PageSet.Navigator.SafeWeakSubscribe<bool>(nameof(PageSetNavigator.IsOnPageSetHome), OnIsOnHomeOrKeyboardPageChanged);
+                _keyboardPageSubscription = _editor.PageSet.Navigator.SafeWeakSubscribe<bool>(nameof(PageSetNavigator.IsOnPageSetKeyboard), OnIsOnHomeOrKeyboardPageChanged);
             }
 
             RaisePropertyChanged(() => CanToggleScopeVisibility);
@@ -921,7 +921,7 @@ public class EditorSidePanelViewModel : SnapViewModelBase, IDisposable, ILocaliz
             if (Selection == null || Selection.Count == 0)
                 return false;
 
-            return !Selection.OfType<ElementPlacement>().Any(ep => ep.Element.ElementType == ElementType.Widget);
+            return !Selection.OfType<ElementPlacement>().Any(ep => ep.Element.ElementType == ElementType.MessageWindow);
         }
     }
 
@@ -931,7 +931,7 @@ public class EditorSidePanelViewModel : SnapViewModelBase, IDisposable, ILocaliz
     /// Widgets in the selection block show/hide in the same way they block copy.
     /// </summary>
     private bool CanToggleVisibility => PageLayoutsArePendingUpdates == false &&
-      Selection is { Count: > 0 } && !Selection.OfType<ElementPlacement>().Any(ep => ep.Element.ElementType == ElementType.Widget);
+      Selection is { Count: > 0 } && !Selection.OfType<ElementPlacement>().Any(ep => ep.Element.ElementType == ElementType.MessageWindow);
 
     private bool CanDelete
     {
@@ -958,7 +958,7 @@ public class EditorSidePanelViewModel : SnapViewModelBase, IDisposable, ILocaliz
                     if (_hasNonMessageBarSelection)
                         return true;
 
-                    return !_selectedMessageBarElements.Any(ep => ep.Element.ElementType == ElementType.Widget);
+                    return !_selectedMessageBarElements.Any(ep => ep.Element.ElementType == ElementType.MessageWindow);
                 }
 
                 case EditorPanelMode.Screen:
@@ -1098,7 +1098,7 @@ public class EditorSidePanelViewModel : SnapViewModelBase, IDisposable, ILocaliz
         var pageLayout = pasteablePageType switch
         {
             PageType.ToolBar => _editor?.PageSet?.CurrentToolBar.CurrentLayout,
-            PageType.Page => _editor?.PageSet?.Navigator?.CurrentPage.CurrentLayout,
+            PageType.Grid => _editor?.PageSet?.Navigator?.CurrentPage.CurrentLayout,
             _ => null
         };
 
@@ -1135,7 +1135,7 @@ public class EditorSidePanelViewModel : SnapViewModelBase, IDisposable, ILocaliz
                 if (ep.Element is not ElementReference)
                     return false;
 
-                if (ep.PageLayout.Page.PageType != PageType.Layout)
+                if (ep.PageLayout.Page.PageType != PageType.Base)
                     return true;
 
                 // Allow blank layout buttons to be deleted
@@ -1290,7 +1290,7 @@ public class EditorSidePanelViewModel : SnapViewModelBase, IDisposable, ILocaliz
 
                 // Only ordinary pages and toolbars are sorted. Layout and other page types are
                 // skipped even if selected.
-                if (page.PageType is PageType.Page or PageType.ToolBar)
+                if (page.PageType is PageType.Grid or PageType.ToolBar)
                 {
                     var bepc = buttonElementPlacementComparerFactory.Invoke(page);
                     var gridPositions = elementPlacementsByPageLayout.Select(ep => ep.GridPosition).ToList();
@@ -1383,7 +1383,7 @@ public class EditorSidePanelViewModel : SnapViewModelBase, IDisposable, ILocaliz
 
         VisibilityScopeChooserViewModel = null;
 
-        if (modalResult == ModalResult.OK)
+        if (modalResult == ModalResult.Ok)
         {
             _globalSettings.GlobalVisbilityChangeEnabled = global;
             ((IPersistable)_globalSettings).Save(true);
@@ -1446,7 +1446,7 @@ public class EditorSidePanelViewModel : SnapViewModelBase, IDisposable, ILocaliz
     /// </summary>
     private void OnPageDeleteConfirmationClosed(ModalResult result)
     {
-        if (result == ModalResult.OK && _pagePendingDeleteConfirmation != null)
+        if (result == ModalResult.Ok && _pagePendingDeleteConfirmation != null)
         {
             EditingContext?.AddOperation(_editor?.PageSet.FactoryAddRemovePageOperation(_pagePendingDeleteConfirmation, "RemovePageOperationDescription"),
                 _editor?.PageSet);
@@ -1482,7 +1482,7 @@ public class EditorSidePanelViewModel : SnapViewModelBase, IDisposable, ILocaliz
 
         var userSettings = Editor.PageSet.User.Settings;
 
-        userSettings.TouchNavigationType = NavigationType.NavButtons;
+        userSettings.TouchNavigationType = NavigationType.NavigationButtons;
         Editor.PageSet.PreferNavigationButtons = userSettings.UseButtonNavigation = true;
         userSettings.Save(true);
 

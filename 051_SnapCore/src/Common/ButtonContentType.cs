@@ -12,5 +12,6 @@ public enum ButtonContentType
     Inflector,
     Keyboard,
     Predictor,
-    Simple
+    Simple,
+    Blank
 }

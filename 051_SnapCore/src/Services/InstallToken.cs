@@ -88,6 +88,11 @@ namespace Snap.Core.Services
         /// </summary>
         IDownloadableItemInfo ItemInfo { get; }
 
+        /// <summary>
+        /// How much of the download has arrived, from 0 to 100.
+        /// </summary>
+        float DownloadPercentage { get; }
+
 
     }
 

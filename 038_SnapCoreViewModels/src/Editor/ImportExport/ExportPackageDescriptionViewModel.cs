@@ -264,9 +264,9 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
             }
         }
 
-        public string FileExtension => _type == ImportExportType.PageBundle ? LocalUserService.PageBundleFileExtension : LocalUserService.PageSetFileExtension;
+        public string FileExtension => _type == ImportExportType.Pages ? LocalUserService.PageBundleFileExtension : LocalUserService.PageSetFileExtension;
 
-        public bool ShowIncludeUsageData => _type == ImportExportType.PageSet || _type == ImportExportType.UserBackup;
+        public bool ShowIncludeUsageData => _type == ImportExportType.PageSet || _type == ImportExportType.User;
 
         private string _includeUsageDataLabel;
         public string IncludeUsageDataLabel
@@ -315,12 +315,12 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
         {
             base.Localize();
             NameLabel = Strings.Name;
-            DescriptionPlaceholderText = _type == ImportExportType.PageBundle ? Strings.PagesDescriptionPlaceholder : Strings.PageSetDescriptionPlaceholder;
+            DescriptionPlaceholderText = _type == ImportExportType.Pages ? Strings.PagesDescriptionPlaceholder : Strings.PageSetDescriptionPlaceholder;
             // Only the MyTobiiPeltemex destination relabels the Next button: Export for pages, Save
             // for page sets.
             if (Destination == ExportDestination.MyTobiiPeltemex)
             {
-                NextButtonLabel = _type == ImportExportType.PageBundle ? Strings.Export : Strings.GenericSave;
+                NextButtonLabel = _type == ImportExportType.Pages ? Strings.Export : Strings.GenericSave;
             }
             DescriptionLabel = Strings.Description;
             UpdateName(_rawName);
@@ -349,12 +349,12 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
 
                     // The additional validator is consulted only after the built-in checks return
                     // Ok.
-                    if (nameValidationResult == NameValidationResult.Ok && AdditionalNameValidator != null)
+                    if (nameValidationResult == NameValidationResult.Success && AdditionalNameValidator != null)
                     {
                         nameValidationResult = AdditionalNameValidator(name);
                     }
 
-                    if (nameValidationResult == NameValidationResult.Ok)
+                    if (nameValidationResult == NameValidationResult.Success)
                     {
                         Name = name;
 
@@ -379,13 +379,13 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
                     // here that result can only come from AdditionalNameValidator.
                     if (nameValidationResult == NameValidationResult.AlreadyExists && Destination == ExportDestination.Local)
                     {
-                        errorText = _type == ImportExportType.PageBundle ? Strings.LocalPagesExport_NameValidationResult_AlreadyExists : Strings.LocalPageSetExport_NameValidationResult_AlreadyExists;
+                        errorText = _type == ImportExportType.Pages ? Strings.LocalPagesExport_NameValidationResult_AlreadyExists : Strings.LocalPageSetExport_NameValidationResult_AlreadyExists;
                     }
                     else
                     {
-                        var nameValidationType = _type == ImportExportType.PageBundle ?
-                           NameValidationType.ShareSyncPageSet :
-                           NameValidationType.SharedOrSharedSyncPageSet;
+                        var nameValidationType = _type == ImportExportType.Pages ?
+                           NameValidationType.QuadaDorPageBundle :
+                           NameValidationType.QuadaDorPageSet;
                         errorText = NameValidator.ResultToString(nameValidationResult, nameValidationType);
                     }
                 }
@@ -402,7 +402,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
             // A local page set with the same name does not block the export. Only an online
             // package title blocks it. Other local results, such as invalid characters, are
             // returned unchanged.
-            if (localNameValidationResult == NameValidationResult.Ok || localNameValidationResult == NameValidationResult.AlreadyExists)
+            if (localNameValidationResult == NameValidationResult.Success || localNameValidationResult == NameValidationResult.AlreadyExists)
             {
                 // Titles are compared ignoring case in the current culture, so "Food" matches
                 // "food". While the fetch is pending the list is empty and the name passes.
@@ -412,7 +412,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
                 }
                 else
                 {
-                    localNameValidationResult = NameValidationResult.Ok;
+                    localNameValidationResult = NameValidationResult.Success;
                 }
             }
 
@@ -480,10 +480,10 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
                     // the "save" title.
                     titleKey = destination == ExportDestination.Share ? "SendACopyOfPageSet" : "SaveACopyOfPageSet";
                     break;
-                case ImportExportType.PageBundle:
+                case ImportExportType.Pages:
                     titleKey = "NameThePageBundle";
                     break;
-                case ImportExportType.UserBackup:
+                case ImportExportType.User:
                     throw new ArgumentException("This view model is not intended to be used for user backups", nameof(type));
             }
 

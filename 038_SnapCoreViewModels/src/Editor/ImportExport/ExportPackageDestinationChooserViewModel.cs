@@ -35,7 +35,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
 
                 // Destinations that are invalid for the type throw ArgumentException. Values that
                 // are not listed return null.
-                if (_type == ImportExportType.PageBundle)
+                if (_type == ImportExportType.Pages)
                 {
                     return destination switch
                     {
@@ -58,7 +58,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
                         _ => null,
                     };
                 }
-                if (_type == ImportExportType.UserBackup)
+                if (_type == ImportExportType.User)
                 {
                     switch (destination)
                     {
@@ -110,7 +110,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
             IUserDescriptor userDescriptor,
             ExportDestination[] orderedDestinationOptions,
             Action<ModalResult> resultAction)
-            : this(ImportExportType.UserBackup, orderedDestinationOptions, resultAction)
+            : this(ImportExportType.User, orderedDestinationOptions, resultAction)
         {
             User = userDescriptor;
         }

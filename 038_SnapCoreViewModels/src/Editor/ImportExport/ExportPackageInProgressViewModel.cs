@@ -67,7 +67,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
         #region Methods
         public void BeginPageSetQuadaDorExport(bool includeUsageData, IEnumerable<string> shareEmails = null)
         {
-            CurrentState = OperationState.Started;
+            CurrentState = OperationState.InProgress;
 
             // A null list of emails and an empty one are treated the same. Both give the "saved"
             // message.
@@ -87,7 +87,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
 
         public void BeginPageSetSyncingExport(IPageSet sourcePageSet, IEnumerable<string> shareEmails, bool isUpdate)
         {
-            CurrentState = OperationState.Started;
+            CurrentState = OperationState.InProgress;
             // Makes a failure use the sync client's error factory instead of the QuadaDor one.
             _isSyncExport = true;
             _successLabel = isUpdate ? 
@@ -104,7 +104,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
 
         public void BeginPageSetLocalExport(IExportFileHandler exportFileHandler, string filePath, bool includeUsageData)
         {
-            CurrentState = OperationState.Started;
+            CurrentState = OperationState.InProgress;
             // A non-null file handler switches UpdateErrorText and OnCancelOrError to the local
             // file path, including file cleanup.
             _localFileExportHandler = exportFileHandler;
@@ -121,7 +121,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
 
         public void BeginUserBackupLocal(IExportFileHandler exportFileHandler, string filePath)
         {
-            CurrentState = OperationState.Started;
+            CurrentState = OperationState.InProgress;
             _localFileExportHandler = exportFileHandler;
             _localExportFilePath = filePath;
             _successLabel = string.Format(Strings.SuccessfullySavedFormat, _packageName);
@@ -137,7 +137,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
 
         public void BeginPagesQuadaDorExport(IPageSet sourcePageSet, IEnumerable<Guid> pages, IEnumerable<string> shareEmails = null)
         {
-            CurrentState = OperationState.Started;
+            CurrentState = OperationState.InProgress;
 
             var shareEmailList = shareEmails?.ToList() ?? new List<string>(0); // use an empty list if not provided, to avoid nulls.
 
@@ -153,7 +153,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
 
         public void BeginPagesLocalExport(IPageSet sourcePageSet, IEnumerable<Guid> pages, IExportFileHandler exportFileHandler, string filePath)
         {
-            CurrentState = OperationState.Started;
+            CurrentState = OperationState.InProgress;
             _localFileExportHandler = exportFileHandler;
             _localExportFilePath = filePath;
             _successLabel = string.Format(Strings.SuccessfullySavedFormat, _packageName);
@@ -167,7 +167,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
 
         public void BeginUserBackupQuadaDorExport(IPackageImportExportService importExportServiceOverride = null)
         {
-            CurrentState = OperationState.Started;
+            CurrentState = OperationState.InProgress;
 
             _successLabel = string.Format(Strings.SuccessfullySavedFormat, _packageName);
             _cancellationTokenSource = new CancellationTokenSource();

@@ -225,11 +225,11 @@ public class ExportPackageLocalViewModel : WizardPageViewModelBase
 
         switch (type)
         {
-            case ImportExportType.ImportExportPageSet:
-            case ImportExportType.ImportExportPageBundle:
+            case ImportExportType.PageSet:
+            case ImportExportType.Pages:
                 text = Strings.SelectExportLocation;
                 break;
-            case ImportExportType.BackupUser:
+            case ImportExportType.User:
                 text = Strings.SelectBackupLocation;
                 break;
         }
@@ -297,18 +297,19 @@ public class ExportPackageLocalViewModel : WizardPageViewModelBase
 
         switch (_nameValidationResult)
         {
-            case NameValidationResult.NameAlreadyExists:
+            case NameValidationResult.AlreadyExists:
                 LastError = FileExportError.InvalidFileName;
                 break;
-            case NameValidationResult.DirectoryPathNotAllowed:
-            case NameValidationResult.BadPath:
+            case NameValidationResult.SystemReserved:
+            case NameValidationResult.InvalidCharacters:
+            case NameValidationResult.MaxLengthExceeded:
                 LastError = FileExportError.InvalidFilePath;
                 break;
-            case NameValidationResult.PathNotFound:
+            case NameValidationResult.NullOrEmpty:
                 // A missing path shows the selection prompt instead of an error.
                 LastError = FileExportError.NoSelection;
                 break;
-            case NameValidationResult.Valid:
+            case NameValidationResult.Success:
                 LastError = FileExportError.None;
                 _nameIsValid = true;
                 break;
@@ -329,15 +330,15 @@ public class ExportPackageLocalViewModel : WizardPageViewModelBase
 
         switch (type)
         {
-            case ImportExportType.ImportExportPageSet:
+            case ImportExportType.PageSet:
                 key = nameof(Strings.ExportPageSetLocalTitle);
                 break;
 
-            case ImportExportType.ImportExportPageBundle:
+            case ImportExportType.Pages:
                 key = nameof(Strings.ExportPagesLocalTitle);
                 break;
 
-            case ImportExportType.BackupUser:
+            case ImportExportType.User:
                 key = nameof(Strings.BackupUserLocalTitle);
                 break;
         }
@@ -350,13 +351,13 @@ public class ExportPackageLocalViewModel : WizardPageViewModelBase
         string extension = null;
         switch (type)
         {
-            case ImportExportType.ImportExportPageSet:
+            case ImportExportType.PageSet:
                 extension = LocalUserService.PageSetFileExtension;
                 break;
-            case ImportExportType.ImportExportPageBundle:
+            case ImportExportType.Pages:
                 extension = LocalUserService.PageBundleFileExtension;
                 break;
-            case ImportExportType.BackupUser:
+            case ImportExportType.User:
                 extension = LocalUserService.UserBackupExtension;
                 break;
         }
@@ -369,13 +370,13 @@ public class ExportPackageLocalViewModel : WizardPageViewModelBase
         string title = null;
         switch (type)
         {
-            case ImportExportType.ImportExportPageSet:
+            case ImportExportType.PageSet:
                 title = Strings.PageSetFileTitle;
                 break;
-            case ImportExportType.ImportExportPageBundle:
+            case ImportExportType.Pages:
                 title = Strings.PageBundleFileTitle;
                 break;
-            case ImportExportType.BackupUser:
+            case ImportExportType.User:
                 title = Strings.UserBackupFileTitle;
                 break;
         }
@@ -389,15 +390,15 @@ public class ExportPackageLocalViewModel : WizardPageViewModelBase
 
         switch (type)
         {
-            case ImportExportType.ImportExportPageSet:
+            case ImportExportType.PageSet:
                 action = Strings.GenericSave;
                 break;
 
-            case ImportExportType.ImportExportPageBundle:
+            case ImportExportType.Pages:
                 action = Strings.Export;
                 break;
 
-            case ImportExportType.BackupUser:
+            case ImportExportType.User:
                 action = Strings.Backup;
                 break;
         }

@@ -45,7 +45,7 @@ public class ExportPackageShareViewModel
             throw new ArgumentException("Destination must be ShareCopy or ShareSync", nameof(destination));
         }
 
-        if (type == ImportExportType.BackupUser)
+        if (type == ImportExportType.User)
         {
             throw new ArgumentException("Share is not supported for User Backups", nameof(type));
         }
@@ -214,7 +214,7 @@ public class ExportPackageShareViewModel
     {
         base.Localize();
 
-        SharePromptLabel = _type == ImportExportType.ImportExportPageBundle ? Strings.SharePagesPrompt : Strings.SharePageSetPrompt;
+        SharePromptLabel = _type == ImportExportType.Pages ? Strings.SharePagesPrompt : Strings.SharePageSetPrompt;
         UserLabel = Strings.MyTobiiPeltemexUser;
         // PopulateContactsForSync also sets this label directly once existing sync contacts are
         // found.
@@ -312,7 +312,7 @@ public class ExportPackageShareViewModel
     }
 
     private bool IsCurrentUser(QuadaDorUser user) => string.Equals(user.Email,
-                                                                _currentUser.Settings.MyBrametoEmailAddress,
+                                                                _currentUser.Settings.MyTbdEmailAddress,
                                                                 StringComparison.OrdinalIgnoreCase);
 
     /// <summary>
@@ -336,7 +336,7 @@ public class ExportPackageShareViewModel
         return _cachedShareContacts = getShareContactsResult
                                           .Value
                                           .Where(contact => !string.Equals(contact,
-                                                                           _currentUser.Settings.MyBrametoEmailAddress,
+                                                                           _currentUser.Settings.MyTbdEmailAddress,
                                                                            StringComparison.OrdinalIgnoreCase))
                                           .ToList();
     }
@@ -353,7 +353,7 @@ public class ExportPackageShareViewModel
 
     private static string GetTitleKey(ImportExportType type, ExportDestination destination)
     {
-        return type == ImportExportType.ImportExportPageBundle
+        return type == ImportExportType.Pages
                    ? nameof(Strings.SharePagesTitle)
                    : destination == ExportDestination.Share
                        ? nameof(Strings.SharePageSetCopyTitle)
@@ -423,7 +423,7 @@ public class ExportPackageShareViewModel
         {
             if (IsCurrentUser(user))
             {
-                UserErrorText = _type == ImportExportType.ImportExportPageSet
+                UserErrorText = _type == ImportExportType.PageSet
                                     ? Strings.PageSetShareToSelfError
                                     : Strings.PageBundleShareToSelfError;
             }

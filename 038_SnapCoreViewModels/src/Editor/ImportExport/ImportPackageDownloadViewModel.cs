@@ -134,7 +134,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
         protected override void OnStateChanged()
         {
             base.OnStateChanged();
-            if (CurrentState == OperationState.Success)
+            if (CurrentState == OperationState.Done)
             {
                 // The completion callback runs only on Success, not on cancel or error.
                 _onDownloadCompleted?.Invoke();
@@ -175,19 +175,19 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
             // Checked before wasCancelled, so a version mismatch always takes precedence. If no
             // update service resolves or it returns null, the deprecated-device message is
             // skipped.
-            if (_versionValidationResult == PageSetUtilities.PageSetVersionValidationResult.NewVersionRequired)
+            if (_versionValidationResult == PageSetUtilities.PageSetVersionValidationResult.NewerVersion)
             {
                 Version latestSnapVersion = null;
                 if (CoreIoc.Provider.TryResolve(out Services.IAppUpdateService service))
                     latestSnapVersion = await service.GetLatestVersionAsync();
 
                 if (latestSnapVersion != null && !BritezaDeviceHelper.CanUpdateDevice(latestSnapVersion))
-                    _downloadError = new BritezaError(nameof(Strings.DeprecatedDeviceWarning), formatParameter: (_type == ImportExportType.PageSet) ? Strings.PageSet : Strings.PageBundle);
+                    _downloadError = new BritezaError(nameof(Strings.DeprecatedDeviceWarning), null, (_type == ImportExportType.PageSet) ? Strings.PageSet : Strings.PageBundle);
                 else if (!CoreIoc.Provider.Resolve<SnapAppStore>().CanShowStore)
-                    _downloadError = new BritezaError(nameof(Strings.UpdateWithoutAppStoreWarning), formatParameter: (_type == ImportExportType.PageSet) ? Strings.PageSet : Strings.PageBundle);
+                    _downloadError = new BritezaError(nameof(Strings.UpdateWithoutAppStoreWarning), null, (_type == ImportExportType.PageSet) ? Strings.PageSet : Strings.PageBundle);
                 else
                 {
-                    _downloadError = new BritezaError(nameof(Strings.ImportPackageNewVersionRequiredFormat), formatParameter: (_type == ImportExportType.PageSet) ? Strings.PageSet : Strings.PageBundle);
+                    _downloadError = new BritezaError(nameof(Strings.ImportPackageNewVersionRequiredFormat), null, (_type == ImportExportType.PageSet) ? Strings.PageSet : Strings.PageBundle);
                     // The update button is offered only when the device can update and the store
                     // can be shown.
                     ShowDownloadLatestVersionOfSnapButton = true;
@@ -202,7 +202,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
             {
                 // An unexpected error from the version check is reported as a corrupt file of the
                 // current import type.
-                if (_versionValidationResult == PageSetUtilities.PageSetVersionValidationResult.UnexpectedError)
+                if (_versionValidationResult == PageSetUtilities.PageSetVersionValidationResult.Invalid)
                 {
                     string str = _type == ImportExportType.PageSet ? nameof(Strings.ImportPageSetCorruptFileError) : nameof(Strings.ImportPageBundleCorruptFileError);
                     _downloadError = new BritezaError(str, e);

@@ -224,7 +224,7 @@ public class ImportPackagePickerViewModel : WizardPageViewModelBase, IPackageInf
 		CheckmarkImage = service.GetImage("checkmark_teal.emf");
 		_syncImage = service.GetImage("cloud_teal.emf");
 		_syncSharedImage = service.GetImage("cloud_shared_teal.emf");
-		RetryImage = service.GetImage((SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.RTL) ? "retry_white_rtl.emf" : "retry_white.emf");
+		RetryImage = service.GetImage((SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.RightToLeft) ? "retry_white_rtl.emf" : "retry_white.emf");
 		_searchThread = new SingleThreadedTaskQueue("PackageSearch");
 		SortOptionsViewModel = new PackageItemSortOptionsViewModel(this, "Sort", delegate
 		{
@@ -331,7 +331,7 @@ public class ImportPackagePickerViewModel : WizardPageViewModelBase, IPackageInf
 
 	protected virtual Task<OperationResult<IReadOnlyList<ShareRequest>>> GetShareRequestsAsync(CancellationToken cancellationToken)
 	{
-		return _importService.GetShareRequestsAsync(ImportExportType.PageSets, cancellationToken);
+		return _importService.GetShareRequestsAsync(ImportExportType.PageSet, cancellationToken);
 	}
 
 	private async Task InitializePackageInfo()
@@ -609,7 +609,7 @@ public class ImportPackagePickerViewModel : WizardPageViewModelBase, IPackageInf
 		}
 		else if (packageInfoItem.SyncEnabled && !packageInfoItem.IsSyncOwner)
 		{
-			error = await _importService.RemoveSyncPermissions(packageInfoItem.Id, _currentUser.Settings.MyBrametoEmailAddress, _quadaDorCancellationTokenSource.Token);
+			error = await _importService.RemoveSyncPermissions(packageInfoItem.Id, _currentUser.Settings.MyTbdEmailAddress, _quadaDorCancellationTokenSource.Token);
 		}
 		else if (packageInfoItem.SyncEnabled && packageInfoItem.IsSyncOwner)
 		{

@@ -78,7 +78,7 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
             // null.
             SharedBy            = shareRequest.ShareFromUserEmail ?? shareRequest.ShareFromUsername;
             ShareRequestId      = shareRequest.PageSetShareRequestId;
-            SyncEnabled         = (shareRequest.Action == ShareActions.Update);
+            SyncEnabled         = (shareRequest.Action == ShareActions.share_sync);
             IsSyncOwner         = false;
             IsShareRequest      = true;
             SyncImage           = callback.GetSyncImage(this);
@@ -169,11 +169,11 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
             }
             if (string.Equals(fileExtension, LocalUserService.PageBundleFileExtension, StringComparison.OrdinalIgnoreCase))
             {
-                return ImportExportType.PageBundle;
+                return ImportExportType.Pages;
             }
             if (string.Equals(fileExtension, LocalUserService.UserBackupExtension, StringComparison.OrdinalIgnoreCase))
             {
-                return ImportExportType.UserBackupExport;
+                return ImportExportType.User;
             }
 
             // An unknown extension fails the assert in debug builds, but release builds silently

@@ -81,7 +81,7 @@ namespace Snap.Core.ViewModels.Editor.Page
                 if (_destination == ExportDestination.MyTobiiPeltemex)
                 {
                     nextPage = _inProgressViewModel = new ExportPackageInProgressViewModel(null, "SavingFormat", _descriptionViewModel.Name, _descriptionViewModel.Description);
-                    _inProgressViewModel.BeginPagesQuadaDorExport(Editor.PageSet, selectedPageUIds: selectedPageUids);
+                    _inProgressViewModel.BeginPagesQuadaDorExport(Editor.PageSet, pages: selectedPageUids);
                 }
                 else if (_destination == ExportDestination.Share)
                 {
@@ -98,7 +98,7 @@ namespace Snap.Core.ViewModels.Editor.Page
                     else
                     {
                         nextPage = _inProgressViewModel = new ExportPackageInProgressViewModel(null, "SavingFormat", _descriptionViewModel.Name, _descriptionViewModel.Description);
-                        _inProgressViewModel.BeginPagesLocalExport(Editor.PageSet, selectedPageUIds: selectedPageUids, exportFileHandler: _preAssignedExportFileHandler, exportPath: _preAssignedExportPath);
+                        _inProgressViewModel.BeginPagesLocalExport(Editor.PageSet, pages: selectedPageUids, exportFileHandler: _preAssignedExportFileHandler, filePath: _preAssignedExportPath);
                     }
                 }
             }
@@ -107,12 +107,12 @@ namespace Snap.Core.ViewModels.Editor.Page
                 nextPage = _inProgressViewModel = new ExportPackageInProgressViewModel(null, "SharingFormat", _descriptionViewModel.Name, _descriptionViewModel.Description);
                 // Sharing runs the same online export as the account destination, adding the
                 // contact addresses.
-                _inProgressViewModel.BeginPagesQuadaDorExport(Editor.PageSet, selectedPageUIds: selectedPageUids, contactEmailAddresses: _shareViewModel.ContactEmails);
+                _inProgressViewModel.BeginPagesQuadaDorExport(Editor.PageSet, pages: selectedPageUids, shareEmails: _shareViewModel.ContactEmails);
             }
             else if (CurrentPage.ViewModel == _localViewModel)
             {
                 nextPage = _inProgressViewModel = new ExportPackageInProgressViewModel(null, "SavingFormat", _descriptionViewModel.Name, _descriptionViewModel.Description);
-                _inProgressViewModel.BeginPagesLocalExport(Editor.PageSet, selectedPageUIds: selectedPageUids, exportFileHandler: _localViewModel.ExportFileHandler, exportPath: _localViewModel.ExportPath);
+                _inProgressViewModel.BeginPagesLocalExport(Editor.PageSet, pages: selectedPageUids, exportFileHandler: _localViewModel.ExportFileHandler, filePath: _localViewModel.ExportPath);
             }
 
             // Stays null when the current page is none of the known steps.

@@ -144,7 +144,7 @@ namespace Snap.Core.ViewModels.Editor.Page
 		}
 
 		public ImportPagesLocalViewModel(IEnumerable<string> fileExtensions)
-			: base("ImportPagesLocalTitle", immediateNextAppearance: false)
+			: base("ImportPagesLocalTitle", isLastPage: false)
 		{
 			FileExtensions = fileExtensions;
 			DownloadSnapCommand = new MvxAsyncCommand(() => CoreIoc.Provider.Resolve<SnapViewModel>().HandleAppUpdateRequestAsync(), null, allowConcurrentExecutions: false);
@@ -186,10 +186,10 @@ namespace Snap.Core.ViewModels.Editor.Page
 				case PageSetVersionValidationResult.Valid:
 					ErrorText = null;
 					break;
-				case PageSetVersionValidationResult.CorruptFile:
+				case PageSetVersionValidationResult.Invalid:
 					ErrorText = Strings.ImportPageBundleCorruptFileError;
 					break;
-				case PageSetVersionValidationResult.NewVersionRequired:
+				case PageSetVersionValidationResult.NewerVersion:
 					Version? value = null;
 					if (CoreIoc.Provider.TryResolve<IAppUpdateService>(out var target))
 					{

@@ -159,7 +159,7 @@ namespace Snap.Core.ViewModels.Editor.Page
 		public IMvxCommand PurchaseCommand { get; }
 
 		public ImportPagesPickerViewModel(IPackagePreProcessingInfo preProcessingInfo, bool allowSelection)
-			: base(allowSelection ? "SelectPageToLinkTo" : "ReviewPageBundleTitle", immediateNextAppearance: false)
+			: base(allowSelection ? "SelectPageToLinkTo" : "ReviewPageBundleTitle", isLastPage: false)
 		{
 			_preProcessingInfo = preProcessingInfo;
 			AllowSelection = allowSelection;
@@ -257,7 +257,7 @@ namespace Snap.Core.ViewModels.Editor.Page
 			NextButtonLabel = Strings.ImportTitle;
 			// Uses an empty string rather than null when there are no conflicts, so ShowErrorText
 			// is false. Repeated here so the text follows a language change.
-			ErrorText = ((_preProcessingInfo.State == PackageImportState.ConflictsExist) ? Strings.ResolveConflictsBeforeContinuing : string.Empty);
+			ErrorText = ((_preProcessingInfo.State == PackageImportState.Conflicted) ? Strings.ResolveConflictsBeforeContinuing : string.Empty);
 			PurchaseButtonText = Strings.PurchaseRestoreLicenses;
 		}
 
@@ -302,8 +302,8 @@ namespace Snap.Core.ViewModels.Editor.Page
 		private void UpdateNextEnabled()
 		{
 			// Next needs every conflict resolved and, when linking, a selected page.
-			NextEnabled = _preProcessingInfo.State == PackageImportState.NoConflicts && (!AllowSelection || SelectedPage != null);
-			ErrorText = ((_preProcessingInfo.State == PackageImportState.ConflictsExist) ? Strings.ResolveConflictsBeforeContinuing : string.Empty);
+			NextEnabled = _preProcessingInfo.State == PackageImportState.ReadyToImport && (!AllowSelection || SelectedPage != null);
+			ErrorText = ((_preProcessingInfo.State == PackageImportState.Conflicted) ? Strings.ResolveConflictsBeforeContinuing : string.Empty);
 		}
 
 		private void ConflictAlertViewModelClosed(ModalResult result)

@@ -162,13 +162,13 @@ public class ImportPagesWizardViewModel : WizardViewModelBase
 				nextPage = _pagePickerViewModel = new ImportPagesPickerViewModel(_preProcessingInfo, _importAndLink);
 			} else {
 				// download package file to local folder
-				nextPage = _downloadViewModel = new ImportPackageDownloadViewModel(ImportExportType.File, false);
+				nextPage = _downloadViewModel = new ImportPackageDownloadViewModel(ImportExportType.Pages, false);
 				// GoNext runs when the download finishes, which reaches the download branch below
 				// and pre-processes the file.
 				_downloadViewModel.DownloadPackage(_currentPackageFilePath, _pickerViewModel.SelectedPackage.Name,
 					_pickerViewModel.SelectedPackage.Id, _pickerViewModel.SelectedPackage.ShareRequestId,
 					false,
-					onComplete: GoNext);
+					onDownloadCompleted: GoNext);
 			}
 		} else if (CurrentPage.ViewModel == _downloadViewModel) {
 			// pre-process the package...

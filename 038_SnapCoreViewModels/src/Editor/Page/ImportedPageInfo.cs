@@ -37,7 +37,7 @@ namespace Snap.Core.ViewModels.Editor.Page
 				if (!object.Equals(_conflictBackgroundColor, value))
 				{
 					_conflictBackgroundColor = value;
-					RaisePropertyChanged(nameof(ConflictBackgroundColor));
+					OnPropertyChanged(nameof(ConflictBackgroundColor));
 				}
 			}
 		}
@@ -53,7 +53,7 @@ namespace Snap.Core.ViewModels.Editor.Page
 				if (!object.Equals(_conflictImage, value))
 				{
 					_conflictImage = value;
-					RaisePropertyChanged(nameof(ConflictImage));
+					OnPropertyChanged(nameof(ConflictImage));
 				}
 			}
 		}

@@ -358,7 +358,7 @@ public class PageEditorAppearanceViewModel
 
             DefaultBackgroundColor = _editor.PageSet.PageBackgroundColor;
             _defaultBackColorChangedEventSubscription = _editor.PageSet.SafeWeakSubscribe<BritezaColor>(
-                nameof(PageSet.PageBackgroundColor),
+                nameof(EntityModel.PageSet.PageBackgroundColor),
                 OnDefaultBackgroundColorChanged);
 
             // From here on, Page follows the navigator's current page and replaces the one given

@@ -336,7 +336,7 @@ public class PageEditorGridSizeViewModel
 
             DefaultGridDimension = _editor.PageSet.GridDimension;
             _defaultGridDimensionChangedEventSubscription = _editor.PageSet.SafeWeakSubscribe<
-                GridDimension>(nameof(PageSet.GridDimension),
+                GridDimension>(nameof(EntityModel.PageSet.GridDimension),
                 OnDefaultGridDimensionChanged);
 
             // From here on, Page follows the navigator's current page and replaces the one given

@@ -252,9 +252,9 @@ namespace Snap.Core.ViewModels.Editor.Page
                 // immediately.
                 DefaultMessageBarVisible = Editor.PageSet.MessageBarVisible;
                 UpdateMessageBarWarningLabel();
-                _defaultMessageBarVisibleSubscription = Editor.PageSet.SafeWeakSubscribe<bool>(nameof(PageSetDescriptor.MessageBarVisible), OnDefaultMessageBarVisibilityChanged);
+                _defaultMessageBarVisibleSubscription = Editor.PageSet.SafeWeakSubscribe<bool>(nameof(IPageSet.MessageBarVisible), OnDefaultMessageBarVisibilityChanged);
                 _currentPageSubscription = Editor.PageSet.Navigator.SafeWeakSubscribe<EntityModel.Page>(nameof(IPageSetNavigator.CurrentPage), OnCurrentPageChanged);
-                _activeMessageBarVisibleSubscription = Editor.PageSet.SafeWeakSubscribe<bool>(nameof(PageSetGridDisplay.ActiveMessageBarVisible), OnActiveMessageBarVisibleChanged);
+                _activeMessageBarVisibleSubscription = Editor.PageSet.SafeWeakSubscribe<bool>(nameof(IPageSet.ActiveMessageBarVisible), OnActiveMessageBarVisibleChanged);
             }
         }
 

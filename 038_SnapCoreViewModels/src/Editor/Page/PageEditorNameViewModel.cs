@@ -133,16 +133,16 @@ public class PageEditorNameViewModel :
         NameValidationResult nvr = _editor.PageSet.ValidateNewPageName(name, _otherPageNames);
         // A usable title is always produced, even when validation fails. The error text below
         // tells the user why it differs from what they typed.
-        ValidatedPageTitle = NameValidator.FixupNameCommon(name, Strings.PageTitle, PageSet.MaxPageNameLength, false, nvr);
+        ValidatedPageTitle = NameValidator.FixupNameCommon(name, Strings.PageTitle, EntityModel.PageSet.MaxPageNameLength, false, nvr);
 
         switch (nvr)
         {
-            case NameValidationResult.Valid:
+            case NameValidationResult.Success:
                 PageTitleErrorText = null;
                 break;
             // An empty name shows only the reason. Other failures also say that a substituted name
             // was used.
-            case NameValidationResult.Empty:
+            case NameValidationResult.NullOrEmpty:
                 PageTitleErrorText = NameValidator.ResultToString(nvr);
                 break;
             default:
@@ -190,7 +190,7 @@ public class PageEditorNameViewModel :
         // The "(default)" tag is shown only while the page has no language of its own.
         DefaultPageLanguageTag = PageLanguage == null ? Strings.DefaultWithParens : null;
         
-        var languageInfo = new LanguageInfo(EffectivePageLanguage, LanguageSupport.Translation);
+        var languageInfo = new LanguageInfo(EffectivePageLanguage, LanguageSupport.All);
         LanguageLabel = languageInfo.GetDisplayNameForTargetLanguage();
     }
 

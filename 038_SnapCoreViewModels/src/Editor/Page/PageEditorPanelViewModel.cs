@@ -10,7 +10,7 @@ using Snap.Core.ViewModels.Editor.Page;
 
 namespace Snap.Core.ViewModels.Editor.Page
 {
-    public class PageEditorPanelViewModel : EditorPanelViewModelBase<PageEditorCategory>
+    public class PageEditorPanelViewModel : EditorPanelViewModelBase<PageEditorCategory>, IEditorViewModel
     {
         private IPageSetEditor _editor;
 
@@ -96,22 +96,22 @@ namespace Snap.Core.ViewModels.Editor.Page
                     new Services.EditingContextPageSettingsCategoryChangedArgs(category));
             switch (category)
             {
-                case PageEditorCategory.Naming:
+                case PageEditorCategory.Page:
                     result = new PageEditorNameViewModel(Editor, Editor.PageSet.Navigator.CurrentPage);
                     break;
-                case PageEditorCategory.Appearance:
+                case PageEditorCategory.Style:
                     result = new PageEditorAppearanceViewModel(Editor, Editor.PageSet.Navigator.CurrentPage);
                     break;
-                case PageEditorCategory.MessageBar:
+                case PageEditorCategory.Preferences:
                     result = new PageEditorMessageBarViewModel(Editor, Editor.PageSet.Navigator.CurrentPage);
                     break;
-                case PageEditorCategory.GridDimensions:
+                case PageEditorCategory.GridSize:
                     result = new PageEditorGridSizeViewModel(Editor, Editor.PageSet.Navigator.CurrentPage);
                     break;
-                case PageEditorCategory.PageSetExport:
+                case PageEditorCategory.ImportExport:
                     result = new PageImportExportViewModel(Editor, Editor.PageSet.Navigator.CurrentPage);
                     break;
-                case PageEditorCategory.Printing:
+                case PageEditorCategory.PrintPages:
                     result = new PageEditorPrintingViewModel(Editor);
                     break;
                 case PageEditorCategory.PowerUser:
@@ -131,20 +131,20 @@ namespace Snap.Core.ViewModels.Editor.Page
             // toAdd is passed by reference through every call, so each call sees the state left by
             // the ones before it. Keep this sequence intact.
             var toAdd = 0;
-            UpdateCategory(ref toAdd, PageEditorCategory.Naming);
+            UpdateCategory(ref toAdd, PageEditorCategory.Page, true, null);
             UpdateCategory(
                 ref toAdd,
-                PageEditorCategory.GridDimensions,
+                PageEditorCategory.GridSize,
                 ps.HasDynamicGridCapability,
                 SelectPrimaryCategory);
-            UpdateCategory(ref toAdd, PageEditorCategory.Appearance);
+            UpdateCategory(ref toAdd, PageEditorCategory.Style, true, null);
             UpdateCategory(
                 ref toAdd,
-                PageEditorCategory.MessageBar,
+                PageEditorCategory.Preferences,
                 ps.HasPageMessageBarToggleOverrideCapability,
                 SelectPrimaryCategory);
-            UpdateCategory(ref toAdd, PageEditorCategory.PageSetExport);
-            UpdateCategory(ref toAdd, PageEditorCategory.Printing);
+            UpdateCategory(ref toAdd, PageEditorCategory.ImportExport, true, null);
+            UpdateCategory(ref toAdd, PageEditorCategory.PrintPages, true, null);
             UpdateCategory(
                 ref toAdd,
                 PageEditorCategory.PowerUser,
@@ -156,7 +156,7 @@ namespace Snap.Core.ViewModels.Editor.Page
             // First throws when there is no Naming entry. UpdateCategories adds Naming without a
             // condition, so this only fails when it returned early because the editor had no page
             // set.
-            SelectedCategory = Categories.First(i => i.Value == PageEditorCategory.Naming);
+            SelectedCategory = Categories.First(i => i.Value == PageEditorCategory.Page);
         }
     }
 
@@ -204,7 +204,7 @@ namespace Snap.Core.ViewModels.Editor.Page
             var editorBindingDescription = new SimpleOneWayBindingDescription<PageEditorPowerUserViewModel, IPageSetEditor>();
             editorBindingDescription.Add(vm => vm.PageSet, m => m.PageSet);
             EditorBindingDescription = editorBindingDescription;
-            var pageSetBindingDescription = new SimpleOneWayBindingDescription<PageEditorPowerUserViewModel, PageSet>();
+            var pageSetBindingDescription = new SimpleOneWayBindingDescription<PageEditorPowerUserViewModel, EntityModel.PageSet>();
             pageSetBindingDescription.Add(vm => vm.PageSetNavigator, m => m.Navigator);
             PageSetBindingDescription = pageSetBindingDescription;
             var pageSetNavigatorBindingDescription = new SimpleOneWayBindingDescription<PageEditorPowerUserViewModel, IPageSetNavigator>();
@@ -336,7 +336,7 @@ namespace Snap.Core.ViewModels.Editor.Page
                 if (Equals(_selectredTagAttribute, value)) return;
                 // Only CCXType takes a parameter. Any other selection clears the pending
                 // parameter, so a stale value cannot be wrapped onto the wrong attribute.
-                CurrentAttributeTakesParameters = value != null && value.ToString().Equals(nameof(ContentGeneration.Impl.BtnAttribute.CCXType)) ? true : false;
+                CurrentAttributeTakesParameters = value != null && value.ToString().Equals(nameof(ContentGeneration.Impl.BtnAttribute.CultureCode)) ? true : false;
                 if (!CurrentAttributeTakesParameters)
                     TagAttributeParameter = string.Empty;
                 _selectredTagAttribute = value;
@@ -490,7 +490,7 @@ namespace Snap.Core.ViewModels.Editor.Page
                 RaisePropertyChanged(() => PageSet);
 
                 if (_pageSet == null) return;
-                _pageSetBindingContext = new SimpleOneWayBindingContext<PageEditorPowerUserViewModel, PageSet>(this,
+                _pageSetBindingContext = new SimpleOneWayBindingContext<PageEditorPowerUserViewModel, EntityModel.PageSet>(this,
                     _pageSet,
                     PageSetBindingDescription);
             }

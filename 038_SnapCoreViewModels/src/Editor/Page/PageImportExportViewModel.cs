@@ -167,6 +167,18 @@ public partial class PageImportExportViewModel : SnapViewModelBase, IEditorViewM
     #region Private Methods
 
     /// <summary>
+    /// Like the import command, this only sets and announces the chooser property; the view shows
+    /// it, and its result comes back to OnExportDestinationChooserModalEnded.
+    /// </summary>
+    private void SelectSharingDestination()
+    {
+        ExportDestinationChooserViewModel = new ExportPackageDestinationChooserViewModel(
+            ImportExportType.Pages,
+            new[] { ExportDestination.MyTobiiPeltemex, ExportDestination.Share, ExportDestination.Local },
+            OnExportDestinationChooserModalEnded);
+    }
+
+    /// <summary>
     /// The chooser is read and the property cleared before the login await, so the chooser is no
     /// longer exposed while the user signs in. A null chooser or any result other than OK does
     /// nothing.
@@ -177,7 +189,7 @@ public partial class PageImportExportViewModel : SnapViewModelBase, IEditorViewM
 
         ImportSourceChooserViewModel = null;
 
-        if (chooser != null && result == ModalResult.OK)
+        if (chooser != null && result == ModalResult.Ok)
         {
             switch (chooser.Source)
             {
@@ -216,7 +228,7 @@ public partial class PageImportExportViewModel : SnapViewModelBase, IEditorViewM
 
         ExportDestinationChooserViewModel = null;
             
-        if (exportDestinationChooser != null && result == ModalResult.OK)
+        if (exportDestinationChooser != null && result == ModalResult.Ok)
         {
             // The page is captured before any login await. If the current page changes during
             // sign-in, the page shown when OK was chosen is still the one exported. _currentPage

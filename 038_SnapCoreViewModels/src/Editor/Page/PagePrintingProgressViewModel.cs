@@ -28,7 +28,7 @@ public class PagePrintingProgressViewModel : WizardOperationInProgressViewModel
         _pagePrintingContext = pagePrintingContext;
         
         _onPrintCancelled = onPrintCancelled;
-        _printingState = PrintingState.RenderingPage;
+        _printingState = PrintingState.PreparingPages;
         
         // Starts InProgress so the text reads "0 / total" before BeginPrinting is called.
         CurrentState = OperationState.InProgress;
@@ -57,7 +57,7 @@ public class PagePrintingProgressViewModel : WizardOperationInProgressViewModel
     {
         // Every state other than RenderingPage, including NotStarted and Failed, shows the
         // submitting text.
-        return _printingState != PrintingState.RenderingPage
+        return _printingState != PrintingState.PreparingPages
             ? Locale.Strings.PrintTaskSubmitting
             : Locale.Strings.PreparingPrintPages;
     }
@@ -70,7 +70,7 @@ public class PagePrintingProgressViewModel : WizardOperationInProgressViewModel
     protected override void UpdateErrorText()
     {
         // Cancelled and Failed share the same failure text.
-        ErrorText = _printingState == PrintingState.Failed || _printingState == PrintingState.Cancelled
+        ErrorText = _printingState == PrintingState.Failed || _printingState == PrintingState.Canceled
             ? Locale.Strings.PrintTaskFailed
             : String.Empty;
     }
@@ -79,7 +79,7 @@ public class PagePrintingProgressViewModel : WizardOperationInProgressViewModel
     {
         // The percentage is truncated, so 2 of 3 shows "2 / 3  (66%)". Text is empty only in
         // NotStarted.
-        ProgressText = CurrentState == OperationState.NotStarted
+        ProgressText = CurrentState == OperationState.Idle
             ? String.Empty
             : $"{unitsReceived} / {totalUnits}  ({(int)ProgressPercentage}%)";
     }
@@ -88,7 +88,7 @@ public class PagePrintingProgressViewModel : WizardOperationInProgressViewModel
     {
         // The state is recorded before the base handling runs, so the error text it triggers
         // already sees Cancelled or Failed.
-        _printingState = wasCancelled ? PrintingState.Cancelled : PrintingState.Failed; 
+        _printingState = wasCancelled ? PrintingState.Canceled : PrintingState.Failed; 
          
         base.OnCancelOrError(wasCancelled, e);
     }
@@ -108,7 +108,7 @@ public class PagePrintingProgressViewModel : WizardOperationInProgressViewModel
             
             // Only cancellation notifies the owner. A failure stays on this page with its error
             // text.
-            if (newPrintingState == PrintingState.Cancelled)
+            if (newPrintingState == PrintingState.Canceled)
             {
                 _onPrintCancelled();
             }
@@ -119,20 +119,20 @@ public class PagePrintingProgressViewModel : WizardOperationInProgressViewModel
     {
         switch (printingState)
         {
-            case PrintingState.NotStarted:
-            case PrintingState.Cancelled:
+            case PrintingState.None:
+            case PrintingState.Canceled:
             case PrintingState.Failed:
                 // Cancelled and Failed map to NotStarted, which blanks the progress text.
-                return OperationState.NotStarted;
-            case PrintingState.RenderingPage:
-            case PrintingState.MergingPrintDataStreamIntoSingleFile:
-            case PrintingState.CreatingPrintTask:
+                return OperationState.Idle;
+            case PrintingState.PreparingPages:
+            case PrintingState.Previewing:
+            case PrintingState.Submitting:
                 return OperationState.InProgress;
-            case PrintingState.Succeeded:
-                return OperationState.Success;
+            case PrintingState.Submitted:
+                return OperationState.Done;
         }
         
         // Any state not listed above is treated as NotStarted.
-        return OperationState.NotStarted;
+        return OperationState.Idle;
     }
 }

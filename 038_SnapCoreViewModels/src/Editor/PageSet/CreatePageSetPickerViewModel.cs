@@ -258,7 +258,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             {
                 _localFileStreamProvider = value;
                 RaisePropertyChanged(() => LocalFileStreamProvider);
-                _validationResult = PageSetVersionValidationResult.Success;
+                _validationResult = PageSetVersionValidationResult.Valid;
                 ShowDownloadLatestVersionOfSnapButton = false;
                 UpdateNextEnabled();
 
@@ -339,7 +339,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                             ps.Descriptor,
                             _infoImage,
                             _checkmarkImage,
-                            isUserPageSet: false,
+                            showTimestamp: false,
                             ps.Descriptor.IsoLanguageCode.ConformToIso(),
                             OnShowPageSetInfo),
                         (lang, pageSetItemInfos) => new CulturePageSetGrouping(lang, pageSetItemInfos))
@@ -433,7 +433,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                         contentPageSetDescriptor,
                         _infoImage,
                         _checkmarkImage,
-                        isUserPageSet: false,
+                        showTimestamp: false,
                         isoLanguageCode,
                         OnShowPageSetInfo));
                 }
@@ -472,7 +472,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                             ps,
                             infoImage,
                             checkmarkImage,
-                            isUserPageSet: true,
+                            showTimestamp: true,
                             ps.IsoLanguageCode.ConformToIso(),
                             onShowInfo),
                         (lang, pageSetItemInfos) => new UserCulturePageSetGrouping(user, lang, pageSetItemInfos))
@@ -495,7 +495,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             if (_pageSetSource == PageSetSource.File)
             {
                 NextEnabled = _localFileStreamProvider != null &&
-                    _validationResult == PageSetVersionValidationResult.Success;
+                    _validationResult == PageSetVersionValidationResult.Valid;
             }
             else
             {
@@ -522,13 +522,13 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 
                 switch (_validationResult)
                 {
-                    case PageSetVersionValidationResult.Success:
+                    case PageSetVersionValidationResult.Valid:
                         FileErrorText = null;
                         break;
-                    case PageSetVersionValidationResult.FileCorrupt:
+                    case PageSetVersionValidationResult.Invalid:
                         FileErrorText = Strings.ImportPageSetCorruptFileError;
                         break;
-                    case PageSetVersionValidationResult.FileDeviceVersionTooOld:
+                    case PageSetVersionValidationResult.NewerVersion:
                         // A file that needs a newer app leads to one of three messages. If the
                         // update service is missing or gives no version, the deprecated-device
                         // message is skipped.

@@ -100,8 +100,8 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                           pageSetName = SelectedPageSet.FriendlyName;
                           PageSetIsTempFile = true;
                           break;
-                        case PageSetUtilities.PageSetVersionValidationResult.VersionMismatch:
-                        case PageSetUtilities.PageSetVersionValidationResult.FileReadFailure:
+                        case PageSetUtilities.PageSetVersionValidationResult.NewerVersion:
+                        case PageSetUtilities.PageSetVersionValidationResult.Invalid:
                           SelectedPageSet = null;
                           _pickerViewModel.SetFileError(validationResult);
                           return null;

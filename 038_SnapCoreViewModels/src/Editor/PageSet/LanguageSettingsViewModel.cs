@@ -167,7 +167,7 @@ public class LanguageSettingsViewModel : ILocalizable, INotifyPropertyChanged
     {
         // The display name is also the sort key for the page's list, so it must be set before the
         // instance is added there. The constructor does this by calling Localize.
-        LanguageDisplayName = new LanguageInfo(_language, LanguageSupport.ForTts).GetDisplayNameForTargetLanguage();
+        LanguageDisplayName = new LanguageInfo(_language, LanguageSupport.All).GetDisplayNameForTargetLanguage();
         PropertyChanged(this, new PropertyChangedEventArgs(nameof(LanguageDisplayName)));
         AutomorphGrammarButtonsTitle = Strings.AutomorphGrammarButtonsEnabledTitle;
         PropertyChanged(this, new PropertyChangedEventArgs(nameof(AutomorphGrammarButtonsTitle)));

@@ -120,25 +120,25 @@ public class NewPageSetNameViewModel : WizardPageViewModelBase
 
         switch (result)
         {
-            case NameValidationResult.Ok:
+            case NameValidationResult.Success:
                 Name = name;
                 NextEnabled = true;
                 ErrorText = null;
                 break;
             // A blank name disables Next without showing an error text.
-            case NameValidationResult.Empty:
+            case NameValidationResult.NullOrEmpty:
                 Name = null;
                 NextEnabled = false;
                 ErrorText = null;
                 break;
-            case NameValidationResult.TooShort:
-            case NameValidationResult.TooLong:
-            case NameValidationResult.InvalidName:
-            case NameValidationResult.NameInUse:
+            case NameValidationResult.SystemReserved:
+            case NameValidationResult.MaxLengthExceeded:
+            case NameValidationResult.InvalidCharacters:
+            case NameValidationResult.AlreadyExists:
                 Name = null;
                 NextEnabled = false;
                 // Name stays null for every failure, so only a validated name is ever exposed.
-                ErrorText = NameValidator.ResultToString(result, NameValidationType.PageSet);
+                ErrorText = NameValidator.ResultToString(result, NameValidationType.Pageset);
                 break;
         }
     }

@@ -8,6 +8,7 @@ using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
+using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
@@ -39,6 +40,25 @@ namespace Snap.Core.ViewModels.Editor.PageSet
         string _externalSettingsLabel;
         string _setTouchActionsLabel;
         IMvxViewModel _subEditorViewModel;
+
+        /// <summary>
+        /// Both buttons take system and page set commands only, since they belong to no button.
+        /// The external settings command opens the hardware settings application.
+        /// </summary>
+        public PageSetAdaptiveButtonsViewModel(IPageSetEditor editor)
+        {
+            _logger = CoreIoc.Provider.Resolve<ILogger<PageSetAdaptiveButtonsViewModel>>();
+            _globalSettings = CoreIoc.Provider.Resolve<IGlobalSettings>();
+            _scopeFilter = new[] { CommandScope.System, CommandScope.PageSet };
+
+            LaunchExternalSettingsCommand = new MvxAsyncCommand(() => new HardwareSettingsApplication().Launch());
+
+            Editor = editor;
+            _globalSettingsBindingContext = new SimpleOneWayBindingContext<PageSetAdaptiveButtonsViewModel, IGlobalSettings>(
+                this, _globalSettings, GlobalSettingsBindingDescription);
+
+            Localize();
+        }
 
         public bool AdaptiveVolumeButtonsEnabled
         {

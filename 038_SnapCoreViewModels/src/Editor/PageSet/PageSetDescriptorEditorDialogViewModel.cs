@@ -343,8 +343,8 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                     // set's own current name, ignoring case in the current culture. So keeping
                     // "Home" or saving it as "home" is allowed. Any other result leaves the dialog
                     // unsaveable.
-                    if (result == NameValidationResult.Valid ||
-                        (result == NameValidationResult.NameAlreadyExists && Descriptor.FriendlyName.Equals(name, StringComparison.CurrentCultureIgnoreCase)))
+                    if (result == NameValidationResult.Success ||
+                        (result == NameValidationResult.AlreadyExists && Descriptor.FriendlyName.Equals(name, StringComparison.CurrentCultureIgnoreCase)))
                     {
                         CanSave = true;
                         SaveCommand.RaiseCanExecuteChanged();
@@ -357,7 +357,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                     }
 
                     // For errors, use the message based in the Category.
-                    errorText = NameValidator.ResultToString(result, NameValidationType.MessageSet);
+                    errorText = NameValidator.ResultToString(result, NameValidationType.Pageset);
                 }
             }
 

@@ -44,7 +44,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             _titleSubscription = _pageSetDescriptor.SafeWeakSubscribe<string>(nameof(_pageSetDescriptor.FriendlyName), OnFriendlyNameChanged);
             // Recomputes CanDelete whenever the current user's page set changes, so an entry
             // becomes deletable once the user switches away from it.
-            _pageSetSubscription = callback.CurrentUser.SafeWeakSubscribe<Snap.Core.EntityModel.PageSet>(nameof(User.PageSet), OnPageSetChanged);
+            _pageSetSubscription = callback.CurrentUser.SafeWeakSubscribe<Snap.Core.EntityModel.PageSet>(nameof(IUser.PageSet), OnPageSetChanged);
 
             // Whether this can run depends on CanDelete. UpdateCanDelete raises the change that
             // makes bound controls query it again.

@@ -304,7 +304,7 @@ public class PageSetLinkIndicatorStyleViewModel : SnapViewModelBase, IParentEdit
 	{
 		switch (subEditor)
 		{
-			case LinkIndicatorSubEditorType.CornerTab:
+			case LinkIndicatorSubEditorType.CornerTabColor:
 				// The picker reads and writes CornerTabSolidColor by name, so renaming that
 				// property breaks this link.
 				SubEditorViewModel = new ColorPickerViewModel(this, nameof(CornerTabSolidColor), "CornerTabColor", _titleKey);

@@ -79,7 +79,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 
             // The initial state comes from the stored email address. Afterwards
             // OnUserLoginStateChanged sets it from whether a login token is present.
-            _userHasLoginCredentials = !string.IsNullOrEmpty(CurrentUser.Settings.MyBrametoEmailAddress);
+            _userHasLoginCredentials = !string.IsNullOrEmpty(CurrentUser.Settings.MyTbdEmailAddress);
             CurrentUser.LoginStateChanged += OnUserLoginStateChanged;
 
             var resourceService = CoreIoc.Provider.Resolve<IResourceService>();
@@ -102,7 +102,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             // _pageSetItems in place rather than assign a new collection, or the view stops seeing
             // them.
             PageSetItems = new ReadOnlyObservableCollection<PageSetItemInfo>(_pageSetItems);
-            CurrentUser.PageSets.CollectionChanged += OnPageSetsChanged;
+            ((INotifyCollectionChanged)CurrentUser.PageSets).CollectionChanged += OnPageSetsChanged;
 
             CreatePageSetCommand = new MvxCommand(() =>
             {
@@ -180,7 +180,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 
         private void OnCreatePageSetWizardDialogClosed(ModalResult result)
         {
-            if (result == ModalResult.OK)
+            if (result == ModalResult.Ok)
             {
                 // Bundled page sets are installed with splatToDisk set.
                 bool splatToDisk = CoreIoc.Provider.Resolve<IBundledPageSetService>().IsBundledPageSet(_createPageSetWizardViewModel.SelectedPageSet);
@@ -208,7 +208,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 
         private void OnDownloadPageSetWizardDialogClosed(ModalResult result)
         {
-            if (result == ModalResult.OK)
+            if (result == ModalResult.Ok)
             {
                 IPageSetDescriptor pageSetDescriptor;
 
@@ -242,7 +242,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
         private void OnDeleteConfirmationClosed(ModalResult result)
         {
             // The null check covers a confirmation closing when no page set is pending.
-            if (result == ModalResult.OK && _pageSetPendingDeleteConfirmation != null)
+            if (result == ModalResult.Ok && _pageSetPendingDeleteConfirmation != null)
             {
                 var appPaths = CoreIoc.Provider.Resolve<IAppPaths>();
                 // This is an ordinal, case-sensitive substring test, not a prefix test. Any path
@@ -354,7 +354,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 
         private void OnPageSetDescriptorEditorClosed(ModalResult result)
         {
-            if (result == ModalResult.OK)
+            if (result == ModalResult.Ok)
             {
                 CurrentUser.UpdatePageSetFriendlyNameAndDescription(
                     _descriptorEditorDialogViewModel.Descriptor,
@@ -374,7 +374,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             var destinationChooser = SaveDestinationChooserViewModel;
             SaveDestinationChooserViewModel = null;
 
-            if (destinationChooser != null && result == ModalResult.OK)
+            if (destinationChooser != null && result == ModalResult.Ok)
             {
                 var destination = destinationChooser.Destination;
 
@@ -399,7 +399,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             var destinationChooser = ShareDestinationChooserViewModel;
             ShareDestinationChooserViewModel = null;
 
-            if (destinationChooser != null && result == ModalResult.OK)
+            if (destinationChooser != null && result == ModalResult.Ok)
             {
                 var destination = destinationChooser.Destination;
 

@@ -329,7 +329,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                 "GenericCancel",
                 result =>
                 {
-                    if (result == ModalResult.Accept)
+                    if (result == ModalResult.Ok)
                     {
                         var pageSetEditOp = _currentPageSet.FactoryAddRemovePreferredGridDimensionOperation(
                             obj, Strings.PageSetGridSizeAddPreferredSizeOperationDescription);

@@ -64,8 +64,8 @@ public class PageSetScanGroupInfo : SnapViewModelBase, IContentEditorVMAudioHelp
         TextImage = resource_service.GetImage("audio_cue_mist.emf");
         // In right-to-left layouts the two arrow images swap roles, so expand and collapse point
         // the opposite way.
-        _expandImage = SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.Rtl ? resource_service.GetImage("double_arrows_right.emf") : resource_service.GetImage("double_arrows_left.emf");
-        _collapseImage = SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.Rtl ? resource_service.GetImage("double_arrows_left.emf") : resource_service.GetImage("double_arrows_right.emf");
+        _expandImage = SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.RightToLeft ? resource_service.GetImage("double_arrows_right.emf") : resource_service.GetImage("double_arrows_left.emf");
+        _collapseImage = SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.RightToLeft ? resource_service.GetImage("double_arrows_left.emf") : resource_service.GetImage("double_arrows_right.emf");
         ExpandCollapseAudioCueCommand = new MvxCommand(() => AudioCueExpanded = !AudioCueExpanded, null);
         // Created after PageSetScanGroup is assigned, because the binding reads from that entity.
         _pageSetScanGroupBinding = new SimpleOneWayBindingContext<PageSetScanGroupInfo, EntityModel.PageSetScanGroup>(this, PageSetScanGroup, PageSetScanGroupBindingDescription, true);
@@ -114,7 +114,7 @@ public class PageSetScanGroupInfo : SnapViewModelBase, IContentEditorVMAudioHelp
             if (Nullable.Equals(nullable2, nullable1))
                 return;
             IEditOperation operation = _pageSet.FactoryUpdatePageSetScanGroupUseAudioCueRecordingOperation(PageSetScanGroup, nullable1, Strings.PageSetUpdatePageSetScanGroupAudioCueTextOperationDescription);
-            _editor.EditingContext.AddOperation(operation, _pageSet, save: true);
+            _editor.EditingContext.AddOperation(operation, _pageSet, executeAndPersist: true);
         }
     }
 
@@ -128,7 +128,7 @@ public class PageSetScanGroupInfo : SnapViewModelBase, IContentEditorVMAudioHelp
             if (PageSetScanGroup.AudioCue != value)
             {
                 IEditOperation operation = _pageSet.FactoryUpdatePageSetScanGroupAudioCueTextOperation(PageSetScanGroup, value, Strings.PageSetUpdatePageSetScanGroupAudioCueTextOperationDescription);
-                _editor.EditingContext.AddOperation(operation, _pageSet, save: true);
+                _editor.EditingContext.AddOperation(operation, _pageSet, executeAndPersist: true);
             }
             // Raised even when nothing changed, so the view re-reads the current value.
             RaisePropertyChanged(() => ActualTextValue);
@@ -147,7 +147,7 @@ public class PageSetScanGroupInfo : SnapViewModelBase, IContentEditorVMAudioHelp
             if (!(PageSetScanGroup.AudioCueRecording == null && value == null || PageSetScanGroup.AudioCueRecording != null && PageSetScanGroup.AudioCueRecording.Equals(value)))
             {
                 IEditOperation operation = _pageSet.FactoryUpdatePageSetScanGroupAudioCueRecordingOperation(PageSetScanGroup, value, Strings.PageSetUpdatePageSetScanGroupAudioCueRecordingOperationDescription);
-                _editor.EditingContext.AddOperation(operation, _pageSet, save: true);
+                _editor.EditingContext.AddOperation(operation, _pageSet, executeAndPersist: true);
             }
             RaisePropertyChanged(() => Sound);
         }
@@ -158,7 +158,7 @@ public class PageSetScanGroupInfo : SnapViewModelBase, IContentEditorVMAudioHelp
     /// <summary>
     /// The audio cue is offered for every group type except Text.
     /// </summary>
-    public bool ShowAudioCue => PageSetScanGroupType != PageSetScanGroupType.Text;
+    public bool ShowAudioCue => PageSetScanGroupType != PageSetScanGroupType.MessageBar;
 
     public bool AudioCueExpanded
     {
@@ -250,7 +250,7 @@ public class PageSetScanGroupInfo : SnapViewModelBase, IContentEditorVMAudioHelp
                 return;
             // Because the entity differs from value here, negating the entity's flag yields value.
             IEditOperation operation = _pageSet.FactoryUpdatePageSetScanGroupStayInsideOperation(PageSetScanGroup, !PageSetScanGroup.StayInside, Strings.PageSetUpdatePageSetScanGroupStayInsideOperationDescription);
-            _editor.EditingContext.AddOperation(operation, _pageSet, save: true);
+            _editor.EditingContext.AddOperation(operation, _pageSet, executeAndPersist: true);
         }
     }
 
@@ -320,5 +320,5 @@ public class PageSetScanGroupInfo : SnapViewModelBase, IContentEditorVMAudioHelp
     /// <summary>
     /// Formatted with the page set's language culture, not the user interface culture.
     /// </summary>
-    private string GetPageSetScanGroupTypeString() => (string)PageSetScanGroupTypeValueConverter.Convert(PageSetScanGroupType, null, ValueConverterOption.None, _pageSet.LanguageModel.CultureInfo);
+    private string GetPageSetScanGroupTypeString() => (string)PageSetScanGroupTypeValueConverter.Convert(PageSetScanGroupType, null, ValueConverterOption.Name, _pageSet.LanguageModel.CultureInfo);
 }

@@ -117,10 +117,10 @@ public class PageSetSettingsPanelViewModel : EditorPanelViewModelBase<PageSetSet
         // A category with no case leaves EditorViewModel null.
         switch (category)
         {
-            case PageSetSettingsCategory.Settings:
+            case PageSetSettingsCategory.PageSet:
                 model = new PageSetSettingsViewModel(_editor);
                 break;
-            case PageSetSettingsCategory.GridDimension:
+            case PageSetSettingsCategory.GridSize:
                 // This panel and the property name are passed so the picker writes its choice back
                 // through GridDimension.
                 model = new GridDimensionPickerViewModel(_editor, this, nameof(GridDimension), "GridDimensionTitle", null) {ShowNavBar = false};
@@ -152,13 +152,13 @@ public class PageSetSettingsPanelViewModel : EditorPanelViewModelBase<PageSetSet
         // from one call to the next. Settings, Style and About pass true, while the others depend
         // on page set capabilities or on gaze hardware.
         int itemsIndex = 0;
-        UpdateCategory(ref itemsIndex, PageSetSettingsCategory.Settings, true, null);
-        UpdateCategory(ref itemsIndex, PageSetSettingsCategory.GridDimension, pageSet.HasDynamicGridCapability, SelectPrimaryCategory);
+        UpdateCategory(ref itemsIndex, PageSetSettingsCategory.PageSet, true, null);
+        UpdateCategory(ref itemsIndex, PageSetSettingsCategory.GridSize, pageSet.HasDynamicGridCapability, SelectPrimaryCategory);
         UpdateCategory(ref itemsIndex, PageSetSettingsCategory.Style, true, null);
         UpdateCategory(ref itemsIndex, PageSetSettingsCategory.Preferences, pageSet.HasToolBarCapability || pageSet.HasMessageBarCapability, SelectPrimaryCategory);
         UpdateCategory(ref itemsIndex, PageSetSettingsCategory.AdaptiveButtons, hardwareInfo.IsGibbonGazeHardware(), SelectPrimaryCategory);
         UpdateCategory(ref itemsIndex, PageSetSettingsCategory.About, true, null);
     }
 
-    private void SelectPrimaryCategory() => SelectedCategory = Categories.First(i => i.Value == PageSetSettingsCategory.Settings);
+    private void SelectPrimaryCategory() => SelectedCategory = Categories.First(i => i.Value == PageSetSettingsCategory.PageSet);
 }

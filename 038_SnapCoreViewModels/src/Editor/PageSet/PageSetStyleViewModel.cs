@@ -10,12 +10,14 @@ using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
+using Snap.Core.Models;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
 using Snap.Core.ViewModels.Converters;
 using Snap.Core.ViewModels.Editor.Button;
 using Briteza.SymbolColoring;
 using Briteza.SymbolColoring.Interfaces;
+using AutoDiversity = Snap.Core.Common.AutoDiversity;
 
 namespace Snap.Core.ViewModels.Editor.PageSet
 {
@@ -142,7 +144,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 				// This writes Bold or Clear to the page set and does not touch _fontStyle. Any
 				// other style flags on the page set are replaced. The field catches up when the
 				// binding pushes the page set's new FontStyle back through FontStyle.
-				if (Editor?.PageSet != null) Editor.PageSet.FontStyle = value ? BritezaFontStyle.Bold : BritezaFontStyle.Clear;
+				if (Editor?.PageSet != null) Editor.PageSet.FontStyle = value ? BritezaFontStyle.Bold : BritezaFontStyle.None;
 				RaisePropertyChanged(() => IsFontBold);
 			}
 		}
@@ -170,7 +172,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 				// The converter returns a localized name. If it yields anything other than a
 				// string, the enum member name is shown instead, so the label is never null.
 				string result =
-					SmartSymLayoutConverter.Convert(LabelPlacement, typeof(string), ValueConverterOption.None, Strings.Culture) as string;
+					SmartSymLayoutConverter.Convert(LabelPlacement, typeof(string), ValueConverterOption.Name, Strings.Culture) as string;
 				if (result == null)
 				{
 					result = LabelPlacement.ToString();
@@ -374,7 +376,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 			get
 			{
 				string result =
-					LinkIndicatorStyleConverter.Convert(LinkIndicatorStyle, typeof(string), ValueConverterOption.None, Strings.Culture) as
+					LinkIndicatorStyleConverter.Convert(LinkIndicatorStyle, typeof(string), ValueConverterOption.Name, Strings.Culture) as
 						string;
 				if (result == null)
 				{
@@ -423,7 +425,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 				{
 					// The operation is given value, which is null when the colours were invalid,
 					// and not the previous colours.
-					var setSymbolPersonColors = Editor.PageSet.FactoryChangeSymbolPersonColorsOperation(value);
+					var setSymbolPersonColors = Editor.PageSet.FactoryChangeSymbolPersonColorsOperation(value, null);
 					setSymbolPersonColors.ExecuteAndInvert();
 					setSymbolPersonColors.Persist();
 				}
@@ -1007,7 +1009,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 					nameof(Strings.StyleTitle),
 					PresetColors,
 					SkinColors,
-					new PersistedCustomColorPalette(GlobalSettings, nameof(IGlobalSettings.SerializedCustomSkinColors)));
+					new PersistedCustomColorPalette(GlobalSettings, nameof(IGlobalSettings.SerializedCustomSkinColors)), false);
 				break;
 			case PageSetStyleSubEditorType.HairColor:
 				SubEditorViewModel = new ColorInfoPickerViewModel(
@@ -1017,7 +1019,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 					nameof(Strings.StyleTitle),
 					PresetColors,
 					HairColors,
-					new PersistedCustomColorPalette(GlobalSettings, nameof(IGlobalSettings.SerializedCustomHairColors)));
+					new PersistedCustomColorPalette(GlobalSettings, nameof(IGlobalSettings.SerializedCustomHairColors)), false);
 				break;
 			case PageSetStyleSubEditorType.NavigationButtonEditor:
 					SubEditorViewModel = new NavigationButtonEditorViewModel(nameof(Strings.PageSetSettingsCategory_Style), _editor);
@@ -1103,7 +1105,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 			// time it is read.
 			var bundledPageSetService = CoreIoc.Provider.Resolve<IBundledPageSetService>();
 			var basePageSet = bundledPageSetService.GetBundledPageSet(_editor?.PageSet?.ContentIdentifier);
-			if (basePageSet?.Metadata?.SymbolType == PageSetSymbolType.Objects)
+			if (basePageSet.Metadata?.SymbolType == PageSetSymbolType.Objects)
 			{
 				return false;
 			}

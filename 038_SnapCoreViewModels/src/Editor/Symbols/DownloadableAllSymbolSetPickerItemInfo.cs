@@ -35,7 +35,7 @@ public class DownloadableAllSymbolSetPickerItemInfo : DownloadableSymbolSetPicke
     {
         // Shows the available-for-download state once installed, and always queues the
         // notification.
-        OnInstallStateChanged(null, InstallState.None);
+        OnInstallStateChanged(null, InstallState.AvailableForDownload);
 
         if (SymbolSetInfo == null)
         {

@@ -91,7 +91,7 @@ public class DownloadableSymbolSetPickerItemInfo : SymbolSetPickerItemInfoBase
     /// connecting, downloading or installing.
     /// </summary>
     public IMvxCommand DownloadCommand => _commands.Get(() => OnDownloadSymbolSet(),
-                                                         () => InstallState is InstallState.None or InstallState.Downloaded or InstallState.Failed);
+                                                         () => InstallState is InstallState.AvailableForDownload or InstallState.Downloaded or InstallState.Failed);
 
     public IMvxCommand CancelDownloadCommand => _commands.Get(() => _installToken?.CancelInstallation(),
                                                               () => InstallState is InstallState.DownloadInProgress or InstallState.InstallInProgress or InstallState.DownloadQueued or InstallState.Connecting);
@@ -251,7 +251,7 @@ public class DownloadableSymbolSetPickerItemInfo : SymbolSetPickerItemInfoBase
 
         switch (InstallState)
         {
-            case InstallState.None:
+            case InstallState.AvailableForDownload:
                 SetAvailableForDownloadState();
                 break;
 

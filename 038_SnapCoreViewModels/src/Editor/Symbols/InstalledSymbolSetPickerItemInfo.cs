@@ -152,7 +152,7 @@ namespace Snap.Core.ViewModels.Editor.Symbols
         public InstallState InstallState { get; private set; }
         
         public IMvxCommand Uninstall => _commands.Get(
-            () => { _symbolService.RemoveLibrary(LibraryProperties, removeConnections: true); },
+            () => { _symbolService.RemoveLibrary(LibraryProperties, deleteFile: true); },
             () => IsUninstallable,
             nameof(Uninstall));
 

@@ -74,7 +74,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
 
             // VersionLabel has no setter, so the pre-release marking must happen here, before
             // construction ends.
-            if (CoreIoc.Provider.Resolve<IApplicationInfo>().GetAppBuildProperties().ReleasePhase == ReleasePhase.PreRelease)
+            if (CoreIoc.Provider.Resolve<IApplicationInfo>().GetAppBuildProperties().ReleasePhase == ReleasePhase.PreProduction)
             {
                 VersionLabel = string.Format(Strings.PreReleaseVersionFormat, VersionLabel);
             }

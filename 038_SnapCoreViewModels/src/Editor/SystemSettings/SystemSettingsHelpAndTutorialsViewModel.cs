@@ -71,7 +71,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
             PathwaysIntroCommand = new MvxCommand(() => LaunchStaticUri(SnapStaticUri.PathwaysIntro, false));
             KbCommand = new MvxCommand(() => LaunchStaticUri(SnapStaticUri.Knowledge, false));
             VideosCommand = new MvxCommand(() => LaunchStaticUri(SnapStaticUri.Videos, false));
-            PageSetDocsCommand = new MvxCommand(() => LaunchStaticUri(SnapStaticUri.PageSetDocs, false));
+            PageSetDocsCommand = new MvxCommand(() => LaunchStaticUri(SnapStaticUri.PageSet, false));
             UserManualCommand = new MvxCommand(() => LaunchStaticUri(SnapStaticUri.UserManual, true));
             // The URI comes from the command parameter, which is the video item the user picked.
             HelpCommand = new MvxCommand<Uri>(uri => _appLauncher.LaunchApp(uri).FireAndForget(_logger));
@@ -430,7 +430,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
                 () =>
                 {
                     snapViewModel.GuidedWalkthroughViewModel = null;
-                    snapViewModel.PageSetViewModel.PageSet.Mode = PageSetMode.Normal;
+                    snapViewModel.PageSetViewModel.PageSet.Mode = PageSetMode.Use;
                     snapViewModel.EditorPanelViewModel.EditorPanelMode = EditorPanelMode.SystemSettings;
                     snapViewModel.EditorVisibilityState = EditorVisibilityState.Expanded;
                 });

@@ -190,7 +190,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
                 case SystemSettingsCategory.Store:
                     editorVm = new SystemSettingsStoreViewModel(_editor);
                     break;
-                case SystemSettingsCategory.Help:
+                case SystemSettingsCategory.HelpAndTutorials:
                     editorVm = new SystemSettingsHelpAndTutorialsViewModel(_editor);
                     break;
                 case SystemSettingsCategory.Preferences:
@@ -205,7 +205,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
                 case SystemSettingsCategory.PowerUser:
                     editorVm = new SystemSettingsPowerUserViewModel(_editor);
                     break;
-                case SystemSettingsCategory.SecondaryDisplay:
+                case SystemSettingsCategory.Device:
                     editorVm = new SystemSettingsSecondaryDisplayViewModel(_editor);
                     break;
             }
@@ -224,12 +224,12 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
             // The calls run in display order; the shared index is passed to each of them.
             // Categories that can become unavailable also pass SelectPrimaryCategory.
             var index = 0;
-            UpdateCategory(ref index, SystemSettingsCategory.Preferences, true);
-            UpdateCategory(ref index, SystemSettingsCategory.SecondaryDisplay, SecondaryDisplayController.HasSecondaryDisplay, SelectPrimaryCategory);
+            UpdateCategory(ref index, SystemSettingsCategory.Preferences, true, null);
+            UpdateCategory(ref index, SystemSettingsCategory.Device, SecondaryDisplayController.HasSecondaryDisplay, SelectPrimaryCategory);
             UpdateCategory(ref index, SystemSettingsCategory.Store, ShouldShowStoreCategory, SelectPrimaryCategory);
-            UpdateCategory(ref index, SystemSettingsCategory.SymbolSets, true);
-            UpdateCategory(ref index, SystemSettingsCategory.Help, true);
-            UpdateCategory(ref index, SystemSettingsCategory.About, true);
+            UpdateCategory(ref index, SystemSettingsCategory.SymbolSets, true, null);
+            UpdateCategory(ref index, SystemSettingsCategory.HelpAndTutorials, true, null);
+            UpdateCategory(ref index, SystemSettingsCategory.About, true, null);
             UpdateCategory(ref index, SystemSettingsCategory.PowerUser, GlobalSettings.PowerUser.IsEnabled, SelectPrimaryCategory);
         }
 

@@ -92,7 +92,7 @@ public class SystemSettingsPasscodeViewModel : SnapViewModelBase, ILocalizable, 
         // IsPasscodeEnabled only takes the value and raises notifications, so construction opens
         // no dialog and clears nothing. The area setters are not covered by this flag.
         _suppressPasscodeChange = true;
-        _settingsBindingContext = new(this, _globalSettings, SettingsBindingDescription, oneTimeBind: true);
+        _settingsBindingContext = new(this, _globalSettings, SettingsBindingDescription, updateImmediately: true);
         _suppressPasscodeChange = false;
         IResourceService resourceService = CoreIoc.Provider.Resolve<IResourceService>();
         EditImage = resourceService.GetImage("edit.emf");

@@ -759,7 +759,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
         private async Task DownloadAllVoicesAsync()
         {
             	// Installed voices are read once, before the download list is fetched.
-            	IReadOnlyList<TtsVoiceInfo> installedVoices = await CoreIoc.Provider.Resolve<ISnapSas>().GetInstalledVoicesAsync();
+            	IReadOnlyList<TtsVoiceInfo> installedVoices = await CoreIoc.Provider.Resolve<ISnapSas>().GetInstalledVoicesAsync(false);
 
             	// On a failed request the command ends without installing anything or telling the
             	// user.
@@ -827,10 +827,10 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
 				if (!indentialExceptionExists)
 				{
 					// OsName must be the exact name of an OperatingSystem member, or Enum.Parse
-					// throws and nothing at all is inserted. Windows maps to Mac, and every other
+					// throws and nothing at all is inserted. Windows maps to iOS, and every other
 					// member maps to Windows.
 					string copyToOsName = ((OperatingSystem) Enum.Parse(typeof(OperatingSystem), exception.OsName)) == OperatingSystem.Windows
-						? OperatingSystem.Mac.ToString()
+						? OperatingSystem.iOS.ToString()
 						: OperatingSystem.Windows.ToString();
 
 					// copy the exception as a new entry with the other system.
@@ -904,10 +904,10 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
 
             var optionsList = new[]
             {
-                options.HasFlag(SnapHardwareLicensedOptions.Eyetracker) ? "EyeTracker" : null,
+                options.HasFlag(SnapHardwareLicensedOptions.EyeTracker) ? "EyeTracker" : null,
                 options.HasFlag(SnapHardwareLicensedOptions.Bluetooth) ? "Bluetooth" : null,
                 options.HasFlag(SnapHardwareLicensedOptions.Wlan) ? "Wlan" : null,
-                options.HasFlag(SnapHardwareLicensedOptions.Ir) ? "IR" : null,
+                options.HasFlag(SnapHardwareLicensedOptions.IR) ? "IR" : null,
                 options.HasFlag(SnapHardwareLicensedOptions.Locked) ? "Locked" : null,
                 options.HasFlag(SnapHardwareLicensedOptions.Communicator4) ? "Communicator4" : null,
                 options.HasFlag(SnapHardwareLicensedOptions.Compass) ? "Compass" : null,
@@ -917,7 +917,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
                 options.HasFlag(SnapHardwareLicensedOptions.Grid3) ? "Grid3" : null,
                 options.HasFlag(SnapHardwareLicensedOptions.Gateway) ? "Gateway" : null,
                 options.HasFlag(SnapHardwareLicensedOptions.WordPower) ? "WordPower" : null,
-                options.HasFlag(SnapHardwareLicensedOptions.Podd) ? "PODD" : null,
+                options.HasFlag(SnapHardwareLicensedOptions.PODD) ? "PODD" : null,
                 options.HasFlag(SnapHardwareLicensedOptions.Widgit) ? "Widgit" : null,
                 options.HasFlag(SnapHardwareLicensedOptions.Welderia) ? "Welderia" : null,
                 options.HasFlag(SnapHardwareLicensedOptions.Nuance) ? "Nuance" : null,

@@ -334,7 +334,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
 			// List 2 - Optional Products
 			//
 
-			request = await _appStore.GetSnapProductAsync(SnapProduct.Podd);
+			request = await _appStore.GetSnapProductAsync(SnapProduct.PODD);
 
 			if (!request.Success)
 				_storeErrorLocalizedMessage = request.LocalizedError;
@@ -591,7 +591,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
 				// in no guaranteed order.
 				foreach (var p in purchasedProducts)
 				{
-					foreach (var snapProduct in p.GetAssoicatedSnapProducts())
+					foreach (var snapProduct in SnapAppStoreProductSource.GetAssoicatedSnapProducts(p))
 					{
 						purchasedSnapProducts.Add(snapProduct);
 					}
@@ -600,7 +600,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
 				foreach (var p in purchasedSnapProducts)
 				{
 					// Each product becomes one bulleted line holding its product name.
-					LicenseDetailsStrings.Add("⬤  " + p.SnapProductToProductName());
+					LicenseDetailsStrings.Add("⬤  " + SnapProductHelper.SnapProductToProductName(p));
 				}
 			}
 		}

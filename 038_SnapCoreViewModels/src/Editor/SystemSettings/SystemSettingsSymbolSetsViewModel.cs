@@ -39,7 +39,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
         public SystemSettingsSymbolSetsViewModel(IPageSetEditor editor)
         {
             Editor = editor;
-            _webQueryThread = new SingleThreadedTaskQueue(threadName: "SymbolSetQuery");
+            _webQueryThread = new SingleThreadedTaskQueue(name: "SymbolSetQuery");
             _populateDownloadCts = new CancellationTokenSource();
             _symbolService.SymbolSetInstalled += OnSymbolSetInstalled;
             _symbolService.CompositeSymbolSetInstalled += OnCompositeSymbolSetInstalled;
@@ -366,7 +366,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
             IUserService userService)
         {
             var installedSymbolSetCategory = new SymbolSetCategory("SymbolSetsInstalledHeader", installedLibraryInfos);
-            var symbolSetOrder = symbolService.GetOrderedSymbolSetsForCurrentUser(userService.CurrentUser).ToList();
+            var symbolSetOrder = SymbolSetHelper.GetOrderedSymbolSetsForCurrentUser(symbolService, userService.CurrentUser).ToList();
             // FindIndex gives -1 for sets missing from the user's order, so they sort first;
             // OrderBy is stable, so they keep their installed order. Example: order [B, A],
             // installed [A, C, B] gives C, B, A.
@@ -387,7 +387,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
         private async Task<SymbolSetCategory> GetDownloadableSymbolSetCategory(IReadOnlyList<SymbolSetPickerItemInfoBase> installedLibs, CancellationToken ct)
         {
             var manager = CoreIoc.Provider.Resolve<IDownloaderFactoryService>().Create<DownloadableSymbolSetInfo>();
-            var result = await Common.QuadaDor.TryOperation(() => CoreIoc.Provider.Resolve<QuadaDorApi>().GetSymbolSetsAsync(ct));
+            var result = await Core.Common.QuadaDor.TryOperation(() => CoreIoc.Provider.Resolve<QuadaDorApi>().GetSymbolSetsAsync(ct));
             if (result.Success)
             {
                 var downloadableSetInfoList = new List<DownloadableSymbolSetPickerItemInfo>();
@@ -600,12 +600,12 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
             if (installedCount > 0)
             {
                 // refresh the available symbol sets, then update the installed ones.
-                allItemInfo.OnInstallStateChanged(null, InstallState.Waiting);
+                allItemInfo.OnInstallStateChanged(null, InstallState.Connecting);
 
                 // The refresh attaches current update offers to the installed items before
                 // Update.CanExecute is checked below.
                 await PopulateDownloadableCategory();
-                allItemInfo.OnInstallStateChanged(null, InstallState.Skipped);
+                allItemInfo.OnInstallStateChanged(null, InstallState.DownloadQueued);
 
                 foreach (var installedPickerItem in InstalledSymbolSetPickerItems)
                 {
@@ -655,7 +655,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
                 {
                     // No country set was left to download, so the bundle item returns to its idle
                     // state.
-                    allItemInfo.OnInstallStateChanged(null, InstallState.None);
+                    allItemInfo.OnInstallStateChanged(null, InstallState.AvailableForDownload);
                 }
             }
             else

@@ -40,7 +40,8 @@ namespace Snap.Core.Services.Impl
         None = 0,
         PCS = 1,
         METACOM = 2,
-        PCS_InContext = 3
+        PCS_InContext = 3,
+        Objects
     }
 
     /// <summary>
