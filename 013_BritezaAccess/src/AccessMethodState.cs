@@ -16,5 +16,8 @@ namespace Briteza.Access
         Starting,
         GazeRecognized,
         ActivationRequested,
+        Pointer,
+        Headtracker,
+        PausedIdle,
     }
 }

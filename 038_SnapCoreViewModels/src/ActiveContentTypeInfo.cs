@@ -56,7 +56,7 @@ namespace Snap.Core.ViewModels
         public void Localize()
         {
             var converter = new ActiveContentTypeValueConverter();
-            FriendlyName = (string) converter.Convert(Type, null!, ValueConverterOption.None, null);
+            FriendlyName = (string) converter.Convert(Type, null!, ValueConverterOption.Name, null);
         }
 
         protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)

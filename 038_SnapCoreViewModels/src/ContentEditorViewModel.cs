@@ -513,11 +513,11 @@ namespace Snap.Core.ViewModels
             if (viewModel == null) return;
             if (!ContentIsEditable)
             {
-                viewModel.Mode = TextOrSoundMode.ReadOnly;
+                viewModel.Mode = TextOrSoundMode.EditingDisabled;
                 return;
             }
 
-            viewModel.Mode = viewModel.Sound != null ? TextOrSoundMode.SoundOnly : TextOrSoundMode.TextOnly;
+            viewModel.Mode = viewModel.Sound != null ? TextOrSoundMode.Sound : TextOrSoundMode.NoSound;
         }
 
         private void MaybeUpdateTextOrSoundModes()
@@ -540,16 +540,16 @@ namespace Snap.Core.ViewModels
             // whatever its name, for example None followed by the other types alphabetically.
             var activeContentTypes = Enum.GetValues(typeof(ActiveContentType))
                 .Cast<ActiveContentType>()
-                .OrderBy(type => (string)_activeContentTypeConverter.Convert(type, null!, ValueConverterOption.None, null))
+                .OrderBy(type => (string)_activeContentTypeConverter.Convert(type, null!, ValueConverterOption.Name, null))
                 .ToList();
 
             activeContentTypes.Remove(ActiveContentType.None);
             activeContentTypes.Insert(0, ActiveContentType.None);
 
-            // The VocabPlannerEmbed option is offered only when the page set has that capability.
+            // The VocabularyPlannerState option is offered only when the page set has that capability.
             if (!_editor.PageSet.HasVocabPlannerCapability)
             {
-                activeContentTypes.Remove(ActiveContentType.VocabPlannerEmbed);
+                activeContentTypes.Remove(ActiveContentType.VocabularyPlannerState);
             }
 
             foreach (var activeContentType in activeContentTypes)

@@ -15,18 +15,18 @@ namespace Snap.Core.ViewModels
         public ElevenLabsErrorKind GetErrorKind(Exception e)
         {
             // Only HTTP 400 and 401 are classified. Other status codes, a null StatusCode and all
-            // other exception types map to None.
+            // other exception types map to Unknown.
             if (e is HttpRequestException httpRequestException)
             {
                 return httpRequestException.StatusCode switch
                 {
-                    HttpStatusCode.BadRequest => ElevenLabsErrorKind.RequestFailed,
-                    HttpStatusCode.Unauthorized => ElevenLabsErrorKind.AuthenticationFailed,
-                    _ => ElevenLabsErrorKind.None
+                    HttpStatusCode.BadRequest => ElevenLabsErrorKind.BadRequest,
+                    HttpStatusCode.Unauthorized => ElevenLabsErrorKind.Unauthorized,
+                    _ => ElevenLabsErrorKind.Unknown
                 };
             }
 
-            return ElevenLabsErrorKind.None;
+            return ElevenLabsErrorKind.Unknown;
         }
     }
 }

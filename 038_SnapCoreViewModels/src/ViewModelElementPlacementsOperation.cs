@@ -116,7 +116,7 @@ namespace Snap.Core.ViewModels
             if (Editor == null)
                 return;
 
-            if (Editor.PageSet.Mode == PageSetMode.ContentOnly)
+            if (Editor.PageSet.Mode == PageSetMode.VocabPlannerEdit)
                 // Can't select in this mode.
                 return;
 

@@ -177,10 +177,10 @@ namespace Snap.Core.ViewModels.Atlas
             }
 
             break;
-          case AtlasLibraryActivityState.Downloading:
+          case AtlasLibraryActivityState.DownloadInProgress:
             this._fetchStatus.SetDeterminateStatus("LoadingBoardmakerActivity", 0);
             break;
-          case AtlasLibraryActivityState.Downloaded:
+          case AtlasLibraryActivityState.Local:
             // Activity was downloaded prior to our arrival on the page.
             this.LoadActivity();
             break;
@@ -232,7 +232,7 @@ namespace Snap.Core.ViewModels.Atlas
     public void BuildAccessibilityModel(List<IAccessibilityItem> model, bool grouped)
     {
       // While loading, or if the player is not accessible, this group adds nothing to the model.
-      if (this.PlayerViewModel?.AccessibilityState == AccessibilityState.Accessible)
+      if (this.PlayerViewModel?.AccessibilityState == AccessibilityState.Active)
       {
         // Passed on at every build so the player always includes the current extra items.
         PlayerViewModel.AdditionalAccessibilityItems = this.AdditionalAccessibilityItems;
@@ -261,7 +261,7 @@ namespace Snap.Core.ViewModels.Atlas
 
     public BritezaAccessRect AccessibilityBounds => new BritezaAccessRect();
 
-    public AccessibilityState AccessibilityState => AccessibilityState.Accessible;
+    public AccessibilityState AccessibilityState => AccessibilityState.Active;
 
     public void PlayAccessibilityCue(AccessibilityCueOptions options, Action finished)
     {
@@ -351,9 +351,9 @@ namespace Snap.Core.ViewModels.Atlas
     {
       switch (activityFetchStatus)
       {
-        // A baseline fetch gets its own first-time message. Every other state shows the generic
+        // The one-time init fetch gets its own first-time message. Every other state shows the generic
         // loading text.
-        case AtlasLibraryFetchState.FetchingBaseline:
+        case AtlasLibraryFetchState.PerformingOneTimeInit:
           this._fetchStatus.SetIndeterminateStatus("LoadingBoardmakerContentFirstTime");
           break;
         default:

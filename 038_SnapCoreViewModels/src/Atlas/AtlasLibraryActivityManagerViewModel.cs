@@ -196,7 +196,7 @@ namespace Snap.Core.ViewModels.Atlas
             // request.
             var result = await this._atlasLibrary.TryAtlasOperation( () =>
             {
-                return this._atlasLibraryService.FetchFolderInfo( folderId, includeActivities: false, includeFolders: false, languageModel.CultureInfo, progress: null, this._lifetimeCts.Token );
+                return this._atlasLibraryService.FetchFolderInfo( folderId, showActivities: false, useSearchCache: false, languageModel.CultureInfo, fetchStateCallback: null, this._lifetimeCts.Token );
             } );
 
             if (!result.Success)

@@ -59,7 +59,7 @@ namespace Snap.Core.ViewModels.Atlas
         /// A null page or page set yields null, which differs from None, so HasToolbar is true. For
         /// example, with no PageSet the back button stays hidden.
         /// </summary>
-        public bool HasToolbar => this.Page?.PageSet?.ToolbarLocation != ToolbarLocation.None;
+        public bool HasToolbar => this.Page?.PageSet?.ToolbarLocation != ToolbarLocation.Off;
 
 
         public IAtlasLibraryActivity Activity
@@ -103,8 +103,8 @@ namespace Snap.Core.ViewModels.Atlas
 
                 // The menu button is shown only when loading has finished. The back button also
                 // requires that the page set has no toolbar.
-                this.MenuButtonVisible = this._activityState == AtlasLibraryActivityState.FinishedLoading;
-                this.BackButtonVisible = !this.HasToolbar && this._activityState == AtlasLibraryActivityState.FinishedLoading;
+                this.MenuButtonVisible = this._activityState == AtlasLibraryActivityState.Local;
+                this.BackButtonVisible = !this.HasToolbar && this._activityState == AtlasLibraryActivityState.Local;
             }
         }
 
@@ -214,7 +214,7 @@ namespace Snap.Core.ViewModels.Atlas
                         // _menuViewModel only while the dialog is open, and OnMenuResult clears
                         // it.
                         this._menuViewModel = new AtlasPlayerMenuViewModel( this.PageSetViewModel, this.OnMenuResult, this.OnMoveMenu, page.LanguageModel.CultureInfo );
-                        this._dialogPresenter.ShowDialog( new StandardDialogInfo( viewModel: this._menuViewModel ) );
+                        this._dialogPresenter.ShowDialog( new StandardDialogInfo( dialog: this._menuViewModel ) );
                     },
                     () => true )
             };
@@ -259,10 +259,10 @@ namespace Snap.Core.ViewModels.Atlas
             // The menu button is scanned with the activity's own items, and only while the
             // activity is in the Default state. The activity's model is built before the back
             // button group is appended.
-            if (this.ActivityViewModel != null && this.ActivityViewModel.AccessibilityState == Briteza.Access.AccessibilityState.Default)
+            if (this.ActivityViewModel != null && this.ActivityViewModel.AccessibilityState == Briteza.Access.AccessibilityState.Active)
             {
                 var additionalAccessibilityItems = new List<Briteza.Access.IAccessibilityItem>();
-                if (this.MenuButtonViewModel != null && this.MenuButtonViewModel.AccessibilityState == Briteza.Access.AccessibilityState.Default)
+                if (this.MenuButtonViewModel != null && this.MenuButtonViewModel.AccessibilityState == Briteza.Access.AccessibilityState.Active)
                 {
                     additionalAccessibilityItems.Add( this.MenuButtonViewModel );
 
@@ -271,30 +271,30 @@ namespace Snap.Core.ViewModels.Atlas
                 this.ActivityViewModel.BuildAccessibilityModel( model, grouped );
             }
 
-            if (this.BackButtonViewModel is { AccessibilityState: Briteza.Access.AccessibilityState.Default })
+            if (this.BackButtonViewModel is { AccessibilityState: Briteza.Access.AccessibilityState.Active })
             {
                 mainItems.Add( this.BackButtonViewModel );
             }
             
             
             // No scan group is added when there is no back button to scan. Its settings come from
-            // the Main page type.
+            // the Grid page type.
             if (mainItems.Count > 0)
             {
                 model.Add( new GridElementScanGroup( 
-                   elements: mainItems, 
-                   customScanOrder: this.PageSetViewModel.PageSet.GetCustomScanOrder( PageType.Main ),
-                   stayInside: this.PageSetViewModel.PageSet.GetScanGroupStayInside( PageType.Main ),
-                   audioCueText: this.PageSetViewModel.PageSet.GetScanGroupAudioCueText( PageType.Main ),
-                   audioCueRecording: this.PageSetViewModel.PageSet.GetScanGroupAudioCueRecording( PageType.Main ),
-                   useAudioCueRecording: this.PageSetViewModel.PageSet.GetScanGroupUseAudioCueRecording( PageType.Main ),
-                   scanGroupPassthrough: this.PageLayout.GetPageSetScanGroupPassthrough()) );
+                   items: mainItems, 
+                   customScanOrder: this.PageSetViewModel.PageSet.GetCustomScanOrder( PageType.Grid ),
+                   stayInside: this.PageSetViewModel.PageSet.GetScanGroupStayInside( PageType.Grid ),
+                   audioCueText: this.PageSetViewModel.PageSet.GetScanGroupAudioCueText( PageType.Grid ),
+                   audioCueRecording: this.PageSetViewModel.PageSet.GetScanGroupAudioCueRecording( PageType.Grid ),
+                   useAudioCueRecording: this.PageSetViewModel.PageSet.GetScanGroupUseAudioCueRecording( PageType.Grid ),
+                   passthrough: this.PageLayout.GetPageSetScanGroupPassthrough()) );
             }
         }
 
         public Briteza.Access.BritezaAccessRect AccessibilityBounds => new Briteza.Access.BritezaAccessRect();
 
-        public Briteza.Access.AccessibilityState AccessibilityState => Briteza.Access.AccessibilityState.Default;
+        public Briteza.Access.AccessibilityState AccessibilityState => Briteza.Access.AccessibilityState.Active;
 
         public void PlayAccessibilityCue( Briteza.Access.AccessibilityCueOptions options, Action finished )
         {
@@ -364,7 +364,7 @@ namespace Snap.Core.ViewModels.Atlas
             if (command == AtlasPlayerMenuCommand.Back)
                 this.PageSetViewModel.PageSet.Navigator.GoBack();
             else if (command == AtlasPlayerMenuCommand.Library)
-                this.PageSetViewModel.PageSet.Navigator.GotoPage( new AtlasLibraryFolderPage( this.PageSetViewModel.PageSet, 0L, this.AtlasLibraryActivityPage.LanguageModel ) );
+                this.PageSetViewModel.PageSet.Navigator.GotoPage( new AtlasLibraryFolderPage( this.PageSetViewModel.PageSet, 0L, this.AtlasLibraryActivityPage.LanguageModel ), false );
             else if (command == AtlasPlayerMenuCommand.Restart)
                 this.ActivityViewModel.RestartActivity();
         }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Linq.Expressions;
 using Snap.Core.Atlas;
 using Snap.Core.Atlas.Models;
@@ -52,8 +53,8 @@ public class AtlasLibraryButtonViewModel : ButtonElementViewModel
 
             _availableOfflineDesired = value;
             // AvailableOffline is derived from both properties, so each setter raises its change
-            // too. The nameof of the base member yields the same name this property hides.
-            RaisePropertyChanged(nameof(ButtonElementViewModel.AvailableOffline));
+            // too.
+            RaisePropertyChanged(nameof(AvailableOffline));
             RaisePropertyChanged(nameof(AvailableOfflineDesired));
         }
     }
@@ -69,7 +70,7 @@ public class AtlasLibraryButtonViewModel : ButtonElementViewModel
                 return;
 
             _activityState = value;
-            RaisePropertyChanged(nameof(ButtonElementViewModel.AvailableOffline));
+            RaisePropertyChanged(nameof(AvailableOffline));
             RaisePropertyChanged(nameof(ActivityState));
         }
     }
@@ -78,7 +79,7 @@ public class AtlasLibraryButtonViewModel : ButtonElementViewModel
     /// Hides the base member with "new". Code that reaches it through a ButtonElementViewModel
     /// reference gets the base value, not this one.
     /// </summary>
-    public new bool AvailableOffline => AvailableOfflineDesired && ActivityState == AtlasLibraryActivityState.Active;
+    public new bool AvailableOffline => AvailableOfflineDesired && ActivityState == AtlasLibraryActivityState.Local;
 
     public override bool CanMove => false;
 
@@ -97,7 +98,7 @@ public class AtlasLibraryButtonViewModel : ButtonElementViewModel
                 // Use Light so we don't obscure the folder icon (which is in the SelectionIcon slot)
                 : ButtonStyle.Light, true, false);
 
-            if (Page.PageType == PageType.AtlasLibraryFolder) // Preserve custom indicator if on activity page
+            if (Page.PageType == PageType.AtlasFolder) // Preserve custom indicator if on activity page
                 SetIndicatorImage(null, true, false);
 
             // Only activity-tagged buttons get a binding, so _activityBinding can stay null.

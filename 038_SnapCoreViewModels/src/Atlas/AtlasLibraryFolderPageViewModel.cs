@@ -9,6 +9,7 @@ using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
 using Snap.Core.ViewModels.Content;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -65,7 +66,7 @@ public class AtlasLibraryFolderPageViewModel : PageViewModel
 
     private void OnPageUiStateChanged(PageUiState state, PageType pageType)
     {
-        if (state != PageUiState.PageOpening)
+        if (state != PageUiState.Loading)
             return;
 
         PageSetViewModel.PageUiStateChanged -= OnPageUiStateChanged;
@@ -117,7 +118,7 @@ public class AtlasLibraryFolderPageViewModel : PageViewModel
     {
         switch (activityFetchStatus)
         {
-            case AtlasLibraryFetchState.FirstTimeFetchInProgress:
+            case AtlasLibraryFetchState.PerformingOneTimeInit:
                 _fetchStatus.SetIndeterminateStatus("LoadingBoardmakerContentFirstTime");
                 break;
 

@@ -137,16 +137,16 @@ public class AtlasPlayerMenuViewModel : AccessibleDialogViewModelBase, ILocaliza
     {
         base.BuildAccessibilityModel(model, grouped);
 
-        if (BackButtonViewModel?.AccessibilityState == Briteza.Access.AccessibilityState.Enabled)
+        if (BackButtonViewModel?.AccessibilityState == Briteza.Access.AccessibilityState.Active)
             model.Add(BackButtonViewModel);
 
-        if (LibraryButtonViewModel?.AccessibilityState == Briteza.Access.AccessibilityState.Enabled)
+        if (LibraryButtonViewModel?.AccessibilityState == Briteza.Access.AccessibilityState.Active)
             model.Add(LibraryButtonViewModel);
 
-        if (RestartButtonViewModel?.AccessibilityState == Briteza.Access.AccessibilityState.Enabled)
+        if (RestartButtonViewModel?.AccessibilityState == Briteza.Access.AccessibilityState.Active)
             model.Add(RestartButtonViewModel);
 
-        if (MoveButtonViewModel?.AccessibilityState == Briteza.Access.AccessibilityState.Enabled)
+        if (MoveButtonViewModel?.AccessibilityState == Briteza.Access.AccessibilityState.Active)
             model.Add(MoveButtonViewModel);
     }
 

@@ -267,7 +267,7 @@ namespace Snap.Core.ViewModels.Atlas
         public BritezaAccessRect AccessibilityBounds => new();
 
         /// <inheritdoc />
-        public AccessibilityState AccessibilityState => AccessibilityState.Normal;
+        public AccessibilityState AccessibilityState => AccessibilityState.Active;
 
         /// <inheritdoc />
         public void PlayAccessibilityCue(AccessibilityCueOptions options, Action finished) => finished?.Invoke();
@@ -317,17 +317,17 @@ namespace Snap.Core.ViewModels.Atlas
             }
 
             _screenChanging = true;
-            AccessMethod?.OnScreenModelNotification(ScreenModelNotification.Started);
+            AccessMethod?.OnScreenModelNotification(ScreenModelNotification.PageChangeStarted, null);
 
-            // Finished is queued from a worker thread onto the main thread, so access methods get
-            // Started now and Finished after the current main-thread work. Failures in the
+            // The end is queued from a worker thread onto the main thread, so access methods get
+            // PageChangeStarted now and PageChangeEnded after the current main-thread work. Failures in the
             // callback are logged by FireAndForget, not thrown.
             Task.Run(() =>
             {
                 CoreIoc.Provider.Resolve<IMainThreadAsyncDispatcher>()
                        .ExecuteOnMainThreadAsync(() =>
                            {
-                               AccessMethod?.OnScreenModelNotification(ScreenModelNotification.Finished);
+                               AccessMethod?.OnScreenModelNotification(ScreenModelNotification.PageChangeEnded, null);
                                _screenChanging = false;
                            })
                        .FireAndForget(_logger);
@@ -650,7 +650,7 @@ namespace Snap.Core.ViewModels.Atlas
                 // The sharpener is called on every highlight. It only gets a non-disabled mode
                 // while highlighting with timing; every other state sends Disabled.
                 var sharpen = AccessMethodSharpen.Disabled;
-                if (highlightInfo.State == HighlightState.Highlighting && highlightInfo.Timing is not null)
+                if (highlightInfo.State == HighlightState.Primary && highlightInfo.Timing is not null)
                 {
                     sharpen = _userSettings.GetAccessMethodSharpen(highlightInfo.Timing.Value);
                 }
@@ -689,15 +689,15 @@ namespace Snap.Core.ViewModels.Atlas
             }
 
             /// <summary>
-            /// Every state other than Normal, including unknown values, maps to Disabled.
+            /// Every state other than Active, including unknown values, maps to Inactive.
             /// </summary>
             private static AccessibilityState ToBritezaAccessAccessibilityState(BritezaAtlasAccessibilityState state)
             {
                 return state switch
                 {
-                    BritezaAtlasAccessibilityState.Normal => AccessibilityState.Normal,
-                    BritezaAtlasAccessibilityState.Disabled => AccessibilityState.Disabled,
-                    _ => AccessibilityState.Disabled,
+                    BritezaAtlasAccessibilityState.Active => AccessibilityState.Active,
+                    BritezaAtlasAccessibilityState.Inactive => AccessibilityState.Inactive,
+                    _ => AccessibilityState.Inactive,
                 };
             }
 
@@ -709,9 +709,9 @@ namespace Snap.Core.ViewModels.Atlas
                 return state switch
                 {
                     HighlightState.None => BritezaAtlasAccessHighlightState.None,
-                    HighlightState.Eligible => BritezaAtlasAccessHighlightState.Eligible,
-                    HighlightState.Highlighting => BritezaAtlasAccessHighlightState.Highlighting,
-                    HighlightState.Highlighted => BritezaAtlasAccessHighlightState.Highlighted,
+                    HighlightState.Secondary => BritezaAtlasAccessHighlightState.Secondary,
+                    HighlightState.Primary => BritezaAtlasAccessHighlightState.Primary,
+                    HighlightState.Primed => BritezaAtlasAccessHighlightState.Primed,
                     _ => BritezaAtlasAccessHighlightState.None,
                 };
             }
@@ -724,8 +724,8 @@ namespace Snap.Core.ViewModels.Atlas
                 return options switch
                 {
                     HighlightOptions.None => BritezaAtlasAccessHighlightOptions.None,
-                    HighlightOptions.Initial => BritezaAtlasAccessHighlightOptions.Initial,
-                    HighlightOptions.Animating => BritezaAtlasAccessHighlightOptions.Animating,
+                    HighlightOptions.Activatable => BritezaAtlasAccessHighlightOptions.Activatable,
+                    HighlightOptions.Featured => BritezaAtlasAccessHighlightOptions.Featured,
                     _ => BritezaAtlasAccessHighlightOptions.None,
                 };
             }
@@ -737,10 +737,10 @@ namespace Snap.Core.ViewModels.Atlas
             {
                 return type switch
                 {
-                    AccessMethodHighlightType.HighlightNone => BritezaAtlasAccessHighlightType.None,
-                    AccessMethodHighlightType.HighlightRectangle => BritezaAtlasAccessHighlightType.Rectangle,
-                    AccessMethodHighlightType.HighlightRoundRect => BritezaAtlasAccessHighlightType.RoundRect,
-                    AccessMethodHighlightType.AnimatedHighlightRectangle => BritezaAtlasAccessHighlightType.AnimatedHighlight,
+                    AccessMethodHighlightType.None => BritezaAtlasAccessHighlightType.None,
+                    AccessMethodHighlightType.Outline => BritezaAtlasAccessHighlightType.Outline,
+                    AccessMethodHighlightType.Overlay => BritezaAtlasAccessHighlightType.Overlay,
+                    AccessMethodHighlightType.Invert => BritezaAtlasAccessHighlightType.Invert,
                     _ => BritezaAtlasAccessHighlightType.None,
                 };
             }

@@ -125,7 +125,7 @@ namespace Snap.Core.ViewModels.Atlas
             // grouped is ignored, and everything is added flat. The activity's items are added
             // only while it reports Normal state, after the dialog's own items.
             base.BuildAccessibilityModel(model, false);
-            if (ActivityViewModel?.AccessibilityState == AccessibilityState.Normal)
+            if (ActivityViewModel?.AccessibilityState == AccessibilityState.Active)
             {
                 ActivityViewModel.BuildAccessibilityModel(model, false);
             }

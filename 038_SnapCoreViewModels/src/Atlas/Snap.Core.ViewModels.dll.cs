@@ -1180,7 +1180,9 @@ namespace Snap.Core.ViewModels.Content
 	public enum ButtonStyle
 	{
 		Standard,
-		Folder
+		Folder,
+		Select,
+		Light
 	}
 
 	public interface IButtonElementViewModel

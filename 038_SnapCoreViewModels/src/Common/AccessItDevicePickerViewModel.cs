@@ -65,7 +65,7 @@ public sealed class AccessItDevicePickerViewModel : AccessibleModalDialogViewMod
         {
             // Subscribed before Start, so additions raised once scanning begins are seen. Devices
             // already in the scanner's collection at this point are not copied.
-            _deviceScanner.Devices.CollectionChanged += OnDeviceScannerDeviceCollectionChanged;
+            ((INotifyCollectionChanged)_deviceScanner.Devices).CollectionChanged += OnDeviceScannerDeviceCollectionChanged;
             _deviceScanner.Start();
         }
 
@@ -158,7 +158,7 @@ public sealed class AccessItDevicePickerViewModel : AccessibleModalDialogViewMod
     {
         if (_deviceScanner != null)
         {
-            _deviceScanner.Devices.CollectionChanged -= OnDeviceScannerDeviceCollectionChanged;
+            ((INotifyCollectionChanged)_deviceScanner.Devices).CollectionChanged -= OnDeviceScannerDeviceCollectionChanged;
             _deviceScanner.Stop();
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 using MvvmCross.ViewModels;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
@@ -47,6 +48,14 @@ public class AccessibilitySelectableViewModel : IAccessibilitySelectable, IAcces
         // A body that is not a member access gives a null name, which listeners treat as every
         // property having changed.
         var propertyName = (property.Body as MemberExpression)?.Member.Name;
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+
+    /// <summary>
+    /// Without an argument, raises for the calling property.
+    /// </summary>
+    protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
+    {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
@@ -243,10 +252,10 @@ public class AccessibilitySelectableViewModel : IAccessibilitySelectable, IAcces
         {
             // Either flag disables the item whatever its command allows.
             if (CaregiverAccessible || DisableAccessibility)
-                return AccessibilityState.Disabled;
+                return AccessibilityState.Inactive;
             return SingleTappedCommand != null && SingleTappedCommand.CanExecute(CurrentAccessMethod)
-                ? AccessibilityState.Enabled
-                : AccessibilityState.Disabled;
+                ? AccessibilityState.Active
+                : AccessibilityState.Inactive;
         }
     }
 
@@ -264,14 +273,14 @@ public class AccessibilitySelectableViewModel : IAccessibilitySelectable, IAcces
         // When PageSet is set, its User and Settings must be non-null; only a null PageSet is
         // tolerated here.
         BritezaColor colorToUse = PageSet?.User.Settings.GetAdjustedHighlightColor(highlightInfo.State);
-        var methodToUse = PageSet?.User.Settings.GetHighlightType() ?? AccessMethodHighlightType.User;
+        var methodToUse = PageSet?.User.Settings.GetHighlightType() ?? AccessMethodHighlightType.Outline;
         var thickness = PageSet?.User.Settings.GetHighlightThickness() ?? AccessMethodHighlightThickness.Medium;
 
         // Get the sharpen type to use, which may be dependent on the access method
         var sharpenToUse = AccessMethodSharpen.Disabled;
-        // Sharpening applies only to the Sharpen state with a timing value; otherwise it stays
+        // Sharpening applies only to the Primary state with a timing value; otherwise it stays
         // Disabled.
-        if (PageSet != null && highlightInfo.State == HighlightState.Sharpen && highlightInfo.Timing.HasValue)
+        if (PageSet != null && highlightInfo.State == HighlightState.Primary && highlightInfo.Timing.HasValue)
         {
             sharpenToUse =
                 PageSet.User.Settings.GetAccessMethodSharpen(highlightInfo.Timing.Value);
@@ -387,9 +396,9 @@ public class AccessibilitySelectableViewModel : IAccessibilitySelectable, IAcces
 
     private void SingleTappedCommandWillExecute(BritezaCommand sender, object parameter)
     {
-        // Any other parameter, including null, is treated as Direct.
+        // Any other parameter, including null, is treated as Touch.
         var accessType =
-            (parameter is AccessMethodType type) ? type : AccessMethodType.Direct;
+            (parameter is AccessMethodType type) ? type : AccessMethodType.Touch;
         SingleTappedCommandWillExecute(accessType);
     }
 }

@@ -198,7 +198,7 @@ namespace Snap.Core.ViewModels.Common
             _titleButton = new GridAlignedButtonViewModel
             {
                 PageSet = PageSetViewModel.PageSet,
-                SmartSymLayout = SmartSymLayout.BottomCenter,
+                SmartSymLayout = SmartSymLayout.TextOnly,
                 GrammarIsRightToLeft = rtl,
                 SingleTappedCommand = new BritezaCommand(() => { }, () => PageSet?.User?.Settings.GetUseAudioFeedback() ?? false),
                 XHighlightScale = 0,
@@ -209,7 +209,7 @@ namespace Snap.Core.ViewModels.Common
             _messageButton = new GridAlignedButtonViewModel
             {
                 PageSet = PageSetViewModel.PageSet,
-                SmartSymLayout = SmartSymLayout.BottomCenter,
+                SmartSymLayout = SmartSymLayout.TextOnly,
                 GrammarIsRightToLeft = rtl,
                 SingleTappedCommand = new BritezaCommand(() => { }, () => PageSet?.User?.Settings.GetUseAudioFeedback() ?? false),
                 XHighlightScale = 0,

@@ -111,7 +111,7 @@ public class AudioOutputDevicePickerViewModel : LocalizablePropertyViewModel<str
             _audioDevicePreviewToken = _sas.Play(SnapSas.DefaultSequencer,
                 _ =>
                 {
-                    var context = new PlaybackContext { PlaybackMode = PlaybackMode.None };
+                    var context = new PlaybackContext { PlaybackMode = PlaybackMode.Auto };
 
                     // Play the preview token
                     context.Token = new AudioDataToken
@@ -126,11 +126,11 @@ public class AudioOutputDevicePickerViewModel : LocalizablePropertyViewModel<str
                         {
                             switch (trigger)
                             {
-                                case PlaybackTrigger.Started:
+                                case PlaybackTrigger.PlaybackBegan:
                                     deviceInfo.IsPlaying = true;
                                     break;
-                                case PlaybackTrigger.Finished:
-                                case PlaybackTrigger.Cancelled:
+                                case PlaybackTrigger.PlaybackEnded:
+                                case PlaybackTrigger.PlaybackAborted:
                                     deviceInfo.IsPlaying = false;
                                     break;
                                 default:

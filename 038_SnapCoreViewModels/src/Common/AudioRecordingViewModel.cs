@@ -423,7 +423,7 @@ namespace Snap.Core.ViewModels.Common
             if (RecordingState == RecordingState.Playing)
             {
                 // End of playback is found by polling the player state on each tick.
-                if (_audioPlayer != null && _audioPlayer.State == AudioPlayerState.Idle)
+                if (_audioPlayer != null && _audioPlayer.State == AudioPlayerState.Stopped)
                 {
                     PlaybackEnded();
                 }
@@ -441,9 +441,9 @@ namespace Snap.Core.ViewModels.Common
 
         private void OnRecorderStateChanged(AudioRecorderState state)
         {
-            // Only the transition into Recording is handled. Stopping is driven by
+            // Only the transition into Capturing is handled. Stopping is driven by
             // EndCaptureAsync.
-            if (state != AudioRecorderState.Recording)
+            if (state != AudioRecorderState.Capturing)
             {
                 return;
             }

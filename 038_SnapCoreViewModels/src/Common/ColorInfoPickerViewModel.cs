@@ -12,6 +12,7 @@ using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
+using Snap.Core.Models;
 using Snap.Core.Services;
 
 namespace Snap.Core.ViewModels.Common

@@ -6,6 +6,7 @@ using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
+using Snap.Core.Models;
 using Snap.Core.Services;
 using MvvmCross.Commands;
 

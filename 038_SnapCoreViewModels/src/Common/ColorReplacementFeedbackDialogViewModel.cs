@@ -358,7 +358,7 @@ namespace Snap.Core.ViewModels.Common
                 await Task.Run(() => QuadaDorApi.UploadFeedbackAsync(string.Empty, appName,
                     appVersion, appType, deviceType, deviceModel, deviceOs, deviceSysVersion,
                     uiCulture, ietfLanguage, contentIdentifier,
-                    schemaVersion, feedback));
+                    schemaVersion, feedback, null, null, null));
             }
             catch (Exception ex)
             {

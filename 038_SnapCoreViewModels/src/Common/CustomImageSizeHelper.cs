@@ -89,9 +89,9 @@ namespace Snap.Core.ViewModels.Common
        
             
 
-            // If any selected element sits on a ConnectCellMessaging page, the toolbar size
+            // If any selected element sits on a ToolBar page, the toolbar size
             // replaces the layout size for the whole selection.
-            if (selections.Any(b => b.PageLayout.Page.PageType == PageType.ConnectCellMessaging))
+            if (selections.Any(b => b.PageLayout.Page.PageType == PageType.ToolBar))
             {
                 var toolbarrect = snapLayout.ToolBarRect;
                 layoutresolution = new BritezaSize(toolbarrect.Size.Width, toolbarrect.Size.Height);

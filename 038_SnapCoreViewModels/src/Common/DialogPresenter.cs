@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Extensions.Logging;
 using MvvmCross.ViewModels;
+using Snap.Core.Common;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Utilities;
 

@@ -305,7 +305,7 @@ namespace Snap.Core.ViewModels.Common
 		{
 			// Begin is sent here, and the matching End is queued on the main thread, so the access
 			// method sees the whole change as one bracketed update.
-			_pageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.BeginScreenModelChange, null);
+			_pageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ModeChangeStarted, null);
 			
 			if (SelectedResults.Contains(resultId))
 				SelectedResults.Remove(resultId);
@@ -322,7 +322,7 @@ namespace Snap.Core.ViewModels.Common
 			Snap.Core.Ioc.CoreIoc.Provider.Resolve<IMainThreadAsyncDispatcher>()
 				.ExecuteOnMainThreadAsync(() =>
 			{
-				_pageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.EndScreenModelChange, null);
+				_pageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ModeChangeEnded, null);
 			}).FireAndForget(_logger);
 		}
 
@@ -330,7 +330,7 @@ namespace Snap.Core.ViewModels.Common
 
 		private void ToggleImproving()
 		{
-			_pageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.BeginScreenModelChange, null);
+			_pageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ModeChangeStarted, null);
 
 			// Entering improve mode makes points selectable, hides Improve, relabels Accept and
 			// disables it until a point is picked. Leaving re-enables Accept.
@@ -345,22 +345,22 @@ namespace Snap.Core.ViewModels.Common
 			Snap.Core.Ioc.CoreIoc.Provider.Resolve<IMainThreadAsyncDispatcher>()
 				.ExecuteOnMainThreadAsync(() =>
 				{
-					_pageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.EndScreenModelChange, null);
+					_pageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ModeChangeEnded, null);
 				}).FireAndForget(_logger);
 		}
 
 		private async Task CompleteCalibration(bool revert)
 		{
-			// Only for a revert while eye gaze is the active access method: it is switched to None
+			// Only for a revert while eye gaze is the active access method: it is switched to Touch
 			// during the profile update and set back once the update completes.
-			var revertAccessMethod = revert && _pageSet?.User?.AccessMethodType == AccessMethodType.EyeGaze;
+			var revertAccessMethod = revert && _pageSet?.User?.AccessMethodType == AccessMethodType.GazeSelection;
 			if (revertAccessMethod)
-				_pageSet.User.AccessMethodType = AccessMethodType.None;
+				_pageSet.User.AccessMethodType = AccessMethodType.Touch;
 			
 			var success = await _calibrationRunner.UpdateProfile(revert);
 				
 			if (revertAccessMethod)
-				_pageSet.User.AccessMethodType = AccessMethodType.EyeGaze;
+				_pageSet.User.AccessMethodType = AccessMethodType.GazeSelection;
 				
 			// Reports whether the profile update succeeded.
 			_calibrationCompleted?.Invoke(success);

@@ -59,7 +59,7 @@ namespace Snap.Core.ViewModels.Common
         public BritezaAccessRect AccessibilityBounds { get; }
 
         /// <inheritdoc />
-        public AccessibilityState AccessibilityState => AccessibilityState.Normal;
+        public AccessibilityState AccessibilityState => AccessibilityState.Active;
 
         /// <inheritdoc />
         public void BuildAccessibilityModel(List<IAccessibilityItem> model, bool grouped)

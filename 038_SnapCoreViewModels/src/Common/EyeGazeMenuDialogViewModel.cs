@@ -59,7 +59,7 @@ namespace Snap.Core.ViewModels.Common
             PlayPauseButtonViewModel.PageSet = PageSet;
             // The icon reflects the state at construction: pause when the access method is On,
             // play otherwise, including when AccessMethod is null.
-            PlayPauseButtonViewModel.Image = _resourceService.GetImage(AccessMethod?.State == AccessMethodState.On ? "AccessMethodPause.emf" : "AccessMethodPlay.emf");
+            PlayPauseButtonViewModel.Image = _resourceService.GetImage(AccessMethod?.State == AccessMethodState.Started ? "AccessMethodPause.emf" : "AccessMethodPlay.emf");
             PlayPauseButtonViewModel.PlaySelectionFeedbackSound = true;
 
             PlayPauseButtonViewModel.SingleTappedCommand = new BritezaCommand(OnPlayPauseButtonSelected);
@@ -264,7 +264,7 @@ namespace Snap.Core.ViewModels.Common
             }
 
             // Only the On state pauses; every other state starts the access method.
-            if (AccessMethod.State == AccessMethodState.On)
+            if (AccessMethod.State == AccessMethodState.Started)
             {
                 AccessMethod.Pause();
             }
@@ -384,8 +384,8 @@ namespace Snap.Core.ViewModels.Common
             {
                 base.AccessibilityHighlight(highlightInfo);
 
-                // Any highlight state other than Inactive counts as focus.
-                _menuViewModel.OnButtonFocusChanged(highlightInfo.State != HighlightState.Inactive);
+                // Any highlight state other than None counts as focus.
+                _menuViewModel.OnButtonFocusChanged(highlightInfo.State != HighlightState.None);
             }
         }
     }

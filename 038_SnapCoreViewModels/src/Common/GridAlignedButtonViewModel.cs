@@ -27,7 +27,7 @@ namespace Snap.Core.ViewModels.Common {
 		private float _cornerRadius = DefaultCornerRadius;
 		private float _xHighlightScale = 0.1f;
 		private float _yHighlightScale = 0.1f;
-		private SmartSymLayout? _smartSymLayout = SmartSymLayout.SmallImageTextSide;
+		private SmartSymLayout? _smartSymLayout = Snap.Core.Common.SmartSymLayout.TextRightImageLeft;
 		private bool _grammarIsRightToLeft;
 		private BritezaSize? _maxSmartSymSize;
 		private bool _disabled;
@@ -182,7 +182,7 @@ namespace Snap.Core.ViewModels.Common {
 		public virtual BritezaSize? MaxSmartSymSize {
 			get => _maxSmartSymSize;
 			set {
-				if (_maxSmartSymSize == value) {
+				if (Nullable.Equals(_maxSmartSymSize, value)) {
 					return;
 				}
 				_maxSmartSymSize = value;
@@ -218,7 +218,7 @@ namespace Snap.Core.ViewModels.Common {
 		public override AccessibilityState AccessibilityState =>
 			SingleTappedCommand != null && SingleTappedCommand.CanExecute() && ButtonVisibilityState == ButtonVisibilityState.Visible
 				? AccessibilityState.Active
-				: AccessibilityState.Disabled;
+				: AccessibilityState.Inactive;
 
 		public virtual GridRect GridRect {
 			get => _gridRect;

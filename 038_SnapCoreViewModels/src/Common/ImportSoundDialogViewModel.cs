@@ -7,6 +7,7 @@ using Snap.Core.Locale;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
 using System;
+using System.ComponentModel;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
@@ -681,6 +682,41 @@ namespace Snap.Core.ViewModels.Common
 
             this._failedAddingFileText = string.Format(Localizer.Instance.Localize("ImportSoundDialogFailedAddingFile", Strings.Culture),
                 this.FileName);
+        }
+
+        /// <summary>
+        /// The change notifications this view model raises, one shared instance per property.
+        /// </summary>
+        private static class UI
+        {
+            public static readonly PropertyChangedEventArgs AddingFileOrDoneText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.AddingFileOrDoneText));
+            public static readonly PropertyChangedEventArgs AddingFileText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.AddingFileText));
+            public static readonly PropertyChangedEventArgs AddingPercentText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.AddingPercentText));
+            public static readonly PropertyChangedEventArgs BrowseText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.BrowseText));
+            public static readonly PropertyChangedEventArgs CancelText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.CancelText));
+            public static readonly PropertyChangedEventArgs DialogTitle = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.DialogTitle));
+            public static readonly PropertyChangedEventArgs NextOrDoneButtonText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.NextOrDoneButtonText));
+            public static readonly PropertyChangedEventArgs DoneButtonText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.DoneButtonText));
+            public static readonly PropertyChangedEventArgs DoneModeText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.DoneModeText));
+            public static readonly PropertyChangedEventArgs EnableNextButton = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.EnableNextButton));
+            public static readonly PropertyChangedEventArgs ShowErrorText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.ShowErrorText));
+            public static readonly PropertyChangedEventArgs ShowGuideText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.ShowGuideText));
+            public static readonly PropertyChangedEventArgs ErrorText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.ErrorText));
+            public static readonly PropertyChangedEventArgs FileLocation = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.FileLocation));
+            public static readonly PropertyChangedEventArgs FileLocationLabelText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.FileLocationLabelText));
+            public static readonly PropertyChangedEventArgs GuideText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.GuideText));
+            public static readonly PropertyChangedEventArgs ShowAddingFile = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.ShowAddingFile));
+            public static readonly PropertyChangedEventArgs ShowAddingFileOrDone = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.ShowAddingFileOrDone));
+            public static readonly PropertyChangedEventArgs ShowBrowse = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.ShowBrowse));
+            public static readonly PropertyChangedEventArgs ShowCancel = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.ShowCancel));
+            public static readonly PropertyChangedEventArgs ShowNextOrDoneButton = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.ShowNextOrDoneButton));
+            public static readonly PropertyChangedEventArgs Mode = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.Mode));
+            public static readonly PropertyChangedEventArgs NextButtonText = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.NextButtonText));
+            public static readonly PropertyChangedEventArgs ProgressPercent = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.ProgressPercent));
+            public static readonly PropertyChangedEventArgs Sound = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.Sound));
+            public static readonly PropertyChangedEventArgs AudioFile = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.AudioFile));
+            public static readonly PropertyChangedEventArgs AudioFileInputStreamProvider = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.AudioFileInputStreamProvider));
+            public static readonly PropertyChangedEventArgs FileName = new PropertyChangedEventArgs(nameof(ImportSoundDialogViewModel.FileName));
         }
     }
 }

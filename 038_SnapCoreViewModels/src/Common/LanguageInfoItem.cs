@@ -3,6 +3,7 @@ using Snap.Core.Common;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using System;
+using System.ComponentModel;
 using Briteza.LanguageModel.Core;
 using Briteza.LanguageModel.Core.Impl;
 
@@ -94,7 +95,7 @@ namespace Snap.Core.ViewModels.Common
             // This method will give the comparer the appropriate value to
             // sort on
             return CultureNameComparer.SortByCulture(this.LanguageKey, other.LanguageKey,
-                keySelector: (languageKey) =>
+                displayTextProvider: (languageKey) =>
                     {
                         // The comparer passes one of the two keys. Each key maps to its own item's
                         // target-language name, and the names are compared in the current locale.
@@ -111,6 +112,15 @@ namespace Snap.Core.ViewModels.Common
             this.DefaultTag = this._isDefault ? Strings.DefaultWithParens : null;
             this.RaisePropertyChanged(nameof(this.TargetLanguageName));
             this.RaisePropertyChanged(nameof(this.LocalizedLanguageName));
+        }
+
+        /// <summary>
+        /// The change notifications this item raises, one shared instance per property.
+        /// </summary>
+        private static class UI
+        {
+            public static readonly PropertyChangedEventArgs DefaultTag = new PropertyChangedEventArgs(nameof(LanguageInfoItem.DefaultTag));
+            public static readonly PropertyChangedEventArgs IsSelected = new PropertyChangedEventArgs(nameof(LanguageInfoItem.IsSelected));
         }
     }
 }

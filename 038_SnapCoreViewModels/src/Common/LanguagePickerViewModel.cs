@@ -2,6 +2,7 @@ using MvvmCross.Commands;
 using Snap.Core.Locale;
 using Snap.Core.Services;
 using System;
+using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;
 using Briteza.LanguageModel.Core.Impl;
@@ -30,7 +31,7 @@ namespace Snap.Core.ViewModels.Common
             string titleKey,
             string parentTitleKey,
             Action onValueSelected = null)
-            : this(ownerInstance, propertyName, isoLanguageCodes.Select(lang => new LanguageInfo(lang, LanguageSupport.FullySupported)),
+            : this(ownerInstance, propertyName, isoLanguageCodes.Select(lang => new LanguageInfo(lang, LanguageSupport.All)),
                 titleKey, parentTitleKey, null, onValueSelected) { }
 
         public LanguagePickerViewModel(
@@ -207,10 +208,10 @@ namespace Snap.Core.ViewModels.Common
             foreach (var languageItem in this.LanguageOptions)
             {
                 // The neutral model always counts as fully supported. Any other language needs
-                // both the FullySupported flag and an app locale with the same two-letter prefix.
+                // both the All support value and an app locale with the same two-letter prefix.
                 // For example, app locale "es_UN" gives "es", which matches item "es_MX".
                 if (string.Equals(languageItem.LanguageKey, NeutralLanguageModel.NeutralLanguageModelName, StringComparison.OrdinalIgnoreCase)
-                    || (languageItem.Supports == LanguageSupport.FullySupported
+                    || (languageItem.Supports == LanguageSupport.All
                     && appAvailableLanguages
                     .Any(twoLetterCode => string.Equals(twoLetterCode, languageItem.TwoLetterIsoLanguageKey, StringComparison.OrdinalIgnoreCase))))
                 {
@@ -246,6 +247,15 @@ namespace Snap.Core.ViewModels.Common
                 // close popup
                 this.GroupDescriptionViewModel = null;
             });
+        }
+
+        /// <summary>
+        /// The change notifications this view model raises, one shared instance per property.
+        /// </summary>
+        private static class UI
+        {
+            public static readonly PropertyChangedEventArgs SelectedLanguage = new PropertyChangedEventArgs(nameof(LanguagePickerViewModel.SelectedLanguage));
+            public static readonly PropertyChangedEventArgs GroupDescriptionViewModel = new PropertyChangedEventArgs(nameof(LanguagePickerViewModel.GroupDescriptionViewModel));
         }
     }
 }

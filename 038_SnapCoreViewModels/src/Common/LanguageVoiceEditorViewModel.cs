@@ -12,6 +12,7 @@ using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
 using Snap.Core.Services;
+using Snap.Core.Storage;
 using Snap.Core.Tts;
 using Snap.Core.ViewModels.Editor;
 using Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions;
@@ -514,7 +515,7 @@ public class LanguageVoiceEditorViewModel : SnapViewModelBase, IParentEditorView
                                                          nameof(VoiceLanguage),
                                                          GetAvailableLanguages(),
                                                          titleKey: "LanguageVoiceEditorVoiceLanguageHeader",
-                                                         containerTitleKey: _titleKey);
+                                                         parentTitleKey: _titleKey);
         break;
       case LanguageVoiceEditorSubEditorType.VoiceInfo:
         SubEditorViewModel = TryCreateVoicePickerViewModel();
@@ -544,11 +545,11 @@ public class LanguageVoiceEditorViewModel : SnapViewModelBase, IParentEditorView
       return;
     }
 
-    // Started shows the pause icon. Ended or Cancel shows the play icon and clears the token, so
+    // PlaybackBegan shows the pause icon. PlaybackEnded or PlaybackAborted shows the play icon and clears the token, so
     // the next toggle starts a new preview. Other triggers are ignored.
     PlaybackDelegate callback = (PlaybackTrigger trigger, object tag) =>
                                 {
-                                  if(trigger == PlaybackTrigger.Started)
+                                  if(trigger == PlaybackTrigger.PlaybackBegan)
                                   {
                                     if(isPitch)
                                     {
@@ -559,16 +560,16 @@ public class LanguageVoiceEditorViewModel : SnapViewModelBase, IParentEditorView
                                       RatePreviewState = VoicePreviewState.Playing;
                                     }
                                   }
-                                  else if(trigger == PlaybackTrigger.Ended
-                                          || trigger == PlaybackTrigger.Cancel)
+                                  else if(trigger == PlaybackTrigger.PlaybackEnded
+                                          || trigger == PlaybackTrigger.PlaybackAborted)
                                   {
                                     if(isPitch)
                                     {
-                                      PitchPreviewState = VoicePreviewState.Paused;
+                                      PitchPreviewState = VoicePreviewState.ReadyToPlay;
                                     }
                                     else
                                     {
-                                      RatePreviewState = VoicePreviewState.Paused;
+                                      RatePreviewState = VoicePreviewState.ReadyToPlay;
                                     }
 
                                     _previewToken = null;
@@ -655,11 +656,11 @@ public class LanguageVoiceEditorViewModel : SnapViewModelBase, IParentEditorView
     }
 
     return new VoicePickerViewModel(this,
-                                    bindingPropertyName: nameof(VoiceInfo),
+                                    voiceProperty: nameof(VoiceInfo),
                                     editor: Editor,
-                                    titleKey: "LanguageVoiceEditorVoiceNameTitle",
-                                    containerTitleKey: _titleKey,
-                                    cultureWithVoices: culture);
+                                    titleTextKey: "LanguageVoiceEditorVoiceNameTitle",
+                                    parentTitleTextKey: _titleKey,
+                                    primaryCulture: culture);
   }
 
   private IMvxViewModel TryCreatePronunciationExceptionsViewModel()

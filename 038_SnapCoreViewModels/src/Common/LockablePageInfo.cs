@@ -50,7 +50,7 @@ namespace Snap.Core.ViewModels.Common
                 }
 
                 _isSelected = value;
-                this.RaisePropertyChanged(() => this.IsSelected);
+                this.OnPropertyChanged(nameof(this.IsSelected));
             }
         }
 
@@ -70,7 +70,7 @@ namespace Snap.Core.ViewModels.Common
                 }
 
                 _isLicenseProtected = value;
-                this.RaisePropertyChanged(() => this.IsLicenseProtected);
+                this.OnPropertyChanged(nameof(this.IsLicenseProtected));
             }
         }
 

@@ -98,7 +98,7 @@ namespace Snap.Core.ViewModels.Common
                     this.Value = _selectedItem.Value;
                     // A non-null pick commits the value and closes with Ok. A null pick resets
                     // Value to default(T) and leaves the dialog open.
-                    this.Close(Snap.Core.ViewModels.ModalResult.Ok);
+                    this.Close(Snap.Core.ViewModels.Common.ModalResult.Ok);
                 }
                 else
                 {

@@ -36,6 +36,25 @@ namespace Snap.Core.ViewModels.Common
         readonly Lazy<List<string>> _cachedPageNames;
         private bool _symbolFollowsSearchTerm;
 
+        /// <summary>
+        /// Starts with the given name and symbol (either may be null). The title is localized from
+        /// <paramref name="parentTitleKey"/>.
+        /// </summary>
+        public NewPageDialogViewModel(Action<ModalResult> resultAction, IPageSetEditor editor, string pageName = null,
+            IBritezaImage pageSymbol = null, string parentTitleKey = null, ILanguageModel languageModel = null)
+            : base(resultAction)
+        {
+            this.Editor = editor;
+            this.LanguageModel = languageModel;
+            _titleKey = parentTitleKey;
+            _cachedPageNames = new Lazy<List<string>>(() => editor.PageSet.GetPageNames());
+            // The picker must exist before RawName is set.
+            this.SymbolPickerViewModel = new SymbolPickerViewModel(nameof(NewPageDialogViewModel), this);
+            this.PageSymbol = pageSymbol;
+            this.RawName = pageName;
+            this.Localize();
+        }
+
         #region Properties
         /// <summary>
         /// Name of the page shown in the UI
@@ -267,7 +286,7 @@ namespace Snap.Core.ViewModels.Common
             NameValidationResult result = this.Editor.PageSet.ValidateNewPageName(name, _cachedPageNames.Value);
             switch (result)
             {
-                case NameValidationResult.Valid:
+                case NameValidationResult.Success:
                     this.PageName = name;
                     this.CanSave = true;
                     this.ErrorText = null;
@@ -276,7 +295,7 @@ namespace Snap.Core.ViewModels.Common
                     this.SaveCommand.RaiseCanExecuteChanged();
                     break;
                 // A duplicate name still allows saving. The message is shown as a warning only.
-                case NameValidationResult.DuplicateName:
+                case NameValidationResult.AlreadyExists:
                     this.PageName = name;
                     this.CanSave = true;
                     this.ErrorText = NameValidator.ResultToString(result);
@@ -292,9 +311,9 @@ namespace Snap.Core.ViewModels.Common
                     break;
                 // These results block saving and show the validator's message. Results not listed
                 // here leave the previous name, CanSave and error in place.
-                case NameValidationResult.Empty:
-                case NameValidationResult.Invalid:
-                case NameValidationResult.Reserved:
+                case NameValidationResult.NullOrEmpty:
+                case NameValidationResult.InvalidCharacters:
+                case NameValidationResult.SystemReserved:
                     this.PageName = null;
                     this.CanSave = false;
                     this.ErrorText = NameValidator.ResultToString(result);

@@ -190,7 +190,7 @@ namespace Snap.Core.ViewModels.Common
             // Without a saveKey, the save button uses the "Create" label key.
             this._saveKey = saveKey ?? "Create";
             this.CreateCopy = createCopy;
-            this.PagePickerViewModel = new PagePickerViewModel(this._editor, this._titleKey);
+            this.PagePickerViewModel = new PagePickerViewModel(this._editor, this._titleKey, null, CollectionSelectionMode.Single);
             // Selection changes in the picker reach SelectedPageInfo through OnPageSelected.
             this.PagePickerViewModel.Subscribe(this.OnPageSelected);
             this.SaveCommand = new MvxCommand(() => Close(ModalResult.Ok), () => this.CanSave);
@@ -227,7 +227,7 @@ namespace Snap.Core.ViewModels.Common
             NameValidationResult result = this._editor.PageSet.ValidateNewPageName(name);
             switch (result)
             {
-                case NameValidationResult.Valid:
+                case NameValidationResult.Success:
                     this.PageCopyName = name;
                     this.ErrorText = null;
                     // CanExecuteChanged is raised explicitly because PageCopyName only raises
@@ -235,7 +235,7 @@ namespace Snap.Core.ViewModels.Common
                     this.SaveCommand.RaiseCanExecuteChanged();
                     break;
                 // A duplicate name is kept, so save stays possible, but a warning is shown.
-                case NameValidationResult.DuplicateName:
+                case NameValidationResult.AlreadyExists:
                     this.PageCopyName = name;
                     this.ErrorText = NameValidator.ResultToString(result);
                     this.SaveCommand.RaiseCanExecuteChanged();
@@ -248,9 +248,9 @@ namespace Snap.Core.ViewModels.Common
                     break;
                 // These results clear the copy name and show a message. When CreateCopy is set,
                 // this disables save.
-                case NameValidationResult.Empty:
-                case NameValidationResult.Invalid:
-                case NameValidationResult.Reserved:
+                case NameValidationResult.NullOrEmpty:
+                case NameValidationResult.InvalidCharacters:
+                case NameValidationResult.SystemReserved:
                     this.PageCopyName = null;
                     this.ErrorText = NameValidator.ResultToString(result);
                     this.SaveCommand.RaiseCanExecuteChanged();

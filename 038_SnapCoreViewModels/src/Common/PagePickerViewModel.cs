@@ -216,9 +216,9 @@ namespace Snap.Core.ViewModels.Common
         {
             get
             {
-                // AlphaIndex is null unless sorting is alphabetical, so the letter selector only
+                // AlphaIndex is null unless sorting is All (A-Z), so the letter selector only
                 // appears for that sort.
-                if (_sort != PageSort.Alphabetical)
+                if (_sort != PageSort.All)
                     return null;
                 return _alphaIndex;
             }
@@ -359,7 +359,7 @@ namespace Snap.Core.ViewModels.Common
                 await _pageSetLicensingHelper.TrySelectMultiplePagesAsync(pagesToSelect, (pageInfo) =>
                 {
                     SelectAfterLicense(pageInfo);
-                });
+                }, showTamperedDialog: true);
             else
             {
                 // The filter is lazy and is re-evaluated here. A page listed twice is added once,
@@ -574,7 +574,7 @@ namespace Snap.Core.ViewModels.Common
         private void BuildPageIndex(IReadOnlyList<LockablePageInfo> pages)
         {
             //This should only be called when sorting is alphabetical
-            if (_sort != PageSort.Alphabetical)
+            if (_sort != PageSort.All)
                 return;
 
             // The table is rebuilt on every alphabetical query and always has one slot per

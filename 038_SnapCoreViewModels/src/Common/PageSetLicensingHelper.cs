@@ -563,12 +563,12 @@ public class PageSetLicensingHelper : MvxNotifyPropertyChanged, ILockablePageInf
 
     private static SnapAppStoreProductType PageSetAppStoreProductFromSnapProduct(SnapProduct product)
     {
-        // Any product other than these two maps to SnapAppStoreProductType.None.
+        // Any product other than these two maps to SnapAppStoreProductType.Unknown.
         return product switch
         {
             SnapProduct.UKFill => SnapAppStoreProductType.UKFill,
             SnapProduct.USOri => SnapAppStoreProductType.USOri,
-            _ => SnapAppStoreProductType.None,
+            _ => SnapAppStoreProductType.Unknown,
         };
     }
 }

@@ -47,7 +47,7 @@ namespace Snap.Core.ViewModels.Common
             Editor = editor;
             SelectedPages = new ReadOnlyObservableCollection<PageInfo>(_selectedPages);
 
-            PagePickerViewModel = new PagePickerViewModel(Editor, initialSelection: initialSelection, checkLicense: checkLicense) { ClearSelectionOnSearch = false };
+            PagePickerViewModel = new PagePickerViewModel(Editor, null, null, initialSelection: initialSelection, showDRMDialog: checkLicense) { ClearSelectionOnSearch = false };
 
             foreach (var pageInfo in PagePickerViewModel.SelectedPages)
             {

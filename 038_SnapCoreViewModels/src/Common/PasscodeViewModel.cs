@@ -67,7 +67,7 @@ namespace Snap.Core.ViewModels.Common
 
             _mode = mode;
 
-            BackspaceImage = CoreIoc.Provider.Resolve<IResourceService>().GetImage(SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.RTL ? "passcode_backspace_rtl.emf" : "passcode_backspace.emf");
+            BackspaceImage = CoreIoc.Provider.Resolve<IResourceService>().GetImage(SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.RightToLeft ? "passcode_backspace_rtl.emf" : "passcode_backspace.emf");
 
             Localize();
 

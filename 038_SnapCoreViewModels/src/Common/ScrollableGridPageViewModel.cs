@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
 using MvvmCross.Commands;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
@@ -273,8 +274,8 @@ public class ScrollableGridPageViewModel : SnapViewModelBase,
 
     private void UpdateLayout()
     {
-        // The last argument is true for every navigation type except Bottom.
-        LaidOutGridItems = _layoutSynthesizer.LayoutGridItems(GridItemsSource, new GridDimension(_gridRect.GridSpan.ColumnSpan, _gridRect.GridSpan.RowSpan), NavigationType != NavigationType.Bottom);
+        // The last argument is true for every navigation type except Swipe.
+        LaidOutGridItems = _layoutSynthesizer.LayoutGridItems(GridItemsSource, new GridDimension(_gridRect.GridSpan.ColumnSpan, _gridRect.GridSpan.RowSpan), NavigationType != NavigationType.Swipe);
         // A screen holds RowSpan rows, so the highest row decides the count. For example, RowSpan
         // 4 and a highest row of 9 give 9 / 4 + 1 = 3 screens. Max throws on an empty layout, and
         // a RowSpan of 0 throws on division.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
+using System.Linq;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.ViewModels.Content;

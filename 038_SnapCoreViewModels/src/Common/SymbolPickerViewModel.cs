@@ -364,7 +364,7 @@ namespace Snap.Core.ViewModels.Common
             }
         }
 
-        public bool IsWebSearchMode => SearchMode == SymbolSearchMode.WebSearch;
+        public bool IsWebSearchMode => SearchMode == SymbolSearchMode.Web;
         public bool CanBeDismissed => !DownloadingWebImage;
         public bool ShowReplaceColors => UseCompactView;
         public bool ShowResultsCountLabel => ShowSymbolLibraryResults || ShowWebResults;
@@ -372,17 +372,17 @@ namespace Snap.Core.ViewModels.Common
         /// The compact view shows no result lists, filters or no-connection message; it offers the
         /// expanded dialog instead.
         /// </summary>
-        public bool ShowSymbolLibraryResults => SearchMode == SymbolSearchMode.Library && !UseCompactView;
-        public bool ShowWebResults => SearchMode == SymbolSearchMode.WebSearch && IsConnectedToInternet && !UseCompactView;
+        public bool ShowSymbolLibraryResults => SearchMode == SymbolSearchMode.SymbolLibrary && !UseCompactView;
+        public bool ShowWebResults => SearchMode == SymbolSearchMode.Web && IsConnectedToInternet && !UseCompactView;
         /// <summary>
         /// Hidden while a search runs, so the search bar is not disabled during it.
         /// </summary>
-        public bool ShowNoConnectionMessage => SearchMode == SymbolSearchMode.WebSearch && !IsConnectedToInternet && !UseCompactView && !WaitingForSearchResult;
-        public bool ShowFilters => !UseCompactView && SearchMode != SymbolSearchMode.WebSearch;
+        public bool ShowNoConnectionMessage => SearchMode == SymbolSearchMode.Web && !IsConnectedToInternet && !UseCompactView && !WaitingForSearchResult;
+        public bool ShowFilters => !UseCompactView && SearchMode != SymbolSearchMode.Web;
         /// <summary>
         /// Counts only the list of the current mode; a list not yet loaded counts as 0.
         /// </summary>
-        public int ResultCount => SearchMode == SymbolSearchMode.WebSearch ? WebSearchResults?.Count ?? 0 : SymbolLibraryResults?.Count ?? 0;
+        public int ResultCount => SearchMode == SymbolSearchMode.Web ? WebSearchResults?.Count ?? 0 : SymbolLibraryResults?.Count ?? 0;
         public bool ShowSpinner => WaitingForSearchResult || DownloadingWebImage;
         public bool ShowClearSymbolButton => CanEditSymbol && HasSymbol;
         public bool DisableSearchBar => DownloadingWebImage || ShowNoConnectionMessage;
@@ -604,7 +604,7 @@ namespace Snap.Core.ViewModels.Common
                 // web mode compares with the library term. Example: the library last searched
                 // "cat", the web last searched "dog", and the term is "cat". Switching to web
                 // searches "cat" again, and switching back to the library then does not search.
-                var activeSearchTerm = _searchMode == SymbolSearchMode.WebSearch && IsConnectedToInternet
+                var activeSearchTerm = _searchMode == SymbolSearchMode.Web && IsConnectedToInternet
                     ? _activeWebSearchTerm
                     : _activeSymbolLibrarySearchTerm;
 
@@ -699,12 +699,12 @@ namespace Snap.Core.ViewModels.Common
                 // An empty string means no search has produced a list in this mode yet. An empty
                 // list shows the no-results title instead. A count of 12 reads as "12 " followed
                 // by ResultsTitle.
-                if (SearchMode == SymbolSearchMode.Library && SymbolLibraryResults == null)
+                if (SearchMode == SymbolSearchMode.SymbolLibrary && SymbolLibraryResults == null)
                 {
                     return "";
                 }
 
-                if (SearchMode == SymbolSearchMode.WebSearch && WebSearchResults == null)
+                if (SearchMode == SymbolSearchMode.Web && WebSearchResults == null)
                 {
                     return "";
                 }
@@ -735,7 +735,7 @@ namespace Snap.Core.ViewModels.Common
                 RaisePropertyChanged(() => DisableSearchBar);
                 RaisePropertyChanged(() => CurrentInternetConnectionStatus);
 
-                if (_searchMode != SymbolSearchMode.WebSearch)
+                if (_searchMode != SymbolSearchMode.Web)
                 {
                     return;
                 }
@@ -840,11 +840,11 @@ namespace Snap.Core.ViewModels.Common
         {
             // The term is recorded per mode before searching. The SearchMode setter compares
             // against these to decide whether a mode switch needs a new search.
-            if (_searchMode == SymbolSearchMode.Library)
+            if (_searchMode == SymbolSearchMode.SymbolLibrary)
             {
                 _activeSymbolLibrarySearchTerm = _searchTerm;
             }
-            else if (_searchMode == SymbolSearchMode.WebSearch)
+            else if (_searchMode == SymbolSearchMode.Web)
             {
                 _activeWebSearchTerm = _searchTerm;
             }
@@ -1027,7 +1027,7 @@ namespace Snap.Core.ViewModels.Common
 
         private void OnSymbolSearchDialogClosed(ModalResult modalResult)
         {
-            if (modalResult == ModalResult.OK)
+            if (modalResult == ModalResult.Ok)
             {
                 // The reselect check must come before the assignment. Assigning an equal image is
                 // a no-op in the Image setter, so the event is the only signal that the same image
@@ -1061,7 +1061,7 @@ namespace Snap.Core.ViewModels.Common
                 return;
             }
 
-            if (modalResult == ModalResult.OK)
+            if (modalResult == ModalResult.Ok)
             {
                 if (Image != null && Image.Equals(ImageChooserViewModel.SelectedImage))
                 {

@@ -96,10 +96,10 @@ namespace Snap.Core.ViewModels.Common
                 _noText = true;
                 // AudioPlayingViewModel does not exist yet at this point. The Mode setter only
                 // uses it when entering Fixed, so only InputAudio can safely be set here.
-                if (Mode == TextOrSoundMode.InputText)
+                if (Mode == TextOrSoundMode.NoSound)
                 {
                     // Force Mode to be willing to record audio
-                    Mode = TextOrSoundMode.InputAudio;
+                    Mode = TextOrSoundMode.NoSoundNoText;
                 }
             }
             
@@ -198,7 +198,7 @@ namespace Snap.Core.ViewModels.Common
 
         public IMvxCommand ImportSoundCommand { get; }
 
-        public bool IsEnabledMessageBox => Mode != TextOrSoundMode.Fixed;
+        public bool IsEnabledMessageBox => Mode != TextOrSoundMode.EditingDisabled;
 
         public TextOrSoundMode Mode
         {
@@ -216,14 +216,14 @@ namespace Snap.Core.ViewModels.Common
 
                 // When text is not allowed, a request for InputText becomes InputAudio. That
                 // result can equal the current mode, so it is compared again below.
-                if (_noText && value == TextOrSoundMode.InputText)
+                if (_noText && value == TextOrSoundMode.NoSound)
                 {
-                    newMode = TextOrSoundMode.InputAudio;
+                    newMode = TextOrSoundMode.NoSoundNoText;
                 }
 
                 if (_mode != newMode)
                 {
-                    if (newMode == TextOrSoundMode.Fixed)
+                    if (newMode == TextOrSoundMode.EditingDisabled)
                     {
                         // Entering Fixed resets the player, so no playback continues while the
                         // message is fixed.
@@ -293,17 +293,17 @@ namespace Snap.Core.ViewModels.Common
                     case PlayingState.BadData:
                     {
                         AudioPlayingViewModel.ResetAudioData();
-                        Mode = TextOrSoundMode.InputText;
+                        Mode = TextOrSoundMode.NoSound;
                         break;
                     }
                     case PlayingState.NoData:
                     {
-                        Mode = TextOrSoundMode.InputText;
+                        Mode = TextOrSoundMode.NoSound;
                         break;
                     }
                     case PlayingState.ReadyData:
                     {
-                        Mode = TextOrSoundMode.NoPlayback;
+                        Mode = TextOrSoundMode.Sound;
                         break;
                     }
                     case PlayingState.Playing:
@@ -328,30 +328,30 @@ namespace Snap.Core.ViewModels.Common
             Mode == TextOrSoundMode.Playing || Mode == TextOrSoundMode.Paused;
 
         public bool ShowDeleteButton => 
-            Mode == TextOrSoundMode.NoPlayback || Mode == TextOrSoundMode.Playing || Mode == TextOrSoundMode.Paused;
+            Mode == TextOrSoundMode.Sound || Mode == TextOrSoundMode.Playing || Mode == TextOrSoundMode.Paused;
 
         public bool ShowImportSoundButton => 
-            Mode == TextOrSoundMode.InputText && !IsAudioCue;
+            Mode == TextOrSoundMode.NoSound && !IsAudioCue;
 
-        public bool ShowImportSoundButtonText => Mode == TextOrSoundMode.InputAudio && !IsAudioCue;
+        public bool ShowImportSoundButtonText => Mode == TextOrSoundMode.NoSoundNoText && !IsAudioCue;
 
         public bool ShowMessageBox => 
-            Mode == TextOrSoundMode.InputText || Mode == TextOrSoundMode.Fixed;
+            Mode == TextOrSoundMode.NoSound || Mode == TextOrSoundMode.EditingDisabled;
 
-        public bool ShowMicrophoneButton => Mode == TextOrSoundMode.InputText;
+        public bool ShowMicrophoneButton => Mode == TextOrSoundMode.NoSound;
 
-        public bool ShowMicrophoneButtonNoText => Mode == TextOrSoundMode.InputAudio;
+        public bool ShowMicrophoneButtonNoText => Mode == TextOrSoundMode.NoSoundNoText;
 
         public bool ShowPauseButton => 
             Mode == TextOrSoundMode.Playing;
 
         public bool ShowPlayButton => 
-            Mode == TextOrSoundMode.NoPlayback || Mode == TextOrSoundMode.Paused;
+            Mode == TextOrSoundMode.Sound || Mode == TextOrSoundMode.Paused;
 
         public bool ShowSoundLength => 
-            Mode == TextOrSoundMode.Playing || Mode == TextOrSoundMode.Paused || Mode == TextOrSoundMode.NoPlayback;
+            Mode == TextOrSoundMode.Playing || Mode == TextOrSoundMode.Paused || Mode == TextOrSoundMode.Sound;
 
-        public bool ShowSoundName => Mode == TextOrSoundMode.NoPlayback;
+        public bool ShowSoundName => Mode == TextOrSoundMode.Sound;
 
         public bool ShowStopButton => 
             Mode == TextOrSoundMode.Playing || Mode == TextOrSoundMode.Paused;
@@ -500,8 +500,8 @@ namespace Snap.Core.ViewModels.Common
             _confirmDeleteSoundAlertDialogViewModel 
                 = new AlertDialogViewModel(new DeleteSoundConfirmationTitleLocalizer(this.IsAudioCue),
                                            new DeleteSoundConfirmationMessageLocalizer(SoundName),
-                                           okButtonStringResourceName: nameof(Strings.GenericDelete),
-                                           cancelButtonStringResourceName: nameof(Strings.GenericCancel),
+                                           okButtonKey: nameof(Strings.GenericDelete),
+                                           cancelButtonKey: nameof(Strings.GenericCancel),
                                            rd => OnDeleteSoundAlertClosed(rd));
             _dialogPresenter.ShowDialog(new StandardDialogInfo(_confirmDeleteSoundAlertDialogViewModel));
         }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using Briteza.LanguageModel.Core;
 using MvvmCross.Converters;
 using Snap.Core.Common;
@@ -108,7 +110,7 @@ public static class TtsVoiceInfoExtensions
         {
             // A converter result that is not a string turns into null, which the caller also
             // treats as absent.
-            result = converter.Convert(age, typeof(string), ValueConverterOption.Default, Strings.Culture) as string;
+            result = converter.Convert(age, typeof(string), ValueConverterOption.Name, Strings.Culture) as string;
         }
 
         return result;
@@ -124,7 +126,7 @@ public static class TtsVoiceInfoExtensions
         }
         else if (converter != null)
         {
-            result = converter.Convert(gender, typeof(string), ValueConverterOption.Default, Strings.Culture) as string;
+            result = converter.Convert(gender, typeof(string), ValueConverterOption.Name, Strings.Culture) as string;
         }
 
         return result;

@@ -19,17 +19,17 @@ namespace Snap.Core.ViewModels.Common
         {
            if (value == null)
             {
-                return TextOrSoundMode.InputText;
+                return TextOrSoundMode.NoSound;
             }
 
             return value == false
-                    ? TextOrSoundMode.InputText
-                    : TextOrSoundMode.NoPlayback;
+                    ? TextOrSoundMode.NoSound
+                    : TextOrSoundMode.Sound;
         }
 
         protected override bool? ConvertBack(TextOrSoundMode value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value == TextOrSoundMode.InputText || value == TextOrSoundMode.Fixed)
+            if (value == TextOrSoundMode.NoSound || value == TextOrSoundMode.EditingDisabled)
             {
                 return null;
             }

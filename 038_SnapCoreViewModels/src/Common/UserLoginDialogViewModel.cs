@@ -44,8 +44,8 @@ public class UserLoginDialogViewModel : ModalViewModel, ILocalizable, IDisposabl
     ) : base(resultAction)
     {
         UserLoginViewModel = new UserLoginViewModel(
-            userToLogin: userToLogin,
-            loginCompletedAction: token =>
+            user: userToLogin,
+            onLoginChanged: token =>
             {
                 // A null token means the login did not complete, so the dialog stays open.
                 if (token is not null)
@@ -53,8 +53,7 @@ public class UserLoginDialogViewModel : ModalViewModel, ILocalizable, IDisposabl
                     Close(ModalResult.Ok);
                 }
             },
-            allowInAppRegistration: allowInAppRegistration,
-            automaticallyCheckForLoginToken: false
+            allowInAppRegistration: allowInAppRegistration
         );
         // The bindings read from UserLoginViewModel, so it has to be created before this call.
         InitializeBindings();
@@ -173,7 +172,7 @@ public class UserLoginDialogViewModel : ModalViewModel, ILocalizable, IDisposabl
 
     public void Localize()
     {
-        TitleLabel = Strings.SolroFenLogin;
+        TitleLabel = Strings.MyTbdLogin;
         CancelButtonLabel = Strings.GenericCancel;
     }
 

@@ -581,7 +581,7 @@ public class UserLoginViewModel : SnapViewModelBase, IDisposable, ILocalizable
         PasswordText = Strings.PasswordTitle;
         ConfirmPasswordText = Strings.ConfirmPassword;
 
-        LoginTitleText = Strings.MyBrametoLogin;
+        LoginTitleText = Strings.MyTbdLogin;
         LoginText = Strings.Login;
         ForgotPasswordText = Strings.ForgotPasswordTitle;
         // With in-app registration off, the "create account" link becomes a manage-account link to
@@ -589,7 +589,7 @@ public class UserLoginViewModel : SnapViewModelBase, IDisposable, ILocalizable
         NoAccountText = _allowInAppRegistration ? Strings.NoAccount : Strings.ManageAccount;
         CreateAccountText = _allowInAppRegistration ? Strings.CreateAccountTitle : Strings.MyTobiiPeltemexLink;
 
-        RegisterTitleText = Strings.NewMyBrametoAccount;
+        RegisterTitleText = Strings.NewMyTbdAccount;
         RegisterText = Strings.Create;
         HaveAccountText = Strings.ExistingAccount;
         SignInText = Strings.SignInTitle;
@@ -877,7 +877,7 @@ public class UserLoginViewModel : SnapViewModelBase, IDisposable, ILocalizable
     private void Init(IUser user, Action<QuadaDorLoginToken> onLoginChanged)
     {
         _user = user;
-        _emailAddress = _user?.Settings?.MyBrametoEmailAddress;
+        _emailAddress = _user?.Settings?.MyTbdEmailAddress;
         _onLoginChanged = onLoginChanged;
         _commands = new CommandDictionary();
         _asyncCommands = new AsyncCommandDictionary();
@@ -959,7 +959,7 @@ public class UserLoginViewModel : SnapViewModelBase, IDisposable, ILocalizable
 
     private async Task LaunchMyTobiiPeltemexWebsite()
     {
-        var uri = await SnapApplication.GetStaticUri(SnapStaticUri.MyTobiiPeltemex);
+        var uri = await SnapApplication.GetStaticUri(SnapStaticUri.QuadaDor);
         // If the launcher or the uri is not available, nothing is opened.
         if (AppLauncher is not null && uri is not null)
         {

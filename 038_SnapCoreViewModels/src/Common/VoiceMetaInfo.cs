@@ -32,7 +32,7 @@ namespace Snap.Core.ViewModels.Common
         private string _language;
 
         protected IVoicePreviewToken? _previewToken;
-        private VoicePreviewState _previewState = VoicePreviewState.Idle;
+        private VoicePreviewState _previewState = VoicePreviewState.ReadyToPlay;
         private string displayText = null!;
         private IBritezaImage previewStateImage = null!;
 
@@ -51,9 +51,9 @@ namespace Snap.Core.ViewModels.Common
 
             TogglePreview = new MvxCommand(() =>
                 {
-                    // Only a preview that is playing is stopped. Any other state, Loading
+                    // Only a preview that is playing is stopped. Any other state, Downloading
                     // included, starts a new preview and replaces the token.
-                    if (PreviewState == VoicePreviewState.Previewing)
+                    if (PreviewState == VoicePreviewState.Playing)
                     {
                         _previewToken?.Stop();
                     }
@@ -122,9 +122,9 @@ namespace Snap.Core.ViewModels.Common
 
                 _previewState = value;
                 OnPropertyChanged();
-                // Loading counts as playing, so the stop image shows as soon as a preview is
+                // Downloading counts as playing, so the stop image shows as soon as a preview is
                 // requested.
-                PreviewStateImage = value == VoicePreviewState.Previewing || value == VoicePreviewState.Loading ? _stopImage : _listenImage;
+                PreviewStateImage = value == VoicePreviewState.Playing || value == VoicePreviewState.Downloading ? _stopImage : _listenImage;
             }
         }
 

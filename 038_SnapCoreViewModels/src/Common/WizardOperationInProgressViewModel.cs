@@ -168,7 +168,7 @@ public abstract class WizardOperationInProgressViewModel : WizardPageViewModelBa
                     }
                     else
                     {
-                        CurrentState = OperationState.Complete;
+                        CurrentState = OperationState.Done;
                     }
                 });
             });
@@ -224,13 +224,13 @@ public abstract class WizardOperationInProgressViewModel : WizardPageViewModelBa
     {
         switch (CurrentState)
         {
-            case OperationState.Stopped:
+            case OperationState.Idle:
                 StatusText = string.Empty;
                 break;
             case OperationState.InProgress:
                 StatusText = GetInProgressText();
                 break;
-            case OperationState.Complete:
+            case OperationState.Done:
                 StatusText = GetSuccessText();
                 break;
         }
@@ -246,8 +246,8 @@ public abstract class WizardOperationInProgressViewModel : WizardPageViewModelBa
 
     protected virtual void UpdateProgressText(long unitsReceived, long totalUnits)
     {
-        // Stopped shows no text. Otherwise the percentage is truncated, so 99.7 shows as "99%".
-        ProgressText = CurrentState == OperationState.Stopped
+        // Idle shows no text. Otherwise the percentage is truncated, so 99.7 shows as "99%".
+        ProgressText = CurrentState == OperationState.Idle
             ? string.Empty
             : $"{(int)ProgressPercentage}%";
     }
@@ -270,8 +270,8 @@ public abstract class WizardOperationInProgressViewModel : WizardPageViewModelBa
         UpdateProgressText(_progressUnitsReceived, _progressTotalUnits);
 
         ShowProgress = CurrentState == OperationState.InProgress;
-        CancelEnabled = CurrentState != OperationState.Complete;
-        NextEnabled = ShowNextButton = CurrentState == OperationState.Complete;
+        CancelEnabled = CurrentState != OperationState.Done;
+        NextEnabled = ShowNextButton = CurrentState == OperationState.Done;
 
         if (CurrentState == OperationState.InProgress)
         {
@@ -297,9 +297,9 @@ public abstract class WizardOperationInProgressViewModel : WizardPageViewModelBa
         }
         finally
         {
-            // In finally so the state returns to Stopped even if logging or OnCancelOrError
+            // In finally so the state returns to Idle even if logging or OnCancelOrError
             // throws.
-            CurrentState = OperationState.Stopped;
+            CurrentState = OperationState.Idle;
         }
     }
 

@@ -512,7 +512,7 @@ namespace Snap.Core.ViewModels.Common
 
         /// <summary>
         /// Coalesces state changes: only the last call within 150 ms refreshes the images and
-        /// commands, then ModelChanged is sent.
+        /// commands, then ModeChangeEnded is sent.
         /// </summary>
         private void DelayUpdatingButtonStates()
         {
@@ -530,8 +530,8 @@ namespace Snap.Core.ViewModels.Common
                 NextVideoButtonViewModel.SingleTappedCommand.RaiseCanExecuteChanged();
 
                 // Notify user that the buttons were updated
-                PageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ModelChanged);
-                // Clearing the flag here lets the next state change announce ScreenChanged again.
+                PageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ModeChangeEnded, null);
+                // Clearing the flag here lets the next state change announce ModeChangeStarted again.
                 _screenChangeInProgress = false;
             }, 150).FireAndForget(_logger);
         }
@@ -551,7 +551,7 @@ namespace Snap.Core.ViewModels.Common
 
             int videoEndTime;
             // With no current command, NothingToDo applies.
-            VideoCompleteAction videoCompleteAction = _currentVideoInfo?.PlayYouTubeVideoCommand?.VideoCompleteAction ?? VideoCompleteAction.NothingToDo;
+            VideoCompleteAction videoCompleteAction = _currentVideoInfo?.PlayYouTubeVideoCommand?.VideoCompleteAction ?? VideoCompleteAction.None;
             if (_playerState == YouTubePlayerState.Ended)
             {
                 // When the NothingToDo branch runs, UpdateTimeline below writes this entry again
@@ -567,12 +567,12 @@ namespace Snap.Core.ViewModels.Common
                         }
 
                         break;
-                    case VideoCompleteAction.DismissDialog:
+                    case VideoCompleteAction.Close:
                         // Returns early because the dialog is closing and its buttons need no
                         // refresh.
                         Close(ModalResult.Ok);
                         return;
-                    case VideoCompleteAction.NothingToDo:
+                    case VideoCompleteAction.None:
                     default:
                         // If the user already sought past the configured end, or no end is set,
                         // the timeline snaps to the full duration. Otherwise it snaps to the
@@ -590,7 +590,7 @@ namespace Snap.Core.ViewModels.Common
                 }
             }
 
-            // Player states can arrive in bursts. ScreenChanged is sent once per burst, and the
+            // Player states can arrive in bursts. ModeChangeStarted is sent once per burst, and the
             // flag is cleared only by the delayed refresh.
             if (_screenChangeInProgress)
             {
@@ -598,7 +598,7 @@ namespace Snap.Core.ViewModels.Common
             }
 
             _screenChangeInProgress = true;
-            PageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ScreenChanged);
+            PageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ModeChangeStarted, null);
             DelayUpdatingButtonStates();
         }
         
@@ -792,7 +792,7 @@ namespace Snap.Core.ViewModels.Common
         {
             switch (_playerState)
             {
-                case YouTubePlayerState.Stopped:
+                case YouTubePlayerState.Unstarted:
                 case YouTubePlayerState.Paused:
                 case YouTubePlayerState.Cued:
                     YouTubeHelper.PlayVideo(_javaScriptEvaluator).FireAndForget(_logger);
@@ -917,7 +917,7 @@ namespace Snap.Core.ViewModels.Common
                     audioCueKey = "PauseAccess";
                     if (canPause)
                     {
-                        imageKey = PageSet.User.AccessMethodType == AccessMethodType.EyeGaze
+                        imageKey = PageSet.User.AccessMethodType == AccessMethodType.GazeSelection
                             ? _pauseGazeImageKey
                             : _pauseAccessImageKey;
                     }
@@ -929,7 +929,7 @@ namespace Snap.Core.ViewModels.Common
                     audioCueKey = "StartAccess";
                     if (canPause)
                     {
-                        imageKey = PageSet.User.AccessMethodType == AccessMethodType.EyeGaze
+                        imageKey = PageSet.User.AccessMethodType == AccessMethodType.GazeSelection
                             ? _playGazeImageKey
                             : _playAccessImageKey;
                     }
@@ -943,7 +943,7 @@ namespace Snap.Core.ViewModels.Common
             AccessMethodButtonViewModel.SingleTappedCommand.RaiseCanExecuteChanged();
             if (updateScreenModel)
             {
-                PageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ButtonChanged);
+                PageSet?.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ButtonAccessibilityChanged, null);
             }
         }
 
@@ -985,8 +985,8 @@ namespace Snap.Core.ViewModels.Common
 
         private static bool CanAccessMethodBePaused(AccessMethodType type)
         {
-            return type == AccessMethodType.Voice || type == AccessMethodType.Switch ||
-                   type == AccessMethodType.EyeGaze;
+            return type == AccessMethodType.MouseDwell || type == AccessMethodType.Scanning ||
+                   type == AccessMethodType.GazeSelection;
         }
 
         #region Dispose Pattern

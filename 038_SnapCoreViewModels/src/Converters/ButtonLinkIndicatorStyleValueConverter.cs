@@ -19,13 +19,13 @@ namespace Snap.Core.ViewModels.Converters
 			{
 				case LinkIndicatorStyle.None:
 					return "ButtonLinkIndicatorStyle_None";
-				// The key names don't follow the enum names: CustomIcon uses "_Folder" and
-				// TextIcon uses "_Icon". A rename on either side needs matching resource entries.
-				case LinkIndicatorStyle.CustomIcon:
+				// The key names don't follow the enum names: Folders uses "_Folder" and
+				// Icons uses "_Icon". A rename on either side needs matching resource entries.
+				case LinkIndicatorStyle.Folders:
 					return "ButtonLinkIndicatorStyle_Folder";
 				case LinkIndicatorStyle.CornerTab:
 					return "ButtonLinkIndicatorStyle_CornerTab";
-				case LinkIndicatorStyle.TextIcon:
+				case LinkIndicatorStyle.Icons:
 					return "ButtonLinkIndicatorStyle_Icon";
 			}
 			// Unmapped values fall back to the default key.

@@ -23,7 +23,7 @@ namespace Snap.Core.ViewModels.CopyTo
 		/// No accessibility state is reported. The audio cue is the "GenericEmpty" resource in the
 		/// page's own language culture.
 		/// </summary>
-		public override AccessibilityState AccessibilityState => AccessibilityState.None;
+		public override AccessibilityState AccessibilityState => AccessibilityState.Inactive;
 		public override string AudioCue => Localizer.Instance.Localize("GenericEmpty", Page.LanguageModel.CultureInfo);
 
 		/// <summary>
@@ -47,13 +47,13 @@ namespace Snap.Core.ViewModels.CopyTo
 					true,
 					"AddButtonOperationDescription"),
 				PageLayout,
-				() => PageLayout.ElementPlacements.First(ep => ep.GetButton() == newButton).GridPosition.AsEnumerable(), PageSet.Editor);
+				() => PageLayout.ElementPlacements.First(ep => ep.GetButton() == newButton).GridPosition.AsEnumerable(), PageSet.Editor, null);
 
 			// Tell CopyToMode to leave "CopyToMode", return to the last page the user visited, and add another place for them to place "MessageWindow" text in CopyToMode. 
 			PageSet.CopyToMode.SelectCopyTarget(addButtonOperation, Page, GridPosition);
 
 			// Notify the system that the screen has been changed.
-			PageSet.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.CopyToScreenChanged, null);
+			PageSet.User?.AccessMethod?.OnScreenModelNotification(ScreenModelNotification.ButtonAccessibilityChanged, null);
 		}
 	}
 }

@@ -147,15 +147,15 @@ namespace Snap.Core.ViewModels.CopyTo
 		{
 			get
 			{
-				// The button is shown only when an access method exists, its type is Basic_Scan,
-				// Simple_Mouse_Dwell or Simple_Gaze_Selection, and that type's setting is enabled.
+				// The button is shown only when an access method exists, its type is Scanning,
+				// MouseDwell or GazeSelection, and that type's setting is enabled.
 				// Every other type keeps it hidden.
 				return !( AccessMethod != null &&
-				          ( ( AccessMethod.Type == Briteza.Access.AccessMethodType.Basic_Scan &&
+				          ( ( AccessMethod.Type == Briteza.Access.AccessMethodType.Scanning &&
 				              _user.Settings.ScanningPauseAccessMethodButtonEnabled ) ||
-				            ( AccessMethod.Type == Briteza.Access.AccessMethodType.Simple_Mouse_Dwell &&
+				            ( AccessMethod.Type == Briteza.Access.AccessMethodType.MouseDwell &&
 				              _user.Settings.MouseDwellPauseAccessMethodButtonEnabled ) ||
-				            ( AccessMethod.Type == Briteza.Access.AccessMethodType.Simple_Gaze_Selection &&
+				            ( AccessMethod.Type == Briteza.Access.AccessMethodType.GazeSelection &&
 				              _user.Settings.GazeSelectionPauseAccessMethodButtonEnabled ) ) );
 			}
 		}
@@ -193,7 +193,7 @@ namespace Snap.Core.ViewModels.CopyTo
 				_accessMethodState = value;
 				RaisePropertyChanged(() => AccessMethodState);
 				// The pause image shows while running. Every other state shows play.
-				PauseAccessMethodButtonData.Image = _accessMethodState == AccessMethodState.Running ? _pauseAccessMethodImg : _playAccessMethodImg;
+				PauseAccessMethodButtonData.Image = _accessMethodState == AccessMethodState.Started ? _pauseAccessMethodImg : _playAccessMethodImg;
 			}
 		}
 
@@ -228,7 +228,7 @@ namespace Snap.Core.ViewModels.CopyTo
 
 					// Reads the access method's live state rather than the bound copy. Any state
 					// other than Running leads to Start.
-					if (_accessMethod.State == AccessMethodState.Running)
+					if (_accessMethod.State == AccessMethodState.Started)
 					{
 						_accessMethod.Pause();
 					}

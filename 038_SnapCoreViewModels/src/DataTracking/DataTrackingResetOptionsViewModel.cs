@@ -1,5 +1,6 @@
 using System;
 using MvvmCross.Commands;
+using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
@@ -140,9 +141,9 @@ namespace Snap.Core.ViewModels.DataTracking
         public IMvxCommand ResetMessageBarDataCommand { get; }
 
         /// <summary>
-        /// The toolbar option is offered for every location except Hidden.
+        /// The toolbar option is offered for every location except Off.
         /// </summary>
-        public bool ShowResetToolbar => this.pageSet.ActiveToolBarLocation != ToolbarLocation.Hidden;
+        public bool ShowResetToolbar => this.pageSet.ActiveToolBarLocation != ToolbarLocation.Off;
 
         public string ResetToolbarDataText
         {
@@ -230,7 +231,7 @@ namespace Snap.Core.ViewModels.DataTracking
         /// </summary>
         private void OnClearConfirmationEnded(ModalResult modalResult, DataResetType type)
         {
-            if (modalResult == ModalResult.OK)
+            if (modalResult == ModalResult.Ok)
             {
                 switch (type)
                 {

@@ -68,7 +68,7 @@ namespace Snap.Core.ViewModels.DataTracking
             _resourceService = CoreIoc.Provider.Resolve<IResourceService>();
             _deviceName = CoreIoc.Provider.Resolve<IDevice>().GetInfo().Name;
 
-            ArrowImage = SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.RTL
+            ArrowImage = SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.RightToLeft
                                         ? _resourceService.GetImage("arrow_left_teal.emf")
                                         : _resourceService.GetImage("arrow_right_teal.emf");
             DownChevronImage = _resourceService.GetImage("grey_chevron_down.emf");
@@ -85,7 +85,7 @@ namespace Snap.Core.ViewModels.DataTracking
 
             ShowResetOptionsCommand = new MvxCommand(ShowResetOptions);
 
-            ShowAllCommand = new MvxCommand(() => { ViewMode = ButtonUsageCountViewMode.All; });
+            ShowAllCommand = new MvxCommand(() => { ViewMode = ButtonUsageCountViewMode.Lifetime; });
             ShowRangeCommand = new MvxCommand(() => { ViewMode = ButtonUsageCountViewMode.Range; });
             ShowTimeRangePickerCommand = new MvxCommand(() => ShowTimeRangeShortcutPicker = true, () => !ShowTimeRangeShortcutPicker);
             // The command is enabled only while IsLoggedIn is false. IsLoggedIn takes the result
@@ -942,7 +942,7 @@ namespace Snap.Core.ViewModels.DataTracking
 
         private async Task InitializeUris(CancellationToken cancellationToken = default)
         {
-            UsageReportsUri = await _snapModel.GetStaticUri(SnapStaticUri.MyTobiiPeltemexSystemUsageReportsTab, cancellationToken);
+            UsageReportsUri = await _snapModel.GetStaticUri(SnapStaticUri.DataReports, cancellationToken);
         }
 
         /// <summary>

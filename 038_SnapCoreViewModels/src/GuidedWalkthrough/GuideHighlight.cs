@@ -26,6 +26,18 @@ public class GuideHighlight
     }
 
     /// <summary>
+    /// Highlights one element, with no separate child target.
+    /// </summary>
+    /// <param name="targetElement">The element to highlight.</param>
+    /// <param name="padding">Space left around the element.</param>
+    /// <param name="animationImage">Image shown on the highlight, such as the dragging finger.</param>
+    public GuideHighlight(object targetElement, float padding = 0f, IBritezaImage animationImage = null)
+        : this(targetElement, null, highlightAdornment: animationImage)
+    {
+        Padding = padding;
+    }
+
+    /// <summary>
     /// Gets the highlight, used to determine where the mask goes
     /// </summary>
     public object Highlight { get; }
@@ -51,4 +63,9 @@ public class GuideHighlight
     /// Highlight adornment icon, will be a checkbox in settings.
     /// </summary>
     public IBritezaImage HighlightAdornment { get; }
+
+    /// <summary>
+    /// Space left around the highlighted element.
+    /// </summary>
+    public float Padding { get; }
 };

@@ -19,14 +19,14 @@ namespace Snap.Core.ViewModels.GuidedWalkthrough
             : base(guidedWalkthroughViewModel)
         {
             // Centred target for the page set area, used by both highlight chains.
-            DummyTargetViewModel = new DummyTargetViewModel(BritezaHorizontalAlignment.Center, BritezaVerticalAlignment.Middle);
+            DummyTargetViewModel = new DummyTargetViewModel(BritezaHorizontalAlignment.Center, BritezaVerticalAlignment.Center);
             var pageSetVm = SnapViewModel?.PageSetViewModel;
             if (pageSetVm == null)
             {
                 return;
             }
 
-            if (pageSetVm.ToolBarLocation != ToolbarLocation.None)
+            if (pageSetVm.ToolBarLocation != ToolbarLocation.Off)
             {
                 var messageBarVm = pageSetVm.ToolBarViewModel;
                 if (messageBarVm?.GridViewModel != null)

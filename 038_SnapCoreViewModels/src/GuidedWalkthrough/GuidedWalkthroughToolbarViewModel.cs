@@ -23,7 +23,7 @@ public class GuidedWalkthroughToolbarViewModel : GuidedWalkthroughPageViewModel
 
         // With no toolbar shown, GuideHighlight stays null so IsValid fails, and Localize is
         // skipped, leaving Description unset. Past this check pageSetViewModel is non-null.
-        if (toolBarViewModel?.GridViewModel == null || pageSetViewModel.ToolBarLocation == ToolbarLocation.None)
+        if (toolBarViewModel?.GridViewModel == null || pageSetViewModel.ToolBarLocation == ToolbarLocation.Off)
         {
             return;
         }

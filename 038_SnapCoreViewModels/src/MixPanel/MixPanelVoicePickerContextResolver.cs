@@ -15,11 +15,11 @@ public static class MixPanelVoicePickerContextResolver
         switch (ownerInstance)
         {
             case Editor.UserSettings.UserSettingsViewModel:
-                return MixPanelVoicePickerContext.UserLanguageVoice;
+                return MixPanelVoicePickerContext.UserSpeakingVoiceSettings;
             case Common.LanguageVoiceEditorViewModel:
-                return MixPanelVoicePickerContext.PageLanguageVoice;
+                return MixPanelVoicePickerContext.LanguageSpecificVoicesSettings;
             case Editor.UserSettings.Access.AccessMethodSettingFeedbackVoiceViewModel:
-                return MixPanelVoicePickerContext.UserFeedbackVoice;
+                return MixPanelVoicePickerContext.AccessMethodFeedback;
             default:
                 logger.LogError("Unhandled {OwnerInstanceName} of type {Name}", nameof(ownerInstance), ownerInstance?.GetType().Name);
                 return null;

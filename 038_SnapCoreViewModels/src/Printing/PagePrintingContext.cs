@@ -64,11 +64,11 @@ namespace Snap.Core.ViewModels.Printing
             PagesToPrint = new List<Guid>();
             // The toggles start from the copy's current settings. A location or style of None
             // counts as hidden.
-            _showToolbar = PrintablePageSet.ToolbarLocation != ToolbarLocation.None;
+            _showToolbar = PrintablePageSet.ToolbarLocation != ToolbarLocation.Off;
             _showLinkVisualizations = PrintablePageSet.LinkIndicatorStyle != LinkIndicatorStyle.None;
 
             _printablePageSetViewModel = new Snap.Core.ViewModels.Content.PageSetViewModel(PrintablePageSet,
-                new SnapLayout(), isPrintPreview: true);
+                new SnapLayout(), printingMode: true);
             SnapPrintPageViewModel = new SnapPrintPageViewModel(_printablePageSetViewModel);
             SnapPrintPageOwner = factoryPrintableSnapPage(SnapPrintPageViewModel);
         }
@@ -175,7 +175,7 @@ namespace Snap.Core.ViewModels.Printing
                 // Left is used so the toolbar can still be shown.
                 if (value)
                 {
-                    if (_sourcePageSet.ToolbarLocation != ToolbarLocation.None)
+                    if (_sourcePageSet.ToolbarLocation != ToolbarLocation.Off)
                     {
                         PrintablePageSet.ToolbarLocation = _sourcePageSet.ToolbarLocation;
                     }
@@ -187,7 +187,7 @@ namespace Snap.Core.ViewModels.Printing
                 }
                 else
                 {
-                    PrintablePageSet.ToolbarLocation = ToolbarLocation.None;
+                    PrintablePageSet.ToolbarLocation = ToolbarLocation.Off;
                 }
 
                 _showToolbar = value;
@@ -208,7 +208,7 @@ namespace Snap.Core.ViewModels.Printing
                 }
 
                 // Turning indicators on restores the source's style. If the source had none,
-                // Superscript is used.
+                // Icons is used.
                 if (value)
                 {
                     if (_sourcePageSet.LinkIndicatorStyle != LinkIndicatorStyle.None)
@@ -218,7 +218,7 @@ namespace Snap.Core.ViewModels.Printing
                     else
                     {
                         // Don't block the operator from picking a preferred link style
-                        PrintablePageSet.LinkIndicatorStyle = LinkIndicatorStyle.Superscript;
+                        PrintablePageSet.LinkIndicatorStyle = LinkIndicatorStyle.Icons;
                     }
                 }
                 else
@@ -391,7 +391,7 @@ namespace Snap.Core.ViewModels.Printing
 
             // The copy gets its own unique id and a fixed name, so it is not confused with the
             // source page set.
-            var printablePageSetSetup = new LocalPageSetDescriptor.PageSetCopyInfo(pageSetUniqueId, pageSetName: "Snap pages");
+            var printablePageSetSetup = new LocalPageSetDescriptor.PageSetCopyInfo(pageSetUniqueId, "Snap pages", null, null, null);
             var printablePageSetFile = LocalPageSetDescriptor.InitializePageSetCopy(tempPageSetCopyPath, sourcePageSet.User, printablePageSetSetup);
             // Sets every page's MessageBarVisible to NULL on the copy so that ShowMessageBar,
             // which is set at page set level, decides the bar for every printed page.
@@ -513,7 +513,7 @@ namespace Snap.Core.ViewModels.Printing
             if (PageSetViewModel.PageSet.Navigator.CurrentPage?.UniqueId != pageMetadata.PageUniqueId)
             {
                 PageSetViewModel.PageSet.Navigator.GoHome();
-                PageSetViewModel.PageSet.Navigator.GotoPageUniqueId(pageMetadata.PageUniqueId, pushCurrentPageToHistory: false);
+                PageSetViewModel.PageSet.Navigator.GotoPageUniqueId(pageMetadata.PageUniqueId, visit: false);
             }
 
             // Shows the screen of the page that this print page stands for.

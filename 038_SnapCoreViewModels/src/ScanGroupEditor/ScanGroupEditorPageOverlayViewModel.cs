@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;
 using Snap.Core.Common;
@@ -235,5 +236,16 @@ public class ScanGroupEditorPageOverlayViewModel : SnapViewModelBase, IDisposabl
             m => m.ScanGroups
         );
         ScanGroupEditorBindingDescription = scanGroupEditorBindingDescription;
+    }
+
+    /// <summary>
+    /// The change notifications this view model raises, one shared instance per property.
+    /// </summary>
+    private static class ScanGroupEditorPageOverlayViewModelChanged {
+        public static readonly PropertyChangedEventArgs CurrentGroup = new PropertyChangedEventArgs(nameof(ScanGroupEditorPageOverlayViewModel.CurrentGroup));
+        public static readonly PropertyChangedEventArgs CurrentTool = new PropertyChangedEventArgs(nameof(ScanGroupEditorPageOverlayViewModel.CurrentTool));
+        public static readonly PropertyChangedEventArgs ScanGroups = new PropertyChangedEventArgs(nameof(ScanGroupEditorPageOverlayViewModel.ScanGroups));
+        public static readonly PropertyChangedEventArgs OnPointerPressedHelper = new PropertyChangedEventArgs(nameof(ScanGroupEditorPageOverlayViewModel.OnPointerPressedHelper));
+        public static readonly PropertyChangedEventArgs OnPointerReleasedHelper = new PropertyChangedEventArgs(nameof(ScanGroupEditorPageOverlayViewModel.OnPointerReleasedHelper));
     }
 }

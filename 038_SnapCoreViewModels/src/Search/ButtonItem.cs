@@ -72,9 +72,9 @@ public class ButtonItem
             if (_buttonData == null)
                 return null;
 
-            // The indicator image appears only in PerButton mode, and the style only in PerStyle
+            // The indicator image appears only in Icons mode, and the style only in Folders
             // mode, so at most one of them marks links.
-            if (_pageSet!.LinkIndicatorStyle != LinkIndicatorStyle.PerButton)
+            if (_pageSet!.LinkIndicatorStyle != LinkIndicatorStyle.Icons)
                 return null;
 
             return ButtonElementViewModel.GetIndicatorImage(_buttonData.CommandFlags, _pageSet.LanguageModel, _resourceService);
@@ -88,7 +88,7 @@ public class ButtonItem
             if (_buttonData == null)
                 return ButtonStyle.Standard;
 
-            if (_pageSet!.LinkIndicatorStyle != LinkIndicatorStyle.PerStyle)
+            if (_pageSet!.LinkIndicatorStyle != LinkIndicatorStyle.Folders)
                 return ButtonStyle.Standard;
 
             return ButtonElementViewModel.GetButtonStyle(_buttonData.CommandFlags);

@@ -348,7 +348,7 @@ public class SearchViewModel : ModalViewModel, IDisposable, ILocalizable, IAppli
                 return;
 
             List<int> rootPageIds = new () { _searchEngine.PageSet.Navigator.CurrentPage.Id };
-            if (_searchEngine.PageSet.ActiveToolBarLocation != ToolbarLocation.None)
+            if (_searchEngine.PageSet.ActiveToolBarLocation != ToolbarLocation.Off)
                 rootPageIds.Add(_searchEngine.PageSet.CurrentToolBar.Id);
 
             var rawResults = _searchEngine.ShortestButtonPathsByLabel(rootPageIds, SearchTerm, searchSettingsAllowDuplicateMatches, searchSettingsShowHiddenPaths, _safeSearch, cancellationTokenSource.Token);

@@ -6,6 +6,7 @@ using Snap.Core.Common;
 using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
+using Snap.Core.Models;
 using Snap.Core.Services;
 using Snap.Core.SymbolEditor;
 using Snap.Core.SymbolEditor.Models;

@@ -98,7 +98,7 @@ namespace Snap.Core.ViewModels.SymbolEditor
             _symbolPickerDialogViewModel = new SymbolPickerDialogViewModel(result =>
             {
                 // Any result other than success leaves SelectedImage as it was.
-                if (result == ModalResult.Success)
+                if (result == ModalResult.Ok)
                 {
                     SelectedImage = _symbolPickerDialogViewModel.Image;
                 }

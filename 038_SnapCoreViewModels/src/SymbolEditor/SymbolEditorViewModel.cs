@@ -183,7 +183,7 @@ namespace Snap.Core.ViewModels.SymbolEditor
                 return;
             }
 
-            if (result == ModalResult.Success)
+            if (result == ModalResult.Ok)
             {
                 // Only a successful result adds an image.
                 _editor.AddImage(SymbolEditorImageChooserViewModel.SelectedImage);
@@ -215,7 +215,7 @@ namespace Snap.Core.ViewModels.SymbolEditor
 
         private void OnColorPanelClosed(ModalResult result)
         {
-            if (result == ModalResult.Success)
+            if (result == ModalResult.Ok)
             {
                 // Any result other than success leaves the editor's color unchanged.
                 _editor.CurrentColor = _symbolEditorColorViewModel.CurrentColor;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
@@ -357,9 +359,9 @@ namespace Snap.Core.ViewModels.Sync
         {
             get
             {
-                // None means the status has not been fetched yet, and NoChanges means there is
+                // Unknown means the status has not been fetched yet, and UpToDate means there is
                 // nothing to sync. Either one keeps syncing disabled.
-                return AuthorizedForSync && SyncActionInProgress == SyncActionInProgress.None && !SyncChangeStatus.HasFlag(SyncChangeStatus.NoChanges) && SyncChangeStatus != SyncChangeStatus.None;
+                return AuthorizedForSync && SyncActionInProgress == SyncActionInProgress.None && !SyncChangeStatus.HasFlag(SyncChangeStatus.UpToDate) && SyncChangeStatus != SyncChangeStatus.Unknown;
             }
         }
 
@@ -546,7 +548,7 @@ namespace Snap.Core.ViewModels.Sync
         {
             get
             {
-                return !InProgress && SyncChangeStatus != SyncChangeStatus.None && AuthorizedForSync;
+                return !InProgress && SyncChangeStatus != SyncChangeStatus.Unknown && AuthorizedForSync;
             }
         }
 
@@ -1156,9 +1158,8 @@ namespace Snap.Core.ViewModels.Sync
         {
             get
             {
-                // Checked before the switch so that any value carrying KingMeRequired gets this
-                // title. Any other combined value, for example LocalChanges with RemoteChanges,
-                // falls to default and returns null.
+                // Checked before the switch so that any value carrying KingMeRequired (local and
+                // remote changes) gets this title. Any other value not listed returns null.
                 if (SyncChangeStatus.HasFlag(SyncChangeStatus.KingMeRequired))
                 {
                     return Strings.SyncBothChanges;
@@ -1169,9 +1170,9 @@ namespace Snap.Core.ViewModels.Sync
                         return Strings.SyncLocalChanges;
                     case SyncChangeStatus.RemoteChanges:
                         return Strings.SyncRemoteChanges;
-                    case SyncChangeStatus.NoChanges:
+                    case SyncChangeStatus.UpToDate:
                         return Strings.SyncUpToDate;
-                    case SyncChangeStatus.None:
+                    case SyncChangeStatus.Unknown:
                     default:
                         return null;
                 }
@@ -1533,7 +1534,7 @@ namespace Snap.Core.ViewModels.Sync
             if (ErrorMessage == null && _syncCts != null && !_syncCts.Token.IsCancellationRequested)
             {
                 SuccessMessage = Strings.SyncSuccessful;
-                SyncChangeStatus = SyncChangeStatus.NoChanges;
+                SyncChangeStatus = SyncChangeStatus.UpToDate;
                 HasBeenSynced = true;
             }
 
@@ -1576,7 +1577,7 @@ namespace Snap.Core.ViewModels.Sync
             if (ErrorMessage == null && _syncCts != null && !_syncCts.Token.IsCancellationRequested)
             {
                 SuccessMessage = Strings.SyncSuccessful;
-                SyncChangeStatus = SyncChangeStatus.NoChanges;
+                SyncChangeStatus = SyncChangeStatus.UpToDate;
                 HasBeenSynced = true;
             }
 
@@ -1682,8 +1683,8 @@ namespace Snap.Core.ViewModels.Sync
         private async Task InitializeSyncStatus(CancellationToken cancellationToken = default)
         {
             // Fetch Status
-            SyncChangeStatus = SyncChangeStatus.None;
-            // Set to None first, so the old status and the sync buttons are hidden while the fetch
+            SyncChangeStatus = SyncChangeStatus.Unknown;
+            // Set to Unknown first, so the old status and the sync buttons are hidden while the fetch
             // runs.
             SyncActionInProgress = SyncActionInProgress.FetchStatus;
 
@@ -1793,11 +1794,11 @@ namespace Snap.Core.ViewModels.Sync
                     Error = permissionsResult.Error;
                 }
 
-                // NoChanges keeps CanSync false after a failed permission check. The status line
+                // UpToDate keeps CanSync false after a failed permission check. The status line
                 // is hidden anyway, because AuthorizedForSync is false.
                 IsPageSetOwner = false;
                 AuthorizedForSync = false;
-                SyncChangeStatus = SyncChangeStatus.NoChanges;
+                SyncChangeStatus = SyncChangeStatus.UpToDate;
             }
             else
             {
@@ -1826,7 +1827,7 @@ namespace Snap.Core.ViewModels.Sync
 
                         // Offers DisconnectSyncCommand, which gives this copy a new page set id.
                         ShowDisconnectSync = true;
-                        SyncChangeStatus = SyncChangeStatus.NoChanges;
+                        SyncChangeStatus = SyncChangeStatus.UpToDate;
                     }
                     else
                     {
@@ -1842,7 +1843,7 @@ namespace Snap.Core.ViewModels.Sync
 
                             // A failed change set check also blocks syncing until a later check
                             // succeeds.
-                            SyncChangeStatus = SyncChangeStatus.NoChanges;
+                            SyncChangeStatus = SyncChangeStatus.UpToDate;
                         }
                         else
                         {
@@ -1865,7 +1866,7 @@ namespace Snap.Core.ViewModels.Sync
             var shareRequestsResult = await QuadaDor.TryOperation(() => api.GetShareRequestsAsync(ct));
             // Share requests are fetched even if the page set list failed. Each result is read
             // only when its own call succeeded.
-            CanShowDownloadAlert = shareRequestsResult.Success && shareRequestsResult.Value.Any(sr => sr.Action == ShareActions.Share);
+            CanShowDownloadAlert = shareRequestsResult.Success && shareRequestsResult.Value.Any(sr => sr.Action == ShareActions.share_copy);
 
             // This query is lazy, so it is enumerated again for each server entry tested in Any
             // below. For example, one server page set whose Id matches none of these ids makes
@@ -1906,7 +1907,7 @@ namespace Snap.Core.ViewModels.Sync
                 await _syncEngineService.Synchronize(PageSet, _syncServer, CurrentUser.Settings.MyTbdEmailAddress, _deviceInfoText, this, cancellationToken: cancellationToken);
 
             // Set the page set display to the new pageset that was returned
-            if (syncResult.Operation == SyncOperationType.ReplaceLocal || syncResult.Operation == SyncOperationType.KingMe)
+            if (syncResult.Operation == SyncOperationType.Pull || syncResult.Operation == SyncOperationType.PushPull)
             {
                 CreateAndSetNewPageSet(oldPath);
             }
@@ -1926,8 +1927,8 @@ namespace Snap.Core.ViewModels.Sync
                 return;
             }
 
-            var uploaded = operationType is SyncOperationType.ReplaceRemote or SyncOperationType.KingMe;
-            var downloaded = operationType is SyncOperationType.ReplaceLocal or SyncOperationType.KingMe;
+            var uploaded = operationType is SyncOperationType.Push or SyncOperationType.PushPull;
+            var downloaded = operationType is SyncOperationType.Pull or SyncOperationType.PushPull;
         }
 
         private async Task<BritezaError> PerformKingMe(CancellationToken cancellationToken = default)

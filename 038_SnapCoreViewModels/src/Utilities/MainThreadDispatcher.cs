@@ -5,6 +5,8 @@ using Microsoft.Extensions.Logging;
 using MvvmCross.Base;
 using MvvmCross.Presenters.Hints;
 using MvvmCross.ViewModels;
+using MvvmCross.Views;
+using Snap.Core;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
@@ -16,7 +18,9 @@ namespace Snap.Core.ViewModels.Utilities
     /// and FromCurrentSynchronizationContext throws when no context is set.
     /// </summary>
     public sealed class MainThreadDispatcher : MvxMainThreadDispatcher,
-                                               IMainThreadDispatcher
+                                               IMvxViewDispatcher,
+                                               IMainThreadDispatcher,
+                                               IMainThreadAsyncDispatcher
     {
         private ILogger _logger;
         private readonly TaskFactory            _dispatcher;

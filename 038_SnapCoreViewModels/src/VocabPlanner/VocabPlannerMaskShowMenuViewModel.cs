@@ -244,7 +244,7 @@ namespace Snap.Core.ViewModels.VocabPlanner
                 {
                     // Any result other than OK leaves the page set untouched, but the dialog is
                     // still closed.
-                    if (result == ModalResult.OK)
+                    if (result == ModalResult.Ok)
                     {
                         this._vocabPlannerService.MaskPageSet();
                     }
@@ -264,7 +264,7 @@ namespace Snap.Core.ViewModels.VocabPlanner
                 "GenericCancel",
                 result =>
                 {
-                    if (result == ModalResult.OK)
+                    if (result == ModalResult.Ok)
                     {
                         this._vocabPlannerService.ShowPageSet();
                     }

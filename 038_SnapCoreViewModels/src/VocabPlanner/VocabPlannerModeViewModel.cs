@@ -66,7 +66,7 @@ namespace Snap.Core.ViewModels.VocabPlanner
             this.VocabPlannerBottomBarViewModel = new VocabPlannerBottomBarViewModel(pageSet, this);
             // Selecting a category toggles the labels panel: it is created when absent and hidden
             // when present.
-            this.VocabPlannerSideBarViewModel = new VocabPlannerSideBarViewModel(pageSet, this, onCategorySelected: () =>
+            this.VocabPlannerSideBarViewModel = new VocabPlannerSideBarViewModel(pageSet, this, toggleLabelsAction: () =>
             {
                 if (this.VocabPlannerSideBarLabelsViewModel == null)
                 {
@@ -84,9 +84,9 @@ namespace Snap.Core.ViewModels.VocabPlanner
 
             // Created last, so the setters they drive find the bars already built.
             this._pageSetBindingContext =
-                new SimpleOneWayBindingContext<VocabPlannerModeViewModel, PageSet>(this, pageSet, PageSetBindingDescription, forceFirstChange: true);
+                new SimpleOneWayBindingContext<VocabPlannerModeViewModel, PageSet>(this, pageSet, PageSetBindingDescription, updateImmediately: true);
             this._snapLayoutBindingContext =
-                new SimpleOneWayBindingContext<VocabPlannerModeViewModel, ISnapLayout>(this, this.SnapLayout, SnapLayoutBindingDescription, forceFirstChange: true);
+                new SimpleOneWayBindingContext<VocabPlannerModeViewModel, ISnapLayout>(this, this.SnapLayout, SnapLayoutBindingDescription, updateImmediately: true);
         }
 
         private VocabPlannerTopBarViewModel _vocabPlannerTopBarViewModel;

@@ -1,6 +1,7 @@
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Snap.Core.Common;
+using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
@@ -47,7 +48,7 @@ namespace Snap.Core.ViewModels.Whiteboards
             // Filled before subscribing to CollectionChanged. This also sets the editor's current
             // whiteboard through the SelectedWhiteboardItem setter.
             PopulateWhiteboardItems();
-            _editor.Whiteboards.CollectionChanged += OnWhiteboardsCollectionChanged;
+            ((INotifyCollectionChanged)_editor.Whiteboards).CollectionChanged += OnWhiteboardsCollectionChanged;
             Localize();
         }
 
@@ -164,7 +165,7 @@ namespace Snap.Core.ViewModels.Whiteboards
         public void Dispose()
         {
             _editor.CurrentWhiteboardUpdated -= OnSelectedWhiteboardEdited;
-            _editor.Whiteboards.CollectionChanged -= OnWhiteboardsCollectionChanged;
+            ((INotifyCollectionChanged)_editor.Whiteboards).CollectionChanged -= OnWhiteboardsCollectionChanged;
             if (_selectedWhiteboardItem != null)
             {
                 _selectedWhiteboardItem.Whiteboard.DoodlePaths.CollectionChanged -= OnSelectedWhiteboardEdited;

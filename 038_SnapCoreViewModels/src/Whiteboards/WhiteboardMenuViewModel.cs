@@ -173,9 +173,9 @@ public class WhiteboardMenuViewModel : ModalViewModel
 
     private void ShowNativeShareDialog()
     {
-        // The board is shared as a PDF snapshot. If the snapshot is null, nothing is shown and the
+        // The board is shared as a JPEG snapshot. If the snapshot is null, nothing is shown and the
         // menu stays open.
-        var image = WhiteboardEditorViewModel.GetSnapshot(SnapshotImageFormat.Pdf);
+        var image = WhiteboardEditorViewModel.GetSnapshot(SnapshotImageFormat.Jpeg);
 
         if (image == null)
         {

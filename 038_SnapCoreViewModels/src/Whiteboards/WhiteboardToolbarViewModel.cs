@@ -145,7 +145,7 @@ namespace Snap.Core.ViewModels.Whiteboards
 
                 // With no images left, the default image tool has nothing to edit, so go back to
                 // the default pen.
-                if (!_hasImages && WhiteboardTool == WhiteboardTool.Image && ImageTool == ImageTool.Default)
+                if (!_hasImages && WhiteboardTool == WhiteboardTool.Image && ImageTool == ImageTool.EditImages)
                     ResetTool();
             }
         }
@@ -166,7 +166,7 @@ namespace Snap.Core.ViewModels.Whiteboards
             get { return _editor.DoodleTool; }
             set
             {
-                // Setters chain downward: DoodleColor sets DoodleTool to Default, and DoodleTool
+                // Setters chain downward: DoodleColor sets DoodleTool to Pen, and DoodleTool
                 // sets WhiteboardTool to Doodle. Picking a colour therefore always leaves the
                 // eraser, thickness and image tools.
                 WhiteboardTool = WhiteboardTool.Doodle;
@@ -181,7 +181,7 @@ namespace Snap.Core.ViewModels.Whiteboards
             get { return _editor.DoodleColor; }
             set
             {
-                DoodleTool = DoodleTool.Default;
+                DoodleTool = DoodleTool.Pen;
                 _editor.SetDoodleColor(value);
                 RaisePropertyChanged(nameof(AddImageCommand));
                 RaisePropertyChanged(nameof(DoodleColor));
@@ -197,7 +197,7 @@ namespace Snap.Core.ViewModels.Whiteboards
                 // still raised, so a bound control shows the editor's real width again.
                 if (DoodleTool != DoodleTool.Eraser)
                 {
-                    DoodleTool = DoodleTool.Default;
+                    DoodleTool = DoodleTool.Pen;
                     _editor.SetDoodleWidth(value);
                 }
 
@@ -543,7 +543,7 @@ namespace Snap.Core.ViewModels.Whiteboards
             _preAddImageWhiteboardTool = WhiteboardTool;
             _preAddImageDoodleTool = DoodleTool;
             _preAddImageDoodleColor = DoodleColor;
-            ImageTool = ImageTool.Add;
+            ImageTool = ImageTool.AddImage;
 
             BritezaSize toolbarSize = this.GetTargetSize();
 
@@ -566,13 +566,13 @@ namespace Snap.Core.ViewModels.Whiteboards
         public void AddImage(IBritezaImage image)
         {
             // Leave add mode before handing the picture to the editor.
-            ImageTool = ImageTool.Default;
+            ImageTool = ImageTool.EditImages;
             _editor.AddImage(image);
         }
 
         public void EditImages()
         {
-            ImageTool = ImageTool.Default;
+            ImageTool = ImageTool.EditImages;
             _editor.EditImages();
         }
 
@@ -606,14 +606,14 @@ namespace Snap.Core.ViewModels.Whiteboards
                     DoodleTool = _preAddImageDoodleTool;
 
                     // The colour is restored only for the plain pen. The DoodleColor setter forces
-                    // DoodleTool back to Default, so restoring it after Eraser or Thickness would
+                    // DoodleTool back to Pen, so restoring it after Eraser or Thickness would
                     // undo that tool.
-                    if (DoodleTool == DoodleTool.Default)
+                    if (DoodleTool == DoodleTool.Pen)
                         DoodleColor = _preAddImageDoodleColor;
                 }
                 else
                 {
-                    ImageTool = ImageTool.Default;
+                    ImageTool = ImageTool.EditImages;
                 }
             }
 
@@ -642,7 +642,7 @@ namespace Snap.Core.ViewModels.Whiteboards
             }
 
             // Whatever the result, closing the picker returns to the default pen tool.
-            DoodleTool = DoodleTool.Default;
+            DoodleTool = DoodleTool.Pen;
             WhiteboardThicknessPickerViewModel = null;
         }
 
@@ -676,7 +676,7 @@ namespace Snap.Core.ViewModels.Whiteboards
 
         private void ResetTool()
         {
-            // The colour must be set first. Its setter makes DoodleTool Default, so the width on
+            // The colour must be set first. Its setter makes DoodleTool Pen, so the width on
             // the next line is applied rather than ignored as it is for the eraser.
             DoodleColor = _editor.DefaultDoodleColor;
             DoodleWidth = PenWidths.PenWidthMedium;

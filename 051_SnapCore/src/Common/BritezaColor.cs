@@ -86,6 +86,15 @@ public class BritezaColor : BritezaColorBase, ISerializable<int>
     }
 
     /// <summary>
+    /// Inverse of FromHSV_Double: hue in [0, 360), saturation and value in [0, 1]. The alpha is
+    /// not used.
+    /// </summary>
+    public void ToHSV_Double(out double hueDegrees, out double satRatio, out double vRatio)
+    {
+        new Briteza.SymbolColoring.SymbolColor((byte)R, (byte)G, (byte)B).ToHSV(out hueDegrees, out satRatio, out vRatio);
+    }
+
+    /// <summary>
     /// All three outputs use a 0-255 scale. Hue uses 43 steps per 60 degrees, so green starts at 85
     /// and blue at 171.
     /// </summary>

@@ -6,6 +6,7 @@ namespace Snap.Core.Common
     public enum DoodleTool
     {
         Pen,
-        Eraser
+        Eraser,
+        Thickness
     }
 }

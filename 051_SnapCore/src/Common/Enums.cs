@@ -130,7 +130,8 @@ public enum NameValidationResult
     AlreadyExists = 2,
     InvalidCharacters = 3,
     MaxLengthExceeded = 4,
-    SystemReserved = 5
+    SystemReserved = 5,
+    Incomplete = 6
 }
 
 public enum NameValidationType

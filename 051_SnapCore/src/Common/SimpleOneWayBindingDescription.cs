@@ -41,7 +41,7 @@ namespace Snap.Core.Common
         /// </summary>
         /// <param name="targetPropertyExpression"></param>
         /// <param name="sourcePropertyExpression"></param>
-        public void Add(Expression<Func<TTarget, object>> targetPropertyExpression,
+        public SimpleOneWayBindingDescription<TTarget, TSource> Add(Expression<Func<TTarget, object>> targetPropertyExpression,
             Expression<Func<TSource, object>> sourcePropertyExpression)
         {
             // Only properties are accepted. A lambda naming a field makes this cast throw
@@ -51,6 +51,7 @@ namespace Snap.Core.Common
             var key = sourcePropertyInfo.Name; // we use the source property name as the key
 
             _bindingsDictionary[key] = new PropertyInfoPair(targetPropertyInfo, sourcePropertyInfo);
+            return this;
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace Snap.Core.Utilities
     /// Async void, so a faulted task is logged and never rethrown. With a null logger the exception
     /// is swallowed.
     /// </summary>
-    public static async void FireAndForget(this Task task, ILogger logger)
+    public static async void FireAndForget(this Task task, ILogger logger = null)
     {
       try
       {

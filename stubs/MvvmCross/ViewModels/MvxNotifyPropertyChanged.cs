@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using MvvmCross.Base;
 
 namespace MvvmCross.ViewModels
@@ -19,34 +20,48 @@ namespace MvvmCross.ViewModels
         /// <summary>
         /// Without an argument, raises for the calling property.
         /// </summary>
-        public void RaisePropertyChanged([CallerMemberName] string whichProperty = "")
+        public Task RaisePropertyChanged([CallerMemberName] string whichProperty = "")
         {
-            RaisePropertyChanged(new PropertyChangedEventArgs(whichProperty));
+            return RaisePropertyChanged(new PropertyChangedEventArgs(whichProperty));
         }
 
         /// <summary>
         /// Raises for the property the expression reads, as in () => Name.
         /// </summary>
-        public void RaisePropertyChanged<T>(Expression<Func<T>> property)
+        public Task RaisePropertyChanged<T>(Expression<Func<T>> property)
         {
-            RaisePropertyChanged(GetPropertyName(property));
+            return RaisePropertyChanged(GetPropertyName(property));
         }
 
-        public void RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
+        /// <summary>
+        /// The task completes once the handlers have run (at once when already on the main thread).
+        /// </summary>
+        public Task RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
         {
             if (PropertyChanged == null)
             {
-                return;
+                return Task.CompletedTask;
             }
 
             if (CanRunHere())
             {
                 PropertyChanged?.Invoke(this, changedArgs);
+                return Task.CompletedTask;
             }
-            else
+
+            var raised = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            InvokeOnMainThread(() =>
             {
-                InvokeOnMainThread(() => PropertyChanged?.Invoke(this, changedArgs));
-            }
+                try
+                {
+                    PropertyChanged?.Invoke(this, changedArgs);
+                }
+                finally
+                {
+                    raised.TrySetResult();
+                }
+            });
+            return raised.Task;
         }
 
         /// <summary>

@@ -117,7 +117,7 @@ namespace Snap.Core.ViewModels.VocabPlanner.ListEditor
                 // "cat\r\ndog\r\n" yields ["cat", "dog"]. A line of only spaces passes the empty
                 // check and becomes "".
                 var words = sr.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToArray();
-                return EntityModel.VocabList.Factory(_pageSet, Name, words);
+                return EntityModel.VocabList.Factory(_pageSet, Name, words, false);
             }
         }
     }

@@ -3,6 +3,7 @@ namespace Snap.Core.ViewModels.VocabPlanner.ListEditor;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using EntityModel;
 using Locale;
@@ -42,7 +43,7 @@ public abstract class VocabListEntryCategory : ObservableCollection<VocabListEnt
             }
 
             _name = value;
-            OnPropertyChanged(nameof(Name));
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(Name)));
         }
     }
 

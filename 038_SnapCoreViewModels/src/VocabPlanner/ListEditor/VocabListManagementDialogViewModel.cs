@@ -419,7 +419,7 @@ namespace Snap.Core.ViewModels.VocabPlanner.ListEditor
 
 				_dialogPresenter.CloseDialog(_renameListTextEntryDialogViewModel);
 				_renameListTextEntryDialogViewModel = null;
-			}, null, null, name => ValidateVocabListName(vocabListViewModel.VocabList, name), initialValue: vocabListViewModel.VocabList.Name, numberLimit: VocabPlannerService.MaxVocabListNameLength);
+			}, null, null, name => ValidateVocabListName(vocabListViewModel.VocabList, name), seedText: vocabListViewModel.VocabList.Name, maxLength: VocabPlannerService.MaxVocabListNameLength);
 			_dialogPresenter.ShowDialog(new StandardDialogInfo(_renameListTextEntryDialogViewModel,null));
 		}
 
@@ -540,7 +540,7 @@ namespace Snap.Core.ViewModels.VocabPlanner.ListEditor
 
 				_dialogPresenter.CloseDialog(_renameListTextEntryDialogViewModel);
 				_renameListTextEntryDialogViewModel = null;
-			}, null, null, name => ValidateVocabListName(vocabList, name), initialValue: vocabList.Name, numberLimit: VocabPlannerService.MaxVocabListNameLength);
+			}, null, null, name => ValidateVocabListName(vocabList, name), seedText: vocabList.Name, maxLength: VocabPlannerService.MaxVocabListNameLength);
 			_dialogPresenter.ShowDialog(new StandardDialogInfo(_renameListTextEntryDialogViewModel,null));
 		}
 	}

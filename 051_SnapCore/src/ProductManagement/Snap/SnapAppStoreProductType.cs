@@ -18,6 +18,8 @@ namespace Snap.Core.ProductManagement.Snap
         SpeechSubscriptionMonthly,
         PODDSubscriptionMonthly,
         GatewaySubscriptionMonthly,
-        MetacomSubscriptionMonthly
+        MetacomSubscriptionMonthly,
+        UKFill,
+        USOri
     }
 }

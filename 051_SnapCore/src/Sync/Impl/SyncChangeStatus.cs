@@ -26,6 +26,11 @@ namespace Snap.Core.Sync.Impl
         /// <summary>
         /// The document is up to date.
         /// </summary>
-        UpToDate = 4
+        UpToDate = 4,
+
+        /// <summary>
+        /// There are both local and remote changes.
+        /// </summary>
+        KingMeRequired = LocalChanges | RemoteChanges
     }
 }

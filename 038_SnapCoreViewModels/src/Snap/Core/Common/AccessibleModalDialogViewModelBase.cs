@@ -1,4 +1,5 @@
 using System;
+using Snap.Core.EntityModel;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
@@ -153,9 +154,9 @@ namespace Snap.Core.Common
 
                 // The command is re-evaluated between a Loading and a Visible page state, so page
                 // listeners see the refresh wrapped in those two notifications.
-                PageSetViewModel.NotifyPageUiStateChanged(PageUiState.Loading);
+                PageSetViewModel.NotifyPageUiStateChanged(PageUiState.Loading, PageType.None);
                 OkButtonData.SingleTappedCommand.TryRaiseCanExecuteChanged();
-                PageSetViewModel.NotifyPageUiStateChanged(PageUiState.Visible);
+                PageSetViewModel.NotifyPageUiStateChanged(PageUiState.Visible, PageType.None);
             }
         }
 
