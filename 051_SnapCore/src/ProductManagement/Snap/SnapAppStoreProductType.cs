@@ -24,6 +24,8 @@ namespace Snap.Core.ProductManagement.Snap
         Premium15000Symbols,
         PremiumUnlimitedSymbol,
         MetacomPageSet,
-        CoreFirstPageSet
+        CoreFirstPageSet,
+        UKFill,
+        USOri
     }
 }
