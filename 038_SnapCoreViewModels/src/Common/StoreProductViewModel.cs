@@ -96,6 +96,15 @@ namespace Snap.Core.ViewModels.Common
             
         }
 
+        /// <summary>
+        /// Card for the store item a request asked for, showing the store's own name and
+        /// description. When the request brought no product, the item is requested again.
+        /// </summary>
+        public StoreProductViewModel(SnapProductRequestResult request)
+            : this(request.SnapAppStoreProductType, null, null, null, true, false, request.Products?.FirstOrDefault())
+        {
+        }
+
         public SnapAppStoreProductType SnapProduct { get; }
 
         public StoreProductState ProductState

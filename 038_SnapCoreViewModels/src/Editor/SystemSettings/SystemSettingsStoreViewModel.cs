@@ -513,10 +513,10 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
 		{
 			// Only Gateway and Podd purchases produce a notification. All other product types are
 			// ignored.
-			if (product != SnapAppStoreProductType.Gateway && product != SnapAppStoreProductType.Podd)
+			if (product != SnapAppStoreProductType.GatewaySubscriptionMonthly && product != SnapAppStoreProductType.PODDSubscriptionMonthly)
 				return;
 
-			var name = product == SnapAppStoreProductType.Gateway ? Strings.GatewayPageSetName : Strings.PoddPageSetName;
+			var name = product == SnapAppStoreProductType.GatewaySubscriptionMonthly ? Strings.GatewayPageSetName : Strings.PoddPageSetName;
 			var message = string.Format(Strings.PurchasedContentMessageFormat, name);
 
 			_notificationService.QueueNotification(UINotification.Create(message));

@@ -45,6 +45,12 @@ namespace Snap.Core.ProductManagement.Snap
 
         public bool IsActivationKeyStore => _store is IActivationKeyAppStore;
 
+        /// <summary>
+        /// True once the store has reported a completed restore, until the purchases are
+        /// relinquished.
+        /// </summary>
+        public bool IsRestored { get; private set; }
+
         public void Dispose()
         {
             Dispose(true);
@@ -111,6 +117,21 @@ namespace Snap.Core.ProductManagement.Snap
             return new SnapAppStoreProductRequestResult(products, productRequestResult.Success, productRequestResult.LocalizedError);
         }
 
+        /// <summary>
+        /// Asks the store for the subscription item that sells the given Snap product. The result
+        /// names that product only when the store answers with exactly that item, else Unknown.
+        /// </summary>
+        public async Task<SnapProductRequestResult> GetSnapProductAsync(SnapProduct snapProduct)
+        {
+            var appStoreProduct = GetSubscriptionProductType(snapProduct);
+            var result = await RequestProducts(new[] { appStoreProduct });
+            var answeredProduct = result.Products != null && result.Products.Count == 1 && result.Products[0].SnapAppStoreProductType == appStoreProduct
+                ? snapProduct
+                : SnapProduct.Unknown;
+
+            return new SnapProductRequestResult(answeredProduct, appStoreProduct, result.Products, result.Success, result.LocalizedError);
+        }
+
         public Task PurchaseProductAsync(SnapAppStoreProductType appStoreProduct)
         {
             var productId = _getStoreProductId(appStoreProduct);
@@ -136,14 +157,20 @@ namespace Snap.Core.ProductManagement.Snap
 
         public override string? ToString() => _store?.ToString();
 
-        public Task<PurchaseRelinquishmentResult> RelinquishPurchasesAsync()
+        public async Task<PurchaseRelinquishmentResult> RelinquishPurchasesAsync()
         {
             if (!(_store is IActivationKeyAppStore activationKeyAppStore))
             {
                 throw new InvalidOperationException("Purchases can not be relinquished unless the store implements IActivationKeyAppStore");
             }
 
-            return activationKeyAppStore.RelinquishPurchasesAsync();
+            var result = await activationKeyAppStore.RelinquishPurchasesAsync();
+            if (result.Success)
+            {
+                IsRestored = false;
+            }
+
+            return result;
         }
 
         private void OnTransactionCompletedProxy(string productId, bool isRestore)
@@ -184,6 +211,7 @@ namespace Snap.Core.ProductManagement.Snap
 
         private void OnRestoreCompletedProxy()
         {
+            IsRestored = true;
             RestoreCompleted?.Invoke();
         }
 
@@ -207,6 +235,25 @@ namespace Snap.Core.ProductManagement.Snap
             }
 
             return SnapAppStoreProductType.Unknown;
+        }
+
+        /// <summary>
+        /// The subscription item that sells each product on the store page. Other products have
+        /// none.
+        /// </summary>
+        private static SnapAppStoreProductType GetSubscriptionProductType(SnapProduct snapProduct)
+        {
+            switch (snapProduct)
+            {
+                case SnapProduct.Speech:
+                    return SnapAppStoreProductType.SpeechSubscriptionMonthly;
+                case SnapProduct.PODD:
+                    return SnapAppStoreProductType.PODDSubscriptionMonthly;
+                case SnapProduct.Gateway:
+                    return SnapAppStoreProductType.GatewaySubscriptionMonthly;
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(snapProduct));
+            }
         }
 
         /// <summary>
