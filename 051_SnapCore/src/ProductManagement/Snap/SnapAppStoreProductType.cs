@@ -18,14 +18,6 @@ namespace Snap.Core.ProductManagement.Snap
         SpeechSubscriptionMonthly,
         PODDSubscriptionMonthly,
         GatewaySubscriptionMonthly,
-        MetacomSubscriptionMonthly,
-        Unlock,
-        PageSetSubscription,
-        Premium15000Symbols,
-        PremiumUnlimitedSymbol,
-        MetacomPageSet,
-        CoreFirstPageSet,
-        UKFill,
-        USOri
+        MetacomSubscriptionMonthly
     }
 }
