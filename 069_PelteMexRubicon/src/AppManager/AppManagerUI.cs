@@ -1,15 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using PelteMex.AppManager;
 using PelteMex.Atom;
 using PelteMex.Interfaces;
+using PelteMex.LWData;
 
 namespace PelteMex.Rubicon.AppManager
 {
     /// <summary>
     /// The app's UI side: the open windows and the current one, and the exit requests hosts listen
-    /// to (raised by the app's exit commands). Mode and undo changes are hooks for a UI to show
-    /// them; this class has no dialogs of its own, so GetSystemDialog gives null.
+    /// to (raised by the app's exit commands). Mode, undo, edit and status changes are hooks for
+    /// a UI to show them; this class has no dialogs of its own, so GetSystemDialog gives null
+    /// and QuerySymbol is cancelled.
     /// </summary>
     public class AppManagerUI : IAppManagerUI
     {
@@ -30,6 +33,30 @@ namespace PelteMex.Rubicon.AppManager
         public virtual T GetSystemDialog<T>(MainWindow mainWindow) where T : IAtomSystemDialog
         {
             return default(T);
+        }
+
+        public virtual void SetStatusText(string statusText, StatusTextType type)
+        {
+        }
+
+        public virtual void OnEditStatusChanged(MainWindow mainWindow, bool isEdited)
+        {
+        }
+
+        public virtual void PageUpdated(Page page)
+        {
+        }
+
+        public virtual void TryCreateGadget(Atom.Atom atom)
+        {
+        }
+
+        /// <summary>
+        /// Without a dialog of its own the query is cancelled.
+        /// </summary>
+        public virtual Task<(QueryResult Result, SymbolReference SymbolRef)> QuerySymbol(string text, ProjectSys.MpsMediaCacheManager mediaManager)
+        {
+            return Task.FromResult((QueryResult.Cancel, (SymbolReference)null));
         }
     }
 }

@@ -15,6 +15,24 @@ namespace PelteMex.Rubicon.Design
         }
 
         /// <summary>
+        /// Snaps the point the way the type says: Down and Up take the grid line at or before, at
+        /// or after each value, so with a grid of 10 Up turns (52, 38) into (60, 40).
+        /// </summary>
+        public static void SnapToGrid(ref Point point, int gridSize, DesignSnapType type)
+        {
+            if (type == DesignSnapType.Nearest || gridSize < 1)
+            {
+                SnapToGrid(ref point, gridSize);
+                return;
+            }
+
+            if (type == DesignSnapType.Down)
+                point = new Point(Floor(point.X, gridSize), Floor(point.Y, gridSize));
+            else
+                point = new Point(-Floor(-point.X, gridSize), -Floor(-point.Y, gridSize));
+        }
+
+        /// <summary>
         /// Moves the rectangle's corner to the nearest grid point; its size is kept.
         /// </summary>
         public static void SnapToGrid(ref Rectangle rect, int gridSize)

@@ -1,4 +1,5 @@
 using Briteza.Atlas.Skia;
+using PelteMex.Core;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Themes;
 using SkiaSharp;

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using PelteMex.Atom;
 using PelteMex.Interfaces;
+using PelteMex.LWData;
 
 namespace PelteMex.AppManager
 {
@@ -27,5 +29,30 @@ namespace PelteMex.AppManager
         void OnModeChanged(IMainWindowHost host, ApplicationMode prevMode, ApplicationMode newMode);
         void OnUndoChanged(IMainWindowHost host);
         T GetSystemDialog<T>(MainWindow mainWindow) where T : IAtomSystemDialog;
+
+        /// <summary>
+        /// Shows a status text in the part the type names; null clears that part.
+        /// </summary>
+        void SetStatusText(string statusText, StatusTextType type);
+
+        /// <summary>
+        /// Tells whether the window has edits that are not saved yet.
+        /// </summary>
+        void OnEditStatusChanged(MainWindow mainWindow, bool isEdited);
+
+        /// <summary>
+        /// Tells that the page was saved.
+        /// </summary>
+        void PageUpdated(Page page);
+
+        /// <summary>
+        /// Asks the UI to offer the atom as a gadget, where it can be one.
+        /// </summary>
+        void TryCreateGadget(Atom.Atom atom);
+
+        /// <summary>
+        /// Lets the user pick a symbol for the text; Cancel leaves the symbol as it was.
+        /// </summary>
+        Task<(QueryResult Result, SymbolReference SymbolRef)> QuerySymbol(string text, ProjectSys.MpsMediaCacheManager mediaManager);
     }
 }

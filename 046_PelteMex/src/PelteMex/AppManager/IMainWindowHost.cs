@@ -51,5 +51,10 @@ namespace PelteMex.AppManager
         void OnPrePageEdit(Page page, string name);
 
         void OnPostPageEdit(Page page, string name);
+
+        /// <summary>
+        /// Called when an atom of the window was moved, resized or scaled.
+        /// </summary>
+        void OnChildTransformChanged(Atom.Atom child, AtomTransformType type);
     }
 }

@@ -18,6 +18,11 @@ namespace PelteMex.AppManager
         Color TextHighlightColor1 { get; set; }
         Color TextHighlightColor2 { get; set; }
 
+        /// <summary>
+        /// The unit design mode shows positions and sizes in.
+        /// </summary>
+        UnitType UnitType { get; }
+
         void LoadSettings();
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Xml;
 using System.Xml.XPath;
@@ -23,6 +24,11 @@ namespace PelteMex.Atom
 
         protected readonly MainWindow _mainWindow;
 
+        /// <summary>
+        /// Asked of each atom a search meets: true where the atom qualifies.
+        /// </summary>
+        public delegate bool AtomCallbackDelegate(Atom atom);
+
         protected Atom(MainWindow mainWindow)
         {
             _mainWindow = mainWindow;
@@ -37,10 +43,42 @@ namespace PelteMex.Atom
 
         public IMainWindowHost MainWindowHost => MainWindow?.MainWindowHost;
 
+        private AtomOpen _parent;
+
         /// <summary>
         /// The atom that holds this one; null for a main window and for atoms not yet added.
+        /// Setting it moves the atom into the new parent's children (on top), so null takes it
+        /// off its page.
         /// </summary>
-        public AtomOpen Parent { get; internal set; }
+        public AtomOpen Parent
+        {
+            get => _parent;
+            set
+            {
+                if (_parent == value)
+                    return;
+
+                _parent?.Children.Remove(this);
+                _parent = value;
+                if (value != null && !value.Children.Contains(this))
+                    value.Children.Add(this);
+            }
+        }
+
+        /// <summary>
+        /// Set while the atom is in design mode's selection.
+        /// </summary>
+        public bool Selected { get; set; }
+
+        /// <summary>
+        /// A locked atom is not hit in design mode unless HitTestAllowLocked is asked for.
+        /// </summary>
+        public bool Locked { get; set; }
+
+        /// <summary>
+        /// The area children and content are placed in, in the atom's own coordinates.
+        /// </summary>
+        public virtual Rectangle ClientRect => new Rectangle(Point.Empty, Size);
 
         public string Name { get; set; }
 
@@ -99,6 +137,207 @@ namespace PelteMex.Atom
         public virtual bool ContainsScreenPoint(Point pt)
         {
             return ScreenRect.Contains(pt);
+        }
+
+        /// <summary>
+        /// The topmost atom at the point, this one or one of its descendants, that has the
+        /// capabilities; a locked atom only where HitTestAllowLocked is asked for. Null when none.
+        /// </summary>
+        public Atom HitTest(Point pt, Capability capabilities)
+        {
+            Point hitPoint = Point.Empty;
+            return HitTest(pt, ref hitPoint, capabilities, 0, null);
+        }
+
+        /// <summary>
+        /// As HitTest above, among the atoms the callback accepts (all where it is null), passing
+        /// over the first skip of them from the top. hitPoint becomes the point in the found atom's
+        /// own coordinates.
+        /// </summary>
+        public Atom HitTest(Point pt, ref Point hitPoint, Capability capabilities, int skip, AtomCallbackDelegate callback)
+        {
+            var hits = new List<Atom>();
+            CollectHits(pt, capabilities, callback, hits);
+            if (skip < 0 || skip >= hits.Count)
+                return null;
+
+            Atom hit = hits[skip];
+            hitPoint = new Point(pt.X - hit.ScreenRect.X, pt.Y - hit.ScreenRect.Y);
+            return hit;
+        }
+
+        private void CollectHits(Point pt, Capability capabilities, AtomCallbackDelegate callback, List<Atom> hits)
+        {
+            if (!ContainsScreenPoint(pt))
+                return;
+
+            if (this is AtomOpen open)
+            {
+                for (int i = open.Children.Count - 1; i >= 0; i--)
+                    open.Children[i].CollectHits(pt, capabilities, callback, hits);
+            }
+
+            if (IsHitCandidate(capabilities) && (callback == null || callback(this)))
+                hits.Add(this);
+        }
+
+        /// <summary>
+        /// Hands each atom below this one that lies inside the rectangle (or only crosses it, when
+        /// crossing is set) and has the capabilities to the callback, and counts those it accepts.
+        /// The atoms inside an accepted one are not visited.
+        /// </summary>
+        public int HitTest(Rectangle rect, Capability capabilities, bool crossing, AtomCallbackDelegate callback)
+        {
+            int count = 0;
+            if (this is AtomOpen open)
+            {
+                foreach (var child in open.Children.ToArray())
+                {
+                    Rectangle childRect = child.ScreenRect;
+                    bool inside = crossing ? rect.IntersectsWith(childRect) : rect.Contains(childRect);
+                    if (inside && child.IsHitCandidate(capabilities) && callback(child))
+                        count++;
+                    else
+                        count += child.HitTest(rect, capabilities, crossing, callback);
+                }
+            }
+
+            return count;
+        }
+
+        private bool IsHitCandidate(Capability capabilities)
+        {
+            if (Locked && (capabilities & Capability.HitTestAllowLocked) == Capability.NoCapabilities)
+                return false;
+
+            return HasCapability(capabilities & ~Capability.HitTestAllowLocked);
+        }
+
+        /// <summary>
+        /// Maps a point from one atom's coordinates to another's (client coordinates where the
+        /// flag says so); a null atom stands for window coordinates.
+        /// </summary>
+        public static void MapPoint(Atom from, bool fromClient, Atom to, bool toClient, ref Point pt)
+        {
+            if (from != null)
+            {
+                pt.Offset(from.ScreenRect.Location);
+                if (fromClient)
+                    pt.Offset(from.ClientRect.Location);
+            }
+
+            if (to != null)
+            {
+                pt.Offset(-to.ScreenRect.X, -to.ScreenRect.Y);
+                if (toClient)
+                    pt.Offset(-to.ClientRect.X, -to.ClientRect.Y);
+            }
+        }
+
+        /// <summary>
+        /// Moves the rectangle (given the size) into the bounds: its right and bottom edges are
+        /// pulled in first, then its left and top ones, so a rectangle larger than the bounds
+        /// keeps their top left corner.
+        /// </summary>
+        public static void ValidateBoundingBox(ref RectangleF rect, Rectangle bounds, Size size)
+        {
+            rect.Size = size;
+            if (rect.Right > bounds.Right)
+                rect.X = bounds.Right - rect.Width;
+            if (rect.Bottom > bounds.Bottom)
+                rect.Y = bounds.Bottom - rect.Height;
+            if (rect.X < bounds.Left)
+                rect.X = bounds.Left;
+            if (rect.Y < bounds.Top)
+                rect.Y = bounds.Top;
+        }
+
+        /// <summary>
+        /// Gives the atom a name no other atom on its page has: its own name, or its
+        /// FriendlyObjectName where it has none, numbered from 2 where that is taken.
+        /// </summary>
+        public void ValidateName()
+        {
+            Atom root = (Atom)PageOf() ?? Parent;
+            string baseName = string.IsNullOrEmpty(Name) ? FriendlyObjectName : Name;
+            string name = baseName;
+            for (int n = 2; root != null && root.IsNameUsed(name, this); n++)
+                name = baseName + " " + n;
+            Name = name;
+        }
+
+        private bool IsNameUsed(string name, Atom except)
+        {
+            if (this != except && Name == name)
+                return true;
+
+            return this is AtomOpen open && open.Children.Any(child => child.IsNameUsed(name, except));
+        }
+
+        /// <summary>
+        /// The font the atom's text is shown in; null for an atom without text.
+        /// </summary>
+        public virtual FontDescr GetTextFormattingStyle()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// The style Paste Style hands to other atoms: the atom's text formatting.
+        /// </summary>
+        public FontDescr CopyStyle()
+        {
+            return GetTextFormattingStyle();
+        }
+
+        /// <summary>
+        /// Takes over a copied style; an atom without text has none to take.
+        /// </summary>
+        public virtual void PasteStyle(FontDescr style)
+        {
+        }
+
+        /// <summary>
+        /// Whether the atom takes the child; only containers do.
+        /// </summary>
+        public virtual bool CanAddChild(Atom child)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Called before design mode deletes the atom.
+        /// </summary>
+        public virtual void BeforeDelete()
+        {
+        }
+
+        /// <summary>
+        /// Only a Button without text or symbol is blank.
+        /// </summary>
+        public virtual bool IsBlankButton()
+        {
+            return false;
+        }
+
+        public virtual void OnKeyDown(KeyEventArgs e)
+        {
+        }
+
+        public virtual void OnKeyPress(KeyPressEventArgs e)
+        {
+        }
+
+        public virtual void OnKeyUp(KeyEventArgs e)
+        {
+        }
+
+        public virtual void OnSysButtonDown(SysButton eBtn)
+        {
+        }
+
+        public virtual void OnSysButtonUp(SysButton eBtn)
+        {
         }
 
         /// <summary>
@@ -388,6 +627,17 @@ namespace PelteMex.Atom
             GroupScanType = sourceAtom.GroupScanType;
             ScanOrder = sourceAtom.ScanOrder;
             AudioCue = sourceAtom.AudioCue;
+        }
+
+        /// <summary>
+        /// A new atom of the same type with the source's data and its unique id; the children of
+        /// a container are cloned with it.
+        /// </summary>
+        public virtual object Clone()
+        {
+            var clone = (Atom)Activator.CreateInstance(GetType(), _mainWindow);
+            clone.CopyOrClone(this, false, true);
+            return clone;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Xml;
 using System.Xml.XPath;
 
@@ -44,6 +45,64 @@ namespace PelteMex.Atom
         }
 
         /// <summary>
+        /// How the container places its children; a plain container leaves them where they are put.
+        /// </summary>
+        public virtual AtomLayoutType LayoutType => AtomLayoutType.None;
+
+        /// <summary>
+        /// True for a container that arranges its children itself.
+        /// </summary>
+        public virtual bool IsAutoArrange()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Sizes the child to the whole client area.
+        /// </summary>
+        public virtual void FillWith(Atom child)
+        {
+            child.BoundingBox = ClientRect;
+            child.Invalidate();
+        }
+
+        /// <summary>
+        /// Where a child dropped on the rectangle (window coordinates) goes: at that place,
+        /// relative to this container, on top of the other children.
+        /// </summary>
+        public virtual AtomInsertPos GetInsertPos(RectangleF rect)
+        {
+            var location = Point.Round(new PointF(rect.X - ScreenRect.X, rect.Y - ScreenRect.Y));
+            return new AtomInsertPos(location.X, location.Y, Children.Count);
+        }
+
+        /// <summary>
+        /// Moves the atom here at the position; the parent it had is redrawn.
+        /// </summary>
+        public virtual void InsertAtPos(Atom atom, AtomInsertPos pos, AtomOpen oldParent)
+        {
+            oldParent?.Invalidate();
+            atom.Parent = null;
+            atom.BoundingBox = new Rectangle(pos.X, pos.Y, atom.BoundingBox.Width, atom.BoundingBox.Height);
+            Children.Insert(System.Math.Min(pos.Index, Children.Count), atom);
+            atom.Parent = this;
+            atom.Invalidate();
+        }
+
+        /// <summary>
+        /// A full copy or clone takes clones of the children with it.
+        /// </summary>
+        protected override void CopyOrClone(Atom sourceAtom, bool isCopy, bool fullCopy)
+        {
+            base.CopyOrClone(sourceAtom, isCopy, fullCopy);
+            if (fullCopy && sourceAtom is AtomOpen source)
+            {
+                foreach (var child in source.Children)
+                    AddChild((Atom)child.Clone());
+            }
+        }
+
+        /// <summary>
         /// In a group scan a container below the target (other than a page) stands for its
         /// children as one group item, and is listed in selectAll; otherwise the container is
         /// added like any atom and then its children, in order.
@@ -72,6 +131,11 @@ namespace PelteMex.Atom
         protected virtual bool CanAddChild(Atom child, Type type)
         {
             return true;
+        }
+
+        public override bool CanAddChild(Atom child)
+        {
+            return CanAddChild(child, child.GetType());
         }
 
         /// <summary>

@@ -247,6 +247,36 @@ namespace PelteMex.Atom
                 base.AddToScreenModel(target, screenModel, selectAll, capabilities, flags, dragAtom);
         }
 
+        /// <summary>
+        /// The atom that takes the window's key and system button input; null for none.
+        /// </summary>
+        public Atom Focus { get; set; }
+
+        /// <summary>
+        /// The pages open in the window: the current page, then the modal pages from the top down.
+        /// </summary>
+        public IEnumerable<Page> GetOpenPages()
+        {
+            if (CurrentPage != null)
+                yield return CurrentPage;
+            foreach (var page in _modalStack)
+                yield return page;
+        }
+
+        /// <summary>
+        /// Shows the current page at the scale; the page then no longer fits the window.
+        /// </summary>
+        public void ScaleCurrentPage(PointF scale)
+        {
+            if (CurrentPage == null)
+                return;
+
+            _fitPage = false;
+            CurrentPage.Scale = scale;
+            MainWindowHost?.OnChildTransformChanged(CurrentPage, AtomTransformType.LocalChanged);
+            Invalidate();
+        }
+
         #region IInputHandler
 
         /// <summary>
@@ -313,16 +343,19 @@ namespace PelteMex.Atom
             }
         }
 
-        public void OnKeyDown(KeyEventArgs e)
+        public override void OnKeyDown(KeyEventArgs e)
         {
+            Focus?.OnKeyDown(e);
         }
 
-        public void OnKeyUp(KeyEventArgs e)
+        public override void OnKeyUp(KeyEventArgs e)
         {
+            Focus?.OnKeyUp(e);
         }
 
-        public void OnKeyPress(KeyPressEventArgs e)
+        public override void OnKeyPress(KeyPressEventArgs e)
         {
+            Focus?.OnKeyPress(e);
         }
 
         public override void OnDragEnter(DragEventArgs e)
@@ -341,12 +374,14 @@ namespace PelteMex.Atom
         {
         }
 
-        public void OnSysButtonDown(SysButton eBtn)
+        public override void OnSysButtonDown(SysButton eBtn)
         {
+            Focus?.OnSysButtonDown(eBtn);
         }
 
-        public void OnSysButtonUp(SysButton eBtn)
+        public override void OnSysButtonUp(SysButton eBtn)
         {
+            Focus?.OnSysButtonUp(eBtn);
         }
 
         #endregion IInputHandler

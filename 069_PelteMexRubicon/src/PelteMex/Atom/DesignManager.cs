@@ -51,6 +51,11 @@ namespace PelteMex.Atom
         /// </summary>
         public List<ClipboardItem> ClipboardList { get; } = new List<ClipboardItem>();
 
+        /// <summary>
+        /// The style last copied with Copy Style; null before one is.
+        /// </summary>
+        public FontDescr ClipboardStyle { get; set; }
+
         public void ClipboardClear()
         {
             ClipboardList.Clear();
