@@ -62,7 +62,7 @@ namespace Snap.Windows.WinUI.Common
             _appWindow = this.AppWindow;
             _appWindow.SetIcon(System.IO.Path.Combine(global::Windows.ApplicationModel.Package.Current.InstalledLocation.Path, "Assets", "Square16x16.ico"));
             _appWindow.Changed += OnAppWindowChanged;
-            _powerUserChangedEventSubscription = Snap.Core.ViewModels.Utilities.WeakSubscriptionExtensions.SafeWeakSubscribe<Snap.Core.SnapServer>(GlobalSettings.PowerUser, nameof(Snap.Core.SnapServer.IsEnabled), OnPowerUserChanged);
+            _powerUserChangedEventSubscription = Snap.Core.ViewModels.Utilities.WeakSubscriptionExtensions.SafeWeakSubscribe<Snap.Core.PowerUserSettings>(GlobalSettings.PowerUser, nameof(Snap.Core.PowerUserSettings.IsEnabled), OnPowerUserChanged);
             // Applies the current power-user state to the title. It must follow the _appWindow
             // assignment, because OnPowerUserChanged writes to it.
             OnPowerUserChanged(this, null);
@@ -333,7 +333,7 @@ namespace Snap.Windows.WinUI.Common
         }
     }
 
-    public sealed partial class SplashWindow : Microsoft.UI.Xaml.Window, Microsoft.UI.Xaml.Markup.IComponentConnector
+    public sealed partial class SplashWindow : Microsoft.UI.Xaml.Window
     {
 
 

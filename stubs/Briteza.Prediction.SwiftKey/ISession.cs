@@ -12,6 +12,10 @@ namespace Briteza.Prediction.SwiftKey
 
         IPredictor Predictor { get; }
 
+        IPunctuator Punctuator { get; }
+
+        ISentenceSegmenter SentenceSegmenter { get; }
+
         Task<bool> Load(IModelSetDescription description);
 
         Task EnableStochasticTokenization(bool enable);

@@ -7,7 +7,7 @@ namespace Snap.Core.Common
     /// </summary>
     public static class AspectHelper
     {
-        public static BritezaSize CalcAspectSize(BritezaSize availableSize, BritezaSize imageSize)
+        public static BritezaSize CalcAspectSize(this BritezaSize availableSize, BritezaSize imageSize)
         {
             var rect = CalcAspectRect(availableSize, imageSize, BritezaHorizontalAlignment.Left, BritezaVerticalAlignment.Top);
             return new BritezaSize(rect.Width, rect.Height);

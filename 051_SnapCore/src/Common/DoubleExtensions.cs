@@ -17,5 +17,10 @@ namespace Snap.Core.Common
         {
             return IsZero((double)value, tolerance);
         }
+
+        public static bool IsNaN(this double value)
+        {
+            return double.IsNaN(value);
+        }
     }
 }

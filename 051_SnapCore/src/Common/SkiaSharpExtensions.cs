@@ -257,7 +257,7 @@ namespace Snap.Core.Common
       return pixelData;
     }
 
-    public static BritezaSize GetSkSvgNativeSize(SKSvg svgFile)
+    public static BritezaSize GetSkSvgNativeSize(this SKSvg svgFile)
     {
       try
       {

@@ -240,7 +240,7 @@ public static class AccessHighlightHelper
     {
         if (sharpenVisual == null) return;
 
-        if (sharpen.Type == SharpenType.ClockSharpen)
+        if (sharpen.Type == SharpenType.Clock)
         {
             PerformClockSharpen(sharpenVisual, sharpen.Timing, sharpen.FeedbackRadius, sharpenBounds, color);
         }
@@ -248,7 +248,7 @@ public static class AccessHighlightHelper
         {
             PerformShrinkingDotSharpen(sharpenVisual, sharpen.Timing, sharpen.FeedbackRadius, sharpenBounds, color);
         }
-        else if (sharpen.Type == SharpenType.Pulsate)
+        else if (sharpen.Type == SharpenType.PulsatingDot)
         {
             PerformPulsatingDotSharpen(sharpenVisual, sharpen.FeedbackRadius, sharpenBounds, color);
         }

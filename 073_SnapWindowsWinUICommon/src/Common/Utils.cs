@@ -59,10 +59,10 @@ namespace Snap.Windows.WinUI.Common.Common
             FlagKey(VirtualKey.Shift, KeyModifier.Shift);
             // The side-independent codes are checked, so either left or right Control or Alt sets
             // the flag.
-            FlagKey(VirtualKey.Control, KeyModifier.Ctrl);
-            FlagKey(VirtualKey.Menu, KeyModifier.Alt); // Menu = Alt key in WinRT
-            FlagKey(VirtualKey.LeftWindows, KeyModifier.Gui);
-            FlagKey(VirtualKey.RightWindows, KeyModifier.Gui);
+            FlagKey(VirtualKey.Control, KeyModifier.Control);
+            FlagKey(VirtualKey.Menu, KeyModifier.Menu); // Menu = Alt key in WinRT
+            FlagKey(VirtualKey.LeftWindows, KeyModifier.Machine);
+            FlagKey(VirtualKey.RightWindows, KeyModifier.Machine);
 
             return modifiers;
         }
@@ -88,12 +88,12 @@ namespace Snap.Windows.WinUI.Common.Common
                 case VirtualKey.Back: return KeyCode.Backspace;
                 case VirtualKey.Tab: return KeyCode.Tab;
                 case VirtualKey.Enter: return KeyCode.Enter;
-                case VirtualKey.LeftShift: return KeyCode.LShift;
-                case VirtualKey.RightShift: return KeyCode.RShift;
-                case VirtualKey.LeftControl: return KeyCode.LControl;
-                case VirtualKey.RightControl: return KeyCode.RControl;
-                case VirtualKey.LeftMenu: return KeyCode.LAlt;
-                case VirtualKey.RightMenu: return KeyCode.RAlt;
+                case VirtualKey.LeftShift: return KeyCode.LeftShift;
+                case VirtualKey.RightShift: return KeyCode.RightShift;
+                case VirtualKey.LeftControl: return KeyCode.LeftControl;
+                case VirtualKey.RightControl: return KeyCode.RightControl;
+                case VirtualKey.LeftMenu: return KeyCode.LeftMenu;
+                case VirtualKey.RightMenu: return KeyCode.RightMenu;
                 case VirtualKey.Pause: return KeyCode.Pause;
                 case VirtualKey.CapitalLock: return KeyCode.CapsLock;
                 case VirtualKey.Escape: return KeyCode.Escape;
@@ -104,26 +104,26 @@ namespace Snap.Windows.WinUI.Common.Common
                 case VirtualKey.Home: return KeyCode.Home;
 
                 // Arrows
-                case VirtualKey.Left: return KeyCode.LeftArrow;
-                case VirtualKey.Up: return KeyCode.UpArrow;
-                case VirtualKey.Right: return KeyCode.RightArrow;
-                case VirtualKey.Down: return KeyCode.DownArrow;
+                case VirtualKey.Left: return KeyCode.Left;
+                case VirtualKey.Up: return KeyCode.Up;
+                case VirtualKey.Right: return KeyCode.Right;
+                case VirtualKey.Down: return KeyCode.Down;
 
                 // Insert/Delete
                 case VirtualKey.Insert: return KeyCode.Insert;
                 case VirtualKey.Delete: return KeyCode.Delete;
 
                 // Number row 0–9
-                case VirtualKey.Number0: return KeyCode.Zero;
-                case VirtualKey.Number1: return KeyCode.One;
-                case VirtualKey.Number2: return KeyCode.Two;
-                case VirtualKey.Number3: return KeyCode.Three;
-                case VirtualKey.Number4: return KeyCode.Four;
-                case VirtualKey.Number5: return KeyCode.Five;
-                case VirtualKey.Number6: return KeyCode.Six;
-                case VirtualKey.Number7: return KeyCode.Seven;
-                case VirtualKey.Number8: return KeyCode.Eight;
-                case VirtualKey.Number9: return KeyCode.Nine;
+                case VirtualKey.Number0: return KeyCode.Number0;
+                case VirtualKey.Number1: return KeyCode.Number1;
+                case VirtualKey.Number2: return KeyCode.Number2;
+                case VirtualKey.Number3: return KeyCode.Number3;
+                case VirtualKey.Number4: return KeyCode.Number4;
+                case VirtualKey.Number5: return KeyCode.Number5;
+                case VirtualKey.Number6: return KeyCode.Number6;
+                case VirtualKey.Number7: return KeyCode.Number7;
+                case VirtualKey.Number8: return KeyCode.Number8;
+                case VirtualKey.Number9: return KeyCode.Number9;
 
                 // Letters A–Z
                 case VirtualKey.A: return KeyCode.A;
@@ -154,33 +154,33 @@ namespace Snap.Windows.WinUI.Common.Common
                 case VirtualKey.Z: return KeyCode.Z;
 
                 // Common OS key
-                case VirtualKey.LeftWindows: return KeyCode.LGui;
-                case VirtualKey.RightWindows: return KeyCode.RGui;
+                case VirtualKey.LeftWindows: return KeyCode.LeftMachine;
+                case VirtualKey.RightWindows: return KeyCode.RightMachine;
 
                 // Number pad
-                case VirtualKey.NumberPad0: return KeyCode.NumPad0;
-                case VirtualKey.NumberPad1: return KeyCode.NumPad1;
-                case VirtualKey.NumberPad2: return KeyCode.NumPad2;
-                case VirtualKey.NumberPad3: return KeyCode.NumPad3;
-                case VirtualKey.NumberPad4: return KeyCode.NumPad4;
-                case VirtualKey.NumberPad5: return KeyCode.NumPad5;
-                case VirtualKey.NumberPad6: return KeyCode.NumPad6;
-                case VirtualKey.NumberPad7: return KeyCode.NumPad7;
-                case VirtualKey.NumberPad8: return KeyCode.NumPad8;
-                case VirtualKey.NumberPad9: return KeyCode.NumPad9;
+                case VirtualKey.NumberPad0: return KeyCode.NumberPad0;
+                case VirtualKey.NumberPad1: return KeyCode.NumberPad1;
+                case VirtualKey.NumberPad2: return KeyCode.NumberPad2;
+                case VirtualKey.NumberPad3: return KeyCode.NumberPad3;
+                case VirtualKey.NumberPad4: return KeyCode.NumberPad4;
+                case VirtualKey.NumberPad5: return KeyCode.NumberPad5;
+                case VirtualKey.NumberPad6: return KeyCode.NumberPad6;
+                case VirtualKey.NumberPad7: return KeyCode.NumberPad7;
+                case VirtualKey.NumberPad8: return KeyCode.NumberPad8;
+                case VirtualKey.NumberPad9: return KeyCode.NumberPad9;
 
-                // Only the numpad keys reach Asterisk and ForwardSlash. The main-row '/' and
+                // Only the numpad keys reach Multiply and Divide. The main-row '/' and
                 // Shift+8 are not mapped here.
-                case VirtualKey.Multiply: return KeyCode.Asterisk;       // Numpad *
+                case VirtualKey.Multiply: return KeyCode.Multiply;       // Numpad *
                 case VirtualKey.Add:                                     // Numpad +
-                case OemPlus: return KeyCode.Plus;                       // '=' key
+                case OemPlus: return KeyCode.Add;                       // '=' key
                 // Separator and Decimal keep numpad-specific codes, unlike + and -, which merge
                 // with the main row.
-                case VirtualKey.Separator: return KeyCode.NumSeparator;  // Numpad separator
+                case VirtualKey.Separator: return KeyCode.Separator;  // Numpad separator
                 case VirtualKey.Subtract:                                // Numpad -
-                case OemMinus: return KeyCode.Minus;                     // '-' key
-                case VirtualKey.Decimal: return KeyCode.NumDecimal;      // Numpad .
-                case VirtualKey.Divide: return KeyCode.ForwardSlash;     // Numpad /
+                case OemMinus: return KeyCode.Subtract;                     // '-' key
+                case VirtualKey.Decimal: return KeyCode.Decimal;      // Numpad .
+                case VirtualKey.Divide: return KeyCode.Divide;     // Numpad /
 
                 // Function keys
                 case VirtualKey.F1: return KeyCode.F1;
@@ -209,13 +209,13 @@ namespace Snap.Windows.WinUI.Common.Common
                 case VirtualKey.F24: return KeyCode.F24;
 
                 // Locks
-                case VirtualKey.NumberKeyLock: return KeyCode.NumLock;
+                case VirtualKey.NumberKeyLock: return KeyCode.NumberLock;
                 case VirtualKey.Scroll: return KeyCode.ScrollLock;
 
                 // Shift, Control, Alt
                 case VirtualKey.Shift: return KeyCode.Shift;
                 case VirtualKey.Control: return KeyCode.Control;
-                case VirtualKey.Menu: return KeyCode.Alt;
+                case VirtualKey.Menu: return KeyCode.Menu;
 
                 // An unmapped key, such as Snapshot or most punctuation, cannot be told apart from
                 // VirtualKey.None.

@@ -8,6 +8,7 @@ using Snap.Core.Common;
 using Svg.Skia;
 using Briteza.DataStructures;
 using Win2DMetafile;
+using System.IO;
 using CanvasMetafile = Win2DMetafile.CanvasMetafile;
 using Size = global::Windows.Foundation.Size;
 using Rect = global::Windows.Foundation.Rect;

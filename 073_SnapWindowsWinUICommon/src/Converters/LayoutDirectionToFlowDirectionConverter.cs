@@ -11,7 +11,7 @@ namespace Snap.Windows.WinUI.Common.Converters
         {
             // The bound value is ignored. Direction comes from the app-wide layout setting, so the
             // result changes only when the binding re-evaluates.
-            var flowDirection = SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.RTL ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
+            var flowDirection = SnapLayoutHelper.UserInterfaceLayoutDirection == UserInterfaceLayoutDirection.RightToLeft ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
             return flowDirection;
         }
 

@@ -474,7 +474,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
                 return;
             }
 
-            if (ActivationMethod == GazeSelectionActivationMethod.BlinkActivate)
+            if (ActivationMethod == GazeSelectionActivationMethod.Blink)
             {
                 _regionMonitor = new BlinkRegionMonitor(_window, _intLib, FacAdapter.Fac_TrackedEye, MinBlinkTime, MaxBlinkTime);
 
@@ -524,7 +524,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
             }
 
             var isBlinkRegionMonitor = _regionMonitor is BlinkRegionMonitor;
-            var isBlinkActivationMethod = ActivationMethod == GazeSelectionActivationMethod.BlinkActivate;
+            var isBlinkActivationMethod = ActivationMethod == GazeSelectionActivationMethod.Blink;
 
             // The monitor is rebuilt when its kind no longer matches the activation method. A
             // blink monitor is also rebuilt when its blink times or tracked eye differ from the
@@ -630,7 +630,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         static WindowsControlMode AdapterToSnap(AdapterWindowsControlMode adapterWindowsControlMode) => adapterWindowsControlMode switch
         {
             AdapterWindowsControlMode.None => WindowsControlMode.None,
-            AdapterWindowsControlMode.Mouse => WindowsControlMode.Mouse,
+            AdapterWindowsControlMode.MouseEmulation => WindowsControlMode.Mouse,
             AdapterWindowsControlMode.Touch => WindowsControlMode.Touch,
             _ => WindowsControlMode.None,
         };
@@ -638,7 +638,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         static AdapterWindowsControlMode SnapToAdapter(WindowsControlMode windowsControlMode) => windowsControlMode switch
         {
             WindowsControlMode.None => AdapterWindowsControlMode.None,
-            WindowsControlMode.Mouse => AdapterWindowsControlMode.Mouse,
+            WindowsControlMode.Mouse => AdapterWindowsControlMode.MouseEmulation,
             WindowsControlMode.Touch => AdapterWindowsControlMode.Touch,
             _ => AdapterWindowsControlMode.None,
         };
@@ -650,8 +650,8 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         {
             AdapterActivationMethod.None => GazeSelectionActivationMethod.None,
             AdapterActivationMethod.SelectOnGaze => GazeSelectionActivationMethod.SelectOnGaze,
-            AdapterActivationMethod.DwellActivate => GazeSelectionActivationMethod.DwellActivate,
-            AdapterActivationMethod.BlinkActivate => GazeSelectionActivationMethod.BlinkActivate,
+            AdapterActivationMethod.Dwell => GazeSelectionActivationMethod.Dwell,
+            AdapterActivationMethod.Blink => GazeSelectionActivationMethod.Blink,
             _ => GazeSelectionActivationMethod.None,
         };
 
@@ -682,12 +682,12 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
 
             return switchKey.GetValueOrDefault() switch
             {
-                AdapterSwitchKey.UpArrow => ConsoleKey.UpArrow,
-                AdapterSwitchKey.DownArrow => ConsoleKey.DownArrow,
-                AdapterSwitchKey.LeftArrow => ConsoleKey.LeftArrow,
-                AdapterSwitchKey.RightArrow => ConsoleKey.RightArrow,
+                AdapterSwitchKey.Up => ConsoleKey.UpArrow,
+                AdapterSwitchKey.Down => ConsoleKey.DownArrow,
+                AdapterSwitchKey.Left => ConsoleKey.LeftArrow,
+                AdapterSwitchKey.Right => ConsoleKey.RightArrow,
                 AdapterSwitchKey.Tab => ConsoleKey.Tab,
-                AdapterSwitchKey.Spacebar => ConsoleKey.Spacebar,
+                AdapterSwitchKey.Space => ConsoleKey.Spacebar,
                 AdapterSwitchKey.Enter => ConsoleKey.Enter,
                 AdapterSwitchKey.Zero => ConsoleKey.D0,
                 AdapterSwitchKey.One => ConsoleKey.D1,

@@ -1,5 +1,6 @@
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
+using Snap.Core;
 using Snap.Core.Services;
 
 namespace Snap.Windows.WinUI.Common.EyeTracking

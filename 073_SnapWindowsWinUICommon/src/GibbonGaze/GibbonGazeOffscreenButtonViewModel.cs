@@ -202,7 +202,7 @@ public class GibbonGazeOffscreenButtonViewModel : OffscreenButtonViewModel
                 sharpen = _buttonHandler.User.Settings.GetAccessMethodSharpen(highlightInfo.Timing.Value);
             }
 
-            if (sharpen.Type != SharpenType.Disabled)
+            if (sharpen.Type != SharpenType.None)
             {
                 // Fraction of the dwell already spent, so the animation resumes from the current
                 // progress and reaches full brightness as the dwell ends. With TotalTime 1000 and

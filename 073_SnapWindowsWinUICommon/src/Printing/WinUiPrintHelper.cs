@@ -83,7 +83,7 @@ public class WinUiPrintHelper
             // The token decides whether a failure to show the print UI is reported as Cancelled or
             // Failed.
             if (_cancellationToken.IsCancellationRequested)
-                _printCallback.OnPrintingStateChanged(PrintingState.Cancelled);
+                _printCallback.OnPrintingStateChanged(PrintingState.Canceled);
             else
                 _printCallback.OnPrintingStateChanged(PrintingState.Failed);
         }
@@ -131,7 +131,7 @@ public class WinUiPrintHelper
                         ResetPrintPages();
                         // A cancelled token overrides the reported completion, so the callback
                         // gets Cancelled whatever the task reports.
-                        var task = _cancellationToken.IsCancellationRequested ? PrintingState.Cancelled : ToPrintingState(args.Completion);
+                        var task = _cancellationToken.IsCancellationRequested ? PrintingState.Canceled : ToPrintingState(args.Completion);
                         _printCallback.OnPrintingStateChanged(task);
                         if (args.Completion == PrintTaskCompletion.Failed)
                             _logger?.LogWarning("Print task failed");
@@ -260,7 +260,7 @@ public class WinUiPrintHelper
         switch (printTaskCompletion)
         {
             default: return PrintingState.Completed;
-            case PrintTaskCompletion.Canceled: return PrintingState.Cancelled;
+            case PrintTaskCompletion.Canceled: return PrintingState.Canceled;
             case PrintTaskCompletion.Abandoned:
             case PrintTaskCompletion.Failed: return PrintingState.Failed;
         }

@@ -7,7 +7,7 @@ using Snap.Windows.WinUI.Common.Views.Common;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using PointerEventArgs = Microsoft.UI.Xaml.Input.PointerEventArgs;
+using PointerEventArgs = Microsoft.UI.Input.PointerEventArgs;
 
 namespace Snap.Windows.WinUI.Common.Printing
 {

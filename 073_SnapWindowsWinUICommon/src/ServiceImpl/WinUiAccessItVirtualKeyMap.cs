@@ -4,6 +4,7 @@ using System.Linq;
 using Briteza.DataStructures;
 using System.Collections.Generic;
 using Snap.Core.Common;
+using Snap.Core.Services;
 using Snap.Core;
 using Snap.Core.Locale;
 using System.Globalization;

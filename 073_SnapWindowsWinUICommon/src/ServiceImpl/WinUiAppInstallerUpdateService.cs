@@ -146,7 +146,7 @@ public abstract class WinUiAppInstallerUpdateService : MvxNotifyPropertyChanged,
 
         if (Math.Abs(_batteryLevelProvider()) < MinBatteryLevelForUpdate)
         {
-            progressCallback?.OnOperationCompleted(false, new UpdateFailedException(@"App updated failed - insufficient battery", AppUpdateError.InsufficientBatteryLevel));
+            progressCallback?.OnOperationCompleted(false, new UpdateFailedException(@"App updated failed - insufficient battery", AppUpdateError.LowBattery));
             return;
         }
 

@@ -196,7 +196,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
                         DialogPresenter.CloseDialog(_failedRestoreAlertDialogViewModel);
                         _failedRestoreAlertDialogViewModel = null;
 
-                        if (modalResult == ModalResult.OK)
+                        if (modalResult == ModalResult.Ok)
                         {
                             // Retry reopens the key dialog prefilled with the key entered last
                             // time. Cancel reports the failure as handled because the user has

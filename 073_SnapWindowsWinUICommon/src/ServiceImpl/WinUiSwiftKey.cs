@@ -436,6 +436,10 @@ public class WinUiSwiftKey : ISwiftKeySdk
             {
                 _impl = impl;
             }
+
+            public int Size => _impl.Size;
+
+            public string Prediction => _impl.Prediction;
         }
     }
 }

@@ -10,6 +10,8 @@ using System.Threading.Tasks;
 using Snap.Core.Utilities;
 using Briteza.Tts;
 using Briteza.Tts.TheVoiceKeeper;
+using VoiceAge = Briteza.Tts.VoiceAge;
+using VoiceGender = Briteza.Tts.VoiceGender;
 
 namespace Snap.Windows.WinUI.Common.ServiceImpl;
 
@@ -126,7 +128,7 @@ public class WinUiTheVoiceKeeperEngine : ITheVoiceKeeperEngine
                     Channels = (int)channels,
                     SampleRate = (int)sampleRate,
                     BitsPerSample = (int)bitsPerSample,
-                    AudioEncoding = TtsAudioEncoding.PCM_WAV
+                    AudioEncoding = TtsAudioEncoding.Pcm
                 };
             }
         }
@@ -573,7 +575,7 @@ public class WinUiTheVoiceKeeperEngine : ITheVoiceKeeperEngine
             case Snap.Windows.Adapter.Contracts.Tts.AdapterVoiceGender.Male:
                 return VoiceGender.Male;
             default:
-                return VoiceGender.Unspecified;
+                return VoiceGender.Unknown;
             }
         }
 
@@ -585,11 +587,11 @@ public class WinUiTheVoiceKeeperEngine : ITheVoiceKeeperEngine
         {
             switch (rte.Trigger)
             {
-            case Snap.Windows.Adapter.Contracts.Tts.AdapterReadTextTrigger.Started:
+            case Snap.Windows.Adapter.Contracts.Tts.AdapterReadTextTrigger.Start:
                 return ReadTextEvent.Start;
             case Snap.Windows.Adapter.Contracts.Tts.AdapterReadTextTrigger.Progress:
                 return ReadTextEvent.WordEvent(rte.TextOffset, rte.TextLength);
-            case Snap.Windows.Adapter.Contracts.Tts.AdapterReadTextTrigger.Finished:
+            case Snap.Windows.Adapter.Contracts.Tts.AdapterReadTextTrigger.End:
                 return ReadTextEvent.End;
             default:
                 return ReadTextEvent.WordEvent(rte.TextOffset, rte.TextLength);

@@ -116,7 +116,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
                     case DranoRix.Windows.VoiceGender.Male:
                         return VoiceGender.Male;
                     case DranoRix.Windows.VoiceGender.RobotMaleToFemale:
-                    case DranoRix.Windows.VoiceGender.Undefined:
+                    case DranoRix.Windows.VoiceGender.Unknown:
                     default:
                         return VoiceGender.Neutral;
                 }

@@ -12,6 +12,10 @@ namespace Briteza.Prediction.SwiftKey.Native
 
         public IPredictor Predictor => this;
 
+        public IPunctuator Punctuator => null;
+
+        public ISentenceSegmenter SentenceSegmenter => null;
+
         public Task<bool> Load(IModelSetDescription description) => Task.FromResult(false);
 
         public Task EnableStochasticTokenization(bool enable) => Task.CompletedTask;

@@ -32,12 +32,12 @@ public sealed partial class AtlasPlayerMenuView : AccessibleSnapDialog
   {
     // Paired with NotifyPageUiStateChangeEnd: a change trigger here, completion there, both for
     // the page set page.
-    ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.PageUiStateChangeTrigger, PageType.PageSetPage);
+    ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Loading, PageType.PageSetPage);
   }
 
   protected override void NotifyPageUiStateChangeEnd()
   {
-    ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.PageUiStateChangeCompleted, PageType.PageSetPage);
+    ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Visible, PageType.PageSetPage);
   }
 
   protected override void OnUpdateAccessibilityBounds()

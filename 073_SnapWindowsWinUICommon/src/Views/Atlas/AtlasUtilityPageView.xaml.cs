@@ -139,7 +139,7 @@ public sealed partial class AtlasUtilityPageView
 
     protected override void NotifyPageUiStateChangeEnd()
     {
-        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.End);
+        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Visible);
     }
 
     protected override void HandleSizeChanged()

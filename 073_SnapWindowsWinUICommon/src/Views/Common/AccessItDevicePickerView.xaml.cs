@@ -93,12 +93,12 @@ public sealed partial class AccessItDevicePickerView : AccessibleSnapDialog
     protected override void NotifyPageUiStateChangeBegin()
     {
         // The underlying page is paused while the dialog is shown.
-        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Paused, PageType.None);
+        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Loading, PageType.None);
     }
 
     protected override void NotifyPageUiStateChangeEnd()
     {
-        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Displayed, PageType.None);
+        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Visible, PageType.None);
     }
 
     protected override void OnUpdateAccessibilityBounds()

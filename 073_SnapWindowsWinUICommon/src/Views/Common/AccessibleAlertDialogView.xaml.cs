@@ -23,12 +23,12 @@ namespace Snap.Windows.WinUI.Common.Views.Common
         {
             // Does nothing when there is no view model or page set yet. A DataContext of another
             // type makes the ViewModel cast throw.
-            ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.AboutToAppear);
+            ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Loading);
         }
 
         protected override void NotifyPageUiStateChangeEnd()
         {
-            ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.AppearCompleted);
+            ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Visible);
         }
 
         protected override void OnLoaded(object sender, RoutedEventArgs routedEventArgs)

@@ -232,7 +232,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 											BritezaRect frame = default,
 											float cornerRadius = 0,
 											BritezaColor backgroundColor = null,
-											ButtonStyle style = ButtonStyle.CarvedWalnut,
+											ButtonStyle style = ButtonStyle.Standard,
 											float borderWidth = 0,
 											BritezaColor borderColor = null,
 											float xHighlightScale = DefaultHighlightRatio,
@@ -701,7 +701,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 			// Unknown styles fall back to the rounded rectangle.
 			switch (buttonStyle)
 			{
-				case ButtonStyle.CarvedWalnut:
+				case ButtonStyle.Standard:
 				default:
 					return new CompositionRoundRectVisual(composition, frame, cornerRadius, backgroundColor, borderWidth, borderColor);
 				case ButtonStyle.Folder:

@@ -157,7 +157,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             }
 
             // In the Stop state nothing is drawn.
-            if (_playingState != PlayingState.Pause && _playingState != PlayingState.Playing)
+            if (_playingState != PlayingState.Paused && _playingState != PlayingState.Playing)
             {
                 // We may have changed playing state in the code inbetween loading the audio file and drawing it.
                 return;
@@ -230,7 +230,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                 case PlayingState.Stop:
                     StopPlaybackAnimation();
                     break;
-                case PlayingState.Pause:
+                case PlayingState.Paused:
                     PausePlaybackAnimation();
                     break;
             }

@@ -118,7 +118,7 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
         // values into this view.
         _bindingContext?.Dispose();
         _bindingContext = null;
-        _bindingContext = new (this, ViewModel, BindingDescription, injectAsDataContext: true);
+        _bindingContext = new (this, ViewModel, BindingDescription, updateImmediately: true);
     }
     #endregion IDataContextHandlerOwner Implementation
 

@@ -74,7 +74,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                 this,
                 ViewModel,
                 _bindingDescription,
-                setDataContextOfView: true);
+                updateImmediately: true);
 
             StandardColorsGridView.ContainerContentChanging += OnContainerContentChanging;
             CustomColorsGridView.ContainerContentChanging += OnContainerContentChanging;

@@ -53,10 +53,18 @@ public class EditorPage : Page, IDisposable
         if (e.NavigationMode == NavigationMode.New)
         {
             DataContext = e.Parameter;
-            InitializeBindings();
+            HandleNewDataContext();
         }
 
         base.OnNavigatedTo(e);
+    }
+
+    /// <summary>
+    /// Called once a new view model is in place; sets up the page's bindings.
+    /// </summary>
+    public virtual void HandleNewDataContext()
+    {
+        InitializeBindings();
     }
 
     protected virtual void InitializeBindings()

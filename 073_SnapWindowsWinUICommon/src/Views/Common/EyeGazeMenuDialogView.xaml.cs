@@ -37,12 +37,12 @@ public sealed partial class EyeGazeMenuDialogView : AccessibleSnapDialog
 
     protected override void NotifyPageUiStateChangeBegin()
     {
-        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Started, PageType.Dialog);
+        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Loading, PageType.Dialog);
     }
 
     protected override void NotifyPageUiStateChangeEnd()
     {
-        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Ended, PageType.Dialog);
+        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Visible, PageType.Dialog);
     }
 
     protected override void OnUpdateAccessibilityBounds()

@@ -106,13 +106,13 @@ namespace Snap.Windows.WinUI.Common.Views.Common
         protected override void NotifyPageUiStateChangeBegin()
         {
             this.ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(
-                PageUiState.LightDismissAnimationStarting, PageType.Dialog);
+                PageUiState.Loading, PageType.Dialog);
         }
 
         protected override void NotifyPageUiStateChangeEnd()
         {
             this.ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(
-                PageUiState.PageOperational, PageType.Dialog);
+                PageUiState.Visible, PageType.Dialog);
         }
 
         protected override void HandleSizeChanged()

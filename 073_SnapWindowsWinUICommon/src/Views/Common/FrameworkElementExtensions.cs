@@ -274,7 +274,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             switch (layoutDirection)
             {
                 // Any value other than Rtl maps to left to right.
-                case UserInterfaceLayoutDirection.Rtl:
+                case UserInterfaceLayoutDirection.RightToLeft:
                     return FlowDirection.RightToLeft;
                 default:
                     return FlowDirection.LeftToRight;

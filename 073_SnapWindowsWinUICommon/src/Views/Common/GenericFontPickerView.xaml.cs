@@ -7,6 +7,7 @@ using Microsoft.UI.Xaml.Controls;
 using Snap.Core.Common;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
+using Snap.Core.ViewModels;
 using Snap.Core.ViewModels.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Common;

@@ -11,13 +11,16 @@ public class GeometricShapeVisual<TGeometry> : IDisposable
     public GeometricShapeVisual(Compositor compositor, Func<Compositor, TGeometry> factory)
     {
         Visual = compositor.CreateShapeVisual();
-        Shape = compositor.CreateSpriteShape(factory(compositor));
+        Geometry = factory(compositor);
+        Shape = compositor.CreateSpriteShape(Geometry);
         Visual.Shapes.Add(Shape);
     }
 
     public ShapeVisual Visual { get; private set; }
 
     public CompositionSpriteShape Shape { get; }
+
+    public TGeometry Geometry { get; }
 
     public BritezaRect Frame
     {

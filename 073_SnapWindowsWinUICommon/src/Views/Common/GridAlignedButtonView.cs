@@ -57,7 +57,7 @@ public class GridAlignedButtonView : AccessibleCompositionButton, IDataContextHa
         {
             viewModel.DoAccessSelectionSharpen += OnDoAccessSelectionSharpen;
             _bindingContext = new SimpleOneWayBindingContext<GridAlignedButtonView, GridAlignedButtonViewModel>(
-                this, viewModel, BindingDescription, persistent: true);
+                this, viewModel, BindingDescription, updateImmediately: true);
         }
     }
 

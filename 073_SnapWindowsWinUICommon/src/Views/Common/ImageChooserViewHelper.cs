@@ -16,6 +16,7 @@ using Windows.System;
 using Microsoft.Extensions.Logging;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
+using DispatcherQueuePriority = Microsoft.UI.Dispatching.DispatcherQueuePriority;
 using Microsoft.UI.Xaml;
 using Microsoft.Graphics.Canvas;
 using Microsoft.Graphics.Canvas.Svg;
@@ -148,7 +149,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 
                                     if (selectedFile == null)
                                     {
-                                        viewModel.Close(ModalResult.Canceled);
+                                        viewModel.Close(ModalResult.Cancel);
                                         break;
                                     }
                                     // load the image and bail if it is bad.
@@ -156,7 +157,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                                     // An empty capture counts as a cancel.
                                     if (captureStream is null || captureStream.Size <= 0)
                                     {
-                                        viewModel.Close(ModalResult.Canceled);
+                                        viewModel.Close(ModalResult.Cancel);
                                         break;
                                     }
 
@@ -210,7 +211,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                                 // user canceled
                                 if (selectedFile == null)
                                 {
-                                    viewModel.Close(ModalResult.Canceled);
+                                    viewModel.Close(ModalResult.Cancel);
                                     break;
                                 }
 
@@ -248,7 +249,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                                             var logger = CoreIoc.Provider.Resolve<ILoggerFactory>().CreateLogger("ImageChooserViewHelper");
                                             logger.LogError(exc, "Error when loading image: ");
                                             bool tryHeic = SnapUtils.CheckExtension(selectedFile.Name, [".heic"]);
-                                            viewModel.Close(ModalResult.Canceled);
+                                            viewModel.Close(ModalResult.Cancel);
                                             var dialogPresenter = CoreIoc.Provider.Resolve<IDialogPresenter>();
                                             AlertDialogViewModel imageLoadErrorAlert = null;
                                             // The variable is declared first so the callback can
@@ -283,7 +284,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                                     var stream = await selectedFile.OpenStreamForReadAsync();
                                     if (stream is null)
                                     {
-                                        viewModel.Close(ModalResult.Canceled);
+                                        viewModel.Close(ModalResult.Cancel);
                                         break;
                                     }
                                     var buffer = new byte[stream.Length];

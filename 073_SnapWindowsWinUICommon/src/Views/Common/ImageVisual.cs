@@ -17,6 +17,7 @@ using Windows.Foundation;
 using Windows.Graphics;
 using Windows.Graphics.DirectX;
 using Win2DMetafile;
+using Utils = Snap.Windows.WinUI.Common.Common.Utils;
 
 namespace Snap.Windows.WinUI.Common.Views.Common
 {

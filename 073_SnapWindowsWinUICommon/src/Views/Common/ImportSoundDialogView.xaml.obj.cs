@@ -18,7 +18,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
     /// <summary>
     /// Import Sound Dialog View.
     /// </summary>
-    public sealed partial class ImportSoundDialogView : SnapDialog, IComponentConnector
+    public sealed partial class ImportSoundDialogView : SnapDialog
     {
         /// <summary>
         /// Translates ViewModel elements into UI elements.
@@ -106,8 +106,8 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             _bindingContext = new SimpleOneWayBindingContext<ImportSoundDialogView, ImportSoundDialogViewModel>(this, ViewModel, BindingDescription, true);
 
             // MP3 and M4A go in the transcode list; WAV, WMA and AAC go in the pass-through list.
-            this.ViewModel.ToTranscode = new List<AudioDataType> { AudioDataType.MP3, AudioDataType.M4A };
-            this.ViewModel.NoTranscode = new List<AudioDataType> { AudioDataType.WAV, AudioDataType.WMA, AudioDataType.AAC };
+            this.ViewModel.ToTranscode = new List<AudioDataType> { AudioDataType.Mp3, AudioDataType.M4a };
+            this.ViewModel.NoTranscode = new List<AudioDataType> { AudioDataType.Wav, AudioDataType.Wma, AudioDataType.Aac };
         }
 
         /// <inheritdoc/>

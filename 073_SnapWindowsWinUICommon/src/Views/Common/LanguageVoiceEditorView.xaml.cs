@@ -13,7 +13,7 @@ using Windows.Globalization.NumberFormatting;
 namespace Snap.Windows.WinUI.Common.Views.Common;
 
 // ReSharper disable once RedundantExtendsListEntry
-public sealed partial class LanguageVoiceEditorView : ParentEditorPage, Microsoft.UI.Xaml.Markup.IComponentConnector
+public sealed partial class LanguageVoiceEditorView : ParentEditorPage
 {
   /// <summary>
   /// Built once in the static constructor and shared by every instance.

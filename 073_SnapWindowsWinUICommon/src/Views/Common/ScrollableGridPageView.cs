@@ -89,9 +89,9 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
         get => ViewModel.LaidOutGridItems;
         set
         {
-            // The page is marked not ready before its items are replaced. IsReady follows only
+            // The page is marked not ready before its items are replaced. Visible follows only
             // after the deferred bounds update below.
-            ViewModel?.NotifyPageUiStateChanged(PageUiState.None);
+            ViewModel?.NotifyPageUiStateChanged(PageUiState.Loading);
             ClearGridItems();
             AddGridItems(value);
 
@@ -105,7 +105,7 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
             DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
             {
                 UpdateChildrenAccessibilityBounds();
-                ViewModel?.NotifyPageUiStateChanged(PageUiState.IsReady);
+                ViewModel?.NotifyPageUiStateChanged(PageUiState.Visible);
             });
         }
     }
@@ -443,8 +443,8 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
             return;
         }
 
-        // IsChanging here is paired with IsChanged in OnScrollCompleted or in the branch below.
-        ViewModel?.NotifyPageUiStateChanged(PageUiState.IsChanging);
+        // BeginScroll here is paired with EndScroll in OnScrollCompleted or in the branch below.
+        ViewModel?.NotifyPageUiStateChanged(PageUiState.BeginScroll);
 
         // Null horizontal offset and zoom leave those unchanged, so only the vertical position
         // moves.
@@ -456,7 +456,7 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
         if (!animated)
         {
             UpdateChildrenAccessibilityBounds();
-            ViewModel?.NotifyPageUiStateChanged(PageUiState.IsChanged);
+            ViewModel?.NotifyPageUiStateChanged(PageUiState.EndScroll);
         }
     }
 
@@ -472,7 +472,7 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
     private void OnScrollCompleted()
     {
         UpdateChildrenAccessibilityBounds();
-        ViewModel.NotifyPageUiStateChanged(PageUiState.IsChanged);
+        ViewModel.NotifyPageUiStateChanged(PageUiState.EndScroll);
     }
 
     private void OnSizeChanged(object sender, SizeChangedEventArgs sizeChangedEventArgs)

@@ -11,6 +11,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using Windows.UI;
+using Briteza.DataStructures;
 
 namespace Snap.Windows.WinUI.Common.Views.Common
 {

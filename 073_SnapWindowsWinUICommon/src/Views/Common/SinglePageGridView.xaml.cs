@@ -61,7 +61,7 @@ public partial class SinglePageGridView : DataContextControl, IAccessZoomHandler
         get => _gridItemCollection;
         set
         {
-            ViewModel?.NotifyPageUiStateChanged(PageUiState.Starting);
+            ViewModel?.NotifyPageUiStateChanged(PageUiState.Loading);
             if (_gridItemCollection != null)
             {
                 ((INotifyCollectionChanged) _gridItemCollection).CollectionChanged -= OnGridItemsCollectionChanged;
@@ -85,7 +85,7 @@ public partial class SinglePageGridView : DataContextControl, IAccessZoomHandler
             DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
             {
                 UpdateChildrenAccessibilityBounds();
-                ViewModel?.NotifyPageUiStateChanged(PageUiState.Displayable);
+                ViewModel?.NotifyPageUiStateChanged(PageUiState.Visible);
             });
         }
     }
@@ -249,7 +249,7 @@ public partial class SinglePageGridView : DataContextControl, IAccessZoomHandler
 
     private void OnGridItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
-        ViewModel?.NotifyPageUiStateChanged(PageUiState.Starting);
+        ViewModel?.NotifyPageUiStateChanged(PageUiState.Loading);
         // Any running zoom is cancelled before items change, since the zoomed visual may belong to
         // an item that is about to be removed.
         CancelZoom(_currentZoomVisual);
@@ -283,7 +283,7 @@ public partial class SinglePageGridView : DataContextControl, IAccessZoomHandler
         DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
         {
             UpdateChildrenAccessibilityBounds();
-            ViewModel?.NotifyPageUiStateChanged(PageUiState.Displayable);
+            ViewModel?.NotifyPageUiStateChanged(PageUiState.Visible);
         });
     }
 

@@ -225,7 +225,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                 layout.Direction = _grammarIsRightToLeft
                     ? CanvasTextDirection.RightToLeft
                     : CanvasTextDirection.LeftToRight;
-                layout.SetUnderline(0, _displayText.Length, _fontStyle.HasFlag(BritezaFontStyle.Underlined));
+                layout.SetUnderline(0, _displayText.Length, _fontStyle.HasFlag(BritezaFontStyle.Underline));
                 return layout;
             }
 

@@ -72,7 +72,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                 
                 // In library mode every edit searches right away. In proxy mode the term is only
                 // pushed when the query is submitted.
-                if(ViewModel.SearchMode == SymbolSearchMode.Library)
+                if(ViewModel.SearchMode == SymbolSearchMode.SymbolLibrary)
                      ViewModel.SearchTerm = _proxySearchTerm;
             }
         }

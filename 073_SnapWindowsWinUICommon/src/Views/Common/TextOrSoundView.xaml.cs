@@ -63,7 +63,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             // Drop the old binding so the previous view model no longer drives this view.
             _viewModelBinding?.Dispose();
             _viewModelBinding = null;
-            _viewModelBinding = new(this, ViewModel, ViewModelBindingDescription, addChildComponentListeners: true);
+            _viewModelBinding = new(this, ViewModel, ViewModelBindingDescription, updateImmediately: true);
         }
 
         public void Dispose()

@@ -3,6 +3,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media.Imaging;
+using Snap.Core.ViewModels.ModalWindows;
 using Snap.Core.ViewModels.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Common;

@@ -16,11 +16,6 @@ public class UnconventionalEditorPage : EditorPage, IDataContextHandlerOwner, IU
 
     public DataContextHandler DataContextHandler { get; }
 
-    public virtual void HandleNewDataContext()
-    {
-        InitializeBindings();
-    }
-
     public void UnconventionalDispose()
     {
         Dispose(true, true);

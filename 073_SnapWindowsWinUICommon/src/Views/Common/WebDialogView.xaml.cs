@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging;
 using Snap.Core.Utilities;
 using Snap.Core.Ioc;
 using Snap.Core.Services.Impl;
+using Snap.Core.ViewModels;
 using Snap.Core.ViewModels.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Common;

@@ -117,12 +117,12 @@ public sealed partial class YouTubeVideoPlayerDialogView : AccessibleSnapDialog
 
     protected override void NotifyPageUiStateChangeBegin()
     {
-        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(Snap.Core.ViewModels.Content.PageUiState.DialogInfoBegin, Snap.Core.EntityModel.PageType.Meta);
+        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(Snap.Core.ViewModels.Content.PageUiState.Loading, Snap.Core.EntityModel.PageType.Meta);
     }
 
     protected override void NotifyPageUiStateChangeEnd()
     {
-        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(Snap.Core.ViewModels.Content.PageUiState.DialogInfoEnd, Snap.Core.EntityModel.PageType.Meta);
+        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(Snap.Core.ViewModels.Content.PageUiState.Visible, Snap.Core.EntityModel.PageType.Meta);
     }
 
     /// <summary>

@@ -125,12 +125,12 @@ public abstract class BaseBehaviorSupportDialogView : AccessibleSnapDialog
 
     protected override void NotifyPageUiStateChangeBegin()
         => ViewModel?.PageSetViewModel.NotifyPageUiStateChanged(
-            Snap.Core.ViewModels.Content.PageUiState.TransitioningOut,
+            Snap.Core.ViewModels.Content.PageUiState.Loading,
             Snap.Core.EntityModel.PageType.Symbol);
 
     protected override void NotifyPageUiStateChangeEnd()
         => ViewModel?.PageSetViewModel.NotifyPageUiStateChanged(
-            Snap.Core.ViewModels.Content.PageUiState.Rendered,
+            Snap.Core.ViewModels.Content.PageUiState.Visible,
             Snap.Core.EntityModel.PageType.Symbol);
 
     private void HighlightCurrentlySpeakingButton()

@@ -95,8 +95,8 @@ public class GhostButtonView :
             };
             importAndLinkToPageItem.Items.Add(
                 new MenuFlyoutItem() {
-                    Text = this._ghostButtonOptionsViewModel.ImportPagesSourceChooserViewModel.MyZalreRiaLabel,
-                    Command = this._ghostButtonOptionsViewModel.ImportPagesSourceChooserViewModel.MyZalreRiaCommand,
+                    Text = this._ghostButtonOptionsViewModel.ImportPagesSourceChooserViewModel.MyTobiiPeltemexLabel,
+                    Command = this._ghostButtonOptionsViewModel.ImportPagesSourceChooserViewModel.MyTobiiPeltemexCommand,
                     FlowDirection = flowDirection,
                 }
             );

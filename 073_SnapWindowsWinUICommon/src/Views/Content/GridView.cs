@@ -45,6 +45,7 @@ using Snap.Windows.WinUI.Common.Views.Common;
 using Snap.Windows.WinUI.Common.Views.Content.CopyTo;
 using Briteza.Access;
 using Briteza.DataStructures;
+using Snap.Core.ViewModels.Editor.Content;
 
 
 namespace Snap.Windows.WinUI.Common.Views.Content;
@@ -343,14 +344,14 @@ public class GridView:
 			_mode = value;
 			// Only the editor and CopyTo let the ScrollViewer scroll. Other modes also cancel any
 			// drag in progress. The gesture recognizer is rebuilt on every change.
-			if (_mode == PageSetMode.EditorReady || _mode == PageSetMode.CopyTo)
+			if (_mode == PageSetMode.Edit || _mode == PageSetMode.CopyTo)
 			{
 				_scrollView.VerticalScrollMode = ScrollModeForPageType;
 				_scrollView.VerticalScrollBarVisibility = _scrollView.VerticalScrollMode == ScrollMode.Disabled
 					? ScrollBarVisibility.Hidden
 					: ScrollBarVisibility.Auto;
 
-				if (_mode == PageSetMode.EditorReady)
+				if (_mode == PageSetMode.Edit)
 				{
 					_scrollView.IsDoubleTapEnabled = true;
 					_scrollView.DoubleTapped += ScrollViewOnDoubleTapped;
@@ -1185,7 +1186,7 @@ public class GridView:
 
 	private void ContinueDrag(PointerDeviceType deviceType, Point position)
 	{
-		if (Mode != PageSetMode.EditorReady)
+		if (Mode != PageSetMode.Edit)
 		{
 			// A swipe needs more than 50 px of travel and more than 150 px/s, both measured from
 			// BeginDrag. dy is positive when the finger moves up, which goes to the next screen.
@@ -1501,7 +1502,7 @@ public class GridView:
 		if (_pageLoaded)
 		{
 			_didBeginScrolling = true;
-			ViewModel.NotifyPageUiStateChanged(PageUiState.BeginScrolling);
+			ViewModel.NotifyPageUiStateChanged(PageUiState.BeginScroll);
 		}
 	}
 
@@ -1510,7 +1511,7 @@ public class GridView:
 		if (_pageLoaded && _didBeginScrolling)
 		{
 			_didBeginScrolling = false;
-			ViewModel.NotifyPageUiStateChanged(PageUiState.FinishScrolling);
+			ViewModel.NotifyPageUiStateChanged(PageUiState.EndScroll);
 		}
 		
 		// Redrawn on every finish, whether or not a notification was sent.
@@ -1589,7 +1590,7 @@ public class GridView:
 			return;
 		}
 
-		if (Mode == PageSetMode.EditorReady ||
+		if (Mode == PageSetMode.Edit ||
 		    Mode == PageSetMode.CopyTo)
 		{
 			// Editor and CopyTo restore the exact pixel offset without animation. Other modes snap
@@ -1778,7 +1779,7 @@ public class GridView:
 			visual.Offset = new Vector3(0, fy, 0);
 			visual.Size = new Vector2((float)size.Width, 1);
 			// Dividers between screens are visible only in the editor.
-			visual.IsVisible = Mode == PageSetMode.EditorReady;
+			visual.IsVisible = Mode == PageSetMode.Edit;
 		}
 
 		// We draw the 'last' divider line off the screen below ether just because it looks better
@@ -2002,13 +2003,13 @@ public class GridView:
 		{
 			switch (viewModel.Model.ElementType)
 			{
-				case ElementType.FunctionButton:
+				case ElementType.Button:
 					return new ButtonElementView(Composition, parent, (ButtonElementViewModel)viewModel);
 
-				case ElementType.Message:
+				case ElementType.MessageWindow:
 					return new MessageWindowElementView(Composition, parent, (MessageWindowElementViewModel)viewModel);
 
-				case ElementType.TransientButton:
+				case ElementType.Transient:
 					return FactoryTransientElementView(parent, viewModel);
 
 				default:
@@ -2080,7 +2081,7 @@ public class GridView:
 
 	private void UpdateGridCursor()
 	{
-		if (GridCursorPosition.GridInsertionType == GridInsertionType.None)
+		if (GridCursorPosition.GridInsertionType == GridInsertionType.Invalid)
 		{
 			_cursor.Visual.IsVisible = false;
 		}
@@ -2096,7 +2097,7 @@ public class GridView:
 
 			switch (GridCursorPosition.GridInsertionType)
 			{
-				case GridInsertionType.Column:
+				case GridInsertionType.BeforeColumn:
 					// Thin vertical bar between columns
 					_cursor.Frame = new BritezaRect(cursorFrame.Left, cursorFrame.Top, cursorWidth, cursorFrame.Height);
 					_cursor.BorderWidth = 0;
@@ -2104,7 +2105,7 @@ public class GridView:
 					_cursor.CornerRadius = 0;
 					break;
 
-				case GridInsertionType.Row:
+				case GridInsertionType.BeforeRow:
 					// Thin horizontal bar between rows
 					AdjustFrameForScrollIndicators(GridCursorPosition.GridPosition, GridCursorPosition.GridSpan, ref cursorFrame);
 					_cursor.Frame = new BritezaRect(cursorFrame.Left, cursorFrame.Top, cursorFrame.Width, cursorWidth);
@@ -2154,7 +2155,7 @@ public class GridView:
 
 	public bool ShouldBeginDragging(IDraggable<GridElementView> draggable)
 	{
-		if (Mode != PageSetMode.EditorReady)
+		if (Mode != PageSetMode.Edit)
 		{
 			return false;
 		}
@@ -2273,7 +2274,7 @@ public class GridView:
 
 		CancelAutoscroll();
 
-		_gridCursorPosition.GridInsertionType = GridInsertionType.None;
+		_gridCursorPosition.GridInsertionType = GridInsertionType.Invalid;
 		UpdateGridCursor();
 
 		GetTopMostVisual()?.BringToTop();
@@ -2429,7 +2430,7 @@ public class GridView:
 			// For the same proposal, the preview timer restarts only if the touch moved more than
 			// PreviewTimerDragThreshold since the previous update. A pointer that is nearly still
 			// therefore lets the timer run out and trigger the preview.
-			if (GridCursorPosition.GridInsertionType != GridInsertionType.None)
+			if (GridCursorPosition.GridInsertionType != GridInsertionType.Invalid)
 			{
 				CurrentDraggableTouchPoint(out var absoluteTouchPoint);
 				if (absoluteTouchPoint.Distance(_lastDragTouchPosition) >
@@ -2444,7 +2445,7 @@ public class GridView:
 		else
 		{
 			GridCursorPosition = nextGridCursorPosition;
-			if (GridCursorPosition.GridInsertionType == GridInsertionType.None)
+			if (GridCursorPosition.GridInsertionType == GridInsertionType.Invalid)
 			{
 				StopRepositionTimer();
 			}
@@ -2466,7 +2467,7 @@ public class GridView:
 		StopRepositionTimer();
 
 		// We can easily get here without having anything to do
-		if (GridCursorPosition.GridInsertionType == GridInsertionType.None ||
+		if (GridCursorPosition.GridInsertionType == GridInsertionType.Invalid ||
 		    _repositioning ||
 		    _currentDraggable?.View.ViewModel == null ||
 		    ViewModel == null)
@@ -2490,7 +2491,7 @@ public class GridView:
 		_gridCursorPosition = new GridCursorPosition
 		{
 			GridPosition = _currentDraggable.View.ViewModel.GridPosition,
-			GridInsertionType = GridInsertionType.None,
+			GridInsertionType = GridInsertionType.Invalid,
 			GridSpan = GridSpan.Unit
 		};
 	}
@@ -2749,7 +2750,7 @@ public class GridView:
 			return false;
 		}
 
-		if (Mode != PageSetMode.EditorReady)
+		if (Mode != PageSetMode.Edit)
 		{
 			return false;
 		}
@@ -2841,7 +2842,7 @@ public class GridView:
 		// changes.
 		if (nextGridCursorPosition.Equals(GridCursorPosition))
 		{
-			if (GridCursorPosition.GridInsertionType != GridInsertionType.None)
+			if (GridCursorPosition.GridInsertionType != GridInsertionType.Invalid)
 			{
 				if (touchPointInGridElementViewSpace.Distance(_lastDragResizeTouchPoint) >
 				    GridViewModel.PreviewTimerDragThreshold)
@@ -2855,7 +2856,7 @@ public class GridView:
 		else
 		{
 			GridCursorPosition = nextGridCursorPosition;
-			if (GridCursorPosition.GridInsertionType == GridInsertionType.None)
+			if (GridCursorPosition.GridInsertionType == GridInsertionType.Invalid)
 			{
 				StopResizePreviewTimer();
 			}
@@ -2952,7 +2953,7 @@ public class GridView:
 		}
 
 		StopResizePreviewTimer();
-		if (GridCursorPosition.GridInsertionType == GridInsertionType.None ||
+		if (GridCursorPosition.GridInsertionType == GridInsertionType.Invalid ||
 		    _previewingResize)
 		{
 			return;

@@ -957,15 +957,15 @@ public abstract class MessageWindowView : IUnconventionalDisposable, ICharacterR
     void AdvanceTextCaret(KeyCode key, KeyModifier modifiers)
     {
         var hasShift = modifiers.HasFlag(KeyModifier.Shift);
-        var hasControl = modifiers.HasFlag(KeyModifier.Ctrl);
-        var hasAlt = modifiers.HasFlag(KeyModifier.Alt);
+        var hasControl = modifiers.HasFlag(KeyModifier.Control);
+        var hasAlt = modifiers.HasFlag(KeyModifier.Menu);
 
         var caret = _textCaret;
 
-        if (key == KeyCode.LeftArrow || key == KeyCode.RightArrow)
+        if (key == KeyCode.Left || key == KeyCode.Right)
         {
             var hasCtrlAlt = (hasControl & hasAlt);
-            caret = AdvanceCaretHorizontally(_textCaret, key == KeyCode.RightArrow, hasShift || hasCtrlAlt, hasCtrlAlt, 1);
+            caret = AdvanceCaretHorizontally(_textCaret, key == KeyCode.Right, hasShift || hasCtrlAlt, hasCtrlAlt, 1);
         }
 
         if (key == KeyCode.Home || key == KeyCode.End)
@@ -1008,7 +1008,7 @@ public abstract class MessageWindowView : IUnconventionalDisposable, ICharacterR
             caret = AdvanceCaretHorizontally(caret, right, hasShift, false, change);
         }
 
-        if (key == KeyCode.UpArrow || key == KeyCode.DownArrow)
+        if (key == KeyCode.Up || key == KeyCode.Down)
         {
             // Ctrl+Alt with Up or Down collapses the caret to one edge, moves one line without
             // selecting, then selects the one cluster after the landing point.
@@ -1019,7 +1019,7 @@ public abstract class MessageWindowView : IUnconventionalDisposable, ICharacterR
                 caret = TextCaret.Factory(caret.GetOrderedIndices().Item1, caret.Overtype);
             }
 
-            caret = AdvanceCaretVertically(caret, key == KeyCode.DownArrow, hasShift && !selectWithControl, 1);
+            caret = AdvanceCaretVertically(caret, key == KeyCode.Down, hasShift && !selectWithControl, 1);
 
             if (selectWithControl)
             {
@@ -1050,7 +1050,7 @@ public abstract class MessageWindowView : IUnconventionalDisposable, ICharacterR
 
         // Preserve the prefereredCaretXPosition value while the arrow keys are pressed, since they do it intermediate steps
         // of changing the TextCaret.  This variable is otherwise always cleared when the caret is set.
-        if (key == KeyCode.LeftArrow || key == KeyCode.RightArrow || key == KeyCode.Home || key == KeyCode.End)
+        if (key == KeyCode.Left || key == KeyCode.Right || key == KeyCode.Home || key == KeyCode.End)
         {
             _preferredCaretXPosition = null;
         }
@@ -1069,14 +1069,14 @@ public abstract class MessageWindowView : IUnconventionalDisposable, ICharacterR
         // PageDown accept only no modifiers or Shift. Any other combination leaves the caret
         // untouched.
         var plainOrShift = modifiers == 0 || modifiers == KeyModifier.Shift;
-        var ctrlAlt = modifiers == (KeyModifier.Ctrl | KeyModifier.Alt);
+        var ctrlAlt = modifiers == (KeyModifier.Control | KeyModifier.Menu);
 
         switch (key)
         {
-            case KeyCode.LeftArrow:
-            case KeyCode.RightArrow:
-            case KeyCode.UpArrow:
-            case KeyCode.DownArrow:
+            case KeyCode.Left:
+            case KeyCode.Right:
+            case KeyCode.Up:
+            case KeyCode.Down:
                 {
                     if (plainOrShift || ctrlAlt)
                     {

@@ -75,11 +75,11 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                             // Only plain pages get the load-time function.
                             _currentPageView = new PageView(_currentPageViewModel as PageViewModel, _composition, GetPageLoadTime, OnPageLoaded);
                         }
-                        else if (pageType == PageType.AtlasLibraryFolder)
+                        else if (pageType == PageType.AtlasFolder)
                         {
                             _currentPageView = new AtlasLibraryFolderPageView(_currentPageViewModel as AtlasLibraryFolderPageViewModel, _composition, OnPageLoaded);
                         }
-                        else if (pageType == PageType.AtlasLibraryActivity)
+                        else if (pageType == PageType.AtlasActivity)
                         {
                             _currentPageView = new AtlasLibraryActivityPageView(_currentPageViewModel as AtlasLibraryActivityPageViewModel, OnPageLoaded);
                         }
@@ -89,7 +89,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                         }
                     }
                 }
-                // Loading is reported before the new content is shown. Ready follows later through
+                // Loading is reported before the new content is shown. Visible follows later through
                 // OnPageLoaded.
                 ViewModel.NotifyPageUiStateChanged(PageUiState.Loading);
                 Content = _currentPageView;
@@ -171,7 +171,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             {
                 _pageLoadTimer = null;
                 // The data context may be gone by the time the queued callback runs.
-                ViewModel?.NotifyPageUiStateChanged(PageUiState.Ready);
+                ViewModel?.NotifyPageUiStateChanged(PageUiState.Visible);
             });
         }
 

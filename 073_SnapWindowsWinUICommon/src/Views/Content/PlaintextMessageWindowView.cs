@@ -179,7 +179,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 Direction = GrammarIsRightToLeft ? CanvasTextDirection.RightToLeftThenTopToBottom : CanvasTextDirection.LeftToRightThenTopToBottom,
             };
 
-			foreach (var (attribute, range) in _textContents.GetTextRangesForAttributes(TextAttribute.Bold | TextAttribute.Italics | TextAttribute.Underline | TextAttribute.Strikethrough))
+			foreach (var (attribute, range) in _textContents.GetTextRangesForAttributes(TextAttribute.Bold | TextAttribute.Italic | TextAttribute.Underline | TextAttribute.Strikethrough))
 			{
 				// documentRange deals with token-offset, which is character-offset, but characters can be
 				// multiple bytes here, and thus at different code-unit-offsets from the character-offsets
@@ -188,7 +188,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 
 				if (attribute.HasFlag(TextAttribute.Bold))
 					_textLayout.SetFontWeight(unicodeRange.Location, unicodeRange.Length, Microsoft.UI.Text.FontWeights.Bold);
-				if (attribute.HasFlag(TextAttribute.Italics))
+				if (attribute.HasFlag(TextAttribute.Italic))
 					_textLayout.SetFontStyle(unicodeRange.Location, unicodeRange.Length, global::Windows.UI.Text.FontStyle.Italic);
 				if (attribute.HasFlag(TextAttribute.Underline))
 					_textLayout.SetUnderline(unicodeRange.Location, unicodeRange.Length, true);

@@ -242,13 +242,13 @@ public sealed partial class ScriptDialogView : BaseBehaviorSupportDialogView
         }
 
         var pageSetViewModel = ViewModel.PageSetViewModel;
-        // The re-layout is bracketed by Showing and Showed notifications to the page set.
-        pageSetViewModel.NotifyPageUiStateChanged(PageUiState.Showing);
+        // The re-layout is bracketed by Loading and Visible notifications to the page set.
+        pageSetViewModel.NotifyPageUiStateChanged(PageUiState.Loading);
         LayoutPages();
 
         // Our scroll view will get its content size reset to zero, forcing the scroll position to top-left.
         ScrollToScreen(_currentPage);
-        pageSetViewModel.NotifyPageUiStateChanged(PageUiState.Showed);
+        pageSetViewModel.NotifyPageUiStateChanged(PageUiState.Visible);
     }
 
     private void OnScrollViewChanged(object sender, ScrollViewerViewChangedEventArgs e)
@@ -261,12 +261,12 @@ public sealed partial class ScriptDialogView : BaseBehaviorSupportDialogView
 
     private void OnScrollCompleted()
     {
-        // Bounds are refreshed before the visible list is published, and LayoutCompleted is sent
+        // Bounds are refreshed before the visible list is published, and EndScroll is sent
         // last.
         UpdateAccessibilityBounds();
         UpdateVisibleButtons();
 
-        ViewModel.PageSetViewModel.NotifyPageUiStateChanged(PageUiState.LayoutCompleted);
+        ViewModel.PageSetViewModel.NotifyPageUiStateChanged(PageUiState.EndScroll);
     }
 
     #endregion
@@ -328,8 +328,8 @@ public sealed partial class ScriptDialogView : BaseBehaviorSupportDialogView
             Style = _smartSymStyle,
             GrammarIsRightToLeft = ViewModel.LanguageModel.CultureInfo.TextInfo.IsRightToLeft,
             SmartSymLayout = ViewModel.LanguageModel.CultureInfo.TextInfo.IsRightToLeft
-                ? SmartSymLayout.ImageRight
-                : SmartSymLayout.ImageLeft,
+                ? SmartSymLayout.TextLeftImageRight
+                : SmartSymLayout.TextRightImageLeft,
             SmartSymHorizontalAlignment = ViewModel.LanguageModel.CultureInfo.TextInfo.IsRightToLeft
                 ? BritezaHorizontalAlignment.Right
                 : BritezaHorizontalAlignment.Left
@@ -674,7 +674,7 @@ public sealed partial class ScriptDialogView : BaseBehaviorSupportDialogView
 
         var verticalOffset = Math.Round(ScrollView.ActualHeight * page);
         // Targets within a pixel of the current offset are skipped. In that case the current page,
-        // the Scrolling notification and the completion handling are all left unchanged.
+        // the BeginScroll notification and the completion handling are all left unchanged.
         if (Math.Abs(ScrollView.VerticalOffset - verticalOffset) < 1)
         {
             return;
@@ -686,7 +686,7 @@ public sealed partial class ScriptDialogView : BaseBehaviorSupportDialogView
         // reporting then refers to the target page.
         _currentPage = page;
 
-        ViewModel.PageSetViewModel.NotifyPageUiStateChanged(PageUiState.Scrolling);
+        ViewModel.PageSetViewModel.NotifyPageUiStateChanged(PageUiState.BeginScroll);
 
         // An animated scroll reaches OnScrollCompleted through ViewChanged once IsIntermediate is
         // false. A non-animated one calls it here so bounds and visible buttons update

@@ -23,6 +23,7 @@ using Briteza.SecondaryDisplay;
 
 using Windows.Foundation;
 using Windows.Graphics.Imaging;
+using Utils = Snap.Windows.WinUI.Common.Common.Utils;
 
 namespace Snap.Windows.WinUI.Common.Views.Content
 {
@@ -83,12 +84,12 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 					IconIndicatorFrame.Visibility = Visibility.Collapsed;
 					// Leaving icon mode renders unforced, so nothing is redrawn if the existing
 					// image already matches the width.
-					if (oldStyle == SecondaryDisplayIndicatorStyle.IconIndicator)
+					if (oldStyle == SecondaryDisplayIndicatorStyle.Icon)
 					{
 						SetImageSource(false, DisplayLines, ViewModel.Mode, ViewModel.FontFamily, ViewModel.GrammarIsRightToLeft, ViewModel.BackgroundColor, ViewModel.ForegroundColor).FireAndForget(_logger);
 					}
 				}
-				else if (_inidicatorStyle == SecondaryDisplayIndicatorStyle.IconIndicator)
+				else if (_inidicatorStyle == SecondaryDisplayIndicatorStyle.Icon)
 				{
 					PartnerWindowFrame.Visibility = Visibility.Collapsed;
 					IconIndicatorFrame.Visibility = Visibility.Visible;

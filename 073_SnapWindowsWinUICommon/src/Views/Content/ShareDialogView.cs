@@ -9,7 +9,7 @@ using Snap.Windows.WinUI.Common.Views.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Content;
 
-public sealed partial class ShareDialogView : AccessibleSnapDialog, IComponentConnector
+public sealed partial class ShareDialogView : AccessibleSnapDialog
 {
     private static readonly SimpleOneWayBindingDescription<ShareDialogView, ShareDialogViewModel> BindingDescription;
 
@@ -78,12 +78,12 @@ public sealed partial class ShareDialogView : AccessibleSnapDialog, IComponentCo
 
     protected override void NotifyPageUiStateChangeBegin()
     {
-        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.TransitionBegan, default);
+        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Loading, default);
     }
 
     protected override void NotifyPageUiStateChangeEnd()
     {
-        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.TransitionEnded, default);
+        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Visible, default);
     }
 
     protected override void OnLoaded(object sender, RoutedEventArgs e)

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Numerics;
 using System.Threading.Tasks;
 using Briteza.Access;
+using BasicAccess = Briteza.Access.BasicAccess;
 using Briteza.DataStructures;
 using Windows.Foundation;
 using Windows.UI;
@@ -52,6 +53,7 @@ using Microsoft.Graphics.Canvas.UI.Xaml;
 using WinRT.Interop;
 using Colors = Microsoft.UI.Colors;
 using VirtualKey = Windows.System.VirtualKey;
+using Utils = Snap.Windows.WinUI.Common.Common.Utils;
 
 namespace Snap.Windows.WinUI.Common.Views.Content
 {
@@ -1423,25 +1425,25 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 
             switch (hotkey)
             {
-                case SwitchHotKey.UpKey:
+                case SwitchHotKey.UpArrow:
                     keys.Add(VirtualKey.Up);
                     break;
-                case SwitchHotKey.DownKey:
+                case SwitchHotKey.DownArrow:
                     keys.Add(VirtualKey.Down);
                     break;
-                case SwitchHotKey.LeftKey:
+                case SwitchHotKey.LeftArrow:
                     keys.Add(VirtualKey.Left);
                     break;
-                case SwitchHotKey.RightKey:
+                case SwitchHotKey.RightArrow:
                     keys.Add(VirtualKey.Right);
                     break;
-                case SwitchHotKey.TabKey:
+                case SwitchHotKey.Tab:
                     keys.Add(VirtualKey.Tab);
                     break;
-                case SwitchHotKey.SpaceKey:
+                case SwitchHotKey.Space:
                     keys.Add(VirtualKey.Space);
                     break;
-                case SwitchHotKey.EnterKey:
+                case SwitchHotKey.Enter:
                     keys.Add(VirtualKey.Enter);
                     break;
                 // Digits answer to both the top-row key and the numeric keypad key.
@@ -1485,13 +1487,13 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                     keys.Add(VirtualKey.Number9);
                     keys.Add(VirtualKey.NumberPad9);
                     break;
-                case SwitchHotKey.ScreenTouch:
+                case SwitchHotKey.Screen:
                     keys.Add(ScreenSwitchVirtualKey);
                     break;
-                case SwitchHotKey.LeftClick:
+                case SwitchHotKey.LeftMouseButton:
                     keys.Add(LeftMouseSwitchVirtualKey);
                     break;
-                case SwitchHotKey.RightClick:
+                case SwitchHotKey.RightMouseButton:
                     keys.Add(RightMouseSwitchVirtualKey);
                     break;
                 // Unrecognised values map to VirtualKey.Cancel, the same value _pressedKey uses
@@ -1784,7 +1786,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             public WindowKeyEvent(KeyRoutedEventArgs args)
             {
                 Key = Utils.MapKey(args.Key);
-                Modifiers = Utils.GetKeyState() | (args.KeyStatus.IsMenuKeyDown ? KeyModifier.Alt : 0);
+                Modifiers = Utils.GetKeyState() | (args.KeyStatus.IsMenuKeyDown ? KeyModifier.Menu : 0);
                 // A key counts as repeated when it was already down and this event is not its
                 // release.
                 Repeat = args.KeyStatus.WasKeyDown && !args.KeyStatus.IsKeyReleased;
@@ -1802,7 +1804,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             public WindowCharacterEvent(CharacterReceivedRoutedEventArgs args, int utf32Char)
             {
                 Character = char.ConvertFromUtf32(utf32Char);
-                Modifiers = Utils.GetKeyState() | (args.KeyStatus.IsMenuKeyDown ? KeyModifier.Alt : 0);
+                Modifiers = Utils.GetKeyState() | (args.KeyStatus.IsMenuKeyDown ? KeyModifier.Menu : 0);
                 Repeat = args.KeyStatus.WasKeyDown;
                 Printable = IsPrintableCharacter(utf32Char);
             }
@@ -1989,7 +1991,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 }
 
                 // Every shortcut needs both Ctrl and Shift held.
-                var withCtrlShift = args.Modifiers.HasFlag(KeyModifier.Ctrl) && args.Modifiers.HasFlag(KeyModifier.Shift);
+                var withCtrlShift = args.Modifiers.HasFlag(KeyModifier.Control) && args.Modifiers.HasFlag(KeyModifier.Shift);
                 if (!withCtrlShift)
                 {
                     //only check if user has ctrl & shift
@@ -2562,7 +2564,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
         {
             var topDialog = CurrentDialog;
             DisableTabStops();
-            AccessMethod?.OnScreenModelNotification(ScreenModelNotification.DialogShowing);
+            AccessMethod?.OnScreenModelNotification(ScreenModelNotification.AccessibleModalOpening, null);
 
             var newDialog = new DialogContainer(dialogInfo, XamlRoot.Content);
 
@@ -2585,7 +2587,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             // finished adding the dialog.
             DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
             {
-                AccessMethod?.OnScreenModelNotification(ScreenModelNotification.DialogShown);
+                AccessMethod?.OnScreenModelNotification(ScreenModelNotification.AccessibleModalOpened, null);
             });
         }
 
@@ -2596,7 +2598,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             {
                 return;
             }
-            AccessMethod?.OnScreenModelNotification(ScreenModelNotification.DialogDismissing);
+            AccessMethod?.OnScreenModelNotification(ScreenModelNotification.AccessibleModalClosing, null);
 
             // Popped before anything else so CurrentDialog already names the dialog underneath
             // when it is brought back to the top.
@@ -2614,7 +2616,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             // Pairs with DisableTabStops in OnShowDialog. Levels are restored last in, first out,
             // so overlays must close in the reverse order they opened.
             ReEnableTabStops();
-            AccessMethod?.OnScreenModelNotification(ScreenModelNotification.DialogDismissed);
+            AccessMethod?.OnScreenModelNotification(ScreenModelNotification.AccessibleModalClosed, null);
         }
 
         /// <summary>

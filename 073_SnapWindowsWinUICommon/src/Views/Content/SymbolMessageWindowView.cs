@@ -20,6 +20,7 @@ using Briteza.DataStructures;
 using Windows.Foundation;
 using Windows.UI.Text;
 using Snap.Windows.WinUI.Common.Views.Content;
+using Snap.Windows.WinUI.Common.Formatting;
 
 namespace Snap.Windows.WinUI.Common.Views.Content
 {
@@ -330,13 +331,13 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                                                   Microsoft.UI.Text.FontWeights.Bold);
                     }
 
-                    if (attributes.HasFlag(TextAttribute.Italicized))
+                    if (attributes.HasFlag(TextAttribute.Italic))
                     {
                         _textLayout.SetFontStyle(graphemeNonWhitespaceRange.Location,
                                                  graphemeNonWhitespaceRange.Length, FontStyle.Italic);
                     }
 
-                    if (attributes.HasFlag(TextAttribute.Underlined))
+                    if (attributes.HasFlag(TextAttribute.Underline))
                     {
                         _textLayout.SetUnderline(graphemeNonWhitespaceRange.Location,
                                                  graphemeNonWhitespaceRange.Length, true);
@@ -847,12 +848,12 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                     _textLayout.SetFontWeight(graphemeRange.Location, graphemeRange.Length, Microsoft.UI.Text.FontWeights.Bold);
                 }
 
-                if (attributes.HasFlag(TextAttribute.Italicized))
+                if (attributes.HasFlag(TextAttribute.Italic))
                 {
                     _textLayout.SetFontStyle(graphemeRange.Location, graphemeRange.Length, FontStyle.Italic);
                 }
 
-                if (attributes.HasFlag(TextAttribute.Underlined))
+                if (attributes.HasFlag(TextAttribute.Underline))
                 {
                     _textLayout.SetUnderline(graphemeRange.Location, graphemeRange.Length, true);
                 }

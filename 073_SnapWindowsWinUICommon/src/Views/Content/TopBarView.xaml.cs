@@ -281,7 +281,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 
                 _timerState = value;
                 
-                if (_timerState == VisualTimerState.Started)
+                if (_timerState == VisualTimerState.Running)
                 {
                     StartVisualTimer();
                 }
@@ -450,7 +450,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
         {
             foreach (UIElement childElement in parentPanel.Children)
             {
-                if (childElement is Button childButton)
+                if (childElement is Microsoft.UI.Xaml.Controls.Button childButton)
                 {
                     if (childButton?.DataContext is AccessibilitySelectableViewModel viewModel)
                     {

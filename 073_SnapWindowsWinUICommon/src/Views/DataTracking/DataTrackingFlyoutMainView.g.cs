@@ -42,10 +42,10 @@ namespace Snap.Windows.WinUI.Common.Views.DataTracking
                 _usageViewMode = value;
                 switch (_usageViewMode)
                 {
-                    case global::Snap.Core.Common.ButtonUsageCountViewMode.ShowAll:
+                    case global::Snap.Core.Common.ButtonUsageCountViewMode.Lifetime:
                         ShowAllRadioButton.IsChecked = true;
                         break;
-                    case global::Snap.Core.Common.ButtonUsageCountViewMode.ShowTimeRange:
+                    case global::Snap.Core.Common.ButtonUsageCountViewMode.Range:
                         ShowRangeRadioButton.IsChecked = true;
                         break;
                 }
@@ -125,22 +125,22 @@ namespace Snap.Windows.WinUI.Common.Views.DataTracking
 
         private void OnShowAllChecked(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            ViewModel.ViewMode = global::Snap.Core.Common.ButtonUsageCountViewMode.ShowAll;
+            ViewModel.ViewMode = global::Snap.Core.Common.ButtonUsageCountViewMode.Lifetime;
         }
 
         private void OnShowDateRangeChecked(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            ViewModel.ViewMode = global::Snap.Core.Common.ButtonUsageCountViewMode.ShowTimeRange;
+            ViewModel.ViewMode = global::Snap.Core.Common.ButtonUsageCountViewMode.Range;
         }
 
         private void DatePickerOpened(object sender, object e)
         {
-            ViewModel.ViewMode = global::Snap.Core.Common.ButtonUsageCountViewMode.ShowTimeRange;
+            ViewModel.ViewMode = global::Snap.Core.Common.ButtonUsageCountViewMode.Range;
         }
 
         private void OnTimePickerTapped(object sender, global::Microsoft.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
-            ViewModel.ViewMode = global::Snap.Core.Common.ButtonUsageCountViewMode.ShowTimeRange;
+            ViewModel.ViewMode = global::Snap.Core.Common.ButtonUsageCountViewMode.Range;
         }
     }
 }

@@ -36,10 +36,10 @@ public sealed class DeletableListViewItemContent : ContentControl, IDisposable
     public static readonly DependencyProperty ConfirmDeleteCommandParameterProperty =
         DependencyPropertyHelper.CreateDependencyProperty<DeletableListViewItemContent>("ConfirmDeleteCommandParameter");
     
-    private Button _confirmDeleteButton;
+    private Microsoft.UI.Xaml.Controls.Button _confirmDeleteButton;
     
     private object _dataContext;
-    private Button _deleteButton;
+    private Microsoft.UI.Xaml.Controls.Button _deleteButton;
     
     bool _pendingDelete = false;
     
@@ -126,8 +126,8 @@ public sealed class DeletableListViewItemContent : ContentControl, IDisposable
         base.OnApplyTemplate();
 
         // Either template part may be absent, so each is null-checked before use.
-        _deleteButton = GetTemplateChild("PART_DeleteButton") as Button;
-        _confirmDeleteButton = GetTemplateChild("PART_ConfirmDeleteButton") as Button;
+        _deleteButton = GetTemplateChild("PART_DeleteButton") as Microsoft.UI.Xaml.Controls.Button;
+        _confirmDeleteButton = GetTemplateChild("PART_ConfirmDeleteButton") as Microsoft.UI.Xaml.Controls.Button;
         if (_confirmDeleteButton is not null)
         {
             // The confirm button is fully transparent each time the template is applied.

@@ -82,7 +82,7 @@ namespace Snap.Windows.WinUI.Common.Views.ScanGroupEditor {
             // view at once.
             _bindingContext?.Dispose();
             _bindingContext = null;
-            _bindingContext = new SimpleOneWayBindingContext<ScanGroupEditorPropertiesView, ScanGroupEditorPropertiesViewModel>(this, ViewModel, BindingDescription, useWeakReferences: true);
+            _bindingContext = new SimpleOneWayBindingContext<ScanGroupEditorPropertiesView, ScanGroupEditorPropertiesViewModel>(this, ViewModel, BindingDescription, updateImmediately: true);
         }
 
         public void Dispose() {

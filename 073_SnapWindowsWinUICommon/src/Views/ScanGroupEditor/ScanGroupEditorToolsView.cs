@@ -13,8 +13,7 @@ namespace Snap.Windows.WinUI.Common.Views.ScanGroupEditor
     public sealed partial class ScanGroupEditorToolsView : 
         global::Microsoft.UI.Xaml.Controls.Grid, 
         IDisposable,
-        IDataContextHandlerOwner, 
-        global::Microsoft.UI.Xaml.Markup.IComponentConnector
+        IDataContextHandlerOwner
     {
         public ScanGroupEditorToolsView(ScanGroupEditorToolsViewModel viewModel)
         {

@@ -38,13 +38,13 @@ public static class Extensions
             || properties.PointerUpdateKind == Microsoft.UI.Input.PointerUpdateKind.LeftButtonPressed // This is the case for touch devices
             || properties.PointerUpdateKind == Microsoft.UI.Input.PointerUpdateKind.LeftButtonReleased)
         {
-            buttons = EditorMouseButtons.Primary;
+            buttons = EditorMouseButtons.Left;
         }
         else if (properties.IsRightButtonPressed
             || properties.PointerUpdateKind == Microsoft.UI.Input.PointerUpdateKind.RightButtonPressed
             || properties.PointerUpdateKind == Microsoft.UI.Input.PointerUpdateKind.RightButtonReleased)
         {
-            buttons = EditorMouseButtons.Secondary;
+            buttons = EditorMouseButtons.Right;
         }
         else if (
             properties.IsMiddleButtonPressed
@@ -52,7 +52,7 @@ public static class Extensions
             || properties.PointerUpdateKind == Microsoft.UI.Input.PointerUpdateKind.MiddleButtonReleased)
         {
             // The middle button is reported as Secondary, the same as the right button.
-            buttons = EditorMouseButtons.Secondary;
+            buttons = EditorMouseButtons.Right;
         }
         // Math.Round uses banker's rounding here: 12.5 becomes 12 and 13.5 becomes 14.
         return new EditorMouseEventArgs(buttons,

@@ -37,7 +37,7 @@ public class SymbolEditorImageChooserView : ImageChooserView
 	public override SymbolEditorImageChooserViewModel ViewModel => (SymbolEditorImageChooserViewModel)base.ViewModel;
 
 	/// <summary>
-	/// Set which image source the ImageChooser should show. For example, set ImageChooserSource.Picture, if you want the Picture view.
+	/// Set which image source the ImageChooser should show. For example, set ImageChooserSource.PictureLibrary, if you want the Picture view.
 	/// </summary>
 	public override ImageChooserSource Source
 	{

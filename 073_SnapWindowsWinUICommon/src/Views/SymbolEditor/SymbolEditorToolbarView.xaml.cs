@@ -15,7 +15,7 @@ namespace Snap.Windows.WinUI.Common.Views.SymbolEditor
             InitializeComponent();
             // DataContext must be set before the binding below, because ViewModel is read from it.
             DataContext = vm;
-            _bindingContext = new SimpleOneWayBindingContext<SymbolEditorToolbarView, SymbolEditorToolbarViewModel>(this, ViewModel, BindingDescription, runBindNow: true);
+            _bindingContext = new SimpleOneWayBindingContext<SymbolEditorToolbarView, SymbolEditorToolbarViewModel>(this, ViewModel, BindingDescription, updateImmediately: true);
             // Draws the outline even when the binding left the field unchanged, since the setter
             // skips equal values.
             UpdateSelectedTool();

@@ -11,6 +11,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Documents;
 using Windows.Foundation;
+using Snap.Core.Models;
 
 namespace Snap.Windows.WinUI.Common.Views.Sync
 {
@@ -84,19 +85,19 @@ namespace Snap.Windows.WinUI.Common.Views.Sync
                 // Only flags that change get a fade; e.g. going from Upload to Download fades
                 // SyncUploadImage 1→0 and SyncDownloadImage 0→1 in one storyboard.
                 List<(DependencyObject Target, double From, double To)> animations = new();
-                if (!_syncChangeStatus.HasFlag(SyncChangeStatus.Upload) && value.HasFlag(SyncChangeStatus.Upload))
+                if (!_syncChangeStatus.HasFlag(SyncChangeStatus.LocalChanges) && value.HasFlag(SyncChangeStatus.LocalChanges))
                 {
                     animations.Add((SyncUploadImage, 0, 1));
                 }
-                else if (_syncChangeStatus.HasFlag(SyncChangeStatus.Upload) && !value.HasFlag(SyncChangeStatus.Upload))
+                else if (_syncChangeStatus.HasFlag(SyncChangeStatus.LocalChanges) && !value.HasFlag(SyncChangeStatus.LocalChanges))
                 {
                     animations.Add((SyncUploadImage, 1, 0));
                 }
-                if (!_syncChangeStatus.HasFlag(SyncChangeStatus.Download) && value.HasFlag(SyncChangeStatus.Download))
+                if (!_syncChangeStatus.HasFlag(SyncChangeStatus.RemoteChanges) && value.HasFlag(SyncChangeStatus.RemoteChanges))
                 {
                     animations.Add((SyncDownloadImage, 0, 1));
                 }
-                else if (_syncChangeStatus.HasFlag(SyncChangeStatus.Download) && !value.HasFlag(SyncChangeStatus.Download))
+                else if (_syncChangeStatus.HasFlag(SyncChangeStatus.RemoteChanges) && !value.HasFlag(SyncChangeStatus.RemoteChanges))
                 {
                     animations.Add((SyncDownloadImage, 1, 0));
                 }

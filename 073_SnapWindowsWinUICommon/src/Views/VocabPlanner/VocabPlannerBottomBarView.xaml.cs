@@ -113,7 +113,7 @@ namespace Snap.Windows.WinUI.Common.Views.VocabPlanner
                     return;
                 }
                 // Any menu type other than Show opens the mask flyout.
-                if (value.MenuType == VocabPlannerMaskShowMenuType.Show)
+                if (value.MenuType == VocabPlannerMaskShowMenuType.AddShow)
                 {
                     ShowFlyout.ShowAt(VocabPlannerMacroShowButton);
                 }

@@ -57,7 +57,7 @@ public sealed partial class WhiteboardImageChooserView: SnapDialog
     private async Task CheckCameraPermissionAsync()
     {
         // Only the Picture source probes the camera. Other sources go straight to the handler.
-        if (Source == ImageChooserSource.Picture)
+        if (Source == ImageChooserSource.PictureLibrary)
         {
             try
             {

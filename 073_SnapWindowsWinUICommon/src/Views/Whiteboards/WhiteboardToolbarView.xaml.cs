@@ -150,7 +150,7 @@ namespace Snap.Windows.WinUI.Common.Views.Whiteboards
 			// The brushes are built before this context because updateImmediate pushes values
 			// straight into the setters. Those setters call UpdateSelectedToolView, which assigns
 			// these brushes to buttons.
-			_bindingContext = new SimpleOneWayBindingContext<WhiteboardToolbarView, WhiteboardToolbarViewModel>(this, ViewModel, BindingDescription, updateImmediate: true);
+			_bindingContext = new SimpleOneWayBindingContext<WhiteboardToolbarView, WhiteboardToolbarViewModel>(this, ViewModel, BindingDescription, updateImmediately: true);
 
 			// These lambdas return the field at call time, so the view model gets the location
 			// from the latest load or resize rather than a copy taken now.
@@ -213,7 +213,7 @@ namespace Snap.Windows.WinUI.Common.Views.Whiteboards
 			}
 
 			//Doodle tool
-			if(ViewModel.DoodleTool == DoodleTool.Erase)
+			if(ViewModel.DoodleTool == DoodleTool.Eraser)
 			{
 				var button = EraseButton;
 				button.Background = _selectedToolColor;
@@ -257,7 +257,7 @@ namespace Snap.Windows.WinUI.Common.Views.Whiteboards
 				button.BorderBrush = button == BlackButton ? _selectedLightColor : _selectedDarkColor;
 
 				// The thickness button is highlighted only for drawing, not erasing.
-				if(ViewModel.DoodleTool == DoodleTool.Doodle)
+				if(ViewModel.DoodleTool == DoodleTool.Pen)
 				{
 					SelectThicknessButton.Background = _selectedToolColor;
 				}

@@ -316,7 +316,7 @@ public class UwpNativeEngine : INativeEngine, ITtsEngine
 
         if (string.Equals(ageInRegistry, "Senior", StringComparison.OrdinalIgnoreCase))
         {
-            return VoiceAge.Seniors;
+            return VoiceAge.Senior;
         }
 
         return VoiceAge.Unknown;

@@ -49,7 +49,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Button
             _bindingContext?.Dispose();
             _bindingContext = null;
 
-            _bindingContext = new SimpleOneWayBindingContext<ButtonEditorEyeGazeDwellTimeView, ButtonEditorEyeGazeDwellTimeViewModel>(this, ViewModel, BindingDescription, tryGetDefaultContext: true);
+            _bindingContext = new SimpleOneWayBindingContext<ButtonEditorEyeGazeDwellTimeView, ButtonEditorEyeGazeDwellTimeViewModel>(this, ViewModel, BindingDescription, updateImmediately: true);
 
         }
 

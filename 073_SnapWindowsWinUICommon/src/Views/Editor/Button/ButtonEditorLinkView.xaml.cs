@@ -2,6 +2,7 @@ using System.ComponentModel;
 using Microsoft.UI.Xaml;
 using Snap.Core.Common;
 using Snap.Core.ViewModels.Common;
+using Snap.Core.ViewModels.Editor.Common;
 using Snap.Core.ViewModels.Editor.Button;
 using Snap.Core.ViewModels.Editor.Page;
 using Snap.Windows.WinUI.Common.Views.Common;
@@ -126,8 +127,8 @@ public sealed partial class ButtonEditorLinkView : EditorPage
             importAndLinkToPageMenuItem.Items.Add(
                 new MenuFlyoutItem
                 {
-                    Text = ViewModel.ImportPagesSourceChooserViewModel_EditLink.MyZalreRiaLabel,
-                    Command = ViewModel.ImportPagesSourceChooserViewModel_EditLink.MyZalreRiaCommand
+                    Text = ViewModel.ImportPagesSourceChooserViewModel_EditLink.MyTobiiPeltemexLabel,
+                    Command = ViewModel.ImportPagesSourceChooserViewModel_EditLink.MyTobiiPeltemexCommand
                 }
             );
             importAndLinkToPageMenuItem.Items.Add(
@@ -201,8 +202,8 @@ public sealed partial class ButtonEditorLinkView : EditorPage
             _importPackageSourceChooserView.Items.Add(
                 new MenuFlyoutItem
                 {
-                    Text = _importPagesSourceChooserViewModel.MyZalreRiaLabel,
-                    Command = _importPagesSourceChooserViewModel.MyZalreRiaCommand
+                    Text = _importPagesSourceChooserViewModel.MyTobiiPeltemexLabel,
+                    Command = _importPagesSourceChooserViewModel.MyTobiiPeltemexCommand
                 }
             );
             _importPackageSourceChooserView.Items.Add(

@@ -84,7 +84,7 @@ public sealed partial class ButtonEditorPanelView : UserControl, IDisposable, ID
                 this,
                 ViewModel,
                 ViewModelBindingDescription,
-                apply: true);
+                updateImmediately: true);
     }
 
     public void Dispose()

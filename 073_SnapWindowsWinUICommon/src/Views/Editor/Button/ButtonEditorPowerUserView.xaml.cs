@@ -105,7 +105,7 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
             if (curPosition.Column == firstCelloPos.Column && curPosition.Row == firstCelloPos.Row)
             {
                 // do nothing, button is already at the first cello position
-                insertionType = GridInsertionType.None;
+                insertionType = GridInsertionType.Invalid;
             }
             else
             {
@@ -152,7 +152,7 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
             if (curPosition.Column == lastCelloPos.Column && curPosition.Row == lastCelloPos.Row)
             {
                 // do nothing, button is already at the last cello position
-                insertionType = GridInsertionType.None;
+                insertionType = GridInsertionType.Invalid;
             }
             else
             {
@@ -223,7 +223,7 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
                 // last row does nothing rather than landing on a wrapped row.
                 targetRow = OffsetPosition(curPosition.Row, deltaRows, 0, collection.TotalRows - 1,
                     // on any row wrap, we do not perform any swap
-                    wrapPos => { insertionType = GridInsertionType.None; });
+                    wrapPos => { insertionType = GridInsertionType.Invalid; });
 
                 if (targetRow > curPosition.Row ||
                     (targetRow == curPosition.Row && targetCol > curPosition.Column))
@@ -238,7 +238,7 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
             // the row within 0..TotalRows-1.
             if (targetRow < 0 || targetRow >= collection.TotalRows)
             {
-                insertionType = GridInsertionType.None;
+                insertionType = GridInsertionType.Invalid;
             }
             
             // capture the resulting position
@@ -298,12 +298,12 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
 
                 targetRow = OffsetPosition(curPosition.Row, deltaRows, 0, collection.TotalRows - 1,
                     // on any row wrap, we do not perform any swap
-                    wrapPos => { insertionType = GridInsertionType.None; });
+                    wrapPos => { insertionType = GridInsertionType.Invalid; });
             }
 
             if (targetRow < 0 || targetRow >= collection.TotalRows)
             {
-                insertionType = GridInsertionType.None;
+                insertionType = GridInsertionType.Invalid;
             }
             
             // capture the resulting position
@@ -417,7 +417,7 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
             pageViewModel,
             elementViewModelToReposition);
 
-        if (cursorPosition.GridInsertionType == GridInsertionType.None)
+        if (cursorPosition.GridInsertionType == GridInsertionType.Invalid)
         {
             // nothing to perform
             return;
@@ -427,7 +427,7 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
         // grid.
         var proposedChanges = pageViewModel.GridViewModel.ProposeReposition(cursorPosition, elementViewModelToReposition);
 
-        if (proposedChanges.GridInsertionType == GridInsertionType.None)// NOT REPOSITIONABLE
+        if (proposedChanges.GridInsertionType == GridInsertionType.Invalid)// NOT REPOSITIONABLE
         {
             return;
         }

@@ -9,6 +9,7 @@ using Snap.Core.Common;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Editor.Button;
 using Snap.Windows.WinUI.Common.Views.Common;
+using Snap.Core.ViewModels;
 using static Snap.Windows.WinUI.Common.Views.Common.DependencyObjectExtensions;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Button

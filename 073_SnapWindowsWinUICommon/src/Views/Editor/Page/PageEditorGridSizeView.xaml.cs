@@ -21,7 +21,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Page
             // the view model.
             _bindingContext?.Dispose();
             _bindingContext = null;
-            _bindingContext = new Snap.Core.Common.SimpleOneWayBindingContext<Snap.Windows.WinUI.Common.Views.Editor.Page.PageEditorGridSizeView, Snap.Core.ViewModels.Editor.Page.PageEditorGridSizeViewModel>(this, this.ViewModel, BindingDescription, recognizePreListeningBindings: true);
+            _bindingContext = new Snap.Core.Common.SimpleOneWayBindingContext<Snap.Windows.WinUI.Common.Views.Editor.Page.PageEditorGridSizeView, Snap.Core.ViewModels.Editor.Page.PageEditorGridSizeViewModel>(this, this.ViewModel, BindingDescription, updateImmediately: true);
         }
 
         protected override void Dispose(System.Boolean disposing)

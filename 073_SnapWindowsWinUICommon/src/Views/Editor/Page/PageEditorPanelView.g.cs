@@ -57,7 +57,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Page
             _bindingContext?.Dispose();
             _bindingContext = null;
 
-            _bindingContext = new global::Snap.Core.Common.SimpleOneWayBindingContext<PageEditorPanelView, Snap.Core.ViewModels.Editor.Page.PageEditorPanelViewModel>(this, ViewModel, BindingDescription, requireExactSourceType: true);
+            _bindingContext = new global::Snap.Core.Common.SimpleOneWayBindingContext<PageEditorPanelView, Snap.Core.ViewModels.Editor.Page.PageEditorPanelViewModel>(this, ViewModel, BindingDescription, updateImmediately: true);
         }
 
         public void Dispose()

@@ -10,6 +10,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Navigation;
 using Snap.Windows.WinUI.Common.Views.Common;
 using Windows.Foundation;
+using Snap.Core.ViewModels;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet
 {

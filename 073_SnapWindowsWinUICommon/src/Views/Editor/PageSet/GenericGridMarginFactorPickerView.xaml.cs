@@ -11,7 +11,7 @@ using Snap.Core.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet;
 
-public sealed partial class GenericGridMarginFactorPickerView : EditorPage, IComponentConnector
+public sealed partial class GenericGridMarginFactorPickerView : EditorPage
 {
     private static readonly SimpleOneWayBindingDescription<GenericGridMarginFactorPickerView, GenericGridMarginFactorPickerViewModel> BindingDescription;
     private SimpleOneWayBindingContext<GenericGridMarginFactorPickerView, GenericGridMarginFactorPickerViewModel>? _bindingContext;
@@ -60,7 +60,7 @@ public sealed partial class GenericGridMarginFactorPickerView : EditorPage, ICom
         // this view.
         _bindingContext?.Dispose();
         _bindingContext = null;
-        _bindingContext = new SimpleOneWayBindingContext<GenericGridMarginFactorPickerView, GenericGridMarginFactorPickerViewModel>(this, ViewModel, BindingDescription, refreshValuesOnly: true);
+        _bindingContext = new SimpleOneWayBindingContext<GenericGridMarginFactorPickerView, GenericGridMarginFactorPickerViewModel>(this, ViewModel, BindingDescription, updateImmediately: true);
     }
 
     protected override void Dispose(bool disposing)

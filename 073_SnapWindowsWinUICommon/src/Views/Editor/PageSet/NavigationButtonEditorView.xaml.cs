@@ -40,7 +40,7 @@ public sealed partial class NavigationButtonEditorView
                 this,
                 ViewModel,
                 BindingDescription,
-                trackPropertyChanges: true);
+                updateImmediately: true);
     }
 
     protected override void Dispose(bool disposing)

@@ -67,7 +67,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet {
                         FoldersListItem.RightAdornmentVisibility = Visibility.Collapsed;
                         CornerTabListItem.RightAdornmentVisibility = Visibility.Collapsed;
                         break;
-                    case LinkIndicatorStyle.Icon:
+                    case LinkIndicatorStyle.Icons:
                         NoneListItem.RightAdornmentVisibility = Visibility.Collapsed;
                         IconListItem.RightAdornmentVisibility = Visibility.Visible;
                         FoldersListItem.RightAdornmentVisibility = Visibility.Collapsed;
@@ -150,7 +150,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet {
             }
             else if (selectedItem == IconListItem)
             {
-                ViewModel.LinkIndicatorStyle = LinkIndicatorStyle.Icon;
+                ViewModel.LinkIndicatorStyle = LinkIndicatorStyle.Icons;
             }
             else if (selectedItem == FoldersListItem)
             {

@@ -4,7 +4,7 @@ using Snap.Windows.WinUI.Common.Views.Common;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet;
 
-public sealed partial class PageSetPreferredGridDimensionPickerView : SnapDialog, IComponentConnector
+public sealed partial class PageSetPreferredGridDimensionPickerView : SnapDialog
 {
     public PageSetPreferredGridDimensionPickerView(PageSetPreferredGridDimensionPickerViewModel viewModel) : base("SnapContentDialogStyle")
     {

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.UI.Xaml.Controls;
 using Snap.Core.ViewModels.Editor.SystemSettings;
+using Snap.Core.ViewModels.HelpSystem;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.SystemSettings
 {

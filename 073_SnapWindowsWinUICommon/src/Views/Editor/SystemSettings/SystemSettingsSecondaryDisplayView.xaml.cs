@@ -38,11 +38,11 @@ public sealed partial class SystemSettingsSecondaryDisplayView : EditorPage
 			// checkmarks as they were.
 			switch (_secondaryDisplayMode)
 			{
-			case SecondaryDisplayMode.MessageWindow:
+			case SecondaryDisplayMode.UpdateOnTyping:
 				ShowSpokenTextListItem.RightAdornmentVisibility = Visibility.Collapsed;
 				ShowMessageWindowTextListItem.RightAdornmentVisibility = Visibility.Visible;
 				break;
-			case SecondaryDisplayMode.SpokenTextWindow:
+			case SecondaryDisplayMode.UpdateOnSpeaking:
 				ShowSpokenTextListItem.RightAdornmentVisibility = Visibility.Visible;
 				ShowMessageWindowTextListItem.RightAdornmentVisibility = Visibility.Collapsed;
 				break;
@@ -62,11 +62,11 @@ public sealed partial class SystemSettingsSecondaryDisplayView : EditorPage
 			// Same rule as the mode setter: any other value leaves both checkmarks unchanged.
 			switch (_secondaryDisplayIndicatorStyle)
 			{
-			case SecondaryDisplayIndicatorStyle.MirrorIndicatorWindow:
+			case SecondaryDisplayIndicatorStyle.Mirror:
 				PartnerWindowMirrorIndicatorListItem.RightAdornmentVisibility = Visibility.Visible;
 				PartnerWindowIconIndicatorListItem.RightAdornmentVisibility = Visibility.Collapsed;
 				break;
-			case SecondaryDisplayIndicatorStyle.IconIndicatorWindow:
+			case SecondaryDisplayIndicatorStyle.Icon:
 				PartnerWindowMirrorIndicatorListItem.RightAdornmentVisibility = Visibility.Collapsed;
 				PartnerWindowIconIndicatorListItem.RightAdornmentVisibility = Visibility.Visible;
 				break;
@@ -107,19 +107,19 @@ public sealed partial class SystemSettingsSecondaryDisplayView : EditorPage
 		}
 		if (listViewItem == ShowMessageWindowTextListItem)
 		{
-			ViewModel.SecondaryDisplayMode = SecondaryDisplayMode.MessageWindow;
+			ViewModel.SecondaryDisplayMode = SecondaryDisplayMode.UpdateOnTyping;
 		}
 		else if (listViewItem == ShowSpokenTextListItem)
 		{
-			ViewModel.SecondaryDisplayMode = SecondaryDisplayMode.SpokenTextWindow;
+			ViewModel.SecondaryDisplayMode = SecondaryDisplayMode.UpdateOnSpeaking;
 		}
 		else if (listViewItem == PartnerWindowMirrorIndicatorListItem)
 		{
-			ViewModel.SecondaryDisplayIndicatorStyle = SecondaryDisplayIndicatorStyle.MirrorIndicatorWindow;
+			ViewModel.SecondaryDisplayIndicatorStyle = SecondaryDisplayIndicatorStyle.Mirror;
 		}
 		else if (listViewItem == PartnerWindowIconIndicatorListItem)
 		{
-			ViewModel.SecondaryDisplayIndicatorStyle = SecondaryDisplayIndicatorStyle.IconIndicatorWindow;
+			ViewModel.SecondaryDisplayIndicatorStyle = SecondaryDisplayIndicatorStyle.Icon;
 		}
 		// Clear the selection so tapping the same row again still raises SelectionChanged.
 		// Checkmarks come from the adornment setters, not from list selection.

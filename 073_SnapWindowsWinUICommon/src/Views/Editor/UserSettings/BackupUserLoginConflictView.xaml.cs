@@ -30,7 +30,7 @@ public sealed partial class BackupUserLoginConflictView : WizardPageBase
 		switch (this.ViewModel!.ChosenAccount)
 		{
 			// With no backup chosen, neither radio button is preselected.
-			case BackupAccountOption.NoBackup:
+			case BackupAccountOption.None:
 				break;
 
 			case BackupAccountOption.CurrentAccount:
@@ -39,7 +39,7 @@ public sealed partial class BackupUserLoginConflictView : WizardPageBase
 				this.CurrentAccountRadioButton.IsChecked = true;
 				break;
 
-			case BackupAccountOption.OtherAccount:
+			case BackupAccountOption.OtherUser:
 				this.OtherAccountRadioButton.IsChecked = true;
 				break;
 

@@ -9,7 +9,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings;
 /// <summary>
 ///     Dialog for entering or changing a user's name.
 /// </summary>
-public sealed partial class UserDescriptorEditorDialogView : SnapDialog, IComponentConnector
+public sealed partial class UserDescriptorEditorDialogView : SnapDialog
 {
     public UserDescriptorEditorDialogView(UserDescriptorEditorDialogViewModel viewModel) : base(
         "SnapContentDialogStyle")

@@ -45,7 +45,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings
                 _usageViewMode = value;
                 switch (_usageViewMode)
                 {
-                    case global::Snap.Core.Common.ButtonUsageCountViewMode.ShowAll:
+                    case global::Snap.Core.Common.ButtonUsageCountViewMode.Lifetime:
                         this.ShowAllRadioButton.IsChecked = true;
                         break;
 
@@ -96,7 +96,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings
 
         private void OnShowAllChecked(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            this.ViewModel.ViewMode = global::Snap.Core.Common.ButtonUsageCountViewMode.ShowAll;
+            this.ViewModel.ViewMode = global::Snap.Core.Common.ButtonUsageCountViewMode.Lifetime;
         }
 
         private void OnShowDateRangeChecked(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)

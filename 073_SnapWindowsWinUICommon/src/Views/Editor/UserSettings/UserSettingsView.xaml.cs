@@ -112,7 +112,7 @@ public sealed partial class UserSettingsView : ParentEditorPage
         _bindingContext = null;
 
         _bindingContext = new SimpleOneWayBindingContext<UserSettingsView, UserSettingsViewModel>(this, ViewModel,
-            BindingDescription, attemptRetargeting: true);
+            BindingDescription, updateImmediately: true);
     }
 
     protected override void Dispose(bool disposing)

@@ -6,6 +6,8 @@ using Snap.Core.ViewModels.VocabPlanner.ListEditor;
 using Snap.Windows.WinUI.Common.Common;
 using Snap.Windows.WinUI.Common.Views.Common;
 using Snap.Windows.WinUI.Common.Views.Content;
+using System.Linq;
+using System.IO;
 using global::Windows.Storage;
 
 /// <summary>

@@ -76,7 +76,7 @@ public sealed partial class ButtonContentSubEditorView: UserControl, IDisposable
         }
 
         // Setup bindings for new ViewModel
-        _viewModelBinding = new SimpleOneWayBindingContext<ButtonContentSubEditorView, ButtonContentSubEditorViewModel>(this, ViewModel, ViewModelBindingDescription, strictBinding: true);
+        _viewModelBinding = new SimpleOneWayBindingContext<ButtonContentSubEditorView, ButtonContentSubEditorViewModel>(this, ViewModel, ViewModelBindingDescription, updateImmediately: true);
     }
 
     public void Dispose() {

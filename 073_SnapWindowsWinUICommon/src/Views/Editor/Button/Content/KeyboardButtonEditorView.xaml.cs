@@ -152,7 +152,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Button.Content
 
 		private void OnKeyTypeItemSelected(object sender, TappedRoutedEventArgs e)
 		{
-			ViewModel.ShowSubEditor(KeyboardButtonEditorSubEditorType.Type);
+			ViewModel.ShowSubEditor(KeyboardButtonEditorSubEditorType.KeyType);
 		}
 
 		private static void OnKeyTextBoxTextChanging(TextBox sender, TextBoxTextChangingEventArgs args)

@@ -15,7 +15,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command;
 /// <seealso cref="WizardPageBase" />
 /// <seealso cref="Microsoft.UI.Xaml.Markup.IComponentConnector" />
 /// <seealso cref="Snap.Windows.WinUI.Common.Views.Editor.Common.Command.BehaviorSupportButtonEditorView" />
-public sealed partial class BehaviorSupportButtonEditorView : WizardPageBase, IComponentConnector
+public sealed partial class BehaviorSupportButtonEditorView : WizardPageBase
 {
 	/// <summary>
 	/// The binding description

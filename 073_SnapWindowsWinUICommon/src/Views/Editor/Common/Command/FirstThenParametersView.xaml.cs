@@ -58,11 +58,11 @@ public sealed partial class FirstThenParametersView : EditorPage
 
         if (item == FirstListViewItem)
         {
-            ViewModel.ShowSubEditor(FirstThenSubEditorType.FirstItem);
+            ViewModel.ShowSubEditor(FirstThenSubEditorType.First);
         }
         else if (item == ThenListViewItem)
         {
-            ViewModel.ShowSubEditor(FirstThenSubEditorType.ThenItem);
+            ViewModel.ShowSubEditor(FirstThenSubEditorType.Then);
         }
 
         // Clearing the selection lets the same row be tapped again to reopen its sub-editor,

@@ -12,7 +12,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command
         {
             // Only PlayableActivity shows. The value must be a boxed AtlasLibraryItemType, or the
             // unboxing cast throws.
-            return (AtlasLibraryItemType)value == AtlasLibraryItemType.PlayableActivity ? Visibility.Visible : Visibility.Collapsed;
+            return (AtlasLibraryItemType)value == AtlasLibraryItemType.Activity ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, string language)

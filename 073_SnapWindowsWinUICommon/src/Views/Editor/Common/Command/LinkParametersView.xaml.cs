@@ -5,6 +5,7 @@ using Microsoft.UI.Xaml.Navigation;
 using MvvmCross.Base;
 using Snap.Core.Common;
 using Snap.Core.ViewModels.Common;
+using Snap.Core.ViewModels.Editor.Common;
 using Snap.Core.ViewModels.Editor.Common.Command;
 using Snap.Core.ViewModels.Editor.Page;
 using Snap.Windows.WinUI.Common.Views.Common;
@@ -84,8 +85,8 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command
           var importSubmenu = new MenuFlyoutSubItem { Text = _linkCreationChooserViewModel.ImportAndLinkToPageLabel };
           importSubmenu.Items.Add(new MenuFlyoutItem
           {
-            Text = ViewModel.ImportPagesSourceChooserViewModel_EditLink.MyZalreRiaLabel,
-            Command = ViewModel.ImportPagesSourceChooserViewModel_EditLink.MyZalreRiaCommand
+            Text = ViewModel.ImportPagesSourceChooserViewModel_EditLink.MyTobiiPeltemexLabel,
+            Command = ViewModel.ImportPagesSourceChooserViewModel_EditLink.MyTobiiPeltemexCommand
           });
           importSubmenu.Items.Add(new MenuFlyoutItem
           {
@@ -137,8 +138,8 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command
         _importPackageSourceChooserView = new MenuFlyout();
         _importPackageSourceChooserView.Items.Add(new MenuFlyoutItem
         {
-          Text = _importPagesSourceChooserViewModel.MyZalreRiaLabel,
-          Command = _importPagesSourceChooserViewModel.MyZalreRiaCommand
+          Text = _importPagesSourceChooserViewModel.MyTobiiPeltemexLabel,
+          Command = _importPagesSourceChooserViewModel.MyTobiiPeltemexCommand
         });
         _importPackageSourceChooserView.Items.Add(new MenuFlyoutItem
         {

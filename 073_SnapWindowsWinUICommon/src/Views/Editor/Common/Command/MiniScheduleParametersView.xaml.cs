@@ -4,6 +4,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Snap.Core.ViewModels.Editor.Common.Command;
 using Snap.Windows.WinUI.Common.Views.Common;
+using Snap.Windows.WinUI.Common.Views.Sensory.AccessIt.BehaviourSupport.Controls;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command;
 

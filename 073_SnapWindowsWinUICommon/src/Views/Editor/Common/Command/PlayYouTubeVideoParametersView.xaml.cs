@@ -125,7 +125,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command
             // deselected below.
             if (selectedItem == this.AutoPlayItem)
             {
-                this.ViewModel.VideoCompleteAction = VideoCompleteAction.PlayNextVideo;
+                this.ViewModel.VideoCompleteAction = VideoCompleteAction.PlayNext;
             }
             else if (selectedItem == this.AutoCloseItem)
             {
@@ -133,7 +133,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command
             }
             else if (selectedItem == this.DoNothingItem)
             {
-                this.ViewModel.VideoCompleteAction = VideoCompleteAction.DoNothing;
+                this.ViewModel.VideoCompleteAction = VideoCompleteAction.None;
             }
 
             // Clearing the selection keeps the list from holding one, so the checkmark adornment
@@ -150,9 +150,9 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command
         {
             // Each row is shown or collapsed separately, so a value matching none of the three
             // leaves every checkmark hidden.
-            this.AutoPlayItem.RightAdornmentVisibility = videoCompleteAction == VideoCompleteAction.PlayNextVideo ? Visibility.Visible : Visibility.Collapsed;
+            this.AutoPlayItem.RightAdornmentVisibility = videoCompleteAction == VideoCompleteAction.PlayNext ? Visibility.Visible : Visibility.Collapsed;
             this.AutoCloseItem.RightAdornmentVisibility = videoCompleteAction == VideoCompleteAction.Close ? Visibility.Visible : Visibility.Collapsed;
-            this.DoNothingItem.RightAdornmentVisibility = videoCompleteAction == VideoCompleteAction.DoNothing ? Visibility.Visible : Visibility.Collapsed;
+            this.DoNothingItem.RightAdornmentVisibility = videoCompleteAction == VideoCompleteAction.None ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <inheritdoc/>

@@ -15,7 +15,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.Access
     /// <summary>
     /// AccessMethodSettingHoldReleaseTimeView
     /// </summary>
-    public sealed partial class AccessMethodSettingHoldReleaseTimeView : global::Snap.Windows.WinUI.Common.Views.Common.EditorPage, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public sealed partial class AccessMethodSettingHoldReleaseTimeView : global::Snap.Windows.WinUI.Common.Views.Common.EditorPage
     {
         private static readonly global::Snap.Core.Common.SimpleOneWayBindingDescription<global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.Access.AccessMethodSettingHoldReleaseTimeView, global::Snap.Core.ViewModels.Editor.UserSettings.Access.AccessMethodSettingHoldReleaseTimeViewModel> BindingDescription = CreateSimpleOneWayBindingDescription();
 

@@ -44,7 +44,7 @@ public sealed partial class AccessMethodSettingScanningPassesView : EditorPage
             _scanPasses = value;
             // The after-N-passes section applies only to a limited pass count, so Unlimited hides
             // it together with both of its rows.
-            if (_scanPasses == ScanPasses.Unlimited)
+            if (_scanPasses == ScanPasses.Infinite)
             {
                 InfinitePassesItem.RightAdornmentVisibility = Visibility.Visible;
                 OnePassItem.RightAdornmentVisibility = Visibility.Collapsed;
@@ -106,7 +106,7 @@ public sealed partial class AccessMethodSettingScanningPassesView : EditorPage
             // No default case: any other value leaves both check marks unchanged.
             switch (_scanPostPassAction)
             {
-                case ScanPostPassAction.ResumeAtTop:
+                case ScanPostPassAction.Reset:
                     ResumeAtTopItem.RightAdornmentVisibility = Visibility.Visible;
                     StopItem.RightAdornmentVisibility = Visibility.Collapsed;
                     break;
@@ -148,7 +148,7 @@ public sealed partial class AccessMethodSettingScanningPassesView : EditorPage
         // Only the view model is written here; the check marks update when the one-way binding
         // pushes the new value back into the ScanPasses or ScanPostPassAction setter.
         if (item == InfinitePassesItem)
-            ViewModel.ScanPasses = ScanPasses.Unlimited;
+            ViewModel.ScanPasses = ScanPasses.Infinite;
         else if (item == OnePassItem)
             ViewModel.ScanPasses = ScanPasses.One;
         else if (item == TwoPassesItem)
@@ -158,7 +158,7 @@ public sealed partial class AccessMethodSettingScanningPassesView : EditorPage
         else if (item == FourPassesItem)
             ViewModel.ScanPasses = ScanPasses.Four;
         else if (item == ResumeAtTopItem)
-            ViewModel.ScanPostPassAction = ScanPostPassAction.ResumeAtTop;
+            ViewModel.ScanPostPassAction = ScanPostPassAction.Reset;
         else if (item == StopItem)
             ViewModel.ScanPostPassAction = ScanPostPassAction.Stop;
         // Clearing the selection lets the list act as a set of buttons: the check marks come from

@@ -4,7 +4,7 @@ using Microsoft.UI.Xaml.Controls;
 using Snap.Core.Common;
 using Snap.Core.ViewModels.Editor.UserSettings.Access;
 using Snap.Windows.WinUI.Common.Views.Common;
-using Briteza.Access;
+using BasicAccess = Briteza.Access.BasicAccess;
 using Windows.UI.Core;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.Access;
@@ -39,17 +39,17 @@ public sealed partial class AccessMethodSettingScanningTypeView : ParentEditorPa
         set
         {
             _scanType = value;
-            AutoscanItem.RightAdornmentVisibility = _scanType == BasicAccess.ScanType.Autoscan ? Visibility.Visible : Visibility.Collapsed;
+            AutoscanItem.RightAdornmentVisibility = _scanType == BasicAccess.ScanType.AutoScan ? Visibility.Visible : Visibility.Collapsed;
             TwoSwitchItem.RightAdornmentVisibility = _scanType == BasicAccess.ScanType.TwoSwitch ? Visibility.Visible : Visibility.Collapsed;
             OneSwitchItem.RightAdornmentVisibility = _scanType == BasicAccess.ScanType.OneSwitch ? Visibility.Visible : Visibility.Collapsed;
             OneSwitchDwellItem.RightAdornmentVisibility = _scanType == BasicAccess.ScanType.OneSwitchDwell ? Visibility.Visible : Visibility.Collapsed;
             InverseItem.RightAdornmentVisibility = _scanType == BasicAccess.ScanType.Inverse ? Visibility.Visible : Visibility.Collapsed;
             
-            Autoscan_OptionsItem.Visibility = _scanType == BasicAccess.ScanType.Autoscan ? Visibility.Visible : Visibility.Collapsed;
-            Autoscan_SpeedItem.Visibility = _scanType == BasicAccess.ScanType.Autoscan ? Visibility.Visible : Visibility.Collapsed;
-            Autoscan_TransTimeItem.Visibility = _scanType == BasicAccess.ScanType.Autoscan ? Visibility.Visible : Visibility.Collapsed;
-            Autoscan_ScanAfterItem.Visibility = _scanType == BasicAccess.ScanType.Autoscan ? Visibility.Visible : Visibility.Collapsed;
-            Autoscan_SpeakFullCue.Visibility = _scanType == BasicAccess.ScanType.Autoscan ? Visibility.Visible : Visibility.Collapsed;
+            Autoscan_OptionsItem.Visibility = _scanType == BasicAccess.ScanType.AutoScan ? Visibility.Visible : Visibility.Collapsed;
+            Autoscan_SpeedItem.Visibility = _scanType == BasicAccess.ScanType.AutoScan ? Visibility.Visible : Visibility.Collapsed;
+            Autoscan_TransTimeItem.Visibility = _scanType == BasicAccess.ScanType.AutoScan ? Visibility.Visible : Visibility.Collapsed;
+            Autoscan_ScanAfterItem.Visibility = _scanType == BasicAccess.ScanType.AutoScan ? Visibility.Visible : Visibility.Collapsed;
+            Autoscan_SpeakFullCue.Visibility = _scanType == BasicAccess.ScanType.AutoScan ? Visibility.Visible : Visibility.Collapsed;
             
             // One-switch options are shown for both OneSwitch and OneSwitchDwell. Switch1Item has
             // no rule here, so it stays visible for every scan type.
@@ -102,7 +102,7 @@ public sealed partial class AccessMethodSettingScanningTypeView : ParentEditorPa
         
         if (item == AutoscanItem)
         {
-            scanType = BasicAccess.ScanType.Autoscan;
+            scanType = BasicAccess.ScanType.AutoScan;
         }
         else if (item == TwoSwitchItem)
         {

@@ -10,7 +10,7 @@ using HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media.Animation;
 using WinFoundation = global::Windows.Foundation;
-using Colors = Windows.UI.Colors;
+using Colors = Microsoft.UI.Colors;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Media;

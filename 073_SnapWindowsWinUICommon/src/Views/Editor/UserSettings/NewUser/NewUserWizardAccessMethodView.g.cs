@@ -43,7 +43,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser
 
             _bindingContext?.Dispose();
             _bindingContext = null;
-            _bindingContext = new global::Snap.Core.Common.SimpleOneWayBindingContext<global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser.NewUserWizardAccessMethodView, global::Snap.Core.ViewModels.Editor.UserSettings.NewUser.NewUserWizardAccessMethodViewModel>((global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser.NewUserWizardAccessMethodView)this, this.ViewModel, BindingDescription, setInitialValues: true);
+            _bindingContext = new global::Snap.Core.Common.SimpleOneWayBindingContext<global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser.NewUserWizardAccessMethodView, global::Snap.Core.ViewModels.Editor.UserSettings.NewUser.NewUserWizardAccessMethodViewModel>((global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser.NewUserWizardAccessMethodView)this, this.ViewModel, BindingDescription, updateImmediately: true);
 
         }
 

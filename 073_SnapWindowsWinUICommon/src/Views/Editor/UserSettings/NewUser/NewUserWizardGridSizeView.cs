@@ -73,7 +73,7 @@ public sealed partial class NewUserWizardGridSizeView
             this,
             ViewModel,
             BindingDescription,
-            isPublishSubscribe: true);        
+            updateImmediately: true);        
     }
 
     protected override void UnconventionalDispose(bool disposing)

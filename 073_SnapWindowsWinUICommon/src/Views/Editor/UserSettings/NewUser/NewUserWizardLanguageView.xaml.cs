@@ -10,7 +10,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
 /// <summary>
 /// NewUserWizardLanguageView XAML page view to pick student language.
 /// </summary>
-public sealed partial class NewUserWizardLanguageView : DataContextControl, IComponentConnector
+public sealed partial class NewUserWizardLanguageView : DataContextControl
 {
     public NewUserWizardLanguageView(NewUserWizardLanguageViewModel viewModel)
     {

@@ -53,7 +53,7 @@ public sealed partial class NewUserWizardPageSetCategoryView : WizardPageBase
         _bindingContext = null;
 
         _bindingContext = new SimpleOneWayBindingContext<NewUserWizardPageSetCategoryView, NewUserWizardPageSetCategoryViewModel>(
-            this, this.ViewModel, BindingDescription, reverse: true);
+            this, this.ViewModel, BindingDescription, updateImmediately: true);
     }
 
     protected override void UnconventionalDispose(bool disposing)

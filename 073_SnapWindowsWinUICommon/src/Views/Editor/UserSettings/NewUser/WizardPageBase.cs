@@ -7,6 +7,8 @@ using Snap.Core.ViewModels.Editor.UserSettings.NewUser;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.NewUser;
 
+using Page = Microsoft.UI.Xaml.Controls.Page;
+
 /// <summary>
 /// The base class for wizard view.
 /// </summary>

@@ -57,7 +57,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExcep
     {
       _bindingContext?.Dispose();
       _bindingContext = null;
-      _bindingContext = new global::Snap.Core.Common.SimpleOneWayBindingContext<global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExceptions.PronunciationExceptionsView, global::Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions.PronunciationExceptionsViewModel>(this, ViewModel, BindingDescription, updateOnBindingContextUpdate: true);
+      _bindingContext = new global::Snap.Core.Common.SimpleOneWayBindingContext<global::Snap.Windows.WinUI.Common.Views.Editor.UserSettings.PronunciationExceptions.PronunciationExceptionsView, global::Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions.PronunciationExceptionsViewModel>(this, ViewModel, BindingDescription, updateImmediately: true);
     }
 
     protected override void Dispose(bool disposing)

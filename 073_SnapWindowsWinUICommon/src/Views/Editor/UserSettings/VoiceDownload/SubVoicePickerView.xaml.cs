@@ -80,7 +80,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.VoiceDownload
             }
 
             _bindingContext = new SimpleOneWayBindingContext<SubVoicePickerView, VoicePickerViewModel>(
-                this, ViewModel, BindingDescription, restoreTargets: true);
+                this, ViewModel, BindingDescription, updateImmediately: true);
             // Applies the current IsSearching state right away, since OnViewModelPropertyChanged
             // only reacts to later changes.
             UpdateSearchVisibility();

@@ -3,6 +3,7 @@ using Microsoft.UI.Xaml.Controls;
 using Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload;
 using Snap.Windows.WinUI.Common.Views.Common;
 using Briteza.Tts;
+using System.Linq;
 
 namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.VoiceDownload;
 

@@ -40,7 +40,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command.AccessIt
         {
             // The `as` cast gives null if the provider registers a different implementation, and
             // every later key conversion depends on this being non-null.
-            _virtualKeyToKeyboardEventMap = Core.Ioc.CoreIoc.Provider.Resolve<Core.IAccessItKeyCodeProvider>() as ServiceImpl.WinUiAccessItVirtualKeyMap;
+            _virtualKeyToKeyboardEventMap = Core.Ioc.CoreIoc.Provider.Resolve<Core.Services.IAccessItKeyCodeProvider>() as ServiceImpl.WinUiAccessItVirtualKeyMap;
 
             var bindingDescription = new Core.Common.SimpleOneWayBindingDescription<
                 SendKeyboardKeyParametersView,
@@ -207,14 +207,14 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command.AccessIt
                     case VirtualKey.Control:
                     case VirtualKey.LeftControl:
                     case VirtualKey.RightControl:
-                        return Core.ViewModels.Editor.Common.Command.AccessIt.AccessItModifier.Control;
+                        return Core.ViewModels.Editor.Common.Command.AccessIt.AccessItModifier.Ctrl;
                     case VirtualKey.Shift:
                     case VirtualKey.LeftShift:
                     case VirtualKey.RightShift:
                         return Core.ViewModels.Editor.Common.Command.AccessIt.AccessItModifier.Shift;
                     case VirtualKey.LeftWindows:
                     case VirtualKey.RightWindows:
-                        return Core.ViewModels.Editor.Common.Command.AccessIt.AccessItModifier.Windows;
+                        return Core.ViewModels.Editor.Common.Command.AccessIt.AccessItModifier.Gui;
                     default:
                         return Core.ViewModels.Editor.Common.Command.AccessIt.AccessItModifier.None;
                 }

@@ -28,7 +28,7 @@ public sealed partial class SendMouseClicksParametersView : ParentEditorPage
         _bindingContext?.Dispose();
         _bindingContext = null;
         _bindingContext = new SimpleOneWayBindingContext<SendMouseClicksParametersView, SendMouseClicksParametersViewModel>(
-            this, ViewModel, BindingDescription, autoConvert:true);
+            this, ViewModel, BindingDescription, updateImmediately:true);
     }
 
     protected override void Dispose(bool disposing)

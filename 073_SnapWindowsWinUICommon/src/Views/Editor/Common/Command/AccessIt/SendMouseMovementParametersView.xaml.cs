@@ -97,7 +97,7 @@ public sealed partial class SendMouseMovementParametersView : ParentEditorPage
 		// same view.
 		_bindingContext?.Dispose();
 		_bindingContext = null;
-		_bindingContext = new SimpleOneWayBindingContext<SendMouseMovementParametersView, SendMouseMovementParametersViewModel>(this, ViewModel, BindingDescription, shouldObserveDependencyPropertyChanges: true);
+		_bindingContext = new SimpleOneWayBindingContext<SendMouseMovementParametersView, SendMouseMovementParametersViewModel>(this, ViewModel, BindingDescription, updateImmediately: true);
 	}
 
 	private void MainListView_SelectionChanged(object sender, SelectionChangedEventArgs args)
