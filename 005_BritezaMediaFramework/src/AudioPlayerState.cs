@@ -8,6 +8,7 @@ namespace Briteza.MediaFramework
         Stopped = 0,
         Playing,
         Paused,
-        Buffering
+        Buffering,
+        Halted,
     }
 }

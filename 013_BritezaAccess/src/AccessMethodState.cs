@@ -19,5 +19,8 @@ namespace Briteza.Access
         Pointer,
         Headtracker,
         PausedIdle,
+        EyeGestures,
+        Initialized,
+        Uninitialized,
     }
 }

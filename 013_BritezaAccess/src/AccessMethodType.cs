@@ -11,6 +11,8 @@ namespace Briteza.Access
         MouseDwell,
         Scanning,
         GazeSelection,
-        AuditoryTouch
+        AuditoryTouch,
+        EyeGazeAccessMethod,
+        GazeControl,
     }
 }

@@ -7,5 +7,6 @@ namespace Briteza.Access
     {
         Active,
         Inactive,
+        Visible,
     }
 }

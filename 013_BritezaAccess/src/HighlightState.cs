@@ -9,5 +9,10 @@ namespace Briteza.Access
         Secondary,
         Primary,
         Primed,
+        Preactivation,
+        Action,
+        Highlighted,
+        Selected,
+        Unselected,
     }
 }

@@ -31,5 +31,10 @@ namespace Briteza.Access
         ModeChangeStarted = (1 << 18),
         ModeChangeEnded = (1 << 19),
         All = (uint)uint.MaxValue,
+        AccessPointActivateStringInVocab = (1 << 20),
+        ScreenLayoutRootElementHidden = (1 << 21),
+        CopyToChanged = (1 << 22),
+        TopBarActivityTimerStarted = (1 << 23),
+        TopBarActivityTimerEnded = (1 << 24),
     }
 }

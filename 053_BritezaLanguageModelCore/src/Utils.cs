@@ -25,7 +25,7 @@ namespace Briteza.LanguageModel.Core
         /// <summary>
         /// Extract Unicode character code points from a text string.
         /// </summary>
-        public static IEnumerable<int> GetCodePoints(string text)
+        public static IEnumerable<int> GetCodePoints(this string text)
         {
             // A high surrogate advances by two, so a surrogate pair yields one code point; a lone
             // surrogate makes ConvertToUtf32 throw.

@@ -5,5 +5,7 @@ namespace Briteza.HardwareInfo {
         /// </summary>
         SerialNumber = 0,
         SoftwareIdentifier = 1,
+        WmiMobo = 2,
+        ExternalTouch = 3,
     }
 }

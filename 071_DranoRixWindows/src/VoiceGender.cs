@@ -11,6 +11,7 @@ namespace DranoRix.Windows
         /// <summary>
         /// Any engine gender not listed above maps to Unknown.
         /// </summary>
-        Unknown = 3
+        Unknown = 3,
+        RobotMaleToFemale = 4,
     }
 }

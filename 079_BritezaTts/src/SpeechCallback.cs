@@ -17,6 +17,8 @@ namespace Briteza.Tts
             _tag = tag;
         }
 
+        public ISpeakable Speakable => _speakable;
+
         public void Invoke(ReadTextEvent readTextEvent)
         {
             _speechDelegate?.Invoke(_speakable, readTextEvent, _tag);

@@ -9,6 +9,9 @@ namespace Briteza.Tts
         Child,
         Teen,
         Adult,
-        Senior
+        Senior,
+        Twenties,
+        Thirties,
+        SixtyPlus,
     }
 }

@@ -9,6 +9,9 @@ namespace Briteza.Tts
         Low,
         Normal,
         High,
-        Premium
+        Premium,
+        Medium,
+        Natural,
+        Ultra,
     }
 }

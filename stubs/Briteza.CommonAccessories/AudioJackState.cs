@@ -4,6 +4,11 @@ namespace Briteza.CommonAccessories
     public enum AudioJackState
     {
         Out,
-        In
+        In,
+        Unknown,
+        Connected,
+        Disconnected,
+        NotConnected,
+        PluggedInOff,
     }
 }

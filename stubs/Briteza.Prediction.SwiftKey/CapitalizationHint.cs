@@ -7,6 +7,9 @@ namespace Briteza.Prediction.SwiftKey
         InitialUpperCase,
         UpperCase,
         ForceLowerCase,
-        Automatic
+        Automatic,
+        None,
+        First,
+        Second,
     }
 }

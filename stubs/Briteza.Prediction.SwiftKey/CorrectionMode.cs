@@ -5,6 +5,7 @@ namespace Briteza.Prediction.SwiftKey
     {
         Default,
         Aggressive,
-        Adaptive
+        Adaptive,
+        CapitalExtra,
     }
 }

@@ -4,6 +4,7 @@ namespace Briteza.Prediction.SwiftKey
     public enum DynamicModelType
     {
         PrimaryDynamicModel,
-        OtherDynamicModel
+        OtherDynamicModel,
+        Tokens,
     }
 }

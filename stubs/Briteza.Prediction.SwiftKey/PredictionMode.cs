@@ -5,6 +5,7 @@ namespace Briteza.Prediction.SwiftKey
     {
         CurrentWordPredict,
         RetrospectiveCorrect,
-        Append
+        Append,
+        FromValidHistory,
     }
 }

@@ -11,6 +11,11 @@ namespace Briteza.Prediction.SwiftKey
         Japanese,
         Surface,
         Concatenation,
-        CorrectionConcatenation
+        CorrectionConcatenation,
+        Basic,
+        Substring,
+        Suffix,
+        SubsequenceString,
+        SubsequencePhonetic,
     }
 }

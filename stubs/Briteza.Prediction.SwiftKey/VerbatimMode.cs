@@ -5,6 +5,7 @@ namespace Briteza.Prediction.SwiftKey
     {
         Disabled,
         Enabled,
-        Typed
+        Typed,
+        Weak,
     }
 }

@@ -57,6 +57,11 @@ namespace Microsoft.Graphics.Canvas
 
         public Rect GetBounds(ICanvasResourceCreator resourceCreator) => Bounds;
 
+        /// <summary>
+        /// The pixels are not kept, so every one of the four bytes per pixel is transparent (zero).
+        /// </summary>
+        public byte[] GetPixelBytes() => new byte[SizeInPixels.Width * SizeInPixels.Height * 4];
+
         public void Dispose()
         {
         }

@@ -9,5 +9,10 @@ namespace Briteza.Access.BasicAccess
         Dwell,
         Switch,
         Blink,
+        None,
+        SelectOnGaze,
+        WellInside,
+        Leaving,
+        Timer,
     }
 }

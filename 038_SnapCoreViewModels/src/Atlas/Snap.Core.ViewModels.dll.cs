@@ -211,7 +211,8 @@ namespace Snap.Core.ViewModels.Common
 	{
 		Hidden,
 		Collapsed,
-		Expanded
+		Expanded,
+		Disabled,
 	}
 
 	public delegate void CloseTopDialogHandler();
@@ -439,7 +440,8 @@ namespace Snap.Core.ViewModels.Common
 		Available,
 		Purchasing,
 		Restoring,
-		Purchased
+		Purchased,
+		NotLicensed,
 	}
 
 	public enum WizardNavigationType
@@ -1268,7 +1270,9 @@ namespace Snap.Core.ViewModels.Content
 		Left,
 		Right,
 		EditLeft,
-		EditRight
+		EditRight,
+		ElasticLeft,
+		ElasticRight,
 	}
 
 	/// <summary>

@@ -4,6 +4,7 @@ namespace Snap.Windows.Adapter.Contracts.I110
     {
         Unknown = 0,
         Unplugged = 1,
-        Plugged = 2
+        Plugged = 2,
+        Disabled = 3,
     }
 }

@@ -6,13 +6,17 @@ namespace Snap.Windows.Adapter.Contracts.SwiftKey
     public enum AdapterDynamicModelType
     {
         PrimaryDynamicModel,
-        OtherDynamicModel
+        OtherDynamicModel,
+        Tokens,
+        Phrases,
     }
 
     public enum AdapterVerbatimMode
     {
         Disabled,
-        Enabled
+        Enabled,
+        Weak,
+        Strict,
     }
 
     public enum AdapterCapitalizationHint
@@ -20,19 +24,27 @@ namespace Snap.Windows.Adapter.Contracts.SwiftKey
         LowerCase,
         InitialUpperCase,
         UpperCase,
-        ForceLowerCase
+        ForceLowerCase,
+        None,
+        First,
+        Second,
+        All,
     }
 
     public enum AdapterPredictionMode
     {
         CurrentWordPredict,
-        RetrospectiveCorrect
+        RetrospectiveCorrect,
+        FromValidHistory,
+        ForEmptyContext,
     }
 
     public enum AdapterCorrectionMode
     {
         Default,
-        Aggressive
+        Aggressive,
+        CapitalExtra,
+        KeyDistance,
     }
 
     public enum AdapterPredictionSearchType
@@ -42,7 +54,13 @@ namespace Snap.Windows.Adapter.Contracts.SwiftKey
         Zhuyin,
         Cangjie,
         Stroke,
-        Japanese
+        Japanese,
+        Basic,
+        Substring,
+        Suffix,
+        SubsequenceString,
+        SubsequencePhonetic,
+        SubsequenceNeutral,
     }
 
     public struct AdapterSwiftKeySdkPrediction

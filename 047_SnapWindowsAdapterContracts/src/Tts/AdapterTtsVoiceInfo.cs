@@ -9,6 +9,9 @@ namespace Snap.Windows.Adapter.Contracts.Tts
         Adult,
         Senior,
         Unknown,
+        Twenties,
+        Thirties,
+        SixtyPlus,
     }
 
     public enum AdapterVoiceGender

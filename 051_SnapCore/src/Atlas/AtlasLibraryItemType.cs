@@ -7,6 +7,7 @@ namespace Snap.Core.Atlas
    {
       Folder,
       Activity,
-      ActivitySet
+      ActivitySet,
+      GlobalPlayFolder,
    }
 }

@@ -8,5 +8,6 @@ public enum AccessMethodHighlightType
     None = 0,
     Outline,
     Overlay,
-    Invert
+    Invert,
+    Fill,
 }

@@ -8,5 +8,9 @@ public enum DwellFeedbackType
     Invalid = -1,
     ShrinkingDot = 0,
     Clock = 1,
-    Invisible = 2
+    Invisible = 2,
+    Static = 3,
+    GrowingRing = 4,
+    WaterFilling = 5,
+    None = 6,
 }

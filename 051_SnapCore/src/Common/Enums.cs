@@ -33,7 +33,9 @@ public enum ScanGroupVisualizationType
 
     Outline,
 
-    Background
+    Background,
+    Indicator,
+    Top,
 }
 
 public enum SelectionCorner
@@ -53,7 +55,8 @@ public enum ToolbarLocation
 {
     Off,
     Left,
-    Right
+    Right,
+    Unknown,
 }
 
 public enum ImageTool
@@ -65,7 +68,8 @@ public enum ImageTool
 public enum WhiteboardTool
 {
     Doodle,
-    Image
+    Image,
+    MoveCanvas,
 }
 
 public static class WhiteboardConstants
@@ -295,5 +299,9 @@ public enum PrintingState
     Submitting,
     Submitted,
     Canceled,
-    Failed
+    Failed,
+    FilePrinting,
+    FileSaved,
+    Printed,
+    Completed,
 }

@@ -106,5 +106,6 @@ public enum SnapStaticUri
     UnsupportedGoogleLanguages,
     GoogleAssistantRpcEndpoint,
     WelderiaMovAccount,
-    ElevenLabsApiKey
+    ElevenLabsApiKey,
+    AccessIncludedProducts,
 }

@@ -7,5 +7,8 @@ public enum StaticFeedbackType
     /// </summary>
     Invalid = -1,
     Invisible,
-    PulsatingDot
+    PulsatingDot,
+    Normal,
+    Subtle,
+    None,
 }

@@ -33,5 +33,6 @@ public enum WhitelistApplication
     Calculator,
     CalendarCxe,
     Maps,
-    Email
+    Email,
+    TDControl,
 }

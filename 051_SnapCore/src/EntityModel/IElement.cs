@@ -10,7 +10,8 @@ namespace Snap.Core.EntityModel
         Button,
         MessageWindow,
         Transient,
-        Undefined
+        Undefined,
+        Cello,
     }
     public interface IElement
     {

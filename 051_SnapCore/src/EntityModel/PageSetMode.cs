@@ -10,6 +10,7 @@ namespace Snap.Core.EntityModel
         Search,
         CopyTo,
         VocabPlannerEdit,
-        None
+        None,
+        CopyFrom,
     }
 }

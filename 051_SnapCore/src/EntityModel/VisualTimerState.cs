@@ -8,5 +8,6 @@ namespace Snap.Core.EntityModel
         Idle,
         Running,
         Expired,
+        Blink,
     }
 }

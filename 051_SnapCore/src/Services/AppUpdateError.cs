@@ -10,6 +10,7 @@ namespace Snap.Core.Services
         LowBattery,
         WifiRequired,
         WifiRecommended,
-        Other
+        Other,
+        NoNetworkConnectionAvailable,
     }
 }

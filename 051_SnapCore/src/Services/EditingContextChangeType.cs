@@ -15,6 +15,7 @@ namespace Snap.Core.Services
         UserSettingsCategory,
         SystemSettingsCategory,
         EditorViewType,
-        PageSet
+        PageSet,
+        AboutToChange,
     }
 }

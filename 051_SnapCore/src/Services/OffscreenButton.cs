@@ -12,6 +12,8 @@ namespace Snap.Core.Services
         Command2 = 1,
         VolumeDown = 2,
         VolumeUp = 3,
-        Menu = 4
+        Menu = 4,
+        Square = 5,
+        Triangle = 6,
     }
 }

@@ -7,6 +7,7 @@ namespace Snap.Core.Services
     {
         Development = 0,
         PreProduction = 1,
-        Production = 2
+        Production = 2,
+        Alpha = 3,
     }
 }

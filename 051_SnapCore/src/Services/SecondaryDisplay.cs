@@ -19,7 +19,8 @@ namespace Snap.Core.Services
         Rgb565 = 0,
         Argb4444 = 1,
         Rgba8888 = 2,
-        Bgra8888 = 3
+        Bgra8888 = 3,
+        BlueOnWhite = 4,
     }
 
     /// <summary>
@@ -47,7 +48,8 @@ namespace Snap.Core.Services
         /// <summary>
         /// The whole sentence, rendered with its symbols, is shown at once as it changes.
         /// </summary>
-        SentenceSymbolicBased = 2
+        SentenceSymbolicBased = 2,
+        WordByWord = 3,
     }
 
     /// <summary>

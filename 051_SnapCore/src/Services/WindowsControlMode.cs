@@ -10,6 +10,8 @@ namespace Snap.Core.Services
         /// </summary>
         Invalid = -1,
         MouseEmulation = 0,
-        GazeSelection = 1
+        GazeSelection = 1,
+        None = 2,
+        Touch = 3,
     }
 }

@@ -6,6 +6,7 @@ namespace Snap.Core.Utilities
     public enum SymbolSearchMode
     {
         SymbolLibrary,
-        Web
+        Web,
+        Proxy,
     }
 }

@@ -25,7 +25,7 @@ public static class AccessHighlightHelper
         ContainerVisual visualTree, 
         AccessHighlightStyle style)
     {
-        bool accessActive = (highlight.Type != AccessMethodHighlightType.None && highlight.State != HighlightState.Off);
+        bool accessActive = (highlight.Type != AccessMethodHighlightType.None && highlight.State != HighlightState.None);
         // Zoom counts as enabled only when there is a non-null handler that accepts this tree, so
         // the later zoom calls need no further check.
         bool zoomEnabled = highlight.ZoomEnabled && (zoomHandler?.CanAccessZoom(visualTree) ?? false);

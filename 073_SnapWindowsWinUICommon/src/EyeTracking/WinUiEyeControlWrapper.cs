@@ -630,7 +630,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         static WindowsControlMode AdapterToSnap(AdapterWindowsControlMode adapterWindowsControlMode) => adapterWindowsControlMode switch
         {
             AdapterWindowsControlMode.None => WindowsControlMode.None,
-            AdapterWindowsControlMode.MouseEmulation => WindowsControlMode.Mouse,
+            AdapterWindowsControlMode.MouseEmulation => WindowsControlMode.MouseEmulation,
             AdapterWindowsControlMode.Touch => WindowsControlMode.Touch,
             _ => WindowsControlMode.None,
         };
@@ -638,7 +638,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         static AdapterWindowsControlMode SnapToAdapter(WindowsControlMode windowsControlMode) => windowsControlMode switch
         {
             WindowsControlMode.None => AdapterWindowsControlMode.None,
-            WindowsControlMode.Mouse => AdapterWindowsControlMode.MouseEmulation,
+            WindowsControlMode.MouseEmulation => AdapterWindowsControlMode.MouseEmulation,
             WindowsControlMode.Touch => AdapterWindowsControlMode.Touch,
             _ => AdapterWindowsControlMode.None,
         };

@@ -58,7 +58,7 @@ public sealed class WinUiPagePrintingService : IPagePrintingService
 		// InvalidOperationException.
 		if (_currentPrintTask != null)
 		{
-			progressCallback.OnOperationCompleted(isCancelled: true, new InvalidOperationException("Cannot print while another print task is in progress"));
+			progressCallback.OnOperationCompleted(wasCancelled: true, new InvalidOperationException("Cannot print while another print task is in progress"));
 		}
 
 		// Disposing the task removes its print canvas and unregisters printing. The awaited task

@@ -27,7 +27,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
                 logger,
                 async () =>
                 {
-                    return (await snapApplication.GetStaticUri(Snap.Core.Common.SnapStaticUri.XappUpdateAppInstaller)).Uri;
+                    return (await snapApplication.GetStaticUri(Snap.Core.Common.SnapStaticUri.TdAppInstaller)).Uri;
                 },
                 () => BritezaDeviceHelper.GetEffectiveBatteryLevel(batteryStateProvider))
         {

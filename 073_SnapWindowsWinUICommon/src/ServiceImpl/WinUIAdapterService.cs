@@ -201,7 +201,8 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
                         AttachLoggingOutput(_serverProcess);
                     }
 
-                    while (!EventWaitHandle.TryOpenExisting($@"Local\Adapter{Environment.ProcessId}", out EventWaitHandle syncEvent)) ;
+                    EventWaitHandle syncEvent;
+                    while (!EventWaitHandle.TryOpenExisting($@"Local\Adapter{Environment.ProcessId}", out syncEvent)) ;
                     // Start returns only after this event is signalled. The event name carries
                     // this app's process ID, which is also the helper's third argument, so the app
                     // and the helper agree on the name without any other coordination. The spin
@@ -310,7 +311,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
         }
 
         /// <inheritdoc cref="IAdapterServiceClient.Fac_TrackedEye"/>
-        public AdapterTrackedEye Fac_TrackedEye => TryConnectFac() ? Instance.Fac_TrackedEye : AdapterTrackedEye.Neither;
+        public AdapterTrackedEye Fac_TrackedEye => TryConnectFac() ? Instance.Fac_TrackedEye : AdapterTrackedEye.None;
 
         /// <inheritdoc cref="IAdapterServiceClient.Fac_IsWakeOnGazeEnabled"/>
         public bool Fac_IsWakeOnGazeEnabled => TryConnectFac() && Instance.Fac_IsWakeOnGazeEnabled;

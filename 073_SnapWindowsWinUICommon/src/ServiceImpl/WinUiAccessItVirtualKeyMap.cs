@@ -8,6 +8,7 @@ using Snap.Core.Services;
 using Snap.Core;
 using Snap.Core.Locale;
 using System.Globalization;
+using Briteza.LanguageModel.Core;
 
 namespace Snap.Windows.WinUI.Common.ServiceImpl
 {

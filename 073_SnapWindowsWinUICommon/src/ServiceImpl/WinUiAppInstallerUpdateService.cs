@@ -7,6 +7,7 @@ using Microsoft.Extensions.Logging;
 
 using MvvmCross.ViewModels;
 
+using Snap.Core.Ioc;
 using Snap.Core.Services;
 
 using System;
@@ -52,6 +53,19 @@ public abstract class WinUiAppInstallerUpdateService : MvxNotifyPropertyChanged,
     private readonly Lazy<IWebConnectionStatusService> _webConnectionStatusService;
 
     /// <summary>
+    /// The services are resolved on first use, so the service can be built before they are registered.
+    /// </summary>
+    protected WinUiAppInstallerUpdateService(ILogger logger, Func<Task<Uri>> appInstallerFileUriProvider, Func<float> batteryLevelProvider)
+    {
+        _logger = logger;
+        _appInstallerFileUriProvider = appInstallerFileUriProvider;
+        _batteryLevelProvider = batteryLevelProvider;
+        _appPaths = new Lazy<IAppPaths>(() => CoreIoc.Provider.Resolve<IAppPaths>());
+        _downloadService = new Lazy<IWebFileDownloadService>(() => CoreIoc.Provider.Resolve<IWebFileDownloadService>());
+        _webConnectionStatusService = new Lazy<IWebConnectionStatusService>(() => CoreIoc.Provider.Resolve<IWebConnectionStatusService>());
+    }
+
+    /// <summary>
     /// Gets the version of the app update available, or null if none is available.
     /// </summary>
     public async Task<Version> GetLatestVersionAsync(CancellationToken ct = default)
@@ -70,7 +84,7 @@ public abstract class WinUiAppInstallerUpdateService : MvxNotifyPropertyChanged,
                     source.AbsoluteUri,
                     downloadedFile,
                     ct,
-                    forceOverwrite: true).ConfigureAwait(continueOnCapturedContext: false);
+                    resumeIfFileExists: false).ConfigureAwait(continueOnCapturedContext: false);
 
                 // A failed download leaves nothing to parse. Null tells callers that no newer
                 // version is known.

@@ -252,7 +252,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
             foreach (var prod in result.Value.ValidProducts)
             {
                 products.Add(new StoreProduct(true, prod.QlmId, prod.Name, prod.Description, prod.Price.DisplayPrice,
-                    prod.Locale, null));
+                    prod.Locale, null, null, null, false));
                 // Remembered for PurchaseProductAsync. A later request overwrites the URI for the
                 // same id.
                 _productUriMap[prod.QlmId] = prod.StoreUri;
@@ -264,7 +264,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
                 products.Add(new StoreProduct(false,
                     string.Equals(invalidProduct, "InvalidProductID", StringComparison.Ordinal)
                         ? null
-                        : invalidProduct, null, null, string.Empty, null, null));
+                        : invalidProduct, null, null, string.Empty, null, null, null, null, false));
             }
 
             return new ProductRequestResult(products, true, null);
@@ -403,25 +403,25 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
                 if (string.Equals(productId, "352ecc47-dd24-40f1-9eab-13ff6882c4d1",
                         StringComparison.Ordinal)) // speech
                 {
-                    var price = new QuadaDorStorePrice(countryCode);
+                    var price = new QuadaDorStorePrice(countryCode, null, null, null);
                     validProducts.Add(new QuadaDorStoreProduct(null,"", "Speech", "", countryCode, "", null, price));
                 }
                 else if (string.Equals(productId, "f4875d8e-5a9f-4a4c-a816-8520f9970a90",
                              StringComparison.Ordinal)) // PODD
                 {
-                    var price = new QuadaDorStorePrice(countryCode);
+                    var price = new QuadaDorStorePrice(countryCode, null, null, null);
                     validProducts.Add(new QuadaDorStoreProduct(null,"", "PODD ", "", countryCode, "", null, price));
                 }
                 else if (string.Equals(productId, "1db547be-e2dd-48cb-b955-612f79faad9e",
                              StringComparison.Ordinal)) // gateway
                 {
-                    var price = new QuadaDorStorePrice(countryCode);
+                    var price = new QuadaDorStorePrice(countryCode, null, null, null);
                     validProducts.Add(new QuadaDorStoreProduct(null, "", "Gateway", "", countryCode, "", null, price));
                 }
                 else if (string.Equals(productId, "8e209598-69d3-4955-9ab5-fbbef4b401ab",
                              StringComparison.Ordinal)) // metacom
                 {
-                    var price = new QuadaDorStorePrice(countryCode);
+                    var price = new QuadaDorStorePrice(countryCode, null, null, null);
                     validProducts.Add(new QuadaDorStoreProduct(null, "", "Metacom", "", countryCode, "", null, price));
                 }
                 else

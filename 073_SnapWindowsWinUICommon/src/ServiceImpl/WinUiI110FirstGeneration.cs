@@ -70,8 +70,8 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
             // Any adapter value other than Connected or Disconnected maps to Unknown.
             return state switch
             {
-                I110AudioJackState.Connected => AudioJackState.Connected,
-                I110AudioJackState.Disconnected => AudioJackState.Disconnected,
+                I110AudioJackState.Plugged => AudioJackState.Connected,
+                I110AudioJackState.Unplugged => AudioJackState.Disconnected,
                 _ => AudioJackState.Unknown,
             };
         }

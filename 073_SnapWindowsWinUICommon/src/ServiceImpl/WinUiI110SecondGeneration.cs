@@ -41,8 +41,8 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
                 // Values other than Connected or Disconnected become Unknown.
                 return state switch
                 {
-                    I110AudioJackState.Connected => AudioJackState.Connected,
-                    I110AudioJackState.Disconnected => AudioJackState.Disconnected,
+                    I110AudioJackState.Plugged => AudioJackState.Connected,
+                    I110AudioJackState.Unplugged => AudioJackState.Disconnected,
                     _ => AudioJackState.Unknown,
                 };
             }

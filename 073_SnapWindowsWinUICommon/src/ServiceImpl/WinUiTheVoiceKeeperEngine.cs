@@ -342,7 +342,7 @@ public class WinUiTheVoiceKeeperEngine : ITheVoiceKeeperEngine
                 // The callback sees every event, including Finished, before the state returns to
                 // Idle.
                 _activeSpeech?.Invoke(eevent);
-                if (eevent.Trigger == ReadTextTrigger.Finished)
+                if (eevent.Trigger == ReadTextTrigger.End)
                 {
                     _state = State.Idle;
                 }
@@ -511,7 +511,7 @@ public class WinUiTheVoiceKeeperEngine : ITheVoiceKeeperEngine
         }
 
         /// <summary>
-        /// Any gender other than Female or Male maps to Unspecified.
+        /// Any gender other than Female or Male maps to Unknown.
         /// </summary>
         private static Snap.Windows.Adapter.Contracts.Tts.AdapterVoiceGender ToAdapterVoiceGender(VoiceGender gender)
         {
@@ -522,7 +522,7 @@ public class WinUiTheVoiceKeeperEngine : ITheVoiceKeeperEngine
             case VoiceGender.Male:
                 return Snap.Windows.Adapter.Contracts.Tts.AdapterVoiceGender.Male;
             default:
-                return Snap.Windows.Adapter.Contracts.Tts.AdapterVoiceGender.Unspecified;
+                return Snap.Windows.Adapter.Contracts.Tts.AdapterVoiceGender.Unknown;
             }
         }
 
@@ -581,7 +581,7 @@ public class WinUiTheVoiceKeeperEngine : ITheVoiceKeeperEngine
 
         /// <summary>
         /// Unknown triggers are treated as word progress, using the event's offset and length, the
-        /// same as Progress.
+        /// same as Word.
         /// </summary>
         private static ReadTextEvent ToTtsReadTextEvent(Snap.Windows.Adapter.Contracts.Tts.AdapterReadTextEvent rte)
         {
@@ -589,7 +589,7 @@ public class WinUiTheVoiceKeeperEngine : ITheVoiceKeeperEngine
             {
             case Snap.Windows.Adapter.Contracts.Tts.AdapterReadTextTrigger.Start:
                 return ReadTextEvent.Start;
-            case Snap.Windows.Adapter.Contracts.Tts.AdapterReadTextTrigger.Progress:
+            case Snap.Windows.Adapter.Contracts.Tts.AdapterReadTextTrigger.Word:
                 return ReadTextEvent.WordEvent(rte.TextOffset, rte.TextLength);
             case Snap.Windows.Adapter.Contracts.Tts.AdapterReadTextTrigger.End:
                 return ReadTextEvent.End;

@@ -76,17 +76,17 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
                 switch (source)
                 {
                     case DranoRix.Windows.VoiceAge.Child:
-                    case DranoRix.Windows.VoiceAge.ChildBaby:
-                    case DranoRix.Windows.VoiceAge.ChildToddler:
-                    case DranoRix.Windows.VoiceAge.ChildYoungster:
+                    case DranoRix.Windows.VoiceAge.Baby:
+                    case DranoRix.Windows.VoiceAge.Toddler:
+                    case DranoRix.Windows.VoiceAge.Child8:
                         return VoiceAge.Child;
-                    case DranoRix.Windows.VoiceAge.Teen:
+                    case DranoRix.Windows.VoiceAge.Adolescent:
                         return VoiceAge.Teen;
                     case DranoRix.Windows.VoiceAge.Adult:
                         return VoiceAge.Adult;
-                    case DranoRix.Windows.VoiceAge.Senior:
+                    case DranoRix.Windows.VoiceAge.Elderly:
                         return VoiceAge.Senior;
-                    case DranoRix.Windows.VoiceAge.None:
+                    case DranoRix.Windows.VoiceAge.Unknown:
                     default:
                         return VoiceAge.Unknown;
                 }
@@ -181,7 +181,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
             ITts impl = _ttsEnumerator.CreateEngine();
             LoadError loadError = impl.Load(uid);
 
-            if (loadError == LoadError.kNoError)
+            if (loadError == LoadError.Success)
             {
                 return new WelderiaSdkVoiceAdapter(impl);
             }
@@ -196,7 +196,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
             impl = _ttsEnumerator.CreateEngine();
             loadError = impl.Load(uid);
 
-            if (loadError == LoadError.kNoError)
+            if (loadError == LoadError.Success)
             {
                 return new WelderiaSdkVoiceAdapter(impl);
             }
