@@ -29,7 +29,7 @@ public class AtlasLibraryFolderPageView : PageView
     private Action _pageLoadedAction;
 
     public AtlasLibraryFolderPageView(AtlasLibraryFolderPageViewModel viewModel, ICompositionFactory composition, Action pageLoadedAction) :
-        base(viewModel, composition)
+        base(viewModel, composition, null, null)
     {
         _pageLoadedAction = pageLoadedAction;
     }
@@ -131,7 +131,7 @@ public class AtlasLibraryFolderPageView : PageView
 
     private class AtlasLibraryFolderGridView : GridView
     {
-        public AtlasLibraryFolderGridView(GridViewModel viewModel, ICompositionFactory composition) : base(viewModel, composition)
+        public AtlasLibraryFolderGridView(GridViewModel viewModel, ICompositionFactory composition) : base(viewModel, composition, null, null)
         {
         }
 

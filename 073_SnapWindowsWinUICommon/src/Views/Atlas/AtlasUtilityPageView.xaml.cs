@@ -1,5 +1,6 @@
 using System.Linq.Expressions;
 using Snap.Core.Common;
+using Snap.Core.EntityModel;
 using Snap.Core.ViewModels.Atlas;
 using Snap.Core.ViewModels.Content;
 using Snap.Windows.WinUI.Common.Views.Common;
@@ -133,13 +134,13 @@ public sealed partial class AtlasUtilityPageView
 
     protected override void NotifyPageUiStateChangeBegin()
     {
-        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged();
+        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Loading, PageType.None);
         ViewModel?.ActivityViewModel.PageLoadCompleted();
     }
 
     protected override void NotifyPageUiStateChangeEnd()
     {
-        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Visible);
+        ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Visible, PageType.None);
     }
 
     protected override void HandleSizeChanged()

@@ -1,5 +1,6 @@
 using Snap.Core.ViewModels.Content;
 using Snap.Core.ViewModels.Common;
+using Snap.Core.EntityModel;
 using Microsoft.UI.Xaml;
 
 namespace Snap.Windows.WinUI.Common.Views.Common
@@ -23,12 +24,12 @@ namespace Snap.Windows.WinUI.Common.Views.Common
         {
             // Does nothing when there is no view model or page set yet. A DataContext of another
             // type makes the ViewModel cast throw.
-            ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Loading);
+            ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Loading, PageType.None);
         }
 
         protected override void NotifyPageUiStateChangeEnd()
         {
-            ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Visible);
+            ViewModel?.PageSetViewModel?.NotifyPageUiStateChanged(PageUiState.Visible, PageType.None);
         }
 
         protected override void OnLoaded(object sender, RoutedEventArgs routedEventArgs)

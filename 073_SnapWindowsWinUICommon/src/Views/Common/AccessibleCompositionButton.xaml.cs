@@ -54,7 +54,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 
         string _fontKey = "Cambridge";
         float _fontPointSize = 14;
-        BritezaHorizontalAlignment _horizontalAlignment = BritezaHorizontalAlignment.Middle;
+        BritezaHorizontalAlignment _horizontalAlignment = BritezaHorizontalAlignment.Center;
         float _imageRatio = 0.5f;
         RelativeElementPlacement _relativeElementPlacement = RelativeElementPlacement.Right;
         ICommand _singleTappedCommand;
@@ -62,7 +62,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
         float _spacing = -1;
         BritezaColor _textColor = SmartSymDefaults.DefaultTextColor;
         string _text;
-        BritezaVerticalAlignment _verticalAlignment = BritezaVerticalAlignment.Middle;
+        BritezaVerticalAlignment _verticalAlignment = BritezaVerticalAlignment.Center;
         AccessibleCompositionButtonVisual _visual;
 
 

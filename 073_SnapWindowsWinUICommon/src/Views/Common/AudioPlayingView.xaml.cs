@@ -227,7 +227,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                 case PlayingState.Playing:
                     BeginPlaybackAnimation();
                     break;
-                case PlayingState.Stop:
+                case PlayingState.ReadyData:
                     StopPlaybackAnimation();
                     break;
                 case PlayingState.Paused:

@@ -182,7 +182,7 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
         _visualIdx = 0;
         // The timer draws one bar every 100 ms through the main-thread dispatcher.
         _recordingVisualizationTimer = new (Provider.Resolve<IMainThreadDispatcher>());
-        _ = _recordingVisualizationTimer.Start(MillisecondsToVisualize, () =>
+        _recordingVisualizationTimer.Start(MillisecondsToVisualize, () =>
         {
             VisualizeSampleData();
         });
@@ -201,13 +201,13 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
                 // covers. As it slides right, the played part shows at full colour.
                 _playbackVisual.Brush = _compositor.CreateColorBrush(Color.FromArgb(128, backgroundColor.R, backgroundColor.G, backgroundColor.B));
                 // Inserting at the top draws the overlay above the bars that already exist.
-                _ = _visualizationRoot.Children.InsertAtTop(_playbackVisual);
+                _visualizationRoot.Children.InsertAtTop(_playbackVisual);
             }
 
             var animation = _compositor.CreateScalarKeyFrameAnimation();
             // There is only an end keyframe, so the sweep runs from the current X. After a pause
             // it resumes from where it stopped.
-            _ = animation.InsertKeyFrame(1, _visualizationRoot.Size.X, _compositor.CreateLinearEasingFunction());
+            animation.InsertKeyFrame(1, _visualizationRoot.Size.X, _compositor.CreateLinearEasingFunction());
 
             // The remaining playback time is total length minus elapsed activity. At 1 ms or less,
             // no animation is started.
@@ -223,11 +223,11 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
             // Stopping leaves the overlay at its current position.
             _playbackVisual?.StopAnimation(nameof(SpriteVisual.Offset) + "." + nameof(Visual.Offset.X));
         }
-        else if (_recordingState == RecordingState.Recording && _playbackVisual is not null)
+        else if (_recordingState == RecordingState.Capturing && _playbackVisual is not null)
         {
             // The overlay is detached from the tree before disposal, and a new one is created on
             // the next Playing state.
-            _ = _playbackVisual.Parent?.Children.Remove(_playbackVisual);
+            _playbackVisual.Parent?.Children.Remove(_playbackVisual);
             _playbackVisual.Dispose();
             _playbackVisual = null;
         }
@@ -282,7 +282,7 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
             followingVisual.Offset = new System.Numerics.Vector3(followingRect.Left, followingRect.Top, 0);
             followingVisual.Size = new System.Numerics.Vector2(followingRect.Width, followingRect.Height);
 
-            _ = _visualizationRoot.Children.InsertAtTop(followingVisual);
+            _visualizationRoot.Children.InsertAtTop(followingVisual);
         }
     }
 
@@ -306,7 +306,7 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
             followingVisual.Offset = new System.Numerics.Vector3(followingRect.Left, followingRect.Top, 0);
             followingVisual.Size = new System.Numerics.Vector2(followingRect.Width, followingRect.Height);
 
-            _ = _visualizationRoot.Children.InsertAtTop(followingVisual);
+            _visualizationRoot.Children.InsertAtTop(followingVisual);
         }
     }
 
@@ -326,7 +326,7 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
         {
             visual = _compositor.CreateSpriteVisual();
             visual.Brush = _compositor.CreateColorBrush(BarColor);
-            _ = _visualizationRoot.Children.InsertAtTop(visual);
+            _visualizationRoot.Children.InsertAtTop(visual);
             _visibleVisuals.Add(visual);
         }
         else
@@ -346,7 +346,7 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
         // 5000 ms.
         var totalDuration = (int)Math.Ceiling(_visualizationRoot.Size.X / barWidth) * MillisecondsToVisualize;
         var animation = _compositor.CreateScalarKeyFrameAnimation();
-        _ = animation.InsertKeyFrame(1, -visualRectangle.Width, _compositor.CreateLinearEasingFunction());
+        animation.InsertKeyFrame(1, -visualRectangle.Width, _compositor.CreateLinearEasingFunction());
         animation.Duration = TimeSpan.FromMilliseconds(totalDuration);
         visual.StartAnimation(nameof(SpriteVisual.Offset) + "." + nameof(Visual.Offset.X), animation);
     }

@@ -32,13 +32,13 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                 "Vector2(visual.Size.X - shape.StrokeThickness, visual.Size.Y - shape.StrokeThickness)";
             exp.SetReferenceParameter("visual", Visual);
             exp.SetReferenceParameter("shape", Shape);
-            RRGeometry.StartAnimation(nameof(CompositionGeometry.Size), exp);
+            RRGeometry.StartAnimation(nameof(CompositionRoundedRectangleGeometry.Size), exp);
 
             exp = composition.Compositor.CreateExpressionAnimation();
             exp.Expression =
                 "Vector2(shape.StrokeThickness * .5f, shape.StrokeThickness * .5f)";
             exp.SetReferenceParameter("shape", Shape);
-            RRGeometry.StartAnimation(nameof(CompositionGeometry.Offset), exp);
+            RRGeometry.StartAnimation(nameof(CompositionRoundedRectangleGeometry.Offset), exp);
         }
 
         #endregion
@@ -111,7 +111,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             // Size tracks the outer Shape's stroke thickness, not the inner shape's, so both paths
             // coincide.
             exp.SetReferenceParameter("shape", Shape);
-            _innerGeometry.StartAnimation(nameof(CompositionGeometry.Size), exp);
+            _innerGeometry.StartAnimation(nameof(CompositionRoundedRectangleGeometry.Size), exp);
 
             _innerGeometry.CornerRadius = new Vector2(cornerRadius, cornerRadius);
             _innerGeometry.Offset = new Vector2(BorderWidth * .5f, BorderWidth * .5f);

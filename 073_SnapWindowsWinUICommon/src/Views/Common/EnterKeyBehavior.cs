@@ -9,6 +9,8 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 
 		MoveNext,
 
-		HideOsk
+		HideOsk,
+
+		None
 	}
 }

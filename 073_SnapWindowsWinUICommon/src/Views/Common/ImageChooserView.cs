@@ -137,7 +137,7 @@ public class ImageChooserView : MenuFlyout, IUnconventionalDisposable
         // we need to make sure to write the cancel/close result if no action was taken (sometimes pickers are shown)
         if (ViewModel is not null && ViewModel.Source == ImageChooserSource.None)
         {
-            ViewModel.Close();
+            ViewModel.Close(ModalResult.Cancel);
         }
     }
 }

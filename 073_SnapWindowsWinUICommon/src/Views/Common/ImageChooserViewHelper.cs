@@ -189,7 +189,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                                 break;
                             }
 
-                        case ImageChooserSource.FileSystem:
+                        case ImageChooserSource.PictureLibrary:
                             {
                                 var picker = new FileOpenPicker
                                 {

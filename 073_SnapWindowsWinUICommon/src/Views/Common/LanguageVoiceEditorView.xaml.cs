@@ -78,7 +78,7 @@ public sealed partial class LanguageVoiceEditorView : ParentEditorPage
     {
       _ratePreviewState = value;
       // Swaps between two prebuilt icons instead of creating a new one on each state change.
-      RatePreviewButton.Content = value == VoicePreviewState.Started ? _rateStopIcon : _ratePreviewIcon;
+      RatePreviewButton.Content = value == VoicePreviewState.Playing ? _rateStopIcon : _ratePreviewIcon;
     }
   }
 
@@ -88,7 +88,7 @@ public sealed partial class LanguageVoiceEditorView : ParentEditorPage
     set
     {
       _pitchPreviewState = value;
-      PitchPreviewButton.Content = value == VoicePreviewState.Started ? _pitchStopIcon : _pitchPreviewIcon;
+      PitchPreviewButton.Content = value == VoicePreviewState.Playing ? _pitchStopIcon : _pitchPreviewIcon;
     }
   }
 

@@ -28,7 +28,7 @@ public sealed partial class RecordSoundDialogView : SnapDialog
             if (_audioRecordingView != null)
             {
                 AudioRecordingViewContainer.Children.Remove(_audioRecordingView);
-                _audioRecordingView.MaybeUnconventionalDispose();
+                _audioRecordingView.MaybeUnconventionalDispose(false);
                 _audioRecordingView = null;
             }
 
@@ -53,9 +53,9 @@ public sealed partial class RecordSoundDialogView : SnapDialog
             }
             _mode = value;
 
-            if (_mode == RecordSoundMode.Ready)
+            if (_mode == RecordSoundMode.Start)
             {
-                // Runs only on a change into Ready, so returning to Ready clears the previous
+                // Runs only on a change into Start, so returning to Start clears the previous
                 // clip's waveform.
                 _audioRecordingView.ClearVisualization();
             }
@@ -77,7 +77,7 @@ public sealed partial class RecordSoundDialogView : SnapDialog
            if (_audioRecordingView != null)
            {
                AudioRecordingViewContainer.Children.Remove(_audioRecordingView);
-               _audioRecordingView.MaybeUnconventionalDispose();
+               _audioRecordingView.MaybeUnconventionalDispose(false);
                _audioRecordingView = null;
            }
 
@@ -98,21 +98,21 @@ public sealed partial class RecordSoundDialogView : SnapDialog
                 StreamingCaptureMode = global::Windows.Media.Capture.StreamingCaptureMode.Audio
             };
             // This throws UnauthorizedAccessException when microphone access is denied. Mode only
-            // moves between Ready and MicUnavailable, so recording or playback modes are left
+            // moves between Start and Denied, so recording or playback modes are left
             // alone.
             await mediaCapture.InitializeAsync(settings);
-            if (ViewModel.Mode == RecordSoundMode.MicUnavailable)
+            if (ViewModel.Mode == RecordSoundMode.Denied)
             {
                 // mic became available again
-                ViewModel.Mode = RecordSoundMode.Ready;
+                ViewModel.Mode = RecordSoundMode.Start;
             }
         }
         catch (UnauthorizedAccessException)
         {
-            if (ViewModel.Mode == RecordSoundMode.Ready)
+            if (ViewModel.Mode == RecordSoundMode.Start)
             {
                 // mic became unavailable
-                ViewModel.Mode = RecordSoundMode.MicUnavailable;
+                ViewModel.Mode = RecordSoundMode.Denied;
             }
         }
     }
@@ -142,8 +142,8 @@ public sealed partial class RecordSoundDialogView : SnapDialog
 
     private SimpleOneWayBindingContext<RecordSoundDialogView, RecordSoundDialogViewModel>? _bindingContext;
     /// <summary>
-    /// Starts as Ready, so a first Ready pushed from the view model hits the equality check and
+    /// Starts as Start, so a first Start pushed from the view model hits the equality check and
     /// clears nothing.
     /// </summary>
-    private RecordSoundMode _mode = RecordSoundMode.Ready;
+    private RecordSoundMode _mode = RecordSoundMode.Start;
 }

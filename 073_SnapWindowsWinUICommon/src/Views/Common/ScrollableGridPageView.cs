@@ -11,6 +11,7 @@ using Microsoft.UI.Xaml.Input;
 using MvvmCross.Base;
 using Snap.Core;
 using Snap.Core.Common;
+using Snap.Core.EntityModel;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
 using Snap.Windows.WinUI.Common.Access;
@@ -91,7 +92,7 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
         {
             // The page is marked not ready before its items are replaced. Visible follows only
             // after the deferred bounds update below.
-            ViewModel?.NotifyPageUiStateChanged(PageUiState.Loading);
+            ViewModel?.NotifyPageUiStateChanged(PageUiState.Loading, PageType.None);
             ClearGridItems();
             AddGridItems(value);
 
@@ -105,7 +106,7 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
             DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
             {
                 UpdateChildrenAccessibilityBounds();
-                ViewModel?.NotifyPageUiStateChanged(PageUiState.Visible);
+                ViewModel?.NotifyPageUiStateChanged(PageUiState.Visible, PageType.None);
             });
         }
     }
@@ -135,9 +136,9 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
             }
 
             _navigationType = value;
-            // Discrete navigation drops the recognizer so swipes no longer scroll. Any other type
+            // Button-only navigation drops the recognizer so swipes no longer scroll. Any other type
             // creates one only if none exists yet.
-            if (_navigationType == NavigationType.Discrete)
+            if (_navigationType == NavigationType.NavigationButtons)
             {
                 _gestureRecognizer = null;
             }
@@ -444,7 +445,7 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
         }
 
         // BeginScroll here is paired with EndScroll in OnScrollCompleted or in the branch below.
-        ViewModel?.NotifyPageUiStateChanged(PageUiState.BeginScroll);
+        ViewModel?.NotifyPageUiStateChanged(PageUiState.BeginScroll, PageType.None);
 
         // Null horizontal offset and zoom leave those unchanged, so only the vertical position
         // moves.
@@ -456,7 +457,7 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
         if (!animated)
         {
             UpdateChildrenAccessibilityBounds();
-            ViewModel?.NotifyPageUiStateChanged(PageUiState.EndScroll);
+            ViewModel?.NotifyPageUiStateChanged(PageUiState.EndScroll, PageType.None);
         }
     }
 
@@ -472,7 +473,7 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
     private void OnScrollCompleted()
     {
         UpdateChildrenAccessibilityBounds();
-        ViewModel.NotifyPageUiStateChanged(PageUiState.EndScroll);
+        ViewModel.NotifyPageUiStateChanged(PageUiState.EndScroll, PageType.None);
     }
 
     private void OnSizeChanged(object sender, SizeChangedEventArgs sizeChangedEventArgs)

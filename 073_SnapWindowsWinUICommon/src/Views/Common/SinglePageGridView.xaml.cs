@@ -61,7 +61,7 @@ public partial class SinglePageGridView : DataContextControl, IAccessZoomHandler
         get => _gridItemCollection;
         set
         {
-            ViewModel?.NotifyPageUiStateChanged(PageUiState.Loading);
+            ViewModel?.NotifyPageUiStateChanged(PageUiState.Loading, PageType.None);
             if (_gridItemCollection != null)
             {
                 ((INotifyCollectionChanged) _gridItemCollection).CollectionChanged -= OnGridItemsCollectionChanged;
@@ -85,7 +85,7 @@ public partial class SinglePageGridView : DataContextControl, IAccessZoomHandler
             DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
             {
                 UpdateChildrenAccessibilityBounds();
-                ViewModel?.NotifyPageUiStateChanged(PageUiState.Visible);
+                ViewModel?.NotifyPageUiStateChanged(PageUiState.Visible, PageType.None);
             });
         }
     }
@@ -249,7 +249,7 @@ public partial class SinglePageGridView : DataContextControl, IAccessZoomHandler
 
     private void OnGridItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
-        ViewModel?.NotifyPageUiStateChanged(PageUiState.Loading);
+        ViewModel?.NotifyPageUiStateChanged(PageUiState.Loading, PageType.None);
         // Any running zoom is cancelled before items change, since the zoomed visual may belong to
         // an item that is about to be removed.
         CancelZoom(_currentZoomVisual);
@@ -283,7 +283,7 @@ public partial class SinglePageGridView : DataContextControl, IAccessZoomHandler
         DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
         {
             UpdateChildrenAccessibilityBounds();
-            ViewModel?.NotifyPageUiStateChanged(PageUiState.Visible);
+            ViewModel?.NotifyPageUiStateChanged(PageUiState.Visible, PageType.None);
         });
     }
 

@@ -60,8 +60,8 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             get => ViewModel.ProductState;
             // The value is never stored, and the getter reads the view model instead. The
             // binding's only effect is that the restore button accepts clicks solely while the
-            // product is NotLicensed, and it stays visible otherwise.
-            set =>  PurchaseButton.IsHitTestVisible = value == StoreProductState.NotLicensed;
+            // product is Available, and it stays visible otherwise.
+            set =>  PurchaseButton.IsHitTestVisible = value == StoreProductState.Available;
         }
 
         #endregion

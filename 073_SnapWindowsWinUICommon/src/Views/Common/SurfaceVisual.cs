@@ -117,8 +117,8 @@ public sealed class SurfaceVisual : IDisposable
                 {
                     // DIPs are scaled to pixels, e.g. a 100-DIP width at scale 1.5 gives about 150
                     // pixels.
-                    Width = dipW.DipToPixel(_composition.RasterizationScale),
-                    Height = dipH.DipToPixel(_composition.RasterizationScale)
+                    Width = Snap.Windows.WinUI.Common.Common.Utils.DipToPixel(dipW, _composition.RasterizationScale),
+                    Height = Snap.Windows.WinUI.Common.Common.Utils.DipToPixel(dipH, _composition.RasterizationScale)
                 };
                 // The surface is resized under the drawing lock, and only when its pixel size
                 // differs.

@@ -95,7 +95,7 @@ public static class TextControlHelper
     /// like normal.
     /// </summary>
     /// <param name="autoSuggestBox"></param>
-    public static void LoseFocusFrom(AutoSuggestBox autoSuggestBox)
+    public static void LoseFocusFrom(this AutoSuggestBox autoSuggestBox)
     {
         bool prevIsTabStopValue = autoSuggestBox.IsTabStop;
         // IsTabStop is cleared before the disable/enable toggle and restored after it. The toggle
@@ -129,7 +129,7 @@ public static class TextControlHelper
         return InputPaneInterop.GetForWindow(hwnd);
     }
 
-    public static void TryShowInputPane(FrameworkElement element)
+    public static void TryShowInputPane(this FrameworkElement element)
     {
         GetInputPane(element)?.TryShow();
     }

@@ -47,7 +47,7 @@ public sealed class WizardNavigationStackView : Frame, IDisposable, IDataContext
 
             // A direct jump starts a new history, so neither back nor forward can return to
             // earlier pages.
-            if (value.NavigationType == WizardNavigationType.Direct)
+            if (value.NavigationType == WizardNavigationType.New)
             {
                 BackStack.Clear();
                 ForwardStack.Clear();
@@ -57,7 +57,7 @@ public sealed class WizardNavigationStackView : Frame, IDisposable, IDataContext
 
             // A forward move the view model reports it cannot make from history becomes a fresh
             // navigation, passing the page view model as the parameter.
-            if (value.NavigationType == WizardNavigationType.Direct
+            if (value.NavigationType == WizardNavigationType.New
                 || (value.NavigationType == WizardNavigationType.Forward && !ViewModel.CanNavigateForward))
                 Navigate(viewType, value.ViewModel, new SuppressNavigationTransitionInfo());
             else if (value.NavigationType == WizardNavigationType.Forward)

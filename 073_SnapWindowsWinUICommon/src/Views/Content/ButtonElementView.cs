@@ -95,6 +95,10 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 		private ButtonUsageCount												_usageCount;
 		
 
+		public ButtonElementView(ICompositionFactory composition, GridElementView parent, ButtonElementViewModel viewModel) : base(composition, parent, viewModel)
+		{
+		}
+
 		
 		protected override BritezaColor BackgroundColor
 		{
@@ -427,14 +431,14 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 		}
 
 		/// <summary>
-		/// Full gives 1, Dimmed gives 0.5, and any other state (Hidden) gives 0, which makes the
+		/// Visible gives 1, Dimmed gives 0.5, and any other state (Hidden) gives 0, which makes the
 		/// contents invisible.
 		/// </summary>
 		float Opacity
 		{
 			get
 			{
-				if (_buttonVisibilityState == ButtonVisibilityState.Full) {
+				if (_buttonVisibilityState == ButtonVisibilityState.Visible) {
 					return 1.0f;
 				}
 				if (_buttonVisibilityState == ButtonVisibilityState.Dimmed) {
@@ -520,7 +524,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 		{
 			return new AccessHighlightStyle()
 			{
-				OutlineThickness	= GridLayoutValues.ComputeOutlineThickness(Bounds.Size),
+				OutlineThickness	= global::Snap.Core.ViewModels.Content.GridLayoutValues.ComputeOutlineThickness(Bounds.Size),
 				TargetCornerRadius	= ViewModel.CornerRadius,
 				TargetFillColor		= BackgroundColor,
 				TargetParentFillColor	= PageBackgroundColor,

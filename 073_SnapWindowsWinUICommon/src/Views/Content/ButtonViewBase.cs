@@ -169,7 +169,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 
             if (CanTap(position))
             {
-                ViewModel.Tapped.Execute();
+                ViewModel.Tapped.Execute(null);
             }
             
             return false;
@@ -183,7 +183,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             }
 
             // A double-tap command is optional, so a null one is ignored.
-            ViewModel.DoubleTapped?.Execute();
+            ViewModel.DoubleTapped?.Execute(null);
 
             return false;
         }
@@ -273,7 +273,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 return false;
             }
 
-            return ViewModel.Tapped?.CanExecute() ?? false;
+            return ViewModel.Tapped?.CanExecute(null) ?? false;
         }
 
         protected void ResetSearchHighlight()
@@ -355,7 +355,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
         {
             return new AccessHighlightStyle
             {
-                OutlineThickness = GridLayoutValues.ComputeOutlineThickness(Bounds.Size),
+                OutlineThickness = global::Snap.Core.ViewModels.Content.GridLayoutValues.ComputeOutlineThickness(Bounds.Size),
                 TargetCornerRadius = ViewModel.CornerRadius,
                 TargetFillColor = BackgroundColor,
                 TargetParentFillColor = PageBackgroundColor
@@ -429,7 +429,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
         {
             // This uses the same thickness formula as GetAccessHighlightStyle, so the sharpened
             // selection matches the normal outline.
-            float outlineThickness = GridLayoutValues.ComputeOutlineThickness(Bounds.Size);
+            float outlineThickness = global::Snap.Core.ViewModels.Content.GridLayoutValues.ComputeOutlineThickness(Bounds.Size);
             PerformAccessSelectionSharpen(ViewModel.CornerRadius, outlineThickness, e.Color);
         }
 

@@ -213,7 +213,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 			var creator =
 				new VisualCreatorTracker(
 					this.OnCreateVisualTree,
-					onRenderCompleted: () =>
+					creationFinishedAction: () =>
 					{
 						// Set before OnVisualTreeCreated so that overrides already see HasRendered
 						// as true.

@@ -30,7 +30,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             ArrowMargin = new Thickness(arrowMargin, 0, arrowMargin, 0);
 
             ButtonHeight = ButtonHeightPercentage * RootElement.ActualHeight;
-            SmartSymFontSize = Core.ViewModels.Common.GridLayoutHelper.GetSuggestedFontSize(new((float)ButtonWidth, (float)ButtonHeight));
+            SmartSymFontSize = Core.ViewModels.Common.GridLayoutHelper.GetSuggestedFontSize(new Briteza.DataStructures.BritezaSize((float)ButtonWidth, (float)ButtonHeight));
         }
 
         protected override void OnUpdateAccessibilityBounds()

@@ -29,7 +29,7 @@ ButtonViewBase<TViewModel, GhostButton>
     protected abstract void OnCreateGhostVisual();
 
     protected sealed override AccessHighlightStyle GetAccessHighlightStyle() => new AccessHighlightStyle {
-        OutlineThickness = GridLayoutValues.ComputeOutlineThickness(this.Bounds.Size),
+        OutlineThickness = global::Snap.Core.ViewModels.Content.GridLayoutValues.ComputeOutlineThickness(this.Bounds.Size),
         TargetCornerRadius = this.ViewModel.CornerRadius,
         TargetFillColor = this.BackgroundColor,
         TargetParentFillColor = this.PageBackgroundColor,

@@ -332,9 +332,9 @@ public class GridView:
 	}
 
 	/// <summary>
-	/// Transition navigation disables screen changes by swipe.
+	/// Button-only navigation disables screen changes by swipe.
 	/// </summary>
-	public bool CanSwipe => ViewModel.NavigationType != NavigationType.Transition;
+	public bool CanSwipe => ViewModel.NavigationType != NavigationType.NavigationButtons;
 
 	public PageSetMode Mode
 	{
@@ -2989,7 +2989,7 @@ public class GridView:
 	/// is in the scroll content and not smeared off on the sides of the window
 	/// property (which it can be)
 	/// </summary>
-	public Point MapPoint(GridElementView child, Point childPoint, bool addScrollOffset)
+	public Point MapPoint(GridElementView child, Point childPoint, bool addScrollOffset = false)
 	{
 		return MapPoint(child.Frame.Location.ToWPoint(), childPoint, addScrollOffset);
 	}
@@ -3104,7 +3104,7 @@ public class GridView:
 				_searchScrollVisual.ImplicitAnimations = newImplicitAnimation;
 				var fillVisual = GetScrollViewVisual();
 				fillVisual.Children.InsertAtTop(_searchScrollVisual);
-				_searchScrollArrowVisual = new SimpleImageVisual(Composition);
+				_searchScrollArrowVisual = new SimpleImageVisual(Composition, null);
 				_searchScrollVisual.Children.InsertAtTop(_searchScrollArrowVisual.Visual);
 			}
 
@@ -3301,21 +3301,21 @@ public class GridView:
 
 	private bool ShouldScrollIndicatorDraw()
 	{
-		// Elastic locations reserve space beside the grid but draw no dots here.
+		// Edit locations reserve space beside the grid but draw no dots here.
 		return ScrollIndicatorLocation != ScrollIndicatorLocation.None &&
-		       ScrollIndicatorLocation != ScrollIndicatorLocation.ElasticLeft &&
-			   ScrollIndicatorLocation != ScrollIndicatorLocation.ElasticRight;
+		       ScrollIndicatorLocation != ScrollIndicatorLocation.EditLeft &&
+			   ScrollIndicatorLocation != ScrollIndicatorLocation.EditRight;
 	}
 
 	private bool ShouldLeaveSpaceForScrollIndicator(bool onLeft)
 	{
 		if (onLeft)
 		{
-			return ScrollIndicatorLocation == ScrollIndicatorLocation.ElasticLeft ||
+			return ScrollIndicatorLocation == ScrollIndicatorLocation.EditLeft ||
 			       ScrollIndicatorLocation == ScrollIndicatorLocation.Left;
 		}
 
-		return ScrollIndicatorLocation == ScrollIndicatorLocation.ElasticRight ||
+		return ScrollIndicatorLocation == ScrollIndicatorLocation.EditRight ||
 		       ScrollIndicatorLocation == ScrollIndicatorLocation.Right;
 	}
 	

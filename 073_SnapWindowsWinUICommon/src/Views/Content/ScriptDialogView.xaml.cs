@@ -10,6 +10,7 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Snap.Core;
 using Snap.Core.Common;
+using Snap.Core.EntityModel;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
 using Snap.Windows.WinUI.Common.Common;
@@ -135,9 +136,9 @@ public sealed partial class ScriptDialogView : BaseBehaviorSupportDialogView
             }
 
             _navigationType = value;
-            // Direct navigation drops the recognizer, so pointer events fall through to the base
+            // Button-only navigation drops the recognizer, so pointer events fall through to the base
             // handlers. Other navigation types create a recognizer only if none exists yet.
-            if (_navigationType == NavigationType.Direct)
+            if (_navigationType == NavigationType.NavigationButtons)
             {
                 _gestureRecognizer = null;
             }
@@ -243,12 +244,12 @@ public sealed partial class ScriptDialogView : BaseBehaviorSupportDialogView
 
         var pageSetViewModel = ViewModel.PageSetViewModel;
         // The re-layout is bracketed by Loading and Visible notifications to the page set.
-        pageSetViewModel.NotifyPageUiStateChanged(PageUiState.Loading);
+        pageSetViewModel.NotifyPageUiStateChanged(PageUiState.Loading, PageType.None);
         LayoutPages();
 
         // Our scroll view will get its content size reset to zero, forcing the scroll position to top-left.
         ScrollToScreen(_currentPage);
-        pageSetViewModel.NotifyPageUiStateChanged(PageUiState.Visible);
+        pageSetViewModel.NotifyPageUiStateChanged(PageUiState.Visible, PageType.None);
     }
 
     private void OnScrollViewChanged(object sender, ScrollViewerViewChangedEventArgs e)
@@ -266,7 +267,7 @@ public sealed partial class ScriptDialogView : BaseBehaviorSupportDialogView
         UpdateAccessibilityBounds();
         UpdateVisibleButtons();
 
-        ViewModel.PageSetViewModel.NotifyPageUiStateChanged(PageUiState.EndScroll);
+        ViewModel.PageSetViewModel.NotifyPageUiStateChanged(PageUiState.EndScroll, PageType.None);
     }
 
     #endregion
@@ -686,7 +687,7 @@ public sealed partial class ScriptDialogView : BaseBehaviorSupportDialogView
         // reporting then refers to the target page.
         _currentPage = page;
 
-        ViewModel.PageSetViewModel.NotifyPageUiStateChanged(PageUiState.BeginScroll);
+        ViewModel.PageSetViewModel.NotifyPageUiStateChanged(PageUiState.BeginScroll, PageType.None);
 
         // An animated scroll reaches OnScrollCompleted through ViewChanged once IsIntermediate is
         // false. A non-animated one calls it here so bounds and visible buttons update

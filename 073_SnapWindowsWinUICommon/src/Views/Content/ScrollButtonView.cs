@@ -155,7 +155,7 @@ public class ScrollButtonView : ButtonViewBase<ScrollButtonViewModel, ScrollingB
 
     protected override AccessHighlightStyle GetAccessHighlightStyle() => new()
     {
-        OutlineThickness = GridLayoutValues.ComputeOutlineThickness(Bounds.Size),
+        OutlineThickness = global::Snap.Core.ViewModels.Content.GridLayoutValues.ComputeOutlineThickness(Bounds.Size),
         TargetCornerRadius = ViewModel.CornerRadius,
         TargetFillColor = BackgroundColor,
         TargetParentFillColor = PageBackgroundColor,

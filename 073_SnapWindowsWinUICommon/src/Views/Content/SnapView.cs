@@ -163,7 +163,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 Canvas.SetZIndex(_editorPanelView, EditorZIndex);
                 // While the editor is disabled the view is built but kept out of Children; the
                 // EditorVisibilityState setter adds it when the editor is enabled again.
-                if (_editorVisibilityState != EditorVisibilityState.Disabled)
+                if (_editorVisibilityState != EditorVisibilityState.Hidden)
                     Children.Add(_editorPanelView);
             }
         }
@@ -182,7 +182,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 if (value is null) return;
                 _editorSidePanelView = new (value);
                 Canvas.SetZIndex(_editorSidePanelView, SidePanelViewZIndex);
-                if (_editorVisibilityState != EditorVisibilityState.Disabled)
+                if (_editorVisibilityState != EditorVisibilityState.Hidden)
                     Children.Add(_editorSidePanelView);
             }
         }
@@ -300,7 +300,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                     return;
 
                 _editorVisibilityState = value;
-                if (_editorVisibilityState == EditorVisibilityState.Disabled)
+                if (_editorVisibilityState == EditorVisibilityState.Hidden)
                 {
                     Children.Remove(_editorPanelView);
                     Children.Remove(_editorSidePanelView);
@@ -1083,7 +1083,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 {
                     _pressedSelectableItem = null;
                     _pressedCaregiverAccessibleButton = null;
-                    if (!handled) filtered.AccessibilitySelect();
+                    if (!handled) filtered.AccessibilitySelect(false);
                     return;
                 }
 

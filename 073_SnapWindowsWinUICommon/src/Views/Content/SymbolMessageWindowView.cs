@@ -350,7 +350,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 {
                     _bitmap = await _owner.Composition.BitmapCache.Get(
                                   ImageKey(availableHeight),
-                                  () => _owner.Composition.CreateBitmap(Image,
+                                  () => Win2DExtensions.CreateBitmap(_owner.Composition, Image,
                                                                         new BritezaSize(-1, availableHeight))
                               );
 

@@ -221,7 +221,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             set
             {
                 // The Error flag shows red. Any other status shows teal.
-                SyncBadgeAlertIndicator.IndicatorColorBrush = value.HasFlag(BadgeAlertStatus.Error) ? new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.Red) : new Microsoft.UI.Xaml.Media.SolidColorBrush(BritezaColors.Teal.ToNativeColor());
+                SyncBadgeAlertIndicator.IndicatorColorBrush = value.HasFlag(BadgeAlertStatus.SyncErrorPresent) ? new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.Colors.Red) : new Microsoft.UI.Xaml.Media.SolidColorBrush(BritezaColors.Teal.ToNativeColor());
             }
         }
 
@@ -285,7 +285,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 {
                     StartVisualTimer();
                 }
-                else if (_timerState == VisualTimerState.Blink)
+                else if (_timerState == VisualTimerState.Expired)
                 {
                     // The label keeps blinking while the bar is removed. Only StopVisualTimer
                     // stops the blink timer.

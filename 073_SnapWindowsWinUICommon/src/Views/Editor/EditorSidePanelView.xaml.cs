@@ -143,7 +143,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor
 
                 // Closed fires on light dismiss and also after any item's command has run, so
                 // CancelCmd runs every time the menu closes, including after a scope was chosen.
-                _visibilityScopeChooserView.Closed += (sender, o) => _visibilityScopeChooserViewModel?.CancelCmd?.Execute();
+                _visibilityScopeChooserView.Closed += (sender, o) => _visibilityScopeChooserViewModel?.CancelCmd?.Execute(null);
                 // The menu opens as soon as a non-null view model arrives, anchored to the
                 // visibility button.
                 _visibilityScopeChooserView.ShowAt(ToggleVisibilityButton);

@@ -425,7 +425,7 @@ namespace Snap.Windows.WinUI.Common.Views.GuidedWalkthrough
                                 }
                             }
 
-                            if (rp is RelativePosition.LeftHalf or RelativePosition.RightHalf)
+                            if (rp is RelativePosition.LeftOf or RelativePosition.RightOf)
                             {
                                 if (Math.Abs(slope) < .5)
                                 {

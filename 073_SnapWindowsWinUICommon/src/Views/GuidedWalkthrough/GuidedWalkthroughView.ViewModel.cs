@@ -26,16 +26,16 @@ namespace Snap.Windows.WinUI.Common.Views.GuidedWalkthrough
             get => _currentPage;
             set
             {
-                // A GoTo is a jump, so the history is dropped and the target page becomes the
+                // New is a jump, so the history is dropped and the target page becomes the
                 // first entry.
-                if (value.NavigationType == GuidedWalkthroughViewModel.NavigationType.GoTo)
+                if (value.NavigationType == GuidedWalkthroughViewModel.NavigationType.New)
                 {
                     BackStack.Clear();
                 }
 
                 // Forward builds a new page only when the frame has no forward entry; otherwise
                 // the page left by an earlier Back is reused.
-                if (((value.NavigationType is GuidedWalkthroughViewModel.NavigationType.GoTo) ||
+                if (((value.NavigationType is GuidedWalkthroughViewModel.NavigationType.New) ||
                     (value.NavigationType is GuidedWalkthroughViewModel.NavigationType.Forward && !CanGoForward)) &&
                     value.PageViewModel is not null)
                 {
@@ -48,7 +48,7 @@ namespace Snap.Windows.WinUI.Common.Views.GuidedWalkthrough
                 {
                     GoForward();
                 }
-                else if (value.NavigationType is GuidedWalkthroughViewModel.NavigationType.Backward)
+                else if (value.NavigationType is GuidedWalkthroughViewModel.NavigationType.Back)
                 {
                     GoBack();
                 }

@@ -412,7 +412,7 @@ public sealed class ScanGroupEditorPageOverlayView : Grid, IDisposable, IDataCon
 
 		var shape = _composition.Compositor.CreateSpriteShape(rectGeometry);
 		// Alpha 125 of 255 is about 49 % opacity, so the cell content shows through the tint.
-		shape.FillBrush = _composition.Compositor.CreateColorBrush(Color.FromArgb(125, color.R, color.G, color.B));
+		shape.FillBrush = _composition.Compositor.CreateColorBrush(Color.FromArgb(125, (byte)color.R, (byte)color.G, (byte)color.B));
 		shape.Comment = gridPosition.ToString();
 		_groupSelectedOverlayShapeVisual.Shapes.Add(shape);
 	}

@@ -67,7 +67,7 @@ public sealed partial class SearchView : SnapDialog
             var height = _initialHeight;
 
             if (_showSearchResults)
-                height = XamlRoot.Content.ActualHeight * SearchResultsHeight;
+                height = ((FrameworkElement)XamlRoot.Content).ActualHeight * SearchResultsHeight;
 
             RootElement.Height = height;
         }

@@ -45,11 +45,11 @@ public class SymbolEditorImageChooserView : ImageChooserView
 		set
 		{
 			_source = value;
-			// Every source other than SymbolEditor, including values not listed, goes to the
+			// Every source other than SymbolPicker, including values not listed, goes to the
 			// camera permission check.
 			switch (_source)
 			{
-				case ImageChooserSource.SymbolEditor:
+				case ImageChooserSource.SymbolPicker:
 					ViewModel.ShowSymbolPicker();
 					break;
 				default:

@@ -10,6 +10,8 @@ namespace Snap.Windows.WinUI.Common.Views.VocabPlanner;
 
 public sealed partial class VocabPlannerSideBarView : global::Microsoft.UI.Xaml.Controls.Grid, IDataContextHandlerOwner, IDisposable
 {
+    public static readonly string VocabPlannerSideBarEditButtonName = nameof(VocabPlannerSideBarEditButton);
+
     public VocabPlannerSideBarView(VocabPlannerSideBarViewModel viewModel)
     {
         this.InitializeComponent();

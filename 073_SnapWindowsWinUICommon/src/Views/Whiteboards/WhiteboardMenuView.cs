@@ -68,7 +68,7 @@ public sealed partial class WhiteboardMenuView
         progress.InitializeForWindow(this.GetParentWindow());
 
         // Stay on the UI thread: DataContext reads and Close follow this await.
-        var file = await progress.PickSaveFileAsync().ConfigureAwait(true);
+        var file = await progress.PickSaveFileAsync().AsTask().ConfigureAwait(true);
         if (file != null)
         {
             var fileStream = await file.OpenStreamForWriteAsync().ConfigureAwait(true);

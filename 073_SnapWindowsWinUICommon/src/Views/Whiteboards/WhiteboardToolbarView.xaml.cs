@@ -207,7 +207,7 @@ namespace Snap.Windows.WinUI.Common.Views.Whiteboards
 			// not shown while it is active.
 			if(ViewModel.WhiteboardTool == WhiteboardTool.Image)
 			{
-				var button = ViewModel.ImageTool == ImageTool.Add ? AddImageButton : EditImagesButton;
+				var button = ViewModel.ImageTool == ImageTool.AddImage ? AddImageButton : EditImagesButton;
 				button.Background = _selectedToolColor;
 				return;
 			}

@@ -396,7 +396,7 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
         PageViewModel? pageViewModel = null;
         if (pageType == PageType.Words)
         {
-            pageViewModel = pagesVm.PagesViewModel.CurrentPageViewModel;
+            pageViewModel = pagesVm.PagesViewModel.CurrentPageViewModel as PageViewModel;
         }
         else
         {

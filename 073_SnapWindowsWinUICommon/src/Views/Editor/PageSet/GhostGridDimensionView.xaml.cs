@@ -54,8 +54,8 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet
                 new GhostShapeVisual(this.GetComposition().Compositor,
                     frame: rect,
                     cornerRadius: 10,
-                    prominence: 1.5f,
-                    luminance: BritezaColors.Clear.ComputeContrastingLuma());
+                    borderThickness: 1.5f,
+                    color: BritezaColors.Clear.ComputeContrastingLuma());
             _root.Children.InsertAtTop(_gridDimGhostButton.Visual);
             // Hooked only after the ghost exists, so OnSizeChanged never sees a null
             // _gridDimGhostButton.

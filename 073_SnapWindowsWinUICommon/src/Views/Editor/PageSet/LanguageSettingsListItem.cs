@@ -8,10 +8,10 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet
     /// </summary>
     public class LanguageSettingsListItem
     {
-        public LanguageSettingsListItem(LanguageSettingsViewModel viewModel, bool isFormContractions)
+        public LanguageSettingsListItem(LanguageSettingsViewModel viewModel, bool isFormContractionsSetting)
         {
             ViewModel = viewModel;
-            IsFormContractions = isFormContractions;
+            IsFormContractions = isFormContractionsSetting;
         }
 
         public LanguageSettingsViewModel ViewModel { get; }

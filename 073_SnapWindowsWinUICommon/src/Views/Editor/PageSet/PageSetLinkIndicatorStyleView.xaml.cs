@@ -73,7 +73,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet {
                         FoldersListItem.RightAdornmentVisibility = Visibility.Collapsed;
                         CornerTabListItem.RightAdornmentVisibility = Visibility.Collapsed;
                         break;
-                    case LinkIndicatorStyle.BottomLeftCornerFolder:
+                    case LinkIndicatorStyle.Folders:
                         NoneListItem.RightAdornmentVisibility = Visibility.Collapsed;
                         IconListItem.RightAdornmentVisibility = Visibility.Collapsed;
                         FoldersListItem.RightAdornmentVisibility = Visibility.Visible;
@@ -154,7 +154,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet {
             }
             else if (selectedItem == FoldersListItem)
             {
-                ViewModel.LinkIndicatorStyle = LinkIndicatorStyle.BottomLeftCornerFolder;
+                ViewModel.LinkIndicatorStyle = LinkIndicatorStyle.Folders;
             }
             else if (selectedItem == CornerTabListItem)
             {

@@ -56,8 +56,8 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet
          if (e.AddedItems?.FirstOrDefault() is ListViewItem lvia && lvia.Tag is not null)
          {
             // Only disclosure items carry a sub-editor type in Tag; section headers have none and
-            // are ignored. The returned task is not awaited.
-            _ = ViewModel.ShowSubEditor((PageSetSettingsSubEditorType)lvia.Tag);
+            // are ignored.
+            ViewModel.ShowSubEditor((PageSetSettingsSubEditorType)lvia.Tag);
             // Clearing the selection lets the same entry be tapped again; the SelectionChanged
             // this raises has no added item, so the check above skips it.
             lvia.IsSelected = false;

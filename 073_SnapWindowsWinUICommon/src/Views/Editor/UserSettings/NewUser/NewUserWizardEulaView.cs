@@ -97,7 +97,7 @@ public sealed partial class NewUserWizardEulaView : WizardPageBase
 
         if (args.Cancel)
         {
-            _appLauncher.LaunchAsync(new Uri(args.Uri)).FireAndForget(_logger);
+            _appLauncher.LaunchAsync(new Uri(args.Uri), false).FireAndForget(_logger);
         }
     }
 }

@@ -91,7 +91,7 @@ public sealed partial class NewUserWizardFinalizeView
 	{
 		base.OnLoaded(sender, e);
 		// The text box is visible only in the name-taken state, so focus is requested only there.
-		if (ViewModel.FinalizeState == NewUserWizardFinalizeViewModel.FinalizeStatus.UserNameExists)
+		if (ViewModel.FinalizeState == NewUserWizardFinalizeViewModel.FinalizeStatus.UserNameAlreadyExists)
 		{
 			NewNameTextBox.SafeFocus(FocusState.Programmatic);
 		}

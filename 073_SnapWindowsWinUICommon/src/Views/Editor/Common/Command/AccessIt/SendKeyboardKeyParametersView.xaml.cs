@@ -216,7 +216,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command.AccessIt
                     case VirtualKey.RightWindows:
                         return Core.ViewModels.Editor.Common.Command.AccessIt.AccessItModifier.Gui;
                     default:
-                        return Core.ViewModels.Editor.Common.Command.AccessIt.AccessItModifier.None;
+                        return Core.ViewModels.Editor.Common.Command.AccessIt.AccessItModifier.Invalid;
                 }
             }
 

@@ -134,11 +134,11 @@ public sealed partial class SendIrSignalParametersEditorView : ParentEditorPage
         }
         if (item == RemoteListItem)
         {
-            ViewModel.ShowSubEditor(SendRemoteSignalParametersEditorViewModel.SubEditorType.RemoteSub);
+            ViewModel.ShowSubEditor(SendRemoteSignalParametersEditorViewModel.SubEditorType.Remote);
         }
         else if (item == ButtonListItem)
         {
-            ViewModel.ShowSubEditor(SendRemoteSignalParametersEditorViewModel.SubEditorType.ButtonSub);
+            ViewModel.ShowSubEditor(SendRemoteSignalParametersEditorViewModel.SubEditorType.Button);
         }
         // Clearing the selection lets the same row be tapped again, and the resulting deselection
         // event has no added items, so it returns early above.
