@@ -8,5 +8,6 @@ namespace Briteza.Access
         Active,
         Inactive,
         Visible,
+        Excluded,
     }
 }

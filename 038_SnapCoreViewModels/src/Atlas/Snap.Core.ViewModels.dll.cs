@@ -236,7 +236,8 @@ namespace Snap.Core.ViewModels.Common
 		None,
 		Camera,
 		PictureLibrary,
-		SymbolPicker
+		SymbolPicker,
+		WebImage
 	}
 
 	public interface IImageTarget
@@ -292,7 +293,9 @@ namespace Snap.Core.ViewModels.Common
 	public enum ModalResult
 	{
 		Ok,
-		Cancel
+		Cancel,
+		None,
+		Close
 	}
 
 	public enum GridDimensionPickerSubEditorType

@@ -9,6 +9,7 @@ namespace Snap.Core.Common
         Invalid,
         Swap,
         BeforeColumn,
-        BeforeRow
+        BeforeRow,
+        Insertion
     }
 }

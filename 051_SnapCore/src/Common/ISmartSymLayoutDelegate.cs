@@ -20,14 +20,19 @@ public enum SmartSymLayout
     TextLeftImageRight,
     TextRightImageLeft,
     TextOnly,
-    ImageOnly
+    ImageOnly,
+    ContentOnly,
+    Vertical,
+    Caption,
+    ImagePreferred
 }
 
 public enum RelativeElementPlacement
 {
     Beginning,
     Middle,
-    End
+    End,
+    NearBorder
 }
 
 public interface ISmartSymLayoutProperties

@@ -11,6 +11,12 @@ namespace Snap.Core.EntityModel
         ToolBar = 3,
         MessageBar,
         AtlasFolder,
-        AtlasActivity
+        AtlasActivity,
+        Dialog,
+        Symbol,
+        PageSetPage,
+        Meta,
+        PageSet,
+        Setup
     }
 }

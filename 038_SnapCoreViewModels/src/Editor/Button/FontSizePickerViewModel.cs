@@ -96,7 +96,19 @@ namespace Snap.Core.ViewModels.Editor.Button
         }
         private float? _fontSize;
 
-        public bool FontSizeUsesDefault => FontSize.HasValue == false;
+        public bool FontSizeUsesDefault
+        {
+            get => FontSize.HasValue == false;
+            set
+            {
+                if (FontSizeUsesDefault == value)
+                    return;
+
+                // Turning the default on writes null to the buttons. Turning it off copies the
+                // default size into them as an explicit choice.
+                ButtonSelections.FontSize = value ? null : DefaultFontSize;
+            }
+        }
 
         public string FontSizeUsesDefaultLabel
         {

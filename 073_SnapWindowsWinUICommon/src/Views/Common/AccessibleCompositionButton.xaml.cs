@@ -56,7 +56,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
         float _fontPointSize = 14;
         BritezaHorizontalAlignment _horizontalAlignment = BritezaHorizontalAlignment.Center;
         float _imageRatio = 0.5f;
-        RelativeElementPlacement _relativeElementPlacement = RelativeElementPlacement.Right;
+        RelativeElementPlacement _relativeElementPlacement = RelativeElementPlacement.End;
         ICommand _singleTappedCommand;
         SmartSymLayout _smartSymLayout;
         float _spacing = -1;

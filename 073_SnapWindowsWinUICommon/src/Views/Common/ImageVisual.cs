@@ -528,7 +528,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 
                 public bool HasImage => true;
 
-                public RelativeElementPlacement RelativeElementPlacement => RelativeElementPlacement.Bottom;
+                public RelativeElementPlacement RelativeElementPlacement => RelativeElementPlacement.End;
 
                 public float Spacing => 0f;
 

@@ -23,6 +23,7 @@ internal class NavigationBar : ContentControl
     public static readonly DependencyProperty RightButton2TextProperty = DependencyPropertyHelper.CreateDependencyProperty<NavigationBar>(nameof(RightButton2Text));
     public static readonly DependencyProperty RightButton2SymbolProperty = DependencyPropertyHelper.CreateDependencyProperty<NavigationBar>(nameof(RightButton2Symbol));
     public static readonly DependencyProperty RightButton2CommandProperty = DependencyPropertyHelper.CreateDependencyProperty<NavigationBar>(nameof(RightButton2Command));
+    public static readonly DependencyProperty IsSelectButtonVisibleProperty = DependencyPropertyHelper.CreateDependencyProperty<NavigationBar>(nameof(IsSelectButtonVisible));
 
     public NavigationBar()
     {
@@ -87,5 +88,11 @@ internal class NavigationBar : ContentControl
     {
         get => (ICommand)GetValue(RightButton2CommandProperty);
         set => SetValue(RightButton2CommandProperty, value);
+    }
+
+    public bool IsSelectButtonVisible
+    {
+        get => (bool)GetValue(IsSelectButtonVisibleProperty);
+        set => SetValue(IsSelectButtonVisibleProperty, value);
     }
 }

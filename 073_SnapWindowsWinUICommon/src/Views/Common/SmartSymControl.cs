@@ -113,7 +113,7 @@ public class SmartSymControl : DataContextControl, IFrameView, ISmartSymLayoutPr
 
     public static readonly DependencyProperty RelativeElementPlacementProperty =
         DependencyPropertyHelper.CreateDependencyProperty(nameof(RelativeElementPlacement),
-            RelativeElementPlacement.Centered,
+            RelativeElementPlacement.Middle,
             (SmartSymControl smartSymControl, DependencyPropertyChangedEventArgs args) =>
                 OnRelativeElementPlacementChanged(smartSymControl, args));
 

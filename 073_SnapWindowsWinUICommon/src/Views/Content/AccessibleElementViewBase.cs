@@ -50,7 +50,7 @@ public abstract class AccessibleElementViewBase<TViewModel> : ElementViewBase<TV
 
         // At creation a Disabled highlight draws nothing; default is passed as the old value since
         // nothing was drawn yet.
-        if (highlightInfo.Type != AccessMethodHighlightType.Disabled)
+        if (highlightInfo.Type != AccessMethodHighlightType.None)
         {
             PerformAccessHighlight(default, AccessHighlightInfo);
             PerformAccessSharpen(default, AccessHighlightInfo);

@@ -122,7 +122,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 
 		SmartSymLayout ISmartSymLayoutProperties.SmartSymLayout => SmartSymLayout;
 
-		RelativeElementPlacement ISmartSymLayoutProperties.RelativeElementPlacement => RelativeElementPlacement.CellCenter;
+		RelativeElementPlacement ISmartSymLayoutProperties.RelativeElementPlacement => RelativeElementPlacement.Middle;
 
 		float ISmartSymLayoutProperties.Spacing => GridLayoutValues.Margin * 0.1f;
 

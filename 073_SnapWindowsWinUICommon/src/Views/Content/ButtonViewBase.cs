@@ -720,7 +720,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 }
 
                 // Any accessibility state other than Enabled reports the button as disabled.
-                return viewModel.AccessibilityState == AccessibilityState.Enabled;
+                return viewModel.AccessibilityState == AccessibilityState.Active;
             }
         }
 

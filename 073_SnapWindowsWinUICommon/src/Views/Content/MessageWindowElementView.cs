@@ -467,7 +467,7 @@ public class MessageWindowElementView : AccessibleElementViewBase<MessageWindowE
         protected override bool IsEnabledCore()
         {
             // Handle the case where VM's been disposed
-            return _owner.ViewModel != null && (_owner.ViewModel.AccessibilityState == AccessibilityState.None);
+            return _owner.ViewModel != null && (_owner.ViewModel.AccessibilityState == AccessibilityState.Active);
         }
     }
 }

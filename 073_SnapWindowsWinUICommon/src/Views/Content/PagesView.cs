@@ -70,7 +70,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                         // The page type picks the view class. An unlisted type throws after the
                         // view model field has already been changed.
                         var pageType = _currentPageViewModel.Page.PageType;
-                        if (pageType == PageType.Page)
+                        if (pageType == PageType.Grid)
                         {
                             // Only plain pages get the load-time function.
                             _currentPageView = new PageView(_currentPageViewModel as PageViewModel, _composition, GetPageLoadTime, OnPageLoaded);

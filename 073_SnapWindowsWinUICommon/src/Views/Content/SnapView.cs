@@ -245,7 +245,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 // hears CopyToChanged after this setter has finished the swap.
                 DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
                 {
-                    AccessMethod?.OnScreenModelNotification(ScreenModelNotification.CopyToChanged);
+                    AccessMethod?.OnScreenModelNotification(ScreenModelNotification.CopyToChanged, null);
                 });
                 if (value is null) return;
                 _copyToView = new (value, Composition);
@@ -1072,7 +1072,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             // act like ordinary buttons. They are pressed and released directly, bypassing switch
             // and access-method handling.
             if (filtered is not null && (filtered.CaregiverAccessible || 
-                                         (AccessMethod?.Type == AccessMethodType.Mouse &&
+                                         (AccessMethod?.Type == AccessMethodType.MouseDwell &&
                                           AccessMethod?.State == AccessMethodState.LogOn)))
             {
 
@@ -1260,7 +1260,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                             }
 
                             break;
-                        case AccessMethodType.Mouse:
+                        case AccessMethodType.MouseDwell:
                             if (ViewModel.User.Settings.MouseDwellSelectType == BasicAccess.MouseDwellSelectType.Switch)
                             {
                                 AddSwitch(PrimarySwitchId, GetVirtualKeysForId(PrimarySwitchId, VirtualKeysFromHotKey(ViewModel.User.Settings.MouseDwellSwitchInput), accessMethodType));

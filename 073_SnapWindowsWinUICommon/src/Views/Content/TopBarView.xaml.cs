@@ -205,7 +205,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 SearchTargetSmartSym.Text = _searchTargetData.Label;
                 // Uses no image layout when the button's layout, or else the page set's, is None,
                 // or when no image was found.
-                SearchTargetSmartSym.SmartSymLayout = (_searchTargetData.ButtonLayout ?? ViewModel.PageSetViewModel.PageSet.SmartSymLayout) == SmartSymLayout.None || SearchTargetSmartSym.Image is null ? SmartSymLayout.None : SmartSymLayout.DefaultWithImage;
+                SearchTargetSmartSym.SmartSymLayout = (_searchTargetData.ButtonLayout ?? ViewModel.PageSetViewModel.PageSet.SmartSymLayout) == SmartSymLayout.TextOnly || SearchTargetSmartSym.Image is null ? SmartSymLayout.TextOnly : SmartSymDefaults.DefaultSmartSymLayout;
                 SearchTargetSmartSym.TextColor = _searchTargetData.LabelColor;
                 SearchTargetBorder.Background = new Microsoft.UI.Xaml.Media.SolidColorBrush(_searchTargetData.BackgroundColor.ToWColor());
                 SearchTargetBorder.BorderThickness = new Thickness(_searchTargetData.BorderWidth);

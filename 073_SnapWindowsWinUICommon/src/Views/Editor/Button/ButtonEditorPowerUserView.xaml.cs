@@ -199,7 +199,7 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
                 var deltaAdjustment = deltaRows >= 0 ? 1 : 0;
                 targetCol = curPosition.Column;
                 targetRow = curPosition.Row + deltaRows + deltaAdjustment;// performs at the end, just before current
-                insertionType = GridInsertionType.Move;
+                insertionType = GridInsertionType.Swap;
             }
             else
             {
@@ -381,7 +381,7 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
         // Words pages are repositioned through the current page view model and Base pages through
         // the toolbar view model.
         var pageType = elementPlacement.PageLayout.Page.PageType;
-        if (pageType != PageType.Words && pageType != PageType.Base)
+        if (pageType != PageType.Grid && pageType != PageType.Base)
         {
             // we only support words pages and text element bubble updates...
             return;
@@ -394,7 +394,7 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
         }
 
         PageViewModel? pageViewModel = null;
-        if (pageType == PageType.Words)
+        if (pageType == PageType.Grid)
         {
             pageViewModel = pagesVm.PagesViewModel.CurrentPageViewModel as PageViewModel;
         }

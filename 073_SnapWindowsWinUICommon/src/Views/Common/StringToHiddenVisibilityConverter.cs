@@ -1,0 +1,31 @@
+using System;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Data;
+
+namespace Snap.Windows.WinUI.Common.Views.Common
+{
+    /// <summary>
+    /// Written from its caller's name: a non-empty string hides (collapses), null or empty shows.
+    /// One-way binding only; ConvertBack returns null.
+    /// </summary>
+    public class StringToHiddenVisibilityConverter : IValueConverter
+    {
+        public object Convert(
+            object value,
+            Type targetType,
+            object parameter,
+            string language)
+        {
+            return string.IsNullOrEmpty(value as string) ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        public object? ConvertBack(
+            object value,
+            Type targetType,
+            object parameter,
+            string language)
+        {
+            return null;
+        }
+    }
+}
