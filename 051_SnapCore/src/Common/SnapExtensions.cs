@@ -256,7 +256,14 @@ namespace Snap.Core.Common
             /// <summary>
             /// The end of the range once it is normalized: location 10 with length -4 ends at 10.
             /// </summary>
-            public int NormalizedEnd => range.Normalize().Location + range.Normalize().Length;
+            public int NormalizedEnd
+            {
+                get
+                {
+                    var normalized = range.Normalize();
+                    return normalized.Location + normalized.Length;
+                }
+            }
         }
 
         /// <summary>
