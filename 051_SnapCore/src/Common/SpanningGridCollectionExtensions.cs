@@ -391,7 +391,7 @@ namespace Snap.Core.Common {
       /// navigation buttons; the first cell of a new row is never a navigation cell.
       /// </summary>
       public GridPosition NavigationGridGenerator() {
-        return gridCollection.SequentialIndexToGridPosition(gridCollection.Maximum);
+        return gridCollection.AlignedGridGenerator();
       }
     }
   }
