@@ -80,5 +80,13 @@ namespace PelteMex.Core
 		{
 			_items.Add(new MyPromptItem(MyPromptItemType.SpeechEffect, effect, 0));
 		}
+
+		/// <summary>
+		/// A switch to the named speech context (or language) for the text that follows.
+		/// </summary>
+		public void AppendSpeechContext(string context)
+		{
+			_items.Add(new MyPromptItem(MyPromptItemType.SpeechContext, context, 0));
+		}
 	}
 }

@@ -1,8 +1,8 @@
 namespace PelteMex.Core
 {
 	/// <summary>
-	/// What one item of a prompt is: text, a bookmark, an embedded sound file, a pause, or a
-	/// speech style switch (which the text-to-speech side may honour or skip).
+	/// What one item of a prompt is: text, a bookmark, an embedded sound file, a pause, a
+	/// speech context or a speech style switch (which the text-to-speech side may honour or skip).
 	/// </summary>
 	public enum MyPromptItemType
 	{
@@ -13,6 +13,7 @@ namespace PelteMex.Core
 		SoundFile,
 		Silence,
 		SpeechEffect,
+		SpeechContext,
 		SpellingStart,
 		SpellingEnd,
 		SayAs,

@@ -38,11 +38,18 @@ namespace PelteMex.Core
 		Invert,
 		TextColor
 	}
+	/// <summary>
+	/// StartCallback, BookmarkCallback and EndCallback are the same values under the names the
+	/// Atlas player uses.
+	/// </summary>
 	public enum TTSBookmarkCallbackType
 	{
 		Start,
 		Mark,
-		End
+		End,
+		StartCallback = Start,
+		BookmarkCallback = Mark,
+		EndCallback = End
 	}
 
 	public delegate void SpeechCompletedHandler(object sender, EventArgs e);
