@@ -9,7 +9,11 @@ namespace ProjectSys
     {
         private readonly MpsManager _manager;
 
-        public MpsContext(MpsManager manager)
+        /// <summary>
+        /// A context of the project on the script engine. The state argument is not used by this
+        /// build's context; the callers pass null.
+        /// </summary>
+        public MpsContext(MpsManager manager, AseEngine engine = null, object state = null)
         {
             _manager = manager;
         }
@@ -28,6 +32,29 @@ namespace ProjectSys
         public AseUpdateResult Update()
         {
             return AseUpdateResult.Done;
+        }
+
+        /// <summary>
+        /// The record of the page with the ID, or null when the project has no such page.
+        /// </summary>
+        public MpsPage GetPage(int pageId)
+        {
+            return _manager?.GetRecord(pageId) as MpsPage;
+        }
+
+        /// <summary>
+        /// Stops every running script of the project; none runs in this build (see IsRunning).
+        /// </summary>
+        public void StopAll()
+        {
+        }
+
+        /// <summary>
+        /// Writes the persistent variables of the project's scripts to the project. Without a
+        /// script interpreter the scripts hold no variables, so there is nothing to write.
+        /// </summary>
+        public void SaveAllPersistentVariables()
+        {
         }
     }
 }

@@ -1,10 +1,92 @@
+using DataManager;
+
 namespace ProjectSys
 {
     /// <summary>
-    /// An open project file: its pages and the media it embeds.
+    /// An open project file: its pages and the media it embeds. The store's root is the root
+    /// project; pages lie in projects and plain folders.
     /// </summary>
     public class MpsManager : DataManager.DataManager
     {
         public MpsMediaCacheManager MediaManager { get; } = new MpsMediaCacheManager();
+
+        /// <summary>
+        /// The top project of the file; null while no file is open.
+        /// </summary>
+        public MpsProject RootProject => RootFolder as MpsProject;
+
+        /// <summary>
+        /// The first page in the order the file holds them, searching folders where they occur.
+        /// Plain folders are always searched, sub-projects only when recurse is set. Null when
+        /// there is none.
+        /// </summary>
+        public MpsPage FindFirstPage(bool recurse)
+        {
+            return FindFirstPage(RootProject, recurse);
+        }
+
+        /// <summary>
+        /// The number of pages in the file, those of sub-projects included.
+        /// </summary>
+        public int GetTotalNumPages()
+        {
+            return CountPages(RootProject);
+        }
+
+        protected override DataRecord CreateRecord(int objectType)
+        {
+            switch (objectType)
+            {
+                case MpsProject.ProjectObjectTypeID:
+                    return new MpsProject();
+
+                case MpsPage.PageObjectTypeID:
+                    return new MpsPage();
+
+                default:
+                    return base.CreateRecord(objectType);
+            }
+        }
+
+        protected override DataFolder CreateRootFolder(string name)
+        {
+            return new MpsProject(name);
+        }
+
+        private static MpsPage FindFirstPage(DataFolder folder, bool recurse)
+        {
+            if (folder == null)
+                return null;
+
+            foreach (DataRecord record in folder)
+            {
+                if (record is MpsPage page)
+                    return page;
+
+                if (record.ObjectTypeID == DataFolder.FolderObjectTypeID || (recurse && record is MpsProject))
+                {
+                    MpsPage found = FindFirstPage((DataFolder)record, recurse);
+                    if (found != null)
+                        return found;
+                }
+            }
+            return null;
+        }
+
+        private static int CountPages(DataFolder folder)
+        {
+            if (folder == null)
+                return 0;
+
+            int count = 0;
+            foreach (DataRecord record in folder)
+            {
+                if (record is MpsPage)
+                    count++;
+                else if (record is DataFolder subFolder)
+                    count += CountPages(subFolder);
+            }
+            return count;
+        }
     }
 }

@@ -1,12 +1,20 @@
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace DataManager
 {
     /// <summary>
-    /// A record that holds other records, found by name.
+    /// A record that holds other records, found by name. Enumerating a folder gives its records
+    /// in order.
     /// </summary>
-    public class DataFolder : DataRecord
+    public class DataFolder : DataRecord, IEnumerable<DataRecord>
     {
+        /// <summary>
+        /// The object type ID of a plain folder.
+        /// </summary>
+        public const int FolderObjectTypeID = 1010;
+
         public DataFolder()
         {
         }
@@ -15,7 +23,16 @@ namespace DataManager
         {
         }
 
+        public override int ObjectTypeID => FolderObjectTypeID;
+
+        public override bool IsFolder => true;
+
         public List<DataRecord> Records { get; } = new List<DataRecord>();
+
+        /// <summary>
+        /// The records held that are no folders, in order.
+        /// </summary>
+        public IEnumerable<DataRecord> FileCollection => Records.Where(r => !r.IsFolder);
 
         public void Add(DataRecord record)
         {
@@ -28,6 +45,24 @@ namespace DataManager
         public DataRecord GetRecord(string name)
         {
             return Records.Find(r => r.Name == name);
+        }
+
+        /// <summary>
+        /// The first folder of the name held directly in this one, or null.
+        /// </summary>
+        public DataFolder GetFolder(string name)
+        {
+            return Records.Find(r => r is DataFolder && r.Name == name) as DataFolder;
+        }
+
+        public IEnumerator<DataRecord> GetEnumerator()
+        {
+            return Records.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 }

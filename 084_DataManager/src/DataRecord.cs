@@ -28,6 +28,16 @@ namespace DataManager
         public virtual int ObjectTypeID => 0;
 
         /// <summary>
+        /// True for a record that holds other records.
+        /// </summary>
+        public virtual bool IsFolder => false;
+
+        /// <summary>
+        /// The store the record was read from or added to; null for a record of no store.
+        /// </summary>
+        public DataManager DataManager { get; internal set; }
+
+        /// <summary>
         /// The record's extra data streams (a symbol's image frames, a lemma, ...), in order.
         /// </summary>
         public List<AltStream> AltStreams { get; } = new List<AltStream>();
@@ -111,6 +121,11 @@ namespace DataManager
             /// The length of the data as stored.
             /// </summary>
             public long DataLength => _data.Length;
+
+            /// <summary>
+            /// The data as stored, for the manager to write.
+            /// </summary>
+            internal byte[] StoredData => _data;
 
             /// <summary>
             /// Writes the stream's data, unpacked, to the file; false when the file cannot be

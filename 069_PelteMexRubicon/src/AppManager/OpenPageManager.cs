@@ -58,6 +58,23 @@ namespace PelteMex.Rubicon.AppManager
         }
 
         /// <summary>
+        /// In Design mode the open page of the ID, else the page opened afresh from the project in
+        /// the window and kept open when the window is in Design mode. Null when the project has
+        /// no such page.
+        /// </summary>
+        public Page OpenPage(MainWindow mainWindow, int pageId)
+        {
+            var page = mainWindow.Mode == ApplicationMode.Design ? FindOpenPage(pageId) : null;
+            if (page == null)
+            {
+                page = Page.OpenPage(mainWindow, pageId);
+                TrackPage(mainWindow.Mode, page);
+            }
+
+            return page;
+        }
+
+        /// <summary>
         /// The open page of the ID, or null.
         /// </summary>
         public Page FindOpenPage(int pageId)
