@@ -28,7 +28,11 @@ namespace PelteMex.Core
 		HighlightWord,
 		HighlightWordAndSymbol,
 		HighlightSentence,
-		HighlightSentenceAndWord
+		HighlightSentenceAndWord,
+		/// <summary>
+		/// The paragraph being spoken is shown in yellow; the settings' default.
+		/// </summary>
+		ParagraphYellow
 	}
 
 	public enum TTSRangeHighlightType
@@ -36,7 +40,16 @@ namespace PelteMex.Core
 		FillColor,
 		OutlineColor,
 		Invert,
-		TextColor
+		TextColor,
+		/// <summary>
+		/// The word being spoken is shown in yellow; the settings' default for style 1.
+		/// </summary>
+		YellowWord,
+		/// <summary>
+		/// No word is highlighted; the settings' default for style 2. Settings store the name as
+		/// spelt here.
+		/// </summary>
+		NoWordHighilght
 	}
 	public enum TTSBookmarkCallbackType
 	{

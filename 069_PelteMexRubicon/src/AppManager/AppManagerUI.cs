@@ -19,6 +19,16 @@ namespace PelteMex.Rubicon.AppManager
         public IMainWindowHost CurrentWindow { get; set; }
         public List<IMainWindowHost> OpenWindows { get; } = new List<IMainWindowHost>();
 
+        /// <summary>
+        /// The app's strings in the UI's language; they start in English and a UI replaces them
+        /// with its translations.
+        /// </summary>
+        public Dictionary<AppStringIdEnum, string> AppStrings { get; } = new Dictionary<AppStringIdEnum, string>
+        {
+            [AppStringIdEnum.LogInTemplateName] = "Log In",
+            [AppStringIdEnum.EnableSymbolsTemplateName] = "Enable Symbols"
+        };
+
         public event Action<bool> OnExitApp;
         public event Action OnTryExitRun;
 

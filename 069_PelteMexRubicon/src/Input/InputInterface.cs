@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.Base.Input;
+using PelteMex.AtlasCore.Base.Utilities;
 using PelteMex.Common.Extensions;
 using PelteMex.Rubicon.AppManager;
 using PelteMex.Rubicon.Input.DragHandlers;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using PelteMex.Atom;
-using PelteMex.Atom.InputMethodScanning;
+using static PelteMex.Atom.InputMethodScanning;
 using PelteMex.Common.AtlasTypes;
 using PelteMex.Common.Utilities;
 using PelteMex.Rubicon.AppManager;

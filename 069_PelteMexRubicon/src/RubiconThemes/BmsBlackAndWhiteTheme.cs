@@ -13,5 +13,14 @@ namespace PelteMex.Rubicon.RubiconThemes
             : base(new Guid("2b93a7f0-bbc1-431c-b359-ba9202a0e0b4"))
         {
         }
+
+        /// <summary>
+        /// Made on the theme it is based on; the built-in themes are based on none (null), so
+        /// the argument is not kept.
+        /// </summary>
+        public BmsBlackAndWhiteTheme(Theme baseTheme)
+            : this()
+        {
+        }
     }
 }

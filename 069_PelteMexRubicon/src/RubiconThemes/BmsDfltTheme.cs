@@ -14,5 +14,14 @@ namespace PelteMex.Rubicon.RubiconThemes
             : base(new Guid("95f42e83-d669-49dd-9ce1-bc04a6361c08"))
         {
         }
+
+        /// <summary>
+        /// Made on the theme it is based on; the built-in themes are based on none (null), so
+        /// the argument is not kept.
+        /// </summary>
+        public BmsDfltTheme(Theme baseTheme)
+            : this()
+        {
+        }
     }
 }

@@ -13,5 +13,14 @@ namespace PelteMex.Rubicon.RubiconThemes
             : base(new Guid("5f4bf8cf-badd-4dfe-a365-ad9adb1259c6"))
         {
         }
+
+        /// <summary>
+        /// Made on the theme it is based on; the built-in themes are based on none (null), so
+        /// the argument is not kept.
+        /// </summary>
+        public BmsPrimaryTheme(Theme baseTheme)
+            : this()
+        {
+        }
     }
 }

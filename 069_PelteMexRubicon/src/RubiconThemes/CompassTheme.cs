@@ -13,5 +13,14 @@ namespace PelteMex.Rubicon.RubiconThemes
             : base(new Guid("ec8e0047-9538-40e9-8db1-8489d0d7126c"))
         {
         }
+
+        /// <summary>
+        /// Made on the theme it is based on; the built-in themes are based on none (null), so
+        /// the argument is not kept.
+        /// </summary>
+        public CompassTheme(Theme baseTheme)
+            : this()
+        {
+        }
     }
 }

@@ -13,5 +13,14 @@ namespace PelteMex.Rubicon.RubiconThemes
             : base(new Guid("afb3b329-4f24-4704-92a3-eba63ec16f7a"))
         {
         }
+
+        /// <summary>
+        /// Made on the theme it is based on; the built-in themes are based on none (null), so
+        /// the argument is not kept.
+        /// </summary>
+        public FlatTheme(Theme baseTheme)
+            : this()
+        {
+        }
     }
 }

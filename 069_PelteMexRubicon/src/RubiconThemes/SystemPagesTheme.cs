@@ -14,5 +14,14 @@ namespace PelteMex.Rubicon.RubiconThemes
             : base(new Guid("df06309f-90b4-4baa-9062-b5e0956b64b9"))
         {
         }
+
+        /// <summary>
+        /// Made on the theme it is based on; the built-in themes are based on none (null), so
+        /// the argument is not kept.
+        /// </summary>
+        public SystemPagesTheme(Theme baseTheme)
+            : this()
+        {
+        }
     }
 }

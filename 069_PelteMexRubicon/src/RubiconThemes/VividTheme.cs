@@ -13,5 +13,14 @@ namespace PelteMex.Rubicon.RubiconThemes
             : base(new Guid("3fe5118b-267d-483e-82c6-f080d788b6e3"))
         {
         }
+
+        /// <summary>
+        /// Made on the theme it is based on; the built-in themes are based on none (null), so
+        /// the argument is not kept.
+        /// </summary>
+        public VividTheme(Theme baseTheme)
+            : this()
+        {
+        }
     }
 }

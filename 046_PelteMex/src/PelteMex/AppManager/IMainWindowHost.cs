@@ -45,6 +45,16 @@ namespace PelteMex.AppManager
         void ResetInputMethod();
 
         /// <summary>
+        /// The type of the input method the window is driven by; setting it builds that method.
+        /// </summary>
+        InputMethodType InputType { get; set; }
+
+        /// <summary>
+        /// Reads the input method's settings in again.
+        /// </summary>
+        void ReloadInputMethod();
+
+        /// <summary>
         /// Called before and after a page is edited, with a name for the edit. Hosts that keep an
         /// undo history record the edit here.
         /// </summary>

@@ -1,3 +1,5 @@
+using PelteMex.AtlasCore.Services.Logging.Perf;
+
 namespace PelteMex.AppManager
 {
     /// <summary>
@@ -5,5 +7,6 @@ namespace PelteMex.AppManager
     /// </summary>
     public interface IPerfEventMngr
     {
+        void AddHandler(IPerfEventHandler handler);
     }
 }

@@ -1,3 +1,5 @@
+using PelteMex.AppManager;
+
 namespace PelteMex.AseAtom
 {
     /// <summary>
@@ -6,5 +8,17 @@ namespace PelteMex.AseAtom
     /// </summary>
     public class AseAtomEngine
     {
+        public AseAtomEngine()
+        {
+        }
+
+        /// <summary>
+        /// Made for the app that runs the scripts; with no interpreter in this build the app is not
+        /// kept (the app manager passes null).
+        /// </summary>
+        public AseAtomEngine(IAppMngr appMngr)
+            : this()
+        {
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace PelteMex.Atom
     /// The design preferences shared by the windows in Design mode: the grid and the rulers, the
     /// tools and the clipboard of copied atoms.
     /// </summary>
-    public class DesignManager
+    public partial class DesignManager
     {
         /// <summary>
         /// How far, in page units, a paste onto the page it was copied from is moved from the
