@@ -1,6 +1,5 @@
 using System.IO;
 using DataManager;
-using PelteMex.Interfaces;
 
 namespace ProjectSys
 {

@@ -4,6 +4,7 @@ using PelteMex.AtlasCore.NetStandard.LWData;
 using PelteMex.Interfaces;
 using PelteMex.LWData;
 using PelteMex.Rubicon.Settings;
+using ProjectSys;
 using Xunit;
 
 namespace Program.Tests.PelteMex

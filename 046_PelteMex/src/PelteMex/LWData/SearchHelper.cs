@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PelteMex.Interfaces;
+using ProjectSys;
 
 namespace PelteMex.LWData
 {

@@ -1,4 +1,4 @@
-using PelteMex.Interfaces;
+using ProjectSys;
 
 namespace PelteMex.Rubicon.Activities.Helpers
 {

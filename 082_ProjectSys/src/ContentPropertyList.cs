@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace PelteMex.Interfaces
+namespace ProjectSys
 {
 	/// <summary>
 	/// The property/value metadata of a project (its RootProject.Properties), copied into the
