@@ -1,11 +1,14 @@
+using System.Collections;
+using System.Collections.Generic;
 using PelteMex.AseCore.Engine;
 
 namespace ProjectSys
 {
     /// <summary>
     /// A running project as its atoms and scripts see it: the project manager and its media.
+    /// Enumerating it gives the script contexts running in the project.
     /// </summary>
-    public class MpsContext
+    public class MpsContext : IEnumerable<AseContext>
     {
         private readonly MpsManager _manager;
 
@@ -55,6 +58,20 @@ namespace ProjectSys
         /// </summary>
         public void SaveAllPersistentVariables()
         {
+        }
+
+        /// <summary>
+        /// The script contexts running in the project. No script interpreter is part of this build,
+        /// so no script runs (see IsRunning) and there are none.
+        /// </summary>
+        public IEnumerator<AseContext> GetEnumerator()
+        {
+            yield break;
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 }

@@ -8,6 +8,6 @@ namespace PelteMex.Rubicon.Input
 	public interface IMouseStateTracker
 	{
 		void Update(MouseEvent mouseEvent);
-		Point Location { get; }
+		Point Position { get; }
 	}
 }

@@ -1,4 +1,5 @@
 using System.Drawing;
+using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 
 namespace PelteMex.Rubicon.Input
 {
@@ -9,9 +10,15 @@ namespace PelteMex.Rubicon.Input
 		/// </summary>
 		public void Update(MouseEvent mouseEvent)
 		{
-			Location = new Point(mouseEvent.X, mouseEvent.Y);
+			Position = new Point(mouseEvent.X, mouseEvent.Y);
 		}
 
-		public Point Location { get; private set; }
+		public Point Position { get; private set; }
+
+		/// <summary>
+		/// The buttons held now. Only button-up and move events reach the tracker (see
+		/// InputInterface), and after either no button is held, so this is always None.
+		/// </summary>
+		public MouseButtons MouseButtons => MouseButtons.None;
 	}
 }
