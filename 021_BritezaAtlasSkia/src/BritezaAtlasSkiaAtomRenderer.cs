@@ -416,7 +416,7 @@ namespace Briteza.Atlas.Skia
                     IsAntialias = smooth,
                     FilterQuality = smooth ? SKFilterQuality.Medium : SKFilterQuality.None,
                     Color =
-                        new SKColor(0, 0, 0, image.Opacity)
+                        new SKColor(0, 0, 0, (byte)image.Opacity)
                 })
                 {
                     if (imageWrap == AtomImageWrap.Tile)

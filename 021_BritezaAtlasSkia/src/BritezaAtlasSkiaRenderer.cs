@@ -188,7 +188,7 @@ namespace Briteza.Atlas.Skia
             }
 
             HorizontalJust horizAlign = centerJustified ? HorizontalJust.Center : HorizontalJust.Left;
-            VerticalJust vertAlign = centerJustified ? VerticalJust.Top : VerticalJust.Middle;
+            VerticalJust vertAlign = centerJustified ? VerticalJust.Top : VerticalJust.Center;
 
             int addedPadding = 0;
 
@@ -308,7 +308,7 @@ namespace Briteza.Atlas.Skia
 
             foreach (BritezaAtlasAccessibilityItem item in screenModel)
             {
-                if (item.HighlightInfo.State == BritezaAtlasAccessHighlightState.Inactive)
+                if (item.HighlightInfo.State == BritezaAtlasAccessHighlightState.None)
                 {
                     continue;
                 }
@@ -406,7 +406,7 @@ namespace Briteza.Atlas.Skia
 
             // We can't do anything about an Invert highlight on keyboards because those keys
             // have no background color, so we'll do an Inverted-Outline instead.
-            if (highlightInfo.Type == BritezaAtlasAccessHighlightType.Invert && highlightInfo.State == BritezaAtlasAccessHighlightState.ActiveLocked)
+            if (highlightInfo.Type == BritezaAtlasAccessHighlightType.Invert && highlightInfo.State == BritezaAtlasAccessHighlightState.Primed)
             {
                 type = BritezaAtlasAccessHighlightType.Outline;
                 color = (targetAtom?.BgColor.CurVal ?? Color.FromArgb(255, 255, 255, 255)).ToInvertedSkiaColor();

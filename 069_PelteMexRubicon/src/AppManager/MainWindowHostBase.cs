@@ -15,7 +15,7 @@ namespace PelteMex.Rubicon.AppManager
     /// told through the callbacks when to redraw, which pointer to show and when to take focus.
     /// Hosts with an input method override the input-method calls.
     /// </summary>
-    public abstract class MainWindowHostBase : IMainWindowHost, IDisposable
+    public abstract partial class MainWindowHostBase : IMainWindowHost, IDisposable
     {
         protected readonly IAppMngr _appMngr;
         /// <summary>

@@ -14,7 +14,7 @@ namespace PelteMex.Atom
     /// An element of a main window's tree: windows, pages, buttons and the like. Every atom
     /// belongs to one main window and covers its bounding box, which is relative to its parent.
     /// </summary>
-    public abstract class Atom : IDisposable
+    public abstract partial class Atom : IDisposable
     {
         public static string XmlNode_Name = "Name";
         public static string XmlNode_Scannable = "Scannable";

@@ -29,6 +29,14 @@ namespace PelteMex.Atom
             _symbolRefs[type] = symbolRef;
         }
 
+        /// <summary>
+        /// The reference set for the image type; null when none is.
+        /// </summary>
+        public SymbolReference GetSymbolRef(AtomImageType type)
+        {
+            return _symbolRefs.TryGetValue(type, out var symbolRef) ? symbolRef : null;
+        }
+
         public void Dispose()
         {
             foreach (var symbolRef in _symbolRefs.Values)

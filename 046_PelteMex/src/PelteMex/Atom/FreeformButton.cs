@@ -3,7 +3,7 @@ namespace PelteMex.Atom
     /// <summary>
     /// A button of free shape, drawn with the freeform tool.
     /// </summary>
-    public class FreeformButton : Button
+    public partial class FreeformButton : Button
     {
         public FreeformButton(MainWindow mainWindow) : base(mainWindow)
         {

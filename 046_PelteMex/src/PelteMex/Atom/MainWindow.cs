@@ -12,7 +12,7 @@ namespace PelteMex.Atom
     /// lies at the bottom; modal pages are stacked above it, and only the top of the stack takes
     /// input. As the last link of the input chain it turns presses into selections.
     /// </summary>
-    public class MainWindow : AtomOpen, IInputHandler
+    public partial class MainWindow : AtomOpen, IInputHandler
     {
         private readonly Stack<Page> _modalStack = new Stack<Page>();
         private bool _fitPage;

@@ -22,7 +22,11 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers.RenderData
         /// </summary>
         public Rectangle ClientRect { get; set; }
         public ThemeClipContent ClipContent { get; set; }
-        public bool Visible { get; set; }
+        /// <summary>
+        /// True unless set otherwise, so render data made outside the page engine (a pop-up, say)
+        /// shows.
+        /// </summary>
+        public bool Visible { get; set; } = true;
         public bool Hidden { get; set; }
         public bool Enabled { get; set; }
         public int ZOrder { get; set; }
