@@ -20,5 +20,10 @@ namespace PelteMex.Rubicon.Drawing
         }
 
         public ITextMeasurementService TextMeasurementService { get; }
+
+        /// <summary>
+        /// The area drawing is clipped to, in window coordinates; null clips nothing.
+        /// </summary>
+        public RectangleF? ClipRect { get; set; }
     }
 }

@@ -7,3 +7,8 @@ namespace PelteMex.Rubicon.Drawing.RubiconImpl
 namespace PelteMex.Rubicon.Drawing.AtomRenderers.Animation
 {
 }
+
+// Imported by the Atlas theme classes (RubiconThemes), which use none of its types.
+namespace PelteMex.Rubicon.Drawing.Effects
+{
+}

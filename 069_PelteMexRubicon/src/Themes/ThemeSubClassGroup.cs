@@ -1,0 +1,10 @@
+namespace PelteMex.Rubicon.Themes
+{
+	/// <summary>
+	/// The group a theme subclass is registered in within its class.
+	/// </summary>
+	public enum ThemeSubClassGroup
+	{
+		SubClass
+	}
+}

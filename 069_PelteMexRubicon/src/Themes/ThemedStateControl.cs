@@ -1,0 +1,23 @@
+namespace PelteMex.Rubicon.Themes
+{
+	/// <summary>
+	/// A state control subclass. It makes the parts CreatePart gives; the parts it does not make
+	/// come from its class.
+	/// </summary>
+	public class ThemedStateControl : ThemeSubClass
+	{
+		public ThemedStateControl(ThemeClass themeClass, string name, ThemeSubClassId id)
+			: base(themeClass, name, id)
+		{
+			ThemeHelper.AddParts<ThemeStateControlClassPart>(_partList, CreatePart);
+		}
+
+		/// <summary>
+		/// Makes no part of its own by default, so the class's part is used.
+		/// </summary>
+		protected virtual ThemePart CreatePart(ThemeStateControlClassPart themeStateControlClassPart)
+		{
+			return null;
+		}
+	}
+}
