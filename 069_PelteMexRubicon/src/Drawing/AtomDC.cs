@@ -52,6 +52,11 @@ namespace PelteMex.Rubicon.Drawing
         /// </summary>
         public PageLayout PageLayout { get; private set; }
 
+        /// <summary>
+        /// The area drawing is clipped to, in window coordinates; null clips nothing.
+        /// </summary>
+        public RectangleF? ClipRect { get; set; }
+
         public void Resize(Size size)
         {
             Size = size;

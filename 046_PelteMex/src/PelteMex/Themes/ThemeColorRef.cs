@@ -4,7 +4,8 @@ namespace PelteMex.Themes
 {
 	/// <summary>
 	/// A colour as a theme property or an atom keeps it. CurVal is the colour it stands for now;
-	/// a reference made without a colour stands for none (Color.Empty).
+	/// a reference made without a colour is empty: it stands for none (Color.Empty) and nothing is
+	/// drawn with it.
 	/// </summary>
 	public class ThemeColorRef
 	{
@@ -15,8 +16,16 @@ namespace PelteMex.Themes
 		public ThemeColorRef(Color color)
 		{
 			CurVal = color;
+			IsEmpty = false;
 		}
 
 		public Color CurVal { get; }
+
+		public bool IsEmpty { get; } = true;
+
+		public static implicit operator ThemeColorRef(Color color)
+		{
+			return new ThemeColorRef(color);
+		}
 	}
 }
