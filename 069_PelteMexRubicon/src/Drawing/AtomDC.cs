@@ -1,5 +1,6 @@
 using System.Drawing;
 using PelteMex.Atom;
+using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Rubicon;
 
 namespace PelteMex.Rubicon.Drawing
@@ -20,5 +21,32 @@ namespace PelteMex.Rubicon.Drawing
         }
 
         public ITextMeasurementService TextMeasurementService { get; }
+
+        public SizeF MeasureText(string text, FontDescr font)
+        {
+            var measurement = TextMeasurementService.MeasureText(new TextMeasureRequest(text, ToAtomFont(font)));
+            return new SizeF(measurement.Width, measurement.Height);
+        }
+
+        public int SplitAt(string text, FontDescr font, float maxWidth)
+        {
+            return TextMeasurementService.SplitAt(new TextSplitRequest(text, ToAtomFont(font), maxWidth));
+        }
+
+        public int SplitAtExact(string text, FontDescr font, float maxWidth)
+        {
+            return TextMeasurementService.SplitAtExact(new TextSplitRequest(text, ToAtomFont(font), maxWidth));
+        }
+
+        /// <summary>
+        /// The font as the renderer takes it. No font gives an empty one (no family, size 0),
+        /// left to the renderer.
+        /// </summary>
+        internal static AtomFont ToAtomFont(FontDescr font)
+        {
+            return font == null
+                ? new AtomFont()
+                : new AtomFont { Family = font.Name, Size = font.PtSize, Style = font.Style };
+        }
     }
 }

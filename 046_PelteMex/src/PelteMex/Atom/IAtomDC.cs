@@ -1,3 +1,5 @@
+using System.Drawing;
+
 namespace PelteMex.Atom
 {
     /// <summary>
@@ -5,5 +7,20 @@ namespace PelteMex.Atom
     /// </summary>
     public interface IAtomDC
     {
+        /// <summary>
+        /// The width and height of the text in the font.
+        /// </summary>
+        SizeF MeasureText(string text, FontDescr font);
+
+        /// <summary>
+        /// The index of the white space to break the text after so that the part up to it fits the
+        /// width; -1 when there is none.
+        /// </summary>
+        int SplitAt(string text, FontDescr font, float maxWidth);
+
+        /// <summary>
+        /// The index of the last character of the longest start of the text that fits the width.
+        /// </summary>
+        int SplitAtExact(string text, FontDescr font, float maxWidth);
     }
 }

@@ -4,7 +4,7 @@ namespace PelteMex.Atom
     /// The window the user's message is built in: its text, the font the text is shown in, and
     /// whether it takes typed text.
     /// </summary>
-    public class MessageWindow : AtomClosed
+    public partial class MessageWindow : AtomClosed
     {
         public MessageWindow(MainWindow mainWindow) : base(mainWindow)
         {
@@ -64,6 +64,8 @@ namespace PelteMex.Atom
                 EditMode = source.EditMode;
                 Text = source.Text;
                 Font = source.Font;
+                HorzJust = source.HorzJust;
+                VertJust = source.VertJust;
             }
         }
     }

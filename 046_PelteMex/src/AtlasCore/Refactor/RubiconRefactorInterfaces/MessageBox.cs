@@ -1,4 +1,5 @@
 using System;
+using PelteMex.Interfaces;
 
 namespace AtlasCore.Refactor.RubiconRefactorInterfaces
 {

@@ -1,0 +1,10 @@
+namespace PelteMex.Atom
+{
+    /// <summary>
+    /// Which text an atom's GetText gives.
+    /// </summary>
+    public enum GetTextType
+    {
+        All
+    }
+}
