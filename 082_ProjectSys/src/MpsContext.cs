@@ -21,6 +21,11 @@ namespace ProjectSys
         public MpsMediaCacheManager MediaManager => _manager?.MediaManager;
 
         /// <summary>
+        /// The top project of the file; null while none is open.
+        /// </summary>
+        public MpsProject RootProject => _manager?.RootProject;
+
+        /// <summary>
         /// Whether a script of the project is running. No script interpreter is part of this build
         /// (PelteMex.AseAtom.AseAtomEngine is a stand-in), so none ever is.
         /// </summary>
@@ -40,6 +45,14 @@ namespace ProjectSys
         public MpsPage GetPage(int pageId)
         {
             return _manager?.GetRecord(pageId) as MpsPage;
+        }
+
+        /// <summary>
+        /// The project with the ID, or null when the file has no such project.
+        /// </summary>
+        public MpsProject GetProject(int projectId)
+        {
+            return _manager?.GetRecord(projectId) as MpsProject;
         }
 
         /// <summary>

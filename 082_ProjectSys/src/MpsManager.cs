@@ -1,3 +1,4 @@
+using System.IO;
 using DataManager;
 
 namespace ProjectSys
@@ -14,6 +15,16 @@ namespace ProjectSys
         /// The top project of the file; null while no file is open.
         /// </summary>
         public MpsProject RootProject => RootFolder as MpsProject;
+
+        /// <summary>
+        /// Opens the project file as DataManager.Open does. copyComponents asks for the shared
+        /// components the file uses to be copied in for editing; this build's files keep all they
+        /// use within themselves, so there is nothing to copy.
+        /// </summary>
+        public bool Open(string fileName, FileAccess access, bool copyComponents)
+        {
+            return Open(fileName, access);
+        }
 
         /// <summary>
         /// The first page in the order the file holds them, searching folders where they occur.

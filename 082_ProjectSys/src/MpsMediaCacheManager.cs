@@ -34,6 +34,27 @@ namespace ProjectSys
         }
 
         /// <summary>
+        /// Keeps the image data in a new media record named mediaName and returns the record's
+        /// reference name; empty when there is no data.
+        /// </summary>
+        public string CreateLinkedImage(byte[] imageData, string mediaName)
+        {
+            if (imageData == null || imageData.Length == 0)
+                return string.Empty;
+
+            var refName = Guid.NewGuid().ToString("N");
+            var record = new MediaDataRecord
+            {
+                Name = refName,
+                RecordID = _records.Count + 1,
+                MediaName = mediaName
+            };
+            record.AddAltStream(new DataRecord.AltStream(imageData, RecordCompressionEnum.None));
+            _records[refName] = record;
+            return refName;
+        }
+
+        /// <summary>
         /// The media record with the reference name and its media's file name; null and an empty
         /// name when there is none.
         /// </summary>

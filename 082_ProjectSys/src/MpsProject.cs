@@ -109,6 +109,19 @@ namespace ProjectSys
         }
 
         /// <summary>
+        /// The first page held directly in the project; null when it holds none.
+        /// </summary>
+        public MpsPage FirstPage()
+        {
+            foreach (DataRecord record in this)
+            {
+                if (record is MpsPage page)
+                    return page;
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Sets the project's script variables back to their start values, the persistent ones
         /// too when asked. No script interpreter is part of this build, so the project holds no
         /// variables to reset.

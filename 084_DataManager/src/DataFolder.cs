@@ -55,6 +55,25 @@ namespace DataManager
             return Records.Find(r => r is DataFolder && r.Name == name) as DataFolder;
         }
 
+        /// <summary>
+        /// Places the record just after the target when forward is set, else just before it (with no
+        /// target: last or first), and writes the store. False when the folder does not hold both, or
+        /// the store cannot be written.
+        /// </summary>
+        public bool SetOrderOf(DataRecord record, DataRecord target, bool forward)
+        {
+            if (!Records.Contains(record) || (target != null && !Records.Contains(target)))
+                return false;
+
+            if (record != target)
+            {
+                Records.Remove(record);
+                int index = target == null ? (forward ? Records.Count : 0) : Records.IndexOf(target) + (forward ? 1 : 0);
+                Records.Insert(index, record);
+            }
+            return DataManager != null && DataManager.Save();
+        }
+
         public IEnumerator<DataRecord> GetEnumerator()
         {
             return Records.GetEnumerator();

@@ -32,6 +32,16 @@ namespace PelteMex.Rubicon.AppManager
         public event Action<bool> OnExitApp;
         public event Action OnTryExitRun;
 
+        public void ExitApp(bool alwaysExit)
+        {
+            OnExitApp?.Invoke(alwaysExit);
+        }
+
+        public void TryExitRun()
+        {
+            OnTryExitRun?.Invoke();
+        }
+
         public virtual void OnModeChanged(IMainWindowHost host, ApplicationMode prevMode, ApplicationMode newMode)
         {
         }

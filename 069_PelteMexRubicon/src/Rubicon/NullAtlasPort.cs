@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PelteMex.AppManager;
-using PelteMex.ProjectSys;
+using ProjectSys;
 
 namespace PelteMex.Rubicon.Rubicon
 {

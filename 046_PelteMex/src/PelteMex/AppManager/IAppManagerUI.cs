@@ -26,6 +26,16 @@ namespace PelteMex.AppManager
         /// </summary>
         event Action OnTryExitRun;
 
+        /// <summary>
+        /// Raises OnExitApp.
+        /// </summary>
+        void ExitApp(bool alwaysExit);
+
+        /// <summary>
+        /// Raises OnTryExitRun.
+        /// </summary>
+        void TryExitRun();
+
         void OnModeChanged(IMainWindowHost host, ApplicationMode prevMode, ApplicationMode newMode);
         void OnUndoChanged(IMainWindowHost host);
         T GetSystemDialog<T>(MainWindow mainWindow) where T : IAtomSystemDialog;

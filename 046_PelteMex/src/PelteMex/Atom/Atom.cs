@@ -92,7 +92,7 @@ namespace PelteMex.Atom
         /// </summary>
         public Rectangle BoundingBox { get; set; }
 
-        public Size Size => BoundingBox.Size;
+        public Size Size { get => BoundingBox.Size; set => BoundingBox = new Rectangle(BoundingBox.Location, value); }
 
         /// <summary>
         /// The bounding box in window coordinates: offset by every parent up to the main window.

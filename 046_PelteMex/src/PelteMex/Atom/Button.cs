@@ -6,7 +6,7 @@ namespace PelteMex.Atom
     /// A button: a label in a font, an optional symbol, and the SmartSym child that shows the
     /// symbol.
     /// </summary>
-    public class Button : AtomOpen
+    public partial class Button : AtomOpen
     {
         public Button(MainWindow mainWindow) : base(mainWindow)
         {

@@ -3,7 +3,7 @@ namespace PelteMex.Atom
     /// <summary>
     /// A text label in a font.
     /// </summary>
-    public class Label : AtomClosed
+    public partial class Label : AtomClosed
     {
         public Label(MainWindow mainWindow) : base(mainWindow)
         {

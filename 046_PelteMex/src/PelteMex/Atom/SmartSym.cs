@@ -5,7 +5,7 @@ namespace PelteMex.Atom
     /// <summary>
     /// A symbol with its label text, shown on its own, in a button or on a tab.
     /// </summary>
-    public class SmartSym : AtomClosed
+    public partial class SmartSym : AtomClosed
     {
         public SmartSym(MainWindow mainWindow) : base(mainWindow)
         {

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using PelteMex.Core;
 
 namespace PelteMex.LWData
 {
@@ -66,6 +68,44 @@ namespace PelteMex.LWData
     public static bool AreEquivalent(SymbolReference a, SymbolReference b)
     {
       return string.Equals(LanguageBoss.CleanIdentifier(a.Identifier), LanguageBoss.CleanIdentifier(b.Identifier), StringComparison.OrdinalIgnoreCase);
+    }
+
+    /// <summary>
+    /// The width of the frame (index) of the symbol in the library; 0 when the library has none.
+    /// </summary>
+    public int GetNativeWidth(int index)
+    {
+      return LWDataManager.LanguageManager?.GetImage(Identifier, index)?.Width ?? 0;
+    }
+
+    /// <summary>
+    /// The height of the frame (index) of the symbol in the library; 0 when the library has none.
+    /// </summary>
+    public int GetNativeHeight(int index)
+    {
+      return LWDataManager.LanguageManager?.GetImage(Identifier, index)?.Height ?? 0;
+    }
+
+    /// <summary>
+    /// The library's image of the symbol's frame sized to width and height, as the image writes
+    /// itself (IImage.SaveImage); null when the library has no image for it.
+    /// </summary>
+    public byte[] GetLibraryBitmap(int width, int height)
+    {
+      var image = LWDataManager.LanguageManager?.GetImage(Identifier, Index);
+      if (image == null)
+        return null;
+
+      using (var sized = image.ResizeImage(width, height, ImgSizeFlags.MaintainAspect, null))
+      using (var data = new MemoryStream())
+      {
+        using (var writer = new BinaryWriter(data))
+        {
+          if (sized == null || !sized.SaveImage(writer, false))
+            return null;
+        }
+        return data.ToArray();
+      }
     }
   }
 }

@@ -28,7 +28,7 @@ namespace PelteMex.AppManager
 	/// Application mode for designing pages. It owns the selection list and a single current op,
 	/// which receives input in page coordinates and reports each result to HandleOpResult.
 	/// </summary>
-	public class DesignMode : AppModeHandler
+	public partial class DesignMode : AppModeHandler
 	{
 		/// <summary>
 		/// Zoom step added to or taken from the current page scale, 1.0 being actual size.

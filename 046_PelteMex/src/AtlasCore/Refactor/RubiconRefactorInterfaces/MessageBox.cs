@@ -1,4 +1,5 @@
 using System;
+using PelteMex.Interfaces;
 
 namespace AtlasCore.Refactor.RubiconRefactorInterfaces
 {
@@ -12,6 +13,14 @@ namespace AtlasCore.Refactor.RubiconRefactorInterfaces
         {
             Console.WriteLine(caption + ": " + text);
             return buttons == MessageBoxButtons.OK ? DialogReturn.OK : DialogReturn.Cancel;
+        }
+
+        /// <summary>
+        /// The same box with the buttons' own text keys, given in the order Cancel, No, Yes.
+        /// </summary>
+        public static DialogReturn Show(string text, string caption, MessageBoxButtons buttons, string[] buttonTexts)
+        {
+            return Show(text, caption, buttons, MessageBoxIcon.None);
         }
     }
 }

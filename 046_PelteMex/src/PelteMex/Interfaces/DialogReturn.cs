@@ -1,4 +1,4 @@
-namespace AtlasCore.Refactor.RubiconRefactorInterfaces
+namespace PelteMex.Interfaces
 {
     /// <summary>
     /// The button a message box was closed with.
