@@ -10,7 +10,7 @@ namespace PelteMex.Rubicon.Images
     /// service. The thumbnail's size and encoding are shown nowhere; plainest form: the page at its
     /// own size, not JPEG-compressed.
     /// </summary>
-    public class ThumbnailGenerator
+    public class ThumbnailGenerator : IThumbnailGenerator
     {
         private readonly IThumbnailGeneratorService _thumbnailGeneratorService;
         private readonly IRenderDataGenerator _renderDataGenerator;

@@ -1,21 +1,18 @@
 namespace PelteMex.Rubicon.Images
 {
     /// <summary>
-    /// Holds the platform's thumbnail generator; the last registration wins.
+    /// Hands out the thumbnail generator the platform registered; null when none is.
     /// </summary>
     public static class ThumbnailGeneratorFactory
     {
-        private static ThumbnailGenerator _generator;
+        private static IThumbnailGenerator _generator;
 
-        public static void Register(ThumbnailGenerator generator)
+        public static void Register(IThumbnailGenerator generator)
         {
             _generator = generator;
         }
 
-        /// <summary>
-        /// The registered generator itself, not a new one; null until Register is called.
-        /// </summary>
-        public static ThumbnailGenerator Create()
+        public static IThumbnailGenerator Create()
         {
             return _generator;
         }
