@@ -95,6 +95,26 @@ namespace Charity
             }
         }
 
+        /// <summary>
+        /// Of the symbol's labels in the language, the one that is a lemma of the sense (ignoring
+        /// case), else the first; null when it has none there. Lowered when makeLower is set, as
+        /// in SetSearchLabels (what the flag means is shown nowhere).
+        /// </summary>
+        public string GetBestLabel(Sense sense, string isoLanguageName, bool makeLower)
+        {
+            TagCore labelCore = TagBoss.Instance.GetTagCore(LabelCompositeName(isoLanguageName));
+            if (labelCore == null)
+                return null;
+            List<string> labels = new List<string>();
+            foreach (Tag tag in GetTagListFromTagClass(labelCore))
+                if (tag.TagCore == labelCore && !string.IsNullOrEmpty(tag.Value))
+                    labels.AddRange(tag.Value.Split(new[] { LabelSeparator }, StringSplitOptions.RemoveEmptyEntries));
+            if (labels.Count == 0)
+                return null;
+            string best = labels.Find(label => sense?.Lexemes != null && Array.Exists(sense.Lexemes, l => string.Equals(l.Lemma, label, StringComparison.OrdinalIgnoreCase))) ?? labels[0];
+            return makeLower ? best.ToLower() : best;
+        }
+
         public static string LabelCompositeName(string isoLanguageName)
         {
             return "Legacy:Label\\" + isoLanguageName;

@@ -5,6 +5,7 @@ using System.Linq;
 using Charity;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using PelteMex.LWData;
+using PelteMex.Rubicon.Symbols;
 using Xunit;
 
 namespace Program.Tests.PelteMex
@@ -110,6 +111,20 @@ namespace Program.Tests.PelteMex
             _languageBoss.GetPartemeMatches(results, new SearchEntry { LiteralSearchTerm = "run" });
 
             Assert.Equal(new[] { "run (Noun)", "run (Verb)", "runner" }, results.Select(r => r.BestString));
+        }
+
+        [Fact]
+        public void SymbolSearchService_FindsTheSymbolByAWord()
+        {
+            Symbol dog = AddDog();
+            _languageBoss.UpdateSymbolPreferences();
+
+            List<SymbolSearchResult> results = new SymbolSearchService(null)
+                .Search("Puppy", new SymbolSearchFilterOptions { SearchType = SearchTypeEnum.LabelExact });
+
+            SymbolSearchResult result = Assert.Single(results);
+            Assert.Equal(_languageBoss.GetAdjustedIdentifier(dog), result.Id);
+            Assert.Equal(global::PelteMex.LWData.SearchResultType.Symbol, result.Type);
         }
     }
 }

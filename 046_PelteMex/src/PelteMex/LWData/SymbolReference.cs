@@ -60,6 +60,21 @@ namespace PelteMex.LWData
     public bool HasBlankSymbol => string.IsNullOrEmpty(Identifier);
 
     /// <summary>
+    /// The symbol given at construction, else the one the identifier names; null when none.
+    /// </summary>
+    public Charity.Symbol GetSymbol() => Symbol ?? LWDataManager.LanguageManager?.GetSymbol(Identifier);
+
+    /// <summary>
+    /// The sense given at construction, else the symbol's default sense.
+    /// </summary>
+    public Charity.Sense GetSense() => Sense ?? GetSymbol()?.DefaultSense;
+
+    /// <summary>
+    /// The ID of GetSense(); 0 when there is none.
+    /// </summary>
+    public int SenseId => GetSense()?.ID ?? 0;
+
+    /// <summary>
     /// True when both name the same symbol: the identifiers, cleaned of prefixes and the mono
     /// marker, are equal ignoring case.
     /// </summary>

@@ -41,6 +41,14 @@ namespace PelteMex.LWData
     }
 
     /// <summary>
+    /// The preferred symbols of the word, found without a media cache.
+    /// </summary>
+    public List<SymbolReference> GetSymbolRefListFromPrefs(string word)
+    {
+      return GetSymbolRefListFromPrefs(word, null);
+    }
+
+    /// <summary>
     /// Nothing is written: the file layout is unknown and nothing was loaded.
     /// </summary>
     public void Flush()

@@ -1,0 +1,11 @@
+namespace Brevity
+{
+    /// <summary>
+    /// The kinds of token a Brevity search boss finds.
+    /// </summary>
+    internal enum TokenTypeEnum
+    {
+        Symbol,
+        Sense
+    }
+}
