@@ -2,28 +2,21 @@ using System.IO;
 using System.Linq;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
-using Snap.Core.IO;
-using Snap.Core.Ioc;
-using Snap.Core.Services;
-using Snap.Core.Services.Impl;
-using SQLite.Net.Interop;
-using SQLite.Net.Platform.Win32;
 using Xunit;
 
 namespace Program.Tests.SnapCore
 {
+    [Collection(SnapCoreCollection.Name)]
     public class PageSetTests
     {
+        private readonly SnapCoreFixture _fixture;
+
+        public PageSetTests(SnapCoreFixture fixture) => _fixture = fixture;
+
         [Fact]
         public void ButtonAddedToTheHomePageIsThereWhenThePageSetIsOpenedAgain()
         {
-            CoreIoc.Initialize();
-            CoreIoc.Provider.RegisterSingleton<IFileStore>(new FileStore());
-            CoreIoc.Provider.RegisterSingleton<ISQLitePlatform>(new SQLitePlatformWin32());
-            CoreIoc.Provider.RegisterSingleton<IAppPaths>(new TempAppPaths());
-            CoreIoc.Provider.RegisterSingleton<IResourceService, ResourceService>();
-            CoreIoc.SetTypeRegistrationCompleted();
-            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".sps");
+            var path = Path.Combine(_fixture.Root, Path.GetRandomFileName() + ".sps");
             var pageSet = new PageSet(path);
             var home = pageSet.DefaultHomePage;
             var button = home.FactoryButton();
@@ -35,14 +28,6 @@ namespace Program.Tests.SnapCore
             var reopened = new PageSet(path);
             Assert.Equal(pageSet.UniqueId, reopened.UniqueId);
             Assert.Equal("hello", reopened.DefaultHomePage.Buttons.Single().Label);
-        }
-
-        private sealed class TempAppPaths : IAppPaths
-        {
-            public string ReadonlyAppDataDir => Path.GetTempPath();
-            public string TempDir => Path.GetTempPath();
-            public string UserDataDir => Path.GetTempPath();
-            public string AppRootDir => Path.GetTempPath();
         }
     }
 }

@@ -9,13 +9,15 @@ namespace Refit.Implementation
     /// IQuadaDorApi gives SnapCoreCommonIQuadaDorApi. If an interface is renamed or moved to
     /// another namespace, Refit looks for a different name, so the class name must change with it.
     /// This container is static and holds no state; all state lives in the nested instances.
+    /// Refit 16 looks for the container as Generated followed by the assembly name, dots made
+    /// underscores.
     /// </summary>
     [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     [global::System.Diagnostics.DebuggerNonUserCode]
     [global::Snap.CoreRefitInternalGenerated.Preserve]
     [global::System.Reflection.Obfuscation(Exclude=true)]
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-    static class Generated
+    static class GeneratedSnap_Core
     {
         /// <summary>
         /// Implements IAtlasSnapRemoteLibraryApi. It adds no routing of its own: the HTTP verb,

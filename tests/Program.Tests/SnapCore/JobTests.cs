@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Snap.Core.Commands;
+using Snap.Core.EntityModel;
+using Snap.Core.Ioc;
+using Snap.Core.ProductManagement.Snap;
+using Snap.Core.Services;
+using Snap.Core.Services.Impl;
+using Xunit;
+
+namespace Program.Tests.SnapCore
+{
+    /// <summary>
+    /// One test per job a user does with Snap.Core, on a user made and opened as the program makes
+    /// and opens one.
+    /// </summary>
+    [Collection(SnapCoreCollection.Name)]
+    public class JobTests
+    {
+        private readonly SnapCoreFixture _fixture;
+
+        public JobTests(SnapCoreFixture fixture) => _fixture = fixture;
+
+        [Fact]
+        public void PressingALinkButtonOnTheHomePageOpensTheLinkedPage()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            var food = pageSet.FactoryPage(PageType.Grid, "Food");
+            var link = SnapCoreFixture.AddButton(pageSet, home, "Food", 0, new Link { LinkedPageId = food.UniqueId });
+
+            link.PerformButtonActions();
+
+            Assert.Equal(food.UniqueId, pageSet.Navigator.CurrentPage.UniqueId);
+        }
+
+        [Fact]
+        public void TwoButtonsWordsGoToTheMessageWindowAndSpeakingItAsksForTheSpeakingLicence()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            var i = SnapCoreFixture.AddButton(pageSet, home, "I", 0, new DoMessage());
+            var want = SnapCoreFixture.AddButton(pageSet, home, "want", 1, new DoMessage());
+            var speak = SnapCoreFixture.AddButton(pageSet, home, "Speak", 2, new SpeakMessageWindow());
+            var refused = new List<SnapProduct>();
+            CoreIoc.Provider.Resolve<ISnapProductManager>().DisabledSnapProductTried += refused.Add;
+
+            i.PerformButtonActions();
+            want.PerformButtonActions();
+            speak.PerformButtonActions();
+
+            // The space between the words is not checked: 051 writes "Iwant" today (the button's
+            // word joins the word before the caret).
+            Assert.Matches("^I\\s*want\\s*$", pageSet.MessageWindow.Text);
+            Assert.Equal(new[] { SnapProduct.Speaking }, refused);
+        }
+
+        [Fact]
+        public void SearchingForAWordFindsTheButtonAndThePathToIt()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            var food = pageSet.FactoryPage(PageType.Grid, "Food");
+            var link = SnapCoreFixture.AddButton(pageSet, home, "Food", 0, new Link { LinkedPageId = food.UniqueId });
+            var apple = SnapCoreFixture.AddButton(pageSet, food, "apple", 0, new DoMessage());
+
+            var result = pageSet.SearchEngine.ShortestButtonPathsByLabel(new() { home.Id }, "apple", false, false).Single();
+
+            Assert.Equal(apple.Id, result.TargetButtonId);
+            Assert.Equal(link.Id, result.Highlights.GetButtonIdAt(0));
+        }
+
+        [Fact]
+        public void AnEditedButtonLabelIsThereWhenThePageSetIsOpenedAgain()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            var button = SnapCoreFixture.AddButton(pageSet, home, "hello", 0, new DoMessage());
+
+            pageSet.Editor.EditingContext.AddOperation(button.FactoryChangeLabelOperation("goodbye", null), home);
+
+            using var reopened = new PageSet(pageSet.FilePath);
+            Assert.Equal("goodbye", reopened.LoadPage(home.UniqueId, false).Buttons.Single().Label);
+        }
+
+        [Fact]
+        public void AnExportedPageSetImportsWithItsButtons()
+        {
+            var user = _fixture.NewCurrentUser();
+            var pageSet = user.PageSet;
+            SnapCoreFixture.AddButton(pageSet, pageSet.Navigator.CurrentPage, "hello", 0, new DoMessage());
+            var exported = Path.Combine(_fixture.Root, Path.GetRandomFileName() + LocalUserService.PageSetFileExtension);
+
+            Exception failure = null;
+            CoreIoc.Provider.Resolve<IPackageImportExportService>().ExportPageSetToStream(pageSet.GetDescriptor(), "Shared", "",
+                false, () => File.Create(exported), CancellationToken.None,
+                new ConcreteProgressOperationCallback(1, null, (_, error) => failure = error));
+            Assert.Null(failure);
+            var imported = user.InstallPageSet(new LocalPageSetDescriptor(exported), "Imported", false, true);
+
+            using var opened = new PageSet(imported.FilePath);
+            Assert.Equal("Imported", imported.FriendlyName);
+            Assert.Equal("hello", opened.ActiveHomePage.Buttons.Single().Label);
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using Snap.Core.Commands;
+using Snap.Core.Common;
+using Snap.Core.EntityModel;
+using Xunit;
+
+namespace Program.Tests.SnapCore
+{
+    /// <summary>
+    /// Rules the jobs rest on: message window editing, the icon flags a button's commands give it,
+    /// and the colour replacement in symbol metafiles.
+    /// </summary>
+    [Collection(SnapCoreCollection.Name)]
+    public class RulesTests
+    {
+        private readonly SnapCoreFixture _fixture;
+
+        public RulesTests(SnapCoreFixture fixture) => _fixture = fixture;
+
+        [Fact]
+        public void DeletingAWordAndClearingTheMessageCanBeUndoneAndRedone()
+        {
+            var messageWindow = _fixture.NewCurrentUser().PageSet.MessageWindow;
+            messageWindow.InsertText("I want", false);
+
+            messageWindow.DeleteWord();
+            Assert.Equal("I", messageWindow.Text.TrimEnd());
+            messageWindow.Undo();
+            Assert.Equal("I want", messageWindow.Text.TrimEnd());
+            messageWindow.Redo();
+            Assert.Equal("I", messageWindow.Text.TrimEnd());
+
+            messageWindow.Clear();
+            Assert.Equal("", messageWindow.Text);
+            messageWindow.Undo();
+            Assert.Equal("I", messageWindow.Text.TrimEnd());
+        }
+
+        [Fact]
+        public void AButtonsIconFollowsItsLinkCommand()
+        {
+            var button = ElementReference.Factory(ElementType.Button).GetAs<Button>();
+            var link = new Link();
+            button.CommandSequence.Commands.Add(link);
+            Assert.Equal(ButtonCommandFlags.HasCommands, button.CommandFlags);
+
+            link.LinkedPageId = Guid.NewGuid();
+            Assert.Equal(ButtonCommandFlags.HasCommands | ButtonCommandFlags.NavigateIcon, button.CommandFlags);
+
+            link.IsVisit = true;
+            Assert.Equal(ButtonCommandFlags.HasCommands | ButtonCommandFlags.VisitIcon, button.CommandFlags);
+        }
+
+        [Fact]
+        public void AMetafilesColourIsReplacedInPlace()
+        {
+            // An EMF: its 88-byte header (type 1, " EMF" signature at 40), a SETTEXTCOLOR record
+            // (type 24) in red, and the end-of-file record (type 14).
+            var emf = new byte[88 + 12 + 20];
+            BitConverter.GetBytes(1u).CopyTo(emf, 0);
+            BitConverter.GetBytes(88u).CopyTo(emf, 4);
+            BitConverter.GetBytes(0x464D4520u).CopyTo(emf, 40);
+            BitConverter.GetBytes(24u).CopyTo(emf, 88);
+            BitConverter.GetBytes(12u).CopyTo(emf, 92);
+            emf[96] = 255;
+            BitConverter.GetBytes(14u).CopyTo(emf, 100);
+            BitConverter.GetBytes(20u).CopyTo(emf, 104);
+            var redToBlue = new Dictionary<BritezaColor, BritezaColor> { [new BritezaColor(255, 0, 0)] = new BritezaColor(0, 0, 255) };
+
+            var status = MetafileColorReplacer.ReplaceColors(emf, redToBlue);
+
+            Assert.Equal(MetafileColorReplacer.ColorReplacementStatus.Replaced, status);
+            Assert.Equal(new byte[] { 0, 0, 255 }, emf[96..99]);
+        }
+    }
+}
