@@ -81,6 +81,24 @@ namespace ProjectSys
         }
 
         /// <summary>
+        /// The unpacked data of the media stored under the file name; null when there is none.
+        /// </summary>
+        public byte[] GetMediaData(string fileName)
+        {
+            foreach (var record in _records.Values)
+            {
+                if (record.MediaName == fileName && record.AltStreamCount > 0)
+                {
+                    byte[] data = null;
+                    record.GetAltStream(0).Load((reader, _) => { data = reader.ReadBytes((int)reader.BaseStream.Length); return true; }, null);
+                    return data;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
         /// Records that the item at refPath uses the media with the reference name.
         /// </summary>
         public void AddReference(string refName, string refPath)

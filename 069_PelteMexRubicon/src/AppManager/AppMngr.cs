@@ -157,6 +157,7 @@ namespace PelteMex.Rubicon.AppManager
 
             reportProgress("Initializing media streamer...");
             _httpMediaStreamerDaemon = new HttpMediaStreamerDaemon();
+            _httpMediaStreamerDaemon.MediaSource = fileName => AppUI.CurrentWindow?.ProjectManager?.MediaManager.GetMediaData(fileName);
             // From here on, MediaHostServiceURL returns the daemon's ListeningURL instead of an
             // empty string.
             _httpMediaStreamerDaemon.StartListening();

@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -6,8 +7,8 @@ namespace PelteMex.AtlasCore.NetStandard.Media
 {
     /// <summary>
     /// A local HTTP server through which media is streamed to the app's players. It listens on a
-    /// free port of the loopback address; no media is handed to it in this build, so every request
-    /// is answered 404 Not Found.
+    /// free port of the loopback address and answers "mediaFile/{name}" with the data MediaSource
+    /// gives for the name; a name it gives none for is answered 404 Not Found.
     /// </summary>
     public class HttpMediaStreamerDaemon
     {
@@ -17,6 +18,11 @@ namespace PelteMex.AtlasCore.NetStandard.Media
         /// The base URL, e.g. "http://127.0.0.1:50123/"; null until StartListening.
         /// </summary>
         public string ListeningURL { get; private set; }
+
+        /// <summary>
+        /// The data of the media file of the name; null when there is none.
+        /// </summary>
+        public Func<string, byte[]> MediaSource { get; set; }
 
         public void StartListening()
         {
@@ -57,7 +63,20 @@ namespace PelteMex.AtlasCore.NetStandard.Media
                     return;
                 }
 
-                context.Response.StatusCode = (int)HttpStatusCode.NotFound;
+                const string mediaPath = "/mediaFile/";
+                string path = context.Request.Url.AbsolutePath;
+                byte[] data = path.StartsWith(mediaPath, StringComparison.Ordinal)
+                    ? MediaSource?.Invoke(Uri.UnescapeDataString(path.Substring(mediaPath.Length)))
+                    : null;
+                if (data == null)
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.NotFound;
+                    context.Response.Close();
+                    continue;
+                }
+
+                context.Response.ContentLength64 = data.Length;
+                await context.Response.OutputStream.WriteAsync(data, 0, data.Length);
                 context.Response.Close();
             }
         }
