@@ -43,9 +43,15 @@ public class SentenceTokenSequence : MultilingualTokenSequence<SentenceToken>
         public ILanguageModel DefaultLanguageModel { get; set; }
 
         /// <summary>
-        /// Puts the text in at the code-point index of Text as typing would: a word the index is in
-        /// or touches takes the text into its own and is parsed again with it; elsewhere the text's
-        /// words go in before the next word. The model is that of the sentence at the index (the
+        /// Whether text put in at the start or end of a word joins it, as typed characters do; a
+        /// word put in there (a button's or an inserted text's) stands beside it instead.
+        /// </summary>
+        public bool JoinsTouchedWord { get; set; } = true;
+
+        /// <summary>
+        /// Puts the text in at the code-point index of Text: a word the index is in (or, with
+        /// JoinsTouchedWord, touches) takes the text into its own and is parsed again with it;
+        /// elsewhere the text's words go in before the next word. The model is that of the sentence at the index (the
         /// last sentence, or DefaultLanguageModel when there is none). The sentences from that one
         /// on are appended again, so sentence boundaries are decided afresh. The text's
         /// Autocapitalize attribute lets its words start a sentence with a capital; its other
@@ -268,8 +274,8 @@ public class SentenceTokenSequence : MultilingualTokenSequence<SentenceToken>
 
         /// <summary>
         /// Where an insertion at the code-point index goes: with touching, the word the index is in
-        /// or at either end of, with that word's start; otherwise (or with no such word) the first
-        /// word after the index, with -1 for the start. Past the last word it is (Count, 0, -1).
+        /// (or, with JoinsTouchedWord, at either end of), with that word's start; otherwise (or
+        /// with no such word) the first word after the index, with -1 for the start. Past the last word it is (Count, 0, -1).
         /// </summary>
         private (int SentenceIndex, int TokenIndex, int WordStart) FindWordForInsertion(int characterIndex, bool touching)
         {
@@ -279,7 +285,8 @@ public class SentenceTokenSequence : MultilingualTokenSequence<SentenceToken>
                 for (var t = 0; t < this[s].Count; t++)
                 {
                     var range = this[s].GetRangeInTextForTokenAtIndex(t).Offset(sentenceStart);
-                    if (touching && characterIndex >= range.Location && characterIndex <= range.Location + range.Length)
+                    var edge = JoinsTouchedWord ? 0 : 1;
+                    if (touching && characterIndex >= range.Location + edge && characterIndex <= range.Location + range.Length - edge)
                     {
                         return (s, t, range.Location);
                     }

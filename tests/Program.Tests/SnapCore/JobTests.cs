@@ -52,9 +52,7 @@ namespace Program.Tests.SnapCore
             want.PerformButtonActions();
             speak.PerformButtonActions();
 
-            // The space between the words is not checked: 051 writes "Iwant" today (the button's
-            // word joins the word before the caret).
-            Assert.Matches("^I\\s*want\\s*$", pageSet.MessageWindow.Text);
+            Assert.Equal("I want", pageSet.MessageWindow.Text);
             Assert.Equal(new[] { SnapProduct.Speaking }, refused);
         }
 

@@ -38,6 +38,20 @@ namespace Program.Tests.SnapCore
         }
 
         [Fact]
+        public void AWordPutInAfterAWordStandsApartWhileATypedLetterJoinsIt()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var messageWindow = pageSet.MessageWindow;
+
+            messageWindow.InsertText("I", false);
+            messageWindow.InsertText("want", false);
+            Assert.Equal("I want", messageWindow.Text);
+
+            messageWindow.InsertCharacters(new[] { "s" }, pageSet.LanguageModel, false, false);
+            Assert.Equal("I wants", messageWindow.Text);
+        }
+
+        [Fact]
         public void AButtonsIconFollowsItsLinkCommand()
         {
             var button = ElementReference.Factory(ElementType.Button).GetAs<Button>();

@@ -547,15 +547,17 @@ namespace Snap.Core.DataModel.Impl
 
         // Runs an edit of the sentences at the caret. With insertionPossible a selection is
         // replaced: the edit goes in where the selection starts and the selected text, pushed
-        // after it, is removed by ReplaceSelectedText. Words put into an empty message take the
-        // active language model. Afterwards the symbol tokens follow the sentences and, with
-        // reevaluate, prediction, inflection and word editing are reset; reevaluate also makes the
-        // edit one undo step.
+        // after it, is removed by ReplaceSelectedText; the text also joins a word it touches
+        // (typing always passes it, a word put in only over a selection). Words put into an empty
+        // message take the active language model. Afterwards the symbol tokens follow the
+        // sentences and, with reevaluate, prediction, inflection and word editing are reset;
+        // reevaluate also makes the edit one undo step.
         private void PerformOperationAtTextCaret(bool insertionPossible, bool reevaluate, Action operation)
         {
             PerformOperationAtTextCaret(insertionPossible, reevaluate, (start, end) =>
             {
                 _sentences.DefaultLanguageModel = GetActiveLanguageModel();
+                _sentences.JoinsTouchedWord = insertionPossible;
                 var replacedLength = !insertionPossible || !start.HasValue || !end.HasValue
                     ? 0
                     : Caret.Selection ? Math.Abs(Caret.Position.Length) : 1;
@@ -693,9 +695,14 @@ namespace Snap.Core.DataModel.Impl
 
         // Gives the whitespace to the last word that starts before the code-point index, on the
         // whitespace's edge, and lays the sentences out again from that word's sentence on. With no
-        // word before the index nothing is added.
+        // word before the index, or with whitespace (the model's separator too) already at the
+        // index, nothing is added.
         private void AddWhitespace(SentenceTokenSequence sentences, IWhitespace whitespace, int characterIndex)
         {
+            if (sentences.GetWhitespaceAtIndex(characterIndex) != null)
+            {
+                return;
+            }
             for (var s = sentences.Count - 1; s >= 0; s--)
             {
                 var sentenceStart = sentences.GetRangeInTextForTokenAtIndex(s).Location;
