@@ -366,15 +366,17 @@ namespace PelteMex.Atom
 
         /// <summary>
         /// Adds the atom to a screen model when it serves what the flags ask for: a selectable
-        /// atom when Selectable is asked, a droppable atom other than the dragged one (marked
-        /// IsTarget) when DragTarget is asked. The atom must also have every capability asked
-        /// for; HitTestAllowLocked asks for none.
+        /// atom when Selectable is asked or drag targets are not (the Atlas player resets with
+        /// voice flags only), a droppable atom other than the dragged one (marked IsTarget) when
+        /// DragTarget is asked. The atom must also have every capability asked for;
+        /// HitTestAllowLocked asks for none.
         /// </summary>
         public virtual void AddToScreenModel(Atom target, List<IScreenModelItem> screenModel, List<Atom> selectAll, Capability capabilities,
             ScreenModelFlags flags, Atom dragAtom)
         {
             var itemFlags = ScreenModelItemFlags.None;
-            bool add = (flags & ScreenModelFlags.Selectable) != ScreenModelFlags.None && HasCapability(Capability.Selectable);
+            bool add = ((flags & ScreenModelFlags.Selectable) != ScreenModelFlags.None || (flags & ScreenModelFlags.DragTarget) == ScreenModelFlags.None)
+                && HasCapability(Capability.Selectable);
 
             if ((flags & ScreenModelFlags.DragTarget) != ScreenModelFlags.None && dragAtom != null && dragAtom != this && HasCapability(Capability.Droppable))
             {
@@ -577,6 +579,9 @@ namespace PelteMex.Atom
                     case "scanOrder":
                         ScanOrder = XmlConvert.ToInt32(value);
                         break;
+                    case "bgColor":
+                        BgColor = Color.FromArgb(XmlConvert.ToInt32(value));
+                        break;
                 }
             }
 
@@ -596,6 +601,8 @@ namespace PelteMex.Atom
             WriteXmlValue(writer, "capabilities", XmlConvert.ToString((int)Capabilities));
             WriteXmlValue(writer, "audioCue", AudioCue);
             WriteXmlValue(writer, "scanOrder", XmlConvert.ToString(ScanOrder));
+            if (BgColor != null && !BgColor.IsEmpty)
+                WriteXmlValue(writer, "bgColor", XmlConvert.ToString(BgColor.CurVal.ToArgb()));
             writer.WriteEndElement();
         }
 

@@ -1,0 +1,376 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using Briteza.Atlas;
+using Briteza.Atlas.Interfaces;
+using Briteza.Atlas.Skia;
+using Briteza.Atlas.Types;
+using Briteza.Atlas.Internal.DataModel;
+using Microsoft.Extensions.Logging.Abstractions;
+using PelteMex.Atom;
+using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
+using PelteMex.LWData;
+using PelteMex.Rubicon.Input;
+using PelteMex.Themes;
+using ProjectSys;
+using SkiaSharp;
+using Snap.Core.Atlas.Services.Impl;
+using Snap.Core.Common;
+using Snap.Core.Services;
+using Xunit;
+
+namespace Program.Tests.Atlas
+{
+    /// <summary>
+    /// The Atlas player as the program runs an activity: a project saved by the engine opens from a
+    /// stream in a player built with the program's services and the Skia renderer, and the view's
+    /// draw call puts the page on a bitmap.
+    /// </summary>
+    [Collection(AtlasPlayerCollection.Name)]
+    public class AtlasPlayerJobTests
+    {
+        #region Platform services
+        private sealed class PlayerHost : IBritezaAtlasPlayerDelegate
+        {
+            public List<bool> Invalidations { get; } = new List<bool>();
+
+            public void InvalidateDrawing(bool drawNow, BritezaAtlasRect rect) => Invalidations.Add(drawNow);
+            public void ScreenModelChanged() { }
+            public void SuspendInputMethod(bool suspend, bool rebuild) { }
+            public void ItemSelected() { }
+            public IBritezaAtlasImage FactoryBitmap(byte[] data) => new BritezaAtlasSkiaBitmap(data);
+        }
+
+        private sealed class NoVideos : BritezaAtlasVideoPlayerService
+        {
+            protected override IBritezaAtlasVideoPlayer FactoryVideoPlayer(object owner, Action disposingAction) => throw new NotSupportedException("This activity has no videos");
+            protected override void PreparePlayerForForeground(IBritezaAtlasVideoPlayer player, object owner) { }
+            protected override void PreparePlayerForBackground(IBritezaAtlasVideoPlayer player) { }
+        }
+
+        private sealed class Caret : IBritezaAtlasTextCaretService
+        {
+            public event CaretUpdatedEvent CaretUpdated;
+            public bool Visible { get; private set; }
+            public BritezaAtlasRect Rect { get; private set; }
+
+            public void ShowTextCaret(BritezaAtlasRect caretRect, BritezaAtlasColor color)
+            {
+                Visible = true;
+                Rect = caretRect;
+                CaretUpdated?.Invoke(true, caretRect);
+            }
+
+            public void HideTextCaret()
+            {
+                Visible = false;
+                CaretUpdated?.Invoke(false, Rect);
+            }
+        }
+
+        private sealed class Pointer : IBritezaAtlasMousePointerService
+        {
+            public BritezaAtlasMousePointer Current { get; private set; }
+            public void OnMousePointerChanged(BritezaAtlasMousePointer mousePointer) => Current = mousePointer;
+        }
+
+        /// <summary>
+        /// The user's settings as the engine asks for them; no program class gives them yet.
+        /// </summary>
+        private sealed class Settings : IBritezaAtlasSettings
+        {
+            public event PropertyChangedEventHandler PropertyChanged;
+            public void Changed(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+
+            public int LabelFontSize { get; set; } = 12;
+            public string SpeechVoice { get; set; }
+            public bool PredictEnabled { get; set; }
+            public bool PredictSymbols { get; set; }
+            public bool PredictOnlyOnce { get; set; }
+            public bool MsgWndUseSymbols { get; set; }
+            public bool MsgWndAutoExpandAbbrs { get; set; }
+            public bool MsgWndCheckSpelling { get; set; }
+            public bool MsgWndSuggestSpelling { get; set; }
+            public bool MsgWndAutoCapitalize { get; set; }
+            public bool MsgWndAutoSpace { get; set; }
+            public bool MsgWndClearAfterSpeech { get; set; }
+            public bool MsgWndSpeakOnEntry { get; set; }
+            public int SystemKeyboardPageId { get; set; }
+            public string Line1Language { get; set; }
+            public string Line2Language { get; set; }
+            public string SearchLanguage { get; set; }
+            public string DefaultHeritageSource { get; set; }
+            public string SymbolOrderFamilies { get; set; }
+            public string SymbolOrderForm { get; set; }
+            public string SymbolOrderGender { get; set; }
+            public string SymbolOrderSkin { get; set; }
+            public string SymbolOrderAge { get; set; }
+            public string SymbolLibrarySettings { get; set; }
+            public bool SymbolUseMono { get; set; }
+            public BritezaAtlasSymbolMaturityFilter SymbolMaturityFilter { get; set; }
+            public bool SymbolateSaveDefaultOnly { get; set; }
+            public bool SymbolateSupplementWithSearch { get; set; }
+            public bool MsgWndPrintLandscape { get; set; }
+            public int MsgWndPrintMarginTop { get; set; }
+            public int MsgWndPrintMarginLeft { get; set; }
+            public int MsgWndPrintMarginBottom { get; set; }
+            public int MsgWndPrintMarginRight { get; set; }
+            public BritezaAtlasTTSHighlightType TextHighlightType { get; set; }
+            public BritezaAtlasTTSRangeHighlightType TextHighlightStyle1 { get; set; }
+            public BritezaAtlasTTSRangeHighlightType TextHighlightStyle2 { get; set; }
+            public BritezaAtlasColor TextHighlightColor1 { get; set; }
+            public BritezaAtlasColor TextHighlightColor2 { get; set; }
+            public BritezaAtlasInputMethodType InputMethodType { get; set; } = BritezaAtlasInputMethodType.TouchEnter;
+            public BritezaAtlasColor AccessHighlightColor { get; set; }
+            public BritezaAtlasHighlightStyle AccessHighlightStyle { get; set; }
+            public BritezaAtlasSwitchHotKey AccessSwitch1Key { get; set; }
+            public BritezaAtlasSwitchHotKey AccessSwitch2Key { get; set; }
+            public bool SpeakAudioCue { get; set; }
+            public int TouchEnterHoldTime { get; set; }
+            public int TouchEnterReleaseTime { get; set; }
+            public int TouchExitHoldTime { get; set; }
+            public int TouchExitReleaseTime { get; set; }
+            public int MousePauseDwellTime { get; set; }
+            public BritezaAtlasMousePauseSelectType MousePauseSelectionType { get; set; }
+            public int ScanningHoldTime { get; set; }
+            public int ScanningReleaseTime { get; set; }
+            public BritezaAtlasScanType ScanningScanType { get; set; }
+            public BritezaAtlasScanPattern ScanningScanPattern { get; set; }
+            public int ScanningAutoScanSpeed { get; set; }
+            public int ScanningNumPasses { get; set; }
+            public bool ScanningZoom { get; set; }
+            public BritezaAtlasScanMenuLayout ScanningMenuLayout { get; set; }
+            public BritezaAtlasScanAction ScanningPostPassAction { get; set; }
+        }
+
+        /// <summary>
+        /// SnapAtlasLauncherService needs the app's service container, which these tests don't build.
+        /// </summary>
+        private sealed class NoLaunches : IBritezaAtlasLauncherService
+        {
+            public void LaunchApplication(string name, string arguments) { }
+            public void LaunchUrl(string url) { }
+        }
+
+        private sealed class NoFonts : IFontService
+        {
+            public IEnumerable<string> AppFontFamilies => Enumerable.Empty<string>();
+            public IEnumerable<string> SystemFontFamilies => Enumerable.Empty<string>();
+            public IEnumerable<string> DistinctSystemFontFamilies => Enumerable.Empty<string>();
+            public string GetBestMatchingFontId(string familyName, bool bold) => null;
+            public string GetAppFamilyFontPath(string familyName) => null;
+        }
+        #endregion
+
+        /// <summary>
+        /// One page of the given size holding the atoms, saved through the page into a project
+        /// store kept in memory.
+        /// </summary>
+        private static MemoryStream SaveActivity(Size pageSize, params Atom[] atoms)
+        {
+            var stream = new MemoryStream();
+            var manager = new MpsManager();
+            Assert.True(manager.Open(stream, FileAccess.ReadWrite));
+            int pageId = manager.AddRecord(manager.RootProject, new MpsPage("Home"));
+
+            var window = new MainWindow(null, null) { ProjectContext = new MpsContext(manager) };
+            var page = window.PageOpen(pageId);
+            page.BoundingBox = new Rectangle(Point.Empty, pageSize);
+            foreach (var atom in atoms)
+                page.AddChild(atom);
+            Assert.True(page.Save());
+            manager.Close();
+            return stream;
+        }
+
+        /// <summary>
+        /// Built as AtlasLibraryService builds it through BritezaAtlasPlayerFactory, with no
+        /// prediction, language model or sound services; the engine cannot run without settings.
+        /// </summary>
+        private static BritezaAtlasPlayer NewPlayer(PlayerHost host, Keyboard keyboard = null)
+        {
+            var logger = NullLogger.Instance;
+            return new BritezaAtlasPlayer(host,
+                new BritezaAtlasSkiaRenderer(null),
+                new NoVideos(),
+                null,
+                null,
+                new SnapAtlasTranslationService(null),
+                keyboard ?? new Keyboard(),
+                new Caret(),
+                new Pointer(),
+                null,
+                new Settings(),
+                new SnapAtlasFontService(new NoFonts()),
+                new NoLaunches(),
+                new SnapAtlasNotificationService(new UINotificationPublishingService()),
+                new SnapAtlasLogger(logger));
+        }
+
+        private sealed class Keyboard : IBritezaAtlasOnScreenKeyboardController
+        {
+            public List<BritezaAtlasKeyboardIntent> Shown { get; } = new List<BritezaAtlasKeyboardIntent>();
+            public void ShowKeyboard(BritezaAtlasKeyboardIntent keyboardIntent) => Shown.Add(keyboardIntent);
+            public void HideKeyboard() { }
+            public bool? KeyboardHasFocus => null;
+        }
+
+        private static Button RedButton(MainWindow window) => new Button(window)
+        {
+            Name = "go",
+            UniqueId = "b1",
+            BoundingBox = new Rectangle(20, 10, 60, 30),
+            Capabilities = Capability.Selectable | Capability.Actions,
+            BgColor = new ThemeColorRef(Color.Red)
+        };
+
+        /// <summary>
+        /// As AtlasPlayerViewModel.Draw does it: one Skia DC carrying the view's canvas and dpi.
+        /// </summary>
+        private static SKBitmap Draw(BritezaAtlasPlayer player)
+        {
+            var bitmap = new SKBitmap(400, 200);
+            using (var canvas = new SKCanvas(bitmap))
+            {
+                canvas.Clear(SKColors.White);
+                player.Draw(new BritezaAtlasSkiaDC { Canvas = canvas, Dpi = 2 });
+            }
+            return bitmap;
+        }
+
+        [Fact]
+        public void AnActivityOpenedFromAStream_DrawsItsButtonThroughTheView()
+        {
+            using var activity = SaveActivity(new Size(200, 100), RedButton(new MainWindow(null, null)));
+
+            var host = new PlayerHost();
+            using var player = NewPlayer(host);
+            player.SetSize(new BritezaAtlasSize(200, 100));
+            player.OpenProject(activity);
+
+            Assert.Equal(new BritezaAtlasSize(200, 100), player.GetCurrentPageSize());
+            Assert.NotEmpty(host.Invalidations);
+
+            // At dpi 2 the button covers (40,20)-(160,80).
+            using (var bitmap = Draw(player))
+            {
+                Assert.Equal(SKColors.Red, bitmap.GetPixel(42, 22));
+                Assert.Equal(SKColors.Red, bitmap.GetPixel(157, 77));
+                Assert.NotEqual(SKColors.Red, bitmap.GetPixel(37, 22));
+                Assert.NotEqual(SKColors.Red, bitmap.GetPixel(42, 83));
+            }
+
+            // The screenshot the library keeps of a cached player is a JPEG of the same page at 1:1.
+            using (var screenshot = SKBitmap.Decode(player.GetScreenshot(1)))
+            {
+                Assert.Equal(200, screenshot.Width);
+                var centre = screenshot.GetPixel(50, 25);
+                Assert.True(centre.Red > 200 && centre.Green < 60 && centre.Blue < 60, centre.ToString());
+            }
+
+            // The screen model holds the button where it was drawn.
+            var items = new List<BritezaAtlasAccessibilityItem>();
+            player.BuildAccessibilityModel(items, false);
+            var item = Assert.Single(items);
+            Assert.Equal("go", Assert.IsType<Button>(item.Tag).Name);
+            Assert.Same(item, player.HitTest(new BritezaAtlasPoint(50, 25)));
+            Assert.Null(player.HitTest(new BritezaAtlasPoint(150, 80)));
+        }
+
+        /// <summary>
+        /// An access method's highlight of the button is drawn over it: an outline inside its
+        /// edge, an overlay over all of it, an inverted red; a primed invert outlines in the
+        /// inverse of the button's colour.
+        /// </summary>
+        [Theory]
+        [InlineData(BritezaAtlasAccessHighlightState.Primary, BritezaAtlasAccessHighlightType.Outline, 0xFF0000FF, 0xFFFF0000)]
+        [InlineData(BritezaAtlasAccessHighlightState.Primary, BritezaAtlasAccessHighlightType.Overlay, 0xFF0000FF, 0xFF0000FF)]
+        [InlineData(BritezaAtlasAccessHighlightState.Primary, BritezaAtlasAccessHighlightType.Invert, 0xFF00FFFF, 0xFF00FFFF)]
+        [InlineData(BritezaAtlasAccessHighlightState.Primed, BritezaAtlasAccessHighlightType.Invert, 0xFF00FFFF, 0xFFFF0000)]
+        public void HighlightStyles_AreDrawnOverTheHighlightedButton(BritezaAtlasAccessHighlightState state, BritezaAtlasAccessHighlightType type, uint edge, uint centre)
+        {
+            using var activity = SaveActivity(new Size(200, 100), RedButton(new MainWindow(null, null)));
+            using var player = NewPlayer(new PlayerHost());
+            player.SetSize(new BritezaAtlasSize(200, 100));
+            player.OpenProject(activity);
+            Draw(player).Dispose();
+
+            var items = new List<BritezaAtlasAccessibilityItem>();
+            player.BuildAccessibilityModel(items, false);
+            Assert.Single(items).AccessibilityHighlight(new BritezaAtlasAccessHighlightInfo(state, BritezaAtlasAccessHighlightOptions.None, type,
+                new BritezaAtlasColor(0xFF0000FF), 4, false, (BritezaAtlasRect bounds, BritezaAtlasRect item, out float scale) => { scale = 1; return item; }));
+
+            // The outline is 4 wide on the edge, clipped to the button: 2 inside, 4 pixels at dpi 2.
+            using var bitmap = Draw(player);
+            Assert.Equal(new SKColor(edge), bitmap.GetPixel(42, 50));
+            Assert.Equal(new SKColor(centre), bitmap.GetPixel(100, 50));
+            Assert.Equal(SKColors.White, bitmap.GetPixel(37, 50));
+        }
+
+        /// <summary>
+        /// The keyboard an activity asks for reaches the platform's keyboard as its intent; the
+        /// engine's Symbol has no counterpart.
+        /// </summary>
+        [Theory]
+        [InlineData(KeyboardIntent.Number, BritezaAtlasKeyboardIntent.Number)]
+        [InlineData(KeyboardIntent.Datetime, BritezaAtlasKeyboardIntent.Datetime)]
+        [InlineData(KeyboardIntent.Symbol, BritezaAtlasKeyboardIntent.None)]
+        public void KeyboardIntents_ReachThePlatformKeyboard(KeyboardIntent intent, BritezaAtlasKeyboardIntent expected)
+        {
+            var keyboard = new Keyboard();
+            using var player = NewPlayer(new PlayerHost(), keyboard);
+
+            OnScreenKeyboardFactory.Instance.ShowKeyboard(intent);
+
+            Assert.Equal(new[] { expected }, keyboard.Shown);
+            Assert.Null(OnScreenKeyboardFactory.Instance.KeyboardHasFocus);
+        }
+
+        /// <summary>
+        /// The engine reads and writes the user's settings by its own names and values: the scan
+        /// pattern as InputMethodScanning reads it, the highlight style as the input methods parse
+        /// it; a change the platform makes is published under the engine's name.
+        /// </summary>
+        [Fact]
+        public void ScanPatternsAndHighlightStyles_ReachTheEngineUnderItsOwnNames()
+        {
+            var atlas = new Settings { ScanningScanPattern = BritezaAtlasScanPattern.ColumnRow, AccessHighlightStyle = BritezaAtlasHighlightStyle.Zoom };
+            using var provider = new BritezaAtlasSettings(atlas);
+            var settings = new UserSettings(provider);
+
+            Assert.Equal(InputMethodScanning.ScanPattern.ColumnRow, settings.GetEnum(InputMethodScanning.SETTING_PATTERN, InputMethodScanning.ScanPattern.RowColumn));
+            Assert.Equal(HighlightStyle.Zoom, settings.GetEnum("HighlightStyle", HighlightStyle.None));
+
+            settings.SetString(InputMethodScanning.SETTING_PATTERN, "Linear");
+            settings.SetString("HighlightStyle", "Invert");
+            Assert.Equal(BritezaAtlasScanPattern.Linear, atlas.ScanningScanPattern);
+            Assert.Equal(BritezaAtlasHighlightStyle.Invert, atlas.AccessHighlightStyle);
+
+            var changes = new Changes();
+            provider.SettingChanged.Subscribe(changes);
+            atlas.ScanningScanPattern = BritezaAtlasScanPattern.RowColumn;
+            atlas.Changed(nameof(IBritezaAtlasSettings.ScanningScanPattern));
+            var change = Assert.Single(Assert.Single(changes.Received));
+            Assert.Equal(new KeyValuePair<string, string>("ScanningPattern", "RowColumn"), change);
+        }
+
+        private sealed class Changes : IWeakMessageHandler<UserSettingsChangedMessage>
+        {
+            public List<IDictionary<string, string>> Received { get; } = new List<IDictionary<string, string>>();
+            public void Handle(UserSettingsChangedMessage message) => Received.Add(message.Changes);
+        }
+    }
+
+    /// <summary>
+    /// The player registers the engine's factories and settings for the whole process, so its
+    /// tests run alone.
+    /// </summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
+    public sealed class AtlasPlayerCollection
+    {
+        public const string Name = "Atlas player";
+    }
+}
