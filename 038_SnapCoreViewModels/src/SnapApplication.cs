@@ -69,6 +69,7 @@ namespace Snap.Core.ViewModels
             // instance.
             CoreIoc.Provider.RegisterSingleton<IEulaDialogHelper>(p => p.GetRequiredService<SnapViewModel>());
             CoreIoc.Provider.RegisterSingleton<IDialogPresenter, DialogPresenter>();
+            CoreIoc.Provider.RegisterSingleton<ISnapMessageAlert, SnapMessageAlert>();
             CoreIoc.Provider.RegisterSingleton(this);
 
             base.Initialize();

@@ -251,6 +251,8 @@ namespace Snap.Core
             CoreIoc.Provider.RegisterSingleton<IHotKeyService, HotKeyService>();
             CoreIoc.Provider.RegisterSingleton<ILanguageService, LanguageService>();
             CoreIoc.Provider.RegisterSingleton<IUserService, LocalUserService>();
+            // Page sets opened without a user take the current user's language models.
+            CoreIoc.Provider.RegisterSingleton<ILanguageModelProvider, CurrentUserLanguageModelProvider>();
             CoreIoc.Provider.RegisterSingleton<IPackageImportExportService, PackageImportExportService>();
             CoreIoc.Provider.RegisterSingleton<IResourceService, ResourceService>();
             CoreIoc.Provider.RegisterSingleton<ITitleCaseProvider, SnapTitleCaseProvider>();
@@ -305,6 +307,7 @@ namespace Snap.Core
             CoreIoc.Provider.RegisterSingleton<ITtsEngineRegistrar, ElevenLabsEngineRegistrar>();
 
             CoreIoc.Provider.RegisterSingleton<IWelderiaMovClient, WelderiaMovClient>();
+            CoreIoc.Provider.RegisterSingleton<QuadaDorVoiceAccountClient>();
 
             CoreIoc.Provider.RegisterSingleton<Briteza.Tts.MicrosoftNeural.IMicrosoftNeuralEngine, MicrosoftNeuralEngineWrapper>();
             CoreIoc.Provider.RegisterSingleton<IElevenLabsEngine, ElevenLabsEngineWrapper>();
@@ -335,6 +338,8 @@ namespace Snap.Core
             CoreIoc.Provider.RegisterSingleton<Briteza.IrAbstractionComponent.Logging.ILogger, BritezaIrLogger>();
             CoreIoc.Provider.RegisterSingleton<IIrSqliteNetConnection, SnapIrSqliteNetConnection>();
             CoreIoc.Provider.RegisterSingleton<Briteza.IrAbstractionComponent.IrHandler.IIrHandler, Briteza.IrAbstractionComponent.IrHandler.IrHandler>();
+            // The IR handler is also the signal library, so both share its one instance.
+            CoreIoc.Provider.RegisterSingleton<ISignalLibrary>(p => p.GetRequiredService<Briteza.IrAbstractionComponent.IrHandler.IIrHandler>());
 
             // CountryInfoProvider
             CoreIoc.Provider.RegisterSingleton<ICountryInfoProvider, BritezaCountryInfoProvider>();

@@ -1,7 +1,7 @@
 namespace Snap.Core.Services
 {
     /// <summary>
-    /// Shows a message dialog from the core. The platform registers the implementation.
+    /// Shows a message dialog from the core. SnapApplication registers the implementation.
     /// </summary>
     public interface ISnapMessageAlert
     {
