@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using Briteza.Access;
 using Briteza.Atlas;
 using Briteza.Atlas.Interfaces;
 using Briteza.Atlas.Skia;
@@ -78,75 +78,6 @@ namespace Program.Tests.Atlas
         }
 
         /// <summary>
-        /// The user's settings as the engine asks for them; no program class gives them yet.
-        /// </summary>
-        private sealed class Settings : IBritezaAtlasSettings
-        {
-            public event PropertyChangedEventHandler PropertyChanged;
-            public void Changed(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-
-            public int LabelFontSize { get; set; } = 12;
-            public string SpeechVoice { get; set; }
-            public bool PredictEnabled { get; set; }
-            public bool PredictSymbols { get; set; }
-            public bool PredictOnlyOnce { get; set; }
-            public bool MsgWndUseSymbols { get; set; }
-            public bool MsgWndAutoExpandAbbrs { get; set; }
-            public bool MsgWndCheckSpelling { get; set; }
-            public bool MsgWndSuggestSpelling { get; set; }
-            public bool MsgWndAutoCapitalize { get; set; }
-            public bool MsgWndAutoSpace { get; set; }
-            public bool MsgWndClearAfterSpeech { get; set; }
-            public bool MsgWndSpeakOnEntry { get; set; }
-            public int SystemKeyboardPageId { get; set; }
-            public string Line1Language { get; set; }
-            public string Line2Language { get; set; }
-            public string SearchLanguage { get; set; }
-            public string DefaultHeritageSource { get; set; }
-            public string SymbolOrderFamilies { get; set; }
-            public string SymbolOrderForm { get; set; }
-            public string SymbolOrderGender { get; set; }
-            public string SymbolOrderSkin { get; set; }
-            public string SymbolOrderAge { get; set; }
-            public string SymbolLibrarySettings { get; set; }
-            public bool SymbolUseMono { get; set; }
-            public BritezaAtlasSymbolMaturityFilter SymbolMaturityFilter { get; set; }
-            public bool SymbolateSaveDefaultOnly { get; set; }
-            public bool SymbolateSupplementWithSearch { get; set; }
-            public bool MsgWndPrintLandscape { get; set; }
-            public int MsgWndPrintMarginTop { get; set; }
-            public int MsgWndPrintMarginLeft { get; set; }
-            public int MsgWndPrintMarginBottom { get; set; }
-            public int MsgWndPrintMarginRight { get; set; }
-            public BritezaAtlasTTSHighlightType TextHighlightType { get; set; }
-            public BritezaAtlasTTSRangeHighlightType TextHighlightStyle1 { get; set; }
-            public BritezaAtlasTTSRangeHighlightType TextHighlightStyle2 { get; set; }
-            public BritezaAtlasColor TextHighlightColor1 { get; set; }
-            public BritezaAtlasColor TextHighlightColor2 { get; set; }
-            public BritezaAtlasInputMethodType InputMethodType { get; set; } = BritezaAtlasInputMethodType.TouchEnter;
-            public BritezaAtlasColor AccessHighlightColor { get; set; }
-            public BritezaAtlasHighlightStyle AccessHighlightStyle { get; set; }
-            public BritezaAtlasSwitchHotKey AccessSwitch1Key { get; set; }
-            public BritezaAtlasSwitchHotKey AccessSwitch2Key { get; set; }
-            public bool SpeakAudioCue { get; set; }
-            public int TouchEnterHoldTime { get; set; }
-            public int TouchEnterReleaseTime { get; set; }
-            public int TouchExitHoldTime { get; set; }
-            public int TouchExitReleaseTime { get; set; }
-            public int MousePauseDwellTime { get; set; }
-            public BritezaAtlasMousePauseSelectType MousePauseSelectionType { get; set; }
-            public int ScanningHoldTime { get; set; }
-            public int ScanningReleaseTime { get; set; }
-            public BritezaAtlasScanType ScanningScanType { get; set; }
-            public BritezaAtlasScanPattern ScanningScanPattern { get; set; }
-            public int ScanningAutoScanSpeed { get; set; }
-            public int ScanningNumPasses { get; set; }
-            public bool ScanningZoom { get; set; }
-            public BritezaAtlasScanMenuLayout ScanningMenuLayout { get; set; }
-            public BritezaAtlasScanAction ScanningPostPassAction { get; set; }
-        }
-
-        /// <summary>
         /// SnapAtlasLauncherService needs the app's service container, which these tests don't build.
         /// </summary>
         private sealed class NoLaunches : IBritezaAtlasLauncherService
@@ -188,7 +119,7 @@ namespace Program.Tests.Atlas
 
         /// <summary>
         /// Built as AtlasLibraryService builds it through BritezaAtlasPlayerFactory, with no
-        /// prediction, language model or sound services; the engine cannot run without settings.
+        /// prediction, language model or sound services; the settings are a new user's.
         /// </summary>
         private static BritezaAtlasPlayer NewPlayer(PlayerHost host, Keyboard keyboard = null)
         {
@@ -203,7 +134,7 @@ namespace Program.Tests.Atlas
                 new Caret(),
                 new Pointer(),
                 null,
-                new Settings(),
+                new SnapAtlasSettings(Snap.Core.EntityModel.UserSettings.Factory()),
                 new SnapAtlasFontService(new NoFonts()),
                 new NoLaunches(),
                 new SnapAtlasNotificationService(new UINotificationPublishingService()),
@@ -337,22 +268,23 @@ namespace Program.Tests.Atlas
         [Fact]
         public void ScanPatternsAndHighlightStyles_ReachTheEngineUnderItsOwnNames()
         {
-            var atlas = new Settings { ScanningScanPattern = BritezaAtlasScanPattern.ColumnRow, AccessHighlightStyle = BritezaAtlasHighlightStyle.Zoom };
+            var user = Snap.Core.EntityModel.UserSettings.Factory();
+            user.AccessMethodType = AccessMethodType.Scanning;
+            var atlas = new SnapAtlasSettings(user) { ScanningScanPattern = BritezaAtlasScanPattern.ColumnRow, AccessHighlightStyle = BritezaAtlasHighlightStyle.Invert };
             using var provider = new BritezaAtlasSettings(atlas);
             var settings = new UserSettings(provider);
 
             Assert.Equal(InputMethodScanning.ScanPattern.ColumnRow, settings.GetEnum(InputMethodScanning.SETTING_PATTERN, InputMethodScanning.ScanPattern.RowColumn));
-            Assert.Equal(HighlightStyle.Zoom, settings.GetEnum("HighlightStyle", HighlightStyle.None));
+            Assert.Equal(HighlightStyle.Invert, settings.GetEnum("HighlightStyle", HighlightStyle.None));
 
             settings.SetString(InputMethodScanning.SETTING_PATTERN, "Linear");
-            settings.SetString("HighlightStyle", "Invert");
+            settings.SetString("HighlightStyle", "Overlay");
             Assert.Equal(BritezaAtlasScanPattern.Linear, atlas.ScanningScanPattern);
-            Assert.Equal(BritezaAtlasHighlightStyle.Invert, atlas.AccessHighlightStyle);
+            Assert.Equal(BritezaAtlasHighlightStyle.Overlay, atlas.AccessHighlightStyle);
 
             var changes = new Changes();
             provider.SettingChanged.Subscribe(changes);
             atlas.ScanningScanPattern = BritezaAtlasScanPattern.RowColumn;
-            atlas.Changed(nameof(IBritezaAtlasSettings.ScanningScanPattern));
             var change = Assert.Single(Assert.Single(changes.Received));
             Assert.Equal(new KeyValuePair<string, string>("ScanningPattern", "RowColumn"), change);
         }

@@ -245,8 +245,8 @@ namespace Snap.Core.Atlas.Services.Impl
                 ReleaseCachedPlayer();
             }
 
-            // The app has no counterpart yet for the engine's prediction, symbol, sound and settings
-            // services; the engine gets none of them.
+            // The app has no counterpart yet for the engine's prediction, symbol and sound services;
+            // the engine gets none of them. Its settings are the user's.
             IBritezaAtlasPlayer player = _playerFactory.Create(
                 playerDelegate,
                 renderer,
@@ -258,7 +258,7 @@ namespace Snap.Core.Atlas.Services.Impl
                 platformService?.TextCaretService,
                 platformService?.MousePointerService,
                 null,
-                null,
+                new SnapAtlasSettings(_user.Settings),
                 FontService,
                 LauncherService,
                 new SnapAtlasNotificationService(CoreIoc.Provider.Resolve<IUINotificationPublishingService>()),
