@@ -88,6 +88,19 @@ public class SentenceTokenSequence : MultilingualTokenSequence<SentenceToken>
                 }
             }
 
+            // DE19837, as MoveTrailingWhitespace has it for the older insert path: words put in
+            // right after a word's trailing whitespace take the separator in place of the last
+            // whitespace before them; that word's sentence is laid out again without it.
+            var whitespaceBefore = joinedWord == null && wordTokens.Count > 0 ? GetWhitespaceAndPreceedingTokenAtIndex(characterIndex - 1) : null;
+            if (whitespaceBefore != null && whitespaceBefore.Item1.Edge == WhitespaceEdge.Trailing &&
+                languageModel.GetSeparator(whitespaceBefore.Item2, wordTokens.First()).Length > 0 &&
+                !languageModel.AreSeparatedWithLineBreaks(whitespaceBefore.Item2, wordTokens.First()))
+            {
+                var wordSentenceIndex = GetTokenIndexForCharacterAtIndex(characterIndex - 1, out _);
+                whitespaceBefore.Item2.RemoveAttachment(whitespaceBefore.Item1);
+                Append(RemoveLast(Count - wordSentenceIndex));
+            }
+
             var autoCapitalize = attributedText.GetTextRangesForAttributes(TextAttribute.Autocapitalize).Count > 0;
             var insertion = DoInsert(wordTokens, languageModel, sentenceIndex, tokenIndex, joinedWord != null, autoCapitalize);
             if (joinedWord != null)

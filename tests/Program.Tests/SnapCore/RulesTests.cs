@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using Briteza.DataStructures;
 using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
+using Snap.Core.Ioc;
+using Snap.Core.Services;
 using Xunit;
 
 namespace Program.Tests.SnapCore
@@ -52,6 +55,56 @@ namespace Program.Tests.SnapCore
         }
 
         [Fact]
+        public void AWordPutInOverASelectionAfterTheSpaceKeyWithAnImageOrBeforeAWordStandsOneSpaceApart()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            var messageWindow = pageSet.MessageWindow;
+            var i = SnapCoreFixture.AddButton(pageSet, home, "I", 0, new DoMessage());
+            var want = SnapCoreFixture.AddButton(pageSet, home, "want", 1, new DoMessage());
+            var to = SnapCoreFixture.AddButton(pageSet, home, "to", 2, new DoMessage());
+
+            // Over a selected word, a button's word or an inserted text takes its place.
+            messageWindow.InsertText("I want", false);
+            messageWindow.SetCaretPosition(new BritezaRange<int>(2, 4));
+            to.PerformButtonActions();
+            Assert.Equal("I to", messageWindow.Text);
+            messageWindow.Clear();
+            messageWindow.InsertText("I want", false);
+            messageWindow.SetCaretPosition(new BritezaRange<int>(2, 4));
+            messageWindow.InsertText("need", false);
+            Assert.Equal("I need", messageWindow.Text);
+
+            // The space key (as a keyboard button sends it), then a letter: the separator stands
+            // in place of the space.
+            messageWindow.Clear();
+            messageWindow.InsertCharacters(new[] { "I" }, pageSet.LanguageModel, false, false);
+            CoreIoc.Provider.Resolve<IKeyboardService>().KeyDown(new InjectedKey { Key = KeyCode.Space });
+            messageWindow.InsertCharacters(new[] { "w" }, pageSet.LanguageModel, false, false);
+            Assert.Equal("I w", messageWindow.Text);
+
+            // A button with an image after a word.
+            messageWindow.Clear();
+            want.CurrentImage = new TestImage();
+            i.PerformButtonActions();
+            want.PerformButtonActions();
+            Assert.Equal("I want", messageWindow.Text);
+
+            // At the start of a later word the word goes in before it. The space InsertText keeps
+            // aside goes back afterwards as InsertSpace puts one: on the last word.
+            messageWindow.Clear();
+            messageWindow.InsertText("I want", false);
+            messageWindow.SetCaretPosition(2);
+            to.PerformButtonActions();
+            Assert.Equal("I to want", messageWindow.Text);
+            messageWindow.Clear();
+            messageWindow.InsertText("I want", false);
+            messageWindow.SetCaretPosition(2);
+            messageWindow.InsertText("really", false);
+            Assert.Equal("I really want ", messageWindow.Text);
+        }
+
+        [Fact]
         public void AButtonsIconFollowsItsLinkCommand()
         {
             var button = ElementReference.Factory(ElementType.Button).GetAs<Button>();
@@ -86,6 +139,15 @@ namespace Program.Tests.SnapCore
 
             Assert.Equal(MetafileColorReplacer.ColorReplacementStatus.Replaced, status);
             Assert.Equal(new byte[] { 0, 0, 255 }, emf[96..99]);
+        }
+
+        private sealed class TestImage : BritezaImage
+        {
+            public TestImage() : base(new byte[] { 1 })
+            {
+            }
+
+            public override IBritezaData DeepCopy() => new TestImage();
         }
     }
 }

@@ -546,11 +546,12 @@ namespace Snap.Core.DataModel.Impl
         private SelectEngineState BoundStateMachineSelectEngine => new SelectEngineState(this);
 
         // Runs an edit of the sentences at the caret. With insertionPossible a selection is
-        // replaced: the edit goes in where the selection starts and the selected text, pushed
-        // after it, is removed by ReplaceSelectedText; the text also joins a word it touches
-        // (typing always passes it, a word put in only over a selection). Words put into an empty
-        // message take the active language model. Afterwards the symbol tokens follow the
-        // sentences and, with reevaluate, prediction, inflection and word editing are reset;
+        // replaced: during the edit the caret is the selection laid forward, so the edit goes in
+        // where it starts and its end is where the text after it follows; the selected text,
+        // pushed after the edit, is removed by ReplaceSelectedText. The text also joins a word it
+        // touches (typing always passes it, a word put in only over a selection). Words put into
+        // an empty message take the active language model. Afterwards the symbol tokens follow
+        // the sentences and, with reevaluate, prediction, inflection and word editing are reset;
         // reevaluate also makes the edit one undo step.
         private void PerformOperationAtTextCaret(bool insertionPossible, bool reevaluate, Action operation)
         {
@@ -563,7 +564,7 @@ namespace Snap.Core.DataModel.Impl
                     : Caret.Selection ? Math.Abs(Caret.Position.Length) : 1;
                 if (replacedLength > 0)
                 {
-                    _caret = TextCaret.Factory(Caret.GetOrderedIndices().Location, 0, Caret.Overtype);
+                    _caret = TextCaret.Factory(Caret.GetOrderedIndices().Location, replacedLength, Caret.Overtype);
                 }
 
                 var caretBefore = _caret;
@@ -696,14 +697,12 @@ namespace Snap.Core.DataModel.Impl
         // Gives the whitespace to the last word that starts before the code-point index, on the
         // whitespace's edge, and lays the sentences out again from that word's sentence on. With no
         // word before the index, or with whitespace (the model's separator too) already at the
-        // index, nothing is added.
+        // index or just before it, nothing is added, and a caret at the index goes back one, so a
+        // caller that steps its caret past the space it asked for keeps its place.
         private void AddWhitespace(SentenceTokenSequence sentences, IWhitespace whitespace, int characterIndex)
         {
-            if (sentences.GetWhitespaceAtIndex(characterIndex) != null)
-            {
-                return;
-            }
-            for (var s = sentences.Count - 1; s >= 0; s--)
+            var whitespaceStands = sentences.GetWhitespaceAtIndex(characterIndex) != null || sentences.GetWhitespaceAtIndex(characterIndex - 1) != null;
+            for (var s = sentences.Count - 1; s >= 0 && !whitespaceStands; s--)
             {
                 var sentenceStart = sentences.GetRangeInTextForTokenAtIndex(s).Location;
                 for (var t = sentences[s].Count - 1; t >= 0; t--)
@@ -715,6 +714,10 @@ namespace Snap.Core.DataModel.Impl
                         return;
                     }
                 }
+            }
+            if (_caret.Position.Location == characterIndex)
+            {
+                _caret = TextCaret.Advance(_caret, -1);
             }
         }
 
