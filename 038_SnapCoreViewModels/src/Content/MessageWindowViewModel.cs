@@ -8,6 +8,7 @@ using Snap.Core.Locale;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
 using Snap.Core.ViewModels.Common;
+using Snap.Core.ViewModels.Utilities;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -42,6 +43,11 @@ public abstract class MessageWindowViewModel : AccessibilitySelectableViewModel,
         _dialogPresenter.OnCloseTopDialog += OnDialogPresenterCloseTopDialog;
         PageSetViewModel = pageSetViewModel;
         PageSet = PageSetViewModel?.PageSet;
+        if (PageSet != null)
+        {
+            _messageWindowBindingContext = new SimpleOneWayBindingContext<MessageWindowViewModel, IMessageWindow>(this, PageSet.MessageWindow, MessageWindowBindingDescription, true);
+            _highlightMessageWindowSubscription = PageSet.User?.Settings.SafeWeakSubscribe<bool>(nameof(UserSettings.HighlightMessageWindow), OnHighlightMessageWindowChanged);
+        }
         // PageSet is read when the command runs, not when it is created. A missing page set or
         // message window makes a tap do nothing.
         SingleTappedCommand = new BritezaCommand(() => PageSet?.MessageWindow?.Speak());

@@ -7,8 +7,8 @@ namespace Program.Tests.SnapCore
 {
     /// <summary>
     /// What the installer lays in the app folder, as far as these tests need it: the English (US)
-    /// model built from its shipped scripts, a sense model with no relations, and an empty folder
-    /// of bundled page sets.
+    /// model built from its shipped scripts, a sense model with no relations, a symbol database with
+    /// no premium symbols, and an empty folder of bundled page sets.
     /// </summary>
     internal static class InstalledData
     {
@@ -24,6 +24,14 @@ namespace Program.Tests.SnapCore
             using (db)
             {
                 Check(raw.sqlite3_exec(db, "CREATE TABLE IF NOT EXISTS TagRelation (Id INTEGER PRIMARY KEY, Name TEXT)"));
+            }
+            Directory.CreateDirectory(Path.Combine(root, "Symbols"));
+            Check(raw.sqlite3_open(Path.Combine(root, "Symbols", "symbols.sse"), out var symbols));
+            using (symbols)
+            {
+                Check(raw.sqlite3_exec(symbols, "CREATE TABLE IF NOT EXISTS PremiumLibrary (Id INTEGER PRIMARY KEY AUTOINCREMENT, LibraryGuid TEXT NOT NULL, " +
+                    "LibraryVersion TEXT NOT NULL, PlaceholderImage BLOB NOT NULL, ProductAssociation TEXT)"));
+                Check(raw.sqlite3_exec(symbols, "CREATE TABLE IF NOT EXISTS PremiumSymbol (SymbolId INTEGER PRIMARY KEY, PremiumLibrary INTEGER)"));
             }
             return root;
         }

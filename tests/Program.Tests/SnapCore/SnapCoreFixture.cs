@@ -1,43 +1,46 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
+using System.Resources;
 using System.Threading;
 using System.Threading.Tasks;
-using Briteza.Atlas.Interfaces;
+using Briteza.AccessIt;
 using Briteza.AudioOutputDevices;
 using Briteza.Device;
 using Briteza.HardwareInfo;
 using Briteza.LanguageModel.Core.EntityModel;
 using Briteza.MediaFramework;
-using Briteza.SenseModel;
 using Briteza.Tts;
+using Briteza.Tts.Nuance;
+using Briteza.Tts.Nuance.Net;
+using Briteza.Tts.Welderia;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Snap.Core;
-using Snap.Core.Atlas.Services;
+using Snap.Core.EntityModel;
+using Snap.Core.IO;
 using Snap.Core.Commands;
 using Snap.Core.Common;
-using Snap.Core.EntityModel;
-using Snap.Core.Http;
-using Snap.Core.IO;
 using Snap.Core.Ioc;
 using Snap.Core.Locale;
+using Snap.Core.MixPanel;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
 using Snap.Core.Storage;
-using Snap.Core.Sync;
-using Snap.Core.Sync.Impl;
 using Snap.Core.Tts;
 using SQLite.Net.Interop;
+using Snap.Core.ViewModels;
 using SQLite.Net.Platform.Win32;
 using Xunit;
 
 namespace Program.Tests.SnapCore
 {
     /// <summary>
-    /// One container for all Snap.Core tests (CoreIoc is static): the core's own services, registered
-    /// as the program registers them, over the few platform services a test stands in for.
+    /// One container for all Snap.Core and view model tests (CoreIoc is static): the program's own
+    /// registrations (SnapApplication.Initialize) over the platform services a test stands in for.
     /// </summary>
     public sealed class SnapCoreFixture : IDisposable
     {
@@ -46,64 +49,51 @@ namespace Program.Tests.SnapCore
             Root = Path.Combine(Path.GetTempPath(), "snapcore-" + Path.GetRandomFileName());
             Directory.CreateDirectory(Root);
 
+            // The program's text (Snap.Core.Locale.Strings) has no resources in the build: each key
+            // answers with itself.
+            typeof(Strings).GetField("resourceMan", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new KeyStrings());
+
             CoreIoc.Initialize();
             var p = CoreIoc.Provider;
-            // What the platform registers (073 Setup), stood in for by the test.
+            // What the platform registers before the app (073 Setup's first chance), stood in for by the test.
             p.RegisterSingleton<IAppPaths>(new TempAppPaths(InstalledData.RootPath, Root));
-            p.RegisterSingleton<ISQLitePlatform>(new SQLitePlatformWin32());
+            // SnapModel registers a SQLite platform on Windows and iOS only.
+            p.RegisterSingleton<ISQLitePlatform>(new TestSqlitePlatform());
             // The native Unicode collations are Windows libraries; 053's stub registers none.
             p.RegisterSingleton<ISqliteUnicode>(new StubSqliteUnicode());
-            p.RegisterSingleton<IHardwareInfoProvider>(new NoHardware());
+            // A plain PC: no device of the vendor's, so no licence comes with the hardware.
+            p.RegisterSingleton<IHardwareInfoProvider>(new GenericPc());
             p.RegisterSingleton<IDevice>(new TestDevice());
-            p.RegisterSingleton<ISnapAppIdentitiesDelegate>(new TestIdentities());
             p.RegisterSingleton<IMainThreadDispatcher>(new InlineDispatcher());
-            p.RegisterSingleton<IApplicationInfo>(new TestAppInfo());
+            var appInfo = new TestAppInfo();
+            p.RegisterSingleton<IApplicationInfo>(appInfo);
+            p.RegisterSingleton<IAppInfoProvider>(appInfo);
+            p.RegisterSingleton<ISharedAnalyticsIdProvider>(new TestAnalyticsId());
             p.RegisterSingleton<ILocaleProvider>(new EnglishLocale());
             // No eye tracker: the core's own inert wrapper.
-            p.RegisterSingleton<IEyeControlWrapper>(new EmptyEyeTrackingWrapper());
-            // 006's BritezaAtlasPlayer is not in the build yet; the user holds the factory, no job here calls it.
-            p.RegisterSingleton<IBritezaAtlasPlayerFactory>(new NoAtlasPlayers());
+            p.RegisterSingleton<IEyeTrackingProvider>(new NoEyeTracker());
             p.RegisterSingleton<ISecondaryDisplayService>(new NoSecondaryDisplay());
             p.RegisterSingleton<IApplicationEventService, ActiveApplication>();
             p.RegisterSingleton<IWebConnectionStatusService>(new Offline());
             p.RegisterSingleton<IAudioOutputDeviceCollection>(new EmptyAudioOutputDeviceCollection());
-            p.RegisterSingleton<IAudioPlayerFactory>(new NoAudioPlayers());
+            var noAudio = new NoAudioOutput();
+            p.RegisterSingleton<IAudioPlayerFactory>(noAudio);
+            p.RegisterSingleton<IAudioStreamerFactory>(noAudio);
             p.RegisterSingleton<IBritezaMediaFrameworkAudioOutputDeviceCollection, SnapMediaFrameworkAudioOutputDeviceCollection>();
+            p.RegisterSingleton<INativeAccessController>(new NoNativeAccess());
+            p.RegisterSingleton<IAppStore>(new UnpaidStore());
+            p.RegisterSingleton<IPowerService>(new NoPower());
+            p.RegisterSingleton<IVolumeService>(new NoVolume());
+            p.RegisterSingleton<IFontService>(new SystemFontsOnly());
+            p.RegisterSingleton<IAccessItDeviceFactory>(new NoAccessItDevices());
+            p.RegisterSingleton<IAudioFileService>(noAudio);
+            // The Nuance and Welderia engines' native SDKs are not here: the Nuance stand-in, and a
+            // Welderia SDK with no voices.
+            p.RegisterSingleton<INuanceEngine>(sp => new NetNuanceEngine(sp.GetRequiredService<ITtsLogger>(), null, sp.GetRequiredService<ITtsAudioStreamerFactory>()));
+            p.RegisterSingleton<IWelderiaSdkMethods>(new NoWelderiaSdk());
 
-            // As SnapModel.Initialize registers them.
-            p.RegisterSingleton<IFileStore, FileStore>();
-            p.RegisterSingleton<IGlobalSettings>(_ => GlobalSettings.Factory());
-            p.RegisterSingleton<IHttpClientProvider>(sp => new SnapHttpClientProvider(
-                sp.GetRequiredService<ILogger<SnapHttpClientProvider>>(), sp.GetRequiredService<IGlobalSettings>(), _ => Task.FromResult<string>(null)));
-            p.RegisterSingleton<IAccessMethodTypeService, AccessMethodTypeService>();
-            p.RegisterSingleton<IUserService, LocalUserService>();
-            p.RegisterSingleton<IUserBackupRestoreService, UserBackupRestoreService>();
-            p.TryRegisterSingleton<IZipFileService, ZipFileService>();
-            p.RegisterSingleton<IResourceService, ResourceService>();
-            RegisterInternal<IBundledPageSetService>("Snap.Core.Services.Impl.BundledPageSetService");
-            p.RegisterSingleton<IWebFileDownloadService, WebFileDownloadService>();
-            p.RegisterSingleton<SwitchService>();
-            p.RegisterSingleton<ISwitchHandler>(sp => sp.GetRequiredService<SwitchService>());
-            p.RegisterSingleton<ISwitchService>(sp => sp.GetRequiredService<SwitchService>());
-            p.RegisterSingleton<QuadaDorApi>();
-            p.RegisterSingleton<ISyncServer>(sp => new QuadaDorSyncServer(sp.GetRequiredService<IHttpClientProvider>()));
-            p.RegisterSingleton<QuadaDorLoginHelper>();
-            p.RegisterSingleton<SnapProductHelper>();
-            p.RegisterSingleton<ISnapProductManager, SnapProductManager>();
-            p.RegisterSingleton<IAtlasServicesHttpClientProviderFactory, AtlasServicesHttpClientProviderFactory>();
-            p.RegisterSingleton<ILanguageService, LanguageService>();
-            p.RegisterSingleton<ISymbolService, SymbolService>();
-            p.RegisterSingleton<IKeyboardService, KeyboardService>();
-            p.RegisterSingleton<IEditingContextService, EditingContextService>();
-            p.RegisterSingleton<IUINotificationPublishingService, UINotificationPublishingService>();
-            p.RegisterSingleton<IPackageImportExportService, PackageImportExportService>();
-            p.RegisterSingleton<ISecondaryDisplayRenderer, SecondaryDisplayRenderer>();
-            p.RegisterSingleton<ISecondaryDisplayController, SecondaryDisplayController>();
-            p.RegisterSingleton<ISnapSas, SnapSas>();
-            p.RegisterSingleton<ITtsMngr, TtsMngr>();
-            p.RegisterSingleton<ITtsEngineRegistry, TtsEngineRegistry>();
-            p.RegisterSingleton(sp => new SenseModel(sp.GetRequiredService<ISQLitePlatform>(),
-                sp.GetRequiredService<IAppPaths>().AppRootDir, SQLiteOpenFlags.ReadOnly));
+            // The program's own registrations: SnapApplication's, then SnapModel's.
+            new SnapApplication(new TestIdentities()).Initialize();
             CoreIoc.SetTypeRegistrationCompleted();
         }
 
@@ -113,15 +103,6 @@ namespace Program.Tests.SnapCore
         public string Root { get; }
 
         public void Dispose() => Directory.Delete(Root, true);
-
-        /// <summary>
-        /// For the core's classes that are internal to Snap.Core: registered by name.
-        /// </summary>
-        private static void RegisterInternal<TService>(string implementation) where TService : class
-        {
-            var type = typeof(CoreIoc).Assembly.GetType(implementation, true);
-            CoreIoc.Provider.RegisterSingleton(sp => (TService)ActivatorUtilities.CreateInstance(sp, type));
-        }
 
         /// <summary>
         /// A new page set file made by the core's schema code (home, dashboard and message bar pages).
@@ -183,9 +164,15 @@ namespace Program.Tests.SnapCore
             public void Dispose() { }
         }
 
-        private sealed class NoAudioPlayers : IAudioPlayerFactory
+        private sealed class NoAudioOutput : IAudioPlayerFactory, IAudioStreamerFactory, IAudioFileService
         {
+            public IAudioFile CreateAudioFile(Func<Task<Stream>> getStreamProviderAsync)
+                => throw new NotSupportedException("No audio output in tests.");
+
             public Task<IAudioPlayer> FactoryPlayer(IBritezaMediaFrameworkAudioOutputDeviceCollection audioDeviceCollection, string audioDeviceId)
+                => throw new NotSupportedException("No audio output in tests.");
+
+            public Task<IAudioStreamer> FactoryStreamer(IBritezaMediaFrameworkAudioOutputDeviceCollection audioDeviceCollection, string audioDeviceId, IAudioFormat audioFormat)
                 => throw new NotSupportedException("No audio output in tests.");
         }
 
@@ -203,9 +190,9 @@ namespace Program.Tests.SnapCore
             public string AppRootDir { get; }
         }
 
-        private sealed class NoHardware : IHardwareInfoProvider, IHardwareInfo
+        private sealed class GenericPc : IHardwareInfoProvider, IHardwareInfo
         {
-            public HardwareType HardwareType => HardwareType.Undefined;
+            public HardwareType HardwareType => HardwareType.WindowsGeneric;
             public HardwareIdentifier HardwareIdentifier { get; } = new HardwareIdentifier(HardwareIdentifierSource.ExternalTouch, "");
             public IHardwareInfo GetHardwareInfo() => this;
         }
@@ -235,8 +222,9 @@ namespace Program.Tests.SnapCore
             public string MetacomSubscriptionMonthlyStoreProductId => "";
         }
 
-        private sealed class TestAppInfo : IApplicationInfo
+        private sealed class TestAppInfo : IApplicationInfo, IAppInfoProvider
         {
+            public string AppId => "snap";
             public string GetLocalizedApplicationName() => "Snap";
             public string GetBundleIdentifier() => "snap";
             public Version GetVersion() => new Version(1, 0);
@@ -264,16 +252,156 @@ namespace Program.Tests.SnapCore
             public void RequestMainThreadAction(Action action) => action();
         }
 
-        private sealed class NoAtlasPlayers : IBritezaAtlasPlayerFactory
+        private sealed class NoNativeAccess : INativeAccessController
         {
-            public IBritezaAtlasPlayer Create(IBritezaAtlasPlayerDelegate playerDelegate, IBritezaAtlasRenderer renderer,
-                IBritezaAtlasVideoPlayerService videoPlayerService, IBritezaAtlasPredictionService predictionService,
-                IBritezaAtlasLanguageModel languageModel, IBritezaAtlasTranslationService translationService,
-                IBritezaAtlasOnScreenKeyboardController onScreenKeyboardController, IBritezaAtlasTextCaretService textCaretService,
-                IBritezaAtlasMousePointerService mousePointerService, IBritezaAtlasSoundManager soundManager,
-                IBritezaAtlasSettings settings, IBritezaAtlasFontService fontService, IBritezaAtlasLauncherService launcherService,
-                IBritezaAtlasNotificationService notificationService, IBritezaAtlasLogger logger)
-                => throw new NotSupportedException("The Atlas player is not in the build.");
+            public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+            public bool IsNativeAccessSupported => false;
+            public bool IsNativeAccessEnabled => false;
+            public Task<bool> SetNativeAccessEnabled(bool enabled, bool tryStartIfNotRunning = false) => Task.FromResult(false);
+        }
+
+        /// <summary>
+        /// A store where nothing is bought: no products, no purchase goes through.
+        /// </summary>
+        private sealed class UnpaidStore : IAppStore
+        {
+            public event OnTransactionEvent TransactionCompleted { add { } remove { } }
+            public event OnTransactionFailed TransactionFailed;
+            public event OnTransactionEvent TransactionInProgress { add { } remove { } }
+            public event OnRestoreCompleted RestoreCompleted { add { } remove { } }
+            public event OnRestoreFailed RestoreFailed;
+            public bool CanShowStore => false;
+            public Task<bool> IsProductPurchasedAsync(string productId) => Task.FromResult(false);
+            public Task<ProductRequestResult> RequestProductsAsync(IEnumerable<string> productIds) =>
+                Task.FromResult(new ProductRequestResult(Array.Empty<StoreProduct>(), false, "No store"));
+
+            public Task PurchaseProductAsync(string productId)
+            {
+                TransactionFailed?.Invoke(productId, false, false, "No store");
+                return Task.CompletedTask;
+            }
+
+            public Task RestorePurchasesAsync()
+            {
+                RestoreFailed?.Invoke("No store", false);
+                return Task.CompletedTask;
+            }
+
+            public Task<Version> GetOriginalApplicationVersionAsync() => Task.FromResult(new Version(1, 0));
+        }
+
+        private sealed class NoPower : IPowerService
+        {
+            public IPowerUiDelegate Delegate { get; set; }
+            public Task RequestShutdown() => Task.CompletedTask;
+            public Task RequestRestart() => Task.CompletedTask;
+            public Task RequestSleep() => Task.CompletedTask;
+        }
+
+        private sealed class NoWelderiaSdk : IWelderiaSdkMethods
+        {
+            public string Version => "0";
+            public void Initialize(uint userId, uint password, string license) { }
+            public IEnumerable<string> EnumerateVoices(string directory) => Array.Empty<string>();
+            public string GetVoiceLanguage(string uid) => null;
+            public string GetVoiceFriendlyName(string uid) => null;
+            public string GetVoiceVersion(string uid) => null;
+            public string GetVoicePreviewText(string uid) => null;
+            public string GetVoiceDataLocation(string uid) => null;
+            public VoiceGender GetVoiceGender(string uid) => default;
+            public VoiceAge GetVoiceAge(string uid) => default;
+            public VoiceQuality GetVoiceQuality(string uid) => default;
+            public IWelderiaSdkVoice LoadVoice(string uid) => null;
+        }
+
+        private sealed class TestAnalyticsId : ISharedAnalyticsIdProvider
+        {
+            private string _id;
+
+            public string GetOrCreate(string seedValue) =>
+                _id ??= string.IsNullOrEmpty(seedValue) ? Guid.NewGuid().ToString() : seedValue;
+        }
+
+        /// <summary>
+        /// No audio devices: every device reads full volume, unmuted, and nothing changes.
+        /// </summary>
+        private sealed class NoVolume : IVolumeService
+        {
+            public void RegisterForVolumeChangeNotifications(string deviceId, IVolumeChangedHandler volumeChangedHandler) { }
+            public void UnregisterForVolumeChangeNotifications(string deviceId, IVolumeChangedHandler volumeChangedHandler) { }
+            public bool GetDeviceMute(string deviceId) => false;
+            public void SetDeviceMute(string deviceId, bool mute) { }
+            public float GetDeviceVolume(string deviceId) => 1;
+            public void SetDeviceVolume(string deviceId, float volume) { }
+        }
+
+        /// <summary>
+        /// Answers each text key with the key itself.
+        /// </summary>
+        private sealed class KeyStrings : ResourceManager
+        {
+            public override string GetString(string name) => name;
+            public override string GetString(string name, CultureInfo culture) => name;
+        }
+
+        /// <summary>
+        /// No fonts bundled with the app: a family is used by its name.
+        /// </summary>
+        private sealed class SystemFontsOnly : IFontService
+        {
+            public IEnumerable<string> AppFontFamilies => Array.Empty<string>();
+            public IEnumerable<string> SystemFontFamilies => Array.Empty<string>();
+            public IEnumerable<string> DistinctSystemFontFamilies => Array.Empty<string>();
+            public string GetBestMatchingFontId(string familyName, bool bold) => string.IsNullOrEmpty(familyName) ? "Segoe" : familyName;
+            public string GetAppFamilyFontPath(string familyName) => null;
+        }
+
+        /// <summary>
+        /// No AccessIt switch interface is attached.
+        /// </summary>
+        private sealed class NoAccessItDevices : IAccessItDeviceFactory
+        {
+            public Task<IAccessItDevice> FactoryDeviceFromIdAsync(string id) => Task.FromResult<IAccessItDevice>(null);
+            public Task<IAccessItDeviceScanner> FactoryDeviceScannerAsync() => Task.FromResult<IAccessItDeviceScanner>(null);
+        }
+
+        private sealed class NoEyeTracker : IEyeTrackingProvider
+        {
+            public IEyeControlWrapper GetOrCreateEyeTracker() => new EmptyEyeTrackingWrapper();
+        }
+
+        /// <summary>
+        /// The SQLite platform, less the restart SnapModel makes at start (shutdown, serialized
+        /// mode, initialize): other test collections hold connections open in this process, and
+        /// the bundled library is built serialized already.
+        /// </summary>
+        private sealed class TestSqlitePlatform : ISQLitePlatform
+        {
+            private readonly SQLitePlatformWin32 _platform = new SQLitePlatformWin32();
+
+            public TestSqlitePlatform() => SQLiteApi = NoRestartApi.Wrap(_platform.SQLiteApi);
+
+            public ISQLiteApi SQLiteApi { get; }
+            public IStopwatchFactory StopwatchFactory => _platform.StopwatchFactory;
+            public IReflectionService ReflectionService => _platform.ReflectionService;
+            public IVolatileService VolatileService => _platform.VolatileService;
+        }
+
+        private class NoRestartApi : DispatchProxy
+        {
+            private ISQLiteApi _api;
+
+            public static ISQLiteApi Wrap(ISQLiteApi api)
+            {
+                var proxy = Create<ISQLiteApi, NoRestartApi>();
+                ((NoRestartApi)(object)proxy)._api = api;
+                return proxy;
+            }
+
+            protected override object Invoke(MethodInfo method, object[] args) =>
+                method.Name is nameof(ISQLiteApi.Shutdown) or nameof(ISQLiteApi.Config) or nameof(ISQLiteApi.Initialize)
+                    ? Result.OK
+                    : method.Invoke(_api, args);
         }
     }
 

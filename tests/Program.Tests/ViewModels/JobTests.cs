@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Briteza.Access;
+using Program.Tests.SnapCore;
+using Snap.Core.Commands;
+using Snap.Core.Common;
+using Snap.Core.EntityModel;
+using Snap.Core.Ioc;
+using Snap.Core.Services;
+using Snap.Core.Services.Impl;
+using Snap.Core.ViewModels.Common;
+using Snap.Core.ViewModels.Content;
+using Snap.Core.ViewModels.DataTracking;
+using Snap.Core.ViewModels.Editor.Button;
+using Snap.Core.ViewModels.Editor.Button.Content;
+using Snap.Core.ViewModels.Editor.Page;
+using Xunit;
+
+namespace Program.Tests.ViewModels
+{
+    /// <summary>
+    /// One test per job a user does through the view models, on the program's own application
+    /// object and its Snap view model.
+    /// </summary>
+    [Collection(SnapCoreCollection.Name)]
+    public class JobTests
+    {
+        private readonly SnapCoreFixture _fixture;
+
+        public JobTests(SnapCoreFixture fixture) => _fixture = fixture;
+
+        [Fact]
+        public void SelectingAButtonPutsItsWordInTheMessageBar()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            SnapCoreFixture.AddButton(pageSet, pageSet.Navigator.CurrentPage, "Hello", 0, new DoMessage());
+            var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
+
+            Elements<ButtonElementViewModel>(snap.PageSetViewModel.PagesViewModel.CurrentPageViewModel).Single().Tapped.Execute(AccessMethodType.Touch);
+
+            var messageWindow = Elements<MessageWindowElementViewModel>(snap.PageSetViewModel.MessageBarViewModel).Single().MessageWindowViewModel;
+            Assert.Equal("Hello", messageWindow.Label.Trim());
+        }
+
+        [Fact]
+        public void ALabelChangedInTheButtonEditorIsSaved()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            SnapCoreFixture.AddButton(pageSet, home, "hello", 0, new DoMessage());
+            var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
+
+            snap.TopBarViewModel.SettingsButtonData.SingleTappedCommand.Execute();
+            Elements<ButtonElementViewModel>(snap.PageSetViewModel.PagesViewModel.CurrentPageViewModel).Single().Tapped.Execute(AccessMethodType.Touch);
+            var content = (ButtonEditorContentViewModel)((ButtonEditorPanelViewModel)snap.EditorPanelViewModel.EditorViewModel).EditorViewModel;
+            ((ActionButtonEditorViewModel)content.ContentTypeEditorViewModel).ButtonContentSubEditorViewModel.ContentEditorViewModel.Label = "goodbye";
+            snap.TopBarViewModel.DoneButtonData.SingleTappedCommand.Execute();
+
+            using var reopened = new PageSet(pageSet.FilePath);
+            Assert.Equal("goodbye", reopened.LoadPage(home.UniqueId, false).Buttons.Single().Label);
+        }
+
+        [Fact]
+        public void ThePageImportWizardImportsThePagesOfALocalPackage()
+        {
+            var source = _fixture.NewCurrentUser().PageSet;
+            var food = source.FactoryPage(PageType.Grid, "Food");
+            SnapCoreFixture.AddButton(source, food, "apple", 0, new DoMessage());
+            var package = Path.Combine(_fixture.Root, Path.GetRandomFileName() + LocalUserService.PageBundleFileExtension);
+            Exception failure = null;
+            CoreIoc.Provider.Resolve<IPackageImportExportService>().ExportPagesToStream(source, new[] { food.UniqueId }, "Food", "",
+                () => File.Create(package), CancellationToken.None, new ConcreteProgressOperationCallback(1, null, (_, error) => failure = error));
+            Assert.Null(failure);
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
+
+            snap.TopBarViewModel.SettingsButtonData.SingleTappedCommand.Execute();
+            snap.EditorPanelViewModel.EditorPanelMode = EditorPanelMode.Page;
+            var pagePanel = (PageEditorPanelViewModel)snap.EditorPanelViewModel.EditorViewModel;
+            pagePanel.SelectedCategory = pagePanel.Categories.Single(c => c.Value == PageEditorCategory.ImportExport);
+            var importExport = (PageImportExportViewModel)pagePanel.EditorViewModel;
+            importExport.ImportCommand.Execute();
+            importExport.ImportSourceChooserViewModel.LocalCommand.Execute(null);
+            var wizard = (ImportPagesWizardViewModel)CoreIoc.Provider.Resolve<IDialogPresenter>().CurrentDialog.Dialog;
+            var local = (ImportPagesLocalViewModel)wizard.CurrentPage.ViewModel;
+            local.ImportFilePath = package;
+            local.ImportFileStreamProvider = () => File.OpenRead(package);
+            wizard.NextCommand.Execute();
+            wizard.NextCommand.Execute();
+            Assert.True(SpinWait.SpinUntil(() => wizard.NextEnabled, TimeSpan.FromSeconds(10)));
+            wizard.NextCommand.Execute();
+            snap.TopBarViewModel.DoneButtonData.SingleTappedCommand.Execute();
+
+            Assert.Equal("apple", pageSet.LoadPage(food.UniqueId, false).Buttons.Single().Label);
+        }
+
+        [Fact]
+        public async Task ASearchFindsAButtonOnALinkedPage()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            var food = pageSet.FactoryPage(PageType.Grid, "Food");
+            SnapCoreFixture.AddButton(pageSet, home, "Food", 0, new Link { LinkedPageId = food.UniqueId });
+            var apple = SnapCoreFixture.AddButton(pageSet, food, "apple", 0, new DoMessage());
+            var topBar = CoreIoc.Provider.Resolve<SnapViewModel>().TopBarViewModel;
+
+            topBar.SearchButtonData.SingleTappedCommand.Execute();
+            var search = topBar.SearchViewModel;
+            search.SearchTerm = "apple";
+            await search.SearchTask;
+            var found = Assert.Single(search.Results);
+            search.StartNavigationCommand.Execute(found);
+
+            Assert.Equal("apple", found.ButtonLabel);
+            Assert.Equal(apple.Id, pageSet.SearchEngine.SearchResult.TargetButtonId);
+            Assert.Equal(PageSetMode.Search, pageSet.Mode);
+        }
+
+        [Fact]
+        public void PickingYesterdayInTheDataTrackingViewSetsTheUsersCountingPeriod()
+        {
+            var user = _fixture.NewCurrentUser();
+            var topBar = CoreIoc.Provider.Resolve<SnapViewModel>().TopBarViewModel;
+
+            topBar.DataTrackingButtonData.SingleTappedCommand.Execute();
+            var flyout = (DataTrackingFlyoutViewModel)CoreIoc.Provider.Resolve<IDialogPresenter>().CurrentDialog.Dialog;
+            var tracking = flyout.MainViewModel;
+            tracking.ShowTimeRangePickerCommand.Execute();
+            var picker = tracking.TimeRangeShortcutPickerViewModel;
+            picker.SelectItemCommand.Execute(picker.ValueOptions.Single(o => o.Value == TimeRangeShortcut.Yesterday));
+            flyout.CloseCommand.Execute();
+
+            Assert.Equal(ButtonUsageCountViewMode.Range, tracking.ViewMode);
+            Assert.Equal(DateTime.Today.AddDays(-1), user.ButtonUsageCountPeriodStart.ToLocalTime());
+            Assert.Equal(DateTime.Today.AddDays(-1), user.ButtonUsageCountPeriodEnd.ToLocalTime().Date);
+        }
+
+        /// <summary>
+        /// The view models of a page's grid elements.
+        /// </summary>
+        private static T[] Elements<T>(IPageViewModel page) =>
+            ((PageViewModel)page).GridViewModel.GridElementViewModels.Select(e => e.ElementViewModel).OfType<T>().ToArray();
+    }
+}
