@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using System.Resources;
 using System.Threading;
 using System.Threading.Tasks;
 using Briteza.AccessIt;
@@ -48,10 +47,6 @@ namespace Program.Tests.SnapCore
         {
             Root = Path.Combine(Path.GetTempPath(), "snapcore-" + Path.GetRandomFileName());
             Directory.CreateDirectory(Root);
-
-            // The program's text (Snap.Core.Locale.Strings) has no resources in the build: each key
-            // answers with itself.
-            typeof(Strings).GetField("resourceMan", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new KeyStrings());
 
             CoreIoc.Initialize();
             var p = CoreIoc.Provider;
@@ -333,15 +328,6 @@ namespace Program.Tests.SnapCore
             public void SetDeviceMute(string deviceId, bool mute) { }
             public float GetDeviceVolume(string deviceId) => 1;
             public void SetDeviceVolume(string deviceId, float volume) { }
-        }
-
-        /// <summary>
-        /// Answers each text key with the key itself.
-        /// </summary>
-        private sealed class KeyStrings : ResourceManager
-        {
-            public override string GetString(string name) => name;
-            public override string GetString(string name, CultureInfo culture) => name;
         }
 
         /// <summary>
