@@ -5,11 +5,16 @@ namespace ProjectSys
 {
     /// <summary>
     /// An open project file: its pages and the media it embeds. The store's root is the root
-    /// project; pages lie in projects and plain folders.
+    /// project; pages lie in projects and plain folders, media records in the root project.
     /// </summary>
     public class MpsManager : DataManager.DataManager
     {
-        public MpsMediaCacheManager MediaManager { get; } = new MpsMediaCacheManager();
+        public MpsManager()
+        {
+            MediaManager = new MpsMediaCacheManager(this);
+        }
+
+        public MpsMediaCacheManager MediaManager { get; }
 
         /// <summary>
         /// The top project of the file; null while no file is open.
@@ -53,6 +58,9 @@ namespace ProjectSys
 
                 case MpsPage.PageObjectTypeID:
                     return new MpsPage();
+
+                case MediaDataRecord.MediaObjectTypeID:
+                    return new MediaDataRecord();
 
                 default:
                     return base.CreateRecord(objectType);

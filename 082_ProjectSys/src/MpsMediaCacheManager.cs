@@ -1,19 +1,32 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using DataManager;
+using System.Linq;
 
 namespace ProjectSys
 {
     /// <summary>
     /// The media (images, sounds, video) a project embeds or links, looked up by reference name.
     /// Each embedded item is a media record under a reference name that the atoms store; the atoms
-    /// that use an item register their reference path.
+    /// that use an item register their reference path. The media records lie in the root project of
+    /// the manager's open store, so Save writes them and Open finds them again; while no store is
+    /// open they are kept here only.
     /// </summary>
     public class MpsMediaCacheManager
     {
+        private readonly MpsManager _manager;
         private readonly Dictionary<string, MediaDataRecord> _records = new Dictionary<string, MediaDataRecord>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, HashSet<string>> _references = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
+
+        public MpsMediaCacheManager(MpsManager manager)
+        {
+            _manager = manager;
+        }
+
+        /// <summary>
+        /// The media records of the open store's root project, or those kept here while none is open.
+        /// </summary>
+        private IEnumerable<MediaDataRecord> Records => _manager?.RootProject != null ? _manager.RootProject.OfType<MediaDataRecord>() : _records.Values;
 
         /// <summary>
         /// Embeds the file's data in a new media record and returns the record's reference name.
@@ -25,11 +38,9 @@ namespace ProjectSys
             var record = new MediaDataRecord
             {
                 Name = refName,
-                RecordID = _records.Count + 1,
                 MediaName = mediaName ?? Path.GetFileName(fileName)
             };
-            record.AddAltStream(new DataRecord.AltStream(File.ReadAllBytes(fileName), RecordCompressionEnum.None));
-            _records[refName] = record;
+            Add(record, File.ReadAllBytes(fileName));
             return refName;
         }
 
@@ -46,11 +57,9 @@ namespace ProjectSys
             var record = new MediaDataRecord
             {
                 Name = refName,
-                RecordID = _records.Count + 1,
                 MediaName = mediaName
             };
-            record.AddAltStream(new DataRecord.AltStream(imageData, RecordCompressionEnum.None));
-            _records[refName] = record;
+            Add(record, imageData);
             return refName;
         }
 
@@ -60,7 +69,8 @@ namespace ProjectSys
         /// </summary>
         public MediaDataRecord GetRecordByRefName(string refName, out string fileName)
         {
-            if (!string.IsNullOrEmpty(refName) && _records.TryGetValue(refName, out var record))
+            var record = string.IsNullOrEmpty(refName) ? null : Records.FirstOrDefault(r => string.Equals(r.Name, refName, StringComparison.OrdinalIgnoreCase));
+            if (record != null)
             {
                 fileName = record.MediaName;
                 return record;
@@ -85,7 +95,7 @@ namespace ProjectSys
         /// </summary>
         public byte[] GetMediaData(string fileName)
         {
-            foreach (var record in _records.Values)
+            foreach (var record in Records)
             {
                 if (record.MediaName == fileName && record.AltStreamCount > 0)
                 {
@@ -110,6 +120,22 @@ namespace ProjectSys
             }
 
             paths.Add(refPath);
+        }
+
+        /// <summary>
+        /// Gives the record its data and puts it in the open store's root project (which assigns
+        /// its record ID), or keeps it here while no store is open.
+        /// </summary>
+        private void Add(MediaDataRecord record, byte[] data)
+        {
+            if (_manager?.RootProject != null)
+                _manager.AddRecord(_manager.RootProject, record);
+            else
+            {
+                record.RecordID = _records.Count + 1;
+                _records[record.Name] = record;
+            }
+            record.SetMedia(data);
         }
     }
 }

@@ -56,5 +56,37 @@ namespace Program.Tests.AtlasEngine
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void EmbeddedMedia_SavedAndReopened_GivesItsDataBackByReferenceName()
+        {
+            string id = Guid.NewGuid().ToString("N");
+            string file = Path.Combine(Path.GetTempPath(), "atlas engine " + id + ".bpf");
+            string media = Path.Combine(Path.GetTempPath(), "chime " + id + ".wav");
+            try
+            {
+                File.WriteAllBytes(media, new byte[] { 1, 2, 3, 4 });
+                var manager = new MpsManager();
+                Assert.True(manager.Open(file, FileAccess.ReadWrite));
+                manager.AddRecord(manager.RootProject, new MpsPage("Home"));
+                string refName = manager.MediaManager.CreateEmbeddedLink(media, null, EmbeddingLinkCreateOptions.None);
+                Assert.True(manager.RootProject.Save());
+                manager.Close();
+
+                var reopened = new MpsManager();
+                Assert.True(reopened.Open(file, FileAccess.Read));
+                Assert.NotNull(reopened.MediaManager.GetRecordByRefName(refName, out string fileName));
+                Assert.Equal("chime " + id + ".wav", fileName);
+                Assert.Equal(new byte[] { 1, 2, 3, 4 }, reopened.MediaManager.GetMediaData(fileName));
+                Assert.Equal(1, reopened.GetTotalNumPages());
+                Assert.Equal("Home", reopened.FindFirstPage(true).Name);
+                reopened.Close();
+            }
+            finally
+            {
+                File.Delete(file);
+                File.Delete(media);
+            }
+        }
     }
 }
