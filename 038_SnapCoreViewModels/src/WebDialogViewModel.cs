@@ -4,7 +4,7 @@ using MvvmCross.Commands;
 using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
 
-namespace Snap.Core.ViewModels
+namespace Snap.Core.ViewModels.Common
 {
     /// <summary>
     /// The view model for a modal dialog that shows a web page.

@@ -4,7 +4,7 @@ using Snap.Core.Ioc;
 using System.Linq.Expressions;
 using Snap.Core.ViewModels.Common;
 
-namespace Snap.Core.ViewModels.ModalWindows
+namespace Snap.Core.ViewModels.Common
 {
     public class TimePickerDialogViewModel : ModalViewModel, ILocalizable
     {
