@@ -54,11 +54,6 @@ namespace PelteMex.AppManager
             return OpResult.Continue;
         }
 
-        public override OpResult OnKeyDown(KeyEventArgs e, ref IOp newOp)
-        {
-            return e.KeyCode == Keys.Escape ? OpResult.Finished : OpResult.Continue;
-        }
-
         public override void Cancel(OpCancelReason reason)
         {
             _pressed = false;

@@ -43,11 +43,6 @@ namespace PelteMex.AppManager
             return OpResult.Continue;
         }
 
-        public override OpResult OnKeyDown(KeyEventArgs e, ref IOp newOp)
-        {
-            return e.KeyCode == Keys.Escape ? OpResult.Finished : OpResult.Continue;
-        }
-
         private static void ClearScanOrder(AtomOpen container)
         {
             foreach (var child in container.Children)

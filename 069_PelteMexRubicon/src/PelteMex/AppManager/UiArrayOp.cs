@@ -95,15 +95,6 @@ namespace PelteMex.AppManager
             return OpResult.EndOp;
         }
 
-        public override OpResult OnKeyDown(KeyEventArgs e, ref IOp newOp)
-        {
-            if (e.KeyCode != Keys.Escape)
-                return OpResult.Continue;
-
-            Cancel(OpCancelReason.EscapePressed);
-            return OpResult.Finished;
-        }
-
         public override void Cancel(OpCancelReason reason)
         {
             if (_source != null)

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using PelteMex.AtlasCore.Base.Input;
+using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.Atom;
 using PelteMex.Rubicon.Drawing.AtomRenderers.RenderData;
 using PelteMex.Rubicon.Drawing.Commands;
@@ -117,7 +118,17 @@ namespace PelteMex.AppManager
 
         public virtual OpResult OnMouseWheel(MouseEventArgs e, ref IOp newOp) => OpResult.Continue;
 
-        public virtual OpResult OnKeyDown(KeyEventArgs e, ref IOp newOp) => OpResult.Continue;
+        /// <summary>
+        /// Escape cancels the op and ends it; other keys are ignored.
+        /// </summary>
+        public virtual OpResult OnKeyDown(KeyEventArgs e, ref IOp newOp)
+        {
+            if (e.KeyCode != Keys.Escape)
+                return OpResult.Continue;
+
+            Cancel(OpCancelReason.EscapePressed);
+            return OpResult.Finished;
+        }
 
         public virtual OpResult OnKeyPress(KeyPressEventArgs e, ref IOp newOp) => OpResult.Continue;
 

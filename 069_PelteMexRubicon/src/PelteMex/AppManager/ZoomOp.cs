@@ -31,11 +31,6 @@ namespace PelteMex.AppManager
             return OpResult.Continue;
         }
 
-        public override OpResult OnKeyDown(KeyEventArgs e, ref IOp newOp)
-        {
-            return e.KeyCode == Keys.Escape ? OpResult.Finished : OpResult.Continue;
-        }
-
         private void ZoomBy(float step)
         {
             var page = DesignMode.Owner.MainWindow.CurrentPage;
