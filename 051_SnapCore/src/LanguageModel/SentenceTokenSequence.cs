@@ -88,16 +88,30 @@ public class SentenceTokenSequence : MultilingualTokenSequence<SentenceToken>
                 }
             }
 
-            // DE19837, as MoveTrailingWhitespace has it for the older insert path: words put in
-            // right after a word's trailing whitespace take the separator in place of the last
-            // whitespace before them; that word's sentence is laid out again without it.
+            // DE19837, as MoveTrailingWhitespace has it for the older insert path: of the trailing
+            // whitespace of the word before words put in, what stands from the index on goes after
+            // the new words, and of what stands before it the separator takes the last one's place
+            // or, past a line break, all of it goes on to the new words' start. That word's
+            // sentence is laid out again.
+            var whitespaceAt = joinedWord == null && wordTokens.Count > 0 ? GetWhitespaceAndPreceedingTokenAtIndex(characterIndex) : null;
             var whitespaceBefore = joinedWord == null && wordTokens.Count > 0 ? GetWhitespaceAndPreceedingTokenAtIndex(characterIndex - 1) : null;
-            if (whitespaceBefore != null && whitespaceBefore.Item1.Edge == WhitespaceEdge.Trailing &&
-                languageModel.GetSeparator(whitespaceBefore.Item2, wordTokens.First()).Length > 0 &&
-                !languageModel.AreSeparatedWithLineBreaks(whitespaceBefore.Item2, wordTokens.First()))
+            var wordBefore = whitespaceAt?.Item1.Edge == WhitespaceEdge.Trailing ? whitespaceAt.Item2
+                : whitespaceBefore?.Item1.Edge == WhitespaceEdge.Trailing ? whitespaceBefore.Item2 : null;
+            if (wordBefore != null && languageModel.GetSeparator(wordBefore, wordTokens.First()).Length > 0)
             {
                 var wordSentenceIndex = GetTokenIndexForCharacterAtIndex(characterIndex - 1, out _);
-                whitespaceBefore.Item2.RemoveAttachment(whitespaceBefore.Item1);
+                var trailing = wordBefore.GetWhitespace(WhitespaceEdge.Trailing).ToList();
+                var split = wordBefore == whitespaceAt?.Item2 ? trailing.IndexOf(whitespaceAt.Item1) : trailing.IndexOf(whitespaceBefore.Item1) + 1;
+                var lineBroken = languageModel.AreSeparatedWithLineBreaks(wordBefore, wordTokens.First());
+                for (var i = 0; i < trailing.Count; i++)
+                {
+                    if (i >= split || i == split - 1 || lineBroken)
+                        wordBefore.RemoveAttachment(trailing[i]);
+                    if (i >= split)
+                        wordTokens.Last().AddAttachment(trailing[i]);
+                    else if (lineBroken)
+                        wordTokens.First().AddAttachment(trailing[i] is LineBreak ? new LineBreak(WhitespaceEdge.Leading) : new Whitespace(WhitespaceEdge.Leading));
+                }
                 Append(RemoveLast(Count - wordSentenceIndex));
             }
 

@@ -102,6 +102,38 @@ namespace Program.Tests.SnapCore
             messageWindow.SetCaretPosition(2);
             messageWindow.InsertText("really", false);
             Assert.Equal("I really want ", messageWindow.Text);
+
+            // Inside a word the space put in before the new word splits it there, so the word
+            // goes in between its two parts.
+            messageWindow.Clear();
+            messageWindow.InsertText("I want", false);
+            messageWindow.SetCaretPosition(4);
+            to.PerformButtonActions();
+            Assert.Equal("I wa to nt", messageWindow.Text);
+            messageWindow.Clear();
+            messageWindow.InsertText("I want", false);
+            messageWindow.SetCaretPosition(4);
+            messageWindow.InsertText("to", false);
+            Assert.Equal("I wa to nt ", messageWindow.Text);
+
+            // With the caret on the space key's space, an image button's word (want keeps its
+            // image from above) goes in before it and the space goes on after the word.
+            messageWindow.Clear();
+            messageWindow.InsertCharacters(new[] { "I" }, pageSet.LanguageModel, false, false);
+            CoreIoc.Provider.Resolve<IKeyboardService>().KeyDown(new InjectedKey { Key = KeyCode.Space });
+            messageWindow.SetCaretPosition(1);
+            want.PerformButtonActions();
+            Assert.Equal("I want ", messageWindow.Text);
+
+            // After a line break the separator stays between the words and the line break goes
+            // on to the new word's start; undo takes back only the typed letter.
+            messageWindow.Clear();
+            messageWindow.InsertCharacters(new[] { "I" }, pageSet.LanguageModel, false, false);
+            CoreIoc.Provider.Resolve<IKeyboardService>().KeyDown(new InjectedKey { Key = KeyCode.Enter });
+            messageWindow.InsertCharacters(new[] { "w" }, pageSet.LanguageModel, false, false);
+            Assert.Equal("I \nw", messageWindow.Text);
+            messageWindow.Undo();
+            Assert.Equal("I\n", messageWindow.Text);
         }
 
         [Fact]

@@ -552,7 +552,8 @@ namespace Snap.Core.DataModel.Impl
         // touches (typing always passes it, a word put in only over a selection). Words put into
         // an empty message take the active language model. Afterwards the symbol tokens follow
         // the sentences and, with reevaluate, prediction, inflection and word editing are reset;
-        // reevaluate also makes the edit one undo step.
+        // reevaluate also makes the edit one undo step. Without it (typing) the editing state the
+        // caller captured may commit, so the typed batch is its own undo step.
         private void PerformOperationAtTextCaret(bool insertionPossible, bool reevaluate, Action operation)
         {
             PerformOperationAtTextCaret(insertionPossible, reevaluate, (start, end) =>
@@ -587,6 +588,7 @@ namespace Snap.Core.DataModel.Impl
                 SynchronizeSymbolTokens();
                 OnUpdateTokens();
                 SetCaret(_caret, reevaluate, reevaluate, reevaluate);
+                if (_editingState != null) _editingState.CanCommit = true;
             });
         }
 
@@ -594,7 +596,8 @@ namespace Snap.Core.DataModel.Impl
         // is at the end of the text, the caret index, the index the edit lands at and, with
         // computeText, the message text. Afterwards the sentences are laid out again, the symbol
         // tokens follow them and the caret moves by the change in text length; updateCaret decides
-        // whether that move resets prediction, inflection and word editing.
+        // whether that move resets prediction, inflection and word editing. The editing state the
+        // caller captured may commit, so a whitespace key is its own undo step.
         private void PerformOperationAtTextCaret(bool computeText, bool updateCaret, Action<bool, int, int, string> operation)
         {
             var textLength = _sentences.Text.GetCodePointLength();
@@ -604,6 +607,7 @@ namespace Snap.Core.DataModel.Impl
             _sentences.Append(_sentences.RemoveLast(_sentences.Count));
             SynchronizeSymbolTokens();
             OnUpdateTokens();
+            if (_editingState != null) _editingState.CanCommit = true;
             SetCaret(TextCaret.Advance(Caret, _sentences.Text.GetCodePointLength() - textLength), updateCaret, updateCaret, updateCaret);
         }
 
@@ -695,10 +699,11 @@ namespace Snap.Core.DataModel.Impl
         }
 
         // Gives the whitespace to the last word that starts before the code-point index, on the
-        // whitespace's edge, and lays the sentences out again from that word's sentence on. With no
-        // word before the index, or with whitespace (the model's separator too) already at the
-        // index or just before it, nothing is added, and a caret at the index goes back one, so a
-        // caller that steps its caret past the space it asked for keeps its place.
+        // whitespace's edge, and lays the sentences out again from that word's sentence on; an
+        // index inside that word splits it there into two words instead. With no word before the
+        // index, or with whitespace (the model's separator too) already at the index or just
+        // before it, nothing is added, and a caret at the index goes back one, so a caller that
+        // steps its caret past the space it asked for keeps its place.
         private void AddWhitespace(SentenceTokenSequence sentences, IWhitespace whitespace, int characterIndex)
         {
             var whitespaceStands = sentences.GetWhitespaceAtIndex(characterIndex) != null || sentences.GetWhitespaceAtIndex(characterIndex - 1) != null;
@@ -707,7 +712,13 @@ namespace Snap.Core.DataModel.Impl
                 var sentenceStart = sentences.GetRangeInTextForTokenAtIndex(s).Location;
                 for (var t = sentences[s].Count - 1; t >= 0; t--)
                 {
-                    if (sentenceStart + sentences[s].GetRangeInTextForTokenAtIndex(t).Location < characterIndex)
+                    var range = sentences[s].GetRangeInTextForTokenAtIndex(t).Offset(sentenceStart);
+                    if (range.Location < characterIndex && characterIndex < range.Location + range.Length)
+                    {
+                        sentences.CommitInsert(new AttributedString(whitespace.Value), characterIndex);
+                        return;
+                    }
+                    if (range.Location < characterIndex)
                     {
                         sentences[s][t].AddAttachment(whitespace);
                         sentences.Append(sentences.RemoveLast(sentences.Count - s));
