@@ -34,14 +34,7 @@ namespace ProjectSys
         /// </summary>
         public string CreateEmbeddedLink(string fileName, string mediaName, EmbeddingLinkCreateOptions options)
         {
-            var refName = Guid.NewGuid().ToString("N");
-            var record = new MediaDataRecord
-            {
-                Name = refName,
-                MediaName = mediaName ?? Path.GetFileName(fileName)
-            };
-            Add(record, File.ReadAllBytes(fileName));
-            return refName;
+            return Add(mediaName ?? Path.GetFileName(fileName), File.ReadAllBytes(fileName));
         }
 
         /// <summary>
@@ -53,14 +46,7 @@ namespace ProjectSys
             if (imageData == null || imageData.Length == 0)
                 return string.Empty;
 
-            var refName = Guid.NewGuid().ToString("N");
-            var record = new MediaDataRecord
-            {
-                Name = refName,
-                MediaName = mediaName
-            };
-            Add(record, imageData);
-            return refName;
+            return Add(mediaName, imageData);
         }
 
         /// <summary>
@@ -98,11 +84,7 @@ namespace ProjectSys
             foreach (var record in Records)
             {
                 if (record.MediaName == fileName && record.AltStreamCount > 0)
-                {
-                    byte[] data = null;
-                    record.GetAltStream(0).Load((reader, _) => { data = reader.ReadBytes((int)reader.BaseStream.Length); return true; }, null);
-                    return data;
-                }
+                    return record.GetAltStream(0).GetData();
             }
 
             return null;
@@ -123,11 +105,17 @@ namespace ProjectSys
         }
 
         /// <summary>
-        /// Gives the record its data and puts it in the open store's root project (which assigns
-        /// its record ID), or keeps it here while no store is open.
+        /// Makes a media record of the name and data under a new reference name, puts it in the
+        /// open store's root project (which assigns its record ID), or keeps it here while no store
+        /// is open, and returns the reference name.
         /// </summary>
-        private void Add(MediaDataRecord record, byte[] data)
+        private string Add(string mediaName, byte[] data)
         {
+            var record = new MediaDataRecord
+            {
+                Name = Guid.NewGuid().ToString("N"),
+                MediaName = mediaName
+            };
             if (_manager?.RootProject != null)
                 _manager.AddRecord(_manager.RootProject, record);
             else
@@ -136,6 +124,7 @@ namespace ProjectSys
                 _records[record.Name] = record;
             }
             record.SetMedia(data);
+            return record.Name;
         }
     }
 }

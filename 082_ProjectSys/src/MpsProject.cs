@@ -82,16 +82,7 @@ namespace ProjectSys
         /// </summary>
         public byte[] LoadThumbnailRaw()
         {
-            if (!HasThumbnail())
-                return null;
-
-            byte[] data = null;
-            GetAltStream(ThumbnailStream).Load((reader, tag) =>
-            {
-                data = reader.ReadBytes((int)reader.BaseStream.Length);
-                return true;
-            }, null);
-            return data;
+            return HasThumbnail() ? GetAltStream(ThumbnailStream).GetData() : null;
         }
 
         public bool HasThumbnail()

@@ -133,10 +133,9 @@ namespace DataManager
             /// </summary>
             public bool Export(string fileName)
             {
-                byte[] data = Compression == RecordCompressionEnum.ZipLib ? Decompress(_data) : _data;
                 try
                 {
-                    File.WriteAllBytes(fileName, data);
+                    File.WriteAllBytes(fileName, GetData());
                     return true;
                 }
                 catch (IOException)
@@ -154,9 +153,16 @@ namespace DataManager
             /// </summary>
             public bool Load(Func<BinaryReader, object, bool> loader, object tag)
             {
-                byte[] data = Compression == RecordCompressionEnum.ZipLib ? Decompress(_data) : _data;
-                using (BinaryReader reader = new BinaryReader(new MemoryStream(data)))
+                using (BinaryReader reader = new BinaryReader(new MemoryStream(GetData())))
                     return loader(reader, tag);
+            }
+
+            /// <summary>
+            /// The stream's data, unpacked.
+            /// </summary>
+            public byte[] GetData()
+            {
+                return Compression == RecordCompressionEnum.ZipLib ? Decompress(_data) : _data;
             }
 
             internal static byte[] Compress(byte[] data, RecordCompressionEnum compression)

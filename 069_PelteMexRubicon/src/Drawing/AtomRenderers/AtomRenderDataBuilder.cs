@@ -289,10 +289,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 
         private static AtomFont GetFont(FontDescr font)
         {
-            if (font == null)
-                return new AtomFont { Size = DefaultFontSize };
-
-            return new AtomFont { Family = font.Name, Size = font.PtSize, Style = font.Style };
+            return font == null ? new AtomFont { Size = DefaultFontSize } : AtomDC.ToAtomFont(font);
         }
 
         /// <summary>
