@@ -13,14 +13,21 @@ namespace PelteMex.AtlasCore.NetStandard.LWData
 	public class TemplateCache : ProjectCache
 	{
 		private string[] _hiddenTemplateNames;
+		private bool _constructed;
 
 		public TemplateCache(string[] hiddenTemplateNames, bool registerForSearch, bool async)
 			: base(ProjectFileType.ProjectTemplate, TemplateDirectories(), registerForSearch, async)
 		{
-			// The base constructor has built the catalogue before the names were known, so it is
-			// built again without them.
+			// The base constructor's build is skipped (the names are not known then); the
+			// catalogue is built here, once.
 			_hiddenTemplateNames = hiddenTemplateNames;
+			_constructed = true;
 			Rebuild(async);
+		}
+
+		protected override bool Rebuild()
+		{
+			return _constructed && base.Rebuild();
 		}
 
 		protected override void AddProject(ProjectCacheRecord projRec, int numPages)
