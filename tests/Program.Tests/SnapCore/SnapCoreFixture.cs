@@ -227,7 +227,8 @@ namespace Program.Tests.SnapCore
             public bool IsFirstRunAfterUpdate() => false;
             public Uri GetLogo() => null;
             public string GetEan() => "";
-            public AppBuildProperties GetAppBuildProperties() => default;
+            // The account server is this machine's (SnapServer.Localhost): no test reaches the vendor's host.
+            public AppBuildProperties GetAppBuildProperties() => new AppBuildProperties(nameof(SnapServer.Localhost), default, default, default);
         }
 
         private sealed class EnglishLocale : ILocaleProvider
