@@ -1,3 +1,4 @@
+// Stand-in for a project's embedded media record, in this build's own project file form (the real layout is not in the first commit).
 using DataManager;
 
 namespace ProjectSys

@@ -1,3 +1,4 @@
+// Stand-in for the Atlas project file store, in a plain form of this build's own (the real file layout is not in the first commit): only files this build wrote can be opened.
 using System;
 using System.IO;
 using System.Text;

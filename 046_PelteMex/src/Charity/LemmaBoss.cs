@@ -1,3 +1,4 @@
+// Stand-in for the reader of the vendor's lemma and inflector files (their layout is not in the first commit): they cannot be read.
 using System;
 using System.Collections.Generic;
 using System.IO;

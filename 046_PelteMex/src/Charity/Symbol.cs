@@ -1,3 +1,4 @@
+// Stand-in for the reader of the vendor's symbol data files (their record layout is not in the first commit): a symbol record cannot be read.
 using System;
 using System.Collections.Generic;
 using System.Xml;

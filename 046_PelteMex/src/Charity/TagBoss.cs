@@ -1,3 +1,4 @@
+// Stand-in for the reader of the vendor's tag definition files (their layout is not in the first commit): the tag files cannot be read.
 using System;
 using System.Collections.Generic;
 using System.IO;

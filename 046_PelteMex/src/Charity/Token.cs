@@ -1,3 +1,4 @@
+// Stand-in for the reader of the vendor's lexicon files (their record layout is not in the first commit): a token cannot be read.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// Holds a stand-in: the page set migrators past schema 1.8 (their schema changes are not in the first commit): an older page set stops at 1.8.
 using System;
 using System.Diagnostics;
 using System.Linq;

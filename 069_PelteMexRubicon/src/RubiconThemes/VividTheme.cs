@@ -1,3 +1,4 @@
+// Stand-in for a built-in Atlas theme (the theme data is not in the first commit): it differs from the others only in its id.
 using System;
 using PelteMex.Rubicon.Themes;
 

@@ -1,3 +1,4 @@
+// Stand-in for a page's part of the Atlas project file, in this build's own form (the real layout is not in the first commit): only files this build wrote can be opened.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,3 +1,4 @@
+// Stand-in for the speech markup tags in their plainest form ({name} or {name value}; the real syntax is not in the first commit).
 using System;
 using System.Collections.Generic;
 

@@ -1,3 +1,4 @@
+// Stand-in for the heritage dictionary's reader (Definitions.Data, Recordings.Data; their layout is not in the first commit): the dictionary cannot be opened.
 using System;
 
 namespace PelteMex.LWData

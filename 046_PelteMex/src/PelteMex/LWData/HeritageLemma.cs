@@ -1,3 +1,4 @@
+// Stand-in for the heritage dictionary's lemma records (their layout is not in the first commit): they can be neither read nor written.
 using System;
 using System.IO;
 

@@ -1,3 +1,4 @@
+// Stand-in for a stock symbol library's language records (their layout is not in the first commit): they cannot be read.
 using System;
 
 namespace PelteMex.LWData

@@ -1,3 +1,4 @@
+// Stand-in for the engine's word prediction data reader (Prediction.Data; its layout is not in the first commit): no prediction data.
 using System;
 
 namespace PelteMex.LWData

@@ -1,3 +1,4 @@
+// Stand-in for the spelling word list reader (Spelling.Data; its layout is not in the first commit): no word list.
 using System;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 

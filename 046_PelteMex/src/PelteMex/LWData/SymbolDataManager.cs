@@ -1,3 +1,4 @@
+// Stand-in for the reader of the vendor's symbol library files (their layout is not in the first commit): an existing library file cannot be opened.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// Stand-in for the symbolate preferences reader (Symbolate.Data; its layout is not in the first commit): no preferred symbols.
 using System;
 using System.Collections.Generic;
 using System.IO;

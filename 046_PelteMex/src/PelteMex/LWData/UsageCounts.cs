@@ -1,3 +1,4 @@
+// Stand-in for the user's usage counts file (its layout is not in the first commit): counts start empty and are not written.
 using System;
 using System.IO;
 
