@@ -12,8 +12,8 @@ namespace Snap.Core.Utilities
       switch(hardwareInfo.HardwareType)
       {
         case HardwareType.IOSIPad:
-        case HardwareType.IOSIPhone:
         case HardwareType.WindowsGeneric:
+        case HardwareType.Unknown:
           return false;
         default:
           return true;

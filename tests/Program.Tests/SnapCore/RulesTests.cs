@@ -1,18 +1,20 @@
 using System;
 using System.Collections.Generic;
 using Briteza.DataStructures;
+using Briteza.HardwareInfo;
 using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.Services;
+using Snap.Core.Utilities;
 using Xunit;
 
 namespace Program.Tests.SnapCore
 {
     /// <summary>
     /// Rules the jobs rest on: message window editing, the icon flags a button's commands give it,
-    /// and the colour replacement in symbol metafiles.
+    /// the colour replacement in symbol metafiles, and which hardware comes with the vendor's licences.
     /// </summary>
     [Collection(SnapCoreCollection.Name)]
     public class RulesTests
@@ -171,6 +173,18 @@ namespace Program.Tests.SnapCore
 
             Assert.Equal(MetafileColorReplacer.ColorReplacementStatus.Replaced, status);
             Assert.Equal(new byte[] { 0, 0, 255 }, emf[96..99]);
+        }
+
+        [Fact]
+        public void HardwareWhoseTypeCouldNotBeReadIsNotTheVendors()
+        {
+            // What 073's WinUiHardwareInfoProvider reports when the hardware cannot be read.
+            Assert.False(new Hardware(HardwareType.Undefined).IsTobiiPeltemexHardware());
+        }
+
+        private sealed record Hardware(HardwareType HardwareType) : IHardwareInfo
+        {
+            public HardwareIdentifier HardwareIdentifier => null;
         }
 
         private sealed class TestImage : BritezaImage

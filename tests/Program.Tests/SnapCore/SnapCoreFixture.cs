@@ -56,7 +56,8 @@ namespace Program.Tests.SnapCore
             p.RegisterSingleton<ISQLitePlatform>(new TestSqlitePlatform());
             // The native Unicode collations are Windows libraries; 053's stub registers none.
             p.RegisterSingleton<ISqliteUnicode>(new StubSqliteUnicode());
-            // A plain PC: no device of the vendor's, so no licence comes with the hardware.
+            // A plain PC as 073's WinUiHardwareInfoProvider finds it: no licence service and no
+            // vendor serial, so NetHardwareInfoFactory hands on to 076's NetHardwareInfoProvider.
             p.RegisterSingleton<IHardwareInfoProvider>(new GenericPc());
             p.RegisterSingleton<IDevice>(new TestDevice());
             p.RegisterSingleton<IMainThreadDispatcher>(new InlineDispatcher());
@@ -187,7 +188,7 @@ namespace Program.Tests.SnapCore
 
         private sealed class GenericPc : IHardwareInfoProvider, IHardwareInfo
         {
-            public HardwareType HardwareType => HardwareType.WindowsGeneric;
+            public HardwareType HardwareType => HardwareType.Desktop; // NetHardwareInfoProvider's type
             public HardwareIdentifier HardwareIdentifier { get; } = new HardwareIdentifier(HardwareIdentifierSource.ExternalTouch, "");
             public IHardwareInfo GetHardwareInfo() => this;
         }
