@@ -347,6 +347,20 @@ namespace Snap.Windows.Adapter.Server.Service
                 case HardwareType.ISeriesTD13:               return AdapterHardwareType.ISeriesTD13;
                 case HardwareType.ISeriesTD16:               return AdapterHardwareType.ISeriesTD16;
                 case HardwareType.I110ThirdGeneration:       return AdapterHardwareType.I110ThirdGeneration;
+                case HardwareType.BritezaTango:              return AdapterHardwareType.Tango;
+                case HardwareType.BritezaTangoAcDc:          return AdapterHardwareType.TangoAcdc;
+                case HardwareType.BritezaTangoFaaGeo:        return AdapterHardwareType.TangoFaaGeo;
+                case HardwareType.BritezaTangoFaaNet:        return AdapterHardwareType.TangoFaaNet;
+                case HardwareType.BritezaTangoLite:          return AdapterHardwareType.TangoLite;
+                case HardwareType.BritezaTangoWFG:           return AdapterHardwareType.TangoWFG;
+                case HardwareType.BritezaTangoWFGLite:       return AdapterHardwareType.TangoWFGLite;
+                case HardwareType.BritezaTangoWFN:           return AdapterHardwareType.TangoWFN;
+                case HardwareType.BritezaTangoWFNLite:       return AdapterHardwareType.TangoWFNLite;
+                case HardwareType.BritezaTangoWLGA:          return AdapterHardwareType.TangoWLGA;
+                case HardwareType.BritezaTangoWLGALite:      return AdapterHardwareType.TangoWLGALite;
+                case HardwareType.BritezaTangoWaves:         return AdapterHardwareType.TangoWaves;
+                case HardwareType.BritezaTangoWavesFaaGeo:   return AdapterHardwareType.TangoWavesFaaGeo;
+                case HardwareType.BritezaTangoWavesFaaNet:   return AdapterHardwareType.TangoWavesFaaNet;
             }
 
             return AdapterHardwareType.WindowsGeneric;
