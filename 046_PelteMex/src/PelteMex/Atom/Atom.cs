@@ -4,6 +4,7 @@ using System.Linq;
 using System.Drawing;
 using System.Xml;
 using System.Xml.XPath;
+using Common.Base.DataTypes;
 using PelteMex.AppManager;
 using PelteMex.AtlasCore.Base.Input;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
@@ -543,6 +544,31 @@ namespace PelteMex.Atom
             writer.WriteStartElement(name);
             writer.WriteAttributeString(XmlAttr_Value, value);
             writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Writes the font, where there is one, as an element with the name given: its face name in
+        /// the value attribute, its point size and style flags in the size and style attributes.
+        /// </summary>
+        protected static void WriteXmlFont(XmlWriter writer, string name, FontDescr font)
+        {
+            if (font == null)
+                return;
+
+            writer.WriteStartElement(name);
+            writer.WriteAttributeString(XmlAttr_Value, font.Name);
+            writer.WriteAttributeString("size", XmlConvert.ToString(font.PtSize));
+            writer.WriteAttributeString("style", XmlConvert.ToString((int)font.Style));
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// The font of an element WriteXmlFont wrote.
+        /// </summary>
+        protected static FontDescr ReadXmlFont(XPathNavigator node)
+        {
+            return new FontDescr(node.GetAttribute(XmlAttr_Value, string.Empty), XmlConvert.ToSingle(node.GetAttribute("size", string.Empty)),
+                (AtomFontStyle)XmlConvert.ToInt32(node.GetAttribute("style", string.Empty)));
         }
 
         /// <summary>

@@ -15,8 +15,8 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
     /// <summary>
     /// Makes the render data each kind of atom draws itself with, in its own coordinates: its
     /// background colour, then what it shows (text, symbol, image, outline). Text is black, in the
-    /// atom's font or a 12 point one, single lines centred in buttons and wrapped from the top left
-    /// in message windows. Atoms of other kinds stand as a placeholder of their background.
+    /// atom's font or a 12 point one, single lines centred in buttons and labels, wrapped from the
+    /// top left in message windows. Atoms of other kinds stand as a placeholder of their background.
     /// </summary>
     internal static class AtomRenderDataBuilder
     {
@@ -65,7 +65,7 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
                     };
 
                 case Label label:
-                    return new LabelRenderData { Shapes = GetBackground(label) };
+                    return new LabelRenderData { Shapes = GetBackgroundAndText(label, label.Text, label.Font, dc, false) };
 
                 case MessageWindow messageWindow:
                     return new MessageWindowRenderData
@@ -90,14 +90,10 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
 
         private static ButtonRenderData GetButton(Button button, AtomDC dc)
         {
-            var background = GetBackground(button);
             // A button with a symbol shows its text under it; one without shows it in the middle.
-            if (!string.IsNullOrEmpty(button.Text))
-                background.Add(GetCenteredText(button.Text, GetFont(button.Font), button.ClientRect, dc, button.SmartSymbol != null));
-
             return new ButtonRenderData
             {
-                Background = background,
+                Background = GetBackgroundAndText(button, button.Text, button.Font, dc, button.SmartSymbol != null),
                 BackgroundImage = GetBackgroundImage(button),
                 GridLines = new List<IDrawShape>()
             };
@@ -178,6 +174,17 @@ namespace PelteMex.Rubicon.Drawing.AtomRenderers
         #endregion
 
         #region shapes
+
+        /// <summary>
+        /// The atom's background with its text, where it has any, centred over it.
+        /// </summary>
+        private static List<IDrawShape> GetBackgroundAndText(Atom.Atom atom, string text, FontDescr font, AtomDC dc, bool atBottom)
+        {
+            var shapes = GetBackground(atom);
+            if (!string.IsNullOrEmpty(text))
+                shapes.Add(GetCenteredText(text, GetFont(font), atom.ClientRect, dc, atBottom));
+            return shapes;
+        }
 
         private static List<IDrawShape> GetBackground(Atom.Atom atom)
         {
