@@ -9,16 +9,21 @@ using Briteza.Atlas.Interfaces;
 using Briteza.Atlas.Skia;
 using Briteza.Atlas.Types;
 using Briteza.Atlas.Internal.DataModel;
+using Common.Base.DataTypes;
 using Microsoft.Extensions.Logging.Abstractions;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.Base.RubiconRefactorInterfaces;
 using PelteMex.LWData;
 using PelteMex.Rubicon.Input;
 using PelteMex.Themes;
+using Program.Tests.SnapCore;
 using ProjectSys;
 using SkiaSharp;
+using Snap.Core.Atlas.Models;
 using Snap.Core.Atlas.Services.Impl;
 using Snap.Core.Common;
+using Snap.Core.Ioc;
+using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
 using Xunit;
 
@@ -27,11 +32,16 @@ namespace Program.Tests.Atlas
     /// <summary>
     /// The Atlas player as the program runs an activity: a project saved by the engine opens from a
     /// stream in a player built with the program's services and the Skia renderer, and the view's
-    /// draw call puts the page on a bitmap.
+    /// draw call puts the page on a bitmap. The player registers the engine's factories and settings
+    /// for the whole process, so these tests run in the Snap.Core collection, which runs alone.
     /// </summary>
-    [Collection(AtlasPlayerCollection.Name)]
+    [Collection(SnapCoreCollection.Name)]
     public class AtlasPlayerJobTests
     {
+        private readonly SnapCoreFixture _fixture;
+
+        public AtlasPlayerJobTests(SnapCoreFixture fixture) => _fixture = fixture;
+
         #region Platform services
         private sealed class PlayerHost : IBritezaAtlasPlayerDelegate
         {
@@ -118,8 +128,8 @@ namespace Program.Tests.Atlas
         }
 
         /// <summary>
-        /// Built as AtlasLibraryService builds it through BritezaAtlasPlayerFactory, with no
-        /// prediction, language model or sound services; the settings are a new user's.
+        /// Built with the platform's services but none of the app's prediction, symbol or sound
+        /// services; the settings are a new user's.
         /// </summary>
         private static BritezaAtlasPlayer NewPlayer(PlayerHost host, Keyboard keyboard = null)
         {
@@ -161,54 +171,89 @@ namespace Program.Tests.Atlas
         /// <summary>
         /// As AtlasPlayerViewModel.Draw does it: one Skia DC carrying the view's canvas and dpi.
         /// </summary>
-        private static SKBitmap Draw(BritezaAtlasPlayer player)
+        private static SKBitmap Draw(Action<IBritezaAtlasDC> draw)
         {
             var bitmap = new SKBitmap(400, 200);
             using (var canvas = new SKCanvas(bitmap))
             {
                 canvas.Clear(SKColors.White);
-                player.Draw(new BritezaAtlasSkiaDC { Canvas = canvas, Dpi = 2 });
+                draw(new BritezaAtlasSkiaDC { Canvas = canvas, Dpi = 2 });
             }
             return bitmap;
         }
 
+        /// <summary>
+        /// A button saying "yes" and one holding a label saying "no", saved to the user's file and
+        /// opened by the user's library service as the activity page opens it.
+        /// </summary>
         [Fact]
-        public void AnActivityOpenedFromAStream_DrawsItsButtonThroughTheView()
+        public void AnActivityOpenedByTheLibrary_DrawsItsButtonsAndLabelsAndSpeaksThroughTheApp()
         {
-            using var activity = SaveActivity(new Size(200, 100), RedButton(new MainWindow(null, null)));
+            var yes = RedButton(new MainWindow(null, null));
+            yes.Text = "yes";
+            yes.Font = new FontDescr("DejaVu Sans", 12, AtomFontStyle.Bold);
+            yes.SymbolRef = new SymbolReference("SYM:42");
+            yes.ButtonType = ButtonType.Sentence;
+            var no = new Button(new MainWindow(null, null)) { BoundingBox = new Rectangle(100, 50, 90, 40), BgColor = new ThemeColorRef(Color.Blue) };
+            no.AddChild(new Label(new MainWindow(null, null)) { Text = "no", BoundingBox = new Rectangle(0, 0, 90, 40) });
+            var path = Path.Combine(_fixture.Root, Path.GetRandomFileName());
+            using (var saved = SaveActivity(new Size(200, 100), yes, no))
+                File.WriteAllBytes(path, saved.ToArray());
 
+            var user = _fixture.NewCurrentUser();
             var host = new PlayerHost();
-            using var player = NewPlayer(host);
+            using var player = user.AtlasLibraryService.FactoryPlayer(host, new BritezaAtlasSkiaRenderer(null), null, user.GetLanguageModel("en-US"),
+                new AtlasLibraryActivity { LocalUri = new Uri(path) }, false);
             player.SetSize(new BritezaAtlasSize(200, 100));
-            player.OpenProject(activity);
 
             Assert.Equal(new BritezaAtlasSize(200, 100), player.GetCurrentPageSize());
             Assert.NotEmpty(host.Invalidations);
 
-            // At dpi 2 the button covers (40,20)-(160,80).
-            using (var bitmap = Draw(player))
+            // At dpi 2 the red button covers (40,20)-(160,80), its text in the middle; the blue one
+            // (200,100)-(380,180), its label's text in the middle.
+            using (var bitmap = Draw(player.Draw))
             {
                 Assert.Equal(SKColors.Red, bitmap.GetPixel(42, 22));
                 Assert.Equal(SKColors.Red, bitmap.GetPixel(157, 77));
                 Assert.NotEqual(SKColors.Red, bitmap.GetPixel(37, 22));
                 Assert.NotEqual(SKColors.Red, bitmap.GetPixel(42, 83));
+                Assert.Contains(SKColors.Black, Pixels(bitmap, new SKRectI(60, 30, 140, 70)));
+                Assert.Equal(SKColors.Blue, bitmap.GetPixel(203, 103));
+                Assert.Contains(SKColors.Black, Pixels(bitmap, new SKRectI(220, 110, 360, 170)));
             }
 
             // The screenshot the library keeps of a cached player is a JPEG of the same page at 1:1.
             using (var screenshot = SKBitmap.Decode(player.GetScreenshot(1)))
             {
                 Assert.Equal(200, screenshot.Width);
-                var centre = screenshot.GetPixel(50, 25);
-                Assert.True(centre.Red > 200 && centre.Green < 60 && centre.Blue < 60, centre.ToString());
+                var corner = screenshot.GetPixel(23, 13);
+                Assert.True(corner.Red > 200 && corner.Green < 60 && corner.Blue < 60, corner.ToString());
             }
 
-            // The screen model holds the button where it was drawn.
+            // The screen model holds the selectable button where it was drawn, as it was saved.
             var items = new List<BritezaAtlasAccessibilityItem>();
             player.BuildAccessibilityModel(items, false);
             var item = Assert.Single(items);
-            Assert.Equal("go", Assert.IsType<Button>(item.Tag).Name);
+            var button = Assert.IsType<Button>(item.Tag);
+            Assert.Equal(("go", "yes", "DejaVu Sans", "SYM:42", ButtonType.Sentence), (button.Name, button.Text, button.Font.Name, button.SymbolRef.Identifier, button.ButtonType));
             Assert.Same(item, player.HitTest(new BritezaAtlasPoint(50, 25)));
             Assert.Null(player.HitTest(new BritezaAtlasPoint(150, 80)));
+
+            // What the activity speaks goes to the app's speech, which asks for the Speaking product;
+            // refused, the activity is told the speech is over.
+            var refused = new List<SnapProduct>();
+            CoreIoc.Provider.Resolve<ISnapProductManager>().DisabledSnapProductTried += refused.Add;
+            int finished = 0;
+            button.AppMngr.SpeakText(null, button.Text, () => finished++);
+            Assert.Equal(new[] { SnapProduct.Speaking }, refused);
+            Assert.Equal(1, finished);
+        }
+
+        private static IEnumerable<SKColor> Pixels(SKBitmap bitmap, SKRectI rect)
+        {
+            for (int y = rect.Top; y < rect.Bottom; y++)
+                for (int x = rect.Left; x < rect.Right; x++)
+                    yield return bitmap.GetPixel(x, y);
         }
 
         /// <summary>
@@ -227,7 +272,7 @@ namespace Program.Tests.Atlas
             using var player = NewPlayer(new PlayerHost());
             player.SetSize(new BritezaAtlasSize(200, 100));
             player.OpenProject(activity);
-            Draw(player).Dispose();
+            Draw(player.Draw).Dispose();
 
             var items = new List<BritezaAtlasAccessibilityItem>();
             player.BuildAccessibilityModel(items, false);
@@ -235,7 +280,7 @@ namespace Program.Tests.Atlas
                 new BritezaAtlasColor(0xFF0000FF), 4, false, (BritezaAtlasRect bounds, BritezaAtlasRect item, out float scale) => { scale = 1; return item; }));
 
             // The outline is 4 wide on the edge, clipped to the button: 2 inside, 4 pixels at dpi 2.
-            using var bitmap = Draw(player);
+            using var bitmap = Draw(player.Draw);
             Assert.Equal(new SKColor(edge), bitmap.GetPixel(42, 50));
             Assert.Equal(new SKColor(centre), bitmap.GetPixel(100, 50));
             Assert.Equal(SKColors.White, bitmap.GetPixel(37, 50));
@@ -294,15 +339,5 @@ namespace Program.Tests.Atlas
             public List<IDictionary<string, string>> Received { get; } = new List<IDictionary<string, string>>();
             public void Handle(UserSettingsChangedMessage message) => Received.Add(message.Changes);
         }
-    }
-
-    /// <summary>
-    /// The player registers the engine's factories and settings for the whole process, so its
-    /// tests run alone.
-    /// </summary>
-    [CollectionDefinition(Name, DisableParallelization = true)]
-    public sealed class AtlasPlayerCollection
-    {
-        public const string Name = "Atlas player";
     }
 }

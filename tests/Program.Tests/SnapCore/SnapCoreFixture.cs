@@ -391,7 +391,11 @@ namespace Program.Tests.SnapCore
         }
     }
 
-    [CollectionDefinition(Name)]
+    /// <summary>
+    /// Runs alone: the Atlas player's tests in it register the engine's factories and settings for
+    /// the whole process.
+    /// </summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
     public sealed class SnapCoreCollection : ICollectionFixture<SnapCoreFixture>
     {
         public const string Name = "SnapCore";

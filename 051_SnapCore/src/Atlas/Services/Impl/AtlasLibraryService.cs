@@ -245,19 +245,19 @@ namespace Snap.Core.Atlas.Services.Impl
                 ReleaseCachedPlayer();
             }
 
-            // The app has no counterpart yet for the engine's prediction, symbol and sound services;
-            // the engine gets none of them. Its settings are the user's.
+            // The engine's prediction, symbols, speech and settings are the user's, in the page's
+            // language.
             IBritezaAtlasPlayer player = _playerFactory.Create(
                 playerDelegate,
                 renderer,
                 platformService?.VideoPlayerService,
-                null,
-                null,
+                new SnapAtlasPredictionService(languageModel),
+                new SnapAtlasLanguageModel(_user, languageModel),
                 new SnapAtlasTranslationService(languageModel),
                 platformService?.OnScreenKeyboardController,
                 platformService?.TextCaretService,
                 platformService?.MousePointerService,
-                null,
+                new SnapAtlasSoundManager(languageModel),
                 new SnapAtlasSettings(_user.Settings),
                 FontService,
                 LauncherService,
