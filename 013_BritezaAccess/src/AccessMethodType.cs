@@ -11,8 +11,6 @@ namespace Briteza.Access
         MouseDwell,
         Scanning,
         GazeSelection,
-        AuditoryTouch,
-        EyeGazeAccessMethod,
-        GazeControl,
+        AuditoryTouch
     }
 }

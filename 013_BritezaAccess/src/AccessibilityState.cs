@@ -7,7 +7,9 @@ namespace Briteza.Access
     {
         Active,
         Inactive,
-        Visible,
-        Excluded,
+
+        // The names the WinUI views read: in the access model, or left out of it.
+        Visible = Active,
+        Excluded = Inactive,
     }
 }

@@ -9,10 +9,12 @@ namespace Briteza.Access
         Secondary,
         Primary,
         Primed,
-        Preactivation,
-        Action,
-        Highlighted,
-        Selected,
-        Unselected,
+
+        // The names the WinUI highlight and the offscreen buttons' lights read for these states.
+        Preactivation = Primary,
+        Selected = Primary,
+        Action = Secondary,
+        Highlighted = Secondary,
+        Unselected = None,
     }
 }

@@ -158,7 +158,7 @@ namespace Snap.Windows.WinUI.Common
             // Eye-control handling only runs for gaze-control users, and only when the presenter
             // kind actually changed. Entering full screen suppresses system eye control and
             // leaving it restores it.
-            if (args.DidPresenterChange && _snapView?.ViewModel?.User?.AccessMethodType == Briteza.Access.AccessMethodType.GazeControl && _previousPresenterType != currentPresenterType)
+            if (args.DidPresenterChange && _snapView?.ViewModel?.User?.AccessMethodType == Briteza.Access.AccessMethodType.GazeSelection && _previousPresenterType != currentPresenterType)
             {
                 bool isFullscreenEnabled = _appWindow.Presenter is Microsoft.UI.Windowing.FullScreenPresenter;
 

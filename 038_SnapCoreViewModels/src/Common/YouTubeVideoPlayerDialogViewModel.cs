@@ -924,7 +924,6 @@ namespace Snap.Core.ViewModels.Common
 
                     break;
                 case AccessMethodState.Paused:
-                case AccessMethodState.PausedIdle:
                 case AccessMethodState.Stopped:
                     audioCueKey = "StartAccess";
                     if (canPause)

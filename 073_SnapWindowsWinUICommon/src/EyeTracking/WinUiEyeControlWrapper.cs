@@ -452,7 +452,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         {
             // Monitoring needs a connected tracker, the eye-gaze access method and a state of
             // Initialized or Paused. Paused keeps the monitor alive so it can be resumed.
-            var shouldMonitor = _user?.AccessMethodType == AccessMethodType.EyeGazeAccessMethod;
+            var shouldMonitor = _user?.AccessMethodType == AccessMethodType.GazeSelection;
             var isEnabled = _accessMethodState == AccessMethodState.Initialized || _accessMethodState == AccessMethodState.Paused;
 
             if (IsEyeTrackerConnected && shouldMonitor && isEnabled)
