@@ -9,10 +9,12 @@ namespace Briteza.Access.BasicAccess
         Dwell,
         Switch,
         Blink,
-        None,
-        SelectOnGaze,
-        WellInside,
-        Leaving,
-        Timer,
+
+        // The names the eye tracker's settings and the feedback page read for these methods.
+        None = Invalid,
+        SelectOnGaze = Switch,
+        WellInside = Dwell,
+        Leaving = Switch,
+        Timer = Blink,
     }
 }

@@ -6,7 +6,7 @@ namespace Snap.Windows.Adapter.Contracts.FAC
         Dwell = 0,
         Switch = 1,
         Blink = 2,
-        None = 3,
-        SelectOnGaze = 4,
+        None = Invalid,
+        SelectOnGaze = Switch,
     }
 }

@@ -6,8 +6,8 @@ namespace Snap.Windows.Adapter.Contracts.FAC
         ShrinkingDot = 0,
         Clock = 1,
         Invisible = 2,
-        Static = 3,
-        GrowingRing = 4,
-        WaterFilling = 5,
+        Static = Invisible,
+        GrowingRing = ShrinkingDot,
+        WaterFilling = Clock,
     }
 }

@@ -5,6 +5,6 @@ namespace Snap.Windows.Adapter.Contracts.FAC
         On,
         Off,
         Paused,
-        Access,
+        Access = On,
     }
 }

@@ -5,7 +5,7 @@ namespace Snap.Windows.Adapter.Contracts.FAC
         Invalid = -1,
         Invisible = 0,
         PulsatingDot = 1,
-        Normal = 2,
-        Subtle = 3,
+        Normal = PulsatingDot,
+        Subtle = Invisible,
     }
 }

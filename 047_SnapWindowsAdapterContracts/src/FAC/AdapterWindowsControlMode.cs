@@ -5,7 +5,7 @@ namespace Snap.Windows.Adapter.Contracts.FAC
         Unknown,
         MouseEmulation,
         GazeSelection,
-        None,
-        Touch,
+        None = Unknown,
+        Touch = GazeSelection,
     }
 }

@@ -9,8 +9,8 @@ public enum DwellFeedbackType
     ShrinkingDot = 0,
     Clock = 1,
     Invisible = 2,
-    Static = 3,
-    GrowingRing = 4,
-    WaterFilling = 5,
-    None = 6,
+    Static = Invisible,
+    GrowingRing = ShrinkingDot,
+    WaterFilling = Clock,
+    None = Invalid,
 }

@@ -8,7 +8,7 @@ public enum StaticFeedbackType
     Invalid = -1,
     Invisible,
     PulsatingDot,
-    Normal,
-    Subtle,
-    None,
+    Normal = PulsatingDot,
+    Subtle = Invisible,
+    None = Invalid,
 }

@@ -10,8 +10,6 @@ namespace Snap.Core.Services
         /// </summary>
         Invalid = -1,
         MouseEmulation = 0,
-        GazeSelection = 1,
-        None = 2,
-        Touch = 3,
+        GazeSelection = 1
     }
 }

@@ -625,21 +625,21 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         }
 
         /// <summary>
-        /// Values not listed map to None in both directions.
+        /// Values not listed map to Invalid, the adapter's None, in both directions.
         /// </summary>
         static WindowsControlMode AdapterToSnap(AdapterWindowsControlMode adapterWindowsControlMode) => adapterWindowsControlMode switch
         {
-            AdapterWindowsControlMode.None => WindowsControlMode.None,
+            AdapterWindowsControlMode.None => WindowsControlMode.Invalid,
             AdapterWindowsControlMode.MouseEmulation => WindowsControlMode.MouseEmulation,
-            AdapterWindowsControlMode.Touch => WindowsControlMode.Touch,
-            _ => WindowsControlMode.None,
+            AdapterWindowsControlMode.Touch => WindowsControlMode.GazeSelection,
+            _ => WindowsControlMode.Invalid,
         };
 
         static AdapterWindowsControlMode SnapToAdapter(WindowsControlMode windowsControlMode) => windowsControlMode switch
         {
-            WindowsControlMode.None => AdapterWindowsControlMode.None,
+            WindowsControlMode.Invalid => AdapterWindowsControlMode.None,
             WindowsControlMode.MouseEmulation => AdapterWindowsControlMode.MouseEmulation,
-            WindowsControlMode.Touch => AdapterWindowsControlMode.Touch,
+            WindowsControlMode.GazeSelection => AdapterWindowsControlMode.Touch,
             _ => AdapterWindowsControlMode.None,
         };
 
