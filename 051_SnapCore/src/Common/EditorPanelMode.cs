@@ -1,21 +1,23 @@
 namespace Snap.Core.Common
 {
     /// <summary>
-    /// What the editor's side panel shows.
+    /// What the editor's side panel shows. The five panels the mode list offers are numbered 1 to
+    /// 5 in its order, as EditorPanelModeToIndexConverter reads them; the others name the same
+    /// panels under the names the side panel and its callers use.
     /// </summary>
     public enum EditorPanelMode
     {
         None,
-        Buttons,
-        Page,
-        PageSet,
-        PageSetSettings,
-        UserSettings,
-        UserSettingsVoiceDownload,
         SystemSettings,
-        Keyboard,
-        Scan,
-        Screen,
+        UserSettings,
+        PageSetSettings,
+        Page,
+        Buttons,
+        Keyboard = Buttons,
+        Screen = Page,
+        PageSet = PageSetSettings,
+        Scan = Page,
+        UserSettingsVoiceDownload,
         Message,
         Footer
     }

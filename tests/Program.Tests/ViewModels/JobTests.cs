@@ -48,19 +48,25 @@ namespace Program.Tests.ViewModels
         [Fact]
         public void ALabelChangedInTheButtonEditorIsSaved()
         {
-            var pageSet = _fixture.NewCurrentUser().PageSet;
-            var home = pageSet.Navigator.CurrentPage;
-            SnapCoreFixture.AddButton(pageSet, home, "hello", 0, new DoMessage());
-            var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
-
-            snap.TopBarViewModel.SettingsButtonData.SingleTappedCommand.Execute();
-            Elements<ButtonElementViewModel>(snap.PageSetViewModel.PagesViewModel.CurrentPageViewModel).Single().Tapped.Execute(AccessMethodType.Touch);
+            var snap = SelectAButtonInSetup(out var pageSet, out var home);
             var content = (ButtonEditorContentViewModel)((ButtonEditorPanelViewModel)snap.EditorPanelViewModel.EditorViewModel).EditorViewModel;
             ((ActionButtonEditorViewModel)content.ContentTypeEditorViewModel).ButtonContentSubEditorViewModel.ContentEditorViewModel.Label = "goodbye";
             snap.TopBarViewModel.DoneButtonData.SingleTappedCommand.Execute();
 
             using var reopened = new PageSet(pageSet.FilePath);
             Assert.Equal("goodbye", reopened.LoadPage(home.UniqueId, false).Buttons.Single().Label);
+        }
+
+        [Fact]
+        public void TheSidePanelsDeleteRemovesASelectedButtonForGood()
+        {
+            var snap = SelectAButtonInSetup(out var pageSet, out var home);
+            Assert.True(snap.EditorSidePanelViewModel.DeleteIsVisible);
+            snap.EditorSidePanelViewModel.DeleteCommand.Execute();
+            snap.TopBarViewModel.DoneButtonData.SingleTappedCommand.Execute();
+
+            using var reopened = new PageSet(pageSet.FilePath);
+            Assert.Empty(reopened.LoadPage(home.UniqueId, false).Buttons);
         }
 
         [Fact]
@@ -136,6 +142,22 @@ namespace Program.Tests.ViewModels
             Assert.Equal(ButtonUsageCountViewMode.Range, tracking.ViewMode);
             Assert.Equal(DateTime.Today.AddDays(-1), user.ButtonUsageCountPeriodStart.ToLocalTime());
             Assert.Equal(DateTime.Today.AddDays(-1), user.ButtonUsageCountPeriodEnd.ToLocalTime().Date);
+        }
+
+        /// <summary>
+        /// A new user's home page with one button, in Setup (from the top bar) with the button
+        /// tapped, which selects it.
+        /// </summary>
+        private SnapViewModel SelectAButtonInSetup(out PageSet pageSet, out Page home)
+        {
+            pageSet = _fixture.NewCurrentUser().PageSet;
+            home = pageSet.Navigator.CurrentPage;
+            SnapCoreFixture.AddButton(pageSet, home, "hello", 0, new DoMessage());
+            var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
+
+            snap.TopBarViewModel.SettingsButtonData.SingleTappedCommand.Execute();
+            Elements<ButtonElementViewModel>(snap.PageSetViewModel.PagesViewModel.CurrentPageViewModel).Single().Tapped.Execute(AccessMethodType.Touch);
+            return snap;
         }
 
         /// <summary>
