@@ -42,7 +42,7 @@ namespace Program.Tests.Tts
         /// fake server: the per-environment client (whose headers the engine sets itself when the
         /// options change) and the key-check client.
         /// </summary>
-        private static LifetimeContext<IElevenLabsEngine> CreateEngine(FakeElevenLabsServer server)
+        internal static LifetimeContext<IElevenLabsEngine> CreateEngine(FakeElevenLabsServer server)
         {
             var options = new OptionsProvider();
             var lifetime = ElevenLabsFactory.CreateEngine(() => new StreamerFactory(), () => options);
@@ -59,7 +59,7 @@ namespace Program.Tests.Tts
             return instance.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(instance);
         }
 
-        private static string Voice(string id, string category, string gender, string age, string locale)
+        internal static string Voice(string id, string category, string gender, string age, string locale)
         {
             return JsonSerializer.Serialize(new
             {

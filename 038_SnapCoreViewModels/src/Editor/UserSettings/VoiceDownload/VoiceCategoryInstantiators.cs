@@ -167,7 +167,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
             // personal categories, the engine type is not checked. A voice must also pass the
             // language test.
             var cloudVoices = allInstalledVoices
-                .Where(v => v.Traits.HasFlag(VoiceTraits.Online))
+                .Where(v => v.Traits.HasFlag(VoiceTraits.IsOnline))
                 .Where(v => IsLanguageSupportedForOnlineVoice(v))
                 .Select(voice => new InstalledVoicePickerItemInfo(voice, _voicePreviewRate, _voicePreviewVolume))
                 .ToList();
