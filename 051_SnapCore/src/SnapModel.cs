@@ -756,6 +756,18 @@ namespace Snap.Core
                 case SnapAppStoreProductType.MetacomSubscriptionMonthly:
                     return _appIdentitiesDelegate.MetacomSubscriptionMonthlyStoreProductId;
 
+                // Products the view models name that no store sells here: no id, so SnapAppStore
+                // leaves them out of its lookups and the store answers them as invalid.
+                case SnapAppStoreProductType.Unlock:
+                case SnapAppStoreProductType.PageSetSubscription:
+                case SnapAppStoreProductType.Premium15000Symbols:
+                case SnapAppStoreProductType.PremiumUnlimitedSymbol:
+                case SnapAppStoreProductType.MetacomPageSet:
+                case SnapAppStoreProductType.CoreFirstPageSet:
+                case SnapAppStoreProductType.UKFill:
+                case SnapAppStoreProductType.USOri:
+                    return null;
+
                 default:
                     throw new ArgumentOutOfRangeException();
             }

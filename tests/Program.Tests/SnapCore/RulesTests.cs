@@ -1,18 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Briteza.DataStructures;
 using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
+using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
 using Xunit;
 
 namespace Program.Tests.SnapCore
 {
     /// <summary>
-    /// Rules the jobs rest on: message window editing, the icon flags a button's commands give it,
-    /// and the colour replacement in symbol metafiles.
+    /// Rules the jobs rest on: message window editing, the purchases an unpaid store gives, the
+    /// icon flags a button's commands give it, and the colour replacement in symbol metafiles.
     /// </summary>
     [Collection(SnapCoreCollection.Name)]
     public class RulesTests
@@ -134,6 +136,12 @@ namespace Program.Tests.SnapCore
             Assert.Equal("I \nw", messageWindow.Text);
             messageWindow.Undo();
             Assert.Equal("I\n", messageWindow.Text);
+        }
+
+        [Fact]
+        public async Task AnUnpaidStoreGivesNoPurchases()
+        {
+            Assert.Empty(await CoreIoc.Provider.Resolve<SnapAppStore>().GetPurchasedProductsAsync());
         }
 
         [Fact]

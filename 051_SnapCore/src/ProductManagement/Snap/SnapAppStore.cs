@@ -20,11 +20,12 @@ namespace Snap.Core.ProductManagement.Snap
         public SnapAppStore(Func<SnapAppStoreProductType, string> getStoreProductId)
         {
             _getStoreProductId = getStoreProductId;
-            // Every enum member except Unknown counts as a sellable item. A new member is
-            // therefore queried and matched automatically, and the delegate must return an id for
-            // it.
+            // Every enum member except Unknown and those the delegate gives no id for (null)
+            // counts as a sellable item. A new member is therefore queried and matched
+            // automatically, and the delegate must return an id for it or null.
             _availableProducts = new List<SnapAppStoreProductType>((SnapAppStoreProductType[])Enum.GetValues(typeof(SnapAppStoreProductType)));
             _availableProducts.Remove(SnapAppStoreProductType.Unknown);
+            _availableProducts.RemoveAll(p => getStoreProductId(p) == null);
             _store = CoreIoc.Provider.Resolve<IAppStore>();
             // These handlers keep this instance reachable from the store. Dispose removes exactly
             // this set, so keep both lists in step.

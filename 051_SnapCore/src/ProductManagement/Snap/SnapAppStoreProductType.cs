@@ -2,8 +2,9 @@ namespace Snap.Core.ProductManagement.Snap
 {
     /// <summary>
     /// The products sold in the app store; each maps to a store product id (SnapModel) and to the
-    /// Snap products it enables (SnapAppStoreProductSource). SnapModel knows no store id for the
-    /// members from Unlock on, so the store refuses them.
+    /// Snap products it enables (SnapAppStoreProductSource). SnapModel gives no store id (null)
+    /// for the members from Unlock on, which no store sells here: SnapAppStore leaves them out of
+    /// its lookups.
     /// </summary>
     public enum SnapAppStoreProductType
     {
