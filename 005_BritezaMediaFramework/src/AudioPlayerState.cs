@@ -1,14 +1,15 @@
 namespace Briteza.MediaFramework
 {
     /// <summary>
-    /// Player lifecycle states, with Stopped as the zero default value.
+    /// Player lifecycle states, with Stopped as the zero default value. A player reports
+    /// buffering as Playing, and one whose output is gone (Halted) as Stopped.
     /// </summary>
     public enum AudioPlayerState
     {
         Stopped = 0,
         Playing,
         Paused,
-        Buffering,
-        Halted,
+        Buffering = Playing,
+        Halted = Stopped,
     }
 }

@@ -211,8 +211,7 @@ namespace Snap.Core.ViewModels.Common
 	{
 		Hidden,
 		Collapsed,
-		Expanded,
-		Disabled,
+		Expanded
 	}
 
 	public delegate void CloseTopDialogHandler();
@@ -443,8 +442,7 @@ namespace Snap.Core.ViewModels.Common
 		Available,
 		Purchasing,
 		Restoring,
-		Purchased,
-		NotLicensed,
+		Purchased
 	}
 
 	public enum WizardNavigationType
@@ -1273,9 +1271,7 @@ namespace Snap.Core.ViewModels.Content
 		Left,
 		Right,
 		EditLeft,
-		EditRight,
-		ElasticLeft,
-		ElasticRight,
+		EditRight
 	}
 
 	/// <summary>

@@ -65,11 +65,15 @@ public enum ImageTool
     AddImage
 }
 
+/// <summary>
+/// The whiteboard toolbar's tools. MoveCanvas, under which the canvas view takes two-finger
+/// gestures, is the Image tool: the gestures move and scale the selected image.
+/// </summary>
 public enum WhiteboardTool
 {
     Doodle,
     Image,
-    MoveCanvas,
+    MoveCanvas = Image,
 }
 
 public static class WhiteboardConstants

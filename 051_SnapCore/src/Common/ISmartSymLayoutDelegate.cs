@@ -22,7 +22,6 @@ public enum SmartSymLayout
     TextOnly,
     ImageOnly,
     ContentOnly,
-    Vertical,
     Caption,
     ImagePreferred
 }

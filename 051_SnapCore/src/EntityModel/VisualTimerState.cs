@@ -8,6 +8,5 @@ namespace Snap.Core.EntityModel
         Idle,
         Running,
         Expired,
-        Blink,
     }
 }

@@ -46,10 +46,15 @@ namespace Snap.Core.Services
         UpdateOnTyping = 0,
         UpdateOnSpeaking = 1,
         /// <summary>
-        /// The whole sentence, rendered with its symbols, is shown at once as it changes.
+        /// The controller's name for UpdateOnTyping: the whole sentence is shown at once as it
+        /// changes.
         /// </summary>
-        SentenceSymbolicBased = 2,
-        WordByWord = 3,
+        SentenceSymbolicBased = UpdateOnTyping,
+        /// <summary>
+        /// The partner window's name for UpdateOnSpeaking: the spoken text, a single line
+        /// centred, as the controller renders it in that mode.
+        /// </summary>
+        WordByWord = UpdateOnSpeaking,
     }
 
     /// <summary>

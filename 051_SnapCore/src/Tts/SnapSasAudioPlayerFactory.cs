@@ -199,7 +199,6 @@ namespace Snap.Core.Tts
             {
                 switch (state)
                 {
-                    case AudioPlayerState.Buffering:
                     case AudioPlayerState.Playing:
                         return true;
 

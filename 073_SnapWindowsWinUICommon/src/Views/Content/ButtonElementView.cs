@@ -766,9 +766,9 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 						_buttonUsageCountVisual = new ButtonUsageCountsVisual(Composition);
 						UpdateZOrder();
 					}
-					// A vertical symbol layout stacks the two badges side by side, and any other
-					// layout stacks them top to bottom.
-					_buttonUsageCountVisual.Orientation = SmartSymLayout == SmartSymLayout.Vertical ? Orientation.Horizontal : Orientation.Vertical;
+					// A vertical symbol layout (text above or below the image) stacks the two
+					// badges side by side, and any other layout stacks them top to bottom.
+					_buttonUsageCountVisual.Orientation = SmartSymLayout is SmartSymLayout.TextTopImageBottom or SmartSymLayout.TextBottomImageTop ? Orientation.Horizontal : Orientation.Vertical;
 					// A missing usage count shows as 0.
 					_buttonUsageCountVisual.UsageCount	 = _usageCount?.Count ?? 0;
 					_buttonUsageCountVisual.ModelingCount = _usageCount?.ModelingCount ?? 0;
