@@ -300,7 +300,7 @@ namespace Briteza.Tts.TheVoiceKeeper
          }
 
          /// <summary>
-         /// StopSynthesize, then Finish(false), makes the next TryTake report Stopped. The
+         /// StopSynthesize, then Finish(false), makes the next TryTake report Complete. The
          /// streamer then calls StreamComplete, which queues End and idles the callback thread.
          /// With no stream set yet, idling waits for synthesis to return.
          /// </summary>
@@ -406,7 +406,7 @@ namespace Briteza.Tts.TheVoiceKeeper
             data = null;
             if (_audioSamples == null)
             {
-               return TtsAudioStreamStatus.Ended;
+               return TtsAudioStreamStatus.NoAudio;
             }
 
             var r = _audioSamples.TryTake(out data, out var lastFrame);
@@ -429,7 +429,7 @@ namespace Briteza.Tts.TheVoiceKeeper
          }
 
          /// <summary>
-         /// The streamer calls this when playback ends, or after a halt forces Stopped.
+         /// The streamer calls this when playback ends, or after a halt forces Complete.
          /// </summary>
          void ITtsAudioStreamDelegate.StreamComplete()
          {
@@ -500,12 +500,12 @@ namespace Briteza.Tts.TheVoiceKeeper
 
                   if (_samples == null)
                   {
-                     return TtsAudioStreamStatus.Ended;
+                     return TtsAudioStreamStatus.NoAudio;
                   }
 
                   if (_forceComplete)
                   {
-                     return TtsAudioStreamStatus.Stopped;
+                     return TtsAudioStreamStatus.Complete;
                   }
 
                   // Chunks are at most 2048 bytes. Example: 5000 bytes give 2048, 2048, 904, with
@@ -513,7 +513,7 @@ namespace Briteza.Tts.TheVoiceKeeper
                   var remaining = Math.Min(2048L, _samples.Length - _samples.Position);
                   if (remaining == 0)
                   {
-                     return TtsAudioStreamStatus.Ended;
+                     return TtsAudioStreamStatus.NoAudio;
                   }
 
                   data = new Byte[remaining];
@@ -530,7 +530,7 @@ namespace Briteza.Tts.TheVoiceKeeper
 
             /// <summary>
             /// processAllSamples true leaves the stream to run out. False makes the next TryTake
-            /// report Stopped. No stream means no effect.
+            /// report Complete. No stream means no effect.
             /// </summary>
             public void Finish(Boolean processAllSamples)
             {

@@ -38,8 +38,8 @@ namespace Briteza.Tts.TheVoiceKeeper
       #region Construction
 
       /// <summary>
-      /// Requires the provider to supply a User path, because Path.Combine throws
-      /// ArgumentNullException on null. The read-only path is the first entry typed Engine
+      /// Requires the provider to supply an Install path, because Path.Combine throws
+      /// ArgumentNullException on null. The read-only path is the first entry typed InstallReadOnly
       /// or ReadOnly.
       /// </summary>
       public TheVoiceKeeperEngine(
@@ -70,8 +70,8 @@ namespace Briteza.Tts.TheVoiceKeeper
 
          var vps = voicePathProvider.GetVoicePaths().ToList();
 
-         _readonlyDataPath = vps.Where(vp => vp.Type == VoicePathType.Engine || vp.Type == VoicePathType.ReadOnly).FirstOrDefault()?.Path;
-         _installDataPath = vps.Where(vp => vp.Type == VoicePathType.User).FirstOrDefault()?.Path;
+         _readonlyDataPath = vps.Where(vp => vp.Type == VoicePathType.InstallReadOnly || vp.Type == VoicePathType.ReadOnly).FirstOrDefault()?.Path;
+         _installDataPath = vps.Where(vp => vp.Type == VoicePathType.Install).FirstOrDefault()?.Path;
          _cacheDataPath = Path.Combine(_installDataPath, "CacheData");
       }
 
@@ -247,7 +247,7 @@ namespace Briteza.Tts.TheVoiceKeeper
                Age = ToVoiceAge(metadata.Age),
                Gender = ToGender(metadata.Gender),
                EngineUid = "3EDEDF15-9E97-40A2-8EDD-ED4F2C0305D2",
-               Quality = VoiceQuality.Normal,
+               Quality = VoiceQuality.AutomaticWithCorpusRules,
                Tag = dataFile
             };
          }

@@ -248,22 +248,22 @@ namespace Briteza.LanguageModel.Italian
             /// </summary>
             public override TokenBinding GetBinding(string token1, string token2)
             {
-                // An empty or null token on either side short-circuits to None, before the base
+                // An empty or null token on either side short-circuits to NoSpace, before the base
                 // implementation sees it.
                 if (string.IsNullOrEmpty(token1))
-                    return TokenBinding.None;
+                    return TokenBinding.NoSpace;
 
                 if (string.IsNullOrEmpty(token2))
-                    return TokenBinding.None;
+                    return TokenBinding.NoSpace;
 
                 var binding = base.GetBinding(token1, token2);
 
-                // None is upgraded to Elision only after an elision prefix, matched
+                // NoSpace is upgraded to Bind only after an elision prefix, matched
                 // case-insensitively, so "L'" counts too. If the base binding is anything else, it
                 // is returned unchanged.
-                if (binding == TokenBinding.None && LowerElisionPrefixes.Contains(CultureInfo.TextInfo.ToLower(token1)))
+                if (binding == TokenBinding.NoSpace && LowerElisionPrefixes.Contains(CultureInfo.TextInfo.ToLower(token1)))
                 {
-                    return TokenBinding.Elision;
+                    return TokenBinding.Bind;
                 }
 
                 return binding;
@@ -323,7 +323,7 @@ namespace Briteza.LanguageModel.Italian
             /// </summary>
             public IEnumerable<string> ElidedWordTokenize(string text)
             {
-                // Left fold over WordTokenize: t1 grows while GetBinding returns Elision, so "dell'"
+                // Left fold over WordTokenize: t1 grows while GetBinding returns Bind, so "dell'"
                 // + "amico" becomes "dell'amico". The next comparison then uses the joined token,
                 // whose lowercase is no longer a prefix. An empty text yields nothing, and a
                 // single token comes back unchanged.
@@ -336,7 +336,7 @@ namespace Briteza.LanguageModel.Italian
                     while (enumerator.MoveNext())
                     {
                         var t2 = enumerator.Current;
-                        if (GetBinding(t1, t2) == TokenBinding.Elision)
+                        if (GetBinding(t1, t2) == TokenBinding.Bind)
                         {
                             t1 += t2;
                         }

@@ -4,7 +4,9 @@ using System.Collections.Generic;
 namespace Briteza.LanguageModel.Core
 {
 	/// <summary>
-	/// All sets every bit, so it also covers any binding kind added later.
+	/// All sets every bit, so it also covers any binding kind added later. NoSpace and Bind are
+	/// the Italian model's names for None (two tokens the base tokenizer leaves apart) and
+	/// Elision.
 	/// </summary>
 	[Flags]
 	public enum TokenBinding
@@ -16,6 +18,8 @@ namespace Briteza.LanguageModel.Core
 		InflectionSource = 4,
 		Trailing = 8,
 		RightToLeft = 16,
+		NoSpace = None,
+		Bind = Elision,
 	}
 
 	public interface ITokenizer

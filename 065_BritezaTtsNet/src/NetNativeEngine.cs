@@ -509,7 +509,7 @@ namespace Briteza.Tts.Net
                     // A null text with purge stops whatever SAPI is currently speaking.
                     _spVoice.Speak(null, Interop.SpeechLib.SpeechVoiceSpeakFlags.SVSFPurgeBeforeSpeak);
 
-                    // Passing false makes the streamer's next TryGetData return Stopped, even
+                    // Passing false makes the streamer's next TryGetData return Interrupted, even
                     // if chunks are still queued.
                     _audioSamples.Finish(false);
 
@@ -690,19 +690,19 @@ namespace Briteza.Tts.Net
             #region ITtsAudioStreamDelegate
 
             /// <summary>
-            /// After Dispose, _audioSamples is null and the stream reports Ended.
+            /// After Dispose, _audioSamples is null and the stream reports Completed.
             /// </summary>
             TtsAudioStreamStatus ITtsAudioStreamDelegate.TryGetData(out byte[] data)
             {
                 data = null;
                 if (_audioSamples == null)
                 {
-                    return TtsAudioStreamStatus.Ended;
+                    return TtsAudioStreamStatus.Completed;
                 }
 
-                // Ok can come with a null data array when nothing is queued yet.
+                // Success can come with a null data array when nothing is queued yet.
                 var status = _audioSamples.TryTake(out data, out bool lastFrame);
-                if (status != TtsAudioStreamStatus.Ok)
+                if (status != TtsAudioStreamStatus.Success)
                 {
                     return status;
                 }
@@ -718,7 +718,7 @@ namespace Briteza.Tts.Net
                         Array.Resize(ref data, firstZeroByte + 1);
                     }
                 }
-                return TtsAudioStreamStatus.Ok;
+                return TtsAudioStreamStatus.Success;
             }
 
             void ITtsAudioStreamDelegate.StreamComplete()

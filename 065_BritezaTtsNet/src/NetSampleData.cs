@@ -92,15 +92,15 @@ namespace Briteza.Tts.Net
                 data = null;
                 lastFrame = false;
 
-                if (_samples == null) return TtsAudioStreamStatus.Ended;
-                // After Finish(false), queued chunks are withheld and the reader sees Stopped.
-                if (_forceComplete) return TtsAudioStreamStatus.Stopped;
+                if (_samples == null) return TtsAudioStreamStatus.Completed;
+                // After Finish(false), queued chunks are withheld and the reader sees Interrupted.
+                if (_forceComplete) return TtsAudioStreamStatus.Interrupted;
                 if (_samples.IsCompleted) 
                 {
-                    return TtsAudioStreamStatus.Ended;
+                    return TtsAudioStreamStatus.Completed;
                 }
 
-                // Does not block. With an empty queue the result is Ok with a null data
+                // Does not block. With an empty queue the result is Success with a null data
                 // array.
                 _samples.TryTake(out data);
                 if (_samples.IsCompleted)
@@ -109,12 +109,12 @@ namespace Briteza.Tts.Net
                     lastFrame = true;
                 }
 
-                return TtsAudioStreamStatus.Ok;
+                return TtsAudioStreamStatus.Success;
             }
         }
 
         /// <summary>
-        /// Finish(true) lets the reader drain the remaining chunks before Ended. Finish(false)
+        /// Finish(true) lets the reader drain the remaining chunks before Completed. Finish(false)
         /// interrupts right away.
         /// </summary>
         public void Finish(bool processAllSamples)

@@ -88,7 +88,7 @@ internal sealed class ElevenLabsEngine : IElevenLabsEngine
                            voice.VerifiedLanguages.FirstOrDefault(l => !string.IsNullOrWhiteSpace(l.Language))?.Language ??
                            DetermineLanguage(voice.Labels) ??
                            DetermineLanguage(voice.Sharing?.Labels),
-                Quality = VoiceQuality.High,
+                Quality = VoiceQuality.Computer,
                 Traits = VoiceTraits.Standard,
             };
 

@@ -1,7 +1,9 @@
 namespace Briteza.Tts
 {
     /// <summary>
-    /// Quality grade an engine gives its voices.
+    /// Quality grade an engine gives its voices. AutomaticWithCorpusRules is the grade the voice
+    /// banking engine gives its voices, Natural where the window program lists them; Computer is
+    /// the online engine's grade for its generated voices.
     /// </summary>
     public enum VoiceQuality
     {
@@ -13,5 +15,7 @@ namespace Briteza.Tts
         Medium,
         Natural,
         Ultra,
+        Computer,
+        AutomaticWithCorpusRules = Natural,
     }
 }
