@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Briteza.DataStructures;
 using Briteza.HardwareInfo;
 using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
+using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
 using Snap.Core.Utilities;
 using Xunit;
@@ -13,8 +15,9 @@ using Xunit;
 namespace Program.Tests.SnapCore
 {
     /// <summary>
-    /// Rules the jobs rest on: message window editing, the icon flags a button's commands give it,
-    /// the colour replacement in symbol metafiles, and which hardware comes with the vendor's licences.
+    /// Rules the jobs rest on: message window editing, the purchases an unpaid store gives, the
+    /// icon flags a button's commands give it, the colour replacement in symbol metafiles, and which
+    /// hardware comes with the vendor's licences.
     /// </summary>
     [Collection(SnapCoreCollection.Name)]
     public class RulesTests
@@ -136,6 +139,12 @@ namespace Program.Tests.SnapCore
             Assert.Equal("I \nw", messageWindow.Text);
             messageWindow.Undo();
             Assert.Equal("I\n", messageWindow.Text);
+        }
+
+        [Fact]
+        public async Task AnUnpaidStoreGivesNoPurchases()
+        {
+            Assert.Empty(await CoreIoc.Provider.Resolve<SnapAppStore>().GetPurchasedProductsAsync());
         }
 
         [Fact]
