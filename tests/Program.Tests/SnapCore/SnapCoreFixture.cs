@@ -80,6 +80,7 @@ namespace Program.Tests.SnapCore
             p.RegisterSingleton<IPowerService>(new NoPower());
             p.RegisterSingleton<IVolumeService>(new NoVolume());
             p.RegisterSingleton<IFontService>(new SystemFontsOnly());
+            p.RegisterSingleton<ICultureFontProvider>(new OneFontForEveryCulture());
             p.RegisterSingleton<IAccessItDeviceFactory>(new NoAccessItDevices());
             p.RegisterSingleton<IAudioFileService>(noAudio);
             // The Nuance and Welderia engines' native SDKs are not here: the Nuance stand-in, and a
@@ -340,6 +341,14 @@ namespace Program.Tests.SnapCore
             public IEnumerable<string> DistinctSystemFontFamilies => Array.Empty<string>();
             public string GetBestMatchingFontId(string familyName, bool bold) => string.IsNullOrEmpty(familyName) ? "Segoe" : familyName;
             public string GetAppFamilyFontPath(string familyName) => null;
+        }
+
+        /// <summary>
+        /// One font family for text of every culture.
+        /// </summary>
+        private sealed class OneFontForEveryCulture : ICultureFontProvider
+        {
+            public string GetDefaultFontFamilyForCulture(CultureInfo culture) => "Segoe";
         }
 
         /// <summary>

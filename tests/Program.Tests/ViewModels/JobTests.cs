@@ -42,7 +42,27 @@ namespace Program.Tests.ViewModels
             Elements<ButtonElementViewModel>(snap.PageSetViewModel.PagesViewModel.CurrentPageViewModel).Single().Tapped.Execute(AccessMethodType.Touch);
 
             var messageWindow = Elements<MessageWindowElementViewModel>(snap.PageSetViewModel.MessageBarViewModel).Single().MessageWindowViewModel;
-            Assert.Equal("Hello", messageWindow.Label.Trim());
+            Assert.Equal("Hello", messageWindow.Label);
+            pageSet.MessageWindow.Undo();
+            Assert.Equal("", messageWindow.Label);
+            Assert.False(pageSet.MessageWindow.CanUndo);
+        }
+
+        [Fact]
+        public void TheCopyToButtonOpensCopyToModeWithItsBar()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            SnapCoreFixture.AddButton(pageSet, pageSet.Navigator.CurrentPage, "Hello", 0, new DoMessage());
+            SnapCoreFixture.AddButton(pageSet, pageSet.Navigator.CurrentPage, "Copy to", 1, new CopyMessageWindowToButton());
+            var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
+
+            foreach (var button in Elements<ButtonElementViewModel>(snap.PageSetViewModel.PagesViewModel.CurrentPageViewModel))
+            {
+                button.Tapped.Execute(AccessMethodType.Touch);
+            }
+
+            Assert.Equal(PageSetMode.CopyTo, pageSet.Mode);
+            Assert.NotNull(snap.CopyToViewModel);
         }
 
         [Fact]
