@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Snap.Core.Commands;
+using Snap.Core.Commands.MessageWindow;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.ProductManagement.Snap;
@@ -54,6 +55,20 @@ namespace Program.Tests.SnapCore
 
             Assert.Equal("I want", pageSet.MessageWindow.Text);
             Assert.Equal(new[] { SnapProduct.Speaking }, refused);
+        }
+
+        [Fact]
+        public void BackspaceInTheMessageWindowIsUndoneByTheUndoButton()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var undo = SnapCoreFixture.AddButton(pageSet, pageSet.Navigator.CurrentPage, "Undo", 0, new UndoMessageWindow());
+            pageSet.MessageWindow.InsertText("Red kite", false);
+
+            CoreIoc.Provider.Resolve<IKeyboardService>().KeyDown(new InjectedKey { Key = KeyCode.Backspace });
+            Assert.Equal("Red kit", pageSet.MessageWindow.Text);
+            undo.PerformButtonActions();
+
+            Assert.Equal("Red kite", pageSet.MessageWindow.Text);
         }
 
         [Fact]

@@ -615,7 +615,8 @@ namespace Snap.Core.DataModel.Impl
         // message split into utterances, the token position at the caret, the context around it,
         // the words to put in place of the deleted text (none) and the context's language model.
         // It returns the range it deleted, the position and whether to reevaluate; the caret goes
-        // to the start of the deleted range.
+        // to the start of the deleted range. With reevaluate the deletion is one undo step; without
+        // it the editing state the caller captured may commit, so a Backspace is its own undo step.
         private void PerformOperationAtTextCaret(bool insertionPossible, bool reevaluate, TextDeletionDelegate operation)
         {
             PerformOperationAtTextCaret(insertionPossible, reevaluate, (start, end) =>
@@ -640,6 +641,7 @@ namespace Snap.Core.DataModel.Impl
                 SynchronizeSymbolTokens();
                 OnUpdateTokens();
                 SetCaret(TextCaret.Factory(deletedRange.Location, 0, Caret.Overtype), true, true, reevaluateAfter);
+                if (_editingState != null && !reevaluate) _editingState.CanCommit = true;
             });
         }
 
