@@ -5,8 +5,10 @@ using System.Linq;
 using System.Threading;
 using Snap.Core.Commands;
 using Snap.Core.Commands.MessageWindow;
+using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
+using Snap.Core.LanguageModel;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
@@ -53,7 +55,25 @@ namespace Program.Tests.SnapCore
             want.PerformButtonActions();
             speak.PerformButtonActions();
 
+            // A new user's words are spoken as they go in, then the message.
             Assert.Equal("I want", pageSet.MessageWindow.Text);
+            Assert.Equal(new[] { SnapProduct.Speaking, SnapProduct.Speaking, SnapProduct.Speaking }, refused);
+        }
+
+        [Fact]
+        public void AButtonsWordGoesIntoTheMessageWindowWithItsRecordingToBeSpoken()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var hello = SnapCoreFixture.AddButton(pageSet, pageSet.Navigator.CurrentPage, "hello", 0, new DoMessage());
+            hello.MessageRecording = new UserSound(new byte[] { 1, 2 });
+            hello.UseMessageRecording = true;
+            var refused = new List<SnapProduct>();
+            CoreIoc.Provider.Resolve<ISnapProductManager>().DisabledSnapProductTried += refused.Add;
+
+            hello.PerformButtonActions();
+
+            var word = pageSet.MessageWindow.SymbolTokens.OfType<SymbolToken>().Single().Single();
+            Assert.Same(hello.MessageRecording, word.GetAudioAttachment().Value);
             Assert.Equal(new[] { SnapProduct.Speaking }, refused);
         }
 

@@ -262,29 +262,7 @@ namespace Snap.Core.DataModel.Impl
                         // A recording replaces speech, so retokenized tokens are not spoken again.
                         nLastTokensToSpeak = 0;
 
-                        // The whole recording spans the inserted words. A single word gets
-                        // Start|End; three words get Start, Middle, End.
-                        for (var i = 0; i < wordTokens.Count; i++)
-                        {
-                            var audioAttachmentPosition = AudioAttachmentPosition.Middle;
-
-                            if (wordTokens.Count == 1)
-                            {
-                                audioAttachmentPosition = AudioAttachmentPosition.Start | AudioAttachmentPosition.End;
-                            }
-
-                            else if (i == 0)
-                            {
-                                audioAttachmentPosition = AudioAttachmentPosition.Start;
-                            }
-                            else if (i == (wordTokens.Count - 1))
-                            {
-                                audioAttachmentPosition = AudioAttachmentPosition.End;
-                            }
-
-                            wordTokens[i].AddAttachment(
-                                new AudioAttachment(button.MessageRecording, audioAttachmentPosition), null);
-                        }
+                        AttachMessageRecording(wordTokens, button.MessageRecording);
                     }
 
                     if (context.SplitPosition == SplitPosition.Lead)
@@ -350,6 +328,32 @@ namespace Snap.Core.DataModel.Impl
 
                     TryAddAutospace(context, firstTrailingTokenBehavior);
                 });
+        }
+
+        // The whole recording spans the inserted words. A single word gets Start|End; three words
+        // get Start, Middle, End.
+        private static void AttachMessageRecording(IReadOnlyList<IWordToken> wordTokens, IBritezaSound recording)
+        {
+            for (var i = 0; i < wordTokens.Count; i++)
+            {
+                var audioAttachmentPosition = AudioAttachmentPosition.Middle;
+
+                if (wordTokens.Count == 1)
+                {
+                    audioAttachmentPosition = AudioAttachmentPosition.Start | AudioAttachmentPosition.End;
+                }
+
+                else if (i == 0)
+                {
+                    audioAttachmentPosition = AudioAttachmentPosition.Start;
+                }
+                else if (i == (wordTokens.Count - 1))
+                {
+                    audioAttachmentPosition = AudioAttachmentPosition.End;
+                }
+
+                wordTokens[i].AddAttachment(new AudioAttachment(recording, audioAttachmentPosition), null);
+            }
         }
 
         internal void InsertCharacters(string characterString, int numCharactersToSpeak, Common.IBritezaSound recording, ILanguageModel defaultLanguageModel,

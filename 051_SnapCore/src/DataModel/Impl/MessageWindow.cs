@@ -717,6 +717,7 @@ namespace Snap.Core.DataModel.Impl
             var image                            = button.CurrentImage;
             var languageModel                    = button.LanguageModel;
             var         nLastTokensToSpeak       = 0;
+            var rangeToSpeak = new BritezaRange<int>(0, 0);
 
             // [TD-16533] Detect whitespace between last word in the sentence before caret and the supplied text
             Tuple<IWhitespace, IWordToken> whitespaceAtCaret = null;
@@ -749,6 +750,10 @@ namespace Snap.Core.DataModel.Impl
                                     .AddingAttributes(LanguageUtils.GrammarForms.SelectMany(TextAttribute.ForGrammarForm));
 
                 var insertion = _sentences.CommitInsert(attributedText, Caret.Position.Location);
+                if (button.IsMessageRecordingUsable)
+                {
+                    AttachMessageRecording(insertion.WordTokens, button.MessageRecording);
+                }
 
                 if (whitespaceAtCaret != null)
                 {
@@ -790,8 +795,20 @@ namespace Snap.Core.DataModel.Impl
 
                 nLastTokensToSpeak = insertion.TokenPositions.Count();
 
+                // What is spoken runs from where the first inserted word now starts to the caret
+                // after them (a recording they carry is played); a selection they replace is
+                // removed after the caret, so the range still holds.
+                var wordsAfter = _sentences.SelectMany(s => s).SkipWhile(w => w != insertion.WordTokens.Last()).Count() - 1;
+                var spokenFrom = GetRangeInTextContentsForLastWordTokens(wordsAfter + nLastTokensToSpeak).Location;
+                rangeToSpeak = new BritezaRange<int>(spokenFrom, characterIndex - spokenFrom);
+
                 _caret = TextCaret.Factory(characterIndex, 0, Caret.Overtype);
             });
+
+            if (speak)
+            {
+                SpeakTextAtRange(rangeToSpeak, false);
+            }
 
             TryAutoAdvance();
         }
