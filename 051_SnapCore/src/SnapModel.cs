@@ -303,6 +303,7 @@ namespace Snap.Core
             CoreIoc.Provider.RegisterSingleton<ITtsEngineRegistrar, NuanceEngineRegistrar>();
             CoreIoc.Provider.RegisterSingleton<ITtsEngineRegistrar, WelderiaEngineRegistrar>();
             CoreIoc.Provider.RegisterSingleton<ITtsEngineRegistrar, WelderiaMovEngineRegistrar>();
+            CoreIoc.Provider.RegisterSingleton<ITtsEngineRegistrar, TheVoiceKeeperEngineRegistrar>();
             CoreIoc.Provider.RegisterSingleton<ITtsEngineRegistrar, MicrosoftNeuralEngineRegistrar>();
             CoreIoc.Provider.RegisterSingleton<ITtsEngineRegistrar, ElevenLabsEngineRegistrar>();
 

@@ -46,6 +46,7 @@ using Briteza.MediaFramework.WindowsCommon;
 using Briteza.Prediction.SwiftKey;
 using Briteza.Tts;
 using Briteza.Tts.Welderia;
+using Briteza.Tts.TheVoiceKeeper;
 using Briteza.Tts.Nuance;
 using Briteza.Tts.Uwp;
 using Microsoft.Extensions.Logging;
@@ -169,6 +170,7 @@ namespace Snap.Windows.WinUI.Common
 			// Transient, so every resolve gets a new recorder.
 			CoreIoc.Provider.RegisterTransient<IAudioRecorder, WrtAudioRecorder>();
 			CoreIoc.Provider.RegisterSingleton<IWelderiaSdkMethods, WinUiWelderiaSdkMethods>();
+			CoreIoc.Provider.RegisterSingleton<ITheVoiceKeeperEngine, WinUiTheVoiceKeeperEngine>();
 			CoreIoc.Provider.RegisterSingleton<INativeEngine, UwpNativeEngine>();
 			CoreIoc.Provider.RegisterSingleton<INativeEngine, WinUiNativeEngine>();
 			CoreIoc.Provider.RegisterSingleton<INuanceEngine, WinUiNuanceEngine>();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Snap.Core.Commands;
 using Snap.Core.Commands.MessageWindow;
 using Snap.Core.Common;
@@ -12,6 +13,7 @@ using Snap.Core.LanguageModel;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
+using Snap.Core.Tts;
 using Xunit;
 
 namespace Program.Tests.SnapCore
@@ -89,6 +91,19 @@ namespace Program.Tests.SnapCore
             undo.PerformButtonActions();
 
             Assert.Equal("Red kite", pageSet.MessageWindow.Text);
+        }
+
+        [Fact]
+        public async Task ATheVoiceKeeperVoiceInItsFolderIsListedAndNeedsItsLicence()
+        {
+            var folder = Path.Combine(_fixture.Root, "Voices", "TheVoiceKeeper", "Anna");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "anna.json"), "{ \"name\": \"Anna\", \"locale\": \"en-US\", \"gender\": \"Female\" }");
+            File.WriteAllBytes(Path.Combine(folder, "anna.dat"), new byte[] { 0 });
+            var sas = CoreIoc.Provider.Resolve<ISnapSas>();
+
+            Assert.Contains(await sas.GetInstalledVoicesAsync(false), voice => voice.DisplayName == "Anna" && voice.Language == "en-US");
+            Assert.DoesNotContain(await sas.GetInstalledVoicesAsync(true), voice => voice.DisplayName == "Anna");
         }
 
         [Fact]

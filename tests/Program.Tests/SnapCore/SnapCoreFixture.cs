@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Briteza.AccessIt;
@@ -15,6 +16,7 @@ using Briteza.MediaFramework;
 using Briteza.Tts;
 using Briteza.Tts.Nuance;
 using Briteza.Tts.Nuance.Net;
+using Briteza.Tts.TheVoiceKeeper;
 using Briteza.Tts.Welderia;
 using Microsoft.Extensions.DependencyInjection;
 using Snap.Core;
@@ -83,10 +85,13 @@ namespace Program.Tests.SnapCore
             p.RegisterSingleton<ICultureFontProvider>(new OneFontForEveryCulture());
             p.RegisterSingleton<IAccessItDeviceFactory>(new NoAccessItDevices());
             p.RegisterSingleton<IAudioFileService>(noAudio);
-            // The Nuance and Welderia engines' native SDKs are not here: the Nuance stand-in, and a
-            // Welderia SDK with no voices.
+            // The Nuance, Welderia and TheVoiceKeeper engines' native SDKs are not here: the Nuance
+            // stand-in, a Welderia SDK with no voices, and the TheVoiceKeeper engine over an SDK
+            // that says nothing (its voices are listed from their folder).
             p.RegisterSingleton<INuanceEngine>(sp => new NetNuanceEngine(sp.GetRequiredService<ITtsLogger>(), null, sp.GetRequiredService<ITtsAudioStreamerFactory>()));
             p.RegisterSingleton<IWelderiaSdkMethods>(new NoWelderiaSdk());
+            p.RegisterSingleton<ITheVoiceKeeperEngine>(sp => new TheVoiceKeeperEngine(new SnapTtsTheVoiceKeeperVoicePathProvider(),
+                sp.GetRequiredService<ITtsAudioStreamerFactory>(), new JsonVoiceMetadata(), new SilentTheVoiceKeeperSdk()));
 
             // The program's own registrations: SnapApplication's, then SnapModel's.
             new SnapApplication(new TestIdentities()).Initialize();
@@ -308,6 +313,30 @@ namespace Program.Tests.SnapCore
             public VoiceAge GetVoiceAge(string uid) => default;
             public VoiceQuality GetVoiceQuality(string uid) => default;
             public IWelderiaSdkVoice LoadVoice(string uid) => null;
+        }
+
+        /// <summary>
+        /// A voice's metadata, read from its JSON file.
+        /// </summary>
+        private sealed class JsonVoiceMetadata : ITheVoiceKeeperMetadataProvider, ITheVoiceKeeperMetadata
+        {
+            public string Name { get; set; }
+            public string Age { get; set; }
+            public string Locale { get; set; }
+            public string Gender { get; set; }
+
+            public ITheVoiceKeeperMetadata GetMetadata(string jsonFile) =>
+                JsonSerializer.Deserialize<JsonVoiceMetadata>(File.ReadAllText(jsonFile), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+        }
+
+        private sealed class SilentTheVoiceKeeperSdk : ITheVoiceKeeperSdkMethods
+        {
+            public string Version => "0";
+            public void Initialize(string enginePath, string cachePath, int maxCacheSize, string licenseKey) { }
+            public ITheVoiceKeeperSdkModel LoadModel(string modelPath) => null;
+            public Stream Synthesize(ITheVoiceKeeperSdkModel model, string text, float speed, float pitch) => Stream.Null;
+            public void StopSynthesize() { }
+            public void Dispose() { }
         }
 
         private sealed class TestAnalyticsId : ISharedAnalyticsIdProvider
