@@ -301,7 +301,5 @@ public enum PrintingState
     Canceled,
     Failed,
     FilePrinting,
-    FileSaved,
-    Printed,
     Completed,
 }

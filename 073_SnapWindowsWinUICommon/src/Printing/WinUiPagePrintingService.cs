@@ -55,10 +55,11 @@ public sealed class WinUiPagePrintingService : IPagePrintingService
 	public async Task PrintPagesAsync(PagePrintingContext printingContext, Action<PrintingState> onPrintingStateChanged, IOperationProgressCallback progressCallback, CancellationToken cancellationToken)
 	{
 		// A second call while a task is running reports completion as cancelled, with an
-		// InvalidOperationException.
+		// InvalidOperationException, and prints nothing.
 		if (_currentPrintTask != null)
 		{
 			progressCallback.OnOperationCompleted(wasCancelled: true, new InvalidOperationException("Cannot print while another print task is in progress"));
+			return;
 		}
 
 		// Disposing the task removes its print canvas and unregisters printing. The awaited task
@@ -177,13 +178,13 @@ public sealed class WinUiPagePrintingService : IPagePrintingService
 
 		public void OnPrintingStateChanged(PrintingState result)
 		{
-			// Only FileSaved, Printed and Failed end the task. Only Printed counts as success.
-			// Every state is still forwarded afterwards.
-			if (result is PrintingState.FileSaved or PrintingState.Printed or PrintingState.Failed)
+			// The print helper's last states, Completed, Canceled and Failed, end the task. Every
+			// state is still forwarded afterwards.
+			if (result is PrintingState.Completed or PrintingState.Canceled or PrintingState.Failed)
 			{
 				CleanupAfterPrinting();
 
-				_progressCallback.OnOperationCompleted(result == PrintingState.Printed, result == PrintingState.Failed ? new Exception("Printing failed for unknown reason") : null);
+				_progressCallback.OnOperationCompleted(result == PrintingState.Canceled, result == PrintingState.Failed ? new Exception("Printing failed for unknown reason") : null);
                 _tcs!.SetResult(true);
 			}
 
