@@ -45,7 +45,9 @@ namespace Briteza.AccessIt.Windows.Common
         public ReadOnlyObservableCollection<IAccessItDevice> Devices { get; }
 
         /// <summary>
-        /// Starts watching; a scanner already started is left as it is.
+        /// Starts watching with the list emptied, so each start reports the devices it finds
+        /// afresh (a device taken from the list before stays with its taker); a scanner already
+        /// started is left as it is.
         /// </summary>
         public void Start()
         {
@@ -54,6 +56,11 @@ namespace Briteza.AccessIt.Windows.Common
                 return;
             }
 
+            _ = _dispatcher.RunTaskAsync(() =>
+            {
+                _devices.Clear();
+                return Task.CompletedTask;
+            });
             _watcher = DeviceInformation.CreateWatcher(BluetoothLeSelector, RequestedProperties, DeviceInformationKind.AssociationEndpoint);
             _watcher.Added += OnAdded;
             _watcher.Updated += OnUpdated;
@@ -62,7 +69,7 @@ namespace Briteza.AccessIt.Windows.Common
         }
 
         /// <summary>
-        /// Stops watching. The devices found so far stay in the list.
+        /// Stops watching. The devices found so far stay in the list until the next start.
         /// </summary>
         public void Stop()
         {
