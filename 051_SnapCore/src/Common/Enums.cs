@@ -305,7 +305,5 @@ public enum PrintingState
     Canceled,
     Failed,
     FilePrinting,
-    FileSaved,
-    Printed,
     Completed,
 }

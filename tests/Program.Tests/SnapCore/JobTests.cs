@@ -3,12 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Snap.Core.Commands;
+using Snap.Core.Commands.MessageWindow;
+using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
+using Snap.Core.LanguageModel;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
+using Snap.Core.Tts;
 using Xunit;
 
 namespace Program.Tests.SnapCore
@@ -52,8 +57,53 @@ namespace Program.Tests.SnapCore
             want.PerformButtonActions();
             speak.PerformButtonActions();
 
+            // A new user's words are spoken as they go in, then the message.
             Assert.Equal("I want", pageSet.MessageWindow.Text);
+            Assert.Equal(new[] { SnapProduct.Speaking, SnapProduct.Speaking, SnapProduct.Speaking }, refused);
+        }
+
+        [Fact]
+        public void AButtonsWordGoesIntoTheMessageWindowWithItsRecordingToBeSpoken()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var hello = SnapCoreFixture.AddButton(pageSet, pageSet.Navigator.CurrentPage, "hello", 0, new DoMessage());
+            hello.MessageRecording = new UserSound(new byte[] { 1, 2 });
+            hello.UseMessageRecording = true;
+            var refused = new List<SnapProduct>();
+            CoreIoc.Provider.Resolve<ISnapProductManager>().DisabledSnapProductTried += refused.Add;
+
+            hello.PerformButtonActions();
+
+            var word = pageSet.MessageWindow.SymbolTokens.OfType<SymbolToken>().Single().Single();
+            Assert.Same(hello.MessageRecording, word.GetAudioAttachment().Value);
             Assert.Equal(new[] { SnapProduct.Speaking }, refused);
+        }
+
+        [Fact]
+        public void BackspaceInTheMessageWindowIsUndoneByTheUndoButton()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var undo = SnapCoreFixture.AddButton(pageSet, pageSet.Navigator.CurrentPage, "Undo", 0, new UndoMessageWindow());
+            pageSet.MessageWindow.InsertText("Red kite", false);
+
+            CoreIoc.Provider.Resolve<IKeyboardService>().KeyDown(new InjectedKey { Key = KeyCode.Backspace });
+            Assert.Equal("Red kit", pageSet.MessageWindow.Text);
+            undo.PerformButtonActions();
+
+            Assert.Equal("Red kite", pageSet.MessageWindow.Text);
+        }
+
+        [Fact]
+        public async Task ATheVoiceKeeperVoiceInItsFolderIsListedAndNeedsItsLicence()
+        {
+            var folder = Path.Combine(_fixture.Root, "Voices", "TheVoiceKeeper", "Anna");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "anna.json"), "{ \"name\": \"Anna\", \"locale\": \"en-US\", \"gender\": \"Female\" }");
+            File.WriteAllBytes(Path.Combine(folder, "anna.dat"), new byte[] { 0 });
+            var sas = CoreIoc.Provider.Resolve<ISnapSas>();
+
+            Assert.Contains(await sas.GetInstalledVoicesAsync(false), voice => voice.DisplayName == "Anna" && voice.Language == "en-US");
+            Assert.DoesNotContain(await sas.GetInstalledVoicesAsync(true), voice => voice.DisplayName == "Anna");
         }
 
         [Fact]
