@@ -1,6 +1,6 @@
 -- Plainest English (US) inflection predictor model for Briteza.LanguageModel.Core InflectionPredictor:
 -- per feature (bias, last tag, last word) and class, records of a subclass byte and a float32 weight.
--- Built into Data/LanguageModels/lang_en_US/InflectionPrediction.db3 by the tests (the .db3 is not tracked).
+-- Built into Data/LanguageModels/lang_en_US/InflectionPrediction.db3 by the build (tools/InstalledData).
 BEGIN;
 CREATE TABLE feature_types (id INTEGER PRIMARY KEY, type TEXT NOT NULL);
 CREATE TABLE feature_args (id INTEGER PRIMARY KEY, args TEXT);

@@ -1,6 +1,6 @@
 -- Plainest English (US) lexicon for Briteza.LanguageModel.English: the tables and columns the
 -- queries in 053 Lexicon.cs read, with a few hundred common words, their frequencies and forms.
--- Built into Data/LanguageModels/lang_en_US/Lexicon.db3 by the tests (the .db3 is not tracked).
+-- Built into Data/LanguageModels/lang_en_US/Lexicon.db3 by the build (tools/InstalledData).
 BEGIN;
 CREATE TABLE Word (Id INTEGER PRIMARY KEY, Text TEXT NOT NULL);
 CREATE TABLE PosClass (Id INTEGER PRIMARY KEY, Name TEXT NOT NULL);

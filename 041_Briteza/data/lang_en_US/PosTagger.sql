@@ -1,6 +1,6 @@
 -- Plainest English (US) part-of-speech tagger model for Briteza.LanguageModel.Core PosTagger: a word
 -- dictionary and a few feature weights (text, 0, float32 little-endian records) for unknown words.
--- Built into Data/LanguageModels/lang_en_US/PosTagger.db3 by the tests (the .db3 is not tracked).
+-- Built into Data/LanguageModels/lang_en_US/PosTagger.db3 by the build (tools/InstalledData).
 BEGIN;
 CREATE TABLE classes (pos TEXT NOT NULL);
 CREATE TABLE pos_dictionary (word TEXT NOT NULL, pos TEXT NOT NULL);

@@ -175,7 +175,9 @@ namespace Program.Tests.SnapCore
         {
             public TempAppPaths(string installed, string user)
             {
-                AppRootDir = ReadonlyAppDataDir = installed;
+                // The install folder's layout on Windows (WinUiAppPaths).
+                AppRootDir = installed;
+                ReadonlyAppDataDir = Path.Combine(installed, "Assets", "Data");
                 TempDir = UserDataDir = user;
             }
 
