@@ -99,6 +99,7 @@ public class AccessibilitySelectableViewModel : IAccessibilitySelectable, IAcces
 
     private SnapHighlightInfo _accessHighlightInfo;
 
+    [PropertyChanged.DoNotCheckEquality]
     public SnapHighlightInfo AccessHighlightInfo
     {
         get { return _accessHighlightInfo; }

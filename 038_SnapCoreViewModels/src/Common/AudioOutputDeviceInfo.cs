@@ -62,6 +62,7 @@ public class AudioOutputDeviceInfo : INotifyPropertyChanged
     /// <summary>
     /// Only a binding target. Each assignment rebuilds Thumbnail, and a null value clears it.
     /// </summary>
+    [PropertyChanged.DoNotCheckEquality]
     private byte[] ThumbnailData
     {
         get => _thumbnailData!;

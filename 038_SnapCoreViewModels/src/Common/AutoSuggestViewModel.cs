@@ -29,6 +29,7 @@ public class AutoSuggestViewModel : SnapViewModelBase
     /// There is no equality check, so every set notifies the callback and requests fresh
     /// suggestions. Typing also clears a temporary hide.
     /// </summary>
+    [PropertyChanged.DoNotCheckEquality]
     public string UserInput
     {
         get => _userInput;

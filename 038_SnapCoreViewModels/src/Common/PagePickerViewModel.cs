@@ -182,6 +182,7 @@ namespace Snap.Core.ViewModels.Common
         public ICommand PageSortCommand => _commands.Get<PageSort>(
             sort => Sort = sort, sort => true);
 
+        [PropertyChanged.DoNotCheckEquality]
         public string SearchTerm
         {
             get { return _searchTerm; }

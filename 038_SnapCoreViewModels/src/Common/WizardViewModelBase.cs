@@ -69,6 +69,7 @@ public abstract class WizardViewModelBase : ModalViewModel, IEditorViewModel
         }
     }
 
+    [PropertyChanged.DoNotCheckEquality]
     public string NextButtonLabel
     {
         get => _nextButtonLabel;

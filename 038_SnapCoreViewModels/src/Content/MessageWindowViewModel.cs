@@ -60,6 +60,7 @@ public abstract class MessageWindowViewModel : AccessibilitySelectableViewModel,
     #region Public Properties
 
     DataModel.Impl.MessageWindow.TextCaret _textCaret;
+    [PropertyChanged.DoNotCheckEquality]
     public TextCaret TextCaret
     {
         get => _textCaret;
@@ -311,6 +312,7 @@ public abstract class MessageWindowViewModel : AccessibilitySelectableViewModel,
     }
 
     IAttributedText _textContents;
+    [PropertyChanged.DoNotCheckEquality]
     public IAttributedText TextContents
     {
         get => _textContents;
@@ -395,6 +397,7 @@ public abstract class MessageWindowViewModel : AccessibilitySelectableViewModel,
     }
 
     CultureInfo _grammarCultureInfo;
+    [PropertyChanged.DoNotCheckEquality]
     CultureInfo GrammarCultureInfo
     {
         get => _grammarCultureInfo;

@@ -310,6 +310,7 @@ namespace Snap.Core.ViewModels.Content
             }
         }
 
+        [PropertyChanged.DoNotCheckEquality]
         public IUser User
         {
             get => _user;

@@ -1156,6 +1156,7 @@ namespace Snap.Core.ViewModels.Content
         }
 
         private SyncChangeStatus _syncChangeStatus;
+        [PropertyChanged.DoNotCheckEquality]
         public SyncChangeStatus SyncChangeStatus
         {
             get => _syncChangeStatus;

@@ -308,6 +308,7 @@ namespace Snap.Core.ViewModels.DataTracking
             }
         }
 
+        [PropertyChanged.DoNotCheckEquality]
         public ButtonUsageCountViewMode ViewMode
         {
             get => _user.ButtonUsageCountViewMode;

@@ -274,6 +274,7 @@ namespace Snap.Core.ViewModels.Sync
         /// <summary>
         /// Indicates the current status (up to date, local changes, remote changes, etc.)
         /// </summary>
+        [PropertyChanged.DoNotCheckEquality]
         public SyncChangeStatus SyncChangeStatus
         {
             get

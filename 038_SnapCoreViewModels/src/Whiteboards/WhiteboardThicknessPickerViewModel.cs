@@ -43,6 +43,7 @@ public class WhiteboardThicknessPickerViewModel : ThicknessPickerViewModel
         Localize();
     }
 
+    [PropertyChanged.DoNotCheckEquality]
     public float DoodleWidth
     {
         get => _editor.DoodleWidth;

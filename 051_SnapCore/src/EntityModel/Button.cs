@@ -549,6 +549,7 @@ namespace Snap.Core.EntityModel
         public override bool IsAudioCueRecordingUsable => ActiveContentType == ActiveContentType.None && base.IsAudioCueRecordingUsable;
         
         [Ignore]
+        [DoNotCheckEquality]
         public bool Disabled
         {
             get { return _disabled; }

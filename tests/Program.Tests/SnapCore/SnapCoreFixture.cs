@@ -32,6 +32,7 @@ using Snap.Core.Storage;
 using Snap.Core.Tts;
 using SQLite.Net.Interop;
 using Snap.Core.ViewModels;
+using Snap.Core.ViewModels.Content;
 using SQLite.Net.Platform.Win32;
 using Xunit;
 
@@ -79,7 +80,9 @@ namespace Program.Tests.SnapCore
             p.RegisterSingleton<IAppStore>(new UnpaidStore());
             p.RegisterSingleton<IPowerService>(new NoPower());
             p.RegisterSingleton<IVolumeService>(new NoVolume());
-            p.RegisterSingleton<IFontService>(new SystemFontsOnly());
+            var fonts = new SystemFontsOnly();
+            p.RegisterSingleton<IFontService>(fonts);
+            p.RegisterSingleton<ICultureFontProvider>(fonts);
             p.RegisterSingleton<IAccessItDeviceFactory>(new NoAccessItDevices());
             p.RegisterSingleton<IAudioFileService>(noAudio);
             // The Nuance and Welderia engines' native SDKs are not here: the Nuance stand-in, and a
@@ -90,6 +93,12 @@ namespace Program.Tests.SnapCore
             // The program's own registrations: SnapApplication's, then SnapModel's.
             new SnapApplication(new TestIdentities()).Initialize();
             CoreIoc.SetTypeRegistrationCompleted();
+            // Then, as the program's start does, its Snap view model, before any user exists, on a
+            // thread with a synchronization context as the window's is.
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            CoreIoc.Provider.Resolve<SnapViewModel>();
+            SynchronizationContext.SetSynchronizationContext(context);
         }
 
         /// <summary>
@@ -331,15 +340,17 @@ namespace Program.Tests.SnapCore
         }
 
         /// <summary>
-        /// No fonts bundled with the app: a family is used by its name.
+        /// No fonts bundled with the app: a family is used by its name, and every culture's text by
+        /// the default one.
         /// </summary>
-        private sealed class SystemFontsOnly : IFontService
+        private sealed class SystemFontsOnly : IFontService, ICultureFontProvider
         {
             public IEnumerable<string> AppFontFamilies => Array.Empty<string>();
             public IEnumerable<string> SystemFontFamilies => Array.Empty<string>();
             public IEnumerable<string> DistinctSystemFontFamilies => Array.Empty<string>();
             public string GetBestMatchingFontId(string familyName, bool bold) => string.IsNullOrEmpty(familyName) ? "Segoe" : familyName;
             public string GetAppFamilyFontPath(string familyName) => null;
+            public string GetDefaultFontFamilyForCulture(CultureInfo culture) => "Segoe";
         }
 
         /// <summary>

@@ -17,6 +17,7 @@ using Snap.Core.ViewModels.DataTracking;
 using Snap.Core.ViewModels.Editor.Button;
 using Snap.Core.ViewModels.Editor.Button.Content;
 using Snap.Core.ViewModels.Editor.Page;
+using Snap.Core.ViewModels.Editor.UserSettings.NewUser;
 using Xunit;
 
 namespace Program.Tests.ViewModels
@@ -31,6 +32,18 @@ namespace Program.Tests.ViewModels
         private readonly SnapCoreFixture _fixture;
 
         public JobTests(SnapCoreFixture fixture) => _fixture = fixture;
+
+        [Fact]
+        public void TheStartWithNoUserOpensTheNewUserWizard()
+        {
+            // The fixture makes the Snap view model as the program's start does, before any user.
+            var wizard = CoreIoc.Provider.Resolve<SnapViewModel>().NewUserWizardViewModel;
+
+            Assert.NotNull(wizard);
+            Assert.True(SpinWait.SpinUntil(() => wizard.CurrentPage.ViewModel is NewUserWizardEulaViewModel, TimeSpan.FromSeconds(10)));
+            ((NewUserWizardEulaViewModel)wizard.CurrentPage.ViewModel).OkCommand.Execute();
+            Assert.IsType<NewUserWizardSplashViewModel>(wizard.CurrentPage.ViewModel);
+        }
 
         [Fact]
         public void SelectingAButtonPutsItsWordInTheMessageBar()

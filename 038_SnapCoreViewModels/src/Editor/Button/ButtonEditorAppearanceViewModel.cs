@@ -646,6 +646,7 @@ namespace Snap.Core.ViewModels.Editor.Button
         /// Private and without an equality check. Every pushed value therefore recomputes
         /// BorderThicknessValueLabel, even when it is unchanged.
         /// </summary>
+        [PropertyChanged.DoNotCheckEquality]
         private float BorderThickness
         {
             get => _borderThickness;

@@ -252,6 +252,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
         /// The setter has no equality check, so assigning the same provider again still resets the
         /// validation result and hides the download button.
         /// </summary>
+        [PropertyChanged.DoNotCheckEquality]
         public Func<Stream> LocalFileStreamProvider
         {
             set

@@ -101,6 +101,7 @@ namespace Snap.Core.Services.Impl
             }
         }
 
+        [PropertyChanged.DoNotCheckEquality]
         private bool ControllerIsNativeAccessSupported
         {
             get => _controllerIsNativeAccessSupported;

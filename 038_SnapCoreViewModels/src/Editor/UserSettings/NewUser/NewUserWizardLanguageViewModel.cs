@@ -46,6 +46,7 @@ public class NewUserWizardLanguageViewModel : SnapViewModelBase, ILocalizable
 
     public string GoBackText { get; private set; }
 
+    [PropertyChanged.DoNotCheckEquality]
     public LanguageInfoItem SelectedLanguage
     {
         get => _selectedLanguage;

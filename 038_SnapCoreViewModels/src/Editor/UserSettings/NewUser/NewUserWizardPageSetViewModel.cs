@@ -134,6 +134,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
         /// There is no equality guard here: assigning the current item again clears and re-sets its
         /// IsSelected. The previous item is always cleared first, so at most one item is flagged.
         /// </summary>
+        [PropertyChanged.DoNotCheckEquality]
         public NewUserWizardPageSetItem SelectedPageSetItem
         {
             get { return _selectedPageSetItem; }

@@ -536,6 +536,7 @@ public class NewUserWizardViewModel : WizardViewModelBase
         }
     }
 
+    [PropertyChanged.DoNotCheckEquality]
     public bool CanSpeak
     {
         get => _canSpeak;

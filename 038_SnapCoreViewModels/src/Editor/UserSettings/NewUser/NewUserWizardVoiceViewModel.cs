@@ -283,6 +283,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
         /// <summary>
         /// For configuring voice gender and age to show all voices
         /// </summary>
+        [PropertyChanged.DoNotCheckEquality]
         public ShowAll ShowAllVoices
         {
             get

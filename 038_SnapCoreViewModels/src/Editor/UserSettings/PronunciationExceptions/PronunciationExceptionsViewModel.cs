@@ -89,6 +89,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.PronunciationExceptions
 		}
 
 		[SuppressMessage("ReSharper", "MemberCanBePrivate.Global", Justification = "Accessed indirectly through binding.")]
+		[PropertyChanged.DoNotCheckEquality]
 		public PronunciationExceptionViewModel CurrentViewModel
 		{
 			get { return _currentViewModel; }

@@ -87,6 +87,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
             _cachedSearchableTerms ?? (_cachedSearchableTerms = VoiceSearchMatcher.BuildSearchableTerms(
                 DisplayName, LanguageKey, Age, Gender, DescriptionText, _displayNameProvider));
         public IBritezaImage? PreviewStateImage { get; private set; }
+        [DoNotCheckEquality]
         public VoicePreviewState PreviewState
         {
             get => _previewState;

@@ -49,6 +49,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload
         }
 
         public override VoicePickerItemType Type => VoicePickerItemType.Installed;
+        [DoNotCheckEquality]
         public bool CanUninstall
         {
             get => _canUninstall;

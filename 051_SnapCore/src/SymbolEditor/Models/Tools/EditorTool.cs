@@ -59,6 +59,7 @@ namespace Snap.Core.SymbolEditor.Models.Tools
         }
 
         private bool _canDrawCursor;
+        [PropertyChanged.DoNotCheckEquality]
         protected bool CanDrawCursor
         {
             get

@@ -78,6 +78,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR
             }
         }
 
+        [PropertyChanged.DoNotCheckEquality]
         public RemoteButton SelectedRemoteButton
         {
             get { return _selectedRemoteButton; }

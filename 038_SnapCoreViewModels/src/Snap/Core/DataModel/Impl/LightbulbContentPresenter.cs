@@ -53,6 +53,7 @@ namespace Snap.Core.DataModel.Impl
 
         public IBritezaImage LightbulbImage => HasNewContent ? _lightbulbAlertImage : _lightbulbImage;
 
+        [PropertyChanged.DoNotCheckEquality]
         private bool HasNewContent
         {
             get => _hasNewContent;

@@ -44,6 +44,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR.RemoteWizard
         /// There is no equality check. Every assignment, even of the same value, invokes the result
         /// action before the change notification, and the action must not be null.
         /// </summary>
+        [PropertyChanged.DoNotCheckEquality]
         public T ReturnInfo
         {
             get => _returnValue;
