@@ -34,6 +34,7 @@ using Snap.Core.Storage;
 using Snap.Core.Tts;
 using SQLite.Net.Interop;
 using Snap.Core.ViewModels;
+using Snap.Core.ViewModels.Content;
 using SQLite.Net.Platform.Win32;
 using Xunit;
 
@@ -82,8 +83,9 @@ namespace Program.Tests.SnapCore
             p.RegisterSingleton<IAppStore>(new UnpaidStore());
             p.RegisterSingleton<IPowerService>(new NoPower());
             p.RegisterSingleton<IVolumeService>(new NoVolume());
-            p.RegisterSingleton<IFontService>(new SystemFontsOnly());
-            p.RegisterSingleton<ICultureFontProvider>(new OneFontForEveryCulture());
+            var fonts = new SystemFontsOnly();
+            p.RegisterSingleton<IFontService>(fonts);
+            p.RegisterSingleton<ICultureFontProvider>(fonts);
             p.RegisterSingleton<IAccessItDeviceFactory>(new NoAccessItDevices());
             p.RegisterSingleton<IAudioFileService>(noAudio);
             // The Nuance, Welderia and TheVoiceKeeper engines' native SDKs are not here: the Nuance
@@ -97,6 +99,12 @@ namespace Program.Tests.SnapCore
             // The program's own registrations: SnapApplication's, then SnapModel's.
             new SnapApplication(new TestIdentities()).Initialize();
             CoreIoc.SetTypeRegistrationCompleted();
+            // Then, as the program's start does, its Snap view model, before any user exists, on a
+            // thread with a synchronization context as the window's is.
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            CoreIoc.Provider.Resolve<SnapViewModel>();
+            SynchronizationContext.SetSynchronizationContext(context);
         }
 
         /// <summary>
@@ -365,22 +373,16 @@ namespace Program.Tests.SnapCore
         }
 
         /// <summary>
-        /// No fonts bundled with the app: a family is used by its name.
+        /// No fonts bundled with the app: a family is used by its name, and every culture's text by
+        /// the default one.
         /// </summary>
-        private sealed class SystemFontsOnly : IFontService
+        private sealed class SystemFontsOnly : IFontService, ICultureFontProvider
         {
             public IEnumerable<string> AppFontFamilies => Array.Empty<string>();
             public IEnumerable<string> SystemFontFamilies => Array.Empty<string>();
             public IEnumerable<string> DistinctSystemFontFamilies => Array.Empty<string>();
             public string GetBestMatchingFontId(string familyName, bool bold) => string.IsNullOrEmpty(familyName) ? "Segoe" : familyName;
             public string GetAppFamilyFontPath(string familyName) => null;
-        }
-
-        /// <summary>
-        /// One font family for text of every culture.
-        /// </summary>
-        private sealed class OneFontForEveryCulture : ICultureFontProvider
-        {
             public string GetDefaultFontFamilyForCulture(CultureInfo culture) => "Segoe";
         }
 
