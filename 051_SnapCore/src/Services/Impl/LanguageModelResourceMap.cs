@@ -32,6 +32,10 @@ using Briteza.LanguageModel.Croatian;
 using Briteza.LanguageModel.Irish;
 using Briteza.LanguageModel.Slovenian;
 using Briteza.LanguageModel.Ukrainian;
+using Briteza.LanguageModel.Korean;
+using Briteza.LanguageModel.Russian;
+using Briteza.LanguageModel.Hungarian;
+using Briteza.LanguageModel.Vietnamese;
 
 namespace Snap.Core.Services.Impl
 {
@@ -49,7 +53,9 @@ namespace Snap.Core.Services.Impl
             "en_US",
             "en_GB",
             "en_AU",
+            "en_NZ",
             "es_US",
+            "es_ES",
             "nb",
             "da",
             "sv",
@@ -77,7 +83,11 @@ namespace Snap.Core.Services.Impl
             "hr",
             "ga",
             "sl",
-            "uk"
+            "uk",
+            "ko",
+            "ru",
+            "hu",
+            "vi"
         };
 
         protected override IReadOnlyDictionary<string, string> CultureInvariantMap { get; set; } = new Dictionary<string, string>()
@@ -110,6 +120,10 @@ namespace Snap.Core.Services.Impl
             ["ga"] = "ga",
             ["sl"] = "sl",
             ["uk"] = "uk",
+            ["ko"] = "ko",
+            ["ru"] = "ru",
+            ["hu"] = "hu",
+            ["vi"] = "vi",
         };
 
         /// <summary>
@@ -121,7 +135,9 @@ namespace Snap.Core.Services.Impl
             { "en_US", typeof(UsEnglishLanguageModel) },
             { "en_GB", typeof(UkEnglishLanguageModel) },
             { "en_AU", typeof(AustralianEnglishLanguageModel) },
+            { "en_NZ", typeof(NewZealandEnglishLanguageModel) },
             { "es_US", typeof(UsSpanishLanguageModel) },
+            { "es_ES", typeof(CastilianSpanishLanguageModel) },
             { "nb", typeof(NorwegianLanguageModel) },
             { "sv", typeof(SwedishLanguageModel) },
             { "de", typeof(GermanLanguageModel) },
@@ -150,6 +166,10 @@ namespace Snap.Core.Services.Impl
             { "ga", typeof(IrishLanguageModel) },
             { "sl", typeof(SlovenianLanguageModel) },
             { "uk", typeof(UkrainianLanguageModel) },
+            { "ko", typeof(KoreanLanguageModel) },
+            { "ru", typeof(RussianLanguageModel) },
+            { "hu", typeof(HungarianLanguageModel) },
+            { "vi", typeof(VietnameseLanguageModel) },
         };
 
         /// <summary>
