@@ -1,0 +1,27 @@
+-- Plainest Dutch lexicon for Briteza.LanguageModel.Dutch: the English lexicon's tables (those the queries in
+-- 053 Lexicon.cs read), with no words; only the part-of-speech classes and subclasses its inflectors map
+-- between. Built into Data/LanguageModels/lang_nl/Lexicon.db3 by the build.
+BEGIN;
+CREATE TABLE Word (Id INTEGER PRIMARY KEY, Text TEXT NOT NULL);
+CREATE TABLE PosClass (Id INTEGER PRIMARY KEY, Name TEXT NOT NULL);
+CREATE TABLE PosSubclass (Id INTEGER PRIMARY KEY, PosClassId INTEGER NOT NULL, Name TEXT NOT NULL);
+CREATE TABLE Lexeme (Id INTEGER PRIMARY KEY, PosClassId INTEGER NOT NULL, Frequency INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE Inflection (Id INTEGER PRIMARY KEY, LexemeId INTEGER NOT NULL, PosSubclassId INTEGER NOT NULL, Frequency INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE Spelling (Id INTEGER PRIMARY KEY, InflectionId INTEGER NOT NULL, WordId INTEGER NOT NULL, SpellingOrder INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE InflectionSense (InflectionId INTEGER NOT NULL, SenseId INTEGER NOT NULL, SenseOrder INTEGER NOT NULL, Flags INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE SenseLabel (SenseId INTEGER NOT NULL, WordId INTEGER NOT NULL, WordOrder INTEGER NOT NULL);
+CREATE TABLE Phrase (PhraseWordId INTEGER NOT NULL, WordId INTEGER NOT NULL, WordOrder INTEGER NOT NULL);
+CREATE TABLE Contraction (ContractionWordId INTEGER NOT NULL, FirstWordId INTEGER NOT NULL, SecondWordId INTEGER NOT NULL, FirstMorphemeLen INTEGER NOT NULL, Usage INTEGER NOT NULL);
+CREATE TABLE WordSet (Id INTEGER PRIMARY KEY, Name TEXT NOT NULL);
+CREATE TABLE WordSetWord (WordSetId INTEGER NOT NULL, WordId INTEGER NOT NULL);
+CREATE TABLE WordMap (Id INTEGER PRIMARY KEY, Name TEXT NOT NULL);
+CREATE TABLE WordMapMap (WordMapId INTEGER NOT NULL, KeyWordId INTEGER NOT NULL, ValueWordId INTEGER NOT NULL);
+INSERT INTO PosClass VALUES (1,'NOUN');
+INSERT INTO PosSubclass VALUES (1,1,'NNS');
+INSERT INTO PosSubclass VALUES (2,1,'NNP');
+INSERT INTO PosSubclass VALUES (3,1,'NDS');
+INSERT INTO PosSubclass VALUES (4,1,'NDP');
+INSERT INTO PosSubclass VALUES (5,1,'NX1');
+INSERT INTO PosSubclass VALUES (6,1,'NX2');
+INSERT INTO PosSubclass VALUES (7,1,'NX3');
+COMMIT;
