@@ -403,7 +403,9 @@ namespace Snap.Core.EntityModel
             }
         }
 
-        public override string Language => base.Language;
+        // The setter is written out so reflection finds it on Button: the content type change to
+        // Inflector sets Language through typeof(Button)'s property.
+        public override string Language { get => base.Language; set => base.Language = value; }
 
         #endregion
 
