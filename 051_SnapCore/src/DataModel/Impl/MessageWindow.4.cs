@@ -551,9 +551,10 @@ namespace Snap.Core.DataModel.Impl
         // pushed after the edit, is removed by ReplaceSelectedText. The text also joins a word it
         // touches (typing always passes it, a word put in only over a selection). Words put into
         // an empty message take the active language model. Afterwards the symbol tokens follow
-        // the sentences and, with reevaluate, prediction, inflection and word editing are reset;
-        // reevaluate also makes the edit one undo step. Without it (typing) the editing state the
-        // caller captured may commit, so the typed batch is its own undo step.
+        // the sentences and word prediction follows the new text (a typed letter changes the word
+        // being predicted); with reevaluate, inflection and word editing are reset too, and the
+        // edit is one undo step. Without it (typing) the editing state the caller captured may
+        // commit, so the typed batch is its own undo step.
         private void PerformOperationAtTextCaret(bool insertionPossible, bool reevaluate, Action operation)
         {
             PerformOperationAtTextCaret(insertionPossible, reevaluate, (start, end) =>
@@ -587,7 +588,7 @@ namespace Snap.Core.DataModel.Impl
                 }
                 SynchronizeSymbolTokens();
                 OnUpdateTokens();
-                SetCaret(_caret, reevaluate, reevaluate, reevaluate);
+                SetCaret(_caret, true, reevaluate, reevaluate);
                 if (_editingState != null) _editingState.CanCommit = true;
             });
         }
