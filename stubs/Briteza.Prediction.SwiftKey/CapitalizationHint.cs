@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: how predictions are capitalised.
+// Replacement for SwiftKey's native prediction SDK: how predictions are capitalised.
 namespace Briteza.Prediction.SwiftKey
 {
     public enum CapitalizationHint

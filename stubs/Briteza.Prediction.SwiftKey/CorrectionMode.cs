@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: whether typing errors are corrected.
+// Replacement for SwiftKey's native prediction SDK: whether typing errors are corrected.
 namespace Briteza.Prediction.SwiftKey
 {
     public enum CorrectionMode

@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: the kind of a learning (dynamic) model.
+// Replacement for SwiftKey's native prediction SDK: the kind of a learning (dynamic) model.
 namespace Briteza.Prediction.SwiftKey
 {
     public enum DynamicModelType

@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: the context and the word being typed.
+// Replacement for SwiftKey's native prediction SDK: the context and the word being typed.
 using System;
 
 namespace Briteza.Prediction.SwiftKey

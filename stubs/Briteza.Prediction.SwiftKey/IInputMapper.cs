@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: a predictor's key-input mapping.
+// Replacement for SwiftKey's native prediction SDK: a predictor's key-input mapping.
 namespace Briteza.Prediction.SwiftKey
 {
     public interface IInputMapper

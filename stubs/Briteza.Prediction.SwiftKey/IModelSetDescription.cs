@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: a description of the language models to load.
+// Replacement for SwiftKey's native prediction SDK: a description of the language models to load.
 using System;
 
 namespace Briteza.Prediction.SwiftKey

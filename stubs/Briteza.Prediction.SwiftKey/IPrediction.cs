@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: one predicted word or phrase.
+// Replacement for SwiftKey's native prediction SDK: one predicted word or phrase.
 namespace Briteza.Prediction.SwiftKey
 {
     public interface IPrediction

@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: answers prediction queries.
+// Replacement for SwiftKey's native prediction SDK: answers prediction queries.
 using System.Threading.Tasks;
 
 namespace Briteza.Prediction.SwiftKey

@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: the options a prediction query is made with.
+// Replacement for SwiftKey's native prediction SDK: the options a prediction query is made with.
 using System;
 
 namespace Briteza.Prediction.SwiftKey

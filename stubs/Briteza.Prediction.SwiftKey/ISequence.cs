@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: a tokenized run of text.
+// Replacement for SwiftKey's native prediction SDK: a tokenized run of text.
 using System;
 
 namespace Briteza.Prediction.SwiftKey

@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: a session holding loaded models.
+// Replacement for SwiftKey's native prediction SDK: a session holding loaded models.
 using System;
 using System.Threading.Tasks;
 

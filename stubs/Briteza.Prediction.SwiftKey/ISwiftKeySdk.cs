@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: the entry point that creates sessions and query objects.
+// Replacement for SwiftKey's native prediction SDK: the entry point that creates sessions and query objects.
 using System;
 using System.Threading.Tasks;
 

@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: selects the models a training sequence goes to.
+// Replacement for SwiftKey's native prediction SDK: selects the models a training sequence goes to.
 using System;
 
 namespace Briteza.Prediction.SwiftKey

@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: splits text into tokens.
+// Replacement for SwiftKey's native prediction SDK: splits text into tokens.
 using System.Threading.Tasks;
 
 namespace Briteza.Prediction.SwiftKey

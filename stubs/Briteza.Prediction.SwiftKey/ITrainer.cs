@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: teaches the dynamic models from text.
+// Replacement for SwiftKey's native prediction SDK: teaches the dynamic models from text.
 using System.Threading.Tasks;
 
 namespace Briteza.Prediction.SwiftKey

@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: whether next words are predicted.
+// Replacement for SwiftKey's native prediction SDK: whether next words are predicted.
 namespace Briteza.Prediction.SwiftKey
 {
     public enum PredictionMode

@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: the vocabulary predictions are drawn from.
+// Replacement for SwiftKey's native prediction SDK: the vocabulary predictions are drawn from.
 namespace Briteza.Prediction.SwiftKey
 {
     public enum PredictionSearchType

@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: whether the typed text itself is offered.
+// Replacement for SwiftKey's native prediction SDK: whether the typed text itself is offered.
 namespace Briteza.Prediction.SwiftKey
 {
     public enum VerbatimMode

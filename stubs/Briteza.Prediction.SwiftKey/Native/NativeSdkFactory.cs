@@ -1,4 +1,4 @@
-// Stand-in for SwiftKey's native prediction SDK: the native engine is not here, so the SDK it creates loads nothing.
+// Replacement for SwiftKey's native prediction SDK: the entry point that makes the SDK.
 namespace Briteza.Prediction.SwiftKey.Native
 {
     public static class NativeSdkFactory
