@@ -452,7 +452,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         {
             // Monitoring needs a connected tracker, the eye-gaze access method and a state of
             // Initialized or Paused. Paused keeps the monitor alive so it can be resumed.
-            var shouldMonitor = _user?.AccessMethodType == AccessMethodType.EyeGazeAccessMethod;
+            var shouldMonitor = _user?.AccessMethodType == AccessMethodType.GazeSelection;
             var isEnabled = _accessMethodState == AccessMethodState.Initialized || _accessMethodState == AccessMethodState.Paused;
 
             if (IsEyeTrackerConnected && shouldMonitor && isEnabled)
@@ -625,21 +625,21 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         }
 
         /// <summary>
-        /// Values not listed map to None in both directions.
+        /// Values not listed map to Invalid, the adapter's None, in both directions.
         /// </summary>
         static WindowsControlMode AdapterToSnap(AdapterWindowsControlMode adapterWindowsControlMode) => adapterWindowsControlMode switch
         {
-            AdapterWindowsControlMode.None => WindowsControlMode.None,
+            AdapterWindowsControlMode.None => WindowsControlMode.Invalid,
             AdapterWindowsControlMode.MouseEmulation => WindowsControlMode.MouseEmulation,
-            AdapterWindowsControlMode.Touch => WindowsControlMode.Touch,
-            _ => WindowsControlMode.None,
+            AdapterWindowsControlMode.Touch => WindowsControlMode.GazeSelection,
+            _ => WindowsControlMode.Invalid,
         };
 
         static AdapterWindowsControlMode SnapToAdapter(WindowsControlMode windowsControlMode) => windowsControlMode switch
         {
-            WindowsControlMode.None => AdapterWindowsControlMode.None,
+            WindowsControlMode.Invalid => AdapterWindowsControlMode.None,
             WindowsControlMode.MouseEmulation => AdapterWindowsControlMode.MouseEmulation,
-            WindowsControlMode.Touch => AdapterWindowsControlMode.Touch,
+            WindowsControlMode.GazeSelection => AdapterWindowsControlMode.Touch,
             _ => AdapterWindowsControlMode.None,
         };
 

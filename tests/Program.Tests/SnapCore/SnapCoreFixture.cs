@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Briteza.AccessIt;
@@ -15,6 +16,7 @@ using Briteza.MediaFramework;
 using Briteza.Tts;
 using Briteza.Tts.Nuance;
 using Briteza.Tts.Nuance.Net;
+using Briteza.Tts.TheVoiceKeeper;
 using Briteza.Tts.Welderia;
 using Microsoft.Extensions.DependencyInjection;
 using Snap.Core;
@@ -56,7 +58,8 @@ namespace Program.Tests.SnapCore
             p.RegisterSingleton<ISQLitePlatform>(new TestSqlitePlatform());
             // The native Unicode collations are Windows libraries; 053's stub registers none.
             p.RegisterSingleton<ISqliteUnicode>(new StubSqliteUnicode());
-            // A plain PC: no device of the vendor's, so no licence comes with the hardware.
+            // A plain PC as 073's WinUiHardwareInfoProvider finds it: no licence service and no
+            // vendor serial, so NetHardwareInfoFactory hands on to 076's NetHardwareInfoProvider.
             p.RegisterSingleton<IHardwareInfoProvider>(new GenericPc());
             p.RegisterSingleton<IDevice>(new TestDevice());
             p.RegisterSingleton<IMainThreadDispatcher>(new InlineDispatcher());
@@ -80,12 +83,16 @@ namespace Program.Tests.SnapCore
             p.RegisterSingleton<IPowerService>(new NoPower());
             p.RegisterSingleton<IVolumeService>(new NoVolume());
             p.RegisterSingleton<IFontService>(new SystemFontsOnly());
+            p.RegisterSingleton<ICultureFontProvider>(new OneFontForEveryCulture());
             p.RegisterSingleton<IAccessItDeviceFactory>(new NoAccessItDevices());
             p.RegisterSingleton<IAudioFileService>(noAudio);
-            // The Nuance and Welderia engines' native SDKs are not here: the Nuance stand-in, and a
-            // Welderia SDK with no voices.
+            // The Nuance, Welderia and TheVoiceKeeper engines' native SDKs are not here: the Nuance
+            // stand-in, a Welderia SDK with no voices, and the TheVoiceKeeper engine over an SDK
+            // that says nothing (its voices are listed from their folder).
             p.RegisterSingleton<INuanceEngine>(sp => new NetNuanceEngine(sp.GetRequiredService<ITtsLogger>(), null, sp.GetRequiredService<ITtsAudioStreamerFactory>()));
             p.RegisterSingleton<IWelderiaSdkMethods>(new NoWelderiaSdk());
+            p.RegisterSingleton<ITheVoiceKeeperEngine>(sp => new TheVoiceKeeperEngine(new SnapTtsTheVoiceKeeperVoicePathProvider(),
+                sp.GetRequiredService<ITtsAudioStreamerFactory>(), new JsonVoiceMetadata(), new SilentTheVoiceKeeperSdk()));
 
             // The program's own registrations: SnapApplication's, then SnapModel's.
             new SnapApplication(new TestIdentities()).Initialize();
@@ -175,7 +182,9 @@ namespace Program.Tests.SnapCore
         {
             public TempAppPaths(string installed, string user)
             {
-                AppRootDir = ReadonlyAppDataDir = installed;
+                // The install folder's layout on Windows (WinUiAppPaths).
+                AppRootDir = installed;
+                ReadonlyAppDataDir = Path.Combine(installed, "Assets", "Data");
                 TempDir = UserDataDir = user;
             }
 
@@ -187,7 +196,7 @@ namespace Program.Tests.SnapCore
 
         private sealed class GenericPc : IHardwareInfoProvider, IHardwareInfo
         {
-            public HardwareType HardwareType => HardwareType.WindowsGeneric;
+            public HardwareType HardwareType => HardwareType.Desktop; // NetHardwareInfoProvider's type
             public HardwareIdentifier HardwareIdentifier { get; } = new HardwareIdentifier(HardwareIdentifierSource.ExternalTouch, "");
             public IHardwareInfo GetHardwareInfo() => this;
         }
@@ -227,7 +236,8 @@ namespace Program.Tests.SnapCore
             public bool IsFirstRunAfterUpdate() => false;
             public Uri GetLogo() => null;
             public string GetEan() => "";
-            public AppBuildProperties GetAppBuildProperties() => default;
+            // The account server is this machine's (SnapServer.Localhost): no test reaches the vendor's host.
+            public AppBuildProperties GetAppBuildProperties() => new AppBuildProperties(nameof(SnapServer.Localhost), default, default, default);
         }
 
         private sealed class EnglishLocale : ILocaleProvider
@@ -309,6 +319,30 @@ namespace Program.Tests.SnapCore
             public IWelderiaSdkVoice LoadVoice(string uid) => null;
         }
 
+        /// <summary>
+        /// A voice's metadata, read from its JSON file.
+        /// </summary>
+        private sealed class JsonVoiceMetadata : ITheVoiceKeeperMetadataProvider, ITheVoiceKeeperMetadata
+        {
+            public string Name { get; set; }
+            public string Age { get; set; }
+            public string Locale { get; set; }
+            public string Gender { get; set; }
+
+            public ITheVoiceKeeperMetadata GetMetadata(string jsonFile) =>
+                JsonSerializer.Deserialize<JsonVoiceMetadata>(File.ReadAllText(jsonFile), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+        }
+
+        private sealed class SilentTheVoiceKeeperSdk : ITheVoiceKeeperSdkMethods
+        {
+            public string Version => "0";
+            public void Initialize(string enginePath, string cachePath, int maxCacheSize, string licenseKey) { }
+            public ITheVoiceKeeperSdkModel LoadModel(string modelPath) => null;
+            public Stream Synthesize(ITheVoiceKeeperSdkModel model, string text, float speed, float pitch) => Stream.Null;
+            public void StopSynthesize() { }
+            public void Dispose() { }
+        }
+
         private sealed class TestAnalyticsId : ISharedAnalyticsIdProvider
         {
             private string _id;
@@ -340,6 +374,14 @@ namespace Program.Tests.SnapCore
             public IEnumerable<string> DistinctSystemFontFamilies => Array.Empty<string>();
             public string GetBestMatchingFontId(string familyName, bool bold) => string.IsNullOrEmpty(familyName) ? "Segoe" : familyName;
             public string GetAppFamilyFontPath(string familyName) => null;
+        }
+
+        /// <summary>
+        /// One font family for text of every culture.
+        /// </summary>
+        private sealed class OneFontForEveryCulture : ICultureFontProvider
+        {
+            public string GetDefaultFontFamilyForCulture(CultureInfo culture) => "Segoe";
         }
 
         /// <summary>
@@ -391,7 +433,11 @@ namespace Program.Tests.SnapCore
         }
     }
 
-    [CollectionDefinition(Name)]
+    /// <summary>
+    /// Runs alone: the Atlas player's tests in it register the engine's factories and settings for
+    /// the whole process.
+    /// </summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
     public sealed class SnapCoreCollection : ICollectionFixture<SnapCoreFixture>
     {
         public const string Name = "SnapCore";
