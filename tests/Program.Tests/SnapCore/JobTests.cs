@@ -153,5 +153,42 @@ namespace Program.Tests.SnapCore
             Assert.Equal("Imported", imported.FriendlyName);
             Assert.Equal("hello", opened.ActiveHomePage.Buttons.Single().Label);
         }
+
+        [Fact]
+        public void TypedLettersArePredictedFromTheLanguagesWordsAndAWordWrittenBeforeComesFirst()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            pageSet.Mode = PageSetMode.Edit;
+            var predictor = SnapCoreFixture.AddButton(pageSet, home, "", 0, new DoMessage());
+            pageSet.Editor.EditingContext.AddOperation(predictor.FactoryChangeButtonContentTypeOperation(ButtonContentType.Predictor, null), home);
+            pageSet.Mode = PageSetMode.Use;
+            var messageWindow = pageSet.MessageWindow;
+
+            // The English model's most frequent word starting "ki" (a sentence starts with a capital).
+            Assert.Equal("Kick", PredictionForTyping(pageSet, predictor, "ki", "Kick"));
+
+            // A spoken message goes to the user's model (as Speak hands it on), and its word then comes first.
+            messageWindow.Clear();
+            messageWindow.InsertText("kiwis are green", false);
+            messageWindow.OnUtterance(new Utterance(messageWindow.Text, UtteranceType.SpeakMessageWindow));
+            Assert.Equal("Kiwis", PredictionForTyping(pageSet, predictor, "ki", "Kiwis"));
+        }
+
+        /// <summary>
+        /// Types the letters into an empty message window as keyboard buttons do, and gives the predictor button's
+        /// label once it shows the expected word (predictions and learning come in the background) or after 10 s.
+        /// </summary>
+        private static string PredictionForTyping(PageSet pageSet, Button predictor, string letters, string expected)
+        {
+            for (var tries = 0; tries < 100 && predictor.CurrentLabel != expected; tries++)
+            {
+                pageSet.MessageWindow.Clear();
+                pageSet.MessageWindow.InsertCharacters(letters.Select(c => c.ToString()), pageSet.LanguageModel, false, false);
+                Thread.Sleep(100);
+            }
+
+            return predictor.CurrentLabel;
+        }
     }
 }

@@ -13,6 +13,8 @@ using Briteza.Device;
 using Briteza.HardwareInfo;
 using Briteza.LanguageModel.Core.EntityModel;
 using Briteza.MediaFramework;
+using Briteza.Prediction.SwiftKey;
+using Briteza.Prediction.SwiftKey.Native;
 using Briteza.Tts;
 using Briteza.Tts.Nuance;
 using Briteza.Tts.Nuance.Net;
@@ -93,6 +95,8 @@ namespace Program.Tests.SnapCore
             p.RegisterSingleton<IWelderiaSdkMethods>(new NoWelderiaSdk());
             p.RegisterSingleton<ITheVoiceKeeperEngine>(sp => new TheVoiceKeeperEngine(new SnapTtsTheVoiceKeeperVoicePathProvider(),
                 sp.GetRequiredService<ITtsAudioStreamerFactory>(), new JsonVoiceMetadata(), new SilentTheVoiceKeeperSdk()));
+            // 073 registers WinUiSwiftKey, which on an x64 machine hands every call on to the native SDK.
+            p.RegisterSingleton<ISwiftKeySdk>(NativeSdkFactory.CreateNativeSwiftkeySdk());
 
             // The program's own registrations: SnapApplication's, then SnapModel's.
             new SnapApplication(new TestIdentities()).Initialize();
