@@ -11,5 +11,7 @@ namespace Briteza.Access
         // The names the WinUI views read: in the access model, or left out of it.
         Visible = Active,
         Excluded = Inactive,
+        // The copy-to views' name for the state the core's views also report: in the model.
+        None = Active,
     }
 }

@@ -23,7 +23,7 @@ namespace Snap.Core.ViewModels.CopyTo
 		/// No accessibility state is reported. The audio cue is the "GenericEmpty" resource in the
 		/// page's own language culture.
 		/// </summary>
-		public override AccessibilityState AccessibilityState => AccessibilityState.Inactive;
+		public override AccessibilityState AccessibilityState => AccessibilityState.None;
 		public override string AudioCue => Localizer.Instance.Localize("GenericEmpty", Page.LanguageModel.CultureInfo);
 
 		/// <summary>

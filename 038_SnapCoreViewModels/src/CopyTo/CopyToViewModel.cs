@@ -33,7 +33,7 @@ namespace Snap.Core.ViewModels.CopyTo
 		/// <summary>
 		/// The group itself is never a selectable target; only its children are.
 		/// </summary>
-		public AccessibilityState AccessibilityState => AccessibilityState.Inactive;
+		public AccessibilityState AccessibilityState => AccessibilityState.None;
 
 		/// <summary>
 		/// Nothing is drawn for the group itself.
