@@ -2312,7 +2312,7 @@ namespace Snap.Core.ViewModels.Content
                 // action marks changes as available.
                 if (shareRequestsResult.Success)
                 {
-                    if (shareRequestsResult.Value.Any(sr => sr.Action == ShareActions.share_sync))
+                    if (shareRequestsResult.Value.Any(sr => sr.Action == ShareActions.share_copy))
                     {
                         alertStatus |= BadgeAlertStatus.SyncChangesAvailable;
                     }
@@ -2820,7 +2820,7 @@ namespace Snap.Core.ViewModels.Content
                 var shareRequestsResult = await QuadaDor.TryOperation(() => quadaDorApi.GetShareRequestsAsync(_syncCts.Token));
                 if (shareRequestsResult.Success)
                 {
-                    if (shareRequestsResult.Value.Any(sr => sr.Action == ShareActions.share_sync))
+                    if (shareRequestsResult.Value.Any(sr => sr.Action == ShareActions.share_copy))
                     {
                         alertStatus |= BadgeAlertStatus.SyncChangesAvailable;
                     }
