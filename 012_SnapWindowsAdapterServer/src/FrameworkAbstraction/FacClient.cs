@@ -128,7 +128,7 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction
         }
 
         public AdapterInteractionMode GetInteractionMode() =>
-            TryGetSettingsHost(out IFacClientSettingsHost host) ? host.InteractionMode : AdapterInteractionMode.On;
+            TryGetSettingsHost(out IFacClientSettingsHost host) ? host.InteractionMode : AdapterInteractionMode.AutoSelect;
 
         public void SetInteractionMode(AdapterInteractionMode mode)
         {

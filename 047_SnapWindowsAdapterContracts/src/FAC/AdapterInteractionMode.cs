@@ -6,5 +6,7 @@ namespace Snap.Windows.Adapter.Contracts.FAC
         Off,
         Paused,
         Access = On,
+        // The eye tracker settings host's name for interaction on: gaze selects by itself.
+        AutoSelect = On,
     }
 }

@@ -3,8 +3,8 @@ namespace Tobii.TecSDK.Client
 {
     public enum InteractionMode
     {
-        On,
-        Off,
-        Paused
+        AutoSelect,
+        Keyboard,
+        Scanning
     }
 }

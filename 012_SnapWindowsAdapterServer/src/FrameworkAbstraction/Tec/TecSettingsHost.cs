@@ -192,34 +192,35 @@ namespace Snap.Windows.Adapter.Server.FrameworkAbstraction.Tec
         }
 
         /// <summary>
-        /// Every mode other than Off and Paused, On included, becomes On.
+        /// Every mode other than Keyboard and Scanning, AutoSelect included, becomes AutoSelect.
+        /// The contract has no keyboard or scanning mode: they go as Off and Paused.
         /// </summary>
         private static AdapterInteractionMode ToAdapter(InteractionMode mode)
         {
             switch (mode)
             {
-                case InteractionMode.Off:
+                case InteractionMode.Keyboard:
                     return AdapterInteractionMode.Off;
-                case InteractionMode.Paused:
+                case InteractionMode.Scanning:
                     return AdapterInteractionMode.Paused;
                 default:
-                    return AdapterInteractionMode.On;
+                    return AdapterInteractionMode.AutoSelect;
             }
         }
 
         /// <summary>
-        /// Off and Paused round-trip with ToAdapter. Every other value maps to On.
+        /// Keyboard and Scanning round-trip with ToAdapter. Every other value maps to AutoSelect.
         /// </summary>
         private static InteractionMode FromAdapter(AdapterInteractionMode mode)
         {
             switch (mode)
             {
                 case AdapterInteractionMode.Off:
-                    return InteractionMode.Off;
+                    return InteractionMode.Keyboard;
                 case AdapterInteractionMode.Paused:
-                    return InteractionMode.Paused;
+                    return InteractionMode.Scanning;
                 default:
-                    return InteractionMode.On;
+                    return InteractionMode.AutoSelect;
             }
         }
 
