@@ -1068,12 +1068,9 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             var reactiveAccessible = HitTest(this, pointerPoint);
             var filtered = reactiveAccessible?.AccessibilitySelectable;
 
-            // Caregiver-accessible items, or any item while the mouse access method is logged on,
-            // act like ordinary buttons. They are pressed and released directly, bypassing switch
-            // and access-method handling.
-            if (filtered is not null && (filtered.CaregiverAccessible || 
-                                         (AccessMethod?.Type == AccessMethodType.MouseDwell &&
-                                          AccessMethod?.State == AccessMethodState.LogOn)))
+            // Caregiver-accessible items act like ordinary buttons. They are pressed and released
+            // directly, bypassing switch and access-method handling.
+            if (filtered is not null && filtered.CaregiverAccessible)
             {
 
                 // A selection needs the release to land on the same item that took the press.
