@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Briteza.Sas;
+using Briteza.Tts;
 using Snap.Core.Commands;
 using Snap.Core.Commands.MessageWindow;
 using Snap.Core.Common;
@@ -94,7 +97,7 @@ namespace Program.Tests.SnapCore
         }
 
         [Fact]
-        public async Task ATheVoiceKeeperVoiceInItsFolderIsListedAndNeedsItsLicence()
+        public async Task ATheVoiceKeeperVoiceInItsFolderIsListedNeedsItsLicenceAndSpeaksToTheEnd()
         {
             var folder = Path.Combine(_fixture.Root, "Voices", "TheVoiceKeeper", "Anna");
             Directory.CreateDirectory(folder);
@@ -104,6 +107,19 @@ namespace Program.Tests.SnapCore
 
             Assert.Contains(await sas.GetInstalledVoicesAsync(false), voice => voice.DisplayName == "Anna" && voice.Language == "en-US");
             Assert.DoesNotContain(await sas.GetInstalledVoicesAsync(true), voice => voice.DisplayName == "Anna");
+
+            // Behind the licence check, the speech audio service speaks with it: each item ends, so the next one plays.
+            var anna = (await sas.GetInstalledVoicesAsync(false)).Single(voice => voice.DisplayName == "Anna");
+            var ended = new ConcurrentQueue<string>();
+            foreach (var text in new[] { "one", "two" })
+                ((SnapSas)sas).Sas.Play(state => new PlaybackContext
+                {
+                    Token = new SpeechToken { Speakable = new SpeakableText(text, "en-US", null).ToSasSpeakable(), Voice = anna.ToSasVoiceInfo() },
+                    PlaybackDelegate = (trigger, tag) => { if (trigger == PlaybackTrigger.PlaybackEnded) ended.Enqueue(text); },
+                });
+            for (var tries = 0; tries < 50 && ended.Count < 2; tries++)
+                await Task.Delay(100);
+            Assert.Equal(new[] { "one", "two" }, ended);
         }
 
         [Fact]

@@ -345,11 +345,16 @@ namespace Program.Tests.SnapCore
                 JsonSerializer.Deserialize<JsonVoiceMetadata>(File.ReadAllText(jsonFile), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
         }
 
-        private sealed class SilentTheVoiceKeeperSdk : ITheVoiceKeeperSdkMethods
+        /// <summary>
+        /// As 073's stand-in SDK: every model is 16-bit mono PCM at 22050 Hz, and synthesis gives no audio.
+        /// </summary>
+        private sealed class SilentTheVoiceKeeperSdk : ITheVoiceKeeperSdkMethods, ITheVoiceKeeperSdkModel
         {
             public string Version => "0";
+            public string ModelPath => "";
+            public ITtsAudioFormat AudioFormat { get; } = new AppTtsAudioFormat { Channels = 1, SampleRate = 22050, BitsPerSample = 16, AudioEncoding = TtsAudioEncoding.Pcm };
             public void Initialize(string enginePath, string cachePath, int maxCacheSize, string licenseKey) { }
-            public ITheVoiceKeeperSdkModel LoadModel(string modelPath) => null;
+            public ITheVoiceKeeperSdkModel LoadModel(string modelPath) => this;
             public Stream Synthesize(ITheVoiceKeeperSdkModel model, string text, float speed, float pitch) => Stream.Null;
             public void StopSynthesize() { }
             public void Dispose() { }
