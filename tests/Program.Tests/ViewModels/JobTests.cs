@@ -34,15 +34,28 @@ namespace Program.Tests.ViewModels
         public JobTests(SnapCoreFixture fixture) => _fixture = fixture;
 
         [Fact]
-        public void TheStartWithNoUserOpensTheNewUserWizard()
+        public void TheStartWithNoUserMakesAUserInTheNewUserWizard()
         {
             // The fixture makes the Snap view model as the program's start does, before any user.
-            var wizard = CoreIoc.Provider.Resolve<SnapViewModel>().NewUserWizardViewModel;
+            var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
+            var wizard = snap.NewUserWizardViewModel;
 
             Assert.NotNull(wizard);
             Assert.True(SpinWait.SpinUntil(() => wizard.CurrentPage.ViewModel is NewUserWizardEulaViewModel, TimeSpan.FromSeconds(10)));
             ((NewUserWizardEulaViewModel)wizard.CurrentPage.ViewModel).OkCommand.Execute();
-            Assert.IsType<NewUserWizardSplashViewModel>(wizard.CurrentPage.ViewModel);
+            Assert.IsType<NewUserWizardSplashViewModel>(wizard.CurrentPage.ViewModel).NewUserCommand.Execute();
+
+            // A new user on the page set the install ships: a name, then Next (or Skip) to the last page.
+            Assert.IsType<NewUserWizardUserProfileViewModel>(wizard.CurrentPage.ViewModel).RawName = "First";
+            for (var page = 0; page < 10 && wizard.CurrentPage.ViewModel is not NewUserWizardFinalizeViewModel; page++)
+                wizard.NextCommand.Execute();
+            Assert.IsType<NewUserWizardFinalizeViewModel>(wizard.CurrentPage.ViewModel).UserFinalizationTask.Wait();
+
+            var user = CoreIoc.Provider.Resolve<IUserService>().CurrentUser;
+            Assert.Null(snap.NewUserWizardViewModel);
+            Assert.Equal("First", user.Descriptor.FriendlyName);
+            Assert.Equal(PageSetContentIdentifiers.BlankEnglishUSIdentifier, user.PageSet.GetDescriptor().ContentIdentifier);
+            Assert.NotNull(snap.PageSetViewModel.PagesViewModel.CurrentPageViewModel);
         }
 
         [Fact]
