@@ -2,8 +2,9 @@ namespace Snap.Core.Common
 {
     /// <summary>
     /// What the editor's side panel shows. The five panels the mode list offers are numbered 1 to
-    /// 5 in its order, as EditorPanelModeToIndexConverter reads them; the others name the same
-    /// panels under the names the side panel and its callers use.
+    /// 5 in its order, as EditorPanelModeToIndexConverter reads them; Keyboard, Screen, PageSet and
+    /// Scan name the same panels under the names the side panel and its callers use, and the panels
+    /// after them are numbered on from 6.
     /// </summary>
     public enum EditorPanelMode
     {
@@ -17,7 +18,7 @@ namespace Snap.Core.Common
         Screen = Page,
         PageSet = PageSetSettings,
         Scan = Page,
-        UserSettingsVoiceDownload,
+        UserSettingsVoiceDownload = 6,
         Message,
         Footer
     }
