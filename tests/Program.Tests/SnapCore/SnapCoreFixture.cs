@@ -37,6 +37,7 @@ using Snap.Core.Tts;
 using SQLite.Net.Interop;
 using Snap.Core.ViewModels;
 using Snap.Core.ViewModels.Content;
+using Snap.Core.ViewModels.Printing;
 using SQLite.Net.Platform.Win32;
 using Xunit;
 
@@ -85,6 +86,7 @@ namespace Program.Tests.SnapCore
             p.RegisterSingleton<IAppStore>(new UnpaidStore());
             p.RegisterSingleton<IPowerService>(new NoPower());
             p.RegisterSingleton<IVolumeService>(new NoVolume());
+            p.RegisterSingleton<IPagePrintingService>(new NoPrinter());
             var fonts = new SystemFontsOnly();
             p.RegisterSingleton<IFontService>(fonts);
             p.RegisterSingleton<ICultureFontProvider>(fonts);
@@ -313,6 +315,18 @@ namespace Program.Tests.SnapCore
             public Task RequestShutdown() => Task.CompletedTask;
             public Task RequestRestart() => Task.CompletedTask;
             public Task RequestSleep() => Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// 073's print service: printing is offered; a print, its system print dialog, does nothing here.
+        /// </summary>
+        private sealed class NoPrinter : IPagePrintingService
+        {
+            public uint PageCountWarningThreshold => uint.MaxValue;
+            public ISnapPrintPageOwner CreateSnapPrintPageOwner(SnapPrintPageViewModel printPageViewModel) => null;
+            public Task PrintPagesAsync(PagePrintingContext printingContext, Action<PrintingState> onPrintingStatechanged,
+                IOperationProgressCallback progressCallback, CancellationToken cancellationToken = default) => Task.CompletedTask;
+            public bool PrintingAvailable() => true;
         }
 
         private sealed class NoWelderiaSdk : IWelderiaSdkMethods

@@ -103,6 +103,23 @@ namespace Program.Tests.ViewModels
         }
 
         [Fact]
+        public void TheSidePanelsPrintOpensThePrintWizardWithThePageSelected()
+        {
+            var home = _fixture.NewCurrentUser().PageSet.Navigator.CurrentPage;
+            var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
+            snap.TopBarViewModel.SettingsButtonData.SingleTappedCommand.Execute();
+            snap.EditorPanelViewModel.EditorPanelMode = EditorPanelMode.Page;
+            var sidePanel = snap.EditorSidePanelViewModel;
+
+            Assert.True(sidePanel.PrintVisible);
+            Assert.True(SpinWait.SpinUntil(() => sidePanel.PrintCommand.CanExecute(), TimeSpan.FromSeconds(10)));
+            sidePanel.PrintCommand.Execute();
+            var wizard = (PagePrintingWizardViewModel)CoreIoc.Provider.Resolve<IDialogPresenter>().CurrentDialog.Dialog;
+            var picker = (ExportPagesPickerViewModel)wizard.CurrentPage.ViewModel;
+            Assert.True(SpinWait.SpinUntil(() => picker.SelectedPages.Any(p => p.PageUniqueId == home.UniqueId), TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public void ThePageImportWizardImportsThePagesOfALocalPackage()
         {
             var source = _fixture.NewCurrentUser().PageSet;

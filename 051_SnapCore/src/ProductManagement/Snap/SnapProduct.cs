@@ -2,13 +2,14 @@ namespace Snap.Core.ProductManagement.Snap
 {
     /// <summary>
     /// The products (purchases, licences, bundled content) the program knows. Symbol libraries name
-    /// theirs in ProductAssociation, which is parsed by name.
+    /// theirs in ProductAssociation, which is parsed by name. None, no product (what a page that
+    /// requires none casts from 0), is Unknown's other name.
     /// </summary>
     public enum SnapProduct
     {
         Unknown,
-        None,
-        Speaking,
+        None = Unknown,
+        Speaking = 2,
         Metacom,
         Welderia,
         Nuance,
