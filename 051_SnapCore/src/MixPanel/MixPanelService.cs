@@ -279,7 +279,7 @@ namespace Snap.Core.MixPanel
 
             try
             {
-                var hardwareType = _hardwareInfoProvider.GetHardwareInfo().HardwareType.ToString();
+                var hardwareType = _hardwareInfoProvider.GetHardwareInfo().HardwareType.GetName();
                 var accessoryIdentification = _hardwareAccessoryAnalyticsService.GetDeviceIdentification();
                 if (accessoryIdentification == null)
                 {

@@ -73,8 +73,23 @@ namespace Snap.Core.Utilities
         case HardwareType.I110SecondGeneration:
           return "I110Arm";
         default:
-          return hardwareInfo.HardwareType.ToString();
+          return hardwareInfo.HardwareType.GetName();
       }
     }
+
+    /// <summary>
+    /// The type's own name, as sent: ToString() of a value that aliases share gives any of their
+    /// names, so the seventeen types of the first version, and Unknown, are named here.
+    /// </summary>
+    public static string GetName(this HardwareType hardwareType) =>
+      (uint)hardwareType < (uint)Names.Length ? Names[(int)hardwareType]
+        : hardwareType == HardwareType.Unknown ? "Unknown" : hardwareType.ToString();
+
+    private static readonly string[] Names =
+    {
+      "IOSIPad", "IOSIPhone", "WindowsGeneric", "ISeries12", "ISeries15", "ISeries12Plus", "ISeries15Plus", "Indi10", "Indi7",
+      "I110FirstGeneration", "I110SecondGeneration", "ISeries13", "ISeries16", "EyeMobilePlus", "ISeriesTD13", "ISeriesTD16",
+      "I110ThirdGeneration"
+    };
   }
 }

@@ -191,6 +191,14 @@ namespace Program.Tests.SnapCore
             Assert.False(new Hardware(HardwareType.Undefined).IsTobiiPeltemexHardware());
         }
 
+        [Fact]
+        public void ADeviceTypeIsSentUnderItsOwnName()
+        {
+            // ISeriesTD16, which no case names, goes to the account server under its own name,
+            // not under one of its aliases' (GibbonGazeSlate, TdI16).
+            Assert.Equal("ISeriesTD16", new Hardware(HardwareType.ISeriesTD16).GetMyTdDeviceType());
+        }
+
         private sealed record Hardware(HardwareType HardwareType) : IHardwareInfo
         {
             public HardwareIdentifier HardwareIdentifier => null;
