@@ -295,6 +295,10 @@ public enum PageDrmStatus
     PreRelease
 }
 
+/// <summary>
+/// The WinUI print service begins a print as FilePrinting, while its pages are prepared, and ends
+/// it as Completed, once the print task that Submitted sent has finished.
+/// </summary>
 public enum PrintingState
 {
     None,
@@ -304,6 +308,6 @@ public enum PrintingState
     Submitted,
     Canceled,
     Failed,
-    FilePrinting,
     Completed,
+    FilePrinting = PreparingPages,
 }

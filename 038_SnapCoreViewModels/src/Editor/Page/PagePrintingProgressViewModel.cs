@@ -129,6 +129,7 @@ public class PagePrintingProgressViewModel : WizardOperationInProgressViewModel
             case PrintingState.Submitting:
                 return OperationState.InProgress;
             case PrintingState.Submitted:
+            case PrintingState.Completed:
                 return OperationState.Done;
         }
         
