@@ -173,6 +173,13 @@ namespace Program.Tests.SnapCore
             messageWindow.InsertText("kiwis are green", false);
             messageWindow.OnUtterance(new Utterance(messageWindow.Text, UtteranceType.SpeakMessageWindow));
             Assert.Equal("Kiwis", PredictionForTyping(pageSet, predictor, "ki", "Kiwis"));
+
+            // A tap on the predictor completes the typed letters (undo brings them back).
+            Assert.Equal("Her", PredictionForTyping(pageSet, predictor, "he", "Her"));
+            predictor.PerformButtonActions();
+            Assert.Equal("Her", messageWindow.Text);
+            messageWindow.Undo();
+            Assert.Equal("He", messageWindow.Text);
         }
 
         /// <summary>

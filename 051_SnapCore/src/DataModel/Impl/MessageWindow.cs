@@ -719,6 +719,21 @@ namespace Snap.Core.DataModel.Impl
             var         nLastTokensToSpeak       = 0;
             var rangeToSpeak = new BritezaRange<int>(0, 0);
 
+            // A predictor's word replaces the last word when the caret is in it (past its start)
+            // and words are separated by a space, the rule of Insert(..., Button button, ...), as it
+            // replaces the word being edited when the caller asks. Punctuation typed last is no word
+            // being typed (that path puts an autospace after it), so it stays.
+            if (button.ContentType == ButtonContentType.Predictor && _sentences.Count > 0)
+            {
+                var sentenceIndex = _sentences.Count - 1;
+                var lastSentence = _sentences[sentenceIndex];
+                var sentencePositionLocation = sentenceIndex == 0 ? 0 : _sentences.GetRangeInTextForTokenAtIndex(sentenceIndex).Location;
+                var lastDisplayWordRange = lastSentence.GetRangeInTextForTokenAtIndex(lastSentence.Count - 1).Offset(sentencePositionLocation);
+                replaceLastWord |= Caret.EffectiveIndex > lastDisplayWordRange.Location && Caret.EffectiveIndex <= lastDisplayWordRange.Location + lastDisplayWordRange.Length &&
+                                   lastSentence.LanguageModel.UnboundTokenSeparator.Equals(" ", StringComparison.Ordinal) &&
+                                   !lastSentence.Last().Text.GetCharacters().All(lastSentence.LanguageModel.IsInterwordPunctuation);
+            }
+
             // [TD-16533] Detect whitespace between last word in the sentence before caret and the supplied text
             Tuple<IWhitespace, IWordToken> whitespaceAtCaret = null;
             if (TryGetWhitespaceForCharacterIndex(Caret.EffectiveIndex, out var whitespaceTuple))
@@ -730,6 +745,14 @@ namespace Snap.Core.DataModel.Impl
 
             PerformOperationAtTextCaret(insertionPossible: Caret.Selection, reevaluate: true, operation: () =>
             {
+                // The replaced word goes within the operation, so undo brings it back; the word
+                // goes in at the end of the message.
+                if (replaceLastWord)
+                {
+                    DoDeleteLastWord();
+                    _caret = TextCaret.Factory(_sentences.Text.GetCodePointLength(), 0, Caret.Overtype);
+                }
+
                 var lastCharacter = _sentences.Text.GetCharacters()
                                               .AtOrDefault(Caret.EffectiveIndex);
 
