@@ -162,6 +162,11 @@ namespace Program.Tests.SnapCore
             pageSet.Mode = PageSetMode.Edit;
             var predictor = SnapCoreFixture.AddButton(pageSet, home, "", 0, new DoMessage());
             pageSet.Editor.EditingContext.AddOperation(predictor.FactoryChangeButtonContentTypeOperation(ButtonContentType.Predictor, null), home);
+            var go = SnapCoreFixture.AddButton(pageSet, home, "go", 1, new DoMessage());
+            pageSet.Editor.EditingContext.AddOperation(go.FactoryChangeButtonContentTypeOperation(ButtonContentType.Grammar, null), home);
+            var plural = SnapCoreFixture.AddButton(pageSet, home, "", 2, new DoMessage());
+            pageSet.Editor.EditingContext.AddOperation(plural.FactoryChangeButtonContentTypeOperation(ButtonContentType.Inflector, null), home);
+            ((Button.InflectorButtonHandler)plural.ContentTypeHandler).Inflector = pageSet.LanguageModel.InflectorCollection.SelectMany(g => g).Single(i => i.Name == "NOUN:PLU");
             pageSet.Mode = PageSetMode.Use;
             var messageWindow = pageSet.MessageWindow;
 
@@ -180,6 +185,17 @@ namespace Program.Tests.SnapCore
             Assert.Equal("Her", messageWindow.Text);
             messageWindow.Undo();
             Assert.Equal("He", messageWindow.Text);
+
+            // After a typed space the grammar button inflects to the typed word, and the inflector button is enabled for it.
+            foreach (var (typed, button, message) in new[] { ("she", go, "She goes"), ("two dog", plural, "Two dogs ") })
+            {
+                messageWindow.Clear();
+                messageWindow.InsertCharacters(typed.Select(c => c.ToString()), pageSet.LanguageModel, false, false);
+                CoreIoc.Provider.Resolve<IKeyboardService>().KeyDown(new InjectedKey { Key = KeyCode.Space });
+                Assert.False(button.Disabled);
+                button.PerformButtonActions();
+                Assert.Equal(message, messageWindow.Text);
+            }
         }
 
         /// <summary>

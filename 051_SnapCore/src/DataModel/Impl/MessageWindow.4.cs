@@ -596,9 +596,10 @@ namespace Snap.Core.DataModel.Impl
         // Runs an edit of word attachments at the caret. The operation is told whether the caret
         // is at the end of the text, the caret index, the index the edit lands at and, with
         // computeText, the message text. Afterwards the sentences are laid out again, the symbol
-        // tokens follow them and the caret moves by the change in text length; updateCaret decides
-        // whether that move resets prediction, inflection and word editing. The editing state the
-        // caller captured may commit, so a whitespace key is its own undo step.
+        // tokens follow them and the caret moves by the change in text length; prediction and
+        // inflection follow the new text (a typed space ends the word they act on), and updateCaret
+        // decides whether word editing is reset. The editing state the caller captured may commit,
+        // so a whitespace key is its own undo step.
         private void PerformOperationAtTextCaret(bool computeText, bool updateCaret, Action<bool, int, int, string> operation)
         {
             var textLength = _sentences.Text.GetCodePointLength();
@@ -609,7 +610,7 @@ namespace Snap.Core.DataModel.Impl
             SynchronizeSymbolTokens();
             OnUpdateTokens();
             if (_editingState != null) _editingState.CanCommit = true;
-            SetCaret(TextCaret.Advance(Caret, _sentences.Text.GetCodePointLength() - textLength), updateCaret, updateCaret, updateCaret);
+            SetCaret(TextCaret.Advance(Caret, _sentences.Text.GetCodePointLength() - textLength), true, true, updateCaret);
         }
 
         // Runs a deletion at the caret. The operation gets the sentences, the symbol tokens, the
