@@ -187,25 +187,9 @@ namespace Snap.Core.DataModel.Impl
 
                         // If this is a predictor, the context.SplitPosition is Trail, there is at least one sentence, the caret lies within the last word
                         // and words are separated by a space, then we need to replace the last word. ( be careful that this occurs before I call Prepare to insert next )
-                        if (button.ContentType == ButtonContentType.Predictor && context.SplitPosition == SplitPosition.Trail && this._sentences.Count > 0)
+                        if (button.ContentType == ButtonContentType.Predictor && context.SplitPosition == SplitPosition.Trail && this._sentences.Count > 0 && CaretIsInLastWord())
                         {
-                            var caretLocation = this._caret.EffectiveIndex;
-                            var sentenceIndex = this._sentences.Count - 1;
-                            var lastSentence = this._sentences[sentenceIndex];
-                            // The first sentence starts at 0. Later sentences are offset so that
-                            // the last word's range is in whole-message positions, the same as the
-                            // caret.
-                            var sentencePositionLocation = sentenceIndex == 0 ? 0 : this._sentences.GetRangeInTextForTokenAtIndex(sentenceIndex).Location;
-                            var lastDisplayWordRange = lastSentence.GetRangeInTextForTokenAtIndex(lastSentence.Count - 1).Offset(sentencePositionLocation);
-
-                            // A caret at either end of the last word still counts as inside it.
-                            // For example, with the word at 12 and length 4, carets 12 through 16
-                            // replace the word.
-                            if (caretLocation >= lastDisplayWordRange.Location && caretLocation <= (lastDisplayWordRange.Location + lastDisplayWordRange.Length) &&
-                                lastSentence.LanguageModel.UnboundTokenSeparator.Equals(" ", StringComparison.Ordinal))
-                            {
-                                replaceLastWord = true;
-                            }
+                            replaceLastWord = true;
                         }
                     }
 
@@ -328,6 +312,26 @@ namespace Snap.Core.DataModel.Impl
 
                     TryAddAutospace(context, firstTrailingTokenBehavior);
                 });
+        }
+
+        // Whether the caret lies within the last word (of the last sentence) and words are separated
+        // by a space, so that a predictor's word replaces the last word.
+        private bool CaretIsInLastWord()
+        {
+            var caretLocation = this._caret.EffectiveIndex;
+            var sentenceIndex = this._sentences.Count - 1;
+            var lastSentence = this._sentences[sentenceIndex];
+            // The first sentence starts at 0. Later sentences are offset so that
+            // the last word's range is in whole-message positions, the same as the
+            // caret.
+            var sentencePositionLocation = sentenceIndex == 0 ? 0 : this._sentences.GetRangeInTextForTokenAtIndex(sentenceIndex).Location;
+            var lastDisplayWordRange = lastSentence.GetRangeInTextForTokenAtIndex(lastSentence.Count - 1).Offset(sentencePositionLocation);
+
+            // A caret at either end of the last word still counts as inside it.
+            // For example, with the word at 12 and length 4, carets 12 through 16
+            // replace the word.
+            return caretLocation >= lastDisplayWordRange.Location && caretLocation <= (lastDisplayWordRange.Location + lastDisplayWordRange.Length) &&
+                lastSentence.LanguageModel.UnboundTokenSeparator.Equals(" ", StringComparison.Ordinal);
         }
 
         // The whole recording spans the inserted words. A single word gets Start|End; three words

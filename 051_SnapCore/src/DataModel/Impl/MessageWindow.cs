@@ -719,20 +719,11 @@ namespace Snap.Core.DataModel.Impl
             var         nLastTokensToSpeak       = 0;
             var rangeToSpeak = new BritezaRange<int>(0, 0);
 
-            // A predictor's word replaces the last word when the caret is in it (past its start)
-            // and words are separated by a space, the rule of Insert(..., Button button, ...), as it
-            // replaces the word being edited when the caller asks. Punctuation typed last is no word
-            // being typed (that path puts an autospace after it), so it stays.
-            if (button.ContentType == ButtonContentType.Predictor && _sentences.Count > 0)
-            {
-                var sentenceIndex = _sentences.Count - 1;
-                var lastSentence = _sentences[sentenceIndex];
-                var sentencePositionLocation = sentenceIndex == 0 ? 0 : _sentences.GetRangeInTextForTokenAtIndex(sentenceIndex).Location;
-                var lastDisplayWordRange = lastSentence.GetRangeInTextForTokenAtIndex(lastSentence.Count - 1).Offset(sentencePositionLocation);
-                replaceLastWord |= Caret.EffectiveIndex > lastDisplayWordRange.Location && Caret.EffectiveIndex <= lastDisplayWordRange.Location + lastDisplayWordRange.Length &&
-                                   lastSentence.LanguageModel.UnboundTokenSeparator.Equals(" ", StringComparison.Ordinal) &&
-                                   !lastSentence.Last().Text.GetCharacters().All(lastSentence.LanguageModel.IsInterwordPunctuation);
-            }
+            // A predictor's word replaces the word being typed, by the rule of Insert(..., Button
+            // button, ...). Punctuation typed last is no word being typed (no autospace follows it
+            // on this path), so it stays.
+            replaceLastWord |= button.ContentType == ButtonContentType.Predictor && _sentences.Count > 0 && CaretIsInLastWord() &&
+                               !_sentences.Last().Last().Text.GetCharacters().All(_sentences.Last().LanguageModel.IsInterwordPunctuation);
 
             // [TD-16533] Detect whitespace between last word in the sentence before caret and the supplied text
             Tuple<IWhitespace, IWordToken> whitespaceAtCaret = null;
