@@ -719,6 +719,12 @@ namespace Snap.Core.DataModel.Impl
             var         nLastTokensToSpeak       = 0;
             var rangeToSpeak = new BritezaRange<int>(0, 0);
 
+            // A predictor's word replaces the word being typed, by the rule of Insert(..., Button
+            // button, ...). Punctuation typed last is no word being typed (no autospace follows it
+            // on this path), so it stays.
+            replaceLastWord |= button.ContentType == ButtonContentType.Predictor && _sentences.Count > 0 && CaretIsInLastWord() &&
+                               !_sentences.Last().Last().Text.GetCharacters().All(_sentences.Last().LanguageModel.IsInterwordPunctuation);
+
             // [TD-16533] Detect whitespace between last word in the sentence before caret and the supplied text
             Tuple<IWhitespace, IWordToken> whitespaceAtCaret = null;
             if (TryGetWhitespaceForCharacterIndex(Caret.EffectiveIndex, out var whitespaceTuple))
@@ -730,6 +736,14 @@ namespace Snap.Core.DataModel.Impl
 
             PerformOperationAtTextCaret(insertionPossible: Caret.Selection, reevaluate: true, operation: () =>
             {
+                // The replaced word goes within the operation, so undo brings it back; the word
+                // goes in at the end of the message.
+                if (replaceLastWord)
+                {
+                    DoDeleteLastWord();
+                    _caret = TextCaret.Factory(_sentences.Text.GetCodePointLength(), 0, Caret.Overtype);
+                }
+
                 var lastCharacter = _sentences.Text.GetCharacters()
                                               .AtOrDefault(Caret.EffectiveIndex);
 
