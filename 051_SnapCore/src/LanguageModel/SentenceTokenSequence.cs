@@ -136,12 +136,14 @@ public class SentenceTokenSequence : MultilingualTokenSequence<SentenceToken>
 
         /// <summary>
         /// Puts the word tokens in at the code-point index of Text, before the first word that does
-        /// not end before it; no word is split or joined.
+        /// not end before it; no word is split or joined. With autoCapitalize they may start a
+        /// sentence with a capital.
         /// </summary>
-        public SentenceInsertion CommitInsert(IReadOnlyList<IWordToken> wordTokens, ILanguageModel languageModel, int characterIndex)
+        public SentenceInsertion CommitInsert(IReadOnlyList<IWordToken> wordTokens, ILanguageModel languageModel, int characterIndex,
+                                              bool autoCapitalize = false)
         {
             var (sentenceIndex, tokenIndex, _) = FindWordForInsertion(characterIndex, false);
-            var insertion = DoInsert(wordTokens, languageModel, sentenceIndex, tokenIndex, false, false);
+            var insertion = DoInsert(wordTokens, languageModel, sentenceIndex, tokenIndex, false, autoCapitalize);
             OnUpdate();
             return insertion;
         }

@@ -203,7 +203,7 @@ namespace Program.Tests.SnapCore
             Assert.Equal("He", messageWindow.Text);
 
             // After a typed space the grammar button inflects to the typed word, and the inflector button is enabled for it.
-            foreach (var (typed, button, message) in new[] { ("she", go, "She goes"), ("two dog", plural, "Two dogs ") })
+            foreach (var (typed, button, message) in new[] { ("she", go, "She goes"), ("dog", plural, "Dogs ") })
             {
                 messageWindow.Clear();
                 messageWindow.InsertCharacters(typed.Select(c => c.ToString()), pageSet.LanguageModel, false, false);

@@ -824,7 +824,7 @@ namespace Snap.Core.DataModel.Impl
                 var range = _sentences.GetRangeInTextForTokenAtIndex(lastSentenceIndex);
                 characterIndex = Math.Min(characterIndex, range.Location + range.Length);
             }
-            _sentences.CommitInsert(new[] { inflectedToken }, languageModel, characterIndex);
+            _sentences.CommitInsert(new[] { inflectedToken }, languageModel, characterIndex, EffectiveAutocapitalize);
         }
 
         // Autocapitalization as typed text gets it: the setting, unless caps lock already

@@ -1012,11 +1012,14 @@ namespace Snap.Core.DataModel.Impl
                 IWordToken word = _sentences[position.SentenceIndex][position.TokenIndex];
                 if (inflector.TryInflect(word) is IWordToken inflected)
                 {
+                    // The sentence's model is read first: deleting its only word removes the sentence
+                    var languageModel = _sentences[position.SentenceIndex].LanguageModel;
+
                     // Remove the old token from model before adding a new token
                     _sentences.CommitDelete(position);
 
                     // Add the new, inflected token
-                    AddInflectedToken(inflected, _sentences[position.SentenceIndex].LanguageModel,
+                    AddInflectedToken(inflected, languageModel,
                                       position.SentenceIndex, position.SentenceIndex + 1, Caret.Position.Location);
                 }
             });
