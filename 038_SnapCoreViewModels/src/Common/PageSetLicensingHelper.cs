@@ -566,8 +566,8 @@ public class PageSetLicensingHelper : MvxNotifyPropertyChanged, ILockablePageInf
         // Any product other than these two maps to SnapAppStoreProductType.Unknown.
         return product switch
         {
-            SnapProduct.UKFill => SnapAppStoreProductType.UKFill,
-            SnapProduct.USOri => SnapAppStoreProductType.USOri,
+            SnapProduct.PODD => SnapAppStoreProductType.PODDPerpetual,
+            SnapProduct.Gateway => SnapAppStoreProductType.GatewayPerpetual,
             _ => SnapAppStoreProductType.Unknown,
         };
     }

@@ -202,6 +202,15 @@ namespace Program.Tests.SnapCore
             messageWindow.Undo();
             Assert.Equal("He", messageWindow.Text);
 
+            // With the caret moved back to the start of the last word, the predictor offers the next word and puts it before that word.
+            messageWindow.Clear();
+            messageWindow.InsertCharacters("he is".Select(c => c.ToString()), pageSet.LanguageModel, false, false);
+            CoreIoc.Provider.Resolve<IKeyboardService>().KeyDown(new InjectedKey { Key = KeyCode.Left, Modifiers = KeyModifier.Control });
+            Assert.True(SpinWait.SpinUntil(() => predictor.CurrentLabel != "", TimeSpan.FromSeconds(10)));
+            var next = predictor.CurrentLabel;
+            predictor.PerformButtonActions();
+            Assert.Equal($"He {next} is", messageWindow.Text);
+
             // After a typed space the grammar button inflects to the typed word, and the inflector button is enabled for it.
             foreach (var (typed, button, message) in new[] { ("she", go, "She goes"), ("dog", plural, "Dogs ") })
             {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Briteza.Access;
@@ -56,6 +57,14 @@ namespace Program.Tests.ViewModels
             Assert.Equal("First", user.Descriptor.FriendlyName);
             Assert.Equal(PageSetContentIdentifiers.BlankEnglishUSIdentifier, user.PageSet.GetDescriptor().ContentIdentifier);
             Assert.NotNull(snap.PageSetViewModel.PagesViewModel.CurrentPageViewModel);
+
+            // The home page reads as licensed: when the walkthrough (the first user's) ends, and back from Setup, no invalid-page dialog comes up.
+            snap.GuidedWalkthroughViewModel?.ExitCommand.Execute();
+            snap.TopBarViewModel.SettingsButtonData.SingleTappedCommand.Execute();
+            snap.TopBarViewModel.DoneButtonData.SingleTappedCommand.Execute();
+            Assert.Equal(PageDrmStatus.ValidLicense, user.PageSet.Navigator.CurrentPage.GetProductInfo().Result.DrmStatus);
+            Assert.False(SpinWait.SpinUntil(() => CoreIoc.Provider.Resolve<IDialogPresenter>().CurrentDialog?.Dialog is InvalidPageDialogViewModel,
+                TimeSpan.FromSeconds(2)));
         }
 
         [Fact]
@@ -130,6 +139,47 @@ namespace Program.Tests.ViewModels
             var wizard = (PagePrintingWizardViewModel)CoreIoc.Provider.Resolve<IDialogPresenter>().CurrentDialog.Dialog;
             var picker = (ExportPagesPickerViewModel)wizard.CurrentPage.ViewModel;
             Assert.True(SpinWait.SpinUntil(() => picker.SelectedPages.Any(p => p.PageUniqueId == home.UniqueId), TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public void APageOfAnUnboughtPageSetOffersThatPageSetForSaleAndStaysLocked()
+        {
+            // A Gateway set installed beside the blank one, read by the bundled page set service's next folder scan.
+            var gatewaySet = Path.Combine(InstalledData.RootPath, "Assets", "Data", LocalUserService.PageSetsFolder, "Gateway" + LocalUserService.PageSetFileExtension);
+            using (var installed = new PageSet(gatewaySet))
+                installed.Execute(db => db.Execute("UPDATE PageSetProperties SET ContentIdentifier = ?", PageSetContentIdentifiers.GatewayUSProIdentifier));
+            var bundled = CoreIoc.Provider.Resolve<IBundledPageSetService>();
+            var bundledScan = bundled.GetType().GetField("_bundledPageSetInfos", BindingFlags.NonPublic | BindingFlags.Instance);
+            bundledScan.SetValue(bundled, null);
+            try
+            {
+                // A user's page from that set: its metadata names the set's content, which requires Gateway.
+                var pageSet = _fixture.NewCurrentUser().PageSet;
+                var gateway = pageSet.FactoryPage(PageType.Grid, "Gateway");
+                var metadata = PageMetadata.Factory(PageSetContentIdentifiers.GatewayUSProIdentifier, gateway.UniqueId).Serialize();
+                pageSet.Execute(db => db.Execute("UPDATE Page SET SerializedMetadata = ? WHERE UniqueId = ?", metadata, gateway.UniqueId.ToString()));
+                var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
+                snap.TopBarViewModel.SettingsButtonData.SingleTappedCommand.Execute();
+                snap.EditorPanelViewModel.EditorPanelMode = EditorPanelMode.Page;
+                Assert.True(SpinWait.SpinUntil(() => snap.EditorSidePanelViewModel.PrintCommand.CanExecute(), TimeSpan.FromSeconds(10)));
+                snap.EditorSidePanelViewModel.PrintCommand.Execute();
+                var presenter = CoreIoc.Provider.Resolve<IDialogPresenter>();
+                var wizard = (PagePrintingWizardViewModel)presenter.CurrentDialog.Dialog;
+                var picker = ((ExportPagesPickerViewModel)wizard.CurrentPage.ViewModel).PagesPickerViewModel.PagePickerViewModel;
+
+                // Locked in the print page picker, its lock button offers the set for sale; the store has sold nothing.
+                LockablePageInfo locked = null;
+                Assert.True(SpinWait.SpinUntil(() => (locked = picker.PageInfos.SingleOrDefault(p => p.PageUniqueId == gateway.UniqueId && p.IsLicenseProtected)) != null,
+                    TimeSpan.FromSeconds(10)));
+                locked.LockButtonCommand.Execute();
+                Assert.IsType<PageSetProductDialogViewModel>(presenter.CurrentDialog.Dialog);
+                Assert.True(locked.IsLicenseProtected);
+            }
+            finally
+            {
+                File.Delete(gatewaySet);
+                bundledScan.SetValue(bundled, null);
+            }
         }
 
         [Fact]

@@ -1,8 +1,9 @@
 -- The plainest bundled page set, the catalogue's blank US English one (BundledPageSetService, content
 -- identifier "Blank US", language en_US): the tables PageSet makes for a new page set (schema 4.20, the
 -- version it writes, so none is migrated) and what it puts in them, its home page, dashboard and message
--- bar with the message window, no buttons; the page set row with its defaults and an empty name and
--- description. Built into Assets/Data/PageSets/Blank US.sps by the build (tools/InstalledData).
+-- bar with the message window, no buttons; each page's metadata as PageMetadata.Factory("Blank US", the
+-- page's UniqueId) serializes it (without it a page reads as tampered); the page set row with its
+-- defaults and an empty name and description. Built into Assets/Data/PageSets/Blank US.sps by the build (tools/InstalledData).
 CREATE TABLE IF NOT EXISTS "SyncData"("UniqueId" varchar(36) primary key not null, "Type" integer, "Timestamp" bigint, "SyncHash" bigint, "Deleted" integer, "Description" varchar);
 CREATE TABLE IF NOT EXISTS "Page"("Id" integer primary key autoincrement not null, "UniqueId" varchar(36), "Title" varchar, "PageType" integer, "Language" varchar, "BackgroundColor" integer, "ContentTag" varchar, "Timestamp" bigint, "SyncHash" bigint, "SerializedMetadata" varchar, "VocabPlannerForcedVisible" integer, "LibrarySymbolId" integer, "PageSetImageId" integer, "GridDimension" varchar, "MessageBarVisible" integer, "SceneVisible" integer, "GridVisible" integer, "SerializedSymbolPersonColors" varchar, "SymbolColorDataId" integer);
 CREATE TABLE IF NOT EXISTS "PageLayout"("Id" integer primary key autoincrement not null, "PageLayoutSetting" varchar, "PageId" integer);
@@ -25,9 +26,9 @@ CREATE TABLE IF NOT EXISTS "VocabList"("Id" integer primary key autoincrement no
 CREATE TABLE IF NOT EXISTS "VocabListEntry"("Id" integer primary key autoincrement not null, "Text" varchar, "VocabListId" integer);
 CREATE TABLE ButtonPageLink( Id INTEGER PRIMARY KEY AUTOINCREMENT NOT NULL, ButtonId INTEGER NOT NULL, PageUniqueId varchar(36) NOT NULL, FOREIGN KEY(ButtonId) REFERENCES Button(Id) ON DELETE CASCADE);
 CREATE TABLE PageExtra ( Id INTEGER PRIMARY KEY, AccessedAt BIGINT, FOREIGN KEY(Id) REFERENCES Page(Id) ON DELETE CASCADE);
-INSERT INTO Page (Id, UniqueId, Title, PageType, Timestamp, SyncHash, VocabPlannerForcedVisible, LibrarySymbolId, PageSetImageId, SymbolColorDataId) VALUES (1, '8a299964-04a7-4fb9-a292-b3b084d79c7b', 'Home Page', 1, 0, 0, 0, 0, 0, 0);
-INSERT INTO Page (Id, UniqueId, Title, PageType, Timestamp, SyncHash, VocabPlannerForcedVisible, LibrarySymbolId, PageSetImageId, SymbolColorDataId) VALUES (2, '91b1b9d1-e3ae-4b6a-bb42-35bb26b0aa70', 'Dashboard', 1, 0, 0, 0, 0, 0, 0);
-INSERT INTO Page (Id, UniqueId, Title, PageType, Timestamp, SyncHash, VocabPlannerForcedVisible, LibrarySymbolId, PageSetImageId, SymbolColorDataId) VALUES (3, '5565da89-28c4-4ecd-96e8-82807e849c12', 'Message Bar', 4, 0, 0, 0, 0, 0, 0);
+INSERT INTO Page (Id, UniqueId, Title, PageType, Timestamp, SyncHash, VocabPlannerForcedVisible, LibrarySymbolId, PageSetImageId, SymbolColorDataId, SerializedMetadata) VALUES (1, '8a299964-04a7-4fb9-a292-b3b084d79c7b', 'Home Page', 1, 0, 0, 0, 0, 0, 0, '{' || char(10) || '  "ContentIdentifier": "Blank US"' || char(10) || '}71wvko4Ll7SoujudlgQ+hW/tLc+lxEJk26IDc5/HK+s=');
+INSERT INTO Page (Id, UniqueId, Title, PageType, Timestamp, SyncHash, VocabPlannerForcedVisible, LibrarySymbolId, PageSetImageId, SymbolColorDataId, SerializedMetadata) VALUES (2, '91b1b9d1-e3ae-4b6a-bb42-35bb26b0aa70', 'Dashboard', 1, 0, 0, 0, 0, 0, 0, '{' || char(10) || '  "ContentIdentifier": "Blank US"' || char(10) || '}iyHiasJ5TgIcv48z4TGr12VxeiTjg73CvHR+sayaIl8=');
+INSERT INTO Page (Id, UniqueId, Title, PageType, Timestamp, SyncHash, VocabPlannerForcedVisible, LibrarySymbolId, PageSetImageId, SymbolColorDataId, SerializedMetadata) VALUES (3, '5565da89-28c4-4ecd-96e8-82807e849c12', 'Message Bar', 4, 0, 0, 0, 0, 0, 0, '{' || char(10) || '  "ContentIdentifier": "Blank US"' || char(10) || '}91Oz8X7zpqubLj1+Efrsj4L/wdBeOTO1zBoiHmjC+lc=');
 INSERT INTO SyncData (UniqueId, Type, Timestamp, SyncHash, Deleted, Description) VALUES ('8a299964-04a7-4fb9-a292-b3b084d79c7b', 1, 0, 0, 0, 'Home Page');
 INSERT INTO SyncData (UniqueId, Type, Timestamp, SyncHash, Deleted, Description) VALUES ('91b1b9d1-e3ae-4b6a-bb42-35bb26b0aa70', 1, 0, 0, 0, 'Dashboard');
 INSERT INTO SyncData (UniqueId, Type, Timestamp, SyncHash, Deleted, Description) VALUES ('5565da89-28c4-4ecd-96e8-82807e849c12', 1, 0, 0, 0, 'Message Bar');

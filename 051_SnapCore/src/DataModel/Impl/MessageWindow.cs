@@ -720,9 +720,12 @@ namespace Snap.Core.DataModel.Impl
             var rangeToSpeak = new BritezaRange<int>(0, 0);
 
             // A predictor's word replaces the word being typed, by the rule of Insert(..., Button
-            // button, ...). Punctuation typed last is no word being typed (no autospace follows it
-            // on this path), so it stays.
-            replaceLastWord |= button.ContentType == ButtonContentType.Predictor && _sentences.Count > 0 && CaretIsInLastWord() &&
+            // button, ...): the caret ends the text or trails its word there. Punctuation typed last
+            // is no word being typed (no autospace follows it on this path), so it stays.
+            var (caretPosition, _) = GetTokenPositionsForTextCaret();
+            var caretTrails = caretPosition is not TokenPosition position || Caret.Position.Location >= _sentences.Text.GetCodePointLength() ||
+                              position.SplitIndex == _sentences[position.SentenceIndex][position.TokenIndex].Text.GetCodePointLength();
+            replaceLastWord |= button.ContentType == ButtonContentType.Predictor && caretTrails && _sentences.Count > 0 && CaretIsInLastWord() &&
                                !_sentences.Last().Last().Text.GetCharacters().All(_sentences.Last().LanguageModel.IsInterwordPunctuation);
 
             // [TD-16533] Detect whitespace between last word in the sentence before caret and the supplied text
