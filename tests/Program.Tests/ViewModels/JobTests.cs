@@ -128,16 +128,7 @@ namespace Program.Tests.ViewModels
         public void TheSidePanelsPrintOpensThePrintWizardWithThePageSelected()
         {
             var home = _fixture.NewCurrentUser().PageSet.Navigator.CurrentPage;
-            var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
-            snap.TopBarViewModel.SettingsButtonData.SingleTappedCommand.Execute();
-            snap.EditorPanelViewModel.EditorPanelMode = EditorPanelMode.Page;
-            var sidePanel = snap.EditorSidePanelViewModel;
-
-            Assert.True(sidePanel.PrintVisible);
-            Assert.True(SpinWait.SpinUntil(() => sidePanel.PrintCommand.CanExecute(), TimeSpan.FromSeconds(10)));
-            sidePanel.PrintCommand.Execute();
-            var wizard = (PagePrintingWizardViewModel)CoreIoc.Provider.Resolve<IDialogPresenter>().CurrentDialog.Dialog;
-            var picker = (ExportPagesPickerViewModel)wizard.CurrentPage.ViewModel;
+            var picker = OpenThePrintWizardsPagePicker();
             Assert.True(SpinWait.SpinUntil(() => picker.SelectedPages.Any(p => p.PageUniqueId == home.UniqueId), TimeSpan.FromSeconds(10)));
         }
 
@@ -158,14 +149,8 @@ namespace Program.Tests.ViewModels
                 var gateway = pageSet.FactoryPage(PageType.Grid, "Gateway");
                 var metadata = PageMetadata.Factory(PageSetContentIdentifiers.GatewayUSProIdentifier, gateway.UniqueId).Serialize();
                 pageSet.Execute(db => db.Execute("UPDATE Page SET SerializedMetadata = ? WHERE UniqueId = ?", metadata, gateway.UniqueId.ToString()));
-                var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
-                snap.TopBarViewModel.SettingsButtonData.SingleTappedCommand.Execute();
-                snap.EditorPanelViewModel.EditorPanelMode = EditorPanelMode.Page;
-                Assert.True(SpinWait.SpinUntil(() => snap.EditorSidePanelViewModel.PrintCommand.CanExecute(), TimeSpan.FromSeconds(10)));
-                snap.EditorSidePanelViewModel.PrintCommand.Execute();
+                var picker = OpenThePrintWizardsPagePicker().PagesPickerViewModel.PagePickerViewModel;
                 var presenter = CoreIoc.Provider.Resolve<IDialogPresenter>();
-                var wizard = (PagePrintingWizardViewModel)presenter.CurrentDialog.Dialog;
-                var picker = ((ExportPagesPickerViewModel)wizard.CurrentPage.ViewModel).PagesPickerViewModel.PagePickerViewModel;
 
                 // Locked in the print page picker, its lock button offers the set for sale; the store has sold nothing.
                 LockablePageInfo locked = null;
@@ -271,6 +256,23 @@ namespace Program.Tests.ViewModels
             snap.TopBarViewModel.SettingsButtonData.SingleTappedCommand.Execute();
             Elements<ButtonElementViewModel>(snap.PageSetViewModel.PagesViewModel.CurrentPageViewModel).Single().Tapped.Execute(AccessMethodType.Touch);
             return snap;
+        }
+
+        /// <summary>
+        /// Opens the print wizard as Setup's side panel Print does, and gives its page picker.
+        /// </summary>
+        private static ExportPagesPickerViewModel OpenThePrintWizardsPagePicker()
+        {
+            var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
+            snap.TopBarViewModel.SettingsButtonData.SingleTappedCommand.Execute();
+            snap.EditorPanelViewModel.EditorPanelMode = EditorPanelMode.Page;
+            var sidePanel = snap.EditorSidePanelViewModel;
+
+            Assert.True(sidePanel.PrintVisible);
+            Assert.True(SpinWait.SpinUntil(() => sidePanel.PrintCommand.CanExecute(), TimeSpan.FromSeconds(10)));
+            sidePanel.PrintCommand.Execute();
+            var wizard = (PagePrintingWizardViewModel)CoreIoc.Provider.Resolve<IDialogPresenter>().CurrentDialog.Dialog;
+            return (ExportPagesPickerViewModel)wizard.CurrentPage.ViewModel;
         }
 
         /// <summary>
