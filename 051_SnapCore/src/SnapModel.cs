@@ -763,10 +763,6 @@ namespace Snap.Core
                 case SnapAppStoreProductType.PageSetSubscription:
                 case SnapAppStoreProductType.Premium15000Symbols:
                 case SnapAppStoreProductType.PremiumUnlimitedSymbol:
-                case SnapAppStoreProductType.MetacomPageSet:
-                case SnapAppStoreProductType.CoreFirstPageSet:
-                case SnapAppStoreProductType.UKFill:
-                case SnapAppStoreProductType.USOri:
                     return null;
 
                 default:

@@ -2114,13 +2114,13 @@ namespace Snap.Core.ViewModels.Content
             var productType = SnapAppStoreProductType.Unknown;
 
             // Only these two products have a store entry; any other product is ignored.
-            if (product == SnapProduct.MetacomPageSet)
+            if (product == SnapProduct.PODD)
             {
-                productType = SnapAppStoreProductType.MetacomPageSet;
+                productType = SnapAppStoreProductType.PODDPerpetual;
             }
-            else if (product == SnapProduct.CoreFirstPageSet)
+            else if (product == SnapProduct.Gateway)
             {
-                productType = SnapAppStoreProductType.CoreFirstPageSet;
+                productType = SnapAppStoreProductType.GatewayPerpetual;
             }
 
             if (productType == SnapAppStoreProductType.Unknown)

@@ -211,6 +211,17 @@ namespace Program.Tests.SnapCore
             predictor.PerformButtonActions();
             Assert.Equal($"He {next} is", messageWindow.Text);
 
+            // With the caret put inside a word (as a tap in the text does), the predictor completes the letters before the caret and replaces that word.
+            messageWindow.Clear();
+            messageWindow.InsertCharacters("hello world".Select(c => c.ToString()), pageSet.LanguageModel, false, false);
+            messageWindow.SetCaretPosition(3);
+            Assert.True(SpinWait.SpinUntil(() => predictor.CurrentLabel.StartsWith("Hel") && predictor.CurrentLabel != "Hello", TimeSpan.FromSeconds(10)));
+            var completion = predictor.CurrentLabel;
+            predictor.PerformButtonActions();
+            Assert.Equal($"{completion} world", messageWindow.Text);
+            messageWindow.Undo();
+            Assert.Equal("Hello world", messageWindow.Text);
+
             // After a typed space the grammar button inflects to the typed word, and the inflector button is enabled for it.
             foreach (var (typed, button, message) in new[] { ("she", go, "She goes"), ("dog", plural, "Dogs ") })
             {

@@ -142,13 +142,18 @@ namespace Program.Tests.ViewModels
             var bundled = CoreIoc.Provider.Resolve<IBundledPageSetService>();
             var bundledScan = bundled.GetType().GetField("_bundledPageSetInfos", BindingFlags.NonPublic | BindingFlags.Instance);
             bundledScan.SetValue(bundled, null);
+            // Locked pages are offered for sale once the first start's new-user wizard is done (run alone, this test finds it open).
+            var snap = CoreIoc.Provider.Resolve<SnapViewModel>();
+            var startWizard = snap.NewUserWizardViewModel;
+            snap.NewUserWizardViewModel = null;
             try
             {
                 // A user's page from that set: its metadata names the set's content, which requires Gateway.
                 var pageSet = _fixture.NewCurrentUser().PageSet;
                 var gateway = pageSet.FactoryPage(PageType.Grid, "Gateway");
-                var metadata = PageMetadata.Factory(PageSetContentIdentifiers.GatewayUSProIdentifier, gateway.UniqueId).Serialize();
-                pageSet.Execute(db => db.Execute("UPDATE Page SET SerializedMetadata = ? WHERE UniqueId = ?", metadata, gateway.UniqueId.ToString()));
+                var metadata = PageMetadata.Factory(PageSetContentIdentifiers.GatewayUSProIdentifier, gateway.UniqueId);
+                pageSet.Execute(db => db.Execute("UPDATE Page SET SerializedMetadata = ? WHERE UniqueId = ?", metadata.Serialize(), gateway.UniqueId.ToString()));
+                gateway.__InternalSetMetadata(metadata);
                 var picker = OpenThePrintWizardsPagePicker().PagesPickerViewModel.PagePickerViewModel;
                 var presenter = CoreIoc.Provider.Resolve<IDialogPresenter>();
 
@@ -157,11 +162,21 @@ namespace Program.Tests.ViewModels
                 Assert.True(SpinWait.SpinUntil(() => (locked = picker.PageInfos.SingleOrDefault(p => p.PageUniqueId == gateway.UniqueId && p.IsLicenseProtected)) != null,
                     TimeSpan.FromSeconds(10)));
                 locked.LockButtonCommand.Execute();
-                Assert.IsType<PageSetProductDialogViewModel>(presenter.CurrentDialog.Dialog);
+                Assert.IsType<PageSetProductDialogViewModel>(presenter.CurrentDialog.Dialog).CloseCommand.Execute();
                 Assert.True(locked.IsLicenseProtected);
+                ((PagePrintingWizardViewModel)presenter.CurrentDialog.Dialog).CancelCommand.Execute();
+
+                // Opened in Use (shown, as the pages view reports), the page offers the set for sale too, and "Not now" leaves it for the page before.
+                snap.TopBarViewModel.DoneButtonData.SingleTappedCommand.Execute();
+                pageSet.Navigator.GotoPage(gateway, false);
+                snap.PageSetViewModel.PagesViewModel.NotifyPageUiStateChanged(PageUiState.Visible);
+                Assert.True(SpinWait.SpinUntil(() => presenter.CurrentDialog?.Dialog is PageSetProductDialogViewModel, TimeSpan.FromSeconds(10)));
+                ((PageSetProductDialogViewModel)presenter.CurrentDialog.Dialog).CloseCommand.Execute();
+                Assert.Equal(pageSet.ActiveHomePage.UniqueId, pageSet.Navigator.CurrentPage.UniqueId);
             }
             finally
             {
+                snap.NewUserWizardViewModel = startWizard;
                 File.Delete(gatewaySet);
                 bundledScan.SetValue(bundled, null);
             }

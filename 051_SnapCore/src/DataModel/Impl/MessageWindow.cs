@@ -727,6 +727,13 @@ namespace Snap.Core.DataModel.Impl
                               position.SplitIndex == _sentences[position.SentenceIndex][position.TokenIndex].Text.GetCodePointLength();
             replaceLastWord |= button.ContentType == ButtonContentType.Predictor && caretTrails && _sentences.Count > 0 && CaretIsInLastWord() &&
                                !_sentences.Last().Last().Text.GetCharacters().All(_sentences.Last().LanguageModel.IsInterwordPunctuation);
+            // A predictor's or grammar button's word put in with the caret inside a word replaces
+            // that word, its part after the caret dropped (the Middle split there); a selection is
+            // replaced as before.
+            var wordAtCaret = !Caret.Selection && !caretTrails && caretPosition.Value.SplitIndex > 0 &&
+                              (button.ContentType == ButtonContentType.Predictor || button.ContentType == ButtonContentType.Grammar)
+                                  ? caretPosition
+                                  : null;
 
             // [TD-16533] Detect whitespace between last word in the sentence before caret and the supplied text
             Tuple<IWhitespace, IWordToken> whitespaceAtCaret = null;
@@ -745,6 +752,11 @@ namespace Snap.Core.DataModel.Impl
                 {
                     DoDeleteLastWord();
                     _caret = TextCaret.Factory(_sentences.Text.GetCodePointLength(), 0, Caret.Overtype);
+                }
+                else if (wordAtCaret is TokenPosition word)
+                {
+                    _sentences.CommitDelete(word);
+                    _caret = TextCaret.Factory(Caret.Position.Location - word.SplitIndex, 0, Caret.Overtype);
                 }
 
                 var lastCharacter = _sentences.Text.GetCharacters()

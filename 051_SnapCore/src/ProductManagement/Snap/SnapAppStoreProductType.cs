@@ -24,10 +24,6 @@ namespace Snap.Core.ProductManagement.Snap
         Unlock,
         PageSetSubscription,
         Premium15000Symbols,
-        PremiumUnlimitedSymbol,
-        MetacomPageSet,
-        CoreFirstPageSet,
-        UKFill,
-        USOri
+        PremiumUnlimitedSymbol
     }
 }

@@ -22,16 +22,12 @@ namespace Snap.Core.ProductManagement.Snap
         Premium15000Symbols,
         PremiumUnlimitedSymbol,
         Attune,
-        MetacomPageSet,
-        CoreFirstPageSet,
         SPLink,
         Express,
         MultiPoint,
         Snap,
         TdVoice,
         AlanVoice,
-        Unlock,
-        UKFill,
-        USOri
+        Unlock
     }
 }
