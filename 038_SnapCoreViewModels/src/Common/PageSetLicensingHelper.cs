@@ -561,7 +561,7 @@ public class PageSetLicensingHelper : MvxNotifyPropertyChanged, ILockablePageInf
         InvokeOnMainThread(() => _dialogPresenter.ShowDialog(new StandardDialogInfo(_pageSetProductViewModel)), true);
     }
 
-    private static SnapAppStoreProductType PageSetAppStoreProductFromSnapProduct(SnapProduct product)
+    internal static SnapAppStoreProductType PageSetAppStoreProductFromSnapProduct(SnapProduct product)
     {
         // Any product other than these two maps to SnapAppStoreProductType.Unknown.
         return product switch

@@ -2111,17 +2111,8 @@ namespace Snap.Core.ViewModels.Content
 
         void ShowPageSetProductDialog(SnapProduct product)
         {
-            var productType = SnapAppStoreProductType.Unknown;
-
-            // Only these two products have a store entry; any other product is ignored.
-            if (product == SnapProduct.PODD)
-            {
-                productType = SnapAppStoreProductType.PODDPerpetual;
-            }
-            else if (product == SnapProduct.Gateway)
-            {
-                productType = SnapAppStoreProductType.GatewayPerpetual;
-            }
+            // Only the two page set products have a store entry; any other product is ignored.
+            var productType = PageSetLicensingHelper.PageSetAppStoreProductFromSnapProduct(product);
 
             if (productType == SnapAppStoreProductType.Unknown)
             {
