@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Briteza.DataStructures;
 using Briteza.Sas;
 using Briteza.Tts;
 using Snap.Core.Commands;
@@ -211,14 +212,28 @@ namespace Program.Tests.SnapCore
             predictor.PerformButtonActions();
             Assert.Equal($"He {next} is", messageWindow.Text);
 
-            // With the caret put inside a word (as a tap in the text does), the predictor completes the letters before the caret and replaces that word.
+            // With the caret put inside a word (as a tap in the text does), the predictor completes the letters before the caret and replaces that word;
+            // the space typed after it stays, and the next letter starts a new word.
             messageWindow.Clear();
-            messageWindow.InsertCharacters("hello world".Select(c => c.ToString()), pageSet.LanguageModel, false, false);
+            messageWindow.InsertCharacters("hello ".Select(c => c.ToString()), pageSet.LanguageModel, false, false);
             messageWindow.SetCaretPosition(3);
             Assert.True(SpinWait.SpinUntil(() => predictor.CurrentLabel.StartsWith("Hel") && predictor.CurrentLabel != "Hello", TimeSpan.FromSeconds(10)));
             var completion = predictor.CurrentLabel;
             predictor.PerformButtonActions();
-            Assert.Equal($"{completion} world", messageWindow.Text);
+            messageWindow.InsertCharacters(new[] { "w" }, pageSet.LanguageModel, false, false);
+            Assert.Equal($"{completion} w", messageWindow.Text);
+            messageWindow.Undo();
+            messageWindow.Undo();
+            Assert.Equal("Hello ", messageWindow.Text);
+
+            // The last word selected backwards (as Shift+Left does) is replaced as one selected forwards is.
+            messageWindow.Clear();
+            messageWindow.InsertCharacters("hello world".Select(c => c.ToString()), pageSet.LanguageModel, false, false);
+            messageWindow.SetCaretPosition(new BritezaRange<int>(11, -5));
+            Assert.True(SpinWait.SpinUntil(() => predictor.CurrentLabel != "", TimeSpan.FromSeconds(10)));
+            var replacement = predictor.CurrentLabel;
+            predictor.PerformButtonActions();
+            Assert.Equal($"Hello {replacement}", messageWindow.Text);
             messageWindow.Undo();
             Assert.Equal("Hello world", messageWindow.Text);
 

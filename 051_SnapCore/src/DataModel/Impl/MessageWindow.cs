@@ -723,7 +723,7 @@ namespace Snap.Core.DataModel.Impl
             // button, ...): the caret ends the text or trails its word there. Punctuation typed last
             // is no word being typed (no autospace follows it on this path), so it stays.
             var (caretPosition, _) = GetTokenPositionsForTextCaret();
-            var caretTrails = caretPosition is not TokenPosition position || Caret.Position.Location >= _sentences.Text.GetCodePointLength() ||
+            var caretTrails = caretPosition is not TokenPosition position || Caret.GetOrderedIndices().Location >= _sentences.Text.GetCodePointLength() ||
                               position.SplitIndex == _sentences[position.SentenceIndex][position.TokenIndex].Text.GetCodePointLength();
             replaceLastWord |= button.ContentType == ButtonContentType.Predictor && caretTrails && _sentences.Count > 0 && CaretIsInLastWord() &&
                                !_sentences.Last().Last().Text.GetCharacters().All(_sentences.Last().LanguageModel.IsInterwordPunctuation);
@@ -755,6 +755,8 @@ namespace Snap.Core.DataModel.Impl
                 }
                 else if (wordAtCaret is TokenPosition word)
                 {
+                    // The word's trailing whitespace (a space typed after it) goes on after the new word.
+                    text += _sentences[word.SentenceIndex][word.TokenIndex].GetWhitespace(WhitespaceEdge.Trailing).Select(w => w.Value).Combine(string.Empty);
                     _sentences.CommitDelete(word);
                     _caret = TextCaret.Factory(Caret.Position.Location - word.SplitIndex, 0, Caret.Overtype);
                 }
