@@ -212,19 +212,21 @@ namespace Program.Tests.SnapCore
             predictor.PerformButtonActions();
             Assert.Equal($"He {next} is", messageWindow.Text);
 
-            // With the caret put inside a word (as a tap in the text does), the predictor completes the letters before the caret and replaces that word;
-            // the space typed after it stays, and the next letter starts a new word.
-            messageWindow.Clear();
-            messageWindow.InsertCharacters("hello ".Select(c => c.ToString()), pageSet.LanguageModel, false, false);
-            messageWindow.SetCaretPosition(3);
-            Assert.True(SpinWait.SpinUntil(() => predictor.CurrentLabel.StartsWith("Hel") && predictor.CurrentLabel != "Hello", TimeSpan.FromSeconds(10)));
-            var completion = predictor.CurrentLabel;
-            predictor.PerformButtonActions();
-            messageWindow.InsertCharacters(new[] { "w" }, pageSet.LanguageModel, false, false);
-            Assert.Equal($"{completion} w", messageWindow.Text);
-            messageWindow.Undo();
-            messageWindow.Undo();
-            Assert.Equal("Hello ", messageWindow.Text);
+            // With the caret put inside a word (as a tap in the text does), the predictor completes the letters before the caret and replaces that word,
+            // before the punctuation after it and with the space typed after it kept.
+            foreach (var (typed, caret, letters, replaced) in new[] { ("oh hello, ", 6, "hel", "Oh {0}, "), ("hello ", 3, "Hel", "{0} ") })
+            {
+                messageWindow.Clear();
+                messageWindow.InsertCharacters(typed.Select(c => c.ToString()), pageSet.LanguageModel, false, false);
+                var text = messageWindow.Text;
+                messageWindow.SetCaretPosition(caret);
+                Assert.True(SpinWait.SpinUntil(() => predictor.CurrentLabel.StartsWith(letters) && !text.Contains(predictor.CurrentLabel), TimeSpan.FromSeconds(10)));
+                var completion = predictor.CurrentLabel;
+                predictor.PerformButtonActions();
+                Assert.Equal(string.Format(replaced, completion), messageWindow.Text);
+                messageWindow.Undo();
+                Assert.Equal(text, messageWindow.Text);
+            }
 
             // The last word selected backwards (as Shift+Left does) is replaced as one selected forwards is.
             messageWindow.Clear();

@@ -757,8 +757,12 @@ namespace Snap.Core.DataModel.Impl
                 {
                     // The word's trailing whitespace (a space typed after it) goes on after the new word.
                     text += _sentences[word.SentenceIndex][word.TokenIndex].GetWhitespace(WhitespaceEdge.Trailing).Select(w => w.Value).Combine(string.Empty);
+                    // The caret goes back over the whitespace before the word too, since the delete may take it
+                    // (a separator before punctuation), so the new word goes in before what followed the word.
+                    var wordStart = Caret.Position.Location - word.SplitIndex;
+                    wordStart -= _sentences.Text.GetCharacters().Take(wordStart).Reverse().TakeWhile(string.IsNullOrWhiteSpace).Count();
                     _sentences.CommitDelete(word);
-                    _caret = TextCaret.Factory(Caret.Position.Location - word.SplitIndex, 0, Caret.Overtype);
+                    _caret = TextCaret.Factory(wordStart, 0, Caret.Overtype);
                 }
 
                 var lastCharacter = _sentences.Text.GetCharacters()
