@@ -213,11 +213,21 @@ namespace Program.Tests.SnapCore
             Assert.Equal($"He {next} is", messageWindow.Text);
 
             // With the caret put inside a word (as a tap in the text does), the predictor completes the letters before the caret and replaces that word,
-            // before the punctuation after it and with the space typed after it kept.
-            foreach (var (typed, caret, letters, replaced) in new[] { ("oh hello, ", 6, "hel", "Oh {0}, "), ("hello ", 3, "Hel", "{0} ") })
+            // before the punctuation after it and with the spaces typed before and after it kept.
+            foreach (var (typed, caret, letters, replaced) in new[] { ("oh hello, ", 6, "hel", "Oh {0}, "), ("hello ", 3, "Hel", "{0} "), ("oh  hello, ", 7, "hel", "Oh  {0}, ") })
             {
                 messageWindow.Clear();
-                messageWindow.InsertCharacters(typed.Select(c => c.ToString()), pageSet.LanguageModel, false, false);
+                foreach (var character in typed.Select(c => c.ToString()))
+                {
+                    if (character == " ")
+                    {
+                        CoreIoc.Provider.Resolve<IKeyboardService>().KeyDown(new InjectedKey { Key = KeyCode.Space });
+                    }
+                    else
+                    {
+                        messageWindow.InsertCharacters(new[] { character }, pageSet.LanguageModel, false, false);
+                    }
+                }
                 var text = messageWindow.Text;
                 messageWindow.SetCaretPosition(caret);
                 Assert.True(SpinWait.SpinUntil(() => predictor.CurrentLabel.StartsWith(letters) && !text.Contains(predictor.CurrentLabel), TimeSpan.FromSeconds(10)));

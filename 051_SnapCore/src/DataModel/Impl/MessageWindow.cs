@@ -755,14 +755,13 @@ namespace Snap.Core.DataModel.Impl
                 }
                 else if (wordAtCaret is TokenPosition word)
                 {
-                    // The word's trailing whitespace (a space typed after it) goes on after the new word.
-                    text += _sentences[word.SentenceIndex][word.TokenIndex].GetWhitespace(WhitespaceEdge.Trailing).Select(w => w.Value).Combine(string.Empty);
-                    // The caret goes back over the whitespace before the word too, since the delete may take it
-                    // (a separator before punctuation), so the new word goes in before what followed the word.
-                    var wordStart = Caret.Position.Location - word.SplitIndex;
-                    wordStart -= _sentences.Text.GetCharacters().Take(wordStart).Reverse().TakeWhile(string.IsNullOrWhiteSpace).Count();
-                    _sentences.CommitDelete(word);
-                    _caret = TextCaret.Factory(wordStart, 0, Caret.Overtype);
+                    // The new word goes in before the word it replaces, with that word's own whitespace (a line break
+                    // before it, a space typed after it), and the replaced word goes after the insertion, so the
+                    // whitespace and punctuation around it stay as they were.
+                    var token = _sentences[word.SentenceIndex][word.TokenIndex];
+                    var leading = token.GetWhitespace(WhitespaceEdge.Leading).Select(w => w.Value).Combine(string.Empty);
+                    text = leading + text + token.GetWhitespace(WhitespaceEdge.Trailing).Select(w => w.Value).Combine(string.Empty);
+                    _caret = TextCaret.Factory(Caret.Position.Location - word.SplitIndex - leading.GetCodePointLength(), 0, Caret.Overtype);
                 }
 
                 var lastCharacter = _sentences.Text.GetCharacters()
@@ -785,6 +784,11 @@ namespace Snap.Core.DataModel.Impl
                                     .AddingAttributes(LanguageUtils.GrammarForms.SelectMany(TextAttribute.ForGrammarForm));
 
                 var insertion = _sentences.CommitInsert(attributedText, Caret.Position.Location);
+                if (wordAtCaret != null)
+                {
+                    var lastInserted = insertion.TokenPositions.Last();
+                    _sentences.CommitDelete((lastInserted.SentenceIndex, lastInserted.TokenIndex + 1));
+                }
                 if (button.IsMessageRecordingUsable)
                 {
                     AttachMessageRecording(insertion.WordTokens, button.MessageRecording);
