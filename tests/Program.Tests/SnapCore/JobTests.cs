@@ -259,6 +259,14 @@ namespace Program.Tests.SnapCore
                 button.PerformButtonActions();
                 Assert.Equal(message, messageWindow.Text);
             }
+
+            // The grammar button tapped inside a word whose new form ends where the caret stood leaves the caret after the new word.
+            messageWindow.Clear();
+            messageWindow.InsertCharacters("they said".Select(c => c.ToString()), pageSet.LanguageModel, false, false);
+            messageWindow.SetCaretPosition(7);
+            go.PerformButtonActions();
+            messageWindow.InsertCharacters(new[] { "i" }, pageSet.LanguageModel, false, false);
+            Assert.Equal("They goi", messageWindow.Text);
         }
 
         /// <summary>

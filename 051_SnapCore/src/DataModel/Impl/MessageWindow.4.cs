@@ -554,8 +554,9 @@ namespace Snap.Core.DataModel.Impl
         // the sentences and word prediction follows the new text (a typed letter changes the word
         // being predicted); with reevaluate, inflection and word editing are reset too, and the
         // edit is one undo step. Without it (typing) the editing state the caller captured may
-        // commit, so the typed batch is its own undo step.
-        private void PerformOperationAtTextCaret(bool insertionPossible, bool reevaluate, Action operation)
+        // commit, so the typed batch is its own undo step. With placesCaret the caret the operation
+        // places stays, even where it equals the caret from before.
+        private void PerformOperationAtTextCaret(bool insertionPossible, bool reevaluate, Action operation, bool placesCaret = false)
         {
             PerformOperationAtTextCaret(insertionPossible, reevaluate, (start, end) =>
             {
@@ -575,7 +576,7 @@ namespace Snap.Core.DataModel.Impl
 
                 // An operation that placed no caret leaves it moved by the change in text length
                 // from where the selection starts, kept within the text.
-                if (_caret.Equals(caretBefore))
+                if (!placesCaret && _caret.Equals(caretBefore))
                 {
                     var newTextLength = _sentences.Text.GetCodePointLength();
                     var caretIndex = Caret.GetOrderedIndices().Location + newTextLength - textLength;

@@ -744,7 +744,7 @@ namespace Snap.Core.DataModel.Impl
                                                                            whitespaceTuple.Item3]);
             }
 
-            PerformOperationAtTextCaret(insertionPossible: Caret.Selection, reevaluate: true, operation: () =>
+            PerformOperationAtTextCaret(insertionPossible: Caret.Selection, reevaluate: true, placesCaret: true, operation: () =>
             {
                 // The replaced word goes within the operation, so undo brings it back; the word
                 // goes in at the end of the message.
