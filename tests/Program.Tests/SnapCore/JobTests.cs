@@ -260,6 +260,13 @@ namespace Program.Tests.SnapCore
                 Assert.Equal(message, messageWindow.Text);
             }
 
+            // With the caret at a word's start (as a tap in the text puts it) the inflector inflects the word before it, in its place.
+            messageWindow.Clear();
+            messageWindow.InsertCharacters("dog cat".Select(c => c.ToString()), pageSet.LanguageModel, false, false);
+            messageWindow.SetCaretPosition(4);
+            plural.PerformButtonActions();
+            Assert.Equal("Dogs cat", messageWindow.Text);
+
             // The grammar button tapped inside a word whose new form ends where the caret stood leaves the caret after the new word.
             messageWindow.Clear();
             messageWindow.InsertCharacters("they said".Select(c => c.ToString()), pageSet.LanguageModel, false, false);

@@ -1022,6 +1022,13 @@ namespace Snap.Core.DataModel.Impl
 
             var (anchorPosition, _) = GetTokenPositionsForTextCaret();
             var position = anchorPosition.Value;
+            // As the button's label has it (GetInflectedFormOfLastUnboundWord), a caret at a word's
+            // start inflects the word before it.
+            if (position.SplitIndex == 0 && position.TokenIndex > 0)
+            {
+                var previousToken = _sentences[position.SentenceIndex][position.TokenIndex - 1];
+                position = TokenPosition.Factory(position.SentenceIndex, position.TokenIndex - 1, previousToken.Text.GetCodePointLength());
+            }
 
             int tokenLength = _sentences[position.SentenceIndex][position.TokenIndex].Text.GetCodePointLength();
             // As in DeleteWord, a caret inside a word is first moved to the word's end so the
@@ -1039,13 +1046,17 @@ namespace Snap.Core.DataModel.Impl
                 {
                     // The sentence's model is read first: deleting its only word removes the sentence
                     var languageModel = _sentences[position.SentenceIndex].LanguageModel;
+                    // The inflected word goes in where the word stood, before the whitespace before it too, since the
+                    // delete may take that (a separator before punctuation).
+                    var wordLocation = GetRangeForTokenPosition(position).Location;
+                    wordLocation -= _sentences.Text.GetCharacters().Take(wordLocation).Reverse().TakeWhile(string.IsNullOrWhiteSpace).Count();
 
                     // Remove the old token from model before adding a new token
                     _sentences.CommitDelete(position);
 
                     // Add the new, inflected token
                     AddInflectedToken(inflected, languageModel,
-                                      position.SentenceIndex, position.SentenceIndex + 1, Caret.Position.Location);
+                                      position.SentenceIndex, position.SentenceIndex + 1, wordLocation);
                 }
             });
         }
