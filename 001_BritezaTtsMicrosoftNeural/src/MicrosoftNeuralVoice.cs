@@ -108,6 +108,11 @@ internal sealed class MicrosoftNeuralVoice : ITtsVoice, ITtsAudioFormatProvider,
         _speechQueue.Dispose();
         _synthesizer.Dispose();
         _outputStream.Dispose();
+
+        if (_audioStreamerOwnership)
+        {
+            _audioStreamer?.Dispose();
+        }
     }
 
     /// <summary>

@@ -98,6 +98,9 @@ namespace Briteza.Tts.ElevenLabs.Internal
       }
 
       _speechQueue.Dispose();
+
+      if (_audioStreamerOwnership)
+        _audioStreamer?.Dispose();
     }
 
     public void Speak(ISpeakable speakable, string playbackDeviceId, SpeechDelegate speechDelegate, object tag)
