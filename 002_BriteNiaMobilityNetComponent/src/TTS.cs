@@ -294,6 +294,7 @@ namespace BriteNia.MobilityNetComponent
 						return LoadError.E_SUCCESS;
 					}
 					BabilEError = err;
+					CurrentVoice = null;
 					// Engine codes below -1000 are reported as a voice initialisation failure.
 					if(BabilEError < (BABILE_ERROR)(-1000))
 					{
@@ -534,6 +535,7 @@ namespace BriteNia.MobilityNetComponent
 			m_btextdone = false;
 			m_allwpa.Clear();
 			m_wpalist.Clear();
+			m_nextposlist.Clear();
 			// MAX_TXT_SIZE is the "no word seen yet" marker that markCB tests for.
 			m_prevpos = MAX_TXT_SIZE;
 			m_lastpos = 0;
@@ -901,7 +903,6 @@ namespace BriteNia.MobilityNetComponent
                 else if (m_posmapsize == 4)
                   m_babilepos32[i] = (uint)j;
               }
-              i++;
               j += 1;
 
             }
