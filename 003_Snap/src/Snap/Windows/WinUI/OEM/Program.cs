@@ -110,7 +110,7 @@ namespace Snap.Windows.WinUI.OEM
 
             // Activated may be raised off the UI thread, so window work is queued to the window's
             // dispatcher.
-            appCore.MainWindow.DispatcherQueue.TryEnqueue(() =>
+            appCore.MainWindow?.DispatcherQueue.TryEnqueue(() =>
             {
                 var window = appCore.MainWindow;
                 if (window is null)
