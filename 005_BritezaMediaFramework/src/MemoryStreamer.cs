@@ -91,7 +91,7 @@ namespace Briteza.MediaFramework
                 _frames = new BlockingCollection<byte[]>();
                 _discardRemainingFrames = false;
 
-                ThreadPool.QueueUserWorkItem(DoProduceAudio);
+                ThreadPool.QueueUserWorkItem(DoProduceAudio, source);
                 ThreadPool.QueueUserWorkItem(DoConsumeAudio);
             }
 
@@ -135,14 +135,15 @@ namespace Briteza.MediaFramework
             /// Null frames are skipped rather than queued. Any status other than Data ends the
             /// loop, and the abort flag is set after CompleteAdding.
             /// </summary>
-            private void DoProduceAudio(object unused)
+            private void DoProduceAudio(object state)
             {
+                var source = (IAudioStreamDelegate)state;
                 AudioStreamStatus status;
 
                 do
                 {
                     byte[] data;
-                    status = _source.TryGetData(out data);
+                    status = source.TryGetData(out data);
 
                     if (data != null)
                     {
