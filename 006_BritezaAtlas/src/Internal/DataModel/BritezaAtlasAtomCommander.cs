@@ -72,7 +72,7 @@ namespace Briteza.Atlas.Internal.DataModel
                                     // 0,0, so moving this one entry moves both. Width and height
                                     // are kept; X and Y come from the atom's new location.
                                     var rd = moveRenderer.RenderDataList.FirstOrDefault();
-                                    if (rd != null)
+                                    if (rd != null && atom.Location.HasValue)
                                     {
                                         rd.Rect = new AtomRect(atom.Location.Value.X, atom.Location.Value.Y, rd.Rect.Width, rd.Rect.Height);
                                     }
