@@ -44,7 +44,7 @@ namespace Briteza.Atlas.Internal.DataModel
         public void HaltAndCallbackAllSounds()
         {
             // Invoke all callbacks before halting and clearing callback dictionary.
-            foreach(SoundFinishedCallback callback in _finishedCallbacks.Values)
+            foreach(SoundFinishedCallback callback in new List<SoundFinishedCallback>(_finishedCallbacks.Values))
             {
                 callback?.Invoke();
             }
@@ -470,7 +470,10 @@ namespace Briteza.Atlas.Internal.DataModel
                 if (!string.IsNullOrEmpty(text))
                 {
                     MyPromptBuilder prompt = SplitTextForSpeech(mngr, text, bookmarkInfo != null, expandSlots);
-                    _soundManager.Speak(prompt, bookmarkInfo, finishedCallback);
+                    if (!_soundManager.Speak(prompt, bookmarkInfo, finishedCallback))
+                    {
+                        finishedCallback?.Invoke();
+                    }
                 }
                 else
                 {
