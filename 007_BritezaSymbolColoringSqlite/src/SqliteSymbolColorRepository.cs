@@ -124,6 +124,9 @@ namespace Briteza.SymbolColoring.Sqlite
         {
             // The file is rebuilt from scratch; once deleted, the old data is gone even if the
             // writes below fail.
+            _connection?.Dispose();
+            _connection = null;
+            _schemaVersion = null;
             if (File.Exists(_dbFilePath))
                 File.Delete(_dbFilePath);
 
@@ -248,7 +251,7 @@ namespace Briteza.SymbolColoring.Sqlite
         #region Internal properties
 
         /// <summary>
-        /// Opened on first use and kept until Dispose; read-only, so reads never modify the file.
+        /// Opened on first use and kept until Dispose or Persist; read-only, so reads never modify the file.
         /// </summary>
         SQLiteConnection Connection => _connection ?? (_connection = new SQLiteConnection(_sqlitePlatform, _dbFilePath, SQLiteOpenFlags.ReadOnly));
 
