@@ -745,8 +745,8 @@ namespace Briteza.LanguageModel.French
                 { "tu", LinkingHyphen + "tu", IsNounForHyphen("2S"), false },
                 { "il", LinkingHyphen + "il", IsNounForHyphen("3S"), false },
                 { "elle", LinkingHyphen + "elle", IsNounForHyphen("3S"), false },
-                { "ils", LinkingHyphen + "ils", IsNounForHyphen("3S"), false },
-                { "elles", LinkingHyphen + "elles", IsNounForHyphen("3S"), false },
+                { "ils", LinkingHyphen + "ils", IsNounForHyphen("3P"), false },
+                { "elles", LinkingHyphen + "elles", IsNounForHyphen("3P"), false },
                 { "on", LinkingHyphen + "on", Or(IsNounForHyphen("3S"), IsNounForHyphen("2P")), false },
 
                 { "ce", LinkingHyphen + "ce", IsImperativeForHypen, false },
