@@ -282,8 +282,9 @@ namespace Briteza.Sas
                         _playbackThreads.Add(playbackThread);
                     }
                     playbackThread.Play(item);
-                    // The playback thread itself serves as the cancellation token for mixed items.
-                    cancellationToken = playbackThread;
+                    // A token bound to both the playback thread and this item serves as the
+                    // cancellation token for mixed items.
+                    cancellationToken = new MixedItemToken(playbackThread, item);
                 }
                 else
                 {
@@ -786,7 +787,7 @@ namespace Briteza.Sas
 
             private class ContextItem : ISasCancellationToken
             {
-                private readonly ReaderWriterLockSlim _syncLock = new ReaderWriterLockSlim();
+                private readonly ReaderWriterLockSlim _syncLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
 
                 private readonly PlaybackSequencer _owner;
                 private ContextState _state;
@@ -959,6 +960,27 @@ namespace Briteza.Sas
                             _item.State = ContextState.Halting;
                             _owner._queueProcessor.Run(_item.Cancel);
                         }
+                    }
+                }
+            }
+
+            private class MixedItemToken : ISasCancellationToken
+            {
+                private readonly PlaybackThread _thread;
+                private readonly ContextItem _item;
+
+                public MixedItemToken(PlaybackThread thread, ContextItem item)
+                {
+                    _thread = thread;
+                    _item = item;
+                }
+
+                public void Cancel()
+                {
+                    // Only the item this token was issued for is cancelled.
+                    if (_thread.Item == _item)
+                    {
+                        _thread.Cancel();
                     }
                 }
             }
