@@ -739,6 +739,10 @@ namespace Briteza.Tts.Welderia
                     _synthesisCts = new CancellationTokenSource();
                     var status = _sdkVoice.Synthesize(text, Rate, Pitch, 1f, _synthesisCts.Token);
                     error = !status;
+                    if (error)
+                    {
+                        return;
+                    }
                     _audioStreamer!.Stream(this);
                         _callbackThread.SpeechBegan();
                 }
