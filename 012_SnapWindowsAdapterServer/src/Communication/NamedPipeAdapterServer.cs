@@ -94,7 +94,10 @@ namespace Snap.Windows.Adapter.Server.Communication
                 {
                     if (client.Value.IsConnected)
                     {
-                        client.Value.Write(message.Buffer, 0, message.Length);
+                        lock (client.Value)
+                        {
+                            client.Value.Write(message.Buffer, 0, message.Length);
+                        }
                     }
                     else
                     {
@@ -195,7 +198,10 @@ namespace Snap.Windows.Adapter.Server.Communication
                 {
                     var response = HandleRequest(message);
                     using var bytes = response.ToBorrowedBytes();
-                    await pipe.WriteAsync(bytes.Buffer, 0, bytes.Length).ConfigureAwait(false);
+                    lock (pipe)
+                    {
+                        pipe.Write(bytes.Buffer, 0, bytes.Length);
+                    }
                 }
             }
             catch (Exception ex)
@@ -203,7 +209,10 @@ namespace Snap.Windows.Adapter.Server.Communication
                 _logger.Error(ex, $"Error processing message {message.Method}");
                 var errorResponse = AdapterMessage.CreateResponse(message.RequestId, null, ex.Message);
                 using var bytes = errorResponse.ToBorrowedBytes();
-                await pipe.WriteAsync(bytes.Buffer, 0, bytes.Length).ConfigureAwait(false);
+                lock (pipe)
+                {
+                    pipe.Write(bytes.Buffer, 0, bytes.Length);
+                }
             }
         }
 
