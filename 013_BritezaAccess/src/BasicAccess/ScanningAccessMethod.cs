@@ -1105,12 +1105,12 @@ namespace Briteza.Access.BasicAccess
                     _waitingOnSwitch = !AutoScanAfterPageChange;
                 }
 
-                // With Immediate or SpeakingFinished, scanning waits when speech starts. Only
+                // With Switch or SpeakingFinished, scanning waits when speech starts. Only
                 // SpeakingFinished clears the wait on SpeechEnded, and when both flags arrive in
                 // one batch the wait is set and then cleared.
                 if (!_waitingOnSwitch && currentNotifications.HasFlag(ScreenModelNotification.SpeechStarted))
                 {
-                    _waitingOnSwitch = AutoScanAfterSpeaking == Access.BasicAccess.AutoScanAfterSpeaking.Immediate ||
+                    _waitingOnSwitch = AutoScanAfterSpeaking == Access.BasicAccess.AutoScanAfterSpeaking.Switch ||
                                         AutoScanAfterSpeaking == Access.BasicAccess.AutoScanAfterSpeaking.SpeakingFinished;
                 }
 
