@@ -146,9 +146,9 @@ internal class UKQwertyLayout : IKeyboardLayout
                     { 120, KeyboardEvent.X },
                     { 121, KeyboardEvent.Y },
                     { 122, KeyboardEvent.Z },
-                    { 123, KeyboardEvent.LBrace },
+                    { 123, KeyboardEvent.LBrace + KeyboardEvent.LShift },
                     { 124, KeyboardEvent.VBar },
-                    { 125, KeyboardEvent.RBrace },
+                    { 125, KeyboardEvent.RBrace + KeyboardEvent.LShift },
                     { 126, KeyboardEvent.Tilde },
                 };
                 _readOnlyAsciiMap = new ReadOnlyDictionary
