@@ -8,6 +8,7 @@ public class NumLockEnforcer
 {
     private IAccessItDevice _DeviceToEnforce;
     private KeyboardLed _Led;
+    private bool _LedKnown;
 
     private NumLockEnforcer()
     {
@@ -36,6 +37,7 @@ public class NumLockEnforcer
         // Only the most recent LED state is kept. Until the first report arrives it holds the
         // enum's default value.
         _Led = e;
+        _LedKnown = true;
     }
 
     public bool Enforce()
@@ -45,12 +47,13 @@ public class NumLockEnforcer
             return true;
         }
 
-        if(_Led.HasFlag(KeyboardLed.NumLock)) {
+        if(!_LedKnown || _Led.HasFlag(KeyboardLed.NumLock)) {
             return true;
         }
 
         // Blocks until the send completes and returns its result. A Num Lock stroke toggles the
         // state, so this depends on _Led being current.
+        _LedKnown = false;
         return _DeviceToEnforce
             .SendEventAsync(KeyboardEvent.NumLock +
                 KeyboardEvent.Stroke, true).Result;
