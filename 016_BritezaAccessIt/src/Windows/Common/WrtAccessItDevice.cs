@@ -370,6 +370,8 @@ namespace Briteza.AccessIt.Windows.Common
                 _bleDevice.Dispose();
                 _bleDevice = null;
             }
+
+            SetIsConnected(false);
         }
 
         private async Task<bool> CreateDeviceLockedAsync()
