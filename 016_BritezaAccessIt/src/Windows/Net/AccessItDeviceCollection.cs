@@ -23,6 +23,10 @@ namespace Briteza.AccessIt.Windows.Net
 
         void ResetLocalList()
         {
+            foreach (var old in _LocalDevices.Values)
+            {
+                old.PropertyChanged -= OnDevicePropertyChanged;
+            }
             _LocalDevices.Clear();
             foreach (var device in _Devices)
             {
@@ -30,6 +34,7 @@ namespace Briteza.AccessIt.Windows.Net
 
                 // Identifier is the key, so two devices sharing one make Dictionary.Add throw.
                 _LocalDevices.Add(device.Identifier, device);
+                device.PropertyChanged += OnDevicePropertyChanged;
             }
         }
         private System.Collections.Generic.Dictionary<string, IAccessItDevice> _LocalDevices =
@@ -39,6 +44,7 @@ namespace Briteza.AccessIt.Windows.Net
         {
             _Devices = devices;
             ((INotifyCollectionChanged)_Devices).CollectionChanged += AccessItDevices_CollectionChanged;
+            ResetLocalList();
         }
 
         private void AccessItDevices_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
