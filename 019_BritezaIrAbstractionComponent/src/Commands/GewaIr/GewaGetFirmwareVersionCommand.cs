@@ -81,9 +81,9 @@ namespace Briteza.IrAbstractionComponent.Commands.GewaIr
                 throw new UnexpectedReadDataException("GewaGetFirmwareVersionCommand received data, but it was empty or indicated an error code.");
             }
 
-            // The text must start with '0', have ':' at index 2 and contain CR+LF somewhere.
+            // The text must start with '0', have ':' at index 1 and contain CR+LF somewhere.
             if (firmwareStr.IndexOf('0') == 0 
-                && firmwareStr.IndexOf(':') == 2  // example response: "0:2.4l\r\n" 
+                && firmwareStr.IndexOf(':') == 1  // example response: "0:2.4l\r\n" 
                 && firmwareStr.Contains("\r\n"))
             {
                 // TrimEnd strips every trailing CR and LF, so "0:2.4l\r\n" becomes "0:2.4l".
