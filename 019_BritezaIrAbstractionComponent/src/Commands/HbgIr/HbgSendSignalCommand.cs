@@ -24,10 +24,16 @@ namespace Briteza.IrAbstractionComponent.Commands.HbgIr
             }
 
             await _commandFactory.CreateStartSendContinuousCommand().Execute(preparedSignal);
-            // Only this delay observes the token. Cancellation here throws before the exit command
-            // is sent.
-            await Task.Delay(200, ct);
-            await _commandFactory.CreateExitOperationCommand().Execute();
+            // Only this delay observes the token. Cancellation here still sends the exit command
+            // before the exception propagates.
+            try
+            {
+                await Task.Delay(200, ct);
+            }
+            finally
+            {
+                await _commandFactory.CreateExitOperationCommand().Execute();
+            }
         }
     }
 }
