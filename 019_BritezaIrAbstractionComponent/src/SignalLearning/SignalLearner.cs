@@ -27,6 +27,7 @@ namespace Briteza.IrAbstractionComponent.SignalLearning
         private readonly ILogger _logger;
 
         private List<byte> _learnedBytes;
+        private readonly object _learnedBytesLock = new object();
 
         private Timer _receiveData1MsTimer;
         private Timer _validateData100MsTimer;
@@ -75,6 +76,10 @@ namespace Briteza.IrAbstractionComponent.SignalLearning
             }
 
             _timeOutCounter = 0;
+            if(_learnedBytes == null)
+            {
+                _learnedBytes = new List<byte>();
+            }
             _learnedBytes.Clear();
             await _commandFactory.CreateClearReadBufferCommand().Execute();
 
@@ -172,9 +177,12 @@ namespace Briteza.IrAbstractionComponent.SignalLearning
                     return;
                 }
 
-                foreach(byte oneByte in bytes)
+                lock(_learnedBytesLock)
                 {
-                    _learnedBytes.Add(oneByte);
+                    foreach(byte oneByte in bytes)
+                    {
+                        _learnedBytes.Add(oneByte);
+                    }
                 }
             }
             catch(Exception e)
@@ -198,7 +206,12 @@ namespace Briteza.IrAbstractionComponent.SignalLearning
             {
                 // Passed by ref so the validator can clear the buffer between press and release
                 // markers.
-                switch(_learnedSignalValidator.ValidateLearningSignal(ref _learnedBytes, _logger))
+                LearningStatus status;
+                lock(_learnedBytesLock)
+                {
+                    status = _learnedSignalValidator.ValidateLearningSignal(ref _learnedBytes, _logger);
+                }
+                switch(status)
                 {
                     case LearningStatus.ReadyForButtonPress:
                         ReadyForButtonPress();
