@@ -54,14 +54,35 @@ namespace Briteza.IrAbstractionComponent.SignalSending
                 throw new SignalFormatException("Cannot start sending a null or empty signal continuously.");
             }
 
-            await _commandFactory.CreateClearReadBufferCommand().Execute();
-            byte[] preparedSignal = await _commandFactory.CreatePrepareSignalForSending().Execute(signal);
+            var cts = new CancellationTokenSource();
+            if(Interlocked.CompareExchange(ref _sendCts, cts, null) != null)
+            {
+                cts.Dispose();
+                throw new AlreadyContinuousSendingException($"Cannot start continuous sending - already continuous sending.");
+            }
+            CancellationToken token = cts.Token;
 
-            // The token source is set only after preparation succeeds, so a failed clear or
-            // prepare leaves the sender free to start again.
-            _sendCts = new CancellationTokenSource();
+            // The token source is reserved before preparation and released if clear or
+            // prepare fails, so the sender is free to start again.
+            byte[] preparedSignal;
+            try
+            {
+                await _commandFactory.CreateClearReadBufferCommand().Execute();
+                preparedSignal = await _commandFactory.CreatePrepareSignalForSending().Execute(signal);
+            }
+            catch
+            {
+                Interlocked.CompareExchange(ref _sendCts, null, cts);
+                cts.Dispose();
+                throw;
+            }
+
+            if(token.IsCancellationRequested)
+            {
+                return;
+            }
             // Fire-and-forget: this method returns while the loop keeps running.
-            TaskUtilities.FireAndForget(SendContinuously(preparedSignal, _sendCts.Token), _logger);
+            TaskUtilities.FireAndForget(SendContinuously(preparedSignal, token), _logger);
 
             _timeoutTimer.Change(MaximumContinuousSendDurationMs, Timeout.Infinite);
         }
