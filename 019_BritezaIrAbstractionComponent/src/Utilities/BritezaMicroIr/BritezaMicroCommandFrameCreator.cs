@@ -16,8 +16,9 @@ namespace Briteza.IrAbstractionComponent.Utilities.BritezaMicroIr {
         /// </summary>
         public static byte[] CreateCommandFrame(ushort command, byte[] dataBytes) {
             var dataLength = dataBytes.Length;
-            var cmdBytes = new byte[dataLength + 6];
-            var lenBytes = (ushort)(cmdBytes.Length - 2);
+            // odd data lengths get one zero pad byte so the last data byte survives the word swap
+            var cmdBytes = new byte[dataLength + 6 + dataLength % 2];
+            var lenBytes = (ushort)(dataLength + 4);
             cmdBytes[0] = (byte)(lenBytes >> 8);
             cmdBytes[1] = (byte)lenBytes;
             cmdBytes[2] = (byte)(command >> 8);
