@@ -15,7 +15,7 @@ namespace Briteza.IrAbstractionComponent.Utilities.HbgIr {
             var sum = 0;
             var count = Convert.ToInt32(data[2]) + 3;
 
-            if (data[0] != 0x16 || data[2] >= 250) {
+            if (data[0] != 0x16 || data[2] >= 250 || data.Count < count + 2) {
                 return false;
             }
 
