@@ -15,7 +15,7 @@ namespace Briteza.IrAbstractionComponent.Utilities {
         /// </summary>
         private const double HbgToProntoSignalLevelRatio = 0.618;
         /// <summary>
-        /// Encoded levels above 128 take two bytes.
+        /// Encoded levels of 128 or above take two bytes.
         /// </summary>
         private const byte HbgLargeValueIndicator = 128;
         /// <summary>
@@ -302,13 +302,13 @@ namespace Briteza.IrAbstractionComponent.Utilities {
         }
 
         /// <summary>
-        /// Scales each level to HBG units. A level over 128 is appended as two big-endian bytes
+        /// Scales each level to HBG units. A level of 128 or more is appended as two big-endian bytes
         /// with 0x8000 set, any other as one byte. E.g. Pronto 100 gives 162, written as 0x80 0xA2.
         /// The 204/205 guards never let the list grow past 206 bytes.
         /// </summary>
         private static void AddProntoWavePairToHbgBytes(ref List<byte> hbgByteList, ProntoSignalWavePair signalWavePair) {
             var high = Convert.ToUInt16(Convert.ToDouble(signalWavePair.High) / HbgToProntoSignalLevelRatio);
-            if (high > HbgLargeValueIndicator && hbgByteList.Count <= 204) {
+            if (high >= HbgLargeValueIndicator && hbgByteList.Count <= 204) {
                 high += 0x8000;
                 hbgByteList.AddRange(high.ToByteArray());
             } else if (hbgByteList.Count <= 205) {
@@ -316,7 +316,7 @@ namespace Briteza.IrAbstractionComponent.Utilities {
             }
 
             var low = Convert.ToUInt16(Convert.ToDouble(signalWavePair.Low) / HbgToProntoSignalLevelRatio);
-            if (low > HbgLargeValueIndicator && hbgByteList.Count <= 204) {
+            if (low >= HbgLargeValueIndicator && hbgByteList.Count <= 204) {
                 low += 0x8000;
                 hbgByteList.AddRange(low.ToByteArray());
             } else if (hbgByteList.Count <= 205) {
