@@ -98,6 +98,8 @@ namespace Briteza.SymbolColoring.Emf
 
         public static bool IsWindowsMetafile(Stream stream)
         {
+            if (stream.Length < 4)
+                return false;
             var initPosition = stream.Position;
             var buffer = new byte[8];
             var format = ReadMetafileHeader(stream, buffer);
