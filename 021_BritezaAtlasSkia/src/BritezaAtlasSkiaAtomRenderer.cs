@@ -421,11 +421,15 @@ namespace Briteza.Atlas.Skia
                 {
                     if (imageWrap == AtomImageWrap.Tile)
                     {
-                        paint.Shader = SKShader.CreateBitmap(bitmap, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat);
+                        using (var shader = SKShader.CreateBitmap(bitmap, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat))
+                        {
+                            paint.Shader = shader;
+                            canvas.DrawRect(destRect, paint);
+                            paint.Shader = null;
+                        }
                     }
-
                     // An empty source rect means the whole bitmap is scaled into destRect.
-                    if (sourceRect.IsEmpty)
+                    else if (sourceRect.IsEmpty)
                     {
                         canvas.DrawBitmap(bitmap, destRect, paint);
                     }
