@@ -350,7 +350,7 @@ namespace Briteza.Atlas.Skia
                 SKMatrix matrix = canvas.TotalMatrix;
 
                 // zoom on the item by rendering and scaling it
-                SKBitmap pic = BitmapFromAtom(atom, castHost, matrix.ScaleX, videoPlayerService, (bitmapCanvas) =>
+                using SKBitmap pic = BitmapFromAtom(atom, castHost, matrix.ScaleX, videoPlayerService, (bitmapCanvas) =>
                 {
                     DrawAccessHighlight(bitmapCanvas, path, item.HighlightInfo, atom);
                 });
