@@ -625,7 +625,14 @@ namespace Briteza.Tts.TheVoiceKeeper
                      // loop.
                      if (_ops.TryTake(out var item, Timeout.Infinite, token))
                      {
-                        PerformOp(item.Item1, item.Item2);
+                        try
+                        {
+                           PerformOp(item.Item1, item.Item2);
+                        }
+                        catch (Exception ex) when (!(ex is OperationCanceledException))
+                        {
+                           // a failing op must not end the worker thread
+                        }
                         token.ThrowIfCancellationRequested();
                      }
                   }
@@ -652,6 +659,7 @@ namespace Briteza.Tts.TheVoiceKeeper
 
             private readonly ITheVoiceKeeperSdkMethods _sdk;
             private readonly Action<Stream> _callback;
+            private Int32 _pendingOps;
 
             public TheVoiceKeeperSynthesisThread(ITheVoiceKeeperSdkMethods sdk, Action<Stream> callback)
             {
@@ -664,6 +672,7 @@ namespace Briteza.Tts.TheVoiceKeeper
             /// </summary>
             public void Synthesize(ITheVoiceKeeperSdkModel model, String text, Single speed, Single pitch)
             {
+               Interlocked.Increment(ref _pendingOps);
                TryOp(Op.Synthesize, new Tuple<ITheVoiceKeeperSdkModel, String, Single, Single>(model, text, speed, pitch));
             }
 
@@ -671,9 +680,31 @@ namespace Briteza.Tts.TheVoiceKeeper
             {
                if (op == Op.Synthesize)
                {
+                  Interlocked.Decrement(ref _pendingOps);
                   var p = (Tuple<ITheVoiceKeeperSdkModel, String, Single, Single>)param;
-                  var waveStream = _sdk.Synthesize(p.Item1, p.Item2, p.Item3, p.Item4);
+                  Stream waveStream = null;
+                  try
+                  {
+                     waveStream = _sdk.Synthesize(p.Item1, p.Item2, p.Item3, p.Item4);
+                  }
+                  catch (Exception)
+                  {
+                     // a null stream makes the callback queue End
+                     waveStream = null;
+                  }
                   _callback?.Invoke(waveStream);
+               }
+            }
+
+            protected override void Dispose(Boolean disposing)
+            {
+               base.Dispose(disposing);
+
+               // A Synthesize op dropped here never reaches the callback, so it is reported as an
+               // empty stream, which queues End.
+               if (Interlocked.Exchange(ref _pendingOps, 0) > 0)
+               {
+                  _callback?.Invoke(null);
                }
             }
          }
