@@ -313,7 +313,7 @@ namespace Briteza.Tts.TheVoiceKeeper
             return Task.FromResult(false);
          }
 
-         Directory.Delete(voiceInfo.Tag as String, true);
+         Directory.Delete(Path.GetDirectoryName(voiceInfo.Tag as String), true);
          return Task.FromResult(true);
       }
 
