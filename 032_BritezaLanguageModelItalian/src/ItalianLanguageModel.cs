@@ -478,7 +478,7 @@ namespace Briteza.LanguageModel.Italian
             // su + la        -> sulla
             // su + i         -> sui
             // su + gli       -> sugli
-            // su + le        -> le
+            // su + le        -> sulle
             var subordinateContractionProcessor = new SubordinateContractionProcessor(this);
             // Arguments are preposition, article, then the merged form.
             subordinateContractionProcessor.Add("di", "il", "del");
@@ -510,7 +510,7 @@ namespace Briteza.LanguageModel.Italian
             subordinateContractionProcessor.Add("su", "la", "sulla");
             subordinateContractionProcessor.Add("su", "i", "sui");
             subordinateContractionProcessor.Add("su", "gli", "sugli");
-            subordinateContractionProcessor.Add("su", "le", "le");
+            subordinateContractionProcessor.Add("su", "le", "sulle");
             processors.Add(subordinateContractionProcessor.GrammarProcessor);
 
             // Each row replaces the first form with the second when the rule holds for the
@@ -734,9 +734,9 @@ namespace Briteza.LanguageModel.Italian
             var nounqtyinflector = new MappedInflector(this, "SPECIAL:NOUN_QTY", "SPECIAL:NOUN_QTY:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
 					 new KeyValuePair<string, string>("NMS", "NMP"), 
 					 new KeyValuePair<string, string>("NFS", "NFP"), 
-					 new KeyValuePair<string, string>("NMS", "NMP"), 
-					 new KeyValuePair<string, string>("NFS", "NFP")}, null, false);
-            // Singular to plural only; there is no plural-to-singular direction for nouns here.
+					 new KeyValuePair<string, string>("NMP", "NMS"), 
+					 new KeyValuePair<string, string>("NFP", "NFS")}, null, false);
+            // Number is toggled both ways for the N tags.
             items.Add((IInflector)nounqtyinflector);
 
             // PRON_QTY 
