@@ -81,6 +81,7 @@ namespace Snap.Core.ViewModels.Atlas
             _user = user;
             _languageModel = languageModel;
             _pageLayout = pageLayout;
+            _backgroundColor = backgroundColor;
             UsesCachePlayer = usesCachePlayer;
 
             _onExitRequest = onExitRequest;
