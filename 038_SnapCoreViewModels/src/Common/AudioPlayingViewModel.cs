@@ -264,7 +264,7 @@ public class AudioPlayingViewModel : SnapViewModelBase, IDisposable
     private void PlaybackEnded()
     {
         // Leaving Playing or Paused makes EffectiveDuration show SoundDuration again.
-        PlayingState = PlayingState.ReadyData;
+        PlayingState = _sound is null ? PlayingState.NoData : PlayingState.ReadyData;
 
         StopTimer();
     }
