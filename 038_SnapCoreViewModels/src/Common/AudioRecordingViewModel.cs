@@ -307,7 +307,7 @@ namespace Snap.Core.ViewModels.Common
                 {
                     StopTimer();
 
-                    RecordingState = RecordingState.ReadyData;
+                    RecordingState = _sound == null ? RecordingState.NoData : RecordingState.ReadyData;
                     _isCapturing = false;
                 }
             );
@@ -435,6 +435,7 @@ namespace Snap.Core.ViewModels.Common
             // exactly 2:00.
             if (RecordingState == RecordingState.Capturing && TimeSpan.Compare(ActivityDuration, _recordingTimeLimit) > 0)
             {
+                StopTimer();
                 EndCaptureAsync().FireAndForget(_logger);
             }
         }
