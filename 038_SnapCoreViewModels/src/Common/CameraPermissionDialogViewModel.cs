@@ -175,6 +175,10 @@ namespace Snap.Core.ViewModels.Common
 
         private void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                _appEventService.UnRegisterApplicationEventHandler(this);
+            }
         }
 
         /// <summary>
