@@ -106,7 +106,7 @@ namespace Snap.Core.ViewModels.Common
 
 		public Task<bool> ActivatePoint(CalibrationRunner calibrationRunner, Guid pointId)
 		{
-			return Delegate?.ActivatePoint(calibrationRunner, pointId);
+			return Delegate?.ActivatePoint(calibrationRunner, pointId) ?? Task.FromResult(false);
 		}
 
 		public void Computing(CalibrationRunner calibrationRunner, bool computing)
