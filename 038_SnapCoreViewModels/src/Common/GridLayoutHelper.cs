@@ -92,9 +92,8 @@ namespace Snap.Core.ViewModels.Common
             float ws = rectSize.Width / (cols - 1 + innerMarginFactor * cols + 2 * outerMarginFactor);
             float hs = rectSize.Height / (rows - 1 + innerMarginFactor * rows + 2 * outerMarginFactor);
 
-            // The larger of the two candidates is used, so on the other axis the tiles come out
-            // smaller than innerMarginFactor margins, down to zero.
-            return Math.Max(ws, hs);
+            // The smaller of the two candidates is used, so the tiles fit on both axes.
+            return Math.Min(ws, hs);
         }
 
         #region Dialog Grid Layout
