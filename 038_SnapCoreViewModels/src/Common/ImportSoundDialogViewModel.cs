@@ -305,9 +305,8 @@ namespace Snap.Core.ViewModels.Common
                 }
                 else if (this._mode == ImportSoundDialogMode.Cancelling)
                 {
-                    // Cancelling stops a running transcode. The source is dropped so a repeated
-                    // cancel does nothing. On the no-transcode path there is no source and nothing
-                    // is cancelled.
+                    // Cancelling stops a running import or transcode. The source is dropped so a
+                    // repeated cancel does nothing.
                     this._transcodingCts?.Cancel();
                     this._transcodingCts = null;
                 }
@@ -526,6 +525,7 @@ namespace Snap.Core.ViewModels.Common
             // Type is checked before size, so a file of an unknown type reports the type error
             // even if it is also too large. Both type lists must be set before a file is chosen,
             // since this check reads them.
+            this.EnableNextButton = false;
             var type = await this._audioFile.GetAudioDataTypeAsync();
             if (!this.NoTranscode.Contains(type) && !this.ToTranscode.Contains(type))
             {
@@ -546,6 +546,10 @@ namespace Snap.Core.ViewModels.Common
 
         private async Task OnModeAddingAsync()
         {
+            // A fresh source for each run; the Mode setter cancels it when the dialog moves to
+            // Cancelling.
+            var cts = new CancellationTokenSource();
+            this._transcodingCts = cts;
             var metadata = new SoundMetadata
             {
                 FileName = this.FileName
@@ -558,8 +562,12 @@ namespace Snap.Core.ViewModels.Common
             var dataType = await this.AudioFile.GetAudioDataTypeAsync();
             var duration = await this.AudioFile.GetDurationAsync();
             var seconds = duration.TotalSeconds;
-            // Types that need no transcode keep their original bytes and finish at once, without a
-            // cancel source.
+            if (cts.IsCancellationRequested)
+            {
+                return;
+            }
+
+            // Types that need no transcode keep their original bytes and finish at once.
             if (this.NoTranscode.Contains(dataType))
             {
                 this.Sound = new UserSound(soundIdentifier, preTranscodeAudioBytes, metadata);
@@ -568,9 +576,6 @@ namespace Snap.Core.ViewModels.Common
             }
 
             var audioTranscodingService = CoreIoc.Provider.Resolve<IAudioTranscodingService>();
-            // A fresh source for each run; the Mode setter cancels it when the dialog moves to
-            // Cancelling.
-            this._transcodingCts = new CancellationTokenSource();
             await audioTranscodingService.TranscodeIntoM4aAsync(this.AudioFile, new ConcreteProgressOperationCallback<byte[]>(
                 1.0f,
                 (unitesReceived, totalUnits) =>
@@ -613,7 +618,7 @@ namespace Snap.Core.ViewModels.Common
                             this.Mode = ImportSoundDialogMode.Done;
                         });
                     }),
-                this._transcodingCts.Token);
+                cts.Token);
         }
 
         private void OnNextOrDoneCommand()
