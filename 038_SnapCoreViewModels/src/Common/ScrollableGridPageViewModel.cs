@@ -277,9 +277,9 @@ public class ScrollableGridPageViewModel : SnapViewModelBase,
         // The last argument is true for every navigation type except Swipe.
         LaidOutGridItems = _layoutSynthesizer.LayoutGridItems(GridItemsSource, new GridDimension(_gridRect.GridSpan.ColumnSpan, _gridRect.GridSpan.RowSpan), NavigationType != NavigationType.Swipe);
         // A screen holds RowSpan rows, so the highest row decides the count. For example, RowSpan
-        // 4 and a highest row of 9 give 9 / 4 + 1 = 3 screens. Max throws on an empty layout, and
-        // a RowSpan of 0 throws on division.
-        NumScreens = (LaidOutGridItems.Max(item => item.GridRect.GridPosition.Row) / _gridRect.GridSpan.RowSpan) + 1;
+        // 4 and a highest row of 9 give 9 / 4 + 1 = 3 screens. An empty layout counts as one
+        // screen, and a RowSpan of 0 throws on division.
+        NumScreens = (LaidOutGridItems.Select(item => item.GridRect.GridPosition.Row).DefaultIfEmpty(0).Max() / _gridRect.GridSpan.RowSpan) + 1;
 
         // Keeps the current screen valid when the layout shrinks. For example, index 2 with only 2
         // screens left becomes 1.
