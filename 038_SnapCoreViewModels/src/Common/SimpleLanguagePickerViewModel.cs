@@ -32,8 +32,8 @@ public class SimpleLanguagePickerViewModel : LocalizablePropertyViewModel<string
             Items.Add(new LanguageInfoItem(item, false));
         }
 
-        // Value must be non-null here, because Replace is called without a null check.
-        var compareValue = Value.Replace('-', '_');
+        // A null Value falls back to defaultLanguageKey; if both are null nothing is selected.
+        var compareValue = (Value ?? defaultLanguageKey)?.Replace('-', '_');
         _selectedItem = Items.FirstOrDefault(language =>
                                                  string.Equals(language.LanguageKey,
                                                                compareValue,
