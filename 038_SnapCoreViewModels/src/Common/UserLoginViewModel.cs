@@ -810,6 +810,11 @@ public class UserLoginViewModel : SnapViewModelBase, IDisposable, ILocalizable
 
     protected virtual async Task DoCreateNewPassword()
     {
+        if (_cts != null)
+        {
+            return;
+        }
+
         PrepareForServiceCall();
 
         BritezaError error;
