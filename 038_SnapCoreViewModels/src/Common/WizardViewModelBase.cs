@@ -247,6 +247,7 @@ public abstract class WizardViewModelBase : ModalViewModel, IEditorViewModel
     protected void Initialize(WizardPageViewModelBase firstPage, Action<WizardPageViewModelBase> onPageDisposed = null)
     {
         _navigationStack = new WizardNavigationStackViewModel(firstPage, onPageDisposed);
+        _navigationStack.Editor = _editor;
         OnPageChanged();
     }
 
