@@ -1151,6 +1151,12 @@ namespace Snap.Core.ViewModels.Content
                 this._buttonUsageCountSubscription = null;
                 this._buttonModelingUsageCountSubscription?.Dispose();
                 this._buttonModelingUsageCountSubscription = null;
+
+                if (this.buttonModeStateDelegate != null)
+                {
+                    this.buttonModeStateDelegate.ButtonModeStateUpdated -= this.OnButtonModeStateUpdated;
+                    this.buttonModeStateDelegate = null;
+                }
             }
             base.Dispose(disposing);
         }
