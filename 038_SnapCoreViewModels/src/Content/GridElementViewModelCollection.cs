@@ -88,10 +88,12 @@ internal class GridElementViewModelCollection
                     ? (ElementPlacement ep) => ep != null && ep.IsVisibleForMode(PageLayoutMode)
                     : (ElementPlacement ep) => ep != null;
 
-                // Rows shown on the visible screens, capped at the grid's real height. For
+                // In Use, rows shown on the visible screens, capped at the grid's real height. For
                 // example, 2 screens × 4 rows is 8, but with TotalRows 5 only rows 0–4 are
-                // scanned.
-                var maxVisibleRows = Math.Min(
+                // scanned. Other modes scan every row.
+                var maxVisibleRows = PageLayoutMode != PageSetMode.Use
+                    ? _sourcePageLayout.ElementPlacements.TotalRows
+                    : Math.Min(
                     _sourcePageLayout.VisibleScreens * _sourcePageLayout.PageLayoutSetting.GridDimension.Rows,
                     _sourcePageLayout.ElementPlacements.TotalRows);
                 var positions = _sourcePageLayout.ElementPlacements
@@ -314,6 +316,7 @@ internal class GridElementViewModelCollection
                         _sourcePageLayout.ElementPlacements.Columns, visibleRows)).ToList();
 
             var removedItems = new List<GridElementViewModel>();
+            var removedPositions = new List<GridPosition>();
             foreach (var position in hiddenPositions)
             {
                 // TryGetValue skips positions that never got a view model, since a hidden
@@ -322,10 +325,11 @@ internal class GridElementViewModelCollection
                 {
                     _items.Remove(position);
                     removedItems.Add(item);
+                    removedPositions.Add(position);
                 }
             }
 
-            OnRemovedItems(removedItems, hiddenPositions);
+            OnRemovedItems(removedItems, removedPositions);
         }
         else
         {
@@ -354,15 +358,15 @@ internal class GridElementViewModelCollection
     private void OnRemovedElementPlacements(IReadOnlyList<ElementPlacement> elementPlacements,
         IReadOnlyList<GridPosition> gridPositions)
     {
-        // View models are looked up before removal. Each removed position must have one, or the
-        // indexer throws KeyNotFoundException.
-        var removedElementPlacementViewModels = gridPositions.Select(gp => _items[gp]).ToList();
-        foreach (var gridPosition in gridPositions)
+        // View models are looked up before removal. Positions without a view model are skipped.
+        var removedPositions = gridPositions.Where(gp => _items.ContainsKey(gp)).ToList();
+        var removedElementPlacementViewModels = removedPositions.Select(gp => _items[gp]).ToList();
+        foreach (var gridPosition in removedPositions)
         {
             _items.Remove(gridPosition);
         }
 
-        OnRemovedItems(removedElementPlacementViewModels, gridPositions);
+        OnRemovedItems(removedElementPlacementViewModels, removedPositions);
     }
 
     private void OnMovedElementPlacements(IReadOnlyList<ElementPlacement> elementPlacements,
