@@ -1846,7 +1846,7 @@ namespace Snap.Core.ViewModels.Content
         /// <summary>
         /// Does nothing outside Editing. Given explicit drag points, a single attempt is made and a
         /// miss simply returns. With random points, it keeps drawing until one move is performed
-        /// and committed.
+        /// and committed, or until a bounded number of attempts has been made.
         /// </summary>
         public void PerformRandomDragNDrop(Random random = null, int screenLimit = 0, Tuple<BritezaPoint, BritezaPoint> dragPoints = null)
         {
@@ -1871,7 +1871,11 @@ namespace Snap.Core.ViewModels.Content
             // caps how many screens the random points can reach.
             var yMaxWithScreens = yMax * visibleScreens;
 
-            for (;;)
+            // One attempt per pair of start and end cells bounds the random search.
+            var cellCount = visibleColumns * visibleRows * visibleScreens;
+            var maxAttempts = cellCount * cellCount;
+
+            for (var attempt = 0; attempt < maxAttempts; attempt++)
             {
                 var dragStartPoint = dragPoints?.Item1 ?? new BritezaPoint(random.Next((int)xMax), random.Next((int)yMaxWithScreens));
 
