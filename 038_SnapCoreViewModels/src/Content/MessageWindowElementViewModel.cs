@@ -1,5 +1,6 @@
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
+using Snap.Core.Locale;
 using Snap.Core.ViewModels.Common;
 using Briteza.Access;
 using Briteza.Access.BasicAccess;
@@ -569,7 +570,8 @@ namespace Snap.Core.ViewModels.Content
             MessageWindowViewModel.LocalizationCultureInfo = languageModel.CultureInfo;
 
             // A recording takes precedence when the element asks for it, and the text cue is then
-            // cleared. Otherwise a non-blank text cue is used and any recording is cleared.
+            // cleared. Otherwise a non-blank text cue, or else the default cue, is used and any
+            // recording is cleared.
             if (ElementUseAudioCueRecording == true)
             {
                 MessageWindowViewModel.AudioCue = null;
@@ -581,7 +583,10 @@ namespace Snap.Core.ViewModels.Content
                 MessageWindowViewModel.AudioCueRecording = null;
             }
             else
+            {
+                MessageWindowViewModel.AudioCue = Localizer.Instance.Localize("MessageWindowCue", languageModel.CultureInfo);
                 MessageWindowViewModel.AudioCueRecording = null;
+            }
 
             // Raised only when the instance is new, because the property itself does not notify.
             if (viewModelChanged)
