@@ -260,7 +260,7 @@ public abstract class MessageWindowViewModel : AccessibilitySelectableViewModel,
             float pixelSize = FontSize;
             // Never returns less than 2, however small FontSize or the layout size is.
             // GridLayoutValues must be set before this is read.
-            double messageWindowSize = Math.Sqrt(Math.Pow(GridLayoutValues.NominalSize.Height, 2) + Math.Pow(GridLayoutValues.NominalSize.Height, 2));
+            double messageWindowSize = Math.Sqrt(Math.Pow(GridLayoutValues.NominalSize.Width, 2) + Math.Pow(GridLayoutValues.NominalSize.Height, 2));
             double fontPointSize = 0.17167381942272186 * messageWindowSize * pixelSize;
             if (fontPointSize < 2)
                 fontPointSize = 2;
