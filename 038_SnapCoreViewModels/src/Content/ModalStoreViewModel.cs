@@ -291,6 +291,8 @@ namespace Snap.Core.ViewModels.Content
                 // The app store is held in a static field. Without this unsubscribe, its
                 // RestoreFailed event would keep this view model reachable.
                 AppStore.RestoreFailed -= OnRestoreFailed;
+
+                _appEventService?.UnRegisterApplicationEventHandler(this);
             }
         }
 
