@@ -22,17 +22,21 @@ public class OnlineVoiceConnectionNotification : IOnlineVoiceConnectionNotificat
     /// <inheritdoc/>
     public void ShowContent()
     {
-        // Each call replaces the stored alert. The callback closes whichever alert the field holds
-        // when it runs, then clears the field.
-        _alertDialogViewModel = new AlertDialogViewModel(
+        // Each call replaces the stored alert. The callback closes the alert it was created with,
+        // then clears the field if it still holds that alert.
+        AlertDialogViewModel alertDialogViewModel = null;
+        alertDialogViewModel = _alertDialogViewModel = new AlertDialogViewModel(
             new DefaultLocalizedTextProvider("OnlineVoiceProviderOfflineError"),
             new StoreProductViewModel.PassthroughLocalizedTextProvider(Strings.OnlineVoiceProviderOfflineErrorDescription),
             "GenericOK",
             null,
             obj =>
             {
-                _dialogPresenter.CloseDialog(_alertDialogViewModel);
-                _alertDialogViewModel = null;
+                _dialogPresenter.CloseDialog(alertDialogViewModel);
+                if (ReferenceEquals(_alertDialogViewModel, alertDialogViewModel))
+                {
+                    _alertDialogViewModel = null;
+                }
             },
             null);
 
