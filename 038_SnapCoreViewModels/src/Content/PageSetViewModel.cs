@@ -882,7 +882,7 @@ public class PageSetViewModel : SnapViewModelBase, IPageSetViewModel, IAccessibi
     {
         if (PagesViewModel?.CurrentPageViewModel is PageViewModel pageViewModel)
         {
-            if (pageViewModel.GridViewModel.ScrollToScreenCommand?.CanExecute(screenIndex) == true)
+            if (pageViewModel.GridViewModel?.ScrollToScreenCommand?.CanExecute(screenIndex) == true)
             {
                 pageViewModel.GridViewModel.ScrollToScreenCommand.Execute(screenIndex);
             }
