@@ -163,6 +163,7 @@ namespace Snap.Core.ViewModels.Content {
             set {
                 if (_pageSetGridDimension.Equals(value)) return;
                 _pageSetGridDimension = value;
+                RaisePropertyChanged(() => ContentAreaGridDimension);
                 RaisePropertyChanged(() => PageSetGridDimension);
                 Update();
             }
