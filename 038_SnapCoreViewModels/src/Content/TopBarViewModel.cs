@@ -1243,9 +1243,8 @@ namespace Snap.Core.ViewModels.Content
             get
             {
                 // Only Scanning, MouseDwell and GazeSelection can show the pause button, each
-                // behind its own user setting. This reads PageSet whenever AccessMethod is
-                // non-null, so it relies on AccessMethod arriving through the page set's user.
-                var enabled = AccessMethod != null &&
+                // behind its own user setting. Without a page set the button is hidden.
+                var enabled = AccessMethod != null && PageSet != null &&
                               (AccessMethod.Type == AccessMethodType.Scanning && PageSet.User.Settings.ScanningPauseAccessMethodButtonEnabled ||
                                AccessMethod.Type == AccessMethodType.MouseDwell && PageSet.User.Settings.MouseDwellPauseAccessMethodButtonEnabled ||
                                AccessMethod.Type == AccessMethodType.GazeSelection && PageSet.User.Settings.GazeSelectionPauseAccessMethodButtonEnabled);
@@ -2605,6 +2604,7 @@ namespace Snap.Core.ViewModels.Content
 
             _dialogPresenter.CloseDialog(_syncControlViewModel);
             _syncControlViewModel = null;
+            StartSyncTimer();
 
             // The access method is restored before any conflict dialog opens, so
             // ShowNavigationTypeConflictDialog saves the user's real method.
