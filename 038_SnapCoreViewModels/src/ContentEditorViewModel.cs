@@ -382,10 +382,14 @@ namespace Snap.Core.ViewModels
             set
             {
                 if (Equals(_selectedActiveContentTypeInfo, value)) return;
-                // A null selection, or one matching the current type, is ignored, so the picker
-                // cannot clear the action type.
-                if (value == null || value.Type == ActiveContentType) return;
-                ActiveContentType = value.Type;
+                // A null selection is ignored, so the picker cannot clear the action type. A new
+                // type is applied through ActiveContentType, whose rebuild selects the new entry.
+                if (value == null) return;
+                if (value.Type != ActiveContentType)
+                {
+                    ActiveContentType = value.Type;
+                    return;
+                }
                 _selectedActiveContentTypeInfo = value;
 
                 RaisePropertyChanged(() => SelectedActiveContentTypeInfo);
@@ -400,6 +404,8 @@ namespace Snap.Core.ViewModels
                 if (_showActiveContentPicker == value) return;
                 _showActiveContentPicker = value;
                 RaisePropertyChanged(() => ShowActiveContentPicker);
+                ShowActiveContentPickerCommand?.RaiseCanExecuteChanged();
+                HideActiveContentPickerCommand?.RaiseCanExecuteChanged();
             }
         }
 
