@@ -61,7 +61,7 @@ namespace Snap.Core.ViewModels.Editor.Button
 
                 // The inequality check stops the parent binding and this setter from echoing the
                 // same value back and forth.
-                if (ParentEditorViewModel.SubEditorViewModel != _subEditorViewModel)
+                if (ParentEditorViewModel != null && ParentEditorViewModel.SubEditorViewModel != _subEditorViewModel)
                     ParentEditorViewModel.SubEditorViewModel = _subEditorViewModel;
             }
         }
