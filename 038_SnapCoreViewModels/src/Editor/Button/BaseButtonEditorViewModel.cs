@@ -71,6 +71,11 @@ namespace Snap.Core.ViewModels.Editor.Button
 					return;
 				}
 
+				if (_editor != null)
+				{
+					_editor.WillClearSelection -= OnEditorClearingSelections;
+				}
+
 				_editor = value;
 				RaisePropertyChanged(() => Editor);
 				_editingContext = _editor?.EditingContext;
