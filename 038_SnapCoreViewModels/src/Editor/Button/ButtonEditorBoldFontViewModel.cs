@@ -24,6 +24,11 @@ namespace Snap.Core.ViewModels.Editor.Button
             // Seeded from the selection before subscribing, so the view starts with the current
             // value instead of waiting for a change.
             FontStyle = ButtonSelections.FontStyle;
+            _defaultFontStyle = Editor.PageSet.FontStyle;
+
+            _defaultFontStyleSubscription = Editor.PageSet.SafeWeakSubscribe<BritezaFontStyle>(
+                nameof(Editor.PageSet.FontStyle),
+                OnDefaultFontStyleChanged);
 
             _buttonSelectionsFontStyleSubscription = ButtonSelections.SafeWeakSubscribe<BritezaFontStyle?>(
                 nameof(ButtonSelections.FontStyle),

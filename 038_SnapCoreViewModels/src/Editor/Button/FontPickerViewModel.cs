@@ -30,6 +30,8 @@ namespace Snap.Core.ViewModels.Editor.Button
             // Font is seeded from the selection before subscribing, so the first value is in place
             // when the view binds.
             Font = ButtonSelections.FontFamily;
+            DefaultFont = Editor.PageSet.FontFamily;
+            _defaultFontChangedEventSubscription = Editor.PageSet.SafeWeakSubscribe<string>(nameof(Editor.PageSet.FontFamily), OnDefaultFontChanged);
             _buttonSelectionsFontChangedEventSubscription = ButtonSelections.SafeWeakSubscribe<string>(nameof(ButtonSelections.FontFamily), OnButtonSelectionsFontChanged);
             ButtonSelections.RegisterModelUpdater("FontFamily", OnModelUpdate);
             FontCollection = new ViewModels.FontCollection();

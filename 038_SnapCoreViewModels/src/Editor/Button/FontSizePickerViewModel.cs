@@ -28,6 +28,8 @@ namespace Snap.Core.ViewModels.Editor.Button
         {
             _parentTitleKey = parentTitleKey;
             FontSize = ButtonSelections.FontSize;
+            DefaultFontSize = Editor.PageSet.FontSize;
+            _defaultFontSizeChangedEventSubscription = Editor.PageSet.SafeWeakSubscribe<float>(nameof(Editor.PageSet.FontSize), OnDefaultFontSizeChanged);
             _buttonSelectionsFontSizeChangedEventSubscription = ButtonSelections.SafeWeakSubscribe<float?>(nameof(ButtonSelections.FontSize), OnButtonSelectionsFontSizeChanged);
             ButtonSelections.RegisterModelUpdater("FontSize", OnModelUpdate);
             Localize();
