@@ -274,6 +274,8 @@ namespace Snap.Core.ViewModels.Editor.Button
                 this.ButtonSelections
                     ?.UnRegisterModelUpdater(OnUpdateModelContentType);
                 this.ButtonSelections
+                    ?.UnRegisterModelUpdater(OnUpdateModelActiveContentType);
+                this.ButtonSelections
                     ?.UnRegisterModelUpdater(OnModelUpdate);
                 this.ButtonSelections?.UnRegisterConflictResolver(nameof(ButtonSelections.CommandSequence), CommandSequenceConflictResolver);
                 this.ButtonSelections?.UnRegisterConflictResolver(true);
