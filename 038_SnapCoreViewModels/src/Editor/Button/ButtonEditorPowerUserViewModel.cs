@@ -363,7 +363,7 @@ namespace Snap.Core.ViewModels.Editor.Button
                 // An attribute is appended only when the tag is non-empty. With an empty tag
                 // nothing is added, but the list and parameter below are still updated.
                 var firstTag = string.IsNullOrEmpty(_contentTag);
-                var attribSelected = !string.IsNullOrEmpty(SelectedTagAttribute.ToString());
+                var attribSelected = !string.IsNullOrEmpty(SelectedTagAttribute?.ToString());
                 var sTagAttribParameter = string.IsNullOrEmpty(TagAttributeParameter)
                     ? string.Empty
                     : _paramDelimOpen + TagAttributeParameter + _paramDelimClose;
