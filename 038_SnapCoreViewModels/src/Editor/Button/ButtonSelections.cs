@@ -1395,13 +1395,16 @@ namespace Snap.Core.ViewModels.Editor.Button
         }
 
         /// <summary>
-        /// Clears only when the given handler is the one currently registered.
+        /// Restores DefaultModelUpdate only when the given handler is the one currently registered.
+        /// Any per-property registrations of the handler are removed as well.
         /// </summary>
         public void UnRegisterModelUpdater(ModelUpdateDelegate modelUpdateHandler)
         {
+            foreach (var propertyName in _modelUpdaters.Where(u => u.Value == modelUpdateHandler).Select(u => u.Key).ToList())
+                _modelUpdaters.Remove(propertyName);
             if (_modelUpdateHandler != modelUpdateHandler)
                 return;
-            _modelUpdateHandler = null;
+            _modelUpdateHandler = DefaultModelUpdate;
         }
 
         /// <summary>
@@ -1482,11 +1485,10 @@ namespace Snap.Core.ViewModels.Editor.Button
                 clearProps = true;
             }
             else if (propertyChangedEventArgs.Action == NotifyCollectionChangedAction.Add ||
-                     propertyChangedEventArgs.NewItems != null)
+                     propertyChangedEventArgs.Action == NotifyCollectionChangedAction.Replace)
             {
-                // Every new item must be an ElementPlacement, because the foreach cast throws on
-                // anything else. Placements without a button are skipped.
-                foreach (ElementPlacement newItem in propertyChangedEventArgs.NewItems)
+                // Items that are not placements, and placements without a button, are skipped.
+                foreach (var newItem in propertyChangedEventArgs.NewItems.OfType<ElementPlacement>())
                 {
                     if (newItem.GetButton() == null)
                         continue;
@@ -1497,10 +1499,10 @@ namespace Snap.Core.ViewModels.Editor.Button
                     _selectedButtons.Add(selectedButton);
                 }
             }
-            else if (propertyChangedEventArgs.Action == NotifyCollectionChangedAction.Remove ||
-                     propertyChangedEventArgs.OldItems != null)
+            if (propertyChangedEventArgs.Action == NotifyCollectionChangedAction.Remove ||
+                     propertyChangedEventArgs.Action == NotifyCollectionChangedAction.Replace)
             {
-                foreach (ElementPlacement oldItem in propertyChangedEventArgs.OldItems)
+                foreach (var oldItem in propertyChangedEventArgs.OldItems.OfType<ElementPlacement>())
                 {
                     // Removal is matched on the placement the mirror was built from; unknown items
                     // are ignored.
