@@ -55,7 +55,8 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
 
                 // The write to the selections triggers OnUpdateModelContentTypeHandler, which
                 // records the edit.
-                ButtonSelections.ContentTypeHandler = value;
+                if (ButtonSelections != null)
+                    ButtonSelections.ContentTypeHandler = value;
             }
         }
 
