@@ -61,6 +61,8 @@ namespace Snap.Core.ViewModels.Editor.Button.Content
 
         public override void Localize()
         {
+            if (_languageModel == null) return;
+
             // Rebuilt from the language model for the current locale on every Localize. Each call
             // produces a new list, so the reference check in the setter always raises a change.
             InflectorCollection =
