@@ -34,6 +34,7 @@ namespace Snap.Core.ViewModels.Editor.Button
         {
             _buttonLinkIndicatorStyeConverter = new Converters.ButtonLinkIndicatorStyleValueConverter();
             _linkIndicatorStyleChangedSubscription = buttonSelections.SafeWeakSubscribe<LinkIndicatorStyle?>(nameof(ButtonSelections.LinkIndicatorStyle), OnButtonSelectionsLinkIndicatorStyleChanged);
+            _defaultLinkIndicatorStyleChangedSubscription = _editor.PageSet.SafeWeakSubscribe<LinkIndicatorStyle>(nameof(_editor.PageSet.LinkIndicatorStyle), OnDefaultLinkIndicatorStyleChanged);
             buttonSelections.RegisterModelUpdater(nameof(ButtonSelections.LinkIndicatorStyle), OnModelUpdate);
 
             // The options must be built before any FindEnumItem call, because FindEnumItem returns

@@ -34,6 +34,7 @@ namespace Snap.Core.ViewModels.Editor.Button
     {
       // The handle is kept so Dispose can end the subscription.
       _smartSymLayoutChangedSubscription = buttonSelections.SafeWeakSubscribe<SmartSymLayout?>(nameof(buttonSelections.SmartSymLayout), OnButtonSelectionsSmartSymLayoutChanged);
+      _defaultSmartSymLayoutChangedSubscription = _editor.PageSet.SafeWeakSubscribe<SmartSymLayout>(nameof(_editor.PageSet.SmartSymLayout), OnDefaultSmartSymLayoutChanged);
       // Paired with UnRegisterModelUpdater in Dispose, using the same name and handler.
       buttonSelections.RegisterModelUpdater(nameof(buttonSelections.SmartSymLayout), OnModelUpdate);
 
@@ -238,15 +239,15 @@ namespace Snap.Core.ViewModels.Editor.Button
     }
 
     /// <summary>
-    /// The label is left as it was while no effective layout exists.
+    /// The label is left as it was while no default layout exists.
     /// </summary>
     private void UpdateUsesDefaultLabel()
     {
-      if (EffectiveSmartSymLayout is not null)
+      if (DefaultSmartSymLayout is not null)
       {
         SmartSymUsesDefaultLabel = string.Format(
           Locale.Strings.MatchPageSetFormatWithValue,
-          EffectiveSmartSymLayout.FriendlyName);
+          DefaultSmartSymLayout.FriendlyName);
       }
     }
 
