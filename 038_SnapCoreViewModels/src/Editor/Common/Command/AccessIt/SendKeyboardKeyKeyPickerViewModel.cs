@@ -72,7 +72,7 @@ public class SendKeyboardKeyKeyPickerViewModel : SnapViewModelBase, IEditorViewM
         }
         else if (_command.KeyCodes is { Length: > 0 })
         {
-            UpdateSelection(Keys.FirstOrDefault(item => item.KeyEvent.Keys.SequenceEqual(_command.KeyCodes)), null);
+            UpdateSelection(Keys?.FirstOrDefault(item => item.KeyEvent.Keys.SequenceEqual(_command.KeyCodes)), null);
         }
 
         // List items start with null text; this fills their labels in the current language.
@@ -183,7 +183,7 @@ public class SendKeyboardKeyKeyPickerViewModel : SnapViewModelBase, IEditorViewM
         ParentTitle = _parentTitleKey.Localize();
         CustomText = Strings.AccessItSendKeyboardKeyCustomKeyText;
 
-        foreach (SendKeyboardKeyItem item in Keys)
+        foreach (SendKeyboardKeyItem item in Keys ?? Enumerable.Empty<SendKeyboardKeyItem>())
         {
             // Labels are looked up again on every call, so a language change relabels each key.
             _keyCodeProvider!.TryGetTextForKeyCodes(item.KeyEvent.Keys.ToArray(), out var keyText);
