@@ -362,9 +362,15 @@ public class SendKeyboardKeyParametersViewModel : SnapViewModelBase, ICommandPar
 
             var modifiers = _command.Modifiers;
             // ~ on a byte yields an int (bit 0x04 gives mask 0xFB plus high bits), so the cast
-            // back to byte is needed. Only the bit from ModifierValueToModifierByte, the left-hand
-            // one, is cleared.
-            modifiers &= (byte)~ModifierValueToModifierByte(modifier.Value);
+            // back to byte is needed. Both the left-hand and the right-hand bit of the modifier
+            // are cleared.
+            foreach (KeyboardEvent keyboardModifier in _keyboardModifiers)
+            {
+                if (ModifierByteToModifierValue(keyboardModifier.Modifiers) == modifier.Value)
+                {
+                    modifiers &= (byte)~keyboardModifier.Modifiers;
+                }
+            }
             _command.Modifiers = modifiers;
 
             OnModifiersChanged();
