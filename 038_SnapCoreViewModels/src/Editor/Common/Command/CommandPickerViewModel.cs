@@ -586,12 +586,12 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
             // and case are ignored on both sides.
             searchTerm = RemoveAccents(searchTerm.ToLower());
 
-            // <name, item> sorted by name. each has diff result priority level
-            IEnumerable<SortedDictionary<string, CommandPickerItem>> searchResult = new[]
+            // <(name, category), item> sorted by name. each has diff result priority level
+            IEnumerable<SortedDictionary<Tuple<string, string>, CommandPickerItem>> searchResult = new[]
             {
-                new SortedDictionary<string, CommandPickerItem>(),
-                new SortedDictionary<string, CommandPickerItem>(),
-                new SortedDictionary<string, CommandPickerItem>()
+                new SortedDictionary<Tuple<string, string>, CommandPickerItem>(),
+                new SortedDictionary<Tuple<string, string>, CommandPickerItem>(),
+                new SortedDictionary<Tuple<string, string>, CommandPickerItem>()
             };
 
             // Go thru all commands and match for matching command
@@ -626,16 +626,16 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
                         {
                             if (nextIndex == lowerCommandName.Length || lowerCommandName[nextIndex] == ' ') // ends with the string
                             {
-                                searchResult.First().Add(item.Name, item);
+                                searchResult.First().Add(Tuple.Create(item.Name, item.CategoryNameKey), item);
                                 continue;
                             }
                         }
 
-                        searchResult.ElementAt(1).Add(item.Name, item);
+                        searchResult.ElementAt(1).Add(Tuple.Create(item.Name, item.CategoryNameKey), item);
                     }
                     else if (categoryNameMatches || item.DescriptionLowered.Contains(searchTerm)) // matches without succeeding char
                     {
-                        searchResult.ElementAt(2).Add(item.Name, item);
+                        searchResult.ElementAt(2).Add(Tuple.Create(item.Name, item.CategoryNameKey), item);
                     }
                 }
             }
