@@ -159,8 +159,8 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR.RemoteWizard
             await _searchThread.Run(() =>
             {
                 if(requestedSearchTerm != SearchTerm) return; 
-                searchResults.AddRange(!string.IsNullOrEmpty(SearchTerm) ?
-                    _allBrands.Where(b => b.Brand.ToLower().StartsWith(SearchTerm.ToLower())) :
+                searchResults.AddRange(!string.IsNullOrEmpty(requestedSearchTerm) ?
+                    _allBrands.Where(b => b.Brand.ToLower().StartsWith(requestedSearchTerm.ToLower())) :
                     _allBrands);
             });
 
