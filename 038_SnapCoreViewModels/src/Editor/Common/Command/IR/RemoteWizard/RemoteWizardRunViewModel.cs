@@ -272,10 +272,13 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR.RemoteWizard
             RunStatus = RemoteWizardRunStatus.Running;
             try
             {
+                if (_cts == null || _cts.IsCancellationRequested)
+                    _cts = new CancellationTokenSource();
+                var token = _cts.Token;
                 await Task.Run(() =>
                 {
-                    PerformPowerSequence(node, _cts.Token);
-                }, _cts.Token);
+                    PerformPowerSequence(node, token);
+                }, token);
             }
             catch (OperationCanceledException)
             {
