@@ -321,9 +321,8 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
     }
 
     /// <summary>
-    /// Reads ActivityName and LaunchActivity from the command. Only the getters are overridden: the
-    /// inherited setters still store into the base fields and raise change events, while reads
-    /// return the command's values.
+    /// Reads and writes ActivityName and LaunchActivity on the command. The overridden setters
+    /// store into the command and raise change events.
     /// </summary>
     public class LaunchStudentCenterParameterEditorViewModel : LaunchStudentCenterEditorViewModel,
         ICommandParametersEditorViewModel
@@ -354,9 +353,31 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
             }
         }
 
-        public override string ActivityName => _actualCommand.ActivityName;
+        public override string ActivityName
+        {
+            get => _actualCommand.ActivityName;
+            set
+            {
+                if (string.Equals(_actualCommand.ActivityName, value, StringComparison.Ordinal))
+                    return;
+                _actualCommand.ActivityName = value;
+                RaisePropertyChanged(() => ActivityName);
+            }
+        }
 
-        public override bool LaunchActivity => _actualCommand.LaunchActivity;
+        public override bool LaunchActivity
+        {
+            get => _actualCommand.LaunchActivity;
+            set
+            {
+                if (_actualCommand.LaunchActivity == value)
+                    return;
+                _actualCommand.LaunchActivity = value;
+                RaisePropertyChanged(() => LaunchActivity);
+                // Switching in either direction clears the chosen activity name.
+                ActivityName = string.Empty;
+            }
+        }
 
         public Type ActualViewModelType => typeof(LaunchStudentCenterParameterEditorViewModel);
 
