@@ -441,7 +441,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
 			if (url.Contains(startTimeParam))
 				if (!StartTimeEnabled)
 				{
-					var timeString = url.Split(startTimeParam)[1];
+					var timeString = url.Split(startTimeParam)[1].Split('&')[0];
 					StartTime = ParseStartTimeFromQueryParam(timeString);
 
 					// A result of 0 (for example "&t=0") leaves the toggle off.
