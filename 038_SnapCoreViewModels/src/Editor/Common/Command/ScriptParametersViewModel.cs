@@ -469,9 +469,9 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
                         var item = (ScriptLineItem)e.OldItems[i]!;
                         var indexPair = new ScriptLineIndexPair(item, e.OldStartingIndex + i,
                             e.NewStartingIndex + i);
-                        if (AdjustIndexAndMoveLine.CanExecute(indexPair))
+                        if (MoveLine.CanExecute(indexPair))
                         {
-                            AdjustIndexAndMoveLine.Execute(indexPair);
+                            MoveLine.Execute(indexPair);
                         }
                     }
                     break;
