@@ -20,6 +20,7 @@ namespace Snap.Core.ViewModels.Editor.Common
     public class EditorCommandViewModel : SnapViewModelBase, IParentEditorViewModel, IEditorCommandViewModel
     {
         private readonly MvxNotifyCollectionChangedEventSubscription _commandCollectionChangedEventSubscription;
+        private readonly MvxNotifyCollectionChangedEventSubscription _viewModelsCollectionChangedEventSubscription;
         private readonly ObservableCollection<CommandHandler> _commandHandlers;
 
         private readonly CommandDictionary _commands;
@@ -64,7 +65,7 @@ namespace Snap.Core.ViewModels.Editor.Common
             string parentTitleKey, 
             CommandScope[] commandScopeFilter)
         {
-            CommandViewModels.WeakSubscribe(OnViewModelsCollectionChanged);
+            _viewModelsCollectionChangedEventSubscription = CommandViewModels.WeakSubscribe(OnViewModelsCollectionChanged);
 
             _editingContextService = CoreIoc.Provider.Resolve<IEditingContextService>();
             // Unsubscribed in Dispose(bool); without that, the service keeps this instance alive.
@@ -663,9 +664,8 @@ namespace Snap.Core.ViewModels.Editor.Common
                 }
                 else
                 {
-                    // An edited command that no longer validates is removed by equality, not by
-                    // its index.
-                    _commandHandlers.Remove(commandHandler);
+                    // An edited command that no longer validates is removed by its index.
+                    _commandHandlers.RemoveAt(_insertIdx);
                 }
             }
 
