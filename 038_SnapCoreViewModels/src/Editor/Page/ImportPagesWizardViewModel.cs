@@ -178,6 +178,9 @@ public class ImportPagesWizardViewModel : WizardViewModelBase
 				OpenDownloadedPackage,
 				Editor.PageSet,
 				out PageSetVersionValidationResult validationResult);
+			if (validationResult != PageSetVersionValidationResult.Valid) {
+				return null;
+			}
 			nextPage = _pagePickerViewModel = new ImportPagesPickerViewModel(_preProcessingInfo, _importAndLink);
 		} else if (CurrentPage.ViewModel == _pagePickerViewModel) {
 			// complete the import process
