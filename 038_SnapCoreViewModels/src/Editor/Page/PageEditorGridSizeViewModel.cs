@@ -152,6 +152,7 @@ public class PageEditorGridSizeViewModel
             RaisePropertyChanged(() => EffectiveGridDimension);
             RaisePropertyChanged(() => DefaultGridDimension);
             DefaultGridDimensionLabel = GetGridDimensionLabel(value);
+            EffectiveGridDimensionLabel = GetGridDimensionLabel(EffectiveGridDimension);
         }
     }
 
