@@ -90,6 +90,7 @@ namespace Snap.Core.ViewModels.Editor.Page
 
                 if (value == null)
                 {
+                    MessageBarVisible = null;
                     return;
                 }
 
@@ -272,8 +273,8 @@ namespace Snap.Core.ViewModels.Editor.Page
 
         private void SetMessageBarVisible(bool? visible)
         {
-            // Skipping equal values avoids a redundant save. _page must be non-null here.
-            if (_page.MessageBarVisible == visible)
+            // Skipping equal values avoids a redundant save. Without a page there is nothing to write.
+            if (_page == null || _page.MessageBarVisible == visible)
             {
                 return;
             }
