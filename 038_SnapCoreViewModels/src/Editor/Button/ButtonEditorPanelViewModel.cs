@@ -152,6 +152,8 @@ namespace Snap.Core.ViewModels.Editor.Button
                 // None.
                 CoreIoc.Provider.Resolve<IEditingContextService>().RaiseEditingContextAboutToChange(
                     new EditingContextButtonSettingsCategoryChangedArgs(editingSelectedCategory));
+                // Disposed before the new one registers on the shared ButtonSelections.
+                (EditorViewModel as IDisposable)?.Dispose();
 
                 switch (editingSelectedCategory)
                 {

@@ -121,6 +121,7 @@ namespace Snap.Core.ViewModels.Editor.Page
 
             // A category without a case leaves result null and clears the current editor view
             // model. Each selection creates a fresh view model.
+            (EditorViewModel as IDisposable)?.Dispose();
             EditorViewModel = result;
         }
 

@@ -139,6 +139,7 @@ public class PageSetSettingsPanelViewModel : EditorPanelViewModelBase<PageSetSet
                 break;
         }
 
+        (EditorViewModel as IDisposable)?.Dispose();
         EditorViewModel = model;
     }
 

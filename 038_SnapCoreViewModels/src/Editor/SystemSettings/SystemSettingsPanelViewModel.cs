@@ -211,6 +211,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
             }
 
             // A category without a case here leaves the panel with no editor view model.
+            (EditorViewModel as IDisposable)?.Dispose();
             EditorViewModel = editorVm;
         }
 

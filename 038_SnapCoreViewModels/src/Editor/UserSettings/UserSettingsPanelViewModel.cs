@@ -136,6 +136,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                     break;
             }
 
+            (EditorViewModel as System.IDisposable)?.Dispose();
             EditorViewModel = viewModel;
         }
 
