@@ -196,13 +196,15 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                 _editor = value;
                 RaisePropertyChanged(() => Editor);
 
-                // Attaching does not rebuild the previews. They are rebuilt on the next collection
-                // change or the next Localize call.
+                // After attaching, the previews are rebuilt for the new page set. They are rebuilt
+                // again on each collection change and each Localize call.
                 if (_editor?.PageSet != null)
                 {
                     _editor.PageSet.OffscreenButton1Commands.CollectionChanged += CommandsOnCollectionChanged;
                     _editor.PageSet.OffscreenButton2Commands.CollectionChanged += CommandsOnCollectionChanged;
                 }
+
+                UpdateCommandPreviewStrings();
             }
         }
 
