@@ -27,7 +27,7 @@ public class PageSetLinkIndicatorStyleViewModel : SnapViewModelBase, IParentEdit
 
 	public LinkIndicatorStyle LinkIndicatorStyle
 	{
-		get => Editor.PageSet.LinkIndicatorStyle;
+		get => Editor.PageSet?.LinkIndicatorStyle ?? default;
 		set
 		{
 			if (LinkIndicatorStyle == value)
@@ -42,7 +42,7 @@ public class PageSetLinkIndicatorStyleViewModel : SnapViewModelBase, IParentEdit
 
 	BritezaColor? ModelCornerTabColor
 	{
-		get => Editor.PageSet?.LinkIndicatorCornerTabColor;
+		get => Editor.PageSet?.LinkIndicatorCornerTabColor ?? PageSetProperties.DefaultLinkIndicatorCornerTabColor;
 		set
 		{
 			if (Equals(ModelCornerTabColor, value))
