@@ -152,6 +152,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
 
                 CurrentUser.SyncPermissionsCache.PermissionsUpdated -= OnSyncPermissionsUpdated;
                 CurrentUser.LoginStateChanged -= OnUserLoginStateChanged;
+                ((INotifyCollectionChanged)CurrentUser.PageSets).CollectionChanged -= OnPageSetsChanged;
 
                 _exportPageSetWizardViewModel?.Dispose();
                 _exportPageSetWizardViewModel = null;
@@ -452,9 +453,9 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                     _quadaDorCancellationTokenSource = new CancellationTokenSource();
 
                     // The continuation runs UpdateAllSyncInfo whatever the outcome of the refresh,
-                    // including failure or cancellation.
+                    // including failure or cancellation, on the main thread.
                     user.UpdateSyncPermissionsCacheAsync(_quadaDorCancellationTokenSource.Token)
-                        .ContinueWith(_ => UpdateAllSyncInfo());
+                        .ContinueWith(_ => InvokeOnMainThread(UpdateAllSyncInfo));
                 }
                 else
                 {
