@@ -399,6 +399,16 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     PageSetPreferredGridDimensionsPlusGhost.Clear();
+                    foreach (var item in PageSetPreferredGridDimensions)
+                    {
+                        PageSetPreferredGridDimensionsPlusGhost.Add(item);
+                    }
+
+                    if (!PageSetPreferredGridDimensionsPlusGhost.Contains(new GridDimensionInfo()))
+                    {
+                        PageSetPreferredGridDimensionsPlusGhost.Add(new GridDimensionInfo());
+                    }
+
                     break;
             }
         }
