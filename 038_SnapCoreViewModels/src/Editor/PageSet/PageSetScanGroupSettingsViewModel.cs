@@ -205,6 +205,11 @@ namespace Snap.Core.ViewModels.Editor.PageSet
             ParentTitle = Strings.PageSetSettingsCategory_Preferences;
             Title = Strings.PageSetScanGroupsTitle;
 
+            if (PageSetScanGroupInfos is null)
+            {
+                return;
+            }
+
             foreach (var pageSetScanGroupInfo in PageSetScanGroupInfos)
             {
                 pageSetScanGroupInfo.Localize();
