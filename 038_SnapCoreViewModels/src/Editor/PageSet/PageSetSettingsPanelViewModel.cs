@@ -48,7 +48,8 @@ public class PageSetSettingsPanelViewModel : EditorPanelViewModelBase<PageSetSet
             _selectedCategory = value;
             if (_selectedCategory != null)
                 _selectedCategory.IsSelected = true;
-            UpdateEditorViewModel(_selectedCategory);
+            if (_selectedCategory != null)
+                UpdateEditorViewModel(_selectedCategory);
             RaisePropertyChanged(() => SelectedCategory);
         }
     }

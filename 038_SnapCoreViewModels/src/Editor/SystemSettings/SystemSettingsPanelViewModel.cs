@@ -88,9 +88,9 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
                 if (_selectedCategory != null)
                 {
                     _selectedCategory.IsSelected = true;
+                    UpdateEditorViewModel(_selectedCategory);
                 }
 
-                UpdateEditorViewModel(_selectedCategory);
                 RaisePropertyChanged();
             }
         }
@@ -174,8 +174,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
 
         private void UpdateEditorViewModel(EnumItem<SystemSettingsCategory> item)
         {
-            // The item must not be null. Setting SelectedCategory to null reaches this line and
-            // throws.
+            // The item must not be null; SelectedCategory calls this only for a non-null item.
             var category = item.Value;
             var editingContextService = CoreIoc.Provider.Resolve<IEditingContextService>();
             // Raised before the new category view model is built, so listeners see the old context

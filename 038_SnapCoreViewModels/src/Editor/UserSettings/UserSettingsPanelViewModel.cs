@@ -70,10 +70,10 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                 if (_selectedCategory != null)
                 {
                     _selectedCategory.IsSelected = true;
+                    // The value must not be null, because UpdateEditorViewModel reads item.Value.
+                    UpdateEditorViewModel(_selectedCategory);
                 }
 
-                // The value must not be null, because UpdateEditorViewModel reads item.Value.
-                UpdateEditorViewModel(_selectedCategory);
                 RaisePropertyChanged(nameof(SelectedCategory));
             }
         }
