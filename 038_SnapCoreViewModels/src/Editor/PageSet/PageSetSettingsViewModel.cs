@@ -361,7 +361,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
         public void Localize()
         {
             Title = Strings.PageSetSettingsCategory_PageSet;
-            PageSetTitleText = _titleTextProvider.GetLocalizedText();
+            PageSetTitleText = _titleTextProvider?.GetLocalizedText();
             PreferredPagesTitleText = Strings.PreferredPages;
             HomePageTitleText = Strings.HomePage;
             KeyboardPageTitleText = Strings.KeyboardPage;
