@@ -152,7 +152,7 @@ public class DownloadableSymbolSetPickerItemInfo : SymbolSetPickerItemInfoBase
         // The extra handler runs on the calling thread, before the UI update is dispatched.
         if (newState == InstallState.Failed || newState == InstallState.Installed)
         {
-            _extraInstallEndedHandler?.Invoke(sender, InstallState.Installed);
+            _extraInstallEndedHandler?.Invoke(sender, newState);
         }
 
         // State and texts change on the main thread because bindings observe them.
