@@ -268,6 +268,7 @@ namespace Snap.Core.ViewModels.Editor.Symbols
         private void SetFailedState()
         {
             IsDownloading = false;
+            IsUpdatable = _downloadItemInfo != null;
         }
 
         private void SetInstalledState()
