@@ -440,26 +440,35 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
         {
             ShowSpinner = true;
 
-            var helpUris = await _snapModel.GetHelpVideoUris(_cts.Token);
-            if (helpUris != null)
+            try
             {
-                foreach (var uri in helpUris)
+                var helpUris = await _snapModel.GetHelpVideoUris(_cts.Token);
+                if (helpUris != null)
                 {
-                    HelpVideoList.Add(new HelpVideoItem(uri));
+                    foreach (var uri in helpUris)
+                    {
+                        HelpVideoList.Add(new HelpVideoItem(uri));
+                    }
                 }
-            }
 
-            // Reached only after the videos have been added. If the view model was disposed during
-            // the fetch, stop before the second request; the spinner stays on because nothing will
-            // show this instance again.
-            if (_cts.IsCancellationRequested)
+                // Reached only after the videos have been added. If the view model was disposed during
+                // the fetch, stop before the second request; the spinner stays on because nothing will
+                // show this instance again.
+                if (_cts.IsCancellationRequested)
+                {
+                    return;
+                }
+
+                var pathwaysIntroUri = await _snapModel.GetStaticUri(SnapStaticUri.PathwaysIntro, _cts.Token);
+                // Null when no PathwaysIntro URI is returned, leaving the thumbnail empty.
+                PathwaysIntroThumbnailUriString = pathwaysIntroUri?.ThumbnailUriString;
+            }
+            catch (Exception)
             {
-                return;
+                ShowSpinner = false;
+                throw;
             }
 
-            var pathwaysIntroUri = await _snapModel.GetStaticUri(SnapStaticUri.PathwaysIntro, _cts.Token);
-            // Null when no PathwaysIntro URI is returned, leaving the thumbnail empty.
-            PathwaysIntroThumbnailUriString = pathwaysIntroUri?.ThumbnailUriString;
             ShowSpinner = false;
         }
 
