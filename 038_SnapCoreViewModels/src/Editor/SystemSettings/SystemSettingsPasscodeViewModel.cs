@@ -777,7 +777,8 @@ public class SystemSettingsPasscodeViewModel : SnapViewModelBase, ILocalizable, 
         {
             // The passcode already exists, so the callback runs at once with success and no dialog
             // is shown.
-            _passcodeModalEndedAction?.Invoke(true);
+            _passcodeModalEndedAction = null;
+            finishedAction(true);
         }
         else
         {
