@@ -70,7 +70,7 @@ namespace Snap.Core.ViewModels.Editor.SystemSettings
                 RaisePropertyChanged(() => FullScreenEnabled);
                 // The service is written only when it differs, so a value that came from the
                 // service through the one-way binding is not written back to it.
-                if (_fullScreenService.FullScreenEnabled != _fullScreenEnabled)
+                if (_fullScreenService != null && _fullScreenService.FullScreenEnabled != _fullScreenEnabled)
                 {
                     _fullScreenService.FullScreenEnabled = value;
                 }
