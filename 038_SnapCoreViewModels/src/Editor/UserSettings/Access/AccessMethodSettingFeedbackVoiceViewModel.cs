@@ -714,6 +714,8 @@ public class AccessMethodSettingFeedbackVoiceViewModel : SnapViewModelBase, IPar
             }
 
             var settings = CurrentUser.Settings;
+            FeedbackVoiceRateLabel = GetFeedbackRatePitchLabel(FeedbackVoiceRate);
+            FeedbackVoicePitchLabel = GetFeedbackRatePitchLabel(FeedbackVoicePitch);
             // Reloads the stored switch and device from the new user's settings.
             UseFeedbackVoice = AccessMethodHelper.GetActiveUseFeedbackVoice(settings);
             AudioFeedbackOutputDeviceId = AccessMethodHelper.GetActiveFeedbackOutputDeviceId(settings);
