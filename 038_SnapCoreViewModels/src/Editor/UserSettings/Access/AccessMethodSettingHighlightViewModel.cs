@@ -353,6 +353,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                 // view model to the previous settings helper.
                 _bindingContext?.Dispose();
                 _bindingContext = null;
+                _highlightPropertyHelper = null;
 
                 // A new helper and binding context are created only when the page set has a user.
                 // Without one, no context is built.
