@@ -301,7 +301,7 @@ public class GazeSelectionActivationTypeViewModel : SnapViewModelBase, IParentEd
                 return;
             }
 
-            if (CurrentUser is not null)
+            if (CurrentUser?.Settings is not null)
             {
                 CurrentUser.Settings.GazeSelectionSwitchInput = value;
                 CurrentUser.Settings.Save(true);
