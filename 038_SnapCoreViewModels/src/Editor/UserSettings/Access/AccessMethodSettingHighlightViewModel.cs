@@ -363,9 +363,14 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.Access
                     _bindingContext = new SimpleOneWayBindingContext<AccessMethodSettingHighlightViewModel, AccessMethodHelper.HighlightPropertyHelper>(this, _highlightPropertyHelper, BindingDescription, true);
 
                     // The getter now reads from the new user's settings, so the displayed colour
-                    // text is rebuilt from it.
+                    // and thickness texts are rebuilt from it.
                     UpdateHighlightColorLabel(HighlightColor);
+                    UpdateHighlightThicknessLabel();
                 }
+
+                RaisePropertyChanged(() => HighlightType);
+                RaisePropertyChanged(() => HighlightColor);
+                RaisePropertyChanged(() => HighlightThickness);
             }
         }
 

@@ -506,6 +506,7 @@ public class GazeSelectionFeedbackViewModel : SnapViewModelBase, IParentEditorVi
             _bindingContext = null;
             _userSettingsBindingContext?.Dispose();
             _userSettingsBindingContext = null;
+            _highlightPropertyHelper = null;
             var user = _editor?.PageSet?.User;
             // Contexts are rebuilt only when there is a user. With none, the view model stays
             // unbound.
@@ -522,6 +523,9 @@ public class GazeSelectionFeedbackViewModel : SnapViewModelBase, IParentEditorVi
                     new SimpleOneWayBindingContext<GazeSelectionFeedbackViewModel, UserSettings>(this,
                         CurrentUser.Settings, UserSettingsBindingDescription, true);
             }
+
+            RaisePropertyChanged(() => HighlightType);
+            RaisePropertyChanged(() => Highlight);
         }
     }
 
