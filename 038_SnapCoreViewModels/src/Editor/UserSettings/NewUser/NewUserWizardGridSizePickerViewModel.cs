@@ -141,7 +141,8 @@ public class NewUserWizardGridSizePickerViewModel : PropertyViewModel<NewUserWiz
                                  gd => !recommendedGridDimensions.Contains(gd.GridDimension),
                                  gd => new NewUserWizardGridSizePickerItem(gd, OnGridSizeItemSelected))
                              .OrderBy(
-                                 group => group.Key);
+                                 group => group.Key)
+                             .ToList();
 
         // if there were no recommended grid dimensions, return all of the grid dimension options
         if (groupedOptions.Count() == 1)
@@ -159,7 +160,7 @@ public class NewUserWizardGridSizePickerViewModel : PropertyViewModel<NewUserWiz
 
         var showLessGroup = new MutableGridSizeItemPickerItemGrouping(false, recommended);
         showLessGroup.AddItem(new NewUserWizardShowGridSizesToggleItem(Locale.Strings.ShowMore, OnShowMore));
-        _showLessGridSizeItems = showLessGroup.AsEnumerable();
+        _showLessGridSizeItems = new[] { showLessGroup };
 
         // A separate grouping keeps the "show more" toggle out of the expanded view.
         var showMoreRecommendedGroup = new MutableGridSizeItemPickerItemGrouping(false, recommended);
