@@ -29,6 +29,8 @@ public class NewUserWizardQuadaDorLoginHelper : INotifyPropertyChanged, IDisposa
     private readonly string _deviceType;
     private readonly string _hardwareId;
 
+    private readonly object _tokensLock = new object();
+
     private CancellationTokenSource _getTokensCts;
     private Task<IReadOnlyList<ProductToken>> _getTokensTask;
 
@@ -134,7 +136,10 @@ public class NewUserWizardQuadaDorLoginHelper : INotifyPropertyChanged, IDisposa
         _getTokensCts = null;
         _getTokensTask = null;
 
-        Tokens = null;
+        lock (_tokensLock)
+        {
+            Tokens = null;
+        }
     }
     private async Task<IReadOnlyList<ProductToken>> GetAccountTokensInternalAsync(CancellationToken ct)
     {
@@ -154,9 +159,17 @@ public class NewUserWizardQuadaDorLoginHelper : INotifyPropertyChanged, IDisposa
 
         var getTokensResult = await QuadaDor.TryOperation(() => tokenServer.GetProductTokensAsync(_appName, _hardwareId, ct));
         // A failed request leaves Tokens null, as when signed out.
-        Tokens = getTokensResult.Success ? getTokensResult.Value : null;
+        lock (_tokensLock)
+        {
+            if (ct.IsCancellationRequested)
+            {
+                return null;
+            }
 
-        return Tokens;
+            Tokens = getTokensResult.Success ? getTokensResult.Value : null;
+
+            return Tokens;
+        }
     }
 
     private Task<string> GetUserToken(CancellationToken ct)
