@@ -271,11 +271,16 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
     /// <returns>The sync image, or null when the package has no sync indicator.</returns>
     public IBritezaImage? GetSyncImage(PackageInfoItem packageInfoItem)
     {
-        // The cache is null until the page-set fetch has succeeded. After that, every item gets an
-        // indicator.
+        // The cache is null until the page-set fetch has succeeded. After that, every sync-enabled
+        // item gets an indicator.
         if (_syncPermissionsForOwnedPageSets == null)
         {
             return null; // No cache, hide indicator for all items
+        }
+
+        if (!packageInfoItem.SyncEnabled)
+        {
+            return null;
         }
 
         if (packageInfoItem.SyncEnabled && !packageInfoItem.IsSyncOwner)
@@ -350,9 +355,20 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
     }
 
     /// <summary>
+    /// Starts the package fetch again if CancelFetch stopped it before it was done.
+    /// </summary>
+    public void ResumeFetch()
+    {
+        if (_cancellationTokenSource == null && DownloadablePackageStatus != DownloadableItemFetchState.Done)
+        {
+            PopulateDownloadablePackagesAsync().FireAndForget(_logger);
+        }
+    }
+
+    /// <summary>
     /// Fetches in order: backups, page sets, sync permissions, share requests. Any failure stops
     /// the chain, shows the connection error and subscribes once for a retry when the connection
-    /// returns.
+    /// returns; a cancelled fetch just stops.
     /// </summary>
     private async Task PopulateDownloadablePackagesAsync()
     {
@@ -377,6 +393,11 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
         OperationResult<IReadOnlyList<DownloadablePackageInfo>> userBackupResult = await _importService.GetDownloadableUserBackupsAsync(cancellationToken);
         if (!userBackupResult.Success)
         {
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return;
+            }
+
             DownloadablePackageStatus = DownloadableItemFetchState.NoConnection;
             _connectionService.StatusChanged += OnWebConnectionStatusChanged;
             return;
@@ -389,6 +410,11 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
         OperationResult<IReadOnlyList<DownloadablePackageInfo>> getPageSetsResult = await _importService.GetDownloadablePageSetsAsync(cancellationToken);
         if (!getPageSetsResult.Success)
         {
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return;
+            }
+
             DownloadablePackageStatus = DownloadableItemFetchState.NoConnection;
             _connectionService.StatusChanged += OnWebConnectionStatusChanged;
             return;
@@ -397,12 +423,10 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
         await BuildSyncPermissionsCache(getPageSetsResult.Value, cancellationToken);
 
         // BuildSyncPermissionsCache returns normally whatever its lookups return, so cancellation
-        // during those lookups is caught here. It is then treated like a lost connection, and the
-        // fetch waits for a reconnect.
+        // during those lookups is caught here. The fetch then stops and leaves the status and any
+        // retry to whatever cancelled it.
         if (cancellationToken.IsCancellationRequested)
         {
-            DownloadablePackageStatus = DownloadableItemFetchState.NoConnection;
-            _connectionService.StatusChanged += OnWebConnectionStatusChanged;
             return;
         }
 
@@ -413,6 +437,11 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
         OperationResult<IReadOnlyList<ShareRequest>> shareRequestsResult = await _importService.GetShareRequestsAsync(ImportExportType.PageSet, cancellationToken);
         if (!shareRequestsResult.Success)
         {
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return;
+            }
+
             DownloadablePackageStatus = DownloadableItemFetchState.NoConnection;
             _connectionService.StatusChanged += OnWebConnectionStatusChanged;
             return;

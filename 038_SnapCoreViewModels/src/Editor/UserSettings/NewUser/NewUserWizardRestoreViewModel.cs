@@ -249,6 +249,14 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
             }
         }
 
+        public override void OnNavigatingTo()
+        {
+            base.OnNavigatingTo();
+
+            // A fetch that OnNavigatingFrom cancelled starts again when the page is shown.
+            PackagePickerViewModel?.ResumeFetch();
+        }
+
         protected override void UnconventionalDispose(bool disposing)
         {
             if (disposing)
