@@ -134,8 +134,8 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
         }
 
         /// <summary>
-        /// Picking a local file moves straight to the next page. Next is reset to false afterwards,
-        /// so the button stays disabled whether the file was picked or cleared.
+        /// Picking a local file moves straight to the next page. Next is recomputed afterwards,
+        /// so the button stays enabled while either source has a selection.
         /// </summary>
         public Func<Stream> LocalRestoreStreamProvider
         {
@@ -161,7 +161,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     _goToNextPage?.Execute();
                 }
 
-                NextEnabled = false;
+                NextEnabled = PackagePickerViewModel?.SelectedPackage != null || _localRestoreStreamProvider != null;
             }
         }
 
