@@ -69,6 +69,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
             : this(voiceEngineProduct, isLicensed, onBuySelected, onSelected)
         {
             InstalledVoiceInfo = voiceInfo;
+            IsNativeEngine = isNativeEngine;
             LanguageFlag =
                 ResourceHelper.GetImageForLanguageCode(
                     voiceInfo.Language, voiceInfo.DisplayName, voiceInfo.EngineUid);
@@ -80,6 +81,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
             : this(voiceEngineProduct, isLicensed, onBuySelected, onSelected)
         {
             DownloadableVoiceInfo = voiceInfo;
+            IsNativeEngine = isNativeEngine;
             LanguageFlag =
                 ResourceHelper.GetImageForLanguageCode(
                     voiceInfo.LanguageCode, voiceInfo.DisplayName, voiceInfo.EngineId);
