@@ -489,7 +489,7 @@ public class NewUserWizardVoiceTableViewModel : PropertyViewModel<NewUserWizardV
             ShowDownloadableVoices(_allDownloadableVoices);
             _onDownloadStateChanged?.Invoke(DownloadableItemFetchState.Done);
         }
-        else
+        else if (!cancellationToken.IsCancellationRequested)
         {
             _onDownloadStateChanged?.Invoke(DownloadableItemFetchState.NoConnection);
             // The handler is subscribed only after a failed fetch. It removes itself before
