@@ -956,7 +956,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
                 Strings.Logout :
                 Strings.Login;
 
-            RaisePropertyChanged(nameof(UpdateLoginStatus));
+            RaisePropertyChanged(nameof(QuadaDorEmailText));
         }
 
         private async void OnToggleQuadaDorLogin()
