@@ -229,7 +229,7 @@ public static class GuidedWalkthroughOverlayHelper
             {
                 if (startPoint.Y < endPoint.Y)
                 {
-                    controlPoint = new BritezaPoint(endPoint.X, startPoint.Y);
+                    controlPoint = new BritezaPoint(startPoint.X, endPoint.Y);
                 }
                 else
                 {
