@@ -129,7 +129,7 @@ public class ScanGroupEditorPageOverlayViewModel : SnapViewModelBase, IDisposabl
     /// </summary>
     public BritezaRect StayInGroupIconBoundsForGridPosition(GridPosition gridPosition, float screenHeight) {
         BritezaRect rectForGridPosition =
-            SnapLayout.GridPageLayoutValues.RectForGridPosition(gridPosition, GridSpan.Unit, SnapLayout.PageSetGridDimension.Rows,
+            SnapLayout.GridPageLayoutValues.RectForGridPosition(gridPosition, GridSpan.Unit, SnapLayout.GridPageGridDimension.Rows,
                                                                 screenHeight);
         return new(rectForGridPosition.Left + SnapLayout.Margin / 2f, rectForGridPosition.Top  + SnapLayout.Margin / 2f,
                    rectForGridPosition.Width / StayInGroupOverlaySizeFactor,
