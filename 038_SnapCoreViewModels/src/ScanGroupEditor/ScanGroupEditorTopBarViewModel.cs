@@ -54,7 +54,7 @@ public class ScanGroupEditorTopBarViewModel : SnapViewModelBase, ILocalizable, I
     /// <summary>
     ///     Stores the background color.
     /// </summary>
-    private BritezaColor _backgroundColor;
+    private BritezaColor _backgroundColor = BritezaColors.Space;
 
     /// <summary>
     ///     Stores the done label text.
