@@ -1633,7 +1633,14 @@ namespace Snap.Core.ViewModels.Sync
             // The page set is closed before its file is overwritten, then reopened from the same
             // path with the saved mode.
             CloseCurrentPageSet();
-            _fileStore.TryCopy(restorePointFilePath, _pageSetPath, true);
+            if (!_fileStore.TryCopy(restorePointFilePath, _pageSetPath, true))
+            {
+                CreateAndSetNewPageSet(_pageSetPath);
+                selectionRestorePointInfo.RestoreInProgress = false;
+                ErrorMessage = Strings.RestoreFailed;
+                SyncActionInProgress = SyncActionInProgress.None;
+                return;
+            }
 
             CreateAndSetNewPageSet(_pageSetPath);
 
