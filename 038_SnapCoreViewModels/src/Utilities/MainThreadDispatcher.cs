@@ -69,11 +69,11 @@ namespace Snap.Core.ViewModels.Utilities
                                maskExceptions);
             }
 
-            // Off the main thread, the returned task finishes once the action has produced its
-            // task, not when that task completes. With maskExceptions false, an exception faults
-            // that task instead of reaching the caller.
+            // Off the main thread, the returned task finishes when the action's task completes.
+            // With maskExceptions false, an exception faults the returned task instead of
+            // reaching the caller.
             return _dispatcher.StartNew(() => Execute(action,
-                                                      maskExceptions));
+                                                      maskExceptions)).Unwrap();
         }
 
         /// <summary>
