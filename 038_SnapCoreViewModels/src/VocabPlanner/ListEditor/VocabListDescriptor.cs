@@ -114,9 +114,9 @@ namespace Snap.Core.ViewModels.VocabPlanner.ListEditor
             using (var sr = new StreamReader(_vocabListFileStreamProvider()))
             {
                 // Splitting on '\n' and then trimming also removes the '\r' of CRLF endings:
-                // "cat\r\ndog\r\n" yields ["cat", "dog"]. A line of only spaces passes the empty
-                // check and becomes "".
-                var words = sr.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToArray();
+                // "cat\r\ndog\r\n" yields ["cat", "dog"]. A line that is empty after trimming is
+                // dropped.
+                var words = sr.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).Where(s => s.Length > 0).ToArray();
                 return EntityModel.VocabList.Factory(_pageSet, Name, words, false);
             }
         }
