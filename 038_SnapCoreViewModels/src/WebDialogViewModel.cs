@@ -24,6 +24,7 @@ namespace Snap.Core.ViewModels.Common
         {
             _titleKey = titleKey;
             Uri = uri;
+            OkCommand = new MvxCommand(() => Close(ModalResult.Ok));
             Localize();
         }
 
