@@ -281,7 +281,10 @@ namespace Snap.Core.ViewModels.Whiteboards
                     // Rebuilt from the editor. The new selection replaces the old one, detaching
                     // the old board's handlers.
                     Whiteboards.Clear();
-                    PopulateWhiteboardItems();
+                    if (_editor.Whiteboards.Count > 0)
+                    {
+                        PopulateWhiteboardItems();
+                    }
                     break;
             }
         }
