@@ -617,7 +617,7 @@ namespace Snap.Core.ViewModels.Whiteboards
                 }
             }
 
-            bool showCameraPermissionDialog = WhiteboardImageChooserViewModel.ShowCameraPermissionDialog;
+            bool showCameraPermissionDialog = WhiteboardImageChooserViewModel?.ShowCameraPermissionDialog ?? false;
 
             WhiteboardImageChooserViewModel = null;
 
