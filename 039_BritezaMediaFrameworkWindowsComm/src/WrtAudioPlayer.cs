@@ -149,7 +149,7 @@ public class WrtAudioPlayer : IAudioPlayer
 
     private void Dispose(bool disposing)
     {
-        if (disposing)
+        if (disposing && _mediaPlayer != null)
         {
             Stop();
 
@@ -191,7 +191,17 @@ public class WrtAudioPlayer : IAudioPlayer
     {
         await SetAudioPlaybackDevice(playbackDeviceId);
 
-        StorageFile file = await StorageFile.GetFileFromPathAsync(filename);
+        StorageFile file;
+        try
+        {
+            file = await StorageFile.GetFileFromPathAsync(filename);
+        }
+        catch (Exception)
+        {
+            // The player stays stopped when the file cannot be opened.
+            return;
+        }
+
         _mediaPlayer.Source = MediaSource.CreateFromStorageFile(file);
         _mediaPlayer.Play();
     }
