@@ -600,7 +600,7 @@ namespace Briteza.LanguageModel.English
             {
                 return null;
             }
-            if (!ShouldBePrecededByAnRatherThanA(indirectObjectText))
+            if (!ShouldBePrecededByAnRatherThanA(TokenNormalizer.Normalize(indirectObjectText)))
             {
                 return null;
             }
