@@ -436,7 +436,7 @@ namespace Charity
             if (UsingKeys)
                 TagBoss.Instance.LoadKeysFromBinary(br, Version);
 
-            SenseList.Capacity = SenseCount;
+            SenseList.Capacity = SenseList.Count + SenseCount;
 
             //--------------------------------------------------------
 

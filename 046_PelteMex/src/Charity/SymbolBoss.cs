@@ -405,7 +405,7 @@ namespace Charity
             TagBoss.Instance.ClearKeyDictionary();
             if (usingKeys)
                 TagBoss.Instance.LoadKeysFromBinary(br, version);
-            SymbolList.Capacity = count;
+            SymbolList.Capacity = SymbolList.Count + count;
             for (int index = 0; index < count; ++index)
             {
                 Symbol symbol = new Symbol(0);
