@@ -529,6 +529,9 @@ namespace PelteMex.AtlasCore.NetStandard.LWData
 		/// </summary>
 		public void AddRecentProjects(RecentFileList recentTemplates)
 		{
+			if (_recentProjectsFolder == null)
+				_recentProjectsFolder = new DataFolder("Recent");
+
 			foreach(string project in recentTemplates)
 			{
 				MpsManager mpManager = new MpsManager();
