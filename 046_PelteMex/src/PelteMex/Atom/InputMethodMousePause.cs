@@ -163,7 +163,10 @@ namespace PelteMex.Atom
             // Requires an earlier mouse move, because _mouseArgs supplies the coordinates. With no
             // current item, DoSelection returns without selecting.
             if ((eBtn == SysButton.ScanSelect1) && (_selType == MousePauseSelectType.ExternalSwitch))
-                DoSelection(_curItem, new MouseEventArgs(MouseButtons.Left, 0, _mouseArgs.X, _mouseArgs.Y, 0));
+            {
+                if (_mouseArgs != null)
+                    DoSelection(_curItem, new MouseEventArgs(MouseButtons.Left, 0, _mouseArgs.X, _mouseArgs.Y, 0));
+            }
             else
                 base.OnSysButtonDown(eBtn);
         }
