@@ -1454,12 +1454,12 @@ namespace PelteMex.Atom
 				currentPage = null;
 				foreach (IScreenModelItem item in _screenModel)
 				{
-					Page page = item.TargetAtom.PageOf();
+					Page page = item.TargetAtom?.PageOf();
 
 					// Have to divide up scan model pages?
 					if (page != currentPage)
 					{
-						if (page.GroupScanType == GroupScanType.Custom)
+						if (page != null && page.GroupScanType == GroupScanType.Custom)
 						{
 							// Separate scanning model for custom arranged page
 							customPageScanItem = new PageScanItem(page, 0);
