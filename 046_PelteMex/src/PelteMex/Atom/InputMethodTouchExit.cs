@@ -104,6 +104,7 @@ namespace PelteMex.Atom
 				
             if (_holdTime > 0)
             {
+                _okToSelect = false;
                 _clickStart = Environment.TickCount;
 				
                 return;
@@ -204,6 +205,7 @@ namespace PelteMex.Atom
 				if (_curItem != null &&
 					curTime - _releaseStart >= _releaseTime)
 				{
+					_releaseStart = RESET_VAL;
 					DoSelection(_curItem, _curArgs);
 				}
 
