@@ -56,7 +56,7 @@ namespace PelteMex.Atom
 
         public override AtomImage BackgroundAtomImage
         {
-            get { return _previewImage; }
+            get { return PreviewImage; }
         }
 
         /// <summary>
