@@ -302,8 +302,8 @@ public class LanguageBoss : ISearchable
 
 	/// <summary>
 	/// The setting is a "|"-separated list of entries, each with an optional "0-" or "1-" flag. An
-	/// entry without a flag counts as enabled. Each key is the name with "Library:" put in front,
-	/// and the first occurrence of a key wins.
+	/// entry without a flag counts as enabled. Each key is the name with "Library:" put in front
+	/// unless it already starts with it, and the first occurrence of a key wins.
 	/// </summary>
 	public Dictionary<string, bool> GetLibrarySettings()
 	{ 
@@ -315,7 +315,7 @@ public class LanguageBoss : ISearchable
 			bool flagExists = System.Text.RegularExpressions.Regex.IsMatch(bit, "^[01]-");
 			string key = flagExists ? bit.Substring(2) : bit;
 			bool flag = !flagExists || bit[0] == '1';
-			string key2 = "Library:" + key;
+			string key2 = key.StartsWith("Library:") ? key : "Library:" + key;
 
 			if (!resultList.ContainsKey(key2)) {
 				resultList.Add(key2, flag);
@@ -616,7 +616,7 @@ public class LanguageBoss : ISearchable
 		foreach (var s in compositeNameList) {
 			bool foundFlag = false;
 			
-			foreach (var globalS in _globalLibraryCompositeNameList) {
+			foreach (var globalS in _globalLibraryCompositeNameList ?? new List<string>()) {
 				if (globalS == s || s.StartsWith(globalS)) {
 					foundFlag = true;
 					break;
@@ -1083,8 +1083,10 @@ public class LanguageBoss : ISearchable
 		// Tags are written without keys. The caller's setting is restored in finally.
 		bool useKeys = Charity.TagBoss.UseKeysForBinary;
 		Charity.TagBoss.UseKeysForBinary = false;
-		FileStream stream = File.Create(path);
+		string tempPath = path + ".tmp";
+		FileStream stream = File.Create(tempPath);
 		BinaryWriter writer = new BinaryWriter(stream);
+		bool savedFlag = false;
 
 		try {
 			writer.Write(version);
@@ -1207,11 +1209,19 @@ public class LanguageBoss : ISearchable
 				}
 			}
 			writer.Write(0);
-		} catch {
+			savedFlag = true;
+		} catch (Exception ex) {
+			Console.WriteLine("Language changes not saved: {0}", ex.Message);
 		} finally {
 			writer.Close();
 			stream.Close();
 			Charity.TagBoss.UseKeysForBinary = useKeys;
+		}
+		// The previous file is replaced only after a complete write.
+		if (savedFlag) {
+			File.Move(tempPath, path, true);
+		} else {
+			File.Delete(tempPath);
 		}
 	}
 
