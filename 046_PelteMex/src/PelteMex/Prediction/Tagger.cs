@@ -301,7 +301,7 @@ namespace PelteMex.Prediction
 				{
 					if (_matchCounts[node.ID] > 0)
 					{
-						normalizer = (double)pile.TotalHitCount / (double)_matchCounts[node.ID];
+						normalizer = (double)node.HitCount / (double)_matchCounts[node.ID];
 					}
 					else
 					{
@@ -450,7 +450,7 @@ namespace PelteMex.Prediction
 
             score = 1.0;
             _probabilityTotal = 0;
-            isFinished = true;
+            isFinished = false;
             for (int entryIndex = 0; entryIndex < classBest.EntryCount && isFinished == false; entryIndex++)
             {
                 BestEntry entry = classBest.EntryList[entryIndex];
@@ -564,7 +564,7 @@ namespace PelteMex.Prediction
                     {
                         // At this point, it can't be the same for every word in the pile
 
-                        if (j == wordPile.NodeCount)
+                        if (j < wordPile.NodeCount)
                         {
                             throw new Exception("This is bad.");
                         }
@@ -928,7 +928,7 @@ namespace PelteMex.Prediction
                     for (int n = 0; n < _fullDepth; n++)
                     {
                         double denominator = 1.0 / _fullProbabilitySums[n];
-                        for (int j = 0; j < _classCounts[n]; j++)
+                        for (int j = 0; j < _runningCounts[n]; j++)
                         {
                             _fullProbabilities[n][j] *= denominator;
                         }
