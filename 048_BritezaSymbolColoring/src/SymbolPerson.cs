@@ -94,7 +94,7 @@ namespace Briteza.SymbolColoring
             if (Colors.Count != other.Colors.Count)
                 return false;
 
-            if (!Colors.SequenceEqual(other.Colors))
+            if (!Colors.Zip(other.Colors, (a, b) => a?.Equals(b) ?? b is null).All(e => e))
                 return false;
 
             return true;
