@@ -32,7 +32,7 @@ namespace Snap.Windows.Adapter.Client.Impl
                 // The server executable is expected in the application's base directory.
                 var serverPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Snap.Windows.Adapter.Server.exe");
 
-                _serverProcess = new Process
+                var process = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -42,7 +42,8 @@ namespace Snap.Windows.Adapter.Client.Impl
                     }
                 };
 
-                _serverProcess.Start();
+                process.Start();
+                _serverProcess = process;
                 _logger?.Info($"Started adapter server process with PID {_serverProcess.Id}");
             }
             catch (Exception ex)
