@@ -17,7 +17,7 @@ namespace Snap.Windows.Adapter.Client.Impl
         private const string PipeName = "Snap.Windows.Adapter.Service";
         private readonly IAdapterServiceCallback _callback;
         private readonly ConcurrentDictionary<Guid, TaskCompletionSource<AdapterMessage>> _pendingRequests;
-        private readonly CancellationTokenSource _cancellationTokenSource;
+        private CancellationTokenSource _cancellationTokenSource;
         private readonly IAdapterServiceClientLogger _logger;
 
         private NamedPipeClientStream _pipe;
@@ -56,6 +56,10 @@ namespace Snap.Windows.Adapter.Client.Impl
                 if (_pipe.IsConnected)
                 {
                     // A single reader loop owns all reads from the pipe.
+                    if (_cancellationTokenSource.IsCancellationRequested)
+                    {
+                        _cancellationTokenSource = new CancellationTokenSource();
+                    }
                     _readTask = Task.Run(ReadMessages, _cancellationTokenSource.Token);
                     return true;
                 }
@@ -181,6 +185,12 @@ namespace Snap.Windows.Adapter.Client.Impl
             {
                 // Any other read error is logged and ends the loop.
                 _logger.Error(ex, "Error reading messages from named pipe");
+            }
+
+            // Callers still awaiting a reply get an exception once the reader stops.
+            foreach (var kvp in _pendingRequests)
+            {
+                kvp.Value.TrySetException(new InvalidOperationException("Connection lost"));
             }
         }
 
