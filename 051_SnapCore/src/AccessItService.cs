@@ -627,7 +627,7 @@ namespace Snap.Core
                     return true;
                 }
 
-                _logger.LogInformation("Attempting to connect to known device was unsuccessful");
+                _logger?.LogInformation("Attempting to connect to known device was unsuccessful");
 
                 // since this isn't null, it isn't connected, so disconnect to reset resources
                 // the scanner doesn't work without disconnecting first
@@ -680,10 +680,16 @@ namespace Snap.Core
                 // once. This keeps them from disconnecting or re-querying while the user is
                 // choosing a device.
                 _waitingForDevice = true;
-                var device = await Delegate.QueryForDevice(_deviceScanner);
-                _lastQueryForDeviceTime = DateTime.Now;
-                _waitingForDevice = false;
-                return device;
+                try
+                {
+                    var device = await Delegate.QueryForDevice(_deviceScanner);
+                    _lastQueryForDeviceTime = DateTime.Now;
+                    return device;
+                }
+                finally
+                {
+                    _waitingForDevice = false;
+                }
             }
             catch (AccessItBluetoothLeUnavailbleException)
             {
@@ -718,6 +724,8 @@ namespace Snap.Core
                 catch (AccessItBluetoothLeUnavailbleException)
                 {
                     Delegate?.Notify(AccessItNotification.BluetoothNotAvailable);
+
+                    return false;
                 }
                 catch (AccessItConnectionFailureException connEx)
                 {
