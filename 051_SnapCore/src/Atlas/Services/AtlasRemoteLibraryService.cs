@@ -174,6 +174,7 @@ namespace Snap.Core.Atlas.Services
             {
                 if (!await EnsurePrepared(null, cancellationToken))
                 {
+                    callback?.OnOperationCompleted(false, new AtlasLibraryException($"Error attempting to download activity {activityToDownloadId}"));
                     return;
                 }
 
