@@ -259,12 +259,15 @@ namespace Snap.Core.Commands
             {
                 case GazeSelectionActivationMethod.Dwell:
                     userSettings.GazeSelectionDwellTime = accessTimeMs;
+                    userSettings.Save(bSaveChildren: true);
                     break;
                 case GazeSelectionActivationMethod.Switch:
                     userSettings.GazeSelectionSwitchPressDuration = accessTimeMs;
+                    userSettings.Save(bSaveChildren: true);
                     break;
                 case GazeSelectionActivationMethod.Blink:
                     userSettings.GazeSelectionMinBlinkTime = accessTimeMs;
+                    userSettings.Save(bSaveChildren: true);
                     break;
             }
         }
