@@ -666,7 +666,7 @@ namespace Snap.Core.Common
 		/// <summary>
 		/// GreyEditorBackground - for Whiteboard editor background color 
 		/// </summary>
-		public static BritezaColor GreyEditorBackground { get; } = Instance.Get(() => new BritezaColor(0xEBEBF1), nameof(GreyEditorBackground));
+		public static BritezaColor GreyEditorBackground { get; } = Instance.Get(() => new BritezaColor(0xFFEBEBF1), nameof(GreyEditorBackground));
 
 		/// <summary>
 		/// DimmedButtonOverlay - #80BFBFBF
