@@ -122,7 +122,11 @@ namespace Snap.Core.Common
 		{
 			// With qualifier "IMG" the result is "IMG:" plus 28 Base64 characters, 32 in all. The
 			// hash part may contain '+' and '/', and it ends in one '='.
-			var hash = Convert.ToBase64String(Sha1Hasher.ComputeHash(data));
+			string hash;
+			lock (Sha1Hasher)
+			{
+				hash = Convert.ToBase64String(Sha1Hasher.ComputeHash(data));
+			}
 			return qualifier + ":" + hash;
 		}
 

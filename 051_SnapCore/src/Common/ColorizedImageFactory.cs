@@ -67,7 +67,11 @@ namespace Snap.Core.Common
                     identifierBytes.AddRange(BitConverter.GetBytes(kv.Value.Rgb));
                 }
 
-                var hash = Convert.ToBase64String(Sha1Hasher.ComputeHash(identifierBytes.ToArray()));
+                string hash;
+                lock (Sha1Hasher)
+                {
+                    hash = Convert.ToBase64String(Sha1Hasher.ComputeHash(identifierBytes.ToArray()));
+                }
                 return $"CLR:{hash}";
             }
 
