@@ -15,6 +15,10 @@ namespace Snap.Core.Common
 
             beginningOfWeek = beginningOfWeek.AddDays((int) firstDayOfWeek);
 
+            // If that lands after the input date, the week began seven days earlier.
+            if (beginningOfWeek > dateTime.Date)
+                beginningOfWeek = beginningOfWeek.AddDays(-7);
+
             return beginningOfWeek;
         }
 
