@@ -161,8 +161,15 @@ namespace Snap.Core.Common
                     AddEmptyRows(nRowsToAdd);
 
                 if (_rows[toPosition.Row][toPosition.Column] != null)
+                {
+                    // Put every item back where it came from before failing.
+                    foreach (var addedPosition in positionsToAdd)
+                        DoRemove(addedPosition);
+                    for (var i = 0; i < items.Count; i++)
+                        DoAdd(items[i], positionsToRemove[i]);
                     throw new InvalidOperationException(
                         $"Can't move item to occupied position at Column={toPosition.Column} Row={toPosition.Row}");
+                }
 
                 // The nth target receives the item taken from the nth source.
                 DoAdd(items[positionsToAdd.Count], toPosition);
