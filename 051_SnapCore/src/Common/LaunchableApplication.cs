@@ -36,7 +36,7 @@ namespace Snap.Core.Common
         /// </param>
         protected LaunchableApplication(string commandLine, bool allowOnClosedDevice)
         {
-            // Both values are set only by constructors; CommandLine can later change only through
+            // Both values are set by constructors; they can later change only through
             // DeepCopyParameters.
             CommandLine = commandLine;
             AllowOnClosedDevice = allowOnClosedDevice;
@@ -58,7 +58,7 @@ namespace Snap.Core.Common
         ///     True if the application may be launched when the device is closed; otherwise, false.
         /// </summary>
         [JsonIgnore]
-        public bool AllowOnClosedDevice { get; }
+        public bool AllowOnClosedDevice { get; private set; }
 
         /// <summary>
         ///     The uri that will launch the application.
@@ -158,9 +158,8 @@ namespace Snap.Core.Common
         public LaunchableApplication DeepCopy()
         {
             // The runtime type needs a public parameterless constructor, or
-            // Activator.CreateInstance throws. AllowOnClosedDevice is get-only and not copied, so
-            // the copy keeps what that constructor sets: false for LaunchableCustomApplication,
-            // true for LaunchableShortcutsApplication.
+            // Activator.CreateInstance throws. AllowOnClosedDevice is then copied from this
+            // instance by DeepCopyParameters, along with CommandLine.
             LaunchableApplication dstLaunchableApplication = Activator.CreateInstance(GetType()) as LaunchableApplication;
             if (dstLaunchableApplication == null)
             {
@@ -188,6 +187,7 @@ namespace Snap.Core.Common
                 return;
             }
 
+            destination.AllowOnClosedDevice = AllowOnClosedDevice;
             destination.CommandLine = CommandLine;
         }
 
