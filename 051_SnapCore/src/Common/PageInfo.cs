@@ -158,7 +158,7 @@ namespace Snap.Core.Common
 
         /// <summary>
         /// Built on first read from the current color id and serialized colors, then kept for later
-        /// reads.
+        /// reads until either changes.
         /// </summary>
         private IColorReplacementInfoProvider ImageColorProvider
         {
@@ -260,6 +260,7 @@ namespace Snap.Core.Common
                     return;
 
                 _symbolColorDataId = value;
+                _imageColorProvider = null;
 
                 OnPropertyChanged(nameof(ImageColorProvider));
                 OnPropertyChanged(nameof(PageImage));
@@ -276,6 +277,7 @@ namespace Snap.Core.Common
                     return;
 
                 _serializedSymbolPersonColors = value;
+                _imageColorProvider = null;
 
                 OnPropertyChanged(nameof(ImageColorProvider));
                 OnPropertyChanged(nameof(PageImage));
