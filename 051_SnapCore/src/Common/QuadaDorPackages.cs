@@ -97,9 +97,10 @@ namespace Snap.Core.Common
 		{
 			Title = title;
 			ThumbnailUriString = thumbnailUriString;
-			// Unlike the other types, there is no empty check here, so a null or malformed
-			// thumbnail throws while deserializing.
-			ThumbnailUri = new Uri(thumbnailUriString);
+			// An empty or missing thumbnail leaves ThumbnailUri null, while a malformed one
+			// throws while deserializing.
+			if(!string.IsNullOrEmpty(ThumbnailUriString))
+				ThumbnailUri = new Uri(thumbnailUriString);
 		}
 
 		public string Title { get; }
