@@ -24,11 +24,15 @@ namespace Snap.Core.Common {
           var check = connection.Platform.SQLiteApi.Prepare2(connection.Handle, quickCheck);
           if (check != null) {
             try {
-              while (connection.Platform.SQLiteApi.Step(check) == Result.Row) {
+              Result step;
+              while ((step = connection.Platform.SQLiteApi.Step(check)) == Result.Row) {
                 var text = connection.Platform.SQLiteApi.ColumnText16(check, 0);
                 if (!string.Equals(text, "ok", StringComparison.OrdinalIgnoreCase)) {
                   return false;
                 }
+              }
+              if (step != Result.Done) {
+                return false;
               }
             } finally {
               // Runs on the early return too, so the statement is always released before the
