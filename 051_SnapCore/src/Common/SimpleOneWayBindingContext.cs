@@ -100,7 +100,8 @@ namespace Snap.Core.Common
         }
 
         /// <summary>
-        /// Only the named property is pushed. Names with no binding are ignored by the description.
+        /// Only the named property is pushed, or all of them for a null name. Names with no binding
+        /// are ignored by the description.
         /// </summary>
         private void OnSourcePropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {

@@ -62,6 +62,12 @@ namespace Snap.Core.Common
         /// <param name="sourcePropertyName">The name of the changed source property</param>
         public void UpdateProperty(TTarget target, TSource source, string sourcePropertyName)
         {
+            if (sourcePropertyName == null)
+            {
+                UpdateAll(target, source);
+                return;
+            }
+
             // Does nothing when either object is null or the name has no binding. Lookup is
             // ordinal and case-sensitive.
             if (target != null && source != null &&
