@@ -93,6 +93,10 @@ namespace Snap.Core.ContentGeneration.Impl
 	        else if (pageInAttributes.Contains(PageAttribute.ReplicateFinalRow))
 	        {
 	            var positionsOnScreenNPlusOne = SnapContentTagUtils.FilterPositionsByFinalRow(btnsPositionsSameTag, PageLayoutIn).ToList();
+	            if (!positionsOnScreenNPlusOne.Any())
+	            {
+	                yield break;
+	            }
 	            while (true)
 	            {
 	                // Each pass moves the positions one row down, using the input layout's
@@ -110,6 +114,10 @@ namespace Snap.Core.ContentGeneration.Impl
 	        else if (pageInAttributes.Contains(PageAttribute.ReplicateFinalCol))
 	        {
 	            var positionsOnScreenNPlusOne = SnapContentTagUtils.FilterPositionsByFinalCol(btnsPositionsSameTag, PageLayoutIn).ToList();
+	            if (!positionsOnScreenNPlusOne.Any())
+	            {
+	                yield break;
+	            }
 	            while (true)
 	            {
 	                var startingPositions = new List<GridPosition>(positionsOnScreenNPlusOne);
@@ -138,9 +146,10 @@ namespace Snap.Core.ContentGeneration.Impl
 	    static IEnumerable<GridPosition> ExpandPosition(GridPosition initialPosition, IContentTag btnInTag, List<Enum> pageAttributes,  PageLayout layoutOut, PageLayout layoutTemplate, bool bStartAtFirstEmpty = false)
 	    {
 	        var btnAttributes = SnapTagBase.GetContentAttributeEnums(btnInTag.TagAttributes, typeof(BtnAttribute)).ToList();
-	        if (!btnAttributes.Any())
+	        if (!btnAttributes.Any() && !pageAttributes.Contains(PageAttribute.ReplicateFinalRow) && !pageAttributes.Contains(PageAttribute.ReplicateFinalCol))
 	        {
 	            yield return new GridPosition(initialPosition.Column, initialPosition.Row); //same button in output
+	            yield break;
 	        }
 	        // ReplicateFinalRow expands like a column fill, and ReplicateFinalCol (below) like a
 	        // row fill.
