@@ -60,14 +60,14 @@ namespace Snap.Core.ContentGeneration.Impl
                 // following links.
                 pageSetTemplate.Execute(dbTemplate => PageSetGetIdTaggedPages(pageSetTemplate, _tagHelper, TemplatesForLclIds, dbTemplate));
 
-                SafePopulatePage(Provider?.RootNode, pageSetTemplate.Dashboard, pageSetOut.Dashboard);
-
                 // The home page is registered as CreateOnce before population, so links back to it
                 // reuse the output home page. A null tag counts as not CreateOnce.
                 if (pageInTemplateHomePage.ContentTag?.Contains(PageAttribute.CreateOnce.ToString()) ?? false)
                 {
                     CreateOncePages[pageInTemplateHomePage.UniqueId] = pageOutHomePage.UniqueId;
                 }
+
+                SafePopulatePage(Provider?.RootNode, pageSetTemplate.Dashboard, pageSetOut.Dashboard);
 
                 SafePopulatePage(Provider?.RootNode, pageInTemplateHomePage, pageOutHomePage);
 
@@ -172,7 +172,9 @@ namespace Snap.Core.ContentGeneration.Impl
                     var reference = elementPlacement.Element as ElementReference;
                     if (reference != null)
                     {
-                        var btnIn = (Button)reference.Element;
+                        var btnIn = reference.Element as Button;
+                        if (btnIn == null)
+                            continue;
                         var templateButtonTagInfo = _tagHelper.DeserializeContentTag(btnIn.ContentTag);
                         var templateButtonAttributesEnumsSeen = SnapTagBase.GetContentAttributeEnums(templateButtonTagInfo.TagAttributes, typeof(BtnAttribute)).ToList();
 
@@ -443,8 +445,10 @@ namespace Snap.Core.ContentGeneration.Impl
                 // another visible one is found.
                 if (oldElementPlacement != null
                     && oldElementPlacement.Visible
-                    && !bReusePositionEnumerator)
-                    pageInTemplateButton = (Button)oldElementPlacement.Element;
+                    && !bReusePositionEnumerator
+                    && oldElementPlacement.Element is ElementReference oldReference
+                    && oldReference.Element is Button oldButton)
+                    pageInTemplateButton = oldButton;
 
                 // Positions are pulled until either the node stream or the position stream runs
                 // out. Only the last of them may occupy the down-navigation cell.
