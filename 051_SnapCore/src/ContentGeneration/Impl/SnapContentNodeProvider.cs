@@ -61,6 +61,10 @@ namespace Snap.Core.ContentGeneration.Impl
             if (buttonTag.ParentPath != null)
                 parentNode = FindIntendedNode(parentNode, buttonTag.ParentPath, cultureCode, provider);
 
+            // A parent path that names no node gives no nodes.
+            if (parentNode == null)
+                yield break;
+
             if (buttonTag is SnapTagCurrentNode)
             {
                 // Same culture: return the node unchanged. Otherwise requery its contents in the
@@ -263,7 +267,7 @@ namespace Snap.Core.ContentGeneration.Impl
                 parentNode = FindIntendedNode(node, tag.ParentPath, cultureCode, provider);
 
             if (tag is SnapTagParent)
-                return parentNode.ParentNode;
+                return parentNode?.ParentNode;
 
             if (tag is SnapTagCurrentNode)
                 return node;
