@@ -300,7 +300,7 @@ namespace Snap.Core.ContentGeneration.Impl
                     ? position
                     : current);
 
-            if (largestPos.Equals(default(GridPosition)))
+            if (largestPos.Equals(default(GridPosition)) && layout.ElementPlacements.Get(largestPos) == null)
             {
                 return new GridPosition(0, 0);
             }
