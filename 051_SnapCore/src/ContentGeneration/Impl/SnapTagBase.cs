@@ -256,7 +256,7 @@ namespace Snap.Core.ContentGeneration.Impl
             int endingDelimiterIndx = attributeString.LastIndexOf(closingDelimiter, StringComparison.Ordinal);
             // The parameters are the text between the first opening delimiter and the last closing
             // one, so a closing delimiter inside them stays part of the parameter text.
-            bool bHasParams = !((openingDelimiterIndx < 0) && (endingDelimiterIndx < 0));
+            bool bHasParams = (openingDelimiterIndx >= 0) && (endingDelimiterIndx > openingDelimiterIndx);
             string paramsString = string.Empty;
             if (bHasParams)
             {
