@@ -28,8 +28,14 @@ namespace Snap.Core.ContentGeneration.Impl
         /// <inheritdoc />
         public override IContentTag Factory(bool bCopySelf)
         {
-            // Always returns a fresh tag with no attributes; bCopySelf is not consulted here.
-            return new SnapTagParent();
+            // Copies attributes only when bCopySelf is true, and ParentPath is not carried over.
+            SnapTagParent retval = new SnapTagParent();
+            if (bCopySelf && TagAttributes != null)
+            {
+                retval.TagAttributes.AddRange(TagAttributes);
+            }
+
+            return retval;
         }
 
         /// <inheritdoc />
