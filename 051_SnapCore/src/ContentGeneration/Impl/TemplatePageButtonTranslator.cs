@@ -62,7 +62,7 @@ namespace Snap.Core.ContentGeneration.Impl
                     _page.__InternalAddElement(originalBtnCopy);
 
                     // Return it!
-                    btnOut = elem.GetAs<Button>();
+                    btnOut = originalBtnCopy.GetAs<Button>();
                     PassthruGenericButtons[btnIn.Id] = btnOut;
                 }
             }
