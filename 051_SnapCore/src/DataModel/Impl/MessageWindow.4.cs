@@ -120,12 +120,12 @@ namespace Snap.Core.DataModel.Impl
             }
 
             // Words popped from the first sentence that come before the symbol are put back as a
-            // sentence of their own, using the state the delegate returned. For example, with a
+            // sentence of their own, using their original language model. For example, with a
             // 3-word symbol and 5 popped words, 2 are re-appended and 3 remain.
             var precedingTokensCount = newTokensList.Count - symbolToken.Count;
             if (precedingTokensCount > 0)
             {
-                _sentences.Append(newTokensList.Take(precedingTokensCount), remainingSymbolState, true);
+                _sentences.Append(newTokensList.Take(precedingTokensCount), languageModel, true);
                 newTokensList.RemoveRange(0, precedingTokensCount);
             }
 
@@ -263,7 +263,7 @@ namespace Snap.Core.DataModel.Impl
                     // next sentence's first word.
                     trailingSentenceTokenIndex = sentenceIndex;
                     trailingWhitespaceTokenIndex = _sentences[trailingSentenceTokenIndex].Count - 1;
-                    if (sentenceIndex < _sentences.Count)
+                    if (sentenceIndex < _sentences.Count - 1)
                     {
                         leadingSentenceTokenIndex = sentenceIndex + 1;
                         leadingWhitespaceTokenIndex = 0;
@@ -295,7 +295,7 @@ namespace Snap.Core.DataModel.Impl
                     else
                     {
                         trailingWhitespaceTokenIndex = tokenIndex;
-                        if (tokenIndex < sentenceToken.Count)
+                        if (tokenIndex < sentenceToken.Count - 1)
                         {
                             leadingWhitespaceTokenIndex = tokenIndex + 1;
                         }
