@@ -469,7 +469,7 @@ namespace Snap.Core.DataModel.Impl
                         if (tokenLength > remainingCharacters)
                         {
                             // This token is longer than we need.  Just re-create it from the back part
-                            recentTokens.Add(languageModel.FactoryWordToken(token.Text.GetCharacters().Skip(tokenLength - remainingCharacters).Combine("")));
+                            recentTokens.Insert(0, languageModel.FactoryWordToken(token.Text.GetCharacters().Skip(tokenLength - remainingCharacters).Combine("")));
                             tokens.Insert(0, new SentenceToken(languageModel, recentTokens, false));
                             recentTokens.Clear();
                             break;
