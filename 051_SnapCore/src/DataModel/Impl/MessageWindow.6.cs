@@ -519,6 +519,13 @@ namespace Snap.Core.DataModel.Impl
                 return;
             }
 
+            if (!caretSbegin.HasValue)
+            {
+                // No caret position: the whole last sentence is the context and there is no partial word.
+                WordPredictionInfo = new WordPredictionInfo(sentence.Text.GetCharacters().Combine(""), string.Empty, sentence.LanguageModel.UnboundTokenSeparator);
+                return;
+            }
+
             var caretPosition = caretSbegin.Value;
             int insertionPoint = _caret.GetOrderedIndices().Item1;
 
