@@ -401,7 +401,7 @@ namespace Snap.Core.DataModel.Impl
             var position = codePointRange.Normalize();
 
             int normalizedIndex = position.Location;
-            int normalizedEnd   = position.Location + codePointRange.Length;
+            int normalizedEnd   = position.Location + position.Length;
 
             // Out-of-range positions are ignored without an exception; bounds are measured in code
             // points, not UTF-16 units.
