@@ -107,9 +107,10 @@ namespace Snap.Core.EntityModel
                 return;
             }
 
-            // Read once for all buttons; User must be non-null here.
-            var canBePaused = CanAccessMethodBePaused(OwnerPage.PageSet.User.AccessMethodType);
-            var amState = OwnerPage.PageSet.User.AccessMethodState;
+            // Read once for all buttons; without a user the disabled pause state is shown.
+            var user = OwnerPage.PageSet.User;
+            var canBePaused = user != null && CanAccessMethodBePaused(user.AccessMethodType);
+            var amState = user?.AccessMethodState ?? AccessMethodState.None;
             foreach (var button in ManagedButtons)
             {
                 // Buttons holding a PauseAccessMethod command act as toggles; all others only
