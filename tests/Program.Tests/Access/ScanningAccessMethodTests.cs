@@ -88,6 +88,18 @@ namespace Program.Tests.Access
         }
 
         [Fact]
+        public void AutoScan_SetToGoOnImmediately_KeepsScanningWhileSpeaking()
+        {
+            var scan = StartScan(ScanType.AutoScan);
+            Assert.Equal(AutoScanAfterSpeaking.Immediate, scan.AutoScanAfterSpeaking);
+
+            scan.OnScreenModelNotification(ScreenModelNotification.SpeechStarted, null);
+            _services.Tick();
+
+            Assert.Equal((HighlightState.None, HighlightState.Primary), (_a.LastState, _c.LastState));
+        }
+
+        [Fact]
         public void SwitchWhilePaused_OnlyResumesTheScan()
         {
             var scan = StartScan(ScanType.AutoScan);

@@ -45,6 +45,17 @@ namespace Program.Tests.AccessItWindows
                 Describe(events));
         }
 
+        [Theory]
+        [InlineData(AccessItKeyboardLayout.US_Qwerty)]
+        [InlineData(AccessItKeyboardLayout.UK_Qwerty)]
+        public void CurlyBraceIsTheSquareBracketKeyWithShift(AccessItKeyboardLayout layout)
+        {
+            var events = Converter.GetKeyboardEventsForLayout("[{", layout);
+
+            Assert.Equal(Describe(new[] { KeyboardEvent.LBrace + KeyboardEvent.Stroke, KeyboardEvent.LBrace + KeyboardEvent.LShift + KeyboardEvent.Stroke }),
+                Describe(events));
+        }
+
         [Fact]
         public void CharacterOutsideTheTableIsTypedAsAltCode()
         {

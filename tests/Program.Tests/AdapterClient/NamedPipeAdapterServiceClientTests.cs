@@ -53,6 +53,19 @@ namespace Program.Tests.AdapterClient
         }
 
         [Fact]
+        public async Task ServerDisconnect_FailsTheWaitingCall()
+        {
+            var server = NewServer();
+            using var client = await ConnectAsync(server);
+
+            var call = Task.Run(() => client.HardwareInfo_GetSerialNumber());
+            await ReadAsync(server);
+            server.Dispose();
+
+            await Assert.ThrowsAsync<AggregateException>(() => call.WaitAsync(Timeout));
+        }
+
+        [Fact]
         public async Task ServerEvent_IsRaisedOnTheClient()
         {
             using var server = NewServer();

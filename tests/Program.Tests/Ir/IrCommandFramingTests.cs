@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using Briteza.IrAbstractionComponent.Commands.GewaIr;
 using Briteza.IrAbstractionComponent.Commands.HbgIr;
 using Briteza.IrAbstractionComponent.Exceptions;
 using Briteza.IrAbstractionComponent.IrHandler;
@@ -90,6 +91,23 @@ namespace Program.Tests.Ir
                 await Assert.ThrowsAsync<UnexpectedReadDataException>(() => command.Execute());
             else
                 Assert.Equal(expected, await command.Execute());
+        }
+
+        [Fact]
+        public async Task GewaFirmwareReplyIsReadWithoutItsLineEnd()
+        {
+            var port = new FakeIrChipPort(frame => new[] { Encoding.ASCII.GetBytes("0:2.4l\r\n") });
+
+            Assert.Equal("0:2.4l", await new GewaCommandFactory(port, null).CreateGetFirmwareVersionCommand().Execute());
+        }
+
+        [Fact]
+        public void HbgLevelOf128TakesTwoBytes()
+        {
+            // Pronto 79 scales to 128 HBG units, 16 to 26.
+            var hbg = SignalConversionUtilities.FromProntoSignalStringToHbgBytes("0000 006D 0001 0000 004F 0010");
+
+            Assert.Equal(new byte[] { 0x80, 0x80, 0x1A }, hbg.Skip(4).Take(3).ToArray());
         }
 
         [Theory]

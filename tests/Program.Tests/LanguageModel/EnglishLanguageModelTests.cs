@@ -35,5 +35,13 @@ namespace Program.Tests.LanguageModel
 
             Assert.Equal(expected, inflected?.Text);
         }
+
+        [Fact]
+        public void ArticleBeforeACapitalisedVowelWordBecomesAn()
+        {
+            var sentence = Model.WordTokenize("I want a Apple").ToList();
+
+            Assert.Equal("an", Model.GetGrammarUpdater(sentence)?.Invoke(sentence[2])?.Single().Text);
+        }
     }
 }

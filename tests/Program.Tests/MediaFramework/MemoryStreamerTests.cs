@@ -44,6 +44,19 @@ namespace Program.Tests.MediaFramework
             streamer.Stream(new Source(AudioStreamStatus.Finished, 2));
         }
 
+        [Fact]
+        public async Task DisposingTheStreamerWhileTheSourceStillHasFrames_LetsThemAllReachThePlayer()
+        {
+            var player = new Player();
+            var streamer = new MemoryStreamer(player);
+            var source = new Source(AudioStreamStatus.Finished, 1, 2) { OnFrame = streamer.Dispose };
+
+            streamer.Stream(source);
+
+            Assert.Equal(AudioStreamStatus.Finished, await player.Drained.Task.WaitAsync(Timeout));
+            Assert.Equal(new byte[] { 1, 2 }, player.Frames.ToArray());
+        }
+
         /// <summary>
         /// The sound source: hands out its frames, then its end status.
         /// </summary>
@@ -59,12 +72,14 @@ namespace Program.Tests.MediaFramework
             }
 
             public TaskCompletionSource<bool> Completed { get; } = new TaskCompletionSource<bool>();
+            public Action OnFrame { get; set; }
 
             public AudioStreamStatus TryGetData(out byte[] data)
             {
                 data = _frames.Count > 0 ? new[] { _frames.Dequeue() } : null;
                 if (data != null)
                 {
+                    OnFrame?.Invoke();
                     return AudioStreamStatus.Data;
                 }
                 return _end;

@@ -85,6 +85,17 @@ namespace Program.Tests.PelteMex
         }
 
         [Fact]
+        public void SavedLibrarySettings_KeepTheKeysTheyWereSavedWith()
+        {
+            _settings.Values["SymbolLibrarySettings"] = "1-Library:PCS|0-Library:PCS\\Sexuality";
+
+            Dictionary<string, bool> settings = _languageBoss.GetLibrarySettings();
+
+            Assert.Equal(new[] { "Library:PCS", "Library:PCS\\Sexuality" }, settings.Keys);
+            Assert.Equal(new[] { true, false }, settings.Values);
+        }
+
+        [Fact]
         public void SymbolsFromTag_TakesTheTagAndEveryTagBelowIt()
         {
             string zoo = "Category:Zoo" + Guid.NewGuid().ToString("N");

@@ -5,9 +5,14 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Briteza.Access;
+using Briteza.AccessIt;
 using Briteza.DataStructures;
 using Briteza.Sas;
 using Briteza.Tts;
+using Snap.Core;
+using Snap.Core.Atlas;
+using Snap.Core.Atlas.Models;
 using Snap.Core.Commands;
 using Snap.Core.Commands.MessageWindow;
 using Snap.Core.Common;
@@ -274,6 +279,69 @@ namespace Program.Tests.SnapCore
             go.PerformButtonActions();
             messageWindow.InsertCharacters(new[] { "i" }, pageSet.LanguageModel, false, false);
             Assert.Equal("They goi", messageWindow.Text);
+        }
+
+        [Fact]
+        public void AnAccessTimeButtonSetsTheGazeDwellTimeAndItIsSaved()
+        {
+            var user = _fixture.NewCurrentUser();
+            user.Settings.AccessMethodType = AccessMethodType.GazeSelection;
+            var button = SnapCoreFixture.AddButton(user.PageSet, user.PageSet.Navigator.CurrentPage, "", 0, new SetAccessTime { AccessTimeMs = 2500 });
+
+            button.PerformButtonActions();
+
+            Assert.Equal(2500, user.Settings.ConnectionOwner.Execute(db => db.Find<UserSettings>(user.Settings.Id)).GazeSelectionDwellTime);
+        }
+
+        [Fact]
+        public void AnAtlasDownloadThatCannotStartEndsAndCanBeTriedAgain()
+        {
+            // Offline, the symbol set the library needs cannot be fetched.
+            var library = _fixture.NewCurrentUser().AtlasLibraryService;
+            var ended = new List<bool>();
+            library.ActivityDownloaded += (activity, error, cancelled) => ended.Add(error != null);
+            var activity = new AtlasLibraryActivity(7, 0, "Farm", new Uri("https://atlas.example/7.png"), "", DateTime.UtcNow);
+
+            library.DownloadActivity(activity, CancellationToken.None);
+
+            Assert.True(SpinWait.SpinUntil(() => ended.Count == 1, TimeSpan.FromSeconds(10)));
+            Assert.True(ended[0]);
+            Assert.Equal(AtlasLibraryActivityState.New, activity.State);
+        }
+
+        [Fact]
+        public async Task AccessItAsksForADeviceAgainAfterBluetoothWasOff()
+        {
+            var picker = new BluetoothOffPicker();
+            using var accessIt = new AccessItService(null, picker, new NoPreferredDevice()) { Delegate = picker };
+
+            await accessIt.TryConnectDevice();
+            await accessIt.TryConnectDevice();
+
+            Assert.Equal(2, picker.Queries);
+        }
+
+        private sealed class BluetoothOffPicker : IAccessItDeviceFactory, IAccessItDeviceScanner, IAccessItUiDelegate
+        {
+            public int Queries { get; private set; }
+            public Task<IAccessItDevice> FactoryDeviceFromIdAsync(string id) => Task.FromResult<IAccessItDevice>(null);
+            public Task<IAccessItDeviceScanner> FactoryDeviceScannerAsync() => Task.FromResult<IAccessItDeviceScanner>(this);
+            public System.Collections.ObjectModel.ReadOnlyObservableCollection<IAccessItDevice> Devices => null;
+            public void Start() { }
+            public void Stop() { }
+            public void Notify(AccessItNotification notification) { }
+
+            public Task<IAccessItDevice> QueryForDevice(IAccessItDeviceScanner deviceScanner)
+            {
+                Queries++;
+                throw new AccessItBluetoothLeUnavailbleException();
+            }
+        }
+
+        private sealed class NoPreferredDevice : IAccessItPropertyStore
+        {
+            public string PreferredAccessItDeviceId { get; set; }
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged { add { } remove { } }
         }
 
         /// <summary>

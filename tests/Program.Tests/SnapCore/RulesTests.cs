@@ -142,6 +142,17 @@ namespace Program.Tests.SnapCore
         }
 
         [Fact]
+        public void AMoveOntoAnOccupiedCellFailsWithEveryItemLeftInPlace()
+        {
+            var grid = new GridCollection<string>(3);
+            grid.Add(new[] { "a", "b", "c" }, new[] { new GridPosition(0, 0), new GridPosition(1, 0), new GridPosition(2, 0) });
+
+            Assert.Throws<InvalidOperationException>(() => grid.Move(new[] { new GridPosition(0, 0), new GridPosition(1, 0) }, new[] { new GridPosition(1, 1), new GridPosition(2, 0) }));
+
+            Assert.Equal(new[] { "a", "b", "c", null }, new[] { grid.Get(new GridPosition(0, 0)), grid.Get(new GridPosition(1, 0)), grid.Get(new GridPosition(2, 0)), grid.Get(new GridPosition(1, 1)) });
+        }
+
+        [Fact]
         public async Task AnUnpaidStoreGivesNoPurchases()
         {
             Assert.Empty(await CoreIoc.Provider.Resolve<SnapAppStore>().GetPurchasedProductsAsync());

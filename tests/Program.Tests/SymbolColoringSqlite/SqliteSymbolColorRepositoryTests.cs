@@ -100,6 +100,19 @@ namespace Program.Tests.SymbolColoringSqlite
         }
 
         [Fact]
+        public void ARepositoryThatReadsAndThenPersistsReadsWhatItWrote()
+        {
+            Persist(new Version(2, 3));
+            using var repository = new SqliteSymbolColorRepository(_platform, _dbFile);
+            Assert.Equal("2.3", repository.GetRepositoryVersion());
+
+            Assert.True(repository.Persist(new List<ISymbolColorInfo>(), null, new Version(3, 0)));
+
+            Assert.Equal("3.0", repository.GetRepositoryVersion());
+            Assert.Null(repository.GetPeopleForSymbol(7, null));
+        }
+
+        [Fact]
         public void FilesOfSchema103OrOlderHaveNoReplacements()
         {
             Persist(new Version(1, 0));

@@ -17,7 +17,9 @@ using Snap.Core.ViewModels.Content;
 using Snap.Core.ViewModels.DataTracking;
 using Snap.Core.ViewModels.Editor.Button;
 using Snap.Core.ViewModels.Editor.Button.Content;
+using Snap.Core.ViewModels.Editor.Common.Command;
 using Snap.Core.ViewModels.Editor.Page;
+using Snap.Core.ViewModels.Editor.SystemSettings;
 using Snap.Core.ViewModels.Editor.UserSettings.NewUser;
 using Xunit;
 
@@ -113,6 +115,21 @@ namespace Program.Tests.ViewModels
         }
 
         [Fact]
+        public void TheBoldPickerOfAButtonOnABoldPageSetShowsBold()
+        {
+            var snap = SelectAButtonInSetup(out var pageSet, out _);
+            pageSet.FontStyle = BritezaFontStyle.Bold;
+            var panel = (ButtonEditorPanelViewModel)snap.EditorPanelViewModel.EditorViewModel;
+            panel.SelectedCategory = panel.Categories.Single(c => c.Value == ButtonEditorCategory.Appearance);
+            var appearance = (ButtonEditorAppearanceViewModel)panel.EditorViewModel;
+            appearance.ShowSubEditor(ButtonEditorAppearanceSubEditorType.LabelBold);
+            var bold = (ButtonEditorBoldFontViewModel)appearance.SubEditorViewModel;
+
+            Assert.True(bold.BoldFontUsesDefault);
+            Assert.True(bold.EffectiveBoldFont);
+        }
+
+        [Fact]
         public void TheSidePanelsDeleteRemovesASelectedButtonForGood()
         {
             var snap = SelectAButtonInSetup(out var pageSet, out var home);
@@ -122,6 +139,19 @@ namespace Program.Tests.ViewModels
 
             using var reopened = new PageSet(pageSet.FilePath);
             Assert.Empty(reopened.LoadPage(home.UniqueId, false).Buttons);
+        }
+
+        [Fact]
+        public void AnActivityPickedForTheStudentCenterActionIsKeptOnTheAction()
+        {
+            var command = new LaunchStudentCenter();
+            var editor = new LaunchStudentCenterParameterEditorViewModel(command, "ActionEditorTitleLabel");
+
+            editor.LaunchActivity = true;
+            editor.ActivityName = "Shapes";
+
+            Assert.True(command.LaunchActivity);
+            Assert.Equal("Shapes", command.ActivityName);
         }
 
         [Fact]
@@ -239,6 +269,17 @@ namespace Program.Tests.ViewModels
         }
 
         [Fact]
+        public void AYouTubeLinkWithATimeAndMoreParametersStartsAtThatTime()
+        {
+            var editor = new PlayYouTubeVideoParametersViewModel(new PlayYouTubeVideo(), "ActionEditorTitleLabel");
+
+            editor.VideoUrl = "https://www.youtube.com/watch?v=dQw4w9WgXcQ&t=90s&ab_channel=Music";
+
+            Assert.Equal(90, editor.StartTime);
+            Assert.True(editor.StartTimeEnabled);
+        }
+
+        [Fact]
         public void PickingYesterdayInTheDataTrackingViewSetsTheUsersCountingPeriod()
         {
             var user = _fixture.NewCurrentUser();
@@ -255,6 +296,41 @@ namespace Program.Tests.ViewModels
             Assert.Equal(ButtonUsageCountViewMode.Range, tracking.ViewMode);
             Assert.Equal(DateTime.Today.AddDays(-1), user.ButtonUsageCountPeriodStart.ToLocalTime());
             Assert.Equal(DateTime.Today.AddDays(-1), user.ButtonUsageCountPeriodEnd.ToLocalTime().Date);
+        }
+
+        [Fact]
+        public void ChangingThePasscodeLeavesAnAreaUntickedBeforeUnprotected()
+        {
+            var settings = CoreIoc.Provider.Resolve<IGlobalSettings>();
+            var presenter = CoreIoc.Provider.Resolve<IDialogPresenter>();
+            settings.Passcode = 1234;
+            settings.PasscodeEnabled = true;
+            settings.PasscodeForSync = true;
+            try
+            {
+                using var passcode = new SystemSettingsPasscodeViewModel(nameof(Snap.Core.Locale.Strings.SystemSettingsCategory_Preferences));
+                passcode.UsePasscodeForSearch = true;
+                passcode.UsePasscodeForSearch = false;
+
+                passcode.ChangePasscodeCommand.Execute();
+                var pad = (PasscodeViewModel)presenter.CurrentDialog.Dialog;
+                foreach (var number in new[] { 4, 3, 2, 1 })
+                    pad.NumberPressedCommand.Execute(number);
+                Assert.True(SpinWait.SpinUntil(() => pad.PromptLabel == pad.VerifyPasscodeLabel && pad.Number1 == null, TimeSpan.FromSeconds(10)));
+                foreach (var number in new[] { 4, 3, 2, 1 })
+                    pad.NumberPressedCommand.Execute(number);
+                Assert.True(SpinWait.SpinUntil(() => presenter.CurrentDialog?.Dialog != pad, TimeSpan.FromSeconds(10)));
+
+                Assert.False(settings.PasscodeForSearch);
+                Assert.False(passcode.UsePasscodeForSearch);
+            }
+            finally
+            {
+                settings.PasscodeEnabled = false;
+                settings.PasscodeForSync = false;
+                settings.PasscodeForSearch = false;
+                settings.Save();
+            }
         }
 
         /// <summary>

@@ -41,6 +41,30 @@ namespace Program.Tests.ViewModels
             Assert.Equal(1, main.Posts);
         }
 
+        [Fact]
+        public async Task AsyncWorkFromAnotherThread_IsAwaitedToItsEnd()
+        {
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new InlineContext());
+            MainThreadDispatcher dispatcher;
+            try
+            {
+                dispatcher = new MainThreadDispatcher();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            var gate = new TaskCompletionSource();
+            Task? work = null;
+            await Task.Run(() => { work = dispatcher.ExecuteOnMainThreadAsync(() => gate.Task); });
+
+            Assert.False(work!.IsCompleted);
+            gate.SetResult();
+            await work;
+        }
+
         /// <summary>
         /// Runs posted work at once, with itself as the current context.
         /// </summary>

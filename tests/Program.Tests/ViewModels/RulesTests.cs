@@ -1,23 +1,32 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Briteza.DataStructures;
 using Program.Tests.SnapCore;
 using Program.Tests.Tts;
+using Snap.Core.Common;
+using Snap.Core.EntityModel;
 using Snap.Core.Services.Impl;
+using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.DataTracking;
 using Snap.Core.ViewModels.Editor.Page;
+using Snap.Core.ViewModels.Editor.PageSet;
 using Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload;
+using Snap.Core.ViewModels.VocabPlanner.ListEditor;
 using Xunit;
 
 namespace Program.Tests.ViewModels
 {
     /// <summary>
     /// Rules the view model jobs rest on: how the data-tracking view reads a period back as a
-    /// time range, what the page import wizard does with a file that is not a package, and which
-    /// voices the voice picker lists as online.
+    /// time range, what the page import wizard does with a file that is not a package, which
+    /// voices the voice picker lists as online, how a grid's tiles and screens are counted, and
+    /// what a sound player holds once cleared.
     /// </summary>
     [Collection(SnapCoreCollection.Name)]
     public class RulesTests
@@ -58,6 +67,29 @@ namespace Program.Tests.ViewModels
         }
 
         [Fact]
+        public void APageSetSettingsListThatClearsItsSelectionKeepsTheShownCategory()
+        {
+            var panel = new PageSetSettingsPanelViewModel(_fixture.NewCurrentUser().PageSet.Editor);
+            var shown = panel.EditorViewModel;
+
+            panel.SelectedCategory = null;
+
+            Assert.Same(shown, panel.EditorViewModel);
+        }
+
+        [Fact]
+        public void AWordFileWithBlankLinesMakesAVocabListOfItsWordsOnly()
+        {
+            var pageSet = (PageSet)_fixture.NewCurrentUser().PageSet;
+            pageSet.VocabPlannerEnabled = true;
+            var file = Encoding.UTF8.GetBytes("cat\r\n\r\ndog\r\n  \r\n");
+
+            var list = new VocabListFileDescriptor(pageSet, "animals.txt", () => new MemoryStream(file)).FactoryVocabList();
+
+            Assert.Equal(new[] { "cat", "dog" }, list.Entries.Select(e => e.Text));
+        }
+
+        [Fact]
         public async Task TheVoicePickerListsTheOnlineEnginesVoicesAsOnline()
         {
             using var server = new FakeElevenLabsServer((request, body) =>
@@ -68,6 +100,36 @@ namespace Program.Tests.ViewModels
             var online = new OnlineVoicesCategory(voices, new CultureInfo("en-US"), null, null);
 
             Assert.Equal("Voice v1", online.Cast<InstalledVoicePickerItemInfo>().Single().DisplayName);
+        }
+
+        [Fact]
+        public void AWideContentAreaWithTwoColumnsAndThreeRowsKeepsItsTilesOnBothAxes()
+        {
+            // The margin is the smaller one (7.5, from the height), so the rows still fit: (300 - 15 - 15) / 3.
+            var values = GridLayoutHelper.GetGridLayoutValues(new BritezaSize(3000, 300), 3, 2, 12, 1);
+
+            Assert.Equal(90, values.NominalSize.Height, 3);
+        }
+
+        [Fact]
+        public void AnEmptyScrollableGridIsOneScreen()
+        {
+            var grid = new ScrollableGridPageViewModel(new ObservableCollection<IGridItem>(),
+                new LeftToRightGridItemLayoutSynthesizer(null, null, null), NavigationType.Swipe, null);
+
+            grid.GridRect = new GridRect(0, 0, 3, 2);
+
+            Assert.Equal(1, grid.NumScreens);
+        }
+
+        [Fact]
+        public void ClearingASoundThatIsNotThereLeavesNothingToPlay()
+        {
+            using var player = new AudioPlayingViewModel();
+
+            player.ClearSoundCommand.Execute(null);
+
+            Assert.Equal(PlayingState.NoData, player.PlayingState);
         }
     }
 }
