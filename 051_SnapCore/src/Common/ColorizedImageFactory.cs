@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using Briteza.SymbolColoring.Emf;
 
@@ -26,9 +25,8 @@ namespace Snap.Core.Common
             private string _identifier;
 
             /// <summary>
-            /// These two are shared by every instance of the class rather than created per image.
+            /// Shared by every instance of the class rather than created per image.
             /// </summary>
-            private static readonly SHA1 Sha1Hasher = SHA1.Create();
             private static readonly EmfWmfSymbolColorReplacer Replacer = new EmfWmfSymbolColorReplacer();
 
             public ColorizedImage(IBritezaImage source, Services.IColorReplacementInfo colorInfo)
@@ -67,12 +65,7 @@ namespace Snap.Core.Common
                     identifierBytes.AddRange(BitConverter.GetBytes(kv.Value.Rgb));
                 }
 
-                string hash;
-                lock (Sha1Hasher)
-                {
-                    hash = Convert.ToBase64String(Sha1Hasher.ComputeHash(identifierBytes.ToArray()));
-                }
-                return $"CLR:{hash}";
+                return BritezaData.ComputeHashIdentifier(identifierBytes.ToArray(), "CLR");
             }
 
             private byte[] ComputeColorizedData()
