@@ -21,7 +21,7 @@ namespace Snap.Core.EntityModel
             {
                 // Validate the arguments
                 if (!pageLayout.ScanGroups.Contains(scanGroup)) throw new ArgumentException();
-                if (scanGroup.GridPositions.Contains(gridPosition)) return;
+                if (scanGroup.GridPositions.Contains(gridPosition)) throw new ArgumentException();
 
                 _pageLayout = pageLayout;
                 _scanGroup = scanGroup;
