@@ -57,8 +57,8 @@ namespace Snap.Core.EntityModel
 
                 // Baseline for the first event, so it is compared with the state at start rather
                 // than with zero.
-                _previousBatteryStatus = BatteryStateProvider.CurrentState.Status;
-                _previousPercentage = BatteryStateProvider.CurrentState.BatteryPercentage;
+                _previousBatteryStatus = BatteryStateProvider.CurrentState?.Status ?? _previousBatteryStatus;
+                _previousPercentage = BatteryStateProvider.CurrentState?.BatteryPercentage ?? BatteryPctRelevantDifference;
             }
 
             UpdateBatteryLevelButtons();
