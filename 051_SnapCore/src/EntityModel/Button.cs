@@ -1712,7 +1712,7 @@ namespace Snap.Core.EntityModel
             {
                 // Tokenized from the trimmed label on first use. A reset clears the cache so a
                 // changed label is tokenized again.
-                get { return _uninflectedWordTokens ?? (_uninflectedWordTokens = OwnerButton.LanguageModel.WordTokenize(OwnerButton.Label.Trim()).ToList()); }
+                get { return _uninflectedWordTokens ?? (_uninflectedWordTokens = OwnerButton.LanguageModel.WordTokenize((OwnerButton.Label ?? string.Empty).Trim()).ToList()); }
             }
 
             public override void PerformActions()
