@@ -200,6 +200,7 @@ namespace Snap.Core.EntityModel
         /// </summary>
         public override void StartUpdating()
         {
+            _inflectionStateChangedSubscription?.Dispose();
             _inflectionStateChangedSubscription = OwnerPage.PageSet.MessageWindow.SubscribeInflectionStateChanged((sender, args) =>
             {
                 UpdateGrammarButtons();
@@ -281,6 +282,7 @@ namespace Snap.Core.EntityModel
         /// </summary>
         public override void StartUpdating()
         {
+            _inflectionStateChangedSubscription?.Dispose();
             _inflectionStateChangedSubscription = OwnerPage.PageSet.MessageWindow.SubscribeInflectionStateChanged((sender, args) =>
             {
                 // Every inflection change applies labels again, in the active mode.
@@ -334,6 +336,7 @@ namespace Snap.Core.EntityModel
         /// </summary>
         public override void StartUpdating()
         {
+            _keyboardStateChangedSubscription?.Dispose();
             _keyboardStateChangedSubscription = OwnerPage.PageSet.MessageWindow.SafeWeakSubscribe<Briteza.LanguageModel.Core.KeyboardControlState>(nameof(IMessageWindow.KeyboardState), OnKeyboardStateChanged);
 
             // Call the handler directly once so keys show the current shift state right away. The

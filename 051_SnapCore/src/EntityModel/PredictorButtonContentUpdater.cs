@@ -64,6 +64,7 @@ namespace Snap.Core.EntityModel
             }
 
             //Hook up to the Message Window's text changed event so we can get the new text and update the predictors
+            _textChangedSubscription?.Dispose();
             _textChangedSubscription = OwnerPage.PageSet.MessageWindow.SafeWeakSubscribe<WordPredictionInfo>(
                 "WordPredictionInfo", OnMessageWindowWordPredictionTextChanged);
 
