@@ -274,25 +274,40 @@ namespace Snap.Core.EntityModel
 			}
 
 			_inSaveTransaction = true;
+			var idBefore = Id;
+			var usagesBefore = _buttonUsages?.ToList();
 
-			PageSet.Execute(db => {
-				db.RunInTransaction(() => {
-					bool wasStored = (Id != 0);
-					if (!saveTransaction())
-					{
-						throw new Exception($"Saving block {StartTime} failed.");
-					}
+			try
+			{
+				PageSet.Execute(db => {
+					db.RunInTransaction(() => {
+						bool wasStored = (Id != 0);
+						if (!saveTransaction())
+						{
+							throw new Exception($"Saving block {StartTime} failed.");
+						}
 
-					bool wasSaved = (Id != 0);
-					if (wasStored || wasSaved)
-					{
-						UpdateSyncValue(new SyncValue(DateTime.UtcNow));
-						PageSet.UpdateSyncValue(new SyncValue(DateTime.UtcNow));
-					}
+						bool wasSaved = (Id != 0);
+						if (wasStored || wasSaved)
+						{
+							UpdateSyncValue(new SyncValue(DateTime.UtcNow));
+							PageSet.UpdateSyncValue(new SyncValue(DateTime.UtcNow));
+						}
+					});
 				});
-			});
-
-			_inSaveTransaction = false;
+			}
+			catch (Exception)
+			{
+				// The transaction was rolled back, so the id and the usage list are put back to
+				// match it. The failure still reaches the caller as an exception.
+				Id = idBefore;
+				_buttonUsages = usagesBefore;
+				throw;
+			}
+			finally
+			{
+				_inSaveTransaction = false;
+			}
 
 			return true;
 		}
