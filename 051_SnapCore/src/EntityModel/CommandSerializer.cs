@@ -138,6 +138,14 @@ namespace Snap.Core.EntityModel
 				}
 				catch (Exception)
 				{
+					// BindToName writes types outside the map under their full name (a recorded
+					// message's SoundMetadata, for one), so those are read back, but only from this
+					// assembly.
+					if (assemblyName != typeof(CommandSerializer).Assembly.GetName().Name)
+					{
+						throw new JsonSerializationException($"Type '{typeName}' is not a known command type.");
+					}
+
 					return base.BindToType(assemblyName, typeName);
 				}
 			}
