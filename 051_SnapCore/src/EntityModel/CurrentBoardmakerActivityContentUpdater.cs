@@ -33,7 +33,7 @@ namespace Snap.Core.EntityModel
         public override void StartUpdating()
         {
             // The guard keeps the activity event from being subscribed twice.
-            if (!_startedUpdating)
+            if (!_startedUpdating && _atlasLibraryService != null)
             {
                 _startedUpdating = true;
 
@@ -69,8 +69,8 @@ namespace Snap.Core.EntityModel
 
             if (ContentUpdateCancellationToken.IsCancellationRequested) return;
 
-            var currentActivity = _atlasLibraryService.GetCachedPlayerActivity();
-            var screenshot = _atlasLibraryService.GetCachedPlayerScreenshot();
+            var currentActivity = _atlasLibraryService?.GetCachedPlayerActivity();
+            var screenshot = _atlasLibraryService != null ? _atlasLibraryService.GetCachedPlayerScreenshot() : default;
 
             IAtlasLibraryActivity selectedActivity = null;
             // When the navigator shows an activity page, its activity counts as the selected one.
