@@ -35,7 +35,11 @@ namespace Snap.Core.EntityModel
 
             public void Migrate(IConnectionOwner<SQLiteConnection> connectionOwner)
             {
-                TryMigrationStep(connectionOwner, this, null);
+                Exception error = null;
+                if (!TryMigrationStep(connectionOwner, this, e => error = e))
+                {
+                    throw new InvalidOperationException("Migration step failed.", error);
+                }
             }
 
             #endregion
