@@ -2063,6 +2063,8 @@ namespace Snap.Core.EntityModel
       if (_inSaveTransaction) return saveTransaction();
 
       _inSaveTransaction = true;
+      try
+      {
 
       // Note that we need to invoke this using a DB method to guarantee that we are always running on the primary data access thread.
       PageSet.Execute (db =>
@@ -2090,7 +2092,11 @@ namespace Snap.Core.EntityModel
         return;
       });
 
-      _inSaveTransaction = false;
+      }
+      finally
+      {
+        _inSaveTransaction = false;
+      }
 
       PageSetUtilities.CheckPersistedLayoutSanity (this);
 
