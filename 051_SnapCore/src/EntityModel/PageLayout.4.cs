@@ -465,7 +465,7 @@ namespace Snap.Core.EntityModel
                 {
                     foreach (var pos in allElementPlacements.SequentialGridPositionIterator())
                     {
-                        if (!allElementPlacements.PositionGridOccupied(pos))
+                        if (allElementPlacements.PositionGridOccupied(pos))
                         {
                             continue;
                         }
@@ -754,8 +754,8 @@ namespace Snap.Core.EntityModel
                 otherPageId = pageSet.Execute(con =>
                 {
                     var sql =
-                        "Select Id from Page WHERE Title LIKE ? ORDER BY Id DESC LIMIT 1";
-                    return con.ExecuteScalar<string>(sql, refPageName + " (%");
+                        "Select Id from Page WHERE Title LIKE ? AND Title <> ? ORDER BY Id DESC LIMIT 1";
+                    return con.ExecuteScalar<string>(sql, refPageName + " (%", attemptedOtherPageName);
                 });
             }
             else
