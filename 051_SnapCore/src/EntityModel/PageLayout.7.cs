@@ -570,6 +570,7 @@ namespace Snap.Core.EntityModel
             private readonly PageLayout _pageLayout;
             private readonly PageLayoutSetting _setting;
             private bool _delete;
+            private bool _removed;
 
             public RemovePageLayoutOperation(PageLayout pageLayout, string descriptionKey)
             {
@@ -595,13 +596,15 @@ namespace Snap.Core.EntityModel
                 {
                     _ownerPage.__InternalRemovePageLayout(_pageLayout);
                     _pageLayout.Remove();
+                    _removed = true;
                 }
-                else
+                else if (_removed)
                 {
                     _ownerPage.__InternalAddPageLayout(_pageLayout);
-                    // On undo, the layout is re-attached to the page and one is also factored from
-                    // the setting captured at construction.
-                    _ownerPage.FactoryPageLayout(_setting);
+                    // On undo after a persisted removal, the layout is re-attached to the page and
+                    // saved again.
+                    _pageLayout.Save(true);
+                    _removed = false;
                 }
             }
 
