@@ -358,7 +358,7 @@ namespace Snap.Core.EntityModel
                     if(token.Deleted) {
                         metaHeader += "DELETED\n";
                     }
-                    metaHeader += string.Format ("Modified On: {0}\n", DateTime.FromFileTimeUtc (token.SyncValue.Timestamp).ToLocalTime());
+                    metaHeader += string.Format ("Modified On: {0}\n", new DateTime (token.SyncValue.Timestamp, DateTimeKind.Utc).ToLocalTime());
                 }
 
                 metaHeader += "====================================================\n\n";
