@@ -102,8 +102,8 @@ namespace Snap.Core.EntityModel
         // export the page set just as we do for the export via PW, but with only the dirty pages
         exportPageSet.Execute(db => db.RunInTransaction(() =>
         {
-          // Order matters here, because the first page id collected becomes the export's default
-          // home page below. The first identifier that resolves to a page decides it. Duplicates
+          // Order matters here, because the first collected page that is actually copied becomes
+          // the export's default home page below. Duplicates
           // are kept in this list and only dropped when the pages are copied.
           var syncUniqueIds = new List<Guid>();
           foreach (var syncIdentifier in syncIdentifiers)
@@ -152,6 +152,7 @@ namespace Snap.Core.EntityModel
           }
 
           var currentTimestamp = DateTime.Now;
+          var firstCopiedUniqueId = Guid.Empty;
 
           // create a copy of every page
           foreach (var uniqueId in syncUniqueIds.Distinct())
@@ -174,6 +175,10 @@ namespace Snap.Core.EntityModel
               // This is applied after Save, so the stored copy carries the source page's sync
               // value.
               copiedPage.UpdateSyncValue(sourcePage.SyncValue);
+              if (firstCopiedUniqueId == Guid.Empty)
+              {
+                firstCopiedUniqueId = uniqueId;
+              }
             }
             catch (PageNotFoundException e)
             {
@@ -185,8 +190,8 @@ namespace Snap.Core.EntityModel
           // if some other page ends up being the default home page, then we have a bit of work to do
           // make the new default home page the page set home page (which should already exist in the page set)
           // and save it!
-          var newHomePageUniqueId = syncUniqueIds.FirstOrDefault();
-          // If no id was collected, FirstOrDefault yields Guid.Empty and the export keeps the home
+          var newHomePageUniqueId = firstCopiedUniqueId;
+          // If no page was copied, the id stays Guid.Empty and the export keeps the home
           // page it was created with.
           if (newHomePageUniqueId != Guid.Empty)
           {
