@@ -225,12 +225,15 @@ namespace Snap.Core.EntityModel
         {
             // VACUUM cannot run inside an open SQLite transaction, so it comes after
             // RunInTransaction has committed rather than inside the lambda.
-            db.RunInTransaction(() => this.CompactDatabaseInTransaction(db));
+            db.RunInTransaction(() =>
+            {
+                this.CompactDatabaseInTransaction(db);
+                // This delete runs inside the transaction, before the VACUUM.
+                db.Execute("DELETE FROM " + PageExtra.TableName, System.Array.Empty<object>());
+            });
             // Rebuilds the whole database file, so it needs free disk space roughly the size of
             // the database and can take a while on large page sets.
             db.Execute("VACUUM", EmptyArgs);
-            // This delete runs on its own, outside the transaction above, and after the VACUUM.
-            db.Execute("DELETE FROM " + PageExtra.TableName, System.Array.Empty<object>());
         }
 
         /// <summary>
