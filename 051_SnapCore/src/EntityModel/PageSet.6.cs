@@ -298,11 +298,11 @@ namespace Snap.Core.EntityModel
 
             private PageLayoutSetting _cachedPageLayoutSetting;
             /// <summary>
-            /// The two grid dimensions are not set in the constructor and start as
-            /// default(GridDimension).
+            /// The two grid dimensions are not set in the constructor; the page set one starts as
+            /// default(GridDimension) and the toolbar one, which may be unset, as null.
             /// </summary>
             private Snap.Core.Common.GridDimension _cachedPageSetGridDimension;
-            private Snap.Core.Common.GridDimension _cachedToolBarGridDimension;
+            private Snap.Core.Common.GridDimension? _cachedToolBarGridDimension;
             private Snap.Core.Common.ToolbarLocation _cachedToolbarLocation;
             private System.Collections.Specialized.INotifyCollectionChanged _currentPageElementsCollectionChanged;
             private System.IDisposable _currentPageGridDimensionSubscription;

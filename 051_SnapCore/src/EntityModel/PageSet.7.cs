@@ -142,7 +142,7 @@ namespace Snap.Core.EntityModel
 			{
 				// The layouts are refreshed first, so the Active values compared below already
 				// reflect the change.
-				_pageSet.Navigator.CurrentPage.UpdateCurrentLayoutIfNecessary(true);
+				_pageSet.Navigator.CurrentPage?.UpdateCurrentLayoutIfNecessary(true);
 				_pageSet.MessageBar.UpdateCurrentLayoutIfNecessary(true);
 				_pageSet.CurrentToolBar.UpdateCurrentLayoutIfNecessary(true);
 
@@ -177,7 +177,7 @@ namespace Snap.Core.EntityModel
 				}
 				if (!_cachedToolBarGridDimension.Equals(_pageSet.ToolBarGridDimension))
 				{
-					_cachedPageSetGridDimension = _pageSet.GridDimension;
+					_cachedToolBarGridDimension = _pageSet.ToolBarGridDimension;
 					activeFlagChanged = true;
 				}
 				// A change in message window visibility is reported but does not set
@@ -270,7 +270,7 @@ namespace Snap.Core.EntityModel
 
 			private void OnCurrentPageLanguageChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
 			{
-				_onCurrentPageLanguageChanged?.Invoke(_pageSet.Navigator.CurrentPage.LanguageModel);
+				_onCurrentPageLanguageChanged?.Invoke(_pageSet.Navigator.CurrentPage?.LanguageModel);
 			}
 
 			#endregion
@@ -792,7 +792,7 @@ namespace Snap.Core.EntityModel
 
 			    var oldValue = _pageSetScanGroup.UseAudioCueRecording;
 			    _pageSetScanGroup.UseAudioCueRecording = _useRecording;
-			    _useRecording = oldValue != null ? !oldValue : (bool?) null;
+			    _useRecording = oldValue;
 
 			    _pageSet.PageSetScanGroupsUpdated?.Invoke(this, null);
 		    }
