@@ -294,9 +294,12 @@ namespace Snap.Core.EntityModel
                                     continue;
                                 }
 
-                                // ToObject<int> accepts the $type as a number or a numeric string,
-                                // e.g. "6" gives 6. A non-numeric type throws and is caught below.
-                                var intType = type.ToObject<int>();
+                                // The $type is read as a number or a numeric string, e.g. "6"
+                                // gives 6. A non-numeric type is skipped.
+                                if (!int.TryParse(type.ToString(), out var intType))
+                                {
+                                    continue;
+                                }
 
                                 if (intType != 6 &&
                                     intType != 17)
@@ -306,8 +309,8 @@ namespace Snap.Core.EntityModel
 
 
                                 var newCommand = new JObject();
-                                // The new type is stored as a string, the same form the filter and
-                                // ToObject<int> read.
+                                // The new type is stored as a string, the same form the filter
+                                // reads.
                                 newCommand.Add("$type",
                                     new JValue("26"));
 
@@ -718,17 +721,18 @@ namespace Snap.Core.EntityModel
                                     continue;
                                 }
 
-                                var intType = type.ToObject<int>();
+                                if (!int.TryParse(type.ToString(), out var intType))
+                                {
+                                    continue;
+                                }
 
                                 if (intType != 83)
                                 {
                                     continue;
                                 }
 
-                                // A video command without AutoPlay makes this null and throws, and
-                                // the catch below swallows it. Conversions made earlier in the
-                                // same sequence are still saved.
-                                var wasAutoPlay = ((jcommand["AutoPlay"] as JValue).ToObject<bool>());
+                                // A video command without AutoPlay is read as AutoPlay false.
+                                var wasAutoPlay = (jcommand["AutoPlay"] as JValue)?.ToObject<bool>() ?? false;
 
                                 // AutoPlay is removed before VideoCompleteAction is added. Only
                                 // the command's own properties change, not arr, so the enumeration
