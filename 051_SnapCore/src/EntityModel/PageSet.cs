@@ -757,7 +757,7 @@ namespace Snap.Core.EntityModel
       {
         GridDimension gridDim = Navigator?.CurrentPage?.GridDimension ?? GridDimension;
         bool useNavButtons = ShouldUseNavigationButtons(gridDim);
-        return new PageLayoutSetting(gridDim,useNavButtons,User.Settings.LanguageLevel,null);
+        return new PageLayoutSetting(gridDim,useNavButtons,User?.Settings.LanguageLevel ?? 0,null);
       }
     }
 
