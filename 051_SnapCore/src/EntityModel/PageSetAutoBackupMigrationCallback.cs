@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
 using Snap.Core.Common;
 using Snap.Core.DataModel;
@@ -71,10 +72,6 @@ namespace Snap.Core.EntityModel
                 return null;
             }
 
-            // Any file whose name starts with this set's file name, ignoring case, is deleted
-            // first, so only the newest backup of the set remains.
-            DeleteOldPageSetBackups(backupDirectory, filePath);
-
             var pageSetFileNameWithoutExtension = Path.GetFileNameWithoutExtension(filePath);
             var pageSetExtension = Path.GetExtension(filePath);
             // For example, "Core.sps" migrated from 1.2 to 1.5 gives "Core_1_2_1_5.sps".
@@ -89,8 +86,12 @@ namespace Snap.Core.EntityModel
             try
             {
                 Directory.CreateDirectory(backupDirectory);
-                // File.Copy does not overwrite and throws if the target exists.
-                File.Copy(filePath, backupFilePath);
+                // The copy is made under a temporary name first; the older backups of this set,
+                // ignoring case, are deleted only once it exists, so only the newest backup remains.
+                var tempBackupFilePath = backupFilePath + ".tmp";
+                File.Copy(filePath, tempBackupFilePath, true);
+                DeleteOldPageSetBackups(backupDirectory, filePath);
+                File.Move(tempBackupFilePath, backupFilePath);
                 return backupFilePath;
             }
             catch (Exception e)
@@ -110,7 +111,11 @@ namespace Snap.Core.EntityModel
             }
 
             var fileName = Path.GetFileNameWithoutExtension(filePath);
-            var backupFilePaths = Directory.GetFiles(backupDirectory).Where(f => Path.GetFileNameWithoutExtension(f).StartsWith(fileName, StringComparison.OrdinalIgnoreCase));
+            var extension = Path.GetExtension(filePath);
+            // Schema versions have two parts, so a backup name is the set's name and four numbers
+            // ("Core_1_2_4_20"); a set named "Core_2" does not match the pattern of "Core".
+            var backupNamePattern = "^" + Regex.Escape(fileName) + @"(_\d+){4}$";
+            var backupFilePaths = Directory.GetFiles(backupDirectory).Where(f => string.Equals(Path.GetExtension(f), extension, StringComparison.OrdinalIgnoreCase) && Regex.IsMatch(Path.GetFileNameWithoutExtension(f), backupNamePattern, RegexOptions.IgnoreCase));
             foreach (var backupFilePath in backupFilePaths)
             {
                 // Each delete is guarded on its own so that one locked file does not stop the rest
