@@ -1441,7 +1441,10 @@ namespace Snap.Core.EntityModel
 
 			if (preConfiguredPages.DashboardUniqueId != DashboardUniqueId)
 			{
-				preConfiguredPageMapping.Add(DashboardUniqueId, preConfiguredPages.DashboardUniqueId);
+				if (!preConfiguredPageMapping.ContainsKey(DashboardUniqueId))
+				{
+					preConfiguredPageMapping.Add(DashboardUniqueId, preConfiguredPages.DashboardUniqueId);
+				}
 				DashboardUniqueId = preConfiguredPages.DashboardUniqueId;
 			}
 
