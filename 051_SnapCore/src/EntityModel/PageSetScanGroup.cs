@@ -107,6 +107,7 @@ namespace Snap.Core.EntityModel
         if (this.m_AudioCueRecording == value)
           return;
         this.m_AudioCueRecording = value;
+        this.m_AudioCueRecordingCache = null;
         pageSetScanGroup.OnPropertyChanged(nameof(AudioCueRecording));
         pageSetScanGroup.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
         pageSetScanGroup.OnPropertyChanged(nameof(AudioCueRecordingId));
@@ -292,10 +293,10 @@ namespace Snap.Core.EntityModel
         IPageSetAudio pageSetAudio = this.PageSetProperties.PageSet.SaveAudio(this.m_AudioCueRecordingCache);
         if (pageSetAudio == null)
           return false;
-        // The fields are assigned directly because the AudioCueRecording setter would reset the id
-        // to 0.
-        this.m_AudioCueRecordingCache = (IBritezaSound) pageSetAudio;
+        // The cache is assigned directly because the AudioCueRecording setter would reset the id
+        // to 0, and after the id because the id setter clears it.
         this.AudioCueRecordingId = pageSetAudio.Id;
+        this.m_AudioCueRecordingCache = (IBritezaSound) pageSetAudio;
       }
       return true;
     }
