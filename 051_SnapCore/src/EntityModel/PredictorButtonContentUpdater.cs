@@ -322,11 +322,11 @@ namespace Snap.Core.EntityModel
 
             // Each typed character removes 10% from the no-context maximum. With a maximum of 20,
             // a 3-character context requests (int)(20 * 0.7) = 14 and a 9-character context
-            // requests 2. The result can end up below the number of normal buttons.
+            // requests 2. The result never drops below the number of normal buttons.
             var contextPercent = (contextLength * 10) / 100.0f;
             var percent = 1.0f - contextPercent;
 
-            return (int)(wordPredictor.MaxPredictionsRetrievableWithNoContext * percent);
+            return Math.Max(numNormalPredictions, (int)(wordPredictor.MaxPredictionsRetrievableWithNoContext * percent));
         }
 
         private void UpdateButtonsForResultPage(ILanguageModel languageModel, int resultsPageIdx)
