@@ -78,7 +78,18 @@ namespace Snap.Core.EntityModel.PronunciationExceptions
 
         public override int GetHashCode()
         {
-            return (EngineUid + Name + OsName + Language).GetHashCode();
+            unchecked
+            {
+                int hash = HashOf(StringComparer.OrdinalIgnoreCase, EngineUid);
+                hash = hash * 31 + HashOf(StringComparer.CurrentCultureIgnoreCase, Name);
+                hash = hash * 31 + HashOf(StringComparer.CurrentCultureIgnoreCase, OsName);
+                return hash * 31 + HashOf(StringComparer.OrdinalIgnoreCase, Language);
+            }
+        }
+
+        private static int HashOf(StringComparer comparer, string value)
+        {
+            return value == null ? 0 : comparer.GetHashCode(value);
         }
     }
 }
