@@ -65,10 +65,9 @@ namespace Snap.Core.EntityModel
         public bool Save(bool bSaveChildren = true)
         {
             // The remote must be set. While it has no row, the remote is saved with its children
-            // instead and its result is returned. This button is written only if that save reaches
-            // it through RemoteButtons.
-            if (Remote.Id == 0)
-                return Remote.Save(true);
+            // first, and a failure is returned. This button is then written below in any case.
+            if (Remote.Id == 0 && !Remote.Save(true))
+                return false;
 
             // The foreign key is copied on every save, so it always follows the remote's current
             // Id.
