@@ -7,7 +7,7 @@ namespace Snap.Core.EntityModel
     {
         /// <summary>
         /// Undoable removal of one grid cell from a scan group. Throws ArgumentException when the
-        /// group is not one of the layout's scan groups.
+        /// group is not one of the layout's scan groups or the cell is not in the group.
         /// </summary>
         private class RemoveFromScanGroupOperation : DataModel.IEditOperation
         {
@@ -25,7 +25,7 @@ namespace Snap.Core.EntityModel
             {
                 // Validate the arguments
                 if (!pageLayout.ScanGroups.Contains(scanGroup)) throw new ArgumentException();
-                if (!scanGroup.GridPositions.Contains(gridPosition)) return;
+                if (!scanGroup.GridPositions.Contains(gridPosition)) throw new ArgumentException();
 
                 _pageLayout = pageLayout;
                 _scanGroup = scanGroup;
