@@ -25,7 +25,7 @@ namespace Snap.Core.EntityModel
         public VertexSet(string data)
         {
             string[] points = data.Split('@');
-            if ((points == null) || (points.Length == 0))
+            if ((points == null) || (points.Length == 0) || (data.Length == 0))
                 return;
 
             foreach (var point in points)
