@@ -163,6 +163,10 @@ namespace Snap.Core.EntityModel
                 return saveTransaction();
             }
 
+            // Without a page set there is no database, so no SQL transaction is opened.
+            if (PageSet == null)
+                return saveTransaction();
+
             _inSaveTransaction = true;
             try
             {
