@@ -226,34 +226,39 @@ namespace Snap.Core.EntityModel
             }
 
             _inSaveTransaction = true;
-            _pageSetOwner.Execute(db =>
+            try
             {
-                db.RunInTransaction(() =>
+                _pageSetOwner.Execute(db =>
                 {
-                    // A sync update happens when the row existed before or after the operation.
-                    // After a remove this is true only because of the "before" state, so the
-                    // deletion is still recorded.
-                    var saved = Id != 0;
-                    if (!saveTransaction.Invoke())
+                    db.RunInTransaction(() =>
                     {
-                        // Throwing makes RunInTransaction roll back every write done so far.
-                        // Failure therefore reaches the caller as an exception, and the method
-                        // only ever returns true.
-                        throw new Exception("Saving whiteboard failed.");
-                    }
+                        // A sync update happens when the row existed before or after the operation.
+                        // After a remove this is true only because of the "before" state, so the
+                        // deletion is still recorded.
+                        var saved = Id != 0;
+                        if (!saveTransaction.Invoke())
+                        {
+                            // Throwing makes RunInTransaction roll back every write done so far.
+                            // Failure therefore reaches the caller as an exception, and the method
+                            // only ever returns true.
+                            throw new Exception("Saving whiteboard failed.");
+                        }
 
-                    var savedAfter = Id != 0;
-                    if (saved || savedAfter)
-                    {
-                        // The whiteboard and its page set are both stamped with the current UTC
-                        // time, so sync sees the page set as changed too.
-                        UpdateSyncValue(new SyncValue(DateTime.UtcNow));
-                        _pageSetOwner.UpdateSyncValue(new SyncValue(DateTime.UtcNow));
-                    }
+                        var savedAfter = Id != 0;
+                        if (saved || savedAfter)
+                        {
+                            // The whiteboard and its page set are both stamped with the current UTC
+                            // time, so sync sees the page set as changed too.
+                            UpdateSyncValue(new SyncValue(DateTime.UtcNow));
+                            _pageSetOwner.UpdateSyncValue(new SyncValue(DateTime.UtcNow));
+                        }
+                    });
                 });
-            });
-
-            _inSaveTransaction = false;
+            }
+            finally
+            {
+                _inSaveTransaction = false;
+            }
             return true;
         }
 
@@ -443,9 +448,8 @@ namespace Snap.Core.EntityModel
         {
             var whiteboardDoodlePath = WhiteboardDoodlePath.Factory(path, paint);
             whiteboardDoodlePath.__InternalSetWhiteboard(this);
-            // Adds to the backing field directly, so DoodlePaths must already have been read or
-            // set, or the field is null.
-            _whiteboardDoodlePaths.Add(whiteboardDoodlePath);
+            // Adds through DoodlePaths, which loads the collection first if needed.
+            DoodlePaths.Add(whiteboardDoodlePath);
             return whiteboardDoodlePath;
         }
 
@@ -457,9 +461,8 @@ namespace Snap.Core.EntityModel
         {
             var newWhiteboardImage = WhiteboardImage.Factory(image);
             newWhiteboardImage.__InternalSetWhiteboard(this);
-            // Same rule as for doodle paths: Images must already have been read or set before this
-            // call.
-            _whiteboardImages.Add(newWhiteboardImage);
+            // Same as for doodle paths: Images loads the collection first if needed.
+            Images.Add(newWhiteboardImage);
             return newWhiteboardImage;
         }
         #endregion
