@@ -252,6 +252,13 @@ namespace Snap.Core.EventTracking
                 // Update cached usage count on the button
                 if (button.CachedUsageCount == null)
                 {
+                    // While counts are hidden, no cache is created, so the next display loads
+                    // the real counts.
+                    if (!ShowButtonUsageCounts && !ShowButtonModelingUsageCounts)
+                    {
+                        return;
+                    }
+
                     // A button with no cached count gets a zeroed one stamped with the current
                     // mode and range. This gives the increment below a target and lets
                     // ShouldUpdateUsageCounts treat it as current.
@@ -264,7 +271,8 @@ namespace Snap.Core.EventTracking
                 // cached count only if now falls strictly inside the cached period. A press
                 // outside the range is still stored but not shown.
                 if (ButtonUsageCountViewMode == ButtonUsageCountViewMode.Lifetime ||
-                    (button.CachedUsageCount.PeriodStart < now && button.CachedUsageCount.PeriodEnd > now))
+                    (button.CachedUsageCount.PeriodStart < now &&
+                     (button.CachedUsageCount.PeriodEnd == default(DateTime) || button.CachedUsageCount.PeriodEnd > now)))
                 {
                     if (!isModeling)
                     {
