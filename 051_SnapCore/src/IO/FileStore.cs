@@ -29,9 +29,8 @@ namespace Snap.Core.IO
 		/// <param name="writeMethod"></param>
 		public void WriteFile(string path, System.Action<Stream> writeMethod)
 		{
-			// File.OpenWrite does not truncate an existing file. Bytes beyond what writeMethod
-			// writes keep their old values.
-			using (var fileStream = File.OpenWrite(path))
+			// FileMode.Create truncates an existing file, so only what writeMethod writes remains.
+			using (var fileStream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
 			{
 				writeMethod(fileStream);
 			}
@@ -109,7 +108,7 @@ namespace Snap.Core.IO
 		}
 
 		/// <summary>
-		/// As with the stream overload of WriteFile, an existing file is not truncated.
+		/// An existing file is not truncated.
 		/// </summary>
 		public Stream OpenWrite(string path)
 		{
