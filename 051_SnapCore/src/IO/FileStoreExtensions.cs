@@ -140,10 +140,9 @@ namespace Snap.Core.IO
                 // "v2.1.txt" the name is "v2.1", so the match is "1".
                 var matches = Regex.Match(fileName, @"(\d+)$");
 
-                if (matches.Success)
+                int number;
+                if (matches.Success && int.TryParse(matches.Value, out number))
                 {
-                    var number = int.Parse(matches.Value);
-
                     number++;
 
                     newFileName = fileName.Replace(matches.Value, number.ToString());
@@ -209,7 +208,7 @@ namespace Snap.Core.IO
 
         /// <summary>
         /// Follows the same reporting rules as CopyFileToStream. OpenWrite does not truncate, so a
-        /// longer existing file keeps its trailing bytes.
+        /// seekable destination is cut to the copied length afterwards.
         /// </summary>
         public static void CopyStreamToFile(this IFileStore fileStore, Func<Stream> readStreamProvider,
             string writeFile, CancellationToken cancellationToken, IOperationProgressCallback progressCallback)
@@ -223,6 +222,10 @@ namespace Snap.Core.IO
                     using (var writeStream = fileStore.OpenWrite(writeFile))
                     {
                         Utils.CopyStreamToStream(readStream, writeStream, cancellationToken, progressCallback);
+                        if (writeStream.CanSeek)
+                        {
+                            writeStream.SetLength(writeStream.Position);
+                        }
                     }
                 }
             }
