@@ -70,7 +70,7 @@ namespace Snap.Core.LanguageModel.Impl
         private readonly WeakObjectCache<int, ILibrarySymbolImage> _imageCache = new WeakObjectCache<int, ILibrarySymbolImage>();
         private readonly ILogger _logger;
         private readonly SQLiteConnection _symDb;
-        private static int _count;
+        private int _count;
 
         private bool _disposed;
 
@@ -246,7 +246,7 @@ namespace Snap.Core.LanguageModel.Impl
 
         public void GetRandom(out ILibrarySymbolImage librarySymbolImage, out string label)
         {
-            // _count is static, so the first count read is shared by every instance.
+            // _count belongs to this instance, so each library reads its own count once.
             if (_count == 0)
             {
                 _count = _symDb.Table<Symbol>().Count();
