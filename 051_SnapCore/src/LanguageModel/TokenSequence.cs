@@ -101,7 +101,7 @@ namespace Snap.Core.LanguageModel
 
 						if (i >= 0)
 						{
-							whitespaceReferenceGroup = _sequence.Skip(i).Distinct().Take(elementIndex - i).ToList();
+							whitespaceReferenceGroup = _sequence.Skip(i).Take(elementIndex - i).Distinct().ToList();
 						}
 					}
 					else
