@@ -192,7 +192,10 @@ namespace Snap.Core.LanguageModel
                     var attachment = attachments.FirstOrDefault(f => f.Range == null && (f.Attributes & sourceAttachment.attributes) != TextAttribute.None);
                     if (attachment == null)
                     {
-                        attachment = attachments.FirstOrDefault(f => f.Attributes == sourceAttachment.attributes);
+                        attachment = attachments.FirstOrDefault(f => f.Attributes == sourceAttachment.attributes
+                            && (sourceAttachment.range == null || f.Range == null
+                                || (f.Range.Value.Location <= sourceAttachment.range.Value.Location + sourceAttachment.range.Value.Length
+                                    && sourceAttachment.range.Value.Location <= f.Range.Value.Location + f.Range.Value.Length)));
                         if (attachment != null)
                         {
                             // The source range and the matching attachment's range are merged,
