@@ -60,7 +60,7 @@ public static class LocalizeExtensionMethods
 		// When no provider is registered, the value is returned as it came in.
 		if (CoreIoc.Provider.TryResolve<ITitleCaseProvider>(out var provider))
 		{
-			provider.ToTitleCase(value, culture);
+			return provider.ToTitleCase(value, culture);
 		}
 
 		return value;
