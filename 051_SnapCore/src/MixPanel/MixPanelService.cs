@@ -65,9 +65,9 @@ namespace Snap.Core.MixPanel
 
             _defaultEventProperties = new Dictionary<string, object>();
 
-            InitializeDefaultPropertyValues();
-
             _isEnabled = true;
+
+            InitializeDefaultPropertyValues();
             // Any non-empty value disables tracking, including "0" or "false".
             if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SNAP_DISABLE_MIXPANEL")))
             {
@@ -242,7 +242,7 @@ namespace Snap.Core.MixPanel
             {
                 var distinctId = _platformInfoProvider.AnalyticsId;
 
-                if (string.IsNullOrEmpty(distinctId) && IsEnabled)
+                if (string.IsNullOrEmpty(distinctId) && _isEnabled)
                 {
                     _logger.LogWarning("Distinct ID is null, MixPanel events will not be tracked.");
 
