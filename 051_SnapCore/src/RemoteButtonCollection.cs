@@ -107,18 +107,35 @@ namespace Snap.Core
             // whole list then describes the result. Otherwise each insert raises its own event at
             // its sorted index.
             var canBatch = !_remoteButtons.Any();
-            // Inserts run on the thread pool. ConfigureAwait(true) resumes on the captured context
-            // to raise the batch event.
-            await Task.Run(
+            // Saves run on the thread pool. ConfigureAwait(true) resumes on the captured context
+            // to insert into the list and raise the events.
+            var savedButtons = await Task.Run(
                     () =>
                     {
+                        var saved = new List<RemoteButton>();
                         foreach (var tuple in newButtons)
                         {
-                            // If we can batch the inserts, don't send notifications until they've completed. Then a batch event gets dispatched.
-                            FactoryAndInsertButton(tuple.Item1, tuple.Item2, !canBatch);
+                            if (string.IsNullOrEmpty(tuple.Item1) || tuple.Item2 == null || _ownerRemote?.ConnectionOwner == null)
+                            {
+                                continue;
+                            }
+
+                            var button = RemoteButton.Factory(_ownerRemote, tuple.Item1, tuple.Item2);
+                            if (button.Save(true))
+                            {
+                                saved.Add(button);
+                            }
                         }
+
+                        return saved;
                     })
                 .ConfigureAwait(true);
+
+            foreach (var button in savedButtons)
+            {
+                // If we can batch the inserts, don't send notifications until they've completed. Then a batch event gets dispatched.
+                InsertSavedButton(button, !canBatch);
+            }
 
             if (canBatch)
             {
@@ -178,7 +195,7 @@ namespace Snap.Core
 
             if (notify)
             {
-                // Raised on the main thread because AddRange calls this from the thread pool.
+                // Raised on the main thread.
                 _dispatcher.RequestMainThreadAction(
                     () =>
                     {
@@ -191,6 +208,22 @@ namespace Snap.Core
             }
 
             return remoteButtonToAdd;
+        }
+
+        void InsertSavedButton(RemoteButton remoteButtonToAdd, bool notify)
+        {
+            var insertIdx = _remoteButtons.TakeWhile(rb => rb.ButtonName.CompareTo(remoteButtonToAdd.ButtonName) <= 0)
+                .Count();
+            _remoteButtons.Insert(insertIdx, remoteButtonToAdd);
+
+            if (notify)
+            {
+                CollectionChanged?.Invoke(this,
+                    new NotifyCollectionChangedEventArgs(
+                        NotifyCollectionChangedAction.Add,
+                        remoteButtonToAdd,
+                        insertIdx));
+            }
         }
 
         void InitCollection()
