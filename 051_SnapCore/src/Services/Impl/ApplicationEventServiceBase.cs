@@ -107,7 +107,14 @@ namespace Snap.Core.Services.Impl
                 {
                     _internalActiveState = _eventList[0];
                     _logger.LogTrace($"HandleActivatedStateChanged - About to process active = {_internalActiveState}");
-                    await HandleActivatedEvent(_internalActiveState.Value);
+                    try
+                    {
+                        await HandleActivatedEvent(_internalActiveState.Value);
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError(ex, "Error processing HandleActivatedStateChanged");
+                    }
                     _logger.LogTrace($"HandleActivatedStateChanged - Done processing active = {_internalActiveState}");
                     if (_eventList.Count > 0)
                     {
