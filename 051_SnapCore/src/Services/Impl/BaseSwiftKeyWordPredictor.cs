@@ -131,7 +131,12 @@ namespace Snap.Core.Services.Impl
             }
 
             // The old predictor has the dynamic model from this folder loaded, so it is released
-            // before the folder is deleted.
+            // before the folder is deleted. A creation not yet picked up is released when it ends.
+            if (_swiftKeyPredictor == null)
+            {
+                _createPredictorTcs?.Task.ContinueWith(t => t.Result.Dispose(), TaskContinuationOptions.OnlyOnRanToCompletion);
+            }
+
             _swiftKeyPredictor?.Dispose();
             _swiftKeyPredictor = null;
             var fileStore = CoreIoc.Provider.Resolve<IFileStore>();
@@ -159,6 +164,7 @@ namespace Snap.Core.Services.Impl
 
         private async Task CreateSwiftKeyPredictor()
         {
+            var tcs = _createPredictorTcs;
             try
             {
                 var paths = CoreIoc.Provider.Resolve<IAppPaths>();
@@ -204,13 +210,13 @@ namespace Snap.Core.Services.Impl
 
                 // This publishes the predictor but does not assign it; DoGetPredictions does that
                 // when it next runs.
-                _createPredictorTcs.SetResult(swiftKeyPredictor);
+                tcs.SetResult(swiftKeyPredictor);
             }
             catch (Exception e)
             {
                 // The task may already have been cleared, hence the null check; the rethrow still
                 // reports the failure to the background runner.
-                _createPredictorTcs?.TrySetException(e);
+                tcs?.TrySetException(e);
                 throw;
             }
         }
