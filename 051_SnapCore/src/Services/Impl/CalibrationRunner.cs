@@ -290,16 +290,14 @@ namespace Snap.Core.Services.Impl
                 return;
             }
 
-            if (_opsQueue.Count == 0)
+            if (_stepEventTcs == null)
             {
                 return;
             }
 
-            if (_opsQueue.Peek() is CalibrationStepEventWaitOp && _stepEventTcs != null)
-            {
-                _stepEventTcs.TrySetResult(true);
-                _stepEventTcs = null;
-            }
+            var stepEventTcs = _stepEventTcs;
+            _stepEventTcs = null;
+            stepEventTcs.TrySetResult(true);
         }
 
         /// <summary>
@@ -745,13 +743,12 @@ namespace Snap.Core.Services.Impl
                 return;
             }
 
-            if (Delegate == null)
+            if (Delegate != null)
             {
-                return;
+                await Delegate.ActivatePoint(this, pointToCalibrate.Id);
+                Delegate.RemovePoint(this, pointToCalibrate.Id);
             }
 
-            await Delegate.ActivatePoint(this, pointToCalibrate.Id);
-            Delegate.RemovePoint(this, pointToCalibrate.Id);
             _calibratingPoint = false;
 
             // The last point completes the calibrate op's task so Run moves to the next op.
