@@ -119,7 +119,7 @@ namespace Snap.Core.Services.Impl
             // For example, 7 valid out of 10 gives 0.7, which means the constraint is compared as
             // a fraction from 0 to 1.
             double percentOfValidSamples = (double) validGazePoints.Count / _historyPoints.Count;
-            if (percentOfValidSamples < Constraint.Value.MinValidSamplesPercentage)
+            if (validGazePoints.Count == 0 || percentOfValidSamples < Constraint.Value.MinValidSamplesPercentage)
             {
                 // can't calibrate because not enough samples were valid.
                 CanCalibrate = false;
