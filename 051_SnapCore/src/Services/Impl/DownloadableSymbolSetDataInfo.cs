@@ -15,6 +15,12 @@ namespace Snap.Core.Services.Impl
         /// User friendly display name. Only used by UX, should not be used as an identifier.
         /// </summary>
         public string DisplayName { get; set; } = "";
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            DisplayName = "";
+        }
         /// <summary>
         /// Sym file name suggested by the server.
         /// </summary>
