@@ -91,7 +91,7 @@ namespace Snap.Core.Services.Impl
 		/// <inheritdoc />
 		public Task<byte[]> RetrieveCalibrationData()
 		{
-			return null;
+			return Task.FromResult<byte[]>(null);
 		}
 
 		/// <inheritdoc />
