@@ -95,7 +95,7 @@ namespace Snap.Core.Services.Impl
 
         private void UpdateIdleTimer(AccessMethodState accessMethodState)
         {
-            if (_user == null || _idleTimerController == null)
+            if (_idleTimerController == null)
             {
                 return;
             }
@@ -105,6 +105,12 @@ namespace Snap.Core.Services.Impl
             if (_syncNotificationService.SyncInProgress)
             {
                 _idleTimerController.IdleTimerDisabled = true;
+                return;
+            }
+
+            if (_user == null)
+            {
+                _idleTimerController.IdleTimerDisabled = false;
                 return;
             }
 
