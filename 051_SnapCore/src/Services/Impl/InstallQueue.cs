@@ -22,6 +22,7 @@ namespace Snap.Core.Services.Impl
         public IInstallToken Enqueue(IDownloadableItemInfo itemInfo, OnInstallStateChangedHandler stateChangedHandler = null, OnInstallCompletedHandler installCompletedHandler = null)
         {
             IInstallToken token;
+            lock (_running)
             lock (_queue)
             {
                 // Matching relies on each item type's Equals. A repeat request gets the existing
