@@ -210,6 +210,10 @@ namespace Snap.Core.Services.Impl
 
                 pageSet.FriendlyName = friendlyName;
                 pageSet.Description = description;
+                if (!ReferenceEquals(pageSet, _pageSet))
+                {
+                    pageSet.Dispose();
+                }
 
                 var descriptor = new LocalPageSetDescriptor(pageSetDescriptor.FilePath);
                 _pageSets[index] = descriptor;
@@ -652,8 +656,15 @@ namespace Snap.Core.Services.Impl
                     return false;
 
                 _inEnsureUserLoggedIn = true;
-                var externalLoginResult = await ExternalQuadaDorLogin?.Invoke(this, ct);
-                _inEnsureUserLoggedIn = false;
+                QuadaDorLoginToken externalLoginResult;
+                try
+                {
+                    externalLoginResult = await ExternalQuadaDorLogin?.Invoke(this, ct);
+                }
+                finally
+                {
+                    _inEnsureUserLoggedIn = false;
+                }
 
                 if (externalLoginResult == null || !externalLoginResult.IsLoggedIn)
                     return false;
