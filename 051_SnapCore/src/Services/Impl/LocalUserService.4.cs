@@ -219,8 +219,8 @@ namespace Snap.Core.Services.Impl
             /// <param name="connectionOwner"></param>
             private static void MigrateUserSettingsTable(IConnectionOwner<SQLiteConnection> connectionOwner)
             {
-                // Any failure ends this step silently, without logging. Columns added by earlier
-                // calls in this block stay in place.
+                // Any failure is logged and rethrown, so the migration does not complete. Columns
+                // added by earlier calls in this block stay in place.
                 try
                 {
                     connectionOwner.Execute(db =>
@@ -241,9 +241,10 @@ namespace Snap.Core.Services.Impl
                         AddColumnIfNotExists(connectionOwner, "UserSettings", "SyncEnabledInUseMode", "int", 1);
                     });
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    return;
+                    CoreIoc.Provider.Resolve<ILogger<LocalUserDBMigrator_1_1>>().LogError(ex, "Failed to migrate user settings");
+                    throw;
                 }
             }
         }
