@@ -721,24 +721,33 @@ namespace Snap.Core.Services.Impl
             throw new FileNotFoundException( "Failed to copy the page set file. Double check the file path." );
          }
 
-         // Checks cancellation between steps so a cancelled export stops before more work is done.
-         cancellationToken.ThrowIfCancellationRequested();
-
-         var uniqueId = Guid.NewGuid();
-         var copyInfo = new LocalPageSetDescriptor.PageSetCopyInfo( uniqueId, newFriendlyName, description, null, null );
-
-         LocalPageSetDescriptor.InitializePageSetCopy( tempFilePath, _userService.CurrentUser, copyInfo );
-
-         if ( !includeUsageData )
+         try
          {
-            // The page set is disposed before the file is read back for upload or copy.
-            using ( var pageSet = new PageSet( tempFilePath ) )
+            // Checks cancellation between steps so a cancelled export stops before more work is done.
+            cancellationToken.ThrowIfCancellationRequested();
+
+            var uniqueId = Guid.NewGuid();
+            var copyInfo = new LocalPageSetDescriptor.PageSetCopyInfo( uniqueId, newFriendlyName, description, null, null );
+
+            LocalPageSetDescriptor.InitializePageSetCopy( tempFilePath, _userService.CurrentUser, copyInfo );
+
+            if ( !includeUsageData )
             {
-               pageSet.RemoveAllButtonUsages();
+               // The page set is disposed before the file is read back for upload or copy.
+               using ( var pageSet = new PageSet( tempFilePath ) )
+               {
+                  pageSet.RemoveAllButtonUsages();
+               }
             }
+
+            cancellationToken.ThrowIfCancellationRequested();
+         }
+         catch
+         {
+            _fileStore.TryDeleteFile( tempFilePath );
+            throw;
          }
 
-         cancellationToken.ThrowIfCancellationRequested();
          return tempFilePath;
       }
 
