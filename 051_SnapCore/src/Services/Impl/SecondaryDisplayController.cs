@@ -699,9 +699,20 @@ namespace Snap.Core.Services.Impl
 			if (_primaryDisplay == display)
 				return;
 			SetField(ref _primaryDisplay, display, nameof(HasSecondaryDisplay));
+			var wasEnabled = _enabled;
 			// Passes false so display availability never overwrites the saved setting. The
 			// controller enables only when the setting is on and a display is present.
 			SetEnabled(_globalSettings.UseSecondaryDisplay && _primaryDisplay != null, false);
+			// A different display arriving while already enabled still has to be prepared.
+			if (wasEnabled && _enabled)
+			{
+				_asyncLock.DoLockedOperation(async ct =>
+				{
+					await SetEnabledLockedAsync(true);
+					if (_enabled)
+						await SetModeLockedAsync(_settingsSecondaryDisplayMode);
+				}, _asyncLockCts.Token).FireAndForget(_logger);
+			}
 		}
 
 		private void OnPropertyChanged(string propertyName)
