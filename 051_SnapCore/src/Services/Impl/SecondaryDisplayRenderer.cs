@@ -48,7 +48,7 @@ namespace Snap.Core.Services.Impl
 
             // No lines gives a bitmap filled with the background colour only.
             if (textLines == null || textLines.Count == 0)
-                return bmp.Bytes;
+                return TakeBytes(bmp, can);
 
             // we center the client area rectangle
             var matrix = SKMatrix.CreateIdentity();
@@ -109,7 +109,16 @@ namespace Snap.Core.Services.Impl
                 }
             }
 
-            return bmp.Bytes;
+            return TakeBytes(bmp, can);
+        }
+
+        /*--------------------------------------------------------------------*/
+        static byte[] TakeBytes(SKBitmap bmp, SKCanvas can)
+        {
+            can.Dispose();
+            var bytes = bmp.Bytes;
+            bmp.Dispose();
+            return bytes;
         }
 
         /*--------------------------------------------------------------------*/
