@@ -190,16 +190,19 @@ namespace Snap.Core.Services.Impl
 			{
 				return symbolImage;
 			}
-			if (_symbolLibraryIdsDictionary.ContainsKey(librarysymbolId))
+			lock (_symbolLibrariesLock)
 			{
-				return _symbolLibraryIdsDictionary[librarysymbolId].GetSymbolImage(librarysymbolId, () => GetImageData(librarysymbolId));
-			}
-			foreach (SymbolLibrary library in new List<SymbolLibrary>(_symbolLibraries))
-			{
-				if (library.HasSymbolId(librarysymbolId))
+				if (_symbolLibraryIdsDictionary.ContainsKey(librarysymbolId))
 				{
-					_symbolLibraryIdsDictionary[librarysymbolId] = library;
-					return library.GetSymbolImage(librarysymbolId, () => GetImageData(librarysymbolId));
+					return _symbolLibraryIdsDictionary[librarysymbolId].GetSymbolImage(librarysymbolId, () => GetImageData(librarysymbolId));
+				}
+				foreach (SymbolLibrary library in new List<SymbolLibrary>(_symbolLibraries))
+				{
+					if (library.HasSymbolId(librarysymbolId))
+					{
+						_symbolLibraryIdsDictionary[librarysymbolId] = library;
+						return library.GetSymbolImage(librarysymbolId, () => GetImageData(librarysymbolId));
+					}
 				}
 			}
 			return null;
@@ -253,11 +256,17 @@ namespace Snap.Core.Services.Impl
 		public void GetRandom(out ILibrarySymbolImage librarySymbolImage, out string label)
 		{
 			// Picks a library uniformly, then the library chooses a random symbol within it.
-			int index = Rand.Next(_symbolLibraries.Count);
 			SymbolLibrary library;
 			lock (_symbolLibrariesLock)
 			{
+				int index = Rand.Next(_symbolLibraries.Count);
 				library = _symbolLibraries.ElementAtOrDefault(index);
+			}
+			if (library == null)
+			{
+				librarySymbolImage = null;
+				label = null;
+				return;
 			}
 			library.GetRandom(out librarySymbolImage, out label);
 		}
@@ -463,7 +472,7 @@ namespace Snap.Core.Services.Impl
 		{
 			lock (_symbolLibrariesLock)
 			{
-				return _symbolLibraries.SelectMany(lib => lib.GetAllSymbolIds());
+				return _symbolLibraries.SelectMany(lib => lib.GetAllSymbolIds()).ToList();
 			}
 		}
 
@@ -550,7 +559,7 @@ namespace Snap.Core.Services.Impl
 			{
 				if (orderByReference == null || symbolLibraries.Count == 1)
 				{
-					return symbolLibraries;
+					return symbolLibraries.ToList();
 				}
 				return symbolLibraries.OrderByReference(orderByReference, symbolLibrary => symbolLibrary.SymbolSetProperties);
 			}
@@ -564,12 +573,12 @@ namespace Snap.Core.Services.Impl
 			}
 			// Owner entries are cleared so lookups no longer resolve to this library once it is
 			// disposed.
-			foreach (KeyValuePair<int, SymbolLibrary> libraryPair in _symbolLibraryIdsDictionary.Where(kvp => kvp.Value == library).ToList())
-			{
-				_symbolLibraryIdsDictionary.Remove(libraryPair.Key);
-			}
 			lock (_symbolLibrariesLock)
 			{
+				foreach (KeyValuePair<int, SymbolLibrary> libraryPair in _symbolLibraryIdsDictionary.Where(kvp => kvp.Value == library).ToList())
+				{
+					_symbolLibraryIdsDictionary.Remove(libraryPair.Key);
+				}
 				if (_symbolLibraries.Contains(library))
 				{
 					_symbolLibraries.Remove(library);
@@ -656,13 +665,18 @@ namespace Snap.Core.Services.Impl
 
 		private byte[] GetImageData(int librarySymbolId)
 		{
-			if (!_symbolLibraryIdsDictionary.ContainsKey(librarySymbolId))
+			SymbolLibrary owner;
+			lock (_symbolLibrariesLock)
+			{
+				_symbolLibraryIdsDictionary.TryGetValue(librarySymbolId, out owner);
+			}
+			if (owner == null)
 			{
 				// With no owner recorded yet, this goes through GetSymbolImage, which fills in the
 				// owner map as a side effect.
 				return GetSymbolImage(librarySymbolId)?.Data;
 			}
-			return _symbolLibraryIdsDictionary[librarySymbolId].GetImageData(librarySymbolId);
+			return owner.GetImageData(librarySymbolId);
 		}
 
 		private void HandleSymbolSetInstalled(SymbolSetProperties symbolSetProperties)
