@@ -137,6 +137,7 @@ namespace Snap.Core.Services.Impl
                             catch (Exception ex)
                             {
                                 _logger.LogError(ex, "Unexpected error while validating user archive");
+                                progressCallback.OnOperationCompleted(false, ex, new UserRestoreState(_logger, tempExtractionPath, UserRestoreValidity.CorruptFile, quadaDorLoginToken, RestoreNameValidator, _fileStore));
                             }
                         }
                     });
