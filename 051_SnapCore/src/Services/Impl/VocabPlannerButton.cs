@@ -107,7 +107,7 @@ namespace Snap.Core.Services.Impl
             switch (mode)
             {
                 case PageSetMode.Use:
-                    return IsVisible
+                    return IsVisible && !IsMasked
                         ? ButtonInteractionStateFlags.FullyInteractable
                         : ButtonInteractionStateFlags.TapDisabled;
 

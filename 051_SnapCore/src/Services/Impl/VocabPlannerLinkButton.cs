@@ -15,12 +15,12 @@ namespace Snap.Core.Services.Impl
         public Guid TargetPageUniqueId { get; }
 
         /// <summary>
-        /// Ignores mode, participation and forced-visible, so a visible link stays fully
-        /// interactable in edit mode too.
+        /// Ignores participation and forced-visible, so a visible link stays fully interactable
+        /// in edit mode too. Only in Use mode does masking, which hides it, disable taps.
         /// </summary>
         public override ButtonInteractionStateFlags GetButtonInteractionStateFlagsForMode(PageSetMode mode)
         {
-            return IsVisible
+            return IsVisible && !(mode == PageSetMode.Use && IsMasked)
                 ? ButtonInteractionStateFlags.FullyInteractable
                 : ButtonInteractionStateFlags.TapDisabled;
         }

@@ -4,8 +4,8 @@ using Snap.Core.EntityModel;
 namespace Snap.Core.Services.Impl
 {
     /// <summary>
-    /// Counts as both a word and a link. Its tap rule is the link one, so only IsVisible decides
-    /// interaction and participation never disables taps.
+    /// Counts as both a word and a link. Its tap rule is the link one, so IsVisible, and in Use
+    /// mode masking, decide interaction and participation never disables taps.
     /// </summary>
     public sealed class VocabPlannerLinkWordButton : VocabPlannerButton, IVocabPlannerWordButton, IVocabPlannerLinkButton
     {
@@ -24,7 +24,7 @@ namespace Snap.Core.Services.Impl
 
         public override ButtonInteractionStateFlags GetButtonInteractionStateFlagsForMode(PageSetMode mode)
         {
-            return IsVisible
+            return IsVisible && !(mode == PageSetMode.Use && IsMasked)
                 ? ButtonInteractionStateFlags.FullyInteractable
                 : ButtonInteractionStateFlags.TapDisabled;
         }
