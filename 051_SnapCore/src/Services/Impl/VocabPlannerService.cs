@@ -159,8 +159,8 @@ namespace Snap.Core.Services.Impl
                 if (!_initialized)
                     return;
 
-                // First throws InvalidOperationException if no list has this id.
-                CurrentVocabList = VocabLists.First(vl => vl.UniqueId == _vocabPlannerCurrentListUniqueId);
+                // FirstOrDefault leaves the current list null if no list has this id.
+                CurrentVocabList = VocabLists.FirstOrDefault(vl => vl.UniqueId == _vocabPlannerCurrentListUniqueId);
             }
         }
 
@@ -665,8 +665,8 @@ namespace Snap.Core.Services.Impl
             if (VocabLists.Count == 0)
                 MaybeCreateDefaultVocabList();
 
-            // First throws InvalidOperationException when no list has the current id.
-            CurrentVocabList = VocabLists.First(vl => vl.UniqueId == _vocabPlannerCurrentListUniqueId);
+            // FirstOrDefault leaves the current list null when no list has the current id.
+            CurrentVocabList = VocabLists.FirstOrDefault(vl => vl.UniqueId == _vocabPlannerCurrentListUniqueId);
         }
 
         private void MaybeApplyCurrentVocabList()
@@ -854,7 +854,7 @@ namespace Snap.Core.Services.Impl
             var entryTextsToAdd = new List<string>();
             ApplyMasking(pageUniqueId, b =>
             {
-                if (CurrentVocabList.FindEntryWithText(b.Text) == null)
+                if (CurrentVocabList.FindEntryWithText(b.Text) == null && !entryTextsToAdd.Any(e => string.Equals(b.Text, e, StringComparison.OrdinalIgnoreCase)))
                     entryTextsToAdd.Add(b.Text);
                 return false;
             }, recurse);
