@@ -95,6 +95,7 @@ namespace Snap.Core.Services.Impl
         public void PlayPreview()
         {
             // Throws NullReferenceException after Dispose, because Dispose clears the state.
+            _wasStopped = false;
             _currentState.Start();
         }
 
@@ -317,6 +318,7 @@ namespace Snap.Core.Services.Impl
             private readonly string _previewFilePath;
             private readonly SetStateHandler _setStateHandler;
             private ISasCancellationToken _audioToken;
+            private int _finished;
             private SpeechAudioService _sas;
             /// <summary>
             /// Resolved on first use, not at construction.
@@ -369,6 +371,7 @@ namespace Snap.Core.Services.Impl
 
             private void SetReadyToPlayState()
             {
+                if (Interlocked.Exchange(ref _finished, 1) == 1) return;
                 _setStateHandler(new FileReadyToPlayState(_previewFilePath, _setStateHandler, _donePlayingHandler));
                 _donePlayingHandler();
             }
