@@ -61,6 +61,9 @@ namespace Snap.Core.Services.Impl
                     throw new InvalidDataException("HTTP request failed: " + httpResponse.ReasonPhrase);
                 }
 
+                if (httpResponse.StatusCode == System.Net.HttpStatusCode.OK)
+                    byteOffset = 0;
+
                 // Progress and resume both need the size of the response, so without
                 // Content-Length only a plain copy with neither is allowed.
                 if (httpResponse.Content?.Headers?.ContentLength == null)
@@ -69,6 +72,7 @@ namespace Snap.Core.Services.Impl
                     {
                         log?.LogWarning(
                             "Unable to download file with progress reporting or resume functionality: No Content-Length header received.");
+                        exception = new InvalidDataException("No Content-Length header received.");
                         return false;
                     }
 
@@ -97,6 +101,7 @@ namespace Snap.Core.Services.Impl
                             // Bytes from the offset onward are overwritten, which replaces the
                             // discarded partial block on resume.
                             streamWithOffset.Seek(byteOffset, SeekOrigin.Begin);
+                            streamWithOffset.SetLength(byteOffset);
 
                             progressCallback?.OnProgressChanged(byteOffset, bytesToDownload);
 
@@ -157,7 +162,10 @@ namespace Snap.Core.Services.Impl
                 // Other cancellations, such as one raised inside HttpClient, are treated as
                 // failures and passed to the callback.
                 if (cancellationToken.IsCancellationRequested)
+                {
                     log?.LogInformation("File download was cancelled");
+                    return false;
+                }
                 else
                 {
                     exception = ex;
