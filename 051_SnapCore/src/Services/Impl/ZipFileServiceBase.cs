@@ -214,6 +214,8 @@ namespace Snap.Core.Services.Impl
             catch (Exception ex)
             {
                 exception = ex;
+                if (progressCallback == null)
+                    throw;
             }
             finally
             {
@@ -222,7 +224,8 @@ namespace Snap.Core.Services.Impl
             }
 
             // Entries stopped by cancellation are null and are dropped here. After an error the
-            // files done so far are still returned, and the error goes only to the callback.
+            // files done so far are still returned, and the error goes only to the callback. Without
+            // a callback the error is thrown to the caller.
             return extractedFilePaths.Where(filePath => filePath != null);
         }
 
