@@ -648,10 +648,16 @@ namespace Snap.Core
 
             _uriCacheTcs = new TaskCompletionSource<bool>();
 
-            var success = await InternalCacheUris();
-
-            _uriCacheTcs.SetResult(success);
-            _uriCacheTcs = null;
+            var success = false;
+            try
+            {
+                success = await InternalCacheUris();
+            }
+            finally
+            {
+                _uriCacheTcs.SetResult(success);
+                _uriCacheTcs = null;
+            }
 
             return success;
 
