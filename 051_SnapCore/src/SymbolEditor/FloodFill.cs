@@ -194,6 +194,11 @@ namespace Snap.Core.SymbolEditor
             _interpolateTbl = FloodFill.AlphaBlit.InterpolateTbl;
             _multiplyTbl = FloodFill.AlphaBlit.MultiplyTbl;
 
+            if (x < 0 || bmp.Width <= x || y < 0 || bmp.Height <= y)
+            {
+                return Return(false);
+            }
+
             test_clr = bmp.GetPixel(x, y);
             test_alpha = test_clr.Alpha;
 
@@ -283,7 +288,7 @@ namespace Snap.Core.SymbolEditor
                 // returns the whole area as bounds, not only the pixels it changed.
                 for (y = min_y; y <= max_y; y++)
                 {
-                    x = 0;
+                    x = min_x;
                     while (x < max_x)
                     {
                         x = SearchRight(x, y, max_x);
