@@ -57,7 +57,6 @@ namespace Snap.Core.SymbolEditor.Models.Elements
                 return;
 
             var transform = Transform;
-            transform = transform.Invert();
             var bounds = transform.MapRect(LocalBounds);
 
 
@@ -112,8 +111,8 @@ namespace Snap.Core.SymbolEditor.Models.Elements
             if (_liveImage == null)
                 return SKColors.Transparent;
 
-            var x = (int) point.X;
-            var y = (int) point.Y;
+            var x = (int) (point.X * _liveImage.Width / Size.Width);
+            var y = (int) (point.Y * _liveImage.Height / Size.Height);
 
             // Points outside the bitmap count as transparent.
             if (x < 0 || x >= _liveImage.Width || y < 0 || y >= _liveImage.Height)
