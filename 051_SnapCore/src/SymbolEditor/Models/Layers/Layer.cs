@@ -271,14 +271,14 @@ namespace Snap.Core.SymbolEditor.Models.Layers
         {
             // Only the primary surface is encoded, as PNG. Returns null if the snapshot or the
             // encoding fails.
-            var image = _primarySurface.Snapshot();
+            using var image = _primarySurface.Snapshot();
 
 			if( image is null )
 			{
 				return null;
 			}
 
-            var data = image.Encode(SKEncodedImageFormat.Png, 100);
+            using var data = image.Encode(SKEncodedImageFormat.Png, 100);
 
             if (data == null)
             {
