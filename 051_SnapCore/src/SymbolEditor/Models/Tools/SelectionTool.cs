@@ -512,8 +512,9 @@ namespace Snap.Core.SymbolEditor.Models.Tools
 
         /// <summary>
         /// Snaps the rotation to a multiple of the step. When the remainder is under the tolerance,
-        /// the angle is moved one full step. With step π/4, 0 becomes 0.785. Otherwise a positive
-        /// angle rounds up and a negative one rounds down: 0.5 gives ceil(0.637) × 0.785 = 0.785.
+        /// the angle is moved one full step. With step π/4, 0 becomes 0.785. Otherwise the angle moves
+        /// to the next multiple in the step's direction: 0.5 gives ceil(0.637) × 0.785 = 0.785, and
+        /// -0.5 gives ceil(-0.637) × 0.785 = 0.
         /// </summary>
         private void RotateSelectionToNearestMultiple(double multiple)
         {
@@ -524,17 +525,13 @@ namespace Snap.Core.SymbolEditor.Models.Tools
 
             var rotation = Selection.Rotation;
             var delta = rotation % multiple;
-            if (delta < _tolerance)
+            if (Math.Abs(delta) < _tolerance)
             {
                 Selection.Rotation = rotation - delta + (float)multiple;
                 return;
             }
 
             var targetRotation = (float)(Math.Ceiling(rotation / multiple) * multiple);
-            if (rotation < 0)
-            {
-                targetRotation = (float)(Math.Floor(rotation / multiple) * multiple);
-            }
 
             Selection.Rotation = targetRotation;
         }
