@@ -303,20 +303,28 @@ namespace Snap.Core.Sync.Impl
 
             // UserDocument goes in first. Its keys to LocalDocumentInfo are deferred, so the
             // version row it points at is only checked at commit.
-            _db.RunInTransaction(() =>
+            _updateDocumentTransSem.Wait();
+            try
             {
-                var userDocument = new UserDocument
+                _db.RunInTransaction(() =>
                 {
-                    DocumentId = documentInfo.DocumentId,
-                    DocumentType = documentType,
-                    UserId = userId,
-                    RootDocumentSyncValue = documentInfo.SyncValue,
-                    CurrentDocumentSyncValue = documentInfo.SyncValue
-                };
+                    var userDocument = new UserDocument
+                    {
+                        DocumentId = documentInfo.DocumentId,
+                        DocumentType = documentType,
+                        UserId = userId,
+                        RootDocumentSyncValue = documentInfo.SyncValue,
+                        CurrentDocumentSyncValue = documentInfo.SyncValue
+                    };
 
-                _db.Insert(userDocument);
-                _db.Insert(new LocalDocumentInfo(documentInfo));
-            });
+                    _db.Insert(userDocument);
+                    _db.Insert(new LocalDocumentInfo(documentInfo));
+                });
+            }
+            finally
+            {
+                _updateDocumentTransSem.Release();
+            }
         }
 
         public void DeleteUserDocument(string documentId)
@@ -324,7 +332,15 @@ namespace Snap.Core.Sync.Impl
             // The cascades remove all stored versions and change sets of the document. An unknown
             // id deletes nothing.
             string sql = @"DELETE FROM UserDocument WHERE DocumentId = ?";
-            _db.ExecuteScalar<string>(sql, documentId);
+            _updateDocumentTransSem.Wait();
+            try
+            {
+                _db.ExecuteScalar<string>(sql, documentId);
+            }
+            finally
+            {
+                _updateDocumentTransSem.Release();
+            }
         }
 
         /// <summary>
@@ -522,10 +538,11 @@ namespace Snap.Core.Sync.Impl
             string sql = @"SELECT LocalChangeSetInfo.FromSyncValue, LocalChangeSetInfo.ToSyncValue, LocalChangeSetInfo.Metadata
                 FROM UserDocument
                 INNER JOIN LocalChangeSetInfo ON LocalChangeSetInfo.TargetDocumentId = UserDocument.DocumentId
-                WHERE UserDocument.DocumentId = ?";
+                WHERE UserDocument.DocumentId = ?
+                ORDER BY LocalChangeSetInfo.rowid";
 
             var results = _db.Query<LocalChangeSetInfo>(sql, documentId)
-                .Order().Select(changeSetInfo => new Tuple<string, string>(changeSetInfo.FromSyncValue, changeSetInfo.ToSyncValue))
+                .Select(changeSetInfo => new Tuple<string, string>(changeSetInfo.FromSyncValue, changeSetInfo.ToSyncValue))
                 .ToList();
 
             // Empty for an unknown document or one with no change sets.
