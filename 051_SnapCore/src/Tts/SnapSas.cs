@@ -392,6 +392,11 @@ namespace Snap.Core.Tts
             var voices = GetLanguageSpecificVoices(languages, seedVoice.Info, downloadableVoices, language =>
             {
                 var cultureInfo = language.TryGetCultureInfo(false);
+                if (cultureInfo == null)
+                {
+                    return false;
+                }
+
                 var preferredCultureInfo = currentUser.SpeechVoices[language].Info.Language.TryGetCultureInfo(false);
                 // Languages whose current voice already speaks the same two-letter language are
                 // skipped.
