@@ -158,9 +158,8 @@ namespace Snap.Core.Tts
             {
                 // Streaming bypasses _audioPlayer and hands the device and the current Volume to
                 // the delegate.
-                _playbackDeviceId = playbackDeviceId;
                 _streamerDelegate = ddelegate;
-                _streamerDelegate.StartStreaming(_playbackDeviceId, Volume);
+                _streamerDelegate.StartStreaming(playbackDeviceId, Volume);
 
                 return Task.CompletedTask;
             }
