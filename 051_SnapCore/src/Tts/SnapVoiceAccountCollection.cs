@@ -65,7 +65,7 @@ namespace Snap.Core.Tts
             catch(Exception e)
             {
                 _logger.LogInformation(e, "Failed to install voice for client:" + client.Identifier);
-                return true;
+                return false;
             }
         }
     }
