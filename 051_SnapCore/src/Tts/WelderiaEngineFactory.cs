@@ -115,8 +115,12 @@ namespace Snap.Core.Tts
             /// These two delegates are non-null only inside a ScopedUpdater block. Outside one,
             /// Info and GetWritablePath fall back to the base behaviour.
             /// </summary>
-            public Func<string> WriteablePathProvider { get; set; }
-            public Func<TtsEngineInfo> GetInfoProvider { get; set; }
+            private readonly AsyncLocal<Func<string>> _writeablePathProvider = new AsyncLocal<Func<string>>();
+            private readonly AsyncLocal<Func<TtsEngineInfo>> _getInfoProvider = new AsyncLocal<Func<TtsEngineInfo>>();
+
+            // Held per async flow, so overlapping calls from the two wrappers each see their own values.
+            public Func<string> WriteablePathProvider { get => _writeablePathProvider.Value; set => _writeablePathProvider.Value = value; }
+            public Func<TtsEngineInfo> GetInfoProvider { get => _getInfoProvider.Value; set => _getInfoProvider.Value = value; }
             /// <summary>
             /// GetInfo overrides must build on this, not on Info. Inside a scope, Info calls
             /// GetInfoProvider, which is GetInfo itself, so using Info would recurse without end.
