@@ -25,7 +25,7 @@ namespace Snap.Core.Utilities
         {
             if (attributedText == null) return null;
 
-            string htmlText = attributedText.Text;
+            string htmlText = HttpUtility.HtmlEncode(attributedText.Text);
 
             var textAttributes = attributedText.GetTextRangesForAttributes(TextAttribute.All);
 
@@ -47,7 +47,7 @@ namespace Snap.Core.Utilities
                 // offset.
                 tags.Sort();
 
-                var sb = new StringBuilder(attributedText.Text);
+                var sb = new StringBuilder(htmlText);
                 int offset = 0;
 
                 foreach (var item in tags)
@@ -56,7 +56,7 @@ namespace Snap.Core.Utilities
                     // Every inserted tag pushes later source positions to the right. For example,
                     // after "<b>" is inserted at 0, an end tag for source index 5 goes in at 5 + 3
                     // = 8.
-                    sb.Insert(item.SourceIndex + offset, tagString);
+                    sb.Insert(HttpUtility.HtmlEncode(attributedText.Text.Substring(0, item.SourceIndex)).Length + offset, tagString);
                     offset += tagString.Length;
                 }
 
@@ -152,7 +152,7 @@ namespace Snap.Core.Utilities
                 var attribute = HtmlTagToTextAttribute(currentNode.Name);
                 if (attribute != TextAttribute.None)
                 {
-                    var text = ConvertHtmlToStandardWhitespace(currentNode.InnerText);
+                    var text = DecodeHtmlText(currentNode.InnerText);
                     parseState.AddAttribute(attribute, new Briteza.DataStructures.BritezaRange<int>(parseState.CurrentTextIndex, text.Length));
                 }
                 else if (currentNode.Name == BreakTag || (currentNode.Name == ParagraphTag && currentNode != currentNode.ParentNode.FirstChild))
@@ -307,12 +307,16 @@ namespace Snap.Core.Utilities
             /// <summary>
             /// For two start tags at 0 that end at 5 and 3, the one ending at 5 sorts first, so the
             /// wider range opens outside. For two end tags at 5 that start at 0 and 2, the one
-            /// starting at 2 closes first. A start tag and an end tag at the same index compare
-            /// equal.
+            /// starting at 2 closes first. At the same index, end tags of earlier ranges come first,
+            /// then start tags, then end tags of zero length ranges.
             /// </summary>
             public int CompareTo(HtmlTagItem other)
             {
                 int ops1 = SourceIndex - other.SourceIndex;
+                if (ops1 == 0 && SameIndexRank() != other.SameIndexRank())
+                {
+                    return SameIndexRank() - other.SameIndexRank();
+                }
                 if (ops1 == 0 && other.GetType() == GetType())
                 {
                     // Case of open+close tag close to eachother (meaning possibly zero length range).
@@ -320,6 +324,15 @@ namespace Snap.Core.Utilities
                     return -(OppositeTagSourceIndex - other.OppositeTagSourceIndex);
                 }
                 return ops1;
+            }
+
+            private int SameIndexRank()
+            {
+                if (this is EndHtmlTagItem)
+                {
+                    return OppositeTagSourceIndex < SourceIndex ? 0 : 2;
+                }
+                return 1;
             }
         }
 
