@@ -40,11 +40,12 @@ namespace Snap.Core.Utilities
                 if (_isRunning) return;
 
                 _cancellationTokenSource = new CancellationTokenSource();
+                var token = _cancellationTokenSource.Token;
 
                 _timerTask = new Task(async () =>
                 {
                     if (_cancellationTokenSource == null) return;
-                    await Task.Delay(_timeout, _cancellationTokenSource.Token).ContinueWith(task =>
+                    await Task.Delay(_timeout, token).ContinueWith(task =>
                     {
                         // Stop cancels the token, which leaves the delay Canceled, so the callback
                         // is skipped.
