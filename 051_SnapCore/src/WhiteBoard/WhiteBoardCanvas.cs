@@ -314,7 +314,13 @@ namespace Snap.Core.WhiteBoard
 				canvas.DrawBitmap(doodleSnapshot, new SKRect(0, 0, doodleSnapshot.Width, doodleSnapshot.Height), outRect, paint);
 			}
 
+			canvas.Dispose();
+			paint.Dispose();
+			imageSnapshot?.Dispose();
+			doodleSnapshot?.Dispose();
+
 			var image = SKImage.FromBitmap(resizedBitmap);
+			resizedBitmap.Dispose();
 
 			if (image == null)
 				return null;
@@ -337,11 +343,13 @@ namespace Snap.Core.WhiteBoard
 
 			// Quality 100 is the highest setting.
 			var data = image.Encode(imageFormat, 100);
+			image.Dispose();
 
 			if (data == null)
 				return null;
 
-			return new UserImage(data.ToArray());
+			using (data)
+				return new UserImage(data.ToArray());
 		}
 	}
 }
