@@ -131,7 +131,7 @@ namespace Snap.Core.WhiteBoard
 			// The local transform is pushed before this atom and its children draw, so children
 			// draw in this atom's space. The pop restores the canvas afterwards.
 			PushLocalTransform(canvas);
-			OnDraw(canvas);
+			OnDraw(canvas, preview);
 			foreach (var child in Children)
 			{
 				child.Draw(canvas, preview);
