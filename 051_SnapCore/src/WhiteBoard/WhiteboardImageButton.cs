@@ -53,7 +53,7 @@ namespace Snap.Core.WhiteBoard
             _textBlock.AddText(text, style);
             
             
-            // Measured once here. The height is used to place the caption.
+            // Measured here and again at draw time once the max width is set. The height is used to place the caption.
             _textBounds = new SKRect(0, 0, _textBlock.MeasuredWidth, _textBlock.MeasuredHeight);
 
             int width, height;
@@ -161,6 +161,7 @@ namespace Snap.Core.WhiteBoard
 
             _textBlock.MaxWidth = size.Width;
             _textBlock.MaxHeight = size.Height;
+            _textBounds = new SKRect(0, 0, _textBlock.MeasuredWidth, _textBlock.MeasuredHeight);
             // The caption's top sits its measured height plus 10 above the bottom edge, centred
             // across the full width.
             _textBlock.Paint(canvas, new SKPoint(0, size.Height - _textBounds.Height - 10.0f));
