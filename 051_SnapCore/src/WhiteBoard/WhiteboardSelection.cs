@@ -30,7 +30,8 @@ namespace Snap.Core.WhiteBoard
         {
             Move,
             Scale,
-            Gesture
+            Gesture,
+            None
         }
 
         private const float ResizeHandleSize = 20f;
@@ -181,6 +182,7 @@ namespace Snap.Core.WhiteBoard
 
         public void OnGestureEnded()
         {
+            _currentOp = SelectionOp.None;
             if (!HasSelection) return;
 
             if(_atom is WhiteboardImageAtom imageAtom)
