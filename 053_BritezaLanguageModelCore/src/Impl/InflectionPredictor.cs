@@ -70,11 +70,14 @@ namespace Briteza.LanguageModel.Core.Impl {
             AccumulateWeights(featureIndices, classAccumulators);
 
             var classPredictions = new Dictionary<string, string>();
-            List<string> predictedClasses = null;
+            List<string> predictedClasses = new List<string>();
             bestClass = "";
             foreach (KeyValuePair<string, Dictionary<int, float>> classAccumulator in classAccumulators) {
                 string className = classAccumulator.Key;
                 List<KeyValuePair<int, float>> predictedSubclassWeights = classAccumulator.Value.OrderByDescending(x => x.Value).ToList();
+                if (predictedSubclassWeights.Count == 0) {
+                    continue;
+                }
                 // The threshold is (1 - accuracy) * 1.5. For example, accuracy 0.8 gives 0.3, and
                 // accuracy 0.4 gives 0.9. A more accurate class therefore needs less summed weight
                 // to be reported.
