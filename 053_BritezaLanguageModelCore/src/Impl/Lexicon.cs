@@ -2022,10 +2022,17 @@ namespace Briteza.LanguageModel.Core.Impl
             IDbStatement statement = PrepareStatement("SELECT Word.Text From PosClass INNER JOIN Lexeme ON Lexeme.PosClassId = PosClass.Id INNER JOIN Inflection ON Inflection.LexemeId = Lexeme.Id INNER JOIN Spelling ON Spelling.InflectionId = Inflection.Id INNER JOIN Word ON Word.Id = Spelling.WordId WHERE PosClass.Name = 'OTHER'");
             if (statement == null) yield break;
 
-            while (_modelDb.Platform.SQLiteApi.Step(statement) == Result.Row)
+            try
             {
-                string phraseWord = _modelDb.Platform.SQLiteApi.ColumnText16(statement, 0);
-                yield return phraseWord;
+                while (_modelDb.Platform.SQLiteApi.Step(statement) == Result.Row)
+                {
+                    string phraseWord = _modelDb.Platform.SQLiteApi.ColumnText16(statement, 0);
+                    yield return phraseWord;
+                }
+            }
+            finally
+            {
+                FinalizeStatement(statement);
             }
         }
 
