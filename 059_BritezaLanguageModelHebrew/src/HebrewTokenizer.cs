@@ -8,7 +8,7 @@ namespace Briteza.LanguageModel.Hebrew
 {
 	public class HebrewTokenizer : BasicTokenizer
 	{
-		public static IWordSet PrepositionPrefixes = new WordSet { "ב", "ו", "ל", "ה", "מ", "ל" };
+		public static IWordSet PrepositionPrefixes = new WordSet { "ב", "ו", "ל", "ה", "מ", "כ", "ש" };
 
 		public static PrefixFinder ElisionPrefixFinder = new PrefixFinder((IEnumerable<string>)PrepositionPrefixes);
 		private readonly HebrewLanguageModel _hebrewLanguageModel;
