@@ -109,7 +109,9 @@ namespace Briteza.SenseModel
 						.Where(kvp => !seen.Contains(kvp.Key) && tagRelationPredicate(sid, kvp.Value, kvp.Key, localDepth))
 						.Select(kvp => kvp.Key);
 
-					nextLayer.AddRange(childSenseIds);
+					foreach (var childSenseId in childSenseIds)
+						if (seen.Add(childSenseId))
+							nextLayer.Add(childSenseId);
 				}
 
 				// Stops when a layer adds no unseen child that passes the predicate.
