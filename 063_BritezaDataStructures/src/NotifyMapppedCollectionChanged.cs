@@ -18,30 +18,34 @@ namespace Briteza.DataStructures
             if (_pendingTransaction == null)
             {
                 _pendingTransaction = new CoalescingNotifyMappedCollectionChangedEventArgs();
-
-                action();
-
-                // One args object is reused and sent up to three times with a different Action
-                // each time, in the order removed, moved, added. A handler that keeps the object
-                // will see later Action values.
-                if (_pendingTransaction.RemovedItems.Count != 0)
+                try
                 {
-                    _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Removed);
-                    SendMappedCollectionChanged(_pendingTransaction);
-                }
-                if (_pendingTransaction.MovedItems.Count != 0)
-                {
-                    _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Moved);
-                    SendMappedCollectionChanged(_pendingTransaction);
-                }
-                if (_pendingTransaction.AddedItems.Count != 0)
-                {
-                    _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Added);
-                    SendMappedCollectionChanged(_pendingTransaction);
-                }
+                    action();
 
-                // Clearing the field ends the transaction, so later changes are sent at once.
-                _pendingTransaction = null;
+                    // One args object is reused and sent up to three times with a different Action
+                    // each time, in the order removed, moved, added. A handler that keeps the object
+                    // will see later Action values.
+                    if (_pendingTransaction.RemovedItems.Count != 0)
+                    {
+                        _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Removed);
+                        SendMappedCollectionChanged(_pendingTransaction);
+                    }
+                    if (_pendingTransaction.MovedItems.Count != 0)
+                    {
+                        _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Moved);
+                        SendMappedCollectionChanged(_pendingTransaction);
+                    }
+                    if (_pendingTransaction.AddedItems.Count != 0)
+                    {
+                        _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Added);
+                        SendMappedCollectionChanged(_pendingTransaction);
+                    }
+                }
+                finally
+                {
+                    // Clearing the field ends the transaction, so later changes are sent at once.
+                    _pendingTransaction = null;
+                }
             }
             else action();
         }
@@ -55,26 +59,30 @@ namespace Briteza.DataStructures
             if (_pendingTransaction == null)
             {
                 _pendingTransaction = new CoalescingNotifyMappedCollectionChangedEventArgs();
-
-                retVal = action();
-
-                if (_pendingTransaction.RemovedItems.Count != 0)
+                try
                 {
-                    _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Removed);
-                    SendMappedCollectionChanged(_pendingTransaction);
-                }
-                if (_pendingTransaction.MovedItems.Count != 0)
-                {
-                    _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Moved);
-                    SendMappedCollectionChanged(_pendingTransaction);
-                }
-                if (_pendingTransaction.AddedItems.Count != 0)
-                {
-                    _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Added);
-                    SendMappedCollectionChanged(_pendingTransaction);
-                }
+                    retVal = action();
 
-                _pendingTransaction = null;
+                    if (_pendingTransaction.RemovedItems.Count != 0)
+                    {
+                        _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Removed);
+                        SendMappedCollectionChanged(_pendingTransaction);
+                    }
+                    if (_pendingTransaction.MovedItems.Count != 0)
+                    {
+                        _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Moved);
+                        SendMappedCollectionChanged(_pendingTransaction);
+                    }
+                    if (_pendingTransaction.AddedItems.Count != 0)
+                    {
+                        _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Added);
+                        SendMappedCollectionChanged(_pendingTransaction);
+                    }
+                }
+                finally
+                {
+                    _pendingTransaction = null;
+                }
             }
             else retVal = action();
 
@@ -251,22 +259,22 @@ namespace Briteza.DataStructures
                 {
                     // An added entry is matched by position only, not by item. For example, adding
                     // X at 3 and then removing at 3 reports nothing at all.
-                    var addedIp = _addedItems.FirstOrDefault(itemPosition => itemPosition.Position.Equals(removed.Position));
-                    // FirstOrDefault returns a default struct when nothing matches. A null Item is
-                    // read as "no match".
-                    if (addedIp.Item != null)
-                        _addedItems.Remove(addedIp);
+                    var addedIndex = _addedItems.FindIndex(itemPosition => itemPosition.Position.Equals(removed.Position));
+                    // FindIndex returns -1 when nothing matches.
+                    if (addedIndex >= 0)
+                        _addedItems.RemoveAt(addedIndex);
 
                     else
                     {
                         // Removing an item that was moved in this transaction drops the move. The
                         // item is then reported as removed from its original FromPosition. For
                         // example, moving 1→4 and then removing at 4 reports a removal at 1.
-                        var movedIfp = _movedItems.FirstOrDefault(
+                        var movedIndex = _movedItems.FindIndex(
                             itemFromToPosition => itemFromToPosition.ToPosition.Equals(removed.Position));
-                        if (movedIfp.Item != null)
+                        if (movedIndex >= 0)
                         {
-                            _movedItems.Remove(movedIfp);
+                            var movedIfp = _movedItems[movedIndex];
+                            _movedItems.RemoveAt(movedIndex);
                             _removedItems.Add(new ItemPosition { Item = movedIfp.Item, Position = movedIfp.FromPosition });
                         }
                         else _removedItems.Add(removed);
@@ -281,30 +289,31 @@ namespace Briteza.DataStructures
                 {
                     // A moved entry must match on both position and item. This stops an unrelated
                     // item at the same position from being merged.
-                    var addedIp =
-                        _addedItems.FirstOrDefault(
+                    var addedIndex =
+                        _addedItems.FindIndex(
                             itemPosition =>
                                 itemPosition.Position.Equals(moved.FromPosition) && itemPosition.Item.Equals(moved.Item));
-                    if (addedIp.Item != null)
+                    if (addedIndex >= 0)
                     {
                         // Moving an item added in this transaction is reported as a single add at
                         // its final position.
-                        _addedItems.Remove(addedIp);
+                        _addedItems.RemoveAt(addedIndex);
                         _addedItems.Add(new ItemPosition {Item = moved.Item, Position = moved.ToPosition});
                     }
 
                     else
                     {
-                        var movedIfp =
-                            _movedItems.FirstOrDefault(
+                        var movedIndex =
+                            _movedItems.FindIndex(
                                 itemFromToPosition =>
                                     itemFromToPosition.ToPosition.Equals(moved.FromPosition) &&
                                     itemFromToPosition.Item.Equals(moved.Item));
-                        if (movedIfp.Item != null)
+                        if (movedIndex >= 0)
                         {
+                            var movedIfp = _movedItems[movedIndex];
                             // Chained moves collapse into one move. For example, 1→4 and then 4→7
                             // becomes 1→7.
-                            _movedItems.Remove(movedIfp);
+                            _movedItems.RemoveAt(movedIndex);
                             // A move that returns the item to where it started, such as 1→4 then
                             // 4→1, leaves no move entry.
                             if (!movedIfp.FromPosition.Equals(moved.ToPosition))
