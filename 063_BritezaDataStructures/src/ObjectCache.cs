@@ -71,7 +71,7 @@ namespace Briteza.DataStructures
         {
             lock (_cache)
             {
-                return _cache.GetEnumerator();
+                return new List<KeyValuePair<TKey, TValue>>(_cache).GetEnumerator();
             }
         }
 
@@ -79,7 +79,7 @@ namespace Briteza.DataStructures
         {
             lock (_cache)
             {
-                return _cache.Keys;
+                return new List<TKey>(_cache.Keys);
             }
         }
 
@@ -87,7 +87,7 @@ namespace Briteza.DataStructures
         {
             lock (_cache)
             {
-                return _cache.Values;
+                return new List<TValue>(_cache.Values);
             }
         }
 
@@ -95,7 +95,7 @@ namespace Briteza.DataStructures
         {
             lock (_cache)
             {
-                return _cache.GetEnumerator();
+                return new List<KeyValuePair<TKey, TValue>>(_cache).GetEnumerator();
             }
         }
     }
