@@ -44,7 +44,10 @@ namespace Briteza.DataStructures
         }
         public void Add(T item)
         {
-            _items.Add(item);
+            if (!_items.Add(item))
+            {
+                return;
+            }
 
             var eventArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item);
 
@@ -53,14 +56,11 @@ namespace Briteza.DataStructures
         public void AddRange(IEnumerable<T> items)
         {
             // Materialized once so the input is enumerated a single time and the event reports
-            // exactly the items passed in. An empty input still raises an Add event with an empty
-            // list.
+            // only the items that were not in the set yet. An empty input still raises an Add
+            // event with an empty list.
             var itemsAsList = items.ToList();
 
-            foreach (var item in itemsAsList)
-            {
-                _items.Add(item);
-            }
+            itemsAsList.RemoveAll(item => !_items.Add(item));
 
             var eventArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, itemsAsList);
 
