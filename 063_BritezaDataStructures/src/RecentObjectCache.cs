@@ -61,14 +61,20 @@ namespace Briteza.DataStructures
 		{
 			var value = _weakObjectCache.Get(key, createObjectExpression);
 
-			_recentObjectReferencer.Add(value);
+			lock (_recentObjectReferencer)
+			{
+				_recentObjectReferencer.Add(value);
+			}
 
 			return value;
 		}
 
 		public void Clear()
 		{
-			_recentObjectReferencer.Clear();
+			lock (_recentObjectReferencer)
+			{
+				_recentObjectReferencer.Clear();
+			}
 			_weakObjectCache.Clear();
 		}
 
@@ -87,7 +93,10 @@ namespace Briteza.DataStructures
 
 			_weakObjectCache.Remove(key);
 
-			return _recentObjectReferencer.Remove(value);
+			lock (_recentObjectReferencer)
+			{
+				return _recentObjectReferencer.Remove(value);
+			}
 		}
 	}
 }
