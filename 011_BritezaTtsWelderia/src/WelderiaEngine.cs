@@ -811,8 +811,8 @@ namespace Briteza.Tts.Welderia
                 var newPlaybackDeviceId = playbackDeviceId ?? "";
                 // A new streamer is set up when none exists, when the device id changes (null and
                 // empty count as the same), or when the caller passes a different streamer. A call
-                // without a streamer keeps a caller-supplied one while the device id is unchanged.
-                if (_audioStreamer == null || !oldPlaybackDeviceId.Equals(newPlaybackDeviceId, StringComparison.Ordinal) || (streamer != null && _audioStreamer != streamer))
+                // without a streamer replaces a caller-supplied one with a streamer of its own.
+                if (_audioStreamer == null || !oldPlaybackDeviceId.Equals(newPlaybackDeviceId, StringComparison.Ordinal) || (streamer == null && !_audioStreamerOwnership) || (streamer != null && _audioStreamer != streamer))
                 {
                     _playbackDeviceId = playbackDeviceId;
                     if (_audioStreamerOwnership)

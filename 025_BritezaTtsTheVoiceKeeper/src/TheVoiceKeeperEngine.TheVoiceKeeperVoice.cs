@@ -325,8 +325,8 @@ namespace Briteza.Tts.TheVoiceKeeper
 
          /// <summary>
          /// Replaces the streamer when there is none, when the device ID differs (null and "" count
-         /// as equal), or when a different streamer is passed. Only streamers created here are
-         /// disposed.
+         /// as equal), when a different streamer is passed, or when none is passed and the current
+         /// one is a caller's. Only streamers created here are disposed.
          /// </summary>
          private async Task ConfigureAudioStreamer(String playbackDeviceId, ITtsAudioStreamer streamer)
          {
@@ -335,6 +335,7 @@ namespace Briteza.Tts.TheVoiceKeeper
             var requestedDeviceId = (playbackDeviceId ?? "");
             if (_audioStreamer == null || 
                !currentDeviceId.Equals(requestedDeviceId, StringComparison.Ordinal) || 
+               (streamer == null && !_audioStreamerOwnership) ||
                (streamer != null && _audioStreamer != streamer))
             {
                _playbackDeviceId = playbackDeviceId;

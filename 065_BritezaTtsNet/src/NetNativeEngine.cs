@@ -526,14 +526,15 @@ namespace Briteza.Tts.Net
 
             /// <summary>
             /// A new streamer is needed when the device id changes (null and empty count as the
-            /// same), when there is none yet, or when a different streamer is supplied. Otherwise
-            /// the current one is reused.
+            /// same), when there is none yet, when a different streamer is supplied, or when none
+            /// is supplied and the current one is a caller's. Otherwise the current one is reused.
             /// </summary>
             private async Task ConfigureAudioStreamer(string playbackDeviceId, ITtsAudioStreamer streamer)
             {
                 // Revise our current audio streamer if needed...
                 if (!(_playbackDeviceId ?? "").Equals(playbackDeviceId ?? "", StringComparison.Ordinal) ||
                     (_audioStreamer == null) ||
+                    (streamer == null && !_audioStreamerOwnership) ||
                     (streamer != null && _audioStreamer != streamer))
                 {
                     _playbackDeviceId = playbackDeviceId;
