@@ -275,7 +275,7 @@ namespace Briteza.LanguageModel.Dutch
                 new KeyValuePair<string, string>("NNS", "NDS"),
                 new KeyValuePair<string, string>("NNP", "NDP"),
                 new KeyValuePair<string, string>("NDS", "NNS"),
-                new KeyValuePair<string, string>("NDP", "NDS"),
+                new KeyValuePair<string, string>("NDP", "NNP"),
                 new KeyValuePair<string, string>("NX2", "NNS"),
                 new KeyValuePair<string, string>("NX3", "NNP")
             }, null, false);
