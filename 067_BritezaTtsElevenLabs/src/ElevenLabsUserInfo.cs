@@ -27,7 +27,7 @@ internal sealed class ElevenLabsUserInfo : IElevenLabsUserInfo
         TokenCount = _userData.Subscription.CharacterCount;
         // Null when the account reports no reset time. Otherwise the value is Unix seconds, so
         // 3600 means one hour after the Unix epoch.
-        TokenRefreshTimestamp = _userData.Subscription.NextCharacterCountResetUnix is null ? null : DateTimeOffset.FromUnixTimeSeconds(_userData.Subscription.NextCharacterCountResetUnix!.Value).DateTime;
+        TokenRefreshTimestamp = _userData.Subscription.NextCharacterCountResetUnix is null ? null : DateTimeOffset.FromUnixTimeSeconds(_userData.Subscription.NextCharacterCountResetUnix!.Value);
     }
 
     /// <inheritdoc/>
