@@ -149,7 +149,21 @@ namespace Briteza.Tts.ElevenLabs.Internal
 
       // A caller-supplied streamer is used as-is. Otherwise the cached one is reused or recreated
       // for the device.
-      streamer ??= await ConfigureAudioStreamer(playbackDeviceId, streamer);
+      try
+      {
+        streamer ??= await ConfigureAudioStreamer(playbackDeviceId, streamer);
+      }
+      catch
+      {
+        // Reset the source so the next Speak can start.
+        lock (_speechCancellationLock)
+        {
+          _speechCancellation?.Dispose();
+          _speechCancellation = null;
+        }
+
+        throw;
+      }
 
       if (streamer == null)
       {
