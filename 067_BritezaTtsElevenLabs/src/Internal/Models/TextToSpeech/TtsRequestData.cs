@@ -20,7 +20,7 @@ namespace Briteza.Tts.ElevenLabs.Internal.Models.TextToSpeech
     [JsonPropertyName("language_code"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
     public string LanguageCode { get; set; }
 
-    [JsonPropertyName("voiceSettings"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
+    [JsonPropertyName("voice_settings"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
     public VoiceSettingsData VoiceSettings { get; set; }
 
     /// <summary>
