@@ -160,6 +160,11 @@ namespace PelteMex.Rubicon.Activities
         {
             _manager = manager;
 
+            if (_mainWindowHost != null)
+            {
+                _appMngr.AppUI.OpenWindows.Remove(_mainWindowHost);
+            }
+
             // Disposing the previous scope runs its OnRelease handlers, so the previous MpsContext
             // has StopAll called before a new context is built.
             _currentActivityScope?.Dispose();
