@@ -216,7 +216,7 @@ namespace PelteMex.Rubicon.AppManager
         public string CorrelationId { get; set; }
         public string ProjectDisplayName { get; set; }
 
-        public HotKeyList HotKeyList => new HotKeyList();
+        public HotKeyList HotKeyList { get; } = new HotKeyList();
         public void SpeakAudioCue(string text)
         {
             SoundManager.SpeakAudioCue(text);
