@@ -12,7 +12,7 @@ namespace PelteMex.Rubicon.Input
 {
 	/// <summary>
 	/// Forwards each event to whatever InputHandler the host exposes at the time of the call. A
-	/// host with no handler drops the event, except in MouseUp and MouseMove.
+	/// host with no handler drops the event.
 	/// </summary>
 	[RubiconObjectProxyable]
     public class InputInterface : IInputInterface
@@ -76,14 +76,14 @@ namespace PelteMex.Rubicon.Input
 		public void MouseUp(MouseEvent e)
         {
 			_mouseStateTracker.Update(e);
-			_mainWindowHost?.InputHandler.OnMouseUp(MouseEventConverter.ToEventArgs(e, true));
+			_mainWindowHost?.InputHandler?.OnMouseUp(MouseEventConverter.ToEventArgs(e, true));
         }
 
 		public void MouseMove(MouseEvent e)
 		{
 			_mouseStateTracker.Update(e);
 
-			_mainWindowHost?.InputHandler.OnMouseMove(MouseEventConverter.ToEventArgs(e, false));
+			_mainWindowHost?.InputHandler?.OnMouseMove(MouseEventConverter.ToEventArgs(e, false));
 		}
 
 		public void SysButtonDown(SysButton e)
