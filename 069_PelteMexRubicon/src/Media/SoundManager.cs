@@ -266,7 +266,7 @@ namespace PelteMex.Rubicon.Media
                 string fileName = pb[index].TextValue;
 
                 // The base URL is concatenated directly, so it must end with its own separator.
-                URIRequestSoundItem mediaItem = new URIRequestSoundItem(_appMngr.MediaHostServiceURL + "mediaFile/" + Uri.EscapeUriString(fileName), PlaybackService, finishedCallback);
+                URIRequestSoundItem mediaItem = new URIRequestSoundItem(_appMngr.MediaHostServiceURL + "mediaFile/" + Uri.EscapeUriString(fileName), PlaybackService, null);
                 Enqueue(mediaItem);
                 lastItem = mediaItem;
 
@@ -335,9 +335,9 @@ namespace PelteMex.Rubicon.Media
 			// It seems better to remove new line char when creates MyPromptBuilder to generate text content correctly for the log.
             text = text.Replace("\n", " ");
 			
+            int bmIdx = 0;
             do
             {
-                int bmIdx = 0;
                 string foundText = TextMarkupTag.ConsumeUpToTag(TextMarkupTagType.AutoDetect, true, ref text);
                 if (foundText != null && foundText.Length > 0)
                     AddPlainTextToSpeech(pb, foundText, addBookmarks, ref bmIdx);
