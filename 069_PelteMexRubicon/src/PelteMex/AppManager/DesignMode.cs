@@ -678,7 +678,7 @@ namespace PelteMex.AppManager
 		private Atom.Atom GetNextSelectedItem()
 		{
 			var atoms = GetSortedAtoms();
-			if (atoms == null) {
+			if (atoms == null || atoms.Count == 0) {
 				return null;
 			}
 
@@ -752,7 +752,7 @@ namespace PelteMex.AppManager
 		{
 			var atoms = GetSortedAtoms();
 
-			if (atoms == null) {
+			if (atoms == null || atoms.Count == 0) {
 				return null;
 			}
 
@@ -2917,7 +2917,7 @@ namespace PelteMex.AppManager
 					// This item only gets added if we have more than two items in our list...
 					if (nPosCount > 2) {
 						var spacing =
-							new PopupMenuItem("Spacing", PopupMenuItemType.Separator);
+							new PopupMenuItem("Spacing", PopupMenuItemType.SubMenu);
 						spacing.Children.Add
 							(new PopupMenuItem("Make Horizontal Spacing Even", OnSpaceHorizontalSame, PopupMenuItemType.Normal));
 						spacing.Children.Add
