@@ -113,8 +113,8 @@ namespace PelteMex.Rubicon.Printing
                 Math.Min(atomSize.Height, contentSize.Height));
             // The margin offset is multiplied by the preview scale so it matches the scaled
             // content.
-            pageSizeInfo.Translation = new AtomPointF(translate.X + margins.Left * scale,
-                translate.Y + margins.Top * scale);
+            pageSizeInfo.Translation = new AtomPointF(translate.X + pageSizeInfo.Margins.Left * scale,
+                translate.Y + pageSizeInfo.Margins.Top * scale);
             pageSizeInfo.OverflowsBounds = overflows;
         }
 
