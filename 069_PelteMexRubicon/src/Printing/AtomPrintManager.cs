@@ -69,7 +69,12 @@ namespace PelteMex.Rubicon.Printing
 
         public IEnumerable<PrintPageRenderData> PrintAllPages(PagePrintOptions options, ApplicationMode mode = ApplicationMode.Use)
         {
-            return new []{ _atomPrintDataGenerator.GeneratePrintData(_atomId, _atomLookup.FindAtomById(_atomId), options)};
+            var atom = _atomLookup.FindAtomById(_atomId);
+            if(atom == null)
+            {
+                return Enumerable.Empty<PrintPageRenderData>();
+            }
+            return new []{ _atomPrintDataGenerator.GeneratePrintData(_atomId, atom, options)};
         }
 
         public IEnumerable<PrintPageSizeInfo> GetPageOutputSizes(IEnumerable<AtomSizeInfo> pages, PagePrintOptions options)
