@@ -154,7 +154,7 @@ namespace DranoRix.Windows.Impl
             // events are wrapped only once.
             ITtsAudioBufferEventArgs outArgs = new TtsAudioBufferEventArgs(args);
             
-            foreach (var listener in _audioBufferEventListeners)
+            foreach (var listener in new List<EventHandler<ITtsAudioBufferEventArgs>>(_audioBufferEventListeners))
             {
                 // A null handler may sit in the set. It is skipped here.
                 listener?.Invoke(this, outArgs);
