@@ -47,7 +47,7 @@ internal class BritezaAtlasWinUIVideoPlayer : IBritezaAtlasVideoPlayer
         {
             _owner.Children.Remove(_mediaPlayerElement);
         }
-        _owner = owner;
+        _owner = _mediaPlayerElement != null ? owner : null;
         // A null owner leaves the player detached and keeps _wasPlaying for a later call.
         if(_owner == null)
         {
