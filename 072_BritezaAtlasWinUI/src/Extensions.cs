@@ -65,7 +65,7 @@ public static class Extensions
         else if (properties.IsMiddleButtonPressed || properties.PointerUpdateKind == PointerUpdateKind.MiddleButtonPressed ||
                  properties.PointerUpdateKind == PointerUpdateKind.MiddleButtonReleased)
         {
-            button = BritezaAtlasMouseButtons.Right;
+            button = BritezaAtlasMouseButtons.Middle;
         }
         
         // The position is rounded the same way as in ToAtlasPoint.
