@@ -631,18 +631,22 @@ public class UwpNativeEngine : INativeEngine, ITtsEngine
         }
 
         /// <summary>
-        /// End must fire before _activeSpeech is cleared, because FireReadTextEvent reads it.
+        /// The callback is taken and cleared before End is invoked, so the callback may start a new
+        /// speech.
         /// </summary>
         private void OnMediaPlayerMediaEnded(MediaPlayer sender, object args)
         {
-            FireReadTextEvent(ReadTextEvent.End);
+            SpeechCallback activeSpeech = null;
 
             lock(_activeSpeechLock)
             {
+                activeSpeech = _activeSpeech;
                 DestroyMediaPlaybackItem(sender.Source as MediaPlaybackItem);
                 sender.Source = null;
                 _activeSpeech = null;
             }
+
+            activeSpeech?.Invoke(ReadTextEvent.End);
         }
 
         /// <summary>
