@@ -18,6 +18,7 @@ namespace Snap.Windows.WinUI.Common.Common
         private readonly DispatcherQueue _queue;
         private WinUiScopedDispatcherBatch _batch;
         private WinUiDispatchAction _executor;
+        private readonly object _sync = new object();
 
         public WinUiScopedDispatcher(DispatcherQueue queue)
         {
@@ -32,9 +33,12 @@ namespace Snap.Windows.WinUI.Common.Common
             Dispatch(null, priority, action);
         public IDispatchAction Dispatch(IDispatchAction previous, ScopedDispatcherPriority priority, Action action)
         {
-            if (_batch is not null)
+            lock (_sync)
             {
-                return _batch.Queue(previous, priority, action);
+                if (_batch is not null)
+                {
+                    return _batch.Queue(previous, priority, action);
+                }
             }
             // On the UI thread, work that is not Low priority runs inline right away. The returned
             // action is already Complete, so passing it back later as previous starts fresh work.
@@ -52,16 +56,19 @@ namespace Snap.Windows.WinUI.Common.Common
                 return new WinUiDispatchAction(null);
             }
             WinUiDispatchAction? instance;
-            if (previous != _executor)
+            lock (_sync)
             {
-                instance = previous as WinUiDispatchAction;
-                // Reusing a pending action only swaps its Worker. It keeps its original queue slot
-                // and priority, so the new priority is ignored.
-                if (instance is not null &&
-                    !instance.Complete)
+                if (previous != _executor)
                 {
-                    instance.Worker = action;
-                    return instance;
+                    instance = previous as WinUiDispatchAction;
+                    // Reusing a pending action only swaps its Worker. It keeps its original queue slot
+                    // and priority, so the new priority is ignored.
+                    if (instance is not null &&
+                        !instance.Complete)
+                    {
+                        instance.Worker = action;
+                        return instance;
+                    }
                 }
             }
             instance = new WinUiDispatchAction(action);
@@ -95,9 +102,15 @@ namespace Snap.Windows.WinUI.Common.Common
 
         private void Execute(WinUiDispatchAction action)
         {
-            _executor =action;
+            lock (_sync)
+            {
+                _executor =action;
+            }
             action.Execute();
-            _executor =null;
+            lock (_sync)
+            {
+                _executor =null;
+            }
         }
 
         private class WinUiScopedDispatcherBatch : IScopedDispatcherBatch
@@ -185,24 +198,34 @@ namespace Snap.Windows.WinUI.Common.Common
                 // other UI work can run.
                 for (var i = 0; i < 8; i++)
                 {
-                    if (!actionsQueue.TryDequeue(out var action))
+                    WinUiDispatchAction? action;
+                    lock (_owner._sync)
                     {
-                        break;
+                        if (!actionsQueue.TryDequeue(out action))
+                        {
+                            break;
+                        }
+                        _executor = action;
                     }
-                    _executor = action;
                     _executor?.Execute();
-                    _executor = null;
+                    lock (_owner._sync)
+                    {
+                        _executor = null;
+                    }
                 }
-                if (_actions.Any(q => q.Count > 0))
+                lock (_owner._sync)
                 {
-                    _owner._queue.TryEnqueue(DispatcherQueuePriority.Low, ExecuteOne);
+                    if (_actions.Any(q => q.Count > 0))
+                    {
+                        _owner._queue.TryEnqueue(DispatcherQueuePriority.Low, ExecuteOne);
 
-                }
-                else
-                {
-                    // The batch closes only when every queue is empty. Work dispatched by running
-                    // items joins this batch.
-                    _owner.BatchComplete();
+                    }
+                    else
+                    {
+                        // The batch closes only when every queue is empty. Work dispatched by running
+                        // items joins this batch.
+                        _owner.BatchComplete();
+                    }
                 }
             }
         }
