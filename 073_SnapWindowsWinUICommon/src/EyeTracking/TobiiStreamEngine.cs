@@ -246,7 +246,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
 		}
 
 		/// <summary>
-		/// Order matters: stop the pump thread, wait at most one second for it, then destroy the
+		/// Order matters: stop the pump thread, wait for it to exit, then destroy the
 		/// device before the API it was created from.
 		/// </summary>
 		private void Dispose(bool disposing)
@@ -257,7 +257,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
 
 				_streamEngineStopEvent.Set();
 
-				_streamEngineThread.Join(1000);
+				_streamEngineThread.Join();
 
 				_streamEngineStopEvent.Dispose();
 

@@ -370,7 +370,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
 
             UnRegisterForStreamEngineEyePositionEvents();
             _intLibStopEvent.Set();
-            _intLibThread.Join(1000);
+            _intLibThread.Join();
 
             _intLib.Dispose();
             _intLibStopEvent.Dispose();
@@ -434,8 +434,8 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
 
             while (!_intLibStopEvent.WaitOne(0))
             {
-                // The one-second timeout bounds how long a stop request waits to be seen, matching
-                // the one-second Join in Dispose.
+                // The one-second timeout bounds how long a stop request waits to be seen; Dispose
+                // waits for this thread to exit.
                 var result = _intLib.WaitAndUpdate(1000);
                 UpdateConnectionStatus(result);
 
