@@ -93,6 +93,8 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         IHardwareInfo _hardwareInfo;
         DwellRegionMonitor _regionMonitor;
         GazeSelectionActivationMethod _activationMethod;
+        int _minBlinkTime;
+        int _maxBlinkTime;
 
         public event EventHandler<bool> OnEyeTrackerConnectionStateChanged;
         event EventHandler<WindowsControlMode> _onWindowsControlModeChanged;
@@ -312,7 +314,7 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         /// </summary>
         public bool CalibratePoint(float x, float y) => false;
         public bool RemoveCalibrationPoint(float x, float y) => false;
-        public Task<byte[]> RetrieveCalibrationData() => null;
+        public Task<byte[]> RetrieveCalibrationData() => Task.FromResult<byte[]>(null);
         public Task<bool> ComputeAndApplyCalibration() => Task.FromResult(false);
 
         public Task<System.Collections.Generic.List<EyeGazeCalibrationPointData>> ComputeCalibrationResult(EnabledEye enabledEye, byte[] calibrationData)
@@ -772,12 +774,12 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
         IHardwareInfo HardwareInfo => _hardwareInfo ??= CoreIoc.Provider.Resolve<IHardwareInfoProvider>().GetHardwareInfo();
 
         /// <summary>
-        /// Setting MinBlinkTime or MaxBlinkTime alone does not rebuild the monitor. The new values
-        /// are picked up the next time MaybeUpdateRegionMonitor runs.
+        /// Setting MinBlinkTime or MaxBlinkTime runs MaybeUpdateRegionMonitor, which rebuilds a
+        /// running blink monitor whose blink times differ.
         /// </summary>
-        int MinBlinkTime { get; set; }
+        int MinBlinkTime { get => _minBlinkTime; set { _minBlinkTime = value; MaybeUpdateRegionMonitor(); } }
 
-        int MaxBlinkTime { get; set; }
+        int MaxBlinkTime { get => _maxBlinkTime; set { _maxBlinkTime = value; MaybeUpdateRegionMonitor(); } }
 
         GazeSelectionActivationMethod ActivationMethod
         {
