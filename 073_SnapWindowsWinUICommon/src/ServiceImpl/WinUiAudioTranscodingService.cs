@@ -63,8 +63,15 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
                             var asyncAction = prepareTranscodeResult.TranscodeAsync();
                             // The token and the progress adapter are passed to the transcode
                             // operation itself.
-                            await asyncAction
-                                .AsTask(ct, new ProgressAdapter<byte[]>(progressCallback));
+                            try
+                            {
+                                await asyncAction
+                                    .AsTask(ct, new ProgressAdapter<byte[]>(progressCallback));
+                            }
+                            catch (Exception)
+                            {
+                                // The outcome is read from the operation's status and the token below.
+                            }
 
                             // Cancellation is checked before completion, so a cancelled token
                             // reports cancelled even if the operation finished.
