@@ -194,7 +194,16 @@ public class WinUiNativeEngine : INativeEngine
 
       private static async Task TryAppendVoices(INativeEngine source, List<TtsVoiceInfo> collection)
       {
-         IReadOnlyCollection<TtsVoiceInfo> voices = await source.GetVoicesAsync(CancellationToken.None);
+         IReadOnlyCollection<TtsVoiceInfo> voices;
+         try
+         {
+            voices = await source.GetVoicesAsync(CancellationToken.None);
+         }
+         catch (Exception)
+         {
+            // A source that cannot list its voices adds none.
+            return;
+         }
          // The first source is added whole with no duplicate check. Later sources are checked only
          // against voices already in the list, not against each other. Example: net gives A,B and
          // the helper gives B,C, so the result is A,B,C, with C tagged with the helper source.
@@ -442,7 +451,7 @@ public class WinUiNativeEngine : INativeEngine
             // SpeakAsync runs is rejected.
             _state = State.Speaking;
 
-            SpeakAsync(speakable, playbackDeviceId, speechDelegate, tag).FireAndForget(null);
+            SpeakAsync(speakable, playbackDeviceId, speechDelegate, tag).FireAndForget(_owner._logger);
          }
 
          public bool Halt()
@@ -490,7 +499,15 @@ public class WinUiNativeEngine : INativeEngine
             // Set before the adapter call, so events raised by this speech find their callback.
             _activeSpeech = new SpeechCallback(speakable, speechDelegate, tag);
             // A voice with no volume set speaks at 1.
-            Adapter.NativeTts_Voice_Speak(InstanceId, Rate, Pitch, Volume.GetValueOrDefault(1), playbackDeviceId, speakable.Text);
+            try
+            {
+               Adapter.NativeTts_Voice_Speak(InstanceId, Rate, Pitch, Volume.GetValueOrDefault(1), playbackDeviceId, speakable.Text);
+            }
+            catch
+            {
+               _state = State.Idle;
+               throw;
+            }
          }
 
          #endregion
