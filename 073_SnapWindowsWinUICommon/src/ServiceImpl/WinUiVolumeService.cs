@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Microsoft.UI.Dispatching;
 using NAudio.CoreAudioApi;
 using NAudio.CoreAudioApi.Interfaces;
@@ -100,7 +101,15 @@ public class WinUiVolumeService : IVolumeService
 
         // This also catches an empty, null or unmatched id, which all resolve to the default
         // multimedia render endpoint.
-        var defaultDevice = deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+        MMDevice defaultDevice = null;
+        try
+        {
+            defaultDevice = deviceEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+        }
+        catch (COMException)
+        {
+            // No default render endpoint is present.
+        }
         if (defaultDevice != null)
         {
             device = defaultDevice;
