@@ -47,7 +47,7 @@ public class WinUiWebConnectionStatusService : IWebConnectionStatusService, IDis
             var uri = new UriBuilder(host).Uri;
             var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
             // The call returns once headers arrive, so the body is not downloaded.
-            var httpResponseMessage
+            using var httpResponseMessage
                 = await HttpClient.SendAsync(
                         httpRequestMessage,
                         HttpCompletionOption.ResponseHeadersRead,
