@@ -238,6 +238,7 @@ namespace Snap.Windows.WinUI.Common
 			converterRegistry.AddOrOverwrite("Language", new MvvmCross.Localization.MvxLanguageConverter());
 			// Color converters are added last and can overwrite entries registered before them.
 			SnapMvvmCrossNativeColor.RegisterColorValueConverters(converterRegistry);
+			iocProvider.RegisterSingleton<MvvmCross.Converters.IMvxValueConverterRegistry>(converterRegistry);
 		}
 		protected override void InitializeViewDispatcher(IMvxIoCProvider iocProvider)
 		{
