@@ -13,8 +13,8 @@ namespace Snap.Windows.WinUI.Common.Views.Atlas;
 
 /// <summary>
 /// Grid that hosts the activity view, a menu button overlaid on it, and a back button beside it
-/// when there is no toolbar. The binding setters only create these child views. They enter the tree
-/// in OnLoaded.
+/// when there is no toolbar. Before load, the binding setters only create these child views, which
+/// enter the tree in OnLoaded.
 /// </summary>
 public class AtlasLibraryActivityPageView : Grid, IDataContextHandlerOwner, IDisposable
 {
@@ -47,6 +47,7 @@ public class AtlasLibraryActivityPageView : Grid, IDataContextHandlerOwner, IDis
     private AccessibleButton _backButtonView;
     private SimpleOneWayBindingContext<AtlasLibraryActivityPageView, AtlasLibraryActivityPageViewModel> _bindingContext;
     private AccessibleButton _menuButtonView;
+    private bool _layoutInitialized;
 
     public AtlasLibraryActivityPageView(AtlasLibraryActivityPageViewModel viewModel, Action pageLoadedAction)
     {
@@ -71,12 +72,14 @@ public class AtlasLibraryActivityPageView : Grid, IDataContextHandlerOwner, IDis
     public AtlasActivityViewModel ActivityViewModel
     {
         get => _activityViewModel;
-        // The new activity view is not added to Children here. InitializeLayout adds it when the
-        // page loads.
+        // Before the page loads, InitializeLayout adds the new activity view. After that it is
+        // added here.
         set
         {
             if (_activityView != null)
             {
+                if (_menuButtonView != null)
+                    _activityView.Children.Remove(_menuButtonView);
                 Children.Remove(_activityView);
                 _activityView.Dispose();
                 _activityView = null;
@@ -87,6 +90,20 @@ public class AtlasLibraryActivityPageView : Grid, IDataContextHandlerOwner, IDis
                 return;
 
             _activityView = new AtlasActivityView(_activityViewModel);
+
+            if (!_layoutInitialized)
+                return;
+
+            if (!ViewModel.HasToolbar)
+            {
+                SetRow(_activityView, 0);
+                SetColumn(_activityView, !IsRightToLeft ? 1 : 0);
+                _activityView.VerticalAlignment = VerticalAlignment.Stretch;
+            }
+
+            LayoutActivityView();
+            if (_menuButtonView != null)
+                LayoutMenuButtonView();
         }
     }
 
@@ -97,7 +114,7 @@ public class AtlasLibraryActivityPageView : Grid, IDataContextHandlerOwner, IDis
         {
             if (_menuButtonView != null)
             {
-                Children.Remove(_menuButtonView);
+                _activityView?.Children.Remove(_menuButtonView);
                 _menuButtonView.Dispose();
                 _menuButtonView = null;
             }
@@ -118,6 +135,9 @@ public class AtlasLibraryActivityPageView : Grid, IDataContextHandlerOwner, IDis
                                   Height = _menuButtonSize,
                                   Visibility = MenuButtonVisible ? Visibility.Visible : Visibility.Collapsed
                               };
+
+            if (_layoutInitialized && _activityView != null)
+                LayoutMenuButtonView();
         }
     }
 
@@ -263,6 +283,7 @@ public class AtlasLibraryActivityPageView : Grid, IDataContextHandlerOwner, IDis
     private void OnLoaded(object sender, RoutedEventArgs e)
     {
         InitializeLayout();
+        _layoutInitialized = true;
         UpdateAccessibilityBounds();
         _pageLoadedAction?.Invoke();
     }
