@@ -37,6 +37,7 @@ public sealed class AtlasPlayerView : ContentControl, IReactiveAccessibleHost, I
 {
     // A single Video player service per device, so we only do the expensive lookup once per device
     private static readonly BritezaAtlasWinUIVideoPlayerService _cachedVideoPlayerService = new();
+    private static int _cachedVideoPlayerUsers;
 
     private readonly PlayerCanvas _playerCanvas;
     private readonly ContainerVisual _selectionSharpenVisual;
@@ -78,8 +79,9 @@ public sealed class AtlasPlayerView : ContentControl, IReactiveAccessibleHost, I
         ViewModel.OnFocused += OnPlayerFocused;
 
         // The cached service is one static instance shared by every view that uses it. Dispose
-        // still calls PrepareForBackground on it.
+        // calls PrepareForBackground on it only when the last view using it is disposed.
         VideoPlayerService = ViewModel.UsesCachePlayer ? _cachedVideoPlayerService : new BritezaAtlasWinUIVideoPlayerService();
+        if (ReferenceEquals(VideoPlayerService, _cachedVideoPlayerService)) _cachedVideoPlayerUsers++;
         TextCaretService = new BritezaAtlasWinUITextCaretService(_playerCanvas);
 
         OnScreenKeyboardController = this;
@@ -184,7 +186,8 @@ public sealed class AtlasPlayerView : ContentControl, IReactiveAccessibleHost, I
             ViewModel.OnFocused -= OnPlayerFocused;
         }
 
-        VideoPlayerService.PrepareForBackground(); // so it gets released
+        if (!ReferenceEquals(VideoPlayerService, _cachedVideoPlayerService) || --_cachedVideoPlayerUsers <= 0)
+            VideoPlayerService.PrepareForBackground(); // so it gets released
 
         Loaded   -= OnLoaded;
         Unloaded -= OnUnloaded;
