@@ -163,6 +163,8 @@ public sealed partial class AtlasUtilityPageView
 
     private void UpdateFrames()
     {
+        if (_activityViewModel == null)
+            return;
         if (_activityViewModel.FetchStatusViewModel != null)
         {
             // A fixed 3:1 box derived from the available width only, e.g. a width of 1000 gives
