@@ -179,6 +179,9 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             {
                 // SetValue fires OnViewModelChanged, so DataContextHandler already holds the new
                 // value when the bindings are rebuilt.
+                var oldViewModel = ViewModel;
+                if (oldViewModel != null)
+                    oldViewModel.DoAccessSelectionSharpen -= OnDoAccessSelectionSharpen;
                 SetValue(ViewModelProperty, value);
                 InitializeBindings(value);
             }
@@ -363,13 +366,16 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                     releaseHandled = true;
                 }
 
-                // Reset so that the next press starts without a pending long-press result; this
-                // only happens when the command can run.
+                // Reset so that the next press starts without a pending long-press result.
                 _longPressCommandWasJustExecuted = false;
             }
             else
             {
                 VisualStateManager.GoToState(this, "Disabled", false);
+
+                CancelLongPress();
+                releaseHandled = _longPressCommandWasJustExecuted;
+                _longPressCommandWasJustExecuted = false;
             }
         }
 
@@ -496,6 +502,9 @@ namespace Snap.Windows.WinUI.Common.Views.Common
         /// </summary>
         private void OnDoAccessSelectionSharpen(object sender, AccessSelectionSharpenEventArgs e)
         {
+            //if we haven't gotten a chance to load our visual, we can't do anything!
+            if (_rootGrid == null || _rootGridVisual == null)
+                return;
             //Create the sharpen visual if it hasn't already been created
             if (_selectionSharpenVisual == null)
                 //in order for the selection sharpen to work, it has to be exactly where the regular sharpen is, so add
