@@ -239,6 +239,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 											float yHighlightScale = DefaultHighlightRatio)
 		{
 			_composition = composition;
+			_buttonStyle = style;
 
 			AccessZoomHandler = accessZoomHandler ?? new StubAccessZoomHandler();
 
@@ -371,8 +372,15 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 				//recreate
 				var localFrame = new BritezaRect(0, 0, _frame.Width, _frame.Height);
 				// The arguments read the current _buttonVisual before the field is replaced, so
-				// corner radius, colors and border carry over to the new style.
+				// corner radius, colors and border carry over to the new style, and so does the
+				// opacity of the visibility state.
+				var oldButtonVisual = _buttonVisual;
 				_buttonVisual = CreateButtonVisual(_composition, _containerVisual, _buttonStyle, localFrame, CornerRadius, BackgroundColor, BorderWidth, BorderColor);
+				_buttonVisual.Visual.Opacity = oldButtonVisual.Visual.Opacity;
+				RecreateDimmingVisual();
+				UpdateZOrder();
+				_containerVisual.Children.Remove(oldButtonVisual.Visual);
+				oldButtonVisual.Dispose();
 			}
 		}
 
