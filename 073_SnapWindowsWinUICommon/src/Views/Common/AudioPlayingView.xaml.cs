@@ -163,16 +163,18 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                 return;
             }
 
-            // Clear potential previous content (when file has changed)
-            ClearVisualization();
-
             // Controls how wide the bars are.
             var barWidth = _visualizationRoot.Size.Y * BarWidthPercentOfHeight;
 
             // Controls the space in between bars - maintaining a proportional gap
             var barSpacing = barWidth * BarSpacingPercent;
 
-            foreach (var bar in await AudioViewModelHelper.GetPlotRectsForRecordingAsync(_audioFile, _visualizationRoot.Size.ToBritezaSize(), barWidth, barSpacing, TopBottomInset))
+            var bars = await AudioViewModelHelper.GetPlotRectsForRecordingAsync(_audioFile, _visualizationRoot.Size.ToBritezaSize(), barWidth, barSpacing, TopBottomInset);
+
+            // Clear potential previous content (when file has changed)
+            ClearVisualization();
+
+            foreach (var bar in bars)
             {
                 var barVisual = _compositor.CreateSpriteVisual();
                 barVisual.Brush = _compositor.CreateColorBrush(BarColor);
@@ -186,8 +188,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             // Update after the GetPlotRectsForRecording call to avoid race conditions
             if (callUpdatePlaybackAnimation)
             {
-                // BeginPlaybackAnimation passes false here so that redrawing from it does not call
-                // back into it.
+                // Passing false redraws the bars without updating the playback animation.
                 UpdatePlaybackAnimation();
             }
         }
@@ -253,7 +254,8 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                 if (_audioFileChanged)
                 {
                     _audioFileChanged = false;
-                    VisualizeAudioFileAsync(false).FireAndForget(_logger);
+                    VisualizeAudioFileAsync().FireAndForget(_logger);
+                    return;
                 }
 
                 // The playback visual is a translucent overlay that plots playback progression.

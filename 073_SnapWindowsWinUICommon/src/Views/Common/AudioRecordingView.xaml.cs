@@ -299,6 +299,8 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
         var barWidth = _visualizationRoot.Size.Y * BarWidthPercentOfHeight;
         var gapWidth = barWidth * BarSpacingPercent;
         var barRects = await AudioViewModelHelper.GetPlotRectsForRecordingAsync(ViewModel.AudioFile, _visualizationRoot.Size.ToBritezaSize(), barWidth, gapWidth, TopBottomInset);
+        // Cleared again after the await, so a resize that redrew meanwhile leaves no second bar set.
+        _visualizationRoot.Children.RemoveAll();
         foreach (var followingRect in barRects)
         {
             var followingVisual = _compositor.CreateSpriteVisual();
