@@ -27,7 +27,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 				var captureSettings = new global::Windows.Media.Capture.MediaCaptureInitializationSettings();
 				captureSettings.StreamingCaptureMode = global::Windows.Media.Capture.StreamingCaptureMode.Video;
 
-				var capture = new global::Windows.Media.Capture.MediaCapture();
+				using var capture = new global::Windows.Media.Capture.MediaCapture();
 				// Opening the camera serves as the permission check; denied access throws
 				// UnauthorizedAccessException, while other exceptions propagate.
 				await capture.InitializeAsync(captureSettings);
