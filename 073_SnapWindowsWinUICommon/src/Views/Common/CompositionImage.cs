@@ -48,6 +48,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 
         private void OnLoading(FrameworkElement sender, object args)
         {
+            _imageVisual?.Dispose();
             _imageVisual = new ImageVisual(this.GetComposition(), InvalidateMeasure);
             // An Image set before loading went nowhere, because OnImageChanged ignores changes
             // while there is no visual, so the current value is applied here.
@@ -59,6 +60,8 @@ namespace Snap.Windows.WinUI.Common.Views.Common
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             // A later reload runs OnLoading again and builds a fresh visual.
+            if (IsLoaded)
+                return;
             _imageVisual?.Dispose();
             _imageVisual = null;
         }
