@@ -147,8 +147,12 @@ public sealed class CompositionTileBrush : XamlCompositionBrushBase
 
         if (brush is not null)
         {
-            (brush.CompositionBrush as CompositionEffectBrush)?
-                .SetSourceParameter("source", brush.FactoryTileSurfaceBrush(brush.FrameworkElementHost.GetComposition()!));
+            var composition = brush.FrameworkElementHost?.GetComposition();
+            if (composition is not null)
+            {
+                (brush.CompositionBrush as CompositionEffectBrush)?
+                    .SetSourceParameter("source", brush.FactoryTileSurfaceBrush(composition));
+            }
         }
     }
 }
