@@ -78,7 +78,8 @@ public abstract class CompositionVisualCache
         }
         else
         {
-            _visuals.Remove(source.Key);
+            if (_visuals.TryGetValue(source.Key, out var live) && ReferenceEquals(live, source))
+                _visuals.Remove(source.Key);
             
             cleanup?.Invoke();
         }
@@ -274,6 +275,12 @@ public abstract class CompositionVisualCache
                 DoDispose();
                 DisposeBase();
             });
+
+            if (_override is not null)
+            {
+                DoDispose();
+                DisposeBase();
+            }
         }
 
         protected void Invalidate(Action callback)
