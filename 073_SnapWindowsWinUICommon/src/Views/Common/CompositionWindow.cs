@@ -747,7 +747,7 @@ public class CompositionWindow : Window,
             offsetAnimation.Duration = FastAnimationDuration;
 
             _implicitOpacityAnimation = base.Compositor.CreateImplicitAnimationCollection();
-            _implicitOpacityAnimation["Offset"] = offsetAnimation;
+            _implicitOpacityAnimation["Opacity"] = offsetAnimation;
 
             return _implicitOpacityAnimation;
         }
@@ -873,7 +873,7 @@ public class CompositionWindow : Window,
 
             // Pixel size comes from the current RasterizationScale, which is 0 until the content
             // has loaded.
-            drawable.Surface.Resize(new global::Windows.Graphics.SizeInt32(w, h));
+            drawable.Surface?.Resize(new global::Windows.Graphics.SizeInt32(w, h));
         }
 
         return drawable;
