@@ -73,9 +73,9 @@ namespace Snap.Windows.WinUI.Common.Views.Common
       float trackBoxHeightFar = TrackBox.BackUpperRight.Y - TrackBox.BackLowerRight.Y;
       float trackBoxViewHeight = trackBoxHeight + eyeDepth * (trackBoxHeightFar - trackBoxHeight);
 
-      // Multiplied by the box size below, this reduces to X times ActualWidth and Y times
-      // ActualHeight. For example, X 0.25 in a 400-wide view gives 100.
-      var scaleFactor = new Point(ActualWidth / trackBoxViewWidth, ActualHeight / trackBoxViewHeight);
+      // Multiplied by the box size below, this reduces to X times the box visual's width and Y times
+      // its height. For example, X 0.25 in a 400-wide box gives 100.
+      var scaleFactor = new Point(_trackBoxVisual.Size.X / trackBoxViewWidth, _trackBoxVisual.Size.Y / trackBoxViewHeight);
 
       var leftEyeDisplayPosition = new Point(eyePosition.LeftEyePosition.X * trackBoxViewWidth * scaleFactor.X, eyePosition.LeftEyePosition.Y * trackBoxViewHeight * scaleFactor.Y);
       SetEyePosition(_leftEyeVisual, eyePosition.LeftEyeValid, leftEyeDisplayPosition, eyePosition.LeftEyeEnabled, animated);
@@ -139,7 +139,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
       _rightEyeVisual.Scale = new Vector3(scaleFactor, scaleFactor, 1);
 
       var eyeDepthWidth = (float)trackBoxSize.Width * 0.05f;
-      _eyeDepthVisual.SetFrame(new BritezaRect(0, trackBoxOffsetY, eyeDepthWidth, (float)trackBoxSize.Height));
+      _eyeDepthVisual.SetFrame(new BritezaRect(0, 0, eyeDepthWidth, (float)trackBoxSize.Height));
       // Indicator is 70% of the bar width and 6.5% of the box height. Its centre anchor puts it at
       // mid-bar.
       _eyeDepthIndicatorVisual.Scale = new Vector3(0.70f * eyeDepthWidth, 0.065f * (float)trackBoxSize.Height, 1);
