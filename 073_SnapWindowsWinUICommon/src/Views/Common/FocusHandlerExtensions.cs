@@ -13,7 +13,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
     /// </summary>
     public static void OnFocusHandlerLoaded(this IFocusHandler handler, XamlRoot xamlRoot)
     {
-      var focusedElement = (UIElement)FocusManager.GetFocusedElement(xamlRoot);
+      var focusedElement = FocusManager.GetFocusedElement(xamlRoot) as UIElement;
       if (focusedElement == null || !focusedElement.IsTextControl())
         handler.HandleFocus(FocusState.Programmatic);
     }
