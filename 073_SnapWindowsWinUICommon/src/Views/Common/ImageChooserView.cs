@@ -88,7 +88,7 @@ public class ImageChooserView : MenuFlyout, IUnconventionalDisposable
             // camera or try to take a picture
             try
             {
-                var capture = new MediaCapture();
+                using var capture = new MediaCapture();
                 var settings = new MediaCaptureInitializationSettings();
                 // Video only, so initialising does not also need microphone access.
                 settings.StreamingCaptureMode = StreamingCaptureMode.Video; // video only

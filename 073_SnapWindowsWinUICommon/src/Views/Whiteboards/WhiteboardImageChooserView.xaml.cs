@@ -63,7 +63,7 @@ public sealed partial class WhiteboardImageChooserView: SnapDialog
             {
                 // Initializing capture is the permission probe. Denied access throws
                 // UnauthorizedAccessException.
-                var mediaCapture = new MediaCapture();
+                using var mediaCapture = new MediaCapture();
                 await mediaCapture.InitializeAsync(new MediaCaptureInitializationSettings
                 {
                     StreamingCaptureMode = StreamingCaptureMode.Video,
