@@ -305,12 +305,20 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             _nativeImage?.Dispose();
             _nativeImage = null;
 
+            IBritezaImage requested = _image;
             INativeImage image = await CreateNativeImage();
 
             // _root is null only after Dispose. In that case the result is not stored and no
             // notification is sent.
             if (_root == null)
             {
+                return;
+            }
+
+            // A newer image was requested while this one loaded, so this result is discarded.
+            if (!ReferenceEquals(requested, _image))
+            {
+                image?.Dispose();
                 return;
             }
 
