@@ -41,6 +41,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             _bindingContext = new Core.Common.SimpleOneWayBindingContext<LanguageVoicesView, LanguageVoicesViewModel>(this, ViewModel,
                 BindingDescription, true);
 
+            ViewModel.LanguageVoices.CollectionChanged -= OnCollectionChanged;
             ViewModel.LanguageVoices.CollectionChanged += OnCollectionChanged;
         }
 

@@ -122,6 +122,7 @@ public sealed partial class EditorCommandView : ParentEditorPage
         _bindingContext = null;
 
         _bindingContext = new SimpleOneWayBindingContext<EditorCommandView, IEditorCommandViewModel>(this, ViewModel, BindingDescription, updateImmediately: true);
+        ViewModel.CommandViewModels.CollectionChanged -= OnCommandViewModelCollectionChanged;
         ViewModel.CommandViewModels.CollectionChanged += OnCommandViewModelCollectionChanged;
     }
 
