@@ -92,7 +92,7 @@ public sealed partial class RecordSoundDialogView : SnapDialog
     {
         try
         {
-            var mediaCapture = new global::Windows.Media.Capture.MediaCapture();
+            using var mediaCapture = new global::Windows.Media.Capture.MediaCapture();
             var settings = new global::Windows.Media.Capture.MediaCaptureInitializationSettings
             {
                 StreamingCaptureMode = global::Windows.Media.Capture.StreamingCaptureMode.Audio
