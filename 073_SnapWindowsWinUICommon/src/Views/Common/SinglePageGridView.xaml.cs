@@ -130,7 +130,7 @@ public partial class SinglePageGridView : DataContextControl, IAccessZoomHandler
             this.SetFrame(value);
             _rootVisual.Size = new System.Numerics.Vector2(_frame.Width, _frame.Height);
             // An inset clip with no insets keeps drawing inside the root visual's bounds.
-            _rootVisual.Clip = _snapView.Composition.Compositor.CreateInsetClip();
+            _rootVisual.Clip = _rootVisual.Compositor.CreateInsetClip();
         }
     }
     
