@@ -241,12 +241,12 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             if (constraint.Width <= 0 || constraint.Height <= 0)
             {
                 _textLayout?.Dispose();
-                _textLayout = FactoryTextLayout(constraint.Width);
+                _textLayout = FactoryTextLayout(Math.Max(0f, constraint.Width));
                 return new BritezaSize(0, 0);
             }
 
             // Shrinks one point per pass until the text fits or the minimum is passed. The last
-            // step can go below the minimum: a size of 3 (minimum 0.6) tries 3, 2, 1, 0.
+            // step can go below the minimum but stays above 0: a size of 3 (minimum 0.6) tries 3, 2, 1.
             while (true)
             {
                 var widthIsOverflow = false;
@@ -271,7 +271,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
                 // The text fits only when both the width and the height are within the constraint.
                 var boundingRectIsInsideShape = !widthIsOverflow && measuredSize.Height <= constraint.Height;
 
-                if (!boundingRectIsInsideShape && canAutosize && currentFontSize > minFontSize)
+                if (!boundingRectIsInsideShape && canAutosize && currentFontSize > minFontSize && currentFontSize > 1)
                 {
                     currentFontSize--;
                     autosized = true;
