@@ -186,7 +186,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 
         protected void CancelLongPress()
         {
-            if (!IsLongHoldEnabled)
+            if (_longHoldTimer == null)
                 return;
 
             _longHoldTimer?.Stop();
