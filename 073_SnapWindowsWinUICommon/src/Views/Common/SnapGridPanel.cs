@@ -145,7 +145,8 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             // columns give (100 + 10) * 4 = 440.
             size.Width = (GridLayoutValues.NominalSize.Width + GridLayoutValues.Margin) * GridDimension.Columns;
 
-            size.Height = 0;
+            size.Height = Math.Ceiling((double)Children.Count / GridDimension.Columns) *
+                          (GridLayoutValues.NominalSize.Height + GridLayoutValues.Margin);
 
             // Notify that there is a change in snap points
             VerticalSnapPointsChanged?.Invoke(this, null);
