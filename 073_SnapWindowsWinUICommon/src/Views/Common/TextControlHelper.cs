@@ -83,7 +83,7 @@ public static class TextControlHelper
 
             // FindNextElement searches from the focused element, so focus is stepped forward to
             // let the next pass look further along.
-            if (!FocusManager.TryMoveFocus(FocusNavigationDirection.Next)) return null;
+            if (!FocusManager.TryMoveFocus(FocusNavigationDirection.Next, options)) return null;
 
             currentElement = nextElement;
         }
