@@ -71,8 +71,11 @@ public sealed partial class YouTubeVideoPlayerDialogView : AccessibleSnapDialog
             if(_webView is not null)
             {
                 // Unhook the handlers before closing so no event reaches a disposed view.
-                _webView.CoreWebView2.NewWindowRequested -= CoreWebView2_NewWindowRequested;
-                _webView.CoreWebView2.NavigationStarting -= CoreWebView2_NavigationStarting;
+                if(_webView.CoreWebView2 is not null)
+                {
+                    _webView.CoreWebView2.NewWindowRequested -= CoreWebView2_NewWindowRequested;
+                    _webView.CoreWebView2.NavigationStarting -= CoreWebView2_NavigationStarting;
+                }
                 WebViewContainer.Child = null;
                 _webView.Close();
                 _webView = null;
