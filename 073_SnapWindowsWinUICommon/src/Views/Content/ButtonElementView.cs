@@ -591,6 +591,8 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 
 		private void CreatePrimaryVisuals(bool animate)
 		{
+			_contents = Composition.Compositor.CreateContainerVisual();
+			Root.Children.InsertAtBottom(_contents);
 			CreateButtonVisual();
 			MaybeCreateDimmingVisual();
 			// The implicit opacity animation is attached only around this one assignment. Later
