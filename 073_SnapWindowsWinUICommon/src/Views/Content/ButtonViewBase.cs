@@ -299,7 +299,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 PerformSearchHighlight();
             }
 
-            return _searchVisual?.CreateCutoutGeometry(resourceCreator, frame);
+            return HighlightedForSearch ? _searchVisual?.CreateCutoutGeometry(resourceCreator, frame) : null;
         }
 
         protected override void OnVisualTreeCreated()
@@ -550,6 +550,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
         private void PageBackgroundColorChanged()
         {
             ResetSearchHighlight();
+            PerformSearchHighlight();
             OnPageBackgroundColorChanged();
         }
 
