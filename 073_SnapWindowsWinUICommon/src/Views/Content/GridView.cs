@@ -1410,7 +1410,7 @@ public class GridView:
 			return ms;
 		}
 
-		foreach (var gem in viewModels)
+		foreach (var gem in viewModels ?? Enumerable.Empty<GridElementViewModel>())
 		{
 			var startR = gem.GridPosition.Row;
 			var endR = startR + (gem.GridSpan.RowSpan - 1);
@@ -3772,7 +3772,7 @@ public class GridView:
 
 			foreach (var gridElementViewModel in GridView.ViewModel.GridElementViewModels)
 			{
-				if (gridElementViewModel.ElementViewModel.AccessibilityState != AccessibilityState.Excluded)
+				if (gridElementViewModel.ElementViewModel.AccessibilityState == AccessibilityState.Excluded)
 				{
 					continue;
 				}
