@@ -376,7 +376,7 @@ public class MessageWindowElementView : AccessibleElementViewBase<MessageWindowE
             }
 
             // Invoke behaves like a tap and runs only when the command can execute.
-            if (_owner.ViewModel.Tapped.CanExecute(null))
+            if (_owner.ViewModel.Tapped?.CanExecute(null) ?? false)
             {
                 _owner.ViewModel.Tapped.Execute(null);
             }
