@@ -892,6 +892,16 @@ public abstract class MessageWindowView : IUnconventionalDisposable, ICharacterR
                                                                .Select(r => ToRect(r))
                                                                .ToList();
 
+        if (characterRegions.Count == 0)
+        {
+            // An empty line has no character regions, so the caret goes to its start while the
+            // X position is kept for further vertical moves.
+            _preferredCaretXPosition = xPosition;
+            endIndex = ConvertToCodePoint(newLine.start);
+
+            return select ? TextCaret.Grow(caret, endIndex - caretIndex) : TextCaret.Factory(endIndex, 0, caret.Overtype);
+        }
+
         int indexToUse = -1;
 
         // Probes at the vertical centre of the first region on the target line, so only the X
@@ -979,7 +989,7 @@ public abstract class MessageWindowView : IUnconventionalDisposable, ICharacterR
                 }
             }
 
-            var endIndex = _textCaret.Position.Location + _textCaret.Position.Length;
+            var endIndex = caret.Position.Location + caret.Position.Length;
 
             var oldCodeUnit = ConvertToCodeUnit(endIndex);
             var oldClusterIndex = ConvertToClusterIndex(oldCodeUnit);
