@@ -78,6 +78,10 @@ namespace Microsoft.Graphics.Canvas.Text
         {
         }
 
+        public void SetStrikethrough(int characterIndex, int characterCount, bool hasStrikethrough)
+        {
+        }
+
         public void SetCharacterSpacing(int characterIndex, int characterCount, float leadingSpacing, float trailingSpacing,
             float minimumAdvance)
         {

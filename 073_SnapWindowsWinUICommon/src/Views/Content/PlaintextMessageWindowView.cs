@@ -192,6 +192,8 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 					_textLayout.SetFontStyle(unicodeRange.Location, unicodeRange.Length, global::Windows.UI.Text.FontStyle.Italic);
 				if (attribute.HasFlag(TextAttribute.Underline))
 					_textLayout.SetUnderline(unicodeRange.Location, unicodeRange.Length, true);
+				if (attribute.HasFlag(TextAttribute.Strikethrough))
+					_textLayout.SetStrikethrough(unicodeRange.Location, unicodeRange.Length, true);
 			}
 
             // Line positions may have moved, so the scroll offset and the caret are recomputed

@@ -342,6 +342,12 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                         _textLayout.SetUnderline(graphemeNonWhitespaceRange.Location,
                                                  graphemeNonWhitespaceRange.Length, true);
                     }
+
+                    if (attributes.HasFlag(TextAttribute.Strikethrough))
+                    {
+                        _textLayout.SetStrikethrough(graphemeNonWhitespaceRange.Location,
+                                                     graphemeNonWhitespaceRange.Length, true);
+                    }
                 }
 
                 _glyphSize = new Size(_textLayout.LayoutBounds.Width, _textLayout.LayoutBounds.Height);
@@ -856,6 +862,11 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 if (attributes.HasFlag(TextAttribute.Underline))
                 {
                     _textLayout.SetUnderline(graphemeRange.Location, graphemeRange.Length, true);
+                }
+
+                if (attributes.HasFlag(TextAttribute.Strikethrough))
+                {
+                    _textLayout.SetStrikethrough(graphemeRange.Location, graphemeRange.Length, true);
                 }
             }
 
