@@ -206,10 +206,8 @@ public class ResizeFrameVisual
             return false;
         }
 
-        // This sets ResizeHandle, so Dragging reports true after any hit on a handle, even before
-        // a press.
-        ResizeHandle = ComputeResizeHandle(pointInGridElementViewSpace);
-        return ResizeHandle != ResizeHandle.None;
+        // The handle is only computed here; it is recorded when a press begins the resize.
+        return ComputeResizeHandle(pointInGridElementViewSpace) != ResizeHandle.None;
     }
 
     public void OnPointerPressed(Point pointInGridElementViewSpace)
