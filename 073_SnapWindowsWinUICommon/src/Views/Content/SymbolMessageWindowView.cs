@@ -130,6 +130,12 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                     return value;
                 }
 
+                // Without available height no label layout was made, so there is nothing to draw.
+                if (_textLayout == null)
+                {
+                    return;
+                }
+
                 // For font analysis, we draw the layout instead of just the symbol.
                 if (textRenderer is TextAnalyzer.FontAnalyzer)
                 {
@@ -256,6 +262,12 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 if (_imageSize.Width > _textLayout.LayoutBounds.Width)
                 {
                     x = x - ((float) ((_imageSize.Width - _textLayout.LayoutBounds.Width) * 0.5));
+                }
+
+                // The label is drawn shifted by its layout's left edge in right-to-left text.
+                if (_owner.GrammarIsRightToLeft)
+                {
+                    x = x + (float) _textLayout.LayoutBounds.Left;
                 }
 
                 // With the label below the picture, the label layout starts after the picture's
@@ -833,7 +845,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
             };
 
             // Initialize the symbol tokens
-            foreach (SymbolTokenGlyph glyph in _symbolTokenGlyphs.Where(kvp => kvp.Key.Image != null).Select(kvp=>kvp.Value))
+            foreach (SymbolTokenGlyph glyph in _symbolTokenGlyphs.Where(kvp => kvp.Key.Image != null).Select(kvp=>kvp.Value).ToList())
             {
                 // Create the glyph bitmap using left over space.
                 await glyph.UpdateLayout(availableHeight);
