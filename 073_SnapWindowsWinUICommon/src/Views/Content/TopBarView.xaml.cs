@@ -334,6 +334,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 // A batch still open from a mode change is committed so it is not left pending.
                 _modeBatch?.Commit();
                 _modeBatch = null;
+                this.ViewModel.GetSearchDialogSource = null;
                 this.ViewModel.GetDataTrackingDialogSource = null;
                 this.ViewModel.GetSyncDialogSource = null;
                 this.ViewModel.GetBoardmakerActivityManagerDialogSource = null;
@@ -346,6 +347,13 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                 
                 SpeakingUpgradeStoryboard.Stop();
                 NetworkInfoStoryboard.Stop();
+                
+                if (_visualTimerBlinkTimer is not null)
+                {
+                    _visualTimerBlinkTimer.Stop();
+                    _visualTimerBlinkTimer.Tick -= OnVisualTimerBlinkTimerTick;
+                    _visualTimerBlinkTimer = null;
+                }
                 
                 _viewModelBinding?.Dispose();
                 _viewModelBinding = null;
