@@ -95,8 +95,13 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
     {
         PerformReposition((curPosition, collection, pageViewModel, buttonViewModel) =>
         {
-            // First() throws when the page holds no Cello placement.
-            var firstCelloPos = collection.GetPositions( ep => ep?.Element is ElementReference { ElementType: ElementType.Cello }).First();
+            // A page that holds no Cello placement leaves nothing to reposition against.
+            var celloPositions = collection.GetPositions( ep => ep?.Element is ElementReference { ElementType: ElementType.Cello }).ToList();
+            if (celloPositions.Count == 0)
+            {
+                return new GridCursorPosition { GridPosition = new GridPosition(-1, -1), GridInsertionType = GridInsertionType.Invalid, GridSpan = GridSpan.Unit };
+            }
+            var firstCelloPos = celloPositions[0];
 
             var targetCol = -1;
             var targetRow = -1;
@@ -142,8 +147,13 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
     {
         PerformReposition((curPosition, collection, pageViewModel, buttonViewModel) =>
         {
-            // Last() throws when the page holds no Cello placement.
-            var lastCelloPos = collection.GetPositions(ep => ep?.Element is ElementReference { ElementType: ElementType.Cello }).Last();
+            // A page that holds no Cello placement leaves nothing to reposition against.
+            var celloPositions = collection.GetPositions(ep => ep?.Element is ElementReference { ElementType: ElementType.Cello }).ToList();
+            if (celloPositions.Count == 0)
+            {
+                return new GridCursorPosition { GridPosition = new GridPosition(-1, -1), GridInsertionType = GridInsertionType.Invalid, GridSpan = GridSpan.Unit };
+            }
+            var lastCelloPos = celloPositions[celloPositions.Count - 1];
 
             var targetCol = -1;
             var targetRow = -1;
@@ -211,11 +221,11 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
                     {
                         if (wrapPos == collection.Columns - 1)
                         {
-                            deltaRows += (deltaRows < 0) ? 1 : -1;
+                            deltaRows--;
                         }
                         else
                         {
-                            deltaRows += (deltaRows < 0) ? -1 : 1;
+                            deltaRows++;
                         }
                     });
 
@@ -288,11 +298,11 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
                     {
                         if (wrapPos == collection.Columns - 1)
                         {
-                            deltaRows += (deltaRows < 0) ? 1 : -1;
+                            deltaRows--;
                         }
                         else
                         {
-                            deltaRows += (deltaRows < 0) ? -1 : 1;
+                            deltaRows++;
                         }
                     });
 
@@ -367,7 +377,7 @@ public sealed partial class ButtonEditorPowerUserView : EditorPage
             return;
         }
         
-        if (ViewModel.ButtonSelections.Selections.Count > 1)
+        if (ViewModel.ButtonSelections.Selections.Count != 1)
         {
             // we do not support repositioning multiple things at the same time right now...
             return;
