@@ -106,7 +106,7 @@ public sealed partial class InflectorTypePickerView : EditorPage
 		LocalizedInflectorWrapper localizedInflectorWrapper = args.Item as LocalizedInflectorWrapper;
 		// Containers are recycled, so every realized container must have its check icon reset
 		// here, not only shown. Inflectors are matched by Name, not by reference.
-		bool visible = localizedInflectorWrapper != null && localizedInflectorWrapper.Inflector.Name == _selectedInflector.Name;
+		bool visible = localizedInflectorWrapper != null && _selectedInflector != null && localizedInflectorWrapper.Inflector.Name == _selectedInflector.Name;
 		SetCheckVisibility(listViewItem, visible);
 	}
 
