@@ -128,6 +128,11 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command.AccessIt
             /// </summary>
             public void Commit(Core.ViewModels.Editor.Common.Command.AccessIt.SendKeyboardKeyParametersViewModel viewModel)
             {
+                if (_modifiers.Count == 0 && _nonModifiers.Count == 0 && string.IsNullOrEmpty(_characters))
+                {
+                    return;
+                }
+
                 if (_modifiers.Count == 1 && _nonModifiers.Count == 0)
                 {
                     var modifier = _modifiers[0];
@@ -155,8 +160,8 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command.AccessIt
                 }
 
                 // Text made only of whitespace, with no keys, is sent as the Space key rather than
-                // as text. An empty string also passes this test, so a commit with nothing
-                // recorded yields Space.
+                // as text. A commit with nothing recorded returns earlier and never reaches this
+                // test.
                 if (_modifiers.Count == 0 &&
                     _nonModifiers.Count == 0 &&
                     _characters is { } &&
