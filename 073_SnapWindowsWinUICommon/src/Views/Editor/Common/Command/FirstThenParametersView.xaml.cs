@@ -10,7 +10,7 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command;
 
 public sealed partial class FirstThenParametersView : EditorPage
 {
-    public DependencyProperty TitleMinWidthProperty =
+    public static readonly DependencyProperty TitleMinWidthProperty =
         DependencyPropertyHelper.CreateDependencyProperty<FirstThenParametersView>(
             nameof(TitleMinWidth),
             70d,
