@@ -114,6 +114,16 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.Common.Command
 
 				selectTimer.Start();
 			}
+			else if (!args.InRecycleQueue && args.ItemContainer is GridViewItem container && args.Item is StudentCenterActivityItem item)
+			{
+				var checkmark = container.FindChild("Checkmark");
+				if (checkmark != null)
+				{
+					checkmark.Visibility = item.ActivityName != null && item.ActivityName.Equals(ViewModel?.ActivityName, StringComparison.OrdinalIgnoreCase)
+						? Visibility.Visible
+						: Visibility.Collapsed;
+				}
+			}
 		}
 
 		private void UpdateSelection(string activityName)
