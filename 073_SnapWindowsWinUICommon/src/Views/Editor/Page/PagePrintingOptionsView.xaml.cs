@@ -76,7 +76,14 @@ public sealed partial class PagePrintingOptionsView : WizardPageBase
         {
             // The enqueued UI callback is not part of this task, so this wait only covers snapshot
             // preparation; stale callbacks are stopped by their token checks instead.
-            await _updatePreviewTask;
+            try
+            {
+                await _updatePreviewTask;
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Previous preview update failed");
+            }
         }
 
         // Setup for new round
@@ -100,7 +107,7 @@ public sealed partial class PagePrintingOptionsView : WizardPageBase
         var dq = DispatcherQueue;
         dq.TryEnqueue(
             DispatcherQueuePriority.Normal,
-            async () =>
+            () => ((Func<Task>)(async () =>
             {
                 // The callback runs later on the UI thread, and a newer request may have cancelled
                 // this one meanwhile.
@@ -130,7 +137,7 @@ public sealed partial class PagePrintingOptionsView : WizardPageBase
                 }
 
                 PreviewImage.Source = bitmap;
-            }
+            }))().FireAndForget(_logger)
         );
     }
 }
