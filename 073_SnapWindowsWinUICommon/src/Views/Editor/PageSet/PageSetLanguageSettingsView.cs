@@ -56,11 +56,15 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet
                     TextWrapping = global::Microsoft.UI.Xaml.TextWrapping.WrapWholeWords,
                     Text = _helpViewModel.Text
                 };
-                // The handler reads the field when the flyout closes, not the instance that was
-                // current when the flyout was built.
+                // The handler closes the instance that was current when the flyout was built, and
+                // only while that instance is still the current one.
+                var helpViewModel = _helpViewModel;
                 _helpFlyout.Closed += (object sender, object o) =>
                 {
-                    _helpViewModel.Close();
+                    if (ReferenceEquals(_helpViewModel, helpViewModel))
+                    {
+                        helpViewModel.Close();
+                    }
                 };
                 // The popover opens as soon as a non-null view model arrives, anchored to the
                 // element named PART_RightButton.

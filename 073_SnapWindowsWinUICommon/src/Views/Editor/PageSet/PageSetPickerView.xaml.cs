@@ -113,11 +113,12 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet
 					Command = _saveDestinationChooserViewModel.CancelCommand
 				});
 
-				// Any close, including a light dismiss, runs CancelCommand on whichever chooser is
-				// current at that moment.
+				// Any close, including a light dismiss, runs CancelCommand on this menu's chooser
+				// while it is still the current one.
 				_savePageSetFlyout.Closed += (sender, o) =>
 				{
-					_saveDestinationChooserViewModel?.CancelCommand?.Execute(null);
+					if (_saveDestinationChooserViewModel == value)
+						value.CancelCommand?.Execute(null);
 				};
 
 				_savePageSetFlyout.ShowAt(FindItemByValue(_saveDestinationChooserViewModel.PageSet).FindChild("SaveButton"));
@@ -162,7 +163,8 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet
 
 				_sharePageSetFlyout.Closed += (sender, o) =>
 				{
-					_shareDestinationChooserViewModel?.CancelCommand?.Execute(null);
+					if (_shareDestinationChooserViewModel == value)
+						value.CancelCommand?.Execute(null);
 				};
 
 				_sharePageSetFlyout.ShowAt(FindItemByValue(_shareDestinationChooserViewModel.PageSet).FindChild("ShareButton"));
@@ -216,7 +218,8 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.PageSet
 
 				_syncFlyout.Closed += (sender, o) =>
 				{
-					_syncInfoViewModel?.CloseCommand?.Execute(null);
+					if (_syncInfoViewModel == value)
+						value.CloseCommand?.Execute(null);
 				};
 
 				_syncFlyout.ShowAt(FindItemByValue(_syncInfoViewModel.Descriptor).FindChild("SyncButton"));
