@@ -54,6 +54,8 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings {
             if (disposing) {
                 // This removes the handler attached in the constructor.
                 this.ListView.SelectionChanged -= this.ListViewSelectionChanged;
+                this._bindingContext?.Dispose();
+                this._bindingContext = null;
             }
 
             base.Dispose(disposing);
