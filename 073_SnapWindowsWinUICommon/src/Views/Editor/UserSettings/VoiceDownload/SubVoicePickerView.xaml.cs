@@ -83,7 +83,10 @@ namespace Snap.Windows.WinUI.Common.Views.Editor.UserSettings.VoiceDownload
                 this, ViewModel, BindingDescription, updateImmediately: true);
             // Applies the current IsSearching state right away, since OnViewModelPropertyChanged
             // only reacts to later changes.
-            UpdateSearchVisibility();
+            if (_subscribedViewModel is not null)
+            {
+                UpdateSearchVisibility();
+            }
             base.InitializeBindings();
         }
 

@@ -95,7 +95,10 @@ public sealed partial class VoicePickerView : ParentEditorPage
 
     // Applies the current IsSearching state straight away, because the handler only reacts to
     // later changes.
-    UpdateSearchVisibility();
+    if (_subscribedViewModel is not null)
+    {
+      UpdateSearchVisibility();
+    }
 
     base.InitializeBindings();
   }
