@@ -16,6 +16,7 @@ using Snap.Core.Atlas.Models;
 using Snap.Core.Commands;
 using Snap.Core.Commands.MessageWindow;
 using Snap.Core.Common;
+using Snap.Core.DataModel;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.LanguageModel;
@@ -174,6 +175,38 @@ namespace Program.Tests.SnapCore
             using var opened = new PageSet(imported.FilePath);
             Assert.Equal("Imported", imported.FriendlyName);
             Assert.Equal("hello", opened.ActiveHomePage.Buttons.Single().Label);
+        }
+
+        [Fact]
+        public void ASyncChangeSetGivesTheDayEachPageWasChanged()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            SnapCoreFixture.AddButton(pageSet, pageSet.Navigator.CurrentPage, "hello", 0, new DoMessage());
+            var path = Path.Combine(_fixture.Root, Path.GetRandomFileName() + ".scs");
+
+            // As a sync push makes the change set, and as the sync history reads it.
+            PageSet.ChangeSet.Factory(path, pageSet, pageSet.GetSyncableItemTokens(), default, pageSet.SyncValue, pageSet.FriendlyName, "", "");
+            using var changeSet = PageSet.ChangeSet.Open(path);
+            var metadata = changeSet.GetFormattedMetadata();
+
+            var modified = metadata.Split("Description: Home Page\n")[1].Split('\n')[0];
+            Assert.StartsWith("Modified On: ", modified);
+            Assert.InRange(DateTime.Parse(modified.Substring("Modified On: ".Length)), DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1));
+        }
+
+        [Fact]
+        public void AButtonSelectedInTheEditorStaysSelectedWhenAnotherButtonIsAdded()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            pageSet.Mode = PageSetMode.Edit;
+            var hello = SnapCoreFixture.AddButton(pageSet, home, "hello", 0, new DoMessage());
+            var placement = home.CurrentLayout.ElementPlacements.Single(ep => (ep.Element as ElementReference)?.Element == hello);
+            pageSet.Editor.Select(placement);
+
+            SnapCoreFixture.AddButton(pageSet, home, "goodbye", 1, new DoMessage());
+
+            Assert.Equal(new ISelectable[] { placement }, pageSet.Editor.Selection);
         }
 
         [Fact]
