@@ -210,6 +210,43 @@ namespace Program.Tests.SnapCore
         }
 
         [Fact]
+        public void AnExportCancelledBeforeItIsWrittenLeavesNoCopySoTheSameExportThenWorks()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var name = "Cancelled " + Path.GetRandomFileName();
+            var export = CoreIoc.Provider.Resolve<IPackageImportExportService>();
+            var exported = Path.Combine(_fixture.Root, Path.GetRandomFileName() + LocalUserService.PageSetFileExtension);
+
+            export.ExportPageSetToStream(pageSet.GetDescriptor(), name, "", false, () => File.Create(exported),
+                new CancellationToken(true), new ConcreteProgressOperationCallback(1, null, (_, _) => { }));
+            Exception failure = null;
+            export.ExportPageSetToStream(pageSet.GetDescriptor(), name, "", false, () => File.Create(exported),
+                CancellationToken.None, new ConcreteProgressOperationCallback(1, null, (_, error) => failure = error));
+
+            Assert.Null(failure);
+            Assert.True(new FileInfo(exported).Length > 0);
+        }
+
+        [Fact]
+        public void UsageCountsTurnedOnAfterPressesShowThePressesOfAnEarlierSessionToo()
+        {
+            var user = _fixture.NewCurrentUser();
+            user.Settings.TrackButtonUsage = true;
+            var descriptor = user.PageSet.GetDescriptor();
+            var hello = SnapCoreFixture.AddButton(user.PageSet, user.PageSet.Navigator.CurrentPage, "hello", 0, new DoMessage());
+            user.PageSet.TrackButtonActivation(hello, AccessMethodType.Touch);
+
+            // The next session opens the page set again, and the button is pressed while counts are hidden.
+            Assert.True(user.CloseCurrentPageSet());
+            Assert.True(user.SetCurrentPageSet(descriptor));
+            hello = user.PageSet.Navigator.CurrentPage.Buttons.Single();
+            user.PageSet.TrackButtonActivation(hello, AccessMethodType.Touch);
+            user.Settings.ShowButtonUsageCounts = true;
+
+            Assert.Equal(2, hello.CachedUsageCount.Count);
+        }
+
+        [Fact]
         public void TypedLettersArePredictedFromTheLanguagesWordsAndAWordWrittenBeforeComesFirst()
         {
             var pageSet = _fixture.NewCurrentUser().PageSet;
