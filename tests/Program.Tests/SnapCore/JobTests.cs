@@ -364,6 +364,38 @@ namespace Program.Tests.SnapCore
         }
 
         [Fact]
+        public void TheVocabPlannerTurnedOnAgainAfterItsCurrentListWasDeletedStartsWithANewList()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            pageSet.VocabPlannerEnabled = true;
+            var planner = (VocabPlannerService)pageSet.VocabPlannerService;
+            planner.AddVocabList("Animals", new[] { "cat" });
+            planner.RemoveVocabList(planner.CurrentVocabList);
+            pageSet.VocabPlannerEnabled = false;
+
+            pageSet.VocabPlannerEnabled = true;
+
+            var current = ((VocabPlannerService)pageSet.VocabPlannerService).CurrentVocabList;
+            Assert.NotNull(current);
+            Assert.Equal(pageSet.VocabPlannerCurrentListUniqueId, current.UniqueId);
+        }
+
+        [Fact]
+        public void ShowingAPageWithTheSameWordOnTwoButtonsPutsTheWordOnTheVocabListOnce()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            SnapCoreFixture.AddButton(pageSet, home, "cat", 0, new DoMessage());
+            SnapCoreFixture.AddButton(pageSet, home, "cat", 1, new DoMessage());
+            pageSet.VocabPlannerEnabled = true;
+            var planner = (VocabPlannerService)pageSet.VocabPlannerService;
+
+            planner.ShowCurrentPage();
+
+            Assert.Equal(new[] { "cat" }, planner.CurrentVocabList.Entries.Select(entry => entry.Text));
+        }
+
+        [Fact]
         public void AnAtlasDownloadThatCannotStartEndsAndCanBeTriedAgain()
         {
             // Offline, the symbol set the library needs cannot be fetched.
