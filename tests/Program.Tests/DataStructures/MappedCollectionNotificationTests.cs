@@ -136,5 +136,21 @@ namespace Program.Tests.DataStructures
             Assert.Equal(0, result);
             Assert.Equal(new[] { "added A@1", "collection Add" }, log);
         }
+
+        [Fact]
+        public void ChangesAfterATransactionThatThrewAreSentAtOnce()
+        {
+            var grid = new Grid();
+            var log = Record(grid);
+
+            Assert.Throws<InvalidOperationException>(() => grid.PerformTransaction(() =>
+            {
+                grid.Added("A", 1);
+                throw new InvalidOperationException();
+            }));
+            grid.Added("B", 2);
+
+            Assert.Equal(new[] { "added B@2", "collection Add" }, log);
+        }
     }
 }

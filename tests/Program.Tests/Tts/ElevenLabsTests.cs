@@ -38,14 +38,34 @@ namespace Program.Tests.Tts
         }
 
         /// <summary>
+        /// Fails to open the first playback device asked for, as for a device that is gone, and
+        /// then gives one streamer for the next.
+        /// </summary>
+        private sealed class FailingOnceStreamerFactory : ITtsAudioStreamerFactory
+        {
+            private int _calls;
+
+            public FakeTtsAudioStreamer Streamer { get; } = new FakeTtsAudioStreamer();
+
+            public Task<ITtsAudioStreamer> FactoryStreamer(string audioDeviceId, ITtsAudioFormat audioFormat)
+            {
+                if (Interlocked.Increment(ref _calls) == 1)
+                {
+                    throw new InvalidOperationException("No such playback device: " + audioDeviceId);
+                }
+                return Task.FromResult<ITtsAudioStreamer>(Streamer);
+            }
+        }
+
+        /// <summary>
         /// Builds the engine the way the program does and points its service connections at the
         /// fake server: the per-environment client (whose headers the engine sets itself when the
         /// options change) and the key-check client.
         /// </summary>
-        internal static LifetimeContext<IElevenLabsEngine> CreateEngine(FakeElevenLabsServer server)
+        internal static LifetimeContext<IElevenLabsEngine> CreateEngine(FakeElevenLabsServer server, ITtsAudioStreamerFactory streamers = null)
         {
             var options = new OptionsProvider();
-            var lifetime = ElevenLabsFactory.CreateEngine(() => new StreamerFactory(), () => options);
+            var lifetime = ElevenLabsFactory.CreateEngine(() => streamers ?? new StreamerFactory(), () => options);
             var client = Field(lifetime.Value, "_client");
             var httpClients = (Dictionary<ElevenLabsEnvironment, HttpClient>)Field(client, "_httpClients");
             httpClients[ElevenLabsEnvironment.Production] = server.CreateClient(new Uri("https://api.elevenlabs.io/"));
@@ -171,6 +191,23 @@ namespace Program.Tests.Tts
 
             Assert.IsType<HttpRequestException>(error);
             Assert.Equal(new[] { ReadTextTrigger.Interrupted, ReadTextTrigger.End }, recorder.Events.Select(e => e.Trigger).ToArray());
+        }
+
+        [Fact]
+        public async Task A_voice_speaks_again_after_its_playback_device_failed_to_open()
+        {
+            var line = JsonSerializer.Serialize(new { audio_base64 = Convert.ToBase64String(new byte[] { 1, 2, 3 }) });
+            using var server = new FakeElevenLabsServer((request, body) => (200, line + "\n"));
+            var streamers = new FailingOnceStreamerFactory();
+            using var lifetime = CreateEngine(server, streamers);
+            using var voice = lifetime.Value.FactoryVoice(new TtsVoiceInfo { Key = "voice-1", Language = "en", EngineUid = lifetime.Value.Info.Uid });
+            var recorder = new SpeechRecorder();
+
+            voice.Speak(new SpeakableText("Hello", "en", 1), "unplugged", new SpeechRecorder().OnSpeech, null);
+            voice.Speak(new SpeakableText("Hello", "en", 1), "speakers", recorder.OnSpeech, null);
+            await recorder.WaitForEndAsync();
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, streamers.Streamer.Audio);
         }
 
         [Fact]
