@@ -110,31 +110,19 @@ namespace Snap.Core
             // Saves run on the thread pool. ConfigureAwait(true) resumes on the captured context
             // to insert into the list and raise the events.
             var savedButtons = await Task.Run(
-                    () =>
-                    {
-                        var saved = new List<RemoteButton>();
-                        foreach (var tuple in newButtons)
-                        {
-                            if (string.IsNullOrEmpty(tuple.Item1) || tuple.Item2 == null || _ownerRemote?.ConnectionOwner == null)
-                            {
-                                continue;
-                            }
-
-                            var button = RemoteButton.Factory(_ownerRemote, tuple.Item1, tuple.Item2);
-                            if (button.Save(true))
-                            {
-                                saved.Add(button);
-                            }
-                        }
-
-                        return saved;
-                    })
+                    () => newButtons.Select(tuple => FactoryAndSaveButton(tuple.Item1, tuple.Item2))
+                        .Where(button => button != null).ToList())
                 .ConfigureAwait(true);
 
             foreach (var button in savedButtons)
             {
+                var insertIdx = InsertButton(button);
                 // If we can batch the inserts, don't send notifications until they've completed. Then a batch event gets dispatched.
-                InsertSavedButton(button, !canBatch);
+                if (!canBatch)
+                {
+                    CollectionChanged?.Invoke(this,
+                        new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, button, insertIdx));
+                }
             }
 
             if (canBatch)
@@ -172,26 +160,13 @@ namespace Snap.Core
 
         RemoteButton FactoryAndInsertButton(string buttonName, string learnedData, bool notify = false)
         {
-            // Refuse to add button if no buttonName given, or if no learned IR signal is available.
-            if (string.IsNullOrEmpty(buttonName) || learnedData == null || _ownerRemote?.ConnectionOwner == null)
+            var remoteButtonToAdd = FactoryAndSaveButton(buttonName, learnedData);
+            if (remoteButtonToAdd == null)
             {
                 return null;
             }
 
-            var remoteButtonToAdd = RemoteButton.Factory(_ownerRemote, buttonName, learnedData);
-
-            // A button that fails to save is neither listed nor announced.
-            if (!remoteButtonToAdd.Save(true))
-            {
-                return null;
-            }
-
-            // Inserts after every name that compares less or equal (current-culture CompareTo), so
-            // equal names keep arrival order. Example: [A, C] plus B gives index 1; plus C gives
-            // index 2.
-            var insertIdx = _remoteButtons.TakeWhile(rb => rb.ButtonName.CompareTo(remoteButtonToAdd.ButtonName) <= 0)
-                .Count();
-            _remoteButtons.Insert(insertIdx, remoteButtonToAdd);
+            var insertIdx = InsertButton(remoteButtonToAdd);
 
             if (notify)
             {
@@ -210,20 +185,34 @@ namespace Snap.Core
             return remoteButtonToAdd;
         }
 
-        void InsertSavedButton(RemoteButton remoteButtonToAdd, bool notify)
+        RemoteButton FactoryAndSaveButton(string buttonName, string learnedData)
         {
+            // Refuse to add button if no buttonName given, or if no learned IR signal is available.
+            if (string.IsNullOrEmpty(buttonName) || learnedData == null || _ownerRemote?.ConnectionOwner == null)
+            {
+                return null;
+            }
+
+            var remoteButtonToAdd = RemoteButton.Factory(_ownerRemote, buttonName, learnedData);
+
+            // A button that fails to save is neither listed nor announced.
+            if (!remoteButtonToAdd.Save(true))
+            {
+                return null;
+            }
+
+            return remoteButtonToAdd;
+        }
+
+        int InsertButton(RemoteButton remoteButtonToAdd)
+        {
+            // Inserts after every name that compares less or equal (current-culture CompareTo), so
+            // equal names keep arrival order. Example: [A, C] plus B gives index 1; plus C gives
+            // index 2.
             var insertIdx = _remoteButtons.TakeWhile(rb => rb.ButtonName.CompareTo(remoteButtonToAdd.ButtonName) <= 0)
                 .Count();
             _remoteButtons.Insert(insertIdx, remoteButtonToAdd);
-
-            if (notify)
-            {
-                CollectionChanged?.Invoke(this,
-                    new NotifyCollectionChangedEventArgs(
-                        NotifyCollectionChangedAction.Add,
-                        remoteButtonToAdd,
-                        insertIdx));
-            }
+            return insertIdx;
         }
 
         void InitCollection()
