@@ -15,12 +15,25 @@ namespace Briteza.DataStructures
         /// </summary>
         public void PerformTransaction(Action action)
         {
+            PerformTransaction(() =>
+            {
+                action();
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// This works like PerformTransaction(Action), but also returns the action's result.
+        /// </summary>
+        public T PerformTransaction<T>(Func<T> action)
+        {
+            T retVal;
             if (_pendingTransaction == null)
             {
                 _pendingTransaction = new CoalescingNotifyMappedCollectionChangedEventArgs();
                 try
                 {
-                    action();
+                    retVal = action();
 
                     // One args object is reused and sent up to three times with a different Action
                     // each time, in the order removed, moved, added. A handler that keeps the object
@@ -44,43 +57,6 @@ namespace Briteza.DataStructures
                 finally
                 {
                     // Clearing the field ends the transaction, so later changes are sent at once.
-                    _pendingTransaction = null;
-                }
-            }
-            else action();
-        }
-
-        /// <summary>
-        /// This works like PerformTransaction(Action), but also returns the action's result.
-        /// </summary>
-        public T PerformTransaction<T>(Func<T> action)
-        {
-            T retVal;
-            if (_pendingTransaction == null)
-            {
-                _pendingTransaction = new CoalescingNotifyMappedCollectionChangedEventArgs();
-                try
-                {
-                    retVal = action();
-
-                    if (_pendingTransaction.RemovedItems.Count != 0)
-                    {
-                        _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Removed);
-                        SendMappedCollectionChanged(_pendingTransaction);
-                    }
-                    if (_pendingTransaction.MovedItems.Count != 0)
-                    {
-                        _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Moved);
-                        SendMappedCollectionChanged(_pendingTransaction);
-                    }
-                    if (_pendingTransaction.AddedItems.Count != 0)
-                    {
-                        _pendingTransaction.SetAction(NotifyMappedCollectionChangedAction.Added);
-                        SendMappedCollectionChanged(_pendingTransaction);
-                    }
-                }
-                finally
-                {
                     _pendingTransaction = null;
                 }
             }
