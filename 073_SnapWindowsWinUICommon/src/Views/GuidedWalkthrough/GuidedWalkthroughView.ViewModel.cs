@@ -43,6 +43,11 @@ namespace Snap.Windows.WinUI.Common.Views.GuidedWalkthrough
                     // for this view model.
                     var panelSnapViewType = PanelLoadingViewHelper.GetViewTypeFromViewModel(value.PageViewModel) ?? typeof(GuidedWalkthroughPageView);
                     Navigate(panelSnapViewType, value.PageViewModel, new SuppressNavigationTransitionInfo());
+                    // Navigate pushes the page it leaves, so a jump clears the history again.
+                    if (value.NavigationType == GuidedWalkthroughViewModel.NavigationType.New)
+                    {
+                        BackStack.Clear();
+                    }
                 }
                 else if (value.NavigationType is GuidedWalkthroughViewModel.NavigationType.Forward)
                 {
