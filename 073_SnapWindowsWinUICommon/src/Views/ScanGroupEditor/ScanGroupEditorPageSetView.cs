@@ -216,6 +216,16 @@ public class ScanGroupEditorPageSetView : Panel, IDisposable, IDataContextHandle
         // The binding is released before the data context handler.
         _bindingContext?.Dispose();
         _bindingContext = null;
+
+        _pageOverlayView?.Dispose();
+        _pageOverlayView = null;
+
+        _messageBarOverlayView?.Dispose();
+        _messageBarOverlayView = null;
+
+        _toolBarOverlayView?.Dispose();
+        _toolBarOverlayView = null;
+
         DataContextHandler?.Dispose();
     }
 
