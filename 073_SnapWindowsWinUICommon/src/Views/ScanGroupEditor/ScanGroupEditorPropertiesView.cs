@@ -128,6 +128,7 @@ namespace Snap.Windows.WinUI.Common.Views.ScanGroupEditor {
         /// current group so the ring appears once its container is realized.
         /// </summary>
         private void GroupGridViewOnContainerContentChanging(ListViewBase sender, ContainerContentChangingEventArgs args) {
+            HighlightItem(args.ItemContainer, !args.InRecycleQueue && _currentGroup is not null && Equals(args.Item, _currentGroup));
             if (_currentGroup is null) {
                 return;
             }
