@@ -39,8 +39,8 @@ public sealed partial class SymbolEditorDialogView
 		get => _symbolEditorView!.ViewModel;
 		set
 		{
-			// If the value being saved is null and we already have a previous view, clear this.
-			if (value is null && _symbolEditorView is not null)
+			// If we already have a previous view, clear this.
+			if (_symbolEditorView is not null)
 			{
 				RootGrid.Children.Remove(_symbolEditorView);
 				_symbolEditorView = null;
