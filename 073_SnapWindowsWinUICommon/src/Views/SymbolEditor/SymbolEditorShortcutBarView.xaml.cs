@@ -46,7 +46,7 @@ public partial class SymbolEditorShortcutBarView {
             // Null takes the tool's button out of the panel. A non-null value builds a new view
             // placed after the four XAML buttons, so tool order follows the order the values
             // arrive.
-            if (value == null && _selectToolView != null) {
+            if (_selectToolView != null) {
                 ButtonStackPanel.Children.Remove(_selectToolView);
                 _selectToolView = null;
             }
@@ -63,7 +63,7 @@ public partial class SymbolEditorShortcutBarView {
     private FillToolViewModel FillToolViewModel {
         get => _fillToolView.ViewModel;
         set {
-            if (value == null && _fillToolView != null) {
+            if (_fillToolView != null) {
                 ButtonStackPanel.Children.Remove(_fillToolView);
                 _fillToolView = null;
             }
@@ -80,7 +80,7 @@ public partial class SymbolEditorShortcutBarView {
     private EraseToolViewModel EraseToolViewModel {
         get => _eraseToolView.ViewModel;
         set {
-            if (value == null && _eraseToolView != null) {
+            if (_eraseToolView != null) {
                 ButtonStackPanel.Children.Remove(_eraseToolView);
                 _eraseToolView = null;
             }
