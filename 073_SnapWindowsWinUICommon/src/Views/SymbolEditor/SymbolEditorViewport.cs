@@ -241,6 +241,8 @@ namespace Snap.Windows.WinUI.Common.Views.SymbolEditor
 
         private void OnPointerCancelled(object sender, PointerRoutedEventArgs e)
         {
+            _gestureRecognizer.SafeCompleteGesture();
+            _touchState = TouchState.None;
             ReleasePointerCapture(e.Pointer);
         }
 
