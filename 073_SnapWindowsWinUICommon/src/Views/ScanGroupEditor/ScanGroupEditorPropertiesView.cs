@@ -35,7 +35,11 @@ namespace Snap.Windows.WinUI.Common.Views.ScanGroupEditor {
                 if (_currentGroup is null) {
                     return;
                 }
-                HighlightItem(GroupGridView.ContainerFromItem(_currentGroup), true);
+                // A group whose container is not realized is scrolled to by the next container
+                // change.
+                var container = GroupGridView.ContainerFromItem(_currentGroup);
+                _scrollToCurrentGroup = container is null;
+                HighlightItem(container, true);
             }
         }
 #pragma warning restore CA1721 // Property names should not match get methods
@@ -124,19 +128,27 @@ namespace Snap.Windows.WinUI.Common.Views.ScanGroupEditor {
 
         /// <summary>
         /// Containers are created and recycled lazily, so ContainerFromItem returns null until the
-        /// current group's container exists. Each container change scrolls to and re-highlights the
-        /// current group so the ring appears once its container is realized.
+        /// current group's container exists. Container changes scroll to the current group only until
+        /// its container is realized, so the user can then scroll away, and re-highlight it so the
+        /// ring appears once its container is realized.
         /// </summary>
         private void GroupGridViewOnContainerContentChanging(ListViewBase sender, ContainerContentChangingEventArgs args) {
             HighlightItem(args.ItemContainer, !args.InRecycleQueue && _currentGroup is not null && Equals(args.Item, _currentGroup));
             if (_currentGroup is null) {
                 return;
             }
-            GroupGridView.ScrollIntoView(_currentGroup);
-            HighlightItem(GroupGridView.ContainerFromItem(_currentGroup), true);
+            if (_scrollToCurrentGroup) {
+                GroupGridView.ScrollIntoView(_currentGroup);
+            }
+            var container = GroupGridView.ContainerFromItem(_currentGroup);
+            if (container is not null) {
+                _scrollToCurrentGroup = false;
+            }
+            HighlightItem(container, true);
         }
 
         private ScanGroup? _currentGroup;
+        private bool _scrollToCurrentGroup;
         private ScanGroupEditorColorPickerView? _colorPickerView;
         private TextOrSoundView? _audioCueView;
         private SimpleOneWayBindingContext<ScanGroupEditorPropertiesView, ScanGroupEditorPropertiesViewModel>? _bindingContext;

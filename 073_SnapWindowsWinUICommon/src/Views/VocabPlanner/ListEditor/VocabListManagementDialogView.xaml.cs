@@ -154,9 +154,13 @@ public sealed partial class VocabListManagementDialogView : SnapDialog
                 if (listItem.Equals(this.CurrentList))
                 {
                     img.Visibility = Microsoft.UI.Xaml.Visibility.Visible;
-                    // This only happens when the current item's container is realized, so
-                    // scrolling can run again on later container changes.
-                    this.VocabListsListView.ScrollIntoView(listItem);
+                    // This only happens when the current item's container is realized, and only
+                    // once per change of the current list, so later container changes do not scroll.
+                    if (_scrollToCurrentList)
+                    {
+                        _scrollToCurrentList = false;
+                        this.VocabListsListView.ScrollIntoView(listItem);
+                    }
                 }
                 else
                 {
@@ -182,6 +186,8 @@ public sealed partial class VocabListManagementDialogView : SnapDialog
 
     private VocabListViewModel _currentList;
 
+    private bool _scrollToCurrentList = true;
+
     private NativeShareDialogView _nativeShareDialog;
 
     private SimpleOneWayBindingContext<VocabListManagementDialogView, VocabListManagementDialogViewModel> _viewModelBindingContext;
@@ -204,6 +210,7 @@ public sealed partial class VocabListManagementDialogView : SnapDialog
         set
         {
             _currentList = value;
+            _scrollToCurrentList = true;
             // Runs when the binding pushes a new current list, so the check icon moves with it.
             UpdateSelection();
         }
