@@ -131,16 +131,21 @@ namespace Snap.Windows.WinUI.Common.Views.VocabPlanner
       {
         Grid.SetColumn(RightSideEditInfoTextBlock, 0);
         RightSideEditInfoTextBlock.HorizontalAlignment = HorizontalAlignment.Left;
-        var textBlockGridMargin = TextBlockGrid.Margin;
-        // Swaps the left and right margins so the text grid's offset follows the mirrored layout.
-        TextBlockGrid.Margin = new Thickness(textBlockGridMargin.Right, textBlockGridMargin.Top, textBlockGridMargin.Left,
-          textBlockGridMargin.Bottom);
+        if (!_textBlockGridMarginSwapped)
+        {
+          var textBlockGridMargin = TextBlockGrid.Margin;
+          // Swaps the left and right margins so the text grid's offset follows the mirrored layout.
+          TextBlockGrid.Margin = new Thickness(textBlockGridMargin.Right, textBlockGridMargin.Top, textBlockGridMargin.Left,
+            textBlockGridMargin.Bottom);
+          _textBlockGridMarginSwapped = true;
+        }
+        double snapViewWidth = _snapView.Width.IsNaN() ? _snapView.ActualWidth : _snapView.Width;
         for (int i = 0; i < _cutoutRects.Count; i++)
         {
           Rect cutoutRect = _cutoutRects[i];
           // Mirrors each hole horizontally across the SnapView width, e.g. width 1000 with x 100
           // and width 50 gives x 850.
-          _cutoutRects[i] = new Rect(_snapView.Width - cutoutRect.X - cutoutRect.Width, cutoutRect.Y, cutoutRect.Width, cutoutRect.Height);
+          _cutoutRects[i] = new Rect(snapViewWidth - cutoutRect.X - cutoutRect.Width, cutoutRect.Y, cutoutRect.Width, cutoutRect.Height);
         }
       }
       // Redraws the overlay with the new holes.
@@ -191,6 +196,7 @@ namespace Snap.Windows.WinUI.Common.Views.VocabPlanner
     /// </summary>
     private readonly Color _overlayColor = Color.FromArgb(220, 0, 0, 0); 
     private SnapView? _snapView;
+    private bool _textBlockGridMarginSwapped;
     #endregion
   }
 }
