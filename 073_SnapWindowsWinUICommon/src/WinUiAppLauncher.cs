@@ -178,9 +178,9 @@ namespace Snap.Windows.WinUI.Common
                 MinimizeSnap();
             }
 
-            // Rebuilds the URI with the unescaped query and the original fragment appended to the
-            // path.
-            return await Launcher.LaunchUriAsync(new Uri(uriPath.OriginalString + query + appUri.Fragment));
+            // Rebuilds the URI with the original escaped query and the original fragment appended
+            // to the path.
+            return await Launcher.LaunchUriAsync(new Uri(uriPath.OriginalString + appUri.Query + appUri.Fragment));
         }
 
         private static void MinimizeSnap()
