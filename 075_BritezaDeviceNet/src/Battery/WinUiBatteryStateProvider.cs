@@ -109,13 +109,14 @@ public class WinUiBatteryStateProvider : IBatteryStateProvider, IDisposable
 	}
 
 	/// <summary>
-	/// Any status other than the three listed maps to Unknown.
+	/// Any status other than the four listed maps to Unknown.
 	/// </summary>
 	private static DeviceBatteryStatus ToDeviceStatus(BatteryStatus status) =>
 		status switch
 		{
 			BatteryStatus.NotPresent => DeviceBatteryStatus.NoBattery,
-			BatteryStatus.Idle => DeviceBatteryStatus.Discharging,
+			BatteryStatus.Idle => DeviceBatteryStatus.Idle,
+			BatteryStatus.Discharging => DeviceBatteryStatus.Discharging,
 			BatteryStatus.Charging => DeviceBatteryStatus.Charging,
 			_ => DeviceBatteryStatus.Unknown,
 		};
