@@ -685,6 +685,11 @@ namespace Snap.Core.Services.Impl
 			// SetEnabledLockedAsync later stores the real outcome.
 			SetField(ref _enabled, enabled, nameof(Enabled));
 
+			QueueApplyEnabled(enabled);
+		}
+
+		private void QueueApplyEnabled(bool enabled)
+		{
 			_asyncLock.DoLockedOperation(async ct =>
 			{
 				await SetEnabledLockedAsync(enabled);
@@ -705,14 +710,7 @@ namespace Snap.Core.Services.Impl
 			SetEnabled(_globalSettings.UseSecondaryDisplay && _primaryDisplay != null, false);
 			// A different display arriving while already enabled still has to be prepared.
 			if (wasEnabled && _enabled)
-			{
-				_asyncLock.DoLockedOperation(async ct =>
-				{
-					await SetEnabledLockedAsync(true);
-					if (_enabled)
-						await SetModeLockedAsync(_settingsSecondaryDisplayMode);
-				}, _asyncLockCts.Token).FireAndForget(_logger);
-			}
+				QueueApplyEnabled(true);
 		}
 
 		private void OnPropertyChanged(string propertyName)
