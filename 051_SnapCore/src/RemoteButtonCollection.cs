@@ -91,7 +91,7 @@ namespace Snap.Core
         /// </summary>
         public RemoteButton Add(string buttonName, string learnedData = null)
         {
-            return FactoryAndInsertButton(buttonName, learnedData, true);
+            return FactoryAndInsertButton(buttonName, learnedData);
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace Snap.Core
             return true;
         }
 
-        RemoteButton FactoryAndInsertButton(string buttonName, string learnedData, bool notify = false)
+        RemoteButton FactoryAndInsertButton(string buttonName, string learnedData)
         {
             var remoteButtonToAdd = FactoryAndSaveButton(buttonName, learnedData);
             if (remoteButtonToAdd == null)
@@ -168,19 +168,16 @@ namespace Snap.Core
 
             var insertIdx = InsertButton(remoteButtonToAdd);
 
-            if (notify)
-            {
-                // Raised on the main thread.
-                _dispatcher.RequestMainThreadAction(
-                    () =>
-                    {
-                        CollectionChanged?.Invoke(this,
-                            new NotifyCollectionChangedEventArgs(
-                                NotifyCollectionChangedAction.Add,
-                                remoteButtonToAdd,
-                                insertIdx));
-                    });
-            }
+            // Raised on the main thread.
+            _dispatcher.RequestMainThreadAction(
+                () =>
+                {
+                    CollectionChanged?.Invoke(this,
+                        new NotifyCollectionChangedEventArgs(
+                            NotifyCollectionChangedAction.Add,
+                            remoteButtonToAdd,
+                            insertIdx));
+                });
 
             return remoteButtonToAdd;
         }
