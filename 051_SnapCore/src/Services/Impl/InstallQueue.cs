@@ -34,15 +34,12 @@ namespace Snap.Core.Services.Impl
                     SubscribeEvents(token, stateChangedHandler, installCompletedHandler);
                     return token;
                 }
-                lock (_running)
+                token = _running.FirstOrDefault(t => Equals(t.ItemInfo, itemInfo));
+                if (token != null)
                 {
-                    token = _running.FirstOrDefault(t => Equals(t.ItemInfo, itemInfo));
-                    if (token != null)
-                    {
-                        // Token is inflight. Return running token.
-                        SubscribeEvents(token, stateChangedHandler, installCompletedHandler);
-                        return token;
-                    }
+                    // Token is inflight. Return running token.
+                    SubscribeEvents(token, stateChangedHandler, installCompletedHandler);
+                    return token;
                 }
 
                 token = FactoryToken(itemInfo);
