@@ -24,7 +24,6 @@ namespace Snap.Core.WhiteBoard
         private SKSize _cachedAtomSize;
         private bool _pressed;
         private SKBitmap _rasterBitmap;
-        private SKRect _textBounds;
 
         private const float ImageToTextRatio = 0.6f;
         private const float ImageMargin = 20.0f;
@@ -51,10 +50,6 @@ namespace Snap.Core.WhiteBoard
             _textBlock = new TextBlock();
             _textBlock.Alignment = TextAlignment.Center;
             _textBlock.AddText(text, style);
-            
-            
-            // Measured here and again at draw time once the max width is set. The height is used to place the caption.
-            _textBounds = new SKRect(0, 0, _textBlock.MeasuredWidth, _textBlock.MeasuredHeight);
 
             int width, height;
             // The image's own size, used for aspect fitting.
@@ -161,10 +156,9 @@ namespace Snap.Core.WhiteBoard
 
             _textBlock.MaxWidth = size.Width;
             _textBlock.MaxHeight = size.Height;
-            _textBounds = new SKRect(0, 0, _textBlock.MeasuredWidth, _textBlock.MeasuredHeight);
             // The caption's top sits its measured height plus 10 above the bottom edge, centred
             // across the full width.
-            _textBlock.Paint(canvas, new SKPoint(0, size.Height - _textBounds.Height - 10.0f));
+            _textBlock.Paint(canvas, new SKPoint(0, size.Height - _textBlock.MeasuredHeight - 10.0f));
         }
     }
 }
