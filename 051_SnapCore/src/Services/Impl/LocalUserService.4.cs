@@ -217,7 +217,7 @@ namespace Snap.Core.Services.Impl
             /// Migrate UserSettings table
             /// </summary>
             /// <param name="connectionOwner"></param>
-            private static void MigrateUserSettingsTable(IConnectionOwner<SQLiteConnection> connectionOwner)
+            private void MigrateUserSettingsTable(IConnectionOwner<SQLiteConnection> connectionOwner)
             {
                 // Any failure is logged and rethrown, so the migration does not complete. Columns
                 // added by earlier calls in this block stay in place.
@@ -243,7 +243,7 @@ namespace Snap.Core.Services.Impl
                 }
                 catch (Exception ex)
                 {
-                    CoreIoc.Provider.Resolve<ILogger<LocalUserDBMigrator_1_1>>().LogError(ex, "Failed to migrate user settings");
+                    _logger.LogError(ex, "Failed to migrate user settings");
                     throw;
                 }
             }
