@@ -39,16 +39,16 @@ namespace Snap.Core.Services.Impl
 
             // The bitmap covers the whole display, so the background fills the padding around the
             // client area too.
-            var bmp = new SKBitmap(displayW, displayH, 
+            using var bmp = new SKBitmap(displayW, displayH, 
                 SecondaryDisplayToSkColorType(colorType), SKAlphaType.Opaque);
-            var can = new SKCanvas(bmp);
+            using var can = new SKCanvas(bmp);
             can.DrawColor(new SKColor(
                 (byte) backgroundColor.R, (byte) backgroundColor.G, (byte) backgroundColor.B, (byte) backgroundColor.A),
                 SKBlendMode.Src);
 
             // No lines gives a bitmap filled with the background colour only.
             if (textLines == null || textLines.Count == 0)
-                return TakeBytes(bmp, can);
+                return bmp.Bytes;
 
             // we center the client area rectangle
             var matrix = SKMatrix.CreateIdentity();
@@ -109,16 +109,7 @@ namespace Snap.Core.Services.Impl
                 }
             }
 
-            return TakeBytes(bmp, can);
-        }
-
-        /*--------------------------------------------------------------------*/
-        static byte[] TakeBytes(SKBitmap bmp, SKCanvas can)
-        {
-            can.Dispose();
-            var bytes = bmp.Bytes;
-            bmp.Dispose();
-            return bytes;
+            return bmp.Bytes;
         }
 
         /*--------------------------------------------------------------------*/
