@@ -242,7 +242,7 @@ namespace Snap.Core.MixPanel
             {
                 var distinctId = _platformInfoProvider.AnalyticsId;
 
-                if (string.IsNullOrEmpty(distinctId) && _isEnabled)
+                if (string.IsNullOrEmpty(distinctId))
                 {
                     _logger.LogWarning("Distinct ID is null, MixPanel events will not be tracked.");
 
