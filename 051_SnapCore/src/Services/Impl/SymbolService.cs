@@ -196,7 +196,7 @@ namespace Snap.Core.Services.Impl
 				{
 					return _symbolLibraryIdsDictionary[librarysymbolId].GetSymbolImage(librarysymbolId, () => GetImageData(librarysymbolId));
 				}
-				foreach (SymbolLibrary library in new List<SymbolLibrary>(_symbolLibraries))
+				foreach (SymbolLibrary library in _symbolLibraries)
 				{
 					if (library.HasSymbolId(librarysymbolId))
 					{
