@@ -835,14 +835,14 @@ namespace Snap.Core.Services.Impl
                 var vocabListEntry = CurrentVocabList.FindEntryWithText(wordButton.Text);
                 if (mask && vocabListEntry != null)
                     entriesToRemove.Add(vocabListEntry);
-                else if (!mask && vocabListEntry == null && !entriesToAdd.Any(e => string.Equals(wordButton.Text, e, StringComparison.OrdinalIgnoreCase)))
+                else if (!mask && vocabListEntry == null)
                     entriesToAdd.Add(wordButton.Text);
             }
 
             if (mask)
                 RemoveEntries(entriesToRemove);
             else
-                AddEntries(entriesToAdd);
+                AddEntries(entriesToAdd.Distinct(StringComparer.OrdinalIgnoreCase));
         }
 
         /// <summary>
@@ -854,13 +854,13 @@ namespace Snap.Core.Services.Impl
             var entryTextsToAdd = new List<string>();
             ApplyMasking(pageUniqueId, b =>
             {
-                if (CurrentVocabList.FindEntryWithText(b.Text) == null && !entryTextsToAdd.Any(e => string.Equals(b.Text, e, StringComparison.OrdinalIgnoreCase)))
+                if (CurrentVocabList.FindEntryWithText(b.Text) == null)
                     entryTextsToAdd.Add(b.Text);
                 return false;
             }, recurse);
 
             if (entryTextsToAdd.Count > 0)
-                AddEntries(entryTextsToAdd);
+                AddEntries(entryTextsToAdd.Distinct(StringComparer.OrdinalIgnoreCase));
         }
 
         private void MaskPage(Guid pageUniqueId, bool recurse)
