@@ -300,11 +300,6 @@ namespace Snap.Core.ContentGeneration.Impl
                     ? position
                     : current);
 
-            if (largestPos.Equals(default(GridPosition)) && layout.ElementPlacements.Get(largestPos) == null)
-            {
-                return new GridPosition(0, 0);
-            }
-
             // The scan starts at the farthest position itself and walks forward while a placement
             // occupies the slot, wrapping to column 0 of the next row. If the farthest position
             // has no placement, it is returned unchanged. With 3 columns and placements at (1,0)
