@@ -78,18 +78,12 @@ namespace Snap.Core.EntityModel.PronunciationExceptions
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                int hash = HashOf(StringComparer.OrdinalIgnoreCase, EngineUid);
-                hash = hash * 31 + HashOf(StringComparer.CurrentCultureIgnoreCase, Name);
-                hash = hash * 31 + HashOf(StringComparer.CurrentCultureIgnoreCase, OsName);
-                return hash * 31 + HashOf(StringComparer.OrdinalIgnoreCase, Language);
-            }
-        }
-
-        private static int HashOf(StringComparer comparer, string value)
-        {
-            return value == null ? 0 : comparer.GetHashCode(value);
+            var hash = new HashCode();
+            hash.Add(EngineUid, StringComparer.OrdinalIgnoreCase);
+            hash.Add(Name, StringComparer.CurrentCultureIgnoreCase);
+            hash.Add(OsName, StringComparer.CurrentCultureIgnoreCase);
+            hash.Add(Language, StringComparer.OrdinalIgnoreCase);
+            return hash.ToHashCode();
         }
     }
 }
