@@ -24,10 +24,10 @@ namespace Snap.Core.EntityModel
         /// </summary>
         public VertexSet(string data)
         {
-            string[] points = data.Split('@');
-            if ((points == null) || (points.Length == 0) || (data.Length == 0))
+            if (data.Length == 0)
                 return;
 
+            string[] points = data.Split('@');
             foreach (var point in points)
             {
                 // Each piece needs at least two comma parts; extra parts are ignored.
