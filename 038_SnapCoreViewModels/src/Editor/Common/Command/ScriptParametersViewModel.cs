@@ -203,24 +203,6 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
             }
         }
 
-        // Works around the fact that ObservableCollection's CollectionChanged event invokes
-        // some methods with the previous index rather than the new index when an item is moved
-        // down in the collection.
-        public ICommand AdjustIndexAndMoveLine
-        {
-            get
-            {
-                return _commands.Get((ScriptLineIndexPair indexPair)=>
-                {
-                    // Shifts both indexes down by one; for example, a pair (3, 5) is moved as (2,
-                    // 4).
-                    var newPair = new ScriptLineIndexPair(indexPair.Line, indexPair.OldIdx - 1,
-                    indexPair.NewIdx - 1);
-                    MoveLine.Execute(newPair);
-                }, indexPair => indexPair.Line.CanReorder);
-            }
-        }
-
         public ICommand RemoveLine
         {
             get
