@@ -283,7 +283,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
             return null;
         }
 
-        if (packageInfoItem.SyncEnabled && !packageInfoItem.IsSyncOwner)
+        if (!packageInfoItem.IsSyncOwner)
         {
             return _syncSharedImage; // Downloaded page set is shared
         }
