@@ -393,13 +393,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
         OperationResult<IReadOnlyList<DownloadablePackageInfo>> userBackupResult = await _importService.GetDownloadableUserBackupsAsync(cancellationToken);
         if (!userBackupResult.Success)
         {
-            if (cancellationToken.IsCancellationRequested)
-            {
-                return;
-            }
-
-            DownloadablePackageStatus = DownloadableItemFetchState.NoConnection;
-            _connectionService.StatusChanged += OnWebConnectionStatusChanged;
+            OnFetchFailed(cancellationToken);
             return;
         }
         _downloadableUserBackups = userBackupResult.Value
@@ -410,13 +404,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
         OperationResult<IReadOnlyList<DownloadablePackageInfo>> getPageSetsResult = await _importService.GetDownloadablePageSetsAsync(cancellationToken);
         if (!getPageSetsResult.Success)
         {
-            if (cancellationToken.IsCancellationRequested)
-            {
-                return;
-            }
-
-            DownloadablePackageStatus = DownloadableItemFetchState.NoConnection;
-            _connectionService.StatusChanged += OnWebConnectionStatusChanged;
+            OnFetchFailed(cancellationToken);
             return;
         }
 
@@ -437,13 +425,7 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
         OperationResult<IReadOnlyList<ShareRequest>> shareRequestsResult = await _importService.GetShareRequestsAsync(ImportExportType.PageSet, cancellationToken);
         if (!shareRequestsResult.Success)
         {
-            if (cancellationToken.IsCancellationRequested)
-            {
-                return;
-            }
-
-            DownloadablePackageStatus = DownloadableItemFetchState.NoConnection;
-            _connectionService.StatusChanged += OnWebConnectionStatusChanged;
+            OnFetchFailed(cancellationToken);
             return;
         }
         downloadablePageSets.AddRange(shareRequestsResult.Value
@@ -459,6 +441,20 @@ public sealed class NewUserWizardRestorePackagePickerViewModel :
         // list.
         DownloadablePackageStatus = DownloadableItemFetchState.Done;
         UpdateFilteredPackages();
+    }
+
+    /// <summary>
+    /// Shows the connection error and subscribes for a retry, unless the fetch was cancelled.
+    /// </summary>
+    private void OnFetchFailed(System.Threading.CancellationToken cancellationToken)
+    {
+        if (cancellationToken.IsCancellationRequested)
+        {
+            return;
+        }
+
+        DownloadablePackageStatus = DownloadableItemFetchState.NoConnection;
+        _connectionService.StatusChanged += OnWebConnectionStatusChanged;
     }
 
     private void UpdateFilteredPackages()
