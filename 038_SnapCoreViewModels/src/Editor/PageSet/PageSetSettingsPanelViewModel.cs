@@ -47,9 +47,10 @@ public class PageSetSettingsPanelViewModel : EditorPanelViewModelBase<PageSetSet
                 _selectedCategory.IsSelected = false;
             _selectedCategory = value;
             if (_selectedCategory != null)
+            {
                 _selectedCategory.IsSelected = true;
-            if (_selectedCategory != null)
                 UpdateEditorViewModel(_selectedCategory);
+            }
             RaisePropertyChanged(() => SelectedCategory);
         }
     }
