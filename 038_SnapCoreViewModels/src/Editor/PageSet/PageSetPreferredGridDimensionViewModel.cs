@@ -92,18 +92,11 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                     new ObservableCollection<GridDimensionInfo>();
             }
 
-            // Starts with the same items in the same order; the change handler keeps it in step by
-            // index.
-            PageSetPreferredGridDimensionsPlusGhost = new ObservableCollection<GridDimensionInfo>(PageSetPreferredGridDimensions);
+            // Filled below with the same items in the same order, then the ghost; the change handler
+            // keeps it in step by index.
+            PageSetPreferredGridDimensionsPlusGhost = new ObservableCollection<GridDimensionInfo>();
             PageSetPreferredGridDimensions.CollectionChanged += PreferredGridDimensionsOnCollectionChanged;
-
-            // The default item is the ghost. Contains uses the type's equality, so if an equal
-            // item is already listed no ghost is appended.
-            var ghostItem = new GridDimensionInfo();
-            if (!PageSetPreferredGridDimensionsPlusGhost.Contains(ghostItem))
-            {
-                PageSetPreferredGridDimensionsPlusGhost.Add(ghostItem);
-            }
+            AddSourceItemsAndGhost();
 
             Localize();
         }
@@ -399,17 +392,26 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     PageSetPreferredGridDimensionsPlusGhost.Clear();
-                    foreach (var item in PageSetPreferredGridDimensions)
-                    {
-                        PageSetPreferredGridDimensionsPlusGhost.Add(item);
-                    }
-
-                    if (!PageSetPreferredGridDimensionsPlusGhost.Contains(new GridDimensionInfo()))
-                    {
-                        PageSetPreferredGridDimensionsPlusGhost.Add(new GridDimensionInfo());
-                    }
-
+                    AddSourceItemsAndGhost();
                     break;
+            }
+        }
+
+        /// <summary>
+        /// Appends the source items in order, then the ghost (the default item). Contains uses the
+        /// type's equality, so if an equal item is already listed no ghost is appended.
+        /// </summary>
+        private void AddSourceItemsAndGhost()
+        {
+            foreach (var item in PageSetPreferredGridDimensions)
+            {
+                PageSetPreferredGridDimensionsPlusGhost.Add(item);
+            }
+
+            var ghostItem = new GridDimensionInfo();
+            if (!PageSetPreferredGridDimensionsPlusGhost.Contains(ghostItem))
+            {
+                PageSetPreferredGridDimensionsPlusGhost.Add(ghostItem);
             }
         }
 
