@@ -161,7 +161,7 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
                     _goToNextPage?.Execute();
                 }
 
-                NextEnabled = PackagePickerViewModel?.SelectedPackage != null || _localRestoreStreamProvider != null;
+                NextEnabled = HasSelection;
             }
         }
 
@@ -314,9 +314,14 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
             LogoutCommand.RaiseCanExecuteChanged();
         }
 
+        /// <summary>
+        /// True while an online package or a local file is selected.
+        /// </summary>
+        private bool HasSelection => PackagePickerViewModel?.SelectedPackage != null || _localRestoreStreamProvider != null;
+
         private void OnSelectedPackageChanged()
         {
-            NextEnabled = PackagePickerViewModel?.SelectedPackage != null || LocalRestoreStreamProvider != null;
+            NextEnabled = HasSelection;
             _onSelectionChanged?.Invoke();
         }
     }
