@@ -1631,18 +1631,17 @@ namespace Snap.Core.ViewModels.Sync
             }
 
             // The page set is closed before its file is overwritten, then reopened from the same
-            // path with the saved mode.
+            // path with the saved mode, whether or not the copy succeeded.
             CloseCurrentPageSet();
-            if (!_fileStore.TryCopy(restorePointFilePath, _pageSetPath, true))
+            var copied = _fileStore.TryCopy(restorePointFilePath, _pageSetPath, true);
+            CreateAndSetNewPageSet(_pageSetPath);
+            if (!copied)
             {
-                CreateAndSetNewPageSet(_pageSetPath);
                 selectionRestorePointInfo.RestoreInProgress = false;
                 ErrorMessage = Strings.RestoreFailed;
                 SyncActionInProgress = SyncActionInProgress.None;
                 return;
             }
-
-            CreateAndSetNewPageSet(_pageSetPath);
 
             // Update SyncValue so it gets fetched next sync
             PageSet.UpdateSyncValue(new SyncValue(DateTime.UtcNow));
