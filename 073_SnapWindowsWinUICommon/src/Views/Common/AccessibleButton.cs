@@ -177,11 +177,8 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             get { return (AccessibilitySelectableViewModel) GetValue(ViewModelProperty); }
             set
             {
-                // SetValue fires OnViewModelChanged, so DataContextHandler already holds the new
-                // value when the bindings are rebuilt.
-                var oldViewModel = ViewModel;
-                if (oldViewModel != null)
-                    oldViewModel.DoAccessSelectionSharpen -= OnDoAccessSelectionSharpen;
+                // SetValue fires OnViewModelChanged, which unhooks the old view model, so
+                // DataContextHandler already holds the new value when the bindings are rebuilt.
                 SetValue(ViewModelProperty, value);
                 InitializeBindings(value);
             }
@@ -530,6 +527,8 @@ namespace Snap.Windows.WinUI.Common.Views.Common
         /// </summary>
         private static void OnViewModelChanged(AccessibleButton button, DependencyPropertyChangedEventArgs args)
         {
+            if (args.OldValue is AccessibilitySelectableViewModel old)
+                old.DoAccessSelectionSharpen -= button.OnDoAccessSelectionSharpen;
             button.DataContextHandler.DataContext = args.NewValue;
         }
 
