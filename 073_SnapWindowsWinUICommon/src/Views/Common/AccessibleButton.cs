@@ -348,32 +348,23 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             //default to mouse is unhanled
             releaseHandled = false;
 
-            // CanExecute is checked again on release because it may have changed since the press.
-            if (Command != null && Command.CanExecute(null))
+            // CanExecute is checked again on release because it may have changed since the press;
+            // only the visual state depends on it.
+            var canExecute = Command != null && Command.CanExecute(null);
+            VisualStateManager.GoToState(this, canExecute ? "Normal" : "Disabled", false);
+
+            //stop our long press progress bar
+            CancelLongPress();
+
+            // When the long press has already run the command, the release is reported as
+            // handled to the caller.
+            if (_longPressCommandWasJustExecuted)
             {
-                VisualStateManager.GoToState(this, "Normal", false);
-
-                //stop our long press progress bar
-                CancelLongPress();
-
-                // When the long press has already run the command, the release is reported as
-                // handled to the caller.
-                if (_longPressCommandWasJustExecuted)
-                {
-                    releaseHandled = true;
-                }
-
-                // Reset so that the next press starts without a pending long-press result.
-                _longPressCommandWasJustExecuted = false;
+                releaseHandled = true;
             }
-            else
-            {
-                VisualStateManager.GoToState(this, "Disabled", false);
 
-                CancelLongPress();
-                releaseHandled = _longPressCommandWasJustExecuted;
-                _longPressCommandWasJustExecuted = false;
-            }
+            // Reset so that the next press starts without a pending long-press result.
+            _longPressCommandWasJustExecuted = false;
         }
 
         /// <summary>
