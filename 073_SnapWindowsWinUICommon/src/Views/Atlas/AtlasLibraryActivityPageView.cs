@@ -95,11 +95,7 @@ public class AtlasLibraryActivityPageView : Grid, IDataContextHandlerOwner, IDis
                 return;
 
             if (!ViewModel.HasToolbar)
-            {
-                SetRow(_activityView, 0);
-                SetColumn(_activityView, !IsRightToLeft ? 1 : 0);
-                _activityView.VerticalAlignment = VerticalAlignment.Stretch;
-            }
+                PlaceActivityViewInPlayerColumn();
 
             LayoutActivityView();
             if (_menuButtonView != null)
@@ -310,15 +306,23 @@ public class AtlasLibraryActivityPageView : Grid, IDataContextHandlerOwner, IDis
         SetRow(_backButtonView, 0);
         SetColumn(_backButtonView, IsRightToLeft ? 1 : 0);
 
-        SetRow(_activityView, 0);
-        SetColumn(_activityView, !IsRightToLeft ? 1 : 0);
+        PlaceActivityViewInPlayerColumn();
 
         LayoutBackButtonView();
-        _activityView.VerticalAlignment = VerticalAlignment.Stretch;
 
         // Add the player and associated buttons.
         Children.Add(_activityView);
         LayoutMenuButtonView();
+    }
+
+    /// <summary>
+    /// Puts the activity view in the player column beside the back button (no toolbar only).
+    /// </summary>
+    private void PlaceActivityViewInPlayerColumn()
+    {
+        SetRow(_activityView, 0);
+        SetColumn(_activityView, !IsRightToLeft ? 1 : 0);
+        _activityView.VerticalAlignment = VerticalAlignment.Stretch;
     }
 
     private void LayoutActivityView()
