@@ -149,7 +149,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
         /// <summary>
         /// Visualizes the file for which to generate the sound (speech or acoustic).
         /// </summary>
-        public async Task VisualizeAudioFileAsync(bool callUpdatePlaybackAnimation = true)
+        public async Task VisualizeAudioFileAsync()
         {
             if (_audioFile is null || await _audioFile.GetDurationAsync() == TimeSpan.Zero)
             {
@@ -186,11 +186,7 @@ namespace Snap.Windows.WinUI.Common.Views.Common
             }
 
             // Update after the GetPlotRectsForRecording call to avoid race conditions
-            if (callUpdatePlaybackAnimation)
-            {
-                // Passing false redraws the bars without updating the playback animation.
-                UpdatePlaybackAnimation();
-            }
+            UpdatePlaybackAnimation();
         }
 
         private void Dispose(bool disposing, bool unconventionalDispose = false)
