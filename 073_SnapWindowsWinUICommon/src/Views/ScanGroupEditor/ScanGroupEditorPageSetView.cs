@@ -217,14 +217,10 @@ public class ScanGroupEditorPageSetView : Panel, IDisposable, IDataContextHandle
         _bindingContext?.Dispose();
         _bindingContext = null;
 
-        _pageOverlayView?.Dispose();
-        _pageOverlayView = null;
-
-        _messageBarOverlayView?.Dispose();
-        _messageBarOverlayView = null;
-
-        _toolBarOverlayView?.Dispose();
-        _toolBarOverlayView = null;
+        // With the binding gone nothing rebuilds them; each setter removes and disposes its overlay.
+        ScanGroupEditorPageOverlayViewModel = null;
+        ScanGroupEditorMessageBarOverlayViewModel = null;
+        ScanGroupEditorToolBarOverlayViewModel = null;
 
         DataContextHandler?.Dispose();
     }
