@@ -230,8 +230,7 @@ public sealed class ScanGroupEditorPageOverlayView : Grid, IDisposable, IDataCon
 				break;
 			case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
 			default:
-				InitializeSelectedOverlays();
-				RenderScanGroups();
+				InitializeVisuals();
 
 				break;
 		}
