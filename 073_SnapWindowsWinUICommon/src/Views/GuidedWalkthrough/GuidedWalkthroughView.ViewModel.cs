@@ -26,13 +26,6 @@ namespace Snap.Windows.WinUI.Common.Views.GuidedWalkthrough
             get => _currentPage;
             set
             {
-                // New is a jump, so the history is dropped and the target page becomes the
-                // first entry.
-                if (value.NavigationType == GuidedWalkthroughViewModel.NavigationType.New)
-                {
-                    BackStack.Clear();
-                }
-
                 // Forward builds a new page only when the frame has no forward entry; otherwise
                 // the page left by an earlier Back is reused.
                 if (((value.NavigationType is GuidedWalkthroughViewModel.NavigationType.New) ||
@@ -43,11 +36,6 @@ namespace Snap.Windows.WinUI.Common.Views.GuidedWalkthrough
                     // for this view model.
                     var panelSnapViewType = PanelLoadingViewHelper.GetViewTypeFromViewModel(value.PageViewModel) ?? typeof(GuidedWalkthroughPageView);
                     Navigate(panelSnapViewType, value.PageViewModel, new SuppressNavigationTransitionInfo());
-                    // Navigate pushes the page it leaves, so a jump clears the history again.
-                    if (value.NavigationType == GuidedWalkthroughViewModel.NavigationType.New)
-                    {
-                        BackStack.Clear();
-                    }
                 }
                 else if (value.NavigationType is GuidedWalkthroughViewModel.NavigationType.Forward)
                 {
@@ -56,6 +44,13 @@ namespace Snap.Windows.WinUI.Common.Views.GuidedWalkthrough
                 else if (value.NavigationType is GuidedWalkthroughViewModel.NavigationType.Back)
                 {
                     GoBack();
+                }
+
+                // New is a jump, so the history is dropped and the target page becomes the
+                // first entry. This follows Navigate, which pushes the page it leaves.
+                if (value.NavigationType == GuidedWalkthroughViewModel.NavigationType.New)
+                {
+                    BackStack.Clear();
                 }
 
                 // Stored after navigating, so the getter still returns the previous page while
