@@ -147,16 +147,16 @@ namespace Snap.Windows.WinUI.Common
         {
             var uriPath = new Uri(appUri.GetLeftPart(UriPartial.Path));
 
-            var query = appUri.Query;
-            if (!string.IsNullOrEmpty(query))
-            {
-                query = Uri.UnescapeDataString("?" + query.TrimStart('?'));
-            }
-
             // File launches run on the thread pool, and true is returned before ShellExecuteEx is
             // called. Exceptions go to FireAndForget with the logger.
             if (uriPath.IsFile)
             {
+                var query = appUri.Query;
+                if (!string.IsNullOrEmpty(query))
+                {
+                    query = Uri.UnescapeDataString("?" + query.TrimStart('?'));
+                }
+
                 // handling these as file launch requests so that any query parameters are parsed
                 // the way we want - a complete single argument to the process.
                 query = query.TrimStart('?');
