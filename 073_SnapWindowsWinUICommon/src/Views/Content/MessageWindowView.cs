@@ -495,6 +495,33 @@ public abstract class MessageWindowView : IUnconventionalDisposable, ICharacterR
         return new BritezaRange<int>(startIndex, endIndex - startIndex);
     }
 
+    /// <summary>
+    /// Applies the Bold, Italic, Underline and Strikethrough flags of attributes to the code-unit
+    /// range of the layout; other flags are ignored.
+    /// </summary>
+    protected static void ApplyTextAttributes(CanvasTextLayout layout, TextAttribute attributes, BritezaRange<int> range)
+    {
+        if (attributes.HasFlag(TextAttribute.Bold))
+        {
+            layout.SetFontWeight(range.Location, range.Length, Microsoft.UI.Text.FontWeights.Bold);
+        }
+
+        if (attributes.HasFlag(TextAttribute.Italic))
+        {
+            layout.SetFontStyle(range.Location, range.Length, global::Windows.UI.Text.FontStyle.Italic);
+        }
+
+        if (attributes.HasFlag(TextAttribute.Underline))
+        {
+            layout.SetUnderline(range.Location, range.Length, true);
+        }
+
+        if (attributes.HasFlag(TextAttribute.Strikethrough))
+        {
+            layout.SetStrikethrough(range.Location, range.Length, true);
+        }
+    }
+
     protected (BritezaRange<int>, BritezaRange<int>) ConvertToCodeUnits((BritezaRange<int>, BritezaRange<int>) codepointRanges)
     {
         var values = ConvertToCodeUnits(codepointRanges.Item1.AsEnumerable().Concat(codepointRanges.Item2.AsEnumerable())).ToList();

@@ -184,16 +184,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 				// documentRange deals with token-offset, which is character-offset, but characters can be
 				// multiple bytes here, and thus at different code-unit-offsets from the character-offsets
 				// they were specified as in the document range
-				var unicodeRange = ConvertToCodeUnit(range);
-
-				if (attribute.HasFlag(TextAttribute.Bold))
-					_textLayout.SetFontWeight(unicodeRange.Location, unicodeRange.Length, Microsoft.UI.Text.FontWeights.Bold);
-				if (attribute.HasFlag(TextAttribute.Italic))
-					_textLayout.SetFontStyle(unicodeRange.Location, unicodeRange.Length, global::Windows.UI.Text.FontStyle.Italic);
-				if (attribute.HasFlag(TextAttribute.Underline))
-					_textLayout.SetUnderline(unicodeRange.Location, unicodeRange.Length, true);
-				if (attribute.HasFlag(TextAttribute.Strikethrough))
-					_textLayout.SetStrikethrough(unicodeRange.Location, unicodeRange.Length, true);
+				ApplyTextAttributes(_textLayout, attribute, ConvertToCodeUnit(range));
 			}
 
             // Line positions may have moved, so the scroll offset and the caret are recomputed

@@ -336,30 +336,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                                                                        intersectPostWhitespace.Length);
                     }
 
-                    if (attributes.HasFlag(TextAttribute.Bold))
-                    {
-                        _textLayout.SetFontWeight(graphemeNonWhitespaceRange.Location,
-                                                  graphemeNonWhitespaceRange.Length,
-                                                  Microsoft.UI.Text.FontWeights.Bold);
-                    }
-
-                    if (attributes.HasFlag(TextAttribute.Italic))
-                    {
-                        _textLayout.SetFontStyle(graphemeNonWhitespaceRange.Location,
-                                                 graphemeNonWhitespaceRange.Length, FontStyle.Italic);
-                    }
-
-                    if (attributes.HasFlag(TextAttribute.Underline))
-                    {
-                        _textLayout.SetUnderline(graphemeNonWhitespaceRange.Location,
-                                                 graphemeNonWhitespaceRange.Length, true);
-                    }
-
-                    if (attributes.HasFlag(TextAttribute.Strikethrough))
-                    {
-                        _textLayout.SetStrikethrough(graphemeNonWhitespaceRange.Location,
-                                                     graphemeNonWhitespaceRange.Length, true);
-                    }
+                    ApplyTextAttributes(_textLayout, attributes, graphemeNonWhitespaceRange);
                 }
 
                 _glyphSize = new Size(_textLayout.LayoutBounds.Width, _textLayout.LayoutBounds.Height);
@@ -861,25 +838,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                      _textContents.GetTextRangesForAttributes(TextAttribute.All))
             {
                 BritezaRange<int> graphemeRange = ConvertToCodeUnit(codeUnitRange);
-                if (attributes.HasFlag(TextAttribute.Bold))
-                {
-                    _textLayout.SetFontWeight(graphemeRange.Location, graphemeRange.Length, Microsoft.UI.Text.FontWeights.Bold);
-                }
-
-                if (attributes.HasFlag(TextAttribute.Italic))
-                {
-                    _textLayout.SetFontStyle(graphemeRange.Location, graphemeRange.Length, FontStyle.Italic);
-                }
-
-                if (attributes.HasFlag(TextAttribute.Underline))
-                {
-                    _textLayout.SetUnderline(graphemeRange.Location, graphemeRange.Length, true);
-                }
-
-                if (attributes.HasFlag(TextAttribute.Strikethrough))
-                {
-                    _textLayout.SetStrikethrough(graphemeRange.Location, graphemeRange.Length, true);
-                }
+                ApplyTextAttributes(_textLayout, attributes, graphemeRange);
             }
 
             // Figure out the height of the text and the whitespace runs.
