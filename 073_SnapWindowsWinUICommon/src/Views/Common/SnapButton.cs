@@ -186,9 +186,6 @@ namespace Snap.Windows.WinUI.Common.Views.Common
 
         protected void CancelLongPress()
         {
-            if (_longHoldTimer == null)
-                return;
-
             _longHoldTimer?.Stop();
             _longHoldTimer = null;
         }
