@@ -233,9 +233,8 @@ internal sealed class MicrosoftNeuralVoice : ITtsVoice, ITtsAudioFormatProvider,
 
     /// <summary>
     /// Keeps _audioStreamer unless none exists, the device id changed (null and "" count as equal),
-    /// a different explicit streamer is given, or none is given while the current one is a
-    /// caller's. On replacement only streamers created here are disposed; a caller's streamer is
-    /// left to the caller.
+    /// or a different explicit streamer is given. On replacement only streamers created here are
+    /// disposed; a caller's streamer is left to the caller.
     /// </summary>
     private async ValueTask<ITtsAudioStreamer?> ConfigureAudioStreamer(string? playbackDeviceId,
         ITtsAudioStreamer? streamer)
@@ -243,7 +242,6 @@ internal sealed class MicrosoftNeuralVoice : ITtsVoice, ITtsAudioFormatProvider,
         var playbackDeviceId1 = _playbackDeviceId ?? "";
         var playbackDeviceId2 = playbackDeviceId ?? "";
         if (_audioStreamer == null || !playbackDeviceId1.Equals(playbackDeviceId2, StringComparison.Ordinal) ||
-            (streamer == null && !_audioStreamerOwnership) ||
             (streamer != null && _audioStreamer != streamer))
         {
             _playbackDeviceId = playbackDeviceId;
