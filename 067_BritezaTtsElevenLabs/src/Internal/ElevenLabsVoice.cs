@@ -156,11 +156,7 @@ namespace Briteza.Tts.ElevenLabs.Internal
       catch
       {
         // Reset the source so the next Speak can start.
-        lock (_speechCancellationLock)
-        {
-          _speechCancellation?.Dispose();
-          _speechCancellation = null;
-        }
+        ClearSpeechCancellation();
 
         throw;
       }
@@ -170,11 +166,7 @@ namespace Briteza.Tts.ElevenLabs.Internal
         _logger.LogWarning("No audio streamer available for speech synthesis.");
 
         // Reset the source so the next Speak can start.
-        lock (_speechCancellationLock)
-        {
-          _speechCancellation?.Dispose();
-          _speechCancellation = null;
-        }
+        ClearSpeechCancellation();
 
         return;
       }
@@ -203,14 +195,19 @@ namespace Briteza.Tts.ElevenLabs.Internal
         // Raised on every path past streamer setup, including cancellation and errors.
         speechCallback.Invoke(ReadTextEvent.End);
 
-        lock (_speechCancellationLock)
-        {
-          _speechCancellation?.Dispose();
-          _speechCancellation = null;
-        }
+        ClearSpeechCancellation();
       }
 
 
+    }
+
+    private void ClearSpeechCancellation()
+    {
+      lock (_speechCancellationLock)
+      {
+        _speechCancellation?.Dispose();
+        _speechCancellation = null;
+      }
     }
 
     private async Task SynthesizeAsync(
