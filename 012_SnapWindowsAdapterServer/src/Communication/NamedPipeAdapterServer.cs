@@ -94,10 +94,7 @@ namespace Snap.Windows.Adapter.Server.Communication
                 {
                     if (client.Value.IsConnected)
                     {
-                        lock (client.Value)
-                        {
-                            client.Value.Write(message.Buffer, 0, message.Length);
-                        }
+                        WriteLocked(client.Value, message);
                     }
                     else
                     {
@@ -198,10 +195,7 @@ namespace Snap.Windows.Adapter.Server.Communication
                 {
                     var response = HandleRequest(message);
                     using var bytes = response.ToBorrowedBytes();
-                    lock (pipe)
-                    {
-                        pipe.Write(bytes.Buffer, 0, bytes.Length);
-                    }
+                    WriteLocked(pipe, bytes);
                 }
             }
             catch (Exception ex)
@@ -209,10 +203,18 @@ namespace Snap.Windows.Adapter.Server.Communication
                 _logger.Error(ex, $"Error processing message {message.Method}");
                 var errorResponse = AdapterMessage.CreateResponse(message.RequestId, null, ex.Message);
                 using var bytes = errorResponse.ToBorrowedBytes();
-                lock (pipe)
-                {
-                    pipe.Write(bytes.Buffer, 0, bytes.Length);
-                }
+                WriteLocked(pipe, bytes);
+            }
+        }
+
+        /// <summary>
+        ///     Writes a whole message while holding the pipe's lock, so writes from different threads do not interleave.
+        /// </summary>
+        private static void WriteLocked(NamedPipeServerStream pipe, Borrow<byte> bytes)
+        {
+            lock (pipe)
+            {
+                pipe.Write(bytes.Buffer, 0, bytes.Length);
             }
         }
 
