@@ -88,11 +88,7 @@ namespace Snap.Windows.Adapter.Client.Impl
             _pipe = null;
 
             // Cancel any pending requests
-            foreach (var kvp in _pendingRequests)
-            {
-                // Callers still awaiting a reply get an exception instead of waiting forever.
-                kvp.Value.TrySetException(new InvalidOperationException("Connection closed"));
-            }
+            FailPendingRequests("Connection closed");
             _pendingRequests.Clear();
         }
 
@@ -188,9 +184,15 @@ namespace Snap.Windows.Adapter.Client.Impl
             }
 
             // Callers still awaiting a reply get an exception once the reader stops.
+            FailPendingRequests("Connection lost");
+        }
+
+        private void FailPendingRequests(string reason)
+        {
             foreach (var kvp in _pendingRequests)
             {
-                kvp.Value.TrySetException(new InvalidOperationException("Connection lost"));
+                // Callers still awaiting a reply get an exception instead of waiting forever.
+                kvp.Value.TrySetException(new InvalidOperationException(reason));
             }
         }
 
