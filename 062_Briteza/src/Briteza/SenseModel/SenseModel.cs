@@ -85,7 +85,7 @@ namespace Briteza.SenseModel
 		{
 			// Walk the graph of sense ids.
 
-			var seen = new HashSet<int>();
+			var seen = new HashSet<int> { senseId };
 
 			int depth = 0;
 			List<int> layer = new List<int> { senseId };
@@ -102,8 +102,6 @@ namespace Briteza.SenseModel
 					// still walked.
 					if (inclusive || sid != senseId)
 						yield return sid;
-
-					seen.Add(sid);
 
 					var childSenseIds = GetChildSenseIds(sid)
 						.Where(kvp => !seen.Contains(kvp.Key) && tagRelationPredicate(sid, kvp.Value, kvp.Key, localDepth))
