@@ -17,7 +17,7 @@ public class LanguageBoss : ISearchable
 	public const string MonoMarker = ".BW";
 
 	private List<SymbolDataManager> _symbolManagerList;
-	private List<string> _globalLibraryCompositeNameList;
+	private List<string> _globalLibraryCompositeNameList = new List<string>();
 	private ILanguageFileProvider _languageFileProvider;
 
 	public LanguageBoss (string libraryExtension)
@@ -616,7 +616,7 @@ public class LanguageBoss : ISearchable
 		foreach (var s in compositeNameList) {
 			bool foundFlag = false;
 			
-			foreach (var globalS in _globalLibraryCompositeNameList ?? new List<string>()) {
+			foreach (var globalS in _globalLibraryCompositeNameList) {
 				if (globalS == s || s.StartsWith(globalS)) {
 					foundFlag = true;
 					break;
