@@ -7,8 +7,7 @@ namespace Briteza.AccessIt.Keyboards.Utility;
 public class NumLockEnforcer
 {
     private IAccessItDevice _DeviceToEnforce;
-    private KeyboardLed _Led;
-    private bool _LedKnown;
+    private KeyboardLed? _Led;
 
     private NumLockEnforcer()
     {
@@ -34,10 +33,9 @@ public class NumLockEnforcer
     private void Device_HostDeviceKeyboardLedChanged(
         object? sender, KeyboardLed e)
     {
-        // Only the most recent LED state is kept. Until the first report arrives it holds the
-        // enum's default value.
+        // Only the most recent LED state is kept. It is null until the first report arrives, and
+        // again from a stroke sent by Enforce until the next report.
         _Led = e;
-        _LedKnown = true;
     }
 
     public bool Enforce()
@@ -47,13 +45,13 @@ public class NumLockEnforcer
             return true;
         }
 
-        if(!_LedKnown || _Led.HasFlag(KeyboardLed.NumLock)) {
+        if(_Led is not KeyboardLed led || led.HasFlag(KeyboardLed.NumLock)) {
             return true;
         }
 
         // Blocks until the send completes and returns its result. A Num Lock stroke toggles the
         // state, so this depends on _Led being current.
-        _LedKnown = false;
+        _Led = null;
         return _DeviceToEnforce
             .SendEventAsync(KeyboardEvent.NumLock +
                 KeyboardEvent.Stroke, true).Result;
