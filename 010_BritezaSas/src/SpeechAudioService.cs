@@ -978,10 +978,7 @@ namespace Briteza.Sas
                 public void Cancel()
                 {
                     // Only the item this token was issued for is cancelled.
-                    if (_thread.Item == _item)
-                    {
-                        _thread.Cancel();
-                    }
+                    _thread.Cancel(_item);
                 }
             }
 
@@ -1048,33 +1045,46 @@ namespace Briteza.Sas
 
                 public void Cancel()
                 {
+                    Cancel(_item);
+                }
+
+                /// <summary>
+                /// Cancels item only while this thread still plays it. Play can hand the thread a new
+                /// item before the work below runs, so the playback thread checks the item first.
+                /// </summary>
+                public void Cancel(ContextItem item)
+                {
                     // These checks skip the work without locking. The state is checked again under
                     // the lock on the playback thread.
                     if (_finished)
                     {
                         return;
                     }
-                    var state = _item.ReadState();
+                    var state = item.ReadState();
                     if (state == ContextState.Halting || state == ContextState.Finished)
                     {
                         return;
                     }
                     _thread.Run(() =>
                     {
+                        if (_item != item)
+                        {
+                            return;
+                        }
                         var doWork = false;
-                        using (_item.LockState(out var lockedState))
+                        using (item.LockState(out var lockedState))
                         {
                             if (lockedState != ContextState.Halting && lockedState != ContextState.Finished)
                             {
-                                _item.State = ContextState.Halting;
+                                item.State = ContextState.Halting;
                                 doWork = true;
                             }
                         }
-                        // _item.Cancel takes the state lock itself, so it runs after the lock is
+                        // item.Cancel takes the state lock itself, so it runs after the lock is
                         // released. Finished is set last so the thread sleeps and can be reused.
                         if (doWork)
                         {
-                            _item.Cancel();
+                            item.Cancel();
                             Finished = true;
                         }
                     });
