@@ -34,26 +34,23 @@ namespace Program.Tests.AccessItWindows
             }), Describe(events));
         }
 
+        public static TheoryData<AccessItKeyboardLayout, string, KeyboardEvent[]> TableStrokes => new()
+        {
+            // The layouts swap " and @.
+            { AccessItKeyboardLayout.US_Qwerty, "\"@", new[] { KeyboardEvent.DoubleQuote + KeyboardEvent.Stroke, KeyboardEvent.At + KeyboardEvent.Stroke } },
+            { AccessItKeyboardLayout.UK_Qwerty, "@\"", new[] { KeyboardEvent.DoubleQuote + KeyboardEvent.Stroke, KeyboardEvent.At + KeyboardEvent.Stroke } },
+            // { is the [ key with Shift on both.
+            { AccessItKeyboardLayout.US_Qwerty, "[{", new[] { KeyboardEvent.LBrace + KeyboardEvent.Stroke, KeyboardEvent.LBrace + KeyboardEvent.LShift + KeyboardEvent.Stroke } },
+            { AccessItKeyboardLayout.UK_Qwerty, "[{", new[] { KeyboardEvent.LBrace + KeyboardEvent.Stroke, KeyboardEvent.LBrace + KeyboardEvent.LShift + KeyboardEvent.Stroke } },
+        };
+
         [Theory]
-        [InlineData(AccessItKeyboardLayout.US_Qwerty, "\"@")]
-        [InlineData(AccessItKeyboardLayout.UK_Qwerty, "@\"")]
-        public void LayoutsSwapQuoteAndAt(AccessItKeyboardLayout layout, string text)
+        [MemberData(nameof(TableStrokes))]
+        public void LayoutTableGivesEachCharacterItsKey(AccessItKeyboardLayout layout, string text, KeyboardEvent[] expected)
         {
             var events = Converter.GetKeyboardEventsForLayout(text, layout);
 
-            Assert.Equal(Describe(new[] { KeyboardEvent.DoubleQuote + KeyboardEvent.Stroke, KeyboardEvent.At + KeyboardEvent.Stroke }),
-                Describe(events));
-        }
-
-        [Theory]
-        [InlineData(AccessItKeyboardLayout.US_Qwerty)]
-        [InlineData(AccessItKeyboardLayout.UK_Qwerty)]
-        public void CurlyBraceIsTheSquareBracketKeyWithShift(AccessItKeyboardLayout layout)
-        {
-            var events = Converter.GetKeyboardEventsForLayout("[{", layout);
-
-            Assert.Equal(Describe(new[] { KeyboardEvent.LBrace + KeyboardEvent.Stroke, KeyboardEvent.LBrace + KeyboardEvent.LShift + KeyboardEvent.Stroke }),
-                Describe(events));
+            Assert.Equal(Describe(expected), Describe(events));
         }
 
         [Fact]
