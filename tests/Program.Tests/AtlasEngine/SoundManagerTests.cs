@@ -52,7 +52,15 @@ namespace Program.Tests.AtlasEngine
             var speaker = new Speaker();
             var manager = new SoundManager(null, null, null, speaker);
             var events = new List<TTSBookmarkCallbackType>();
-            var bookmarkInfo = new TTSBookmarkInfo { Callback = (type, bookmark, info) => events.Add(type) };
+            var marks = new List<string>();
+            var bookmarkInfo = new TTSBookmarkInfo
+            {
+                Callback = (type, bookmark, info) =>
+                {
+                    events.Add(type);
+                    if (type == TTSBookmarkCallbackType.Mark) marks.Add(bookmark);
+                }
+            };
             var finished = new TaskCompletionSource<bool>();
 
             manager.ProcessAndSpeakText(null, "Hello {silence 300}{slotvalue}Tom{/slotvalue} and\nyou .", true,
@@ -66,24 +74,7 @@ namespace Program.Tests.AtlasEngine
                 TTSBookmarkCallbackType.Mark, TTSBookmarkCallbackType.Mark, TTSBookmarkCallbackType.Mark, TTSBookmarkCallbackType.Mark,
                 TTSBookmarkCallbackType.End
             }, events);
-        }
-
-        [Fact]
-        public async Task ProcessAndSpeakText_NumbersTheWordBookmarksOnAcrossTheMarkupTags()
-        {
-            var speaker = new Speaker();
-            var manager = new SoundManager(null, null, null, speaker);
-            var marks = new List<string>();
-            var bookmarkInfo = new TTSBookmarkInfo
-            {
-                Callback = (type, bookmark, info) => { if (type == TTSBookmarkCallbackType.Mark) marks.Add(bookmark); }
-            };
-            var finished = new TaskCompletionSource<bool>();
-
-            manager.ProcessAndSpeakText(null, "Hi {slotvalue}Tom{/slotvalue} and {slotvalue}Ann{/slotvalue}", true,
-                bookmarkInfo, () => finished.TrySetResult(true));
-
-            Assert.Same(finished.Task, await Task.WhenAny(finished.Task, Task.Delay(5000)));
+            // The numbering goes on across the markup tags.
             Assert.Equal(new[] { "highlight#0", "highlight#1", "highlight#2", "highlight#3" }, marks);
         }
     }
