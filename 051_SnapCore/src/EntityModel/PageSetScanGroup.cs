@@ -140,7 +140,7 @@ namespace Snap.Core.EntityModel
       // This is set only through Factory or __InternalSetPageSetProperties.
       private set {
         PageSetScanGroup pageSetScanGroup = this;
-        if (object.Equals((object) this.m_PageSetProperties, (object) value))
+        if (object.Equals(this.m_PageSetProperties, value))
           return;
         this.m_PageSetProperties = value;
         pageSetScanGroup.OnPropertyChanged(nameof(AudioCueRecording));
@@ -176,7 +176,7 @@ namespace Snap.Core.EntityModel
       }
       set {
         PageSetScanGroup pageSetScanGroup = this;
-        if (object.Equals((object) this.m_AudioCueRecordingCache, (object) value))
+        if (object.Equals(this.m_AudioCueRecordingCache, value))
           return;
         // The new sound has no stored id yet, so the id is reset to 0 before the cache is
         // replaced. MaybeSaveAudioCueRecording later assigns the stored id.
@@ -211,14 +211,14 @@ namespace Snap.Core.EntityModel
       }
       private set {
         PageSetScanGroup pageSetScanGroup = this;
-        if (object.Equals((object) this.m_AudioCueSoundMetadataCache, (object) value))
+        if (object.Equals(this.m_AudioCueSoundMetadataCache, value))
           return;
         this.m_AudioCueSoundMetadataCache = value;
         pageSetScanGroup.OnPropertyChanged(nameof(AudioCueRecording));
         pageSetScanGroup.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
         pageSetScanGroup.OnPropertyChanged(nameof(AudioCueSoundMetadata));
         // This keeps the serialized form in step with the cache. A null cache gives a null string.
-        this.SerializedAudioCueSoundMetadata = this.m_AudioCueSoundMetadataCache != null ? JsonConvert.SerializeObject((object)this.m_AudioCueSoundMetadataCache) : (string) null;
+        this.SerializedAudioCueSoundMetadata = this.m_AudioCueSoundMetadataCache != null ? JsonConvert.SerializeObject(this.m_AudioCueSoundMetadataCache) : null;
       }
     }
 
@@ -267,7 +267,7 @@ namespace Snap.Core.EntityModel
 
     public void __InternalDeepCopy(PageSetScanGroup toScanGroup, PageSet toPageSet = null)
     {
-      CopyMonitor.PerformCopy<PageSetScanGroup>(this, toScanGroup, (Action<CopyMonitor.ICopyContext<PageSetScanGroup>>) (context =>
+      CopyMonitor.PerformCopy<PageSetScanGroup>(this, toScanGroup, context =>
       {
         context.Copy("PageSetScanGroupType");
         context.Copy("StayInside");
@@ -281,7 +281,7 @@ namespace Snap.Core.EntityModel
         context.DontCopy("AudioCueSoundMetadata");
         context.DontCopy("SerializedAudioCueSoundMetadata");
         context.DontCopy("PageSetProperties");
-      }));
+      });
     }
 
     public bool MaybeSaveAudioCueRecording()
@@ -296,7 +296,7 @@ namespace Snap.Core.EntityModel
         // The cache is assigned directly because the AudioCueRecording setter would reset the id
         // to 0, and after the id because the id setter clears it.
         this.AudioCueRecordingId = pageSetAudio.Id;
-        this.m_AudioCueRecordingCache = (IBritezaSound) pageSetAudio;
+        this.m_AudioCueRecordingCache = pageSetAudio;
       }
       return true;
     }
@@ -338,8 +338,8 @@ namespace Snap.Core.EntityModel
     /// This needs PageSetProperties and its PageSet set, otherwise it throws. The name is rendered
     /// in the page set's culture.
     /// </summary>
-    private string GetFallbackAudioCue() => this.PageSetScanGroupTypeValueConverter.ConvertUsingCultureInfo(this.PageSetScanGroupType, (Type) null, (object) ValueConverterOption.Name, this.PageSetProperties.PageSet.LanguageModel.CultureInfo);
+    private string GetFallbackAudioCue() => this.PageSetScanGroupTypeValueConverter.ConvertUsingCultureInfo(this.PageSetScanGroupType, null, ValueConverterOption.Name, this.PageSetProperties.PageSet.LanguageModel.CultureInfo);
 
-    protected void OnPropertyChanged(string propertyName) => this.PropertyChanged?.Invoke((object) this, new PropertyChangedEventArgs(propertyName));
+    protected void OnPropertyChanged(string propertyName) => this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
   }
 }
