@@ -41,11 +41,10 @@ namespace Snap.Core.EntityModel
         return this.m_ScanOrder;
       }
       set {
-        PageSetScanGroup pageSetScanGroup = this;
         if (this.m_ScanOrder == value)
           return;
         this.m_ScanOrder = value;
-        pageSetScanGroup.OnPropertyChanged(nameof(ScanOrder));
+        this.OnPropertyChanged(nameof(ScanOrder));
       }
     }
 
@@ -55,11 +54,10 @@ namespace Snap.Core.EntityModel
         return this.m_StayInside;
       }
       set {
-        PageSetScanGroup pageSetScanGroup = this;
         if (this.m_StayInside == value)
           return;
         this.m_StayInside = value;
-        pageSetScanGroup.OnPropertyChanged(nameof(StayInside));
+        this.OnPropertyChanged(nameof(StayInside));
       }
     }
 
@@ -69,13 +67,12 @@ namespace Snap.Core.EntityModel
         return this.m_AudioCue;
       }
       set {
-        PageSetScanGroup pageSetScanGroup = this;
         if (string.Equals(this.m_AudioCue, value, StringComparison.Ordinal))
           return;
         this.m_AudioCue = value;
         // AudioCueText is derived from AudioCue, so its change is raised too.
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCueText));
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCue));
+        this.OnPropertyChanged(nameof(AudioCueText));
+        this.OnPropertyChanged(nameof(AudioCue));
       }
     }
 
@@ -85,15 +82,14 @@ namespace Snap.Core.EntityModel
         return this.m_UseAudioCueRecording;
       }
       set {
-        PageSetScanGroup pageSetScanGroup = this;
         bool? source = this.m_UseAudioCueRecording;
         bool? nullable = value;
         // This is nullable equality: two nulls count as equal, and null never equals false.
         if ((source.HasValue == nullable.HasValue ? (source.HasValue ? (source.GetValueOrDefault() == nullable.GetValueOrDefault() ? 1 : 0) : 1) : 0) != 0)
           return;
         this.m_UseAudioCueRecording = value;
-        pageSetScanGroup.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
-        pageSetScanGroup.OnPropertyChanged(nameof(UseAudioCueRecording));
+        this.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
+        this.OnPropertyChanged(nameof(UseAudioCueRecording));
       }
     }
 
@@ -103,14 +99,13 @@ namespace Snap.Core.EntityModel
         return this.m_AudioCueRecording;
       }
       set {
-        PageSetScanGroup pageSetScanGroup = this;
         if (this.m_AudioCueRecording == value)
           return;
         this.m_AudioCueRecording = value;
         this.m_AudioCueRecordingCache = null;
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCueRecording));
-        pageSetScanGroup.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCueRecordingId));
+        this.OnPropertyChanged(nameof(AudioCueRecording));
+        this.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
+        this.OnPropertyChanged(nameof(AudioCueRecordingId));
       }
     }
 
@@ -120,14 +115,13 @@ namespace Snap.Core.EntityModel
         return this.m_AudioCueSoundMetadata;
       }
       set {
-        PageSetScanGroup pageSetScanGroup = this;
         if (string.Equals(this.m_AudioCueSoundMetadata, value, StringComparison.Ordinal))
           return;
         this.m_AudioCueSoundMetadata = value;
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCueSoundMetadata));
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCueRecording));
-        pageSetScanGroup.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
-        pageSetScanGroup.OnPropertyChanged(nameof(SerializedAudioCueSoundMetadata));
+        this.OnPropertyChanged(nameof(AudioCueSoundMetadata));
+        this.OnPropertyChanged(nameof(AudioCueRecording));
+        this.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
+        this.OnPropertyChanged(nameof(SerializedAudioCueSoundMetadata));
       }
     }
 
@@ -139,14 +133,13 @@ namespace Snap.Core.EntityModel
       }
       // This is set only through Factory or __InternalSetPageSetProperties.
       private set {
-        PageSetScanGroup pageSetScanGroup = this;
         if (object.Equals(this.m_PageSetProperties, value))
           return;
         this.m_PageSetProperties = value;
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCueRecording));
-        pageSetScanGroup.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCueText));
-        pageSetScanGroup.OnPropertyChanged(nameof(PageSetProperties));
+        this.OnPropertyChanged(nameof(AudioCueRecording));
+        this.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
+        this.OnPropertyChanged(nameof(AudioCueText));
+        this.OnPropertyChanged(nameof(PageSetProperties));
       }
     }
 
@@ -157,12 +150,11 @@ namespace Snap.Core.EntityModel
         return this.m_PageSetScanGroupType;
       }
       set {
-        PageSetScanGroup pageSetScanGroup = this;
         if (this.m_PageSetScanGroupType == value)
           return;
         this.m_PageSetScanGroupType = value;
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCueText));
-        pageSetScanGroup.OnPropertyChanged(nameof(PageSetScanGroupType));
+        this.OnPropertyChanged(nameof(AudioCueText));
+        this.OnPropertyChanged(nameof(PageSetScanGroupType));
       }
     }
 
@@ -175,15 +167,14 @@ namespace Snap.Core.EntityModel
         return this.m_AudioCueRecordingCache ?? (this.m_AudioCueRecordingCache = this.PageSetProperties?.PageSet?.GetAudio(this.AudioCueRecordingId, this.AudioCueSoundMetadata));
       }
       set {
-        PageSetScanGroup pageSetScanGroup = this;
         if (object.Equals(this.m_AudioCueRecordingCache, value))
           return;
         // The new sound has no stored id yet, so the id is reset to 0 before the cache is
         // replaced. MaybeSaveAudioCueRecording later assigns the stored id.
         this.AudioCueRecordingId = 0;
         this.m_AudioCueRecordingCache = value;
-        pageSetScanGroup.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCueRecording));
+        this.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
+        this.OnPropertyChanged(nameof(AudioCueRecording));
         // The metadata is set last, which also rewrites SerializedAudioCueSoundMetadata. A null
         // sound clears both.
         this.AudioCueSoundMetadata = value?.Metadata;
@@ -210,13 +201,12 @@ namespace Snap.Core.EntityModel
         return this.m_AudioCueSoundMetadataCache;
       }
       private set {
-        PageSetScanGroup pageSetScanGroup = this;
         if (object.Equals(this.m_AudioCueSoundMetadataCache, value))
           return;
         this.m_AudioCueSoundMetadataCache = value;
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCueRecording));
-        pageSetScanGroup.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
-        pageSetScanGroup.OnPropertyChanged(nameof(AudioCueSoundMetadata));
+        this.OnPropertyChanged(nameof(AudioCueRecording));
+        this.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
+        this.OnPropertyChanged(nameof(AudioCueSoundMetadata));
         // This keeps the serialized form in step with the cache. A null cache gives a null string.
         this.SerializedAudioCueSoundMetadata = this.m_AudioCueSoundMetadataCache != null ? JsonConvert.SerializeObject(this.m_AudioCueSoundMetadataCache) : null;
       }
