@@ -82,10 +82,9 @@ namespace Snap.Core.EntityModel
         return this.m_UseAudioCueRecording;
       }
       set {
-        bool? source = this.m_UseAudioCueRecording;
-        bool? nullable = value;
+        bool? oldValue = this.m_UseAudioCueRecording;
         // This is nullable equality: two nulls count as equal, and null never equals false.
-        if ((source.HasValue == nullable.HasValue ? (source.HasValue ? (source.GetValueOrDefault() == nullable.GetValueOrDefault() ? 1 : 0) : 1) : 0) != 0)
+        if ((oldValue.HasValue == value.HasValue ? (oldValue.HasValue ? (oldValue.GetValueOrDefault() == value.GetValueOrDefault() ? 1 : 0) : 1) : 0) != 0)
           return;
         this.m_UseAudioCueRecording = value;
         this.OnPropertyChanged(nameof(IsAudioCueRecordingUsable));
@@ -313,11 +312,11 @@ namespace Snap.Core.EntityModel
         return true;
       if (aPageSetScanGroup == null || bPageSetScanGroup == null || (aPageSetScanGroup.ScanOrder != bPageSetScanGroup.ScanOrder || aPageSetScanGroup.StayInside != bPageSetScanGroup.StayInside || aPageSetScanGroup.PageSetScanGroupType != bPageSetScanGroup.PageSetScanGroupType || !string.Equals(aPageSetScanGroup.AudioCue, bPageSetScanGroup.AudioCue)))
         return false;
-      bool? useAudioCueRecording1 = aPageSetScanGroup.UseAudioCueRecording;
-      bool? useAudioCueRecording2 = bPageSetScanGroup.UseAudioCueRecording;
+      bool? aUseAudioCueRecording = aPageSetScanGroup.UseAudioCueRecording;
+      bool? bUseAudioCueRecording = bPageSetScanGroup.UseAudioCueRecording;
       // This differs when the values differ or only one side is null, so false and null do not
       // match.
-      if ((useAudioCueRecording1.GetValueOrDefault() != useAudioCueRecording2.GetValueOrDefault() ? 1 : (useAudioCueRecording1.HasValue != useAudioCueRecording2.HasValue ? 1 : 0)) != 0)
+      if ((aUseAudioCueRecording.GetValueOrDefault() != bUseAudioCueRecording.GetValueOrDefault() ? 1 : (aUseAudioCueRecording.HasValue != bUseAudioCueRecording.HasValue ? 1 : 0)) != 0)
         return false;
       // Recordings are resolved through the page set passed in for each side, not through the
       // cached sounds.
