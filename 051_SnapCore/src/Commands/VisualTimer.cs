@@ -93,7 +93,7 @@ namespace Snap.Core.Commands
             var user = userService.CurrentUser;
             // If there is no user, or the user's page set is not a PageSet, the command ends
             // without action.
-            var pageSet = ((Snap.Core.Services.IPageSetManagement)user)?.PageSet as PageSet;
+            var pageSet = user?.PageSet as PageSet;
 
             if (pageSet == null)
             {

@@ -134,16 +134,16 @@ namespace Snap.Core.Common
 
         private bool PeekWmfRecord(out ushort type, out uint length)
         {
-            if (Stream.Length - Stream.Position < (long)6)
+            if (Stream.Length - Stream.Position < 6)
                 throw new ArgumentOutOfRangeException("Unexpected end of WMF stream");
-            length = (uint)ReadUInt32() * 2;
+            length = ReadUInt32() * 2;
             type = ReadUInt16();
             return type != 0;
         }
 
         private bool PeekEmfRecord(out uint type, out uint length)
         {
-            if (Stream.Length - Stream.Position < (long)8)
+            if (Stream.Length - Stream.Position < 8)
                 throw new ArgumentOutOfRangeException("Unexpected end of EMF stream");
             type = ReadUInt32();
             length = ReadUInt32();

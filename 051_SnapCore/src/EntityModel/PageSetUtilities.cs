@@ -3225,7 +3225,7 @@ namespace Snap.Core.EntityModel
                        $"INNER JOIN ElementReference ON Button.{nameof(Button.ElementReferenceId)} = ElementReference.{nameof(Button.Id)} " +
                        $"INNER JOIN Page ON ElementReference.{nameof(ElementReference.PageId)} = Page.{nameof(Page.Id)})";
 
-            var results =  pageSet.Execute((Func<SQLiteConnection, List<MutableTuple<Guid, string, string>>>) (db => db.Query<MutableTuple<Guid, string, string>>(query)));
+            var results =  pageSet.Execute(db => db.Query<MutableTuple<Guid, string, string>>(query));
             return results.Select(t => (t.Item1, t.Item2, t.Item3));
         }
 

@@ -19,7 +19,7 @@ namespace Snap.Core.SymbolEditor
         private int _maxX;
         private int _minY;
         private int _maxY;
-        private const int CLR_INVALID = (int)0;
+        private const int CLR_INVALID = 0;
         private uint _testClr;
         private uint _testMask;
         private uint _fillClr;

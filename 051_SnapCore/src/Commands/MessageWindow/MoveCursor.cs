@@ -109,7 +109,7 @@ namespace Snap.Core.Commands.MessageWindow
       // The label comes from the localized text of the option value, not from the action. A new
       // converter is created on each call.
       MoveCursorOptionValueConverter converter = new MoveCursorOptionValueConverter();
-      return converter.ConvertUsingCultureInfo(Option, typeof(string), null, null) as string;
+      return converter.ConvertUsingCultureInfo(Option, typeof(string), null, null);
     }
 
     public override bool Equals(CommandHandler other)

@@ -81,7 +81,7 @@ namespace Snap.Core.Commands.MessageWindow
             // The label comes from the option alone through the converter. The page set and
             // language model are not passed, so unlike the symbol the label is not mirrored for
             // right-to-left text.
-            return (string)conv.ConvertUsingCultureInfo(this.Option, typeof(string), null, null);
+            return conv.ConvertUsingCultureInfo(this.Option, typeof(string), null, null);
         }
 
         public override bool Equals(CommandHandler other)

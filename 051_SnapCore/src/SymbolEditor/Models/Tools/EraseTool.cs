@@ -14,7 +14,7 @@ namespace Snap.Core.SymbolEditor.Models.Tools
         /// <summary>
         /// Gets the radius that each eraser tool should have.
         /// </summary>
-        public float EraserCursorRadius => (float) 30;
+        public float EraserCursorRadius => 30f;
         public override EditorToolType ToolType => EditorToolType.Erase;
         public override bool HasCursor => true;
 
