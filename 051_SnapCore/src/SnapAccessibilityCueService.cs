@@ -84,10 +84,9 @@ namespace Snap.Core
             }
             if (!flag)
                 return;
-            System.Action action = finished;
-            if (action == null)
+            if (finished == null)
                 return;
-            action();
+            finished();
         }
 
         public void StopAccessibilityCues()
@@ -132,9 +131,8 @@ namespace Snap.Core
             // once.
             if (string.IsNullOrEmpty(audioCue) && audioCueRecording == null)
             {
-                System.Action action = finished;
-                if (action != null)
-                    action();
+                if (finished != null)
+                    finished();
             }
             else
             {

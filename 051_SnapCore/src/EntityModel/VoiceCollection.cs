@@ -36,12 +36,11 @@ namespace Snap.Core.EntityModel
                 // A voice with no language is stored under FallbackVoiceKey. If several rows share
                 // a language, the last one read replaces the earlier ones.
                 string language = voice.Language ?? FallbackVoiceKey;
-                Voice v = voice;
                 // Binding happens here so every voice in the dictionary shares this collection's
                 // owner and provider.
-                v.__InternalSetConnectionOwner(_dbConnectionOwner);
-                v.__InternalSetPronunciationCollectionProvider(_pronunciationCollectionProvider);
-                _orderedVoices[language] = v;
+                voice.__InternalSetConnectionOwner(_dbConnectionOwner);
+                voice.__InternalSetPronunciationCollectionProvider(_pronunciationCollectionProvider);
+                _orderedVoices[language] = voice;
             }
         }
 

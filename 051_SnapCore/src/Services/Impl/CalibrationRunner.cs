@@ -356,19 +356,18 @@ namespace Snap.Core.Services.Impl
         {
             // Only calibrate ops count. A duplicate Id inside one op or across two ops rejects the
             // set, and so does having no points at all.
-            var arr = ops;
-            if (arr == null)
+            if (ops == null)
             {
                 return false;
             }
 
-            if (arr.Count() <= 0)
+            if (ops.Count() <= 0)
             {
                 return false;
             }
 
             var points = new List<Guid>();
-            foreach (var op in arr)
+            foreach (var op in ops)
             {
                 if (op is CalibrationPointCalibrateOp)
                 {
