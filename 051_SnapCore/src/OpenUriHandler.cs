@@ -29,7 +29,7 @@ namespace Snap.Core
         {
             if (uri == null)
                 return false;
-            bool flag = false;
+            bool handled = false;
             // Loops over a copy of the list, so a handler may register or unregister during
             // dispatch without breaking the loop.
             foreach (IUriHandler uriHandler in this._registeredHandlers.ToArray())
@@ -37,10 +37,10 @@ namespace Snap.Core
                 if (uriHandler.CanHandleUri(uri))
                 {
                     uriHandler.HandleUri(uri);
-                    flag = true;
+                    handled = true;
                 }
             }
-            return flag;
+            return handled;
         }
     }
 }

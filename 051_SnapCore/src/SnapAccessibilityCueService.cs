@@ -70,7 +70,7 @@ namespace Snap.Core
             string audioCueLanguage,
             System.Action finished)
         {
-            bool flag = true;
+            bool finishHere = true;
             // isNavigationItem is called only when Entry is set. It selects the nav or non-nav
             // entry sound.
             if (options.HasFlag(Briteza.Access.AccessibilityCueOptions.EntranceBoundary))
@@ -80,9 +80,9 @@ namespace Snap.Core
             if (options.HasFlag(Briteza.Access.AccessibilityCueOptions.Descriptive))
             {
                 this.PlayAccessibilityCue(audioCue, audioCueRecording, audioCueLanguage, finished);
-                flag = false;
+                finishHere = false;
             }
-            if (!flag)
+            if (!finishHere)
                 return;
             if (finished == null)
                 return;

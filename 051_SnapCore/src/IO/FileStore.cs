@@ -192,9 +192,9 @@ namespace Snap.Core.IO
 			return Directory.GetDirectories(folderPath);
 		}
 
-		public string PathCombine(string items0, string items1)
+		public string PathCombine(string path1, string path2)
 		{
-			return Path.Combine(items0, items1);
+			return Path.Combine(path1, path2);
 		}
 
 		public bool FolderExists(string folderPath)

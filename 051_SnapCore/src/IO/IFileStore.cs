@@ -26,7 +26,7 @@ namespace Snap.Core.IO
 		void DeleteFolder(string folderPath, bool recursive);
 		IEnumerable<string> GetFilesIn(string folderPath);
 		IEnumerable<string> GetFoldersIn(string folderPath);
-		string PathCombine(string items0, string items1);
+		string PathCombine(string path1, string path2);
 		bool FolderExists(string folderPath);
 		void EnsureFolderExists(string folderPath);
 		string NativePath(string path);

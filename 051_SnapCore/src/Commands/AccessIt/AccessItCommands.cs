@@ -88,12 +88,12 @@ namespace Snap.Core.Commands.AccessIt
                 return input;
             }
 
-            var val = $"{(delay / 1000f).ToString("0.#", ci)}s";
+            var delayText = $"{(delay / 1000f).ToString("0.#", ci)}s";
 
             var format = nameof(Strings.AccessItEventDelayFormat).Localize(ci);
-            var format2 = string.Format(ci, format, val);
+            var delayDesc = string.Format(ci, format, delayText);
 
-            return AppendDesc(input, format2, " + ");
+            return AppendDesc(input, delayDesc, " + ");
         }
     }
 
@@ -515,9 +515,9 @@ namespace Snap.Core.Commands.AccessIt
                 pre += Strings.AccessItSendMouseClickHoldDesc;
             }
 
-            var val = ClickTypeValueConverter.ConvertUsingCultureInfo(ClickType, typeof(string), null, languageModel?.CultureInfo);
+            var clickName = ClickTypeValueConverter.ConvertUsingCultureInfo(ClickType, typeof(string), null, languageModel?.CultureInfo);
 
-            return pre + AppendDelay(val, Delay, languageModel?.CultureInfo);
+            return pre + AppendDelay(clickName, Delay, languageModel?.CultureInfo);
         }
 
         public override void Execute(ILanguageModel languageModel)

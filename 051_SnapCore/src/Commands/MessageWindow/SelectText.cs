@@ -388,8 +388,8 @@ namespace Snap.Core.Commands.MessageWindow
                 // pageSet.
                 if (isLtr) return pageSet.GetImage(0, 56912);
 
-                var b = "extend_selection_backward_by_word_rtl_190090.emf";
-                var image = CoreIoc.Provider.Resolve<IResourceService>().GetImage(b);
+                var unicodeImageFile = "extend_selection_backward_by_word_rtl_190090.emf";
+                var image = CoreIoc.Provider.Resolve<IResourceService>().GetImage(unicodeImageFile);
                 const int unicode = 190090;
                 return SymbolLibrary.FactoryLibrarySymbolImage(unicode, () => image.Data);
             }
@@ -411,8 +411,8 @@ namespace Snap.Core.Commands.MessageWindow
                 // the bundled file supplies the right-to-left one.
                 if (isLtr) return pageSet.GetImage(0, 56911);
 
-                var b = "extend_selection_forward_by_word_rtl_190088.emf";
-                var image = CoreIoc.Provider.Resolve<IResourceService>().GetImage(b);
+                var unicodeImageFile = "extend_selection_forward_by_word_rtl_190088.emf";
+                var image = CoreIoc.Provider.Resolve<IResourceService>().GetImage(unicodeImageFile);
                 const int unicode = 190088;
                 return SymbolLibrary.FactoryLibrarySymbolImage(unicode, () => image.Data);
             }

@@ -80,9 +80,9 @@ namespace Snap.Core.Services.Impl
 
             foreach (var handler in _handlers)
             {
-                foreach (var hotKey2 in handler.GetHotKeys())
+                foreach (var handlerHotKey in handler.GetHotKeys())
                 {
-                    if (hotKey2.Key == hotKey.Key && hotKey2.Modifiers == hotKey.Modifiers)
+                    if (handlerHotKey.Key == hotKey.Key && handlerHotKey.Modifiers == hotKey.Modifiers)
                     {
                         matchingHandlers.Add(handler);
                         // Stops at the first match, so a handler that lists a pair twice is called
@@ -102,9 +102,9 @@ namespace Snap.Core.Services.Impl
         {
             foreach (var handler in _handlers)
             {
-                foreach (var hotKey2 in handler.GetHotKeys())
+                foreach (var handlerHotKey in handler.GetHotKeys())
                 {
-                    if (hotKey2.Key == hotKey.Key && hotKey2.Modifiers == hotKey.Modifiers)
+                    if (handlerHotKey.Key == hotKey.Key && handlerHotKey.Modifiers == hotKey.Modifiers)
                     {
                         return true;
                     }

@@ -308,16 +308,16 @@ namespace Snap.Core.Services.Impl
 
                     foreach (var zipFile in files)
                     {
-                        var files2 = CoreIoc.Provider.Resolve<IZipFileService>().ExtractZipFile(zipFile, destinationPath,
+                        var extractedFiles = CoreIoc.Provider.Resolve<IZipFileService>().ExtractZipFile(zipFile, destinationPath,
                             cancellationToken, callbackAdapter);
                         // A part that yields no files ends extraction, and any later parts are
                         // skipped.
-                        if (!files2.Any())
+                        if (!extractedFiles.Any())
                         {
                             break;
                         }
 
-                        result.AddRange(files2);
+                        result.AddRange(extractedFiles);
                     }
 
                     return result;
