@@ -243,8 +243,8 @@ namespace Snap.Core.WhiteBoard
 
             var r = Parent.GetBounds();
 
-            var aspectX = r.Width / 1024f;      // Screen x over board x
-            var aspectY = r.Height / 768f;      // Screen y over board y
+            var aspectX = r.Width / WhiteboardConstants.ReferenceWidth;      // Screen x over board x
+            var aspectY = r.Height / WhiteboardConstants.ReferenceHeight;      // Screen y over board y
 
             var boardMatrix = SKMatrix.CreateScale(aspectX, aspectY);
             var lt = whiteboardImageAtom.GetLocalTransform();
@@ -257,8 +257,8 @@ namespace Snap.Core.WhiteBoard
             var b = GetBounds();
             // This is the inverse of the display mapping and is used when saving. A zero-sized
             // container gives infinite factors.
-            var aspectX = 1024f / b.Width;          // Screen x over board x
-            var aspectY = 768f / b.Height;          // Screen y over board y
+            var aspectX = WhiteboardConstants.ReferenceWidth / b.Width;          // Screen x over board x
+            var aspectY = WhiteboardConstants.ReferenceHeight / b.Height;          // Screen y over board y
 
             return new SKPoint(aspectX, aspectY);
         }
