@@ -619,7 +619,7 @@ namespace Snap.Core.Common
             return uriBuilder.Uri;
         }
 
-        // Certain snap auto-pops need commandlines to work, otherwise it is opened empty. (refer TDT-10133.)
+        // Certain snap auto-pops need commandlines to work, otherwise it is opened empty.
         // Same behaviour holds for majority of the applications.
         // update this function if any implicit commandline is required for any other application.
 
