@@ -75,7 +75,7 @@ namespace Snap.Core.DataModel.Impl
             public IWordToken characterToken;
         }
 
-        private sealed partial class arl
+        private sealed partial class CaretOperationScope
         {
             public TokenStash stash;
             public ITokenContext context;
@@ -210,7 +210,7 @@ namespace Snap.Core.DataModel.Impl
             public IWordToken leadToken;
             public IWordToken trailToken;
             public TokenStash trailStash;
-            public arl caretScope;
+            public CaretOperationScope caretScope;
 
             /// <summary>
             /// Whitespace entries carry " " as their text, and character entries carry a null

@@ -45,7 +45,7 @@ namespace Snap.Core.DataModel.Impl
 			if (_caretOperationInProgress)
 				return;
 			_caretOperationInProgress = true;
-			var scope = new arl { operation = operation };
+			var scope = new CaretOperationScope { operation = operation };
 
 			// Sentence-relative index of a caret index; the first sentence starts at 0.
 			int _getTokenPositionForTextCaretIndex(int textIndex, int sentenceIndex) => sentenceIndex == 0
