@@ -332,7 +332,7 @@ namespace Snap.Core.EntityModel
 		{
 			_migrationUser = user;
 			Version version = null;
-			int num;
+			int schemaComparison;
 			try
 			{
 				if (!Version.TryParse(
@@ -358,13 +358,13 @@ namespace Snap.Core.EntityModel
 
 			// Zero means the database is current. A negative result means the database was written
 			// by a newer schema and cannot be opened.
-			num = SnapVersions.PageSetSchemaVersion.CompareTo(version);
-			if (num == 0)
+			schemaComparison = SnapVersions.PageSetSchemaVersion.CompareTo(version);
+			if (schemaComparison == 0)
 			{
 				return;
 			}
 
-			if (num < 0)
+			if (schemaComparison < 0)
 			{
 				throw new PageSetNewerSchemaException(version);
 			}
