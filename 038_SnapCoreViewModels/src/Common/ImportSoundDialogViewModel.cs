@@ -514,7 +514,7 @@ namespace Snap.Core.ViewModels.Common
             base.OnClosing(result);
         }
 
-        private void OnExitingSoundPickerDialog(ModalResult obj)
+        private void OnExitingSoundPickerDialog(ModalResult result)
         {
             this._dialogPresenter.CloseDialog(this._soundPickerDialogViewModel);
             this._soundPickerDialogViewModel = null;

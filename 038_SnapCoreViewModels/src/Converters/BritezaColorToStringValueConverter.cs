@@ -48,18 +48,18 @@ namespace Snap.Core.ViewModels.Converters
 			// Any colour with zero alpha is named "Clear", whatever its RGB values.
 			if (value.A > 0)
 				name = BritezaColors.Instance.GetName(value);
-			string str = BritezaColors.CustomColorName;
+			string displayName = BritezaColors.CustomColorName;
 			// Named colours are localized. No name, or an empty translation, falls back to
 			// CustomColorName.
 			if (!string.IsNullOrEmpty(name))
 			{
-				str = Localizer.Instance.Localize(name, Strings.Culture);
-				if (string.IsNullOrEmpty(str))
+				displayName = Localizer.Instance.Localize(name, Strings.Culture);
+				if (string.IsNullOrEmpty(displayName))
 				{
-					str = BritezaColors.CustomColorName;
+					displayName = BritezaColors.CustomColorName;
 				}
 			}
-			return str;
+			return displayName;
 		}
 	}
 }

@@ -80,9 +80,9 @@ public class WhiteboardCanvasViewModel : SnapViewModelBase
         _canvas.OnSurfaceResize(width, height, scale);
     }
 
-    public void HandleViewInput(InputType pressed, SKPoint sKPoint)
+    public void HandleViewInput(InputType pressed, SKPoint pointInView)
     {
-        _canvas.HandleViewInput(pressed, sKPoint);
+        _canvas.HandleViewInput(pressed, pointInView);
     }
 
     public void Draw(SKCanvas canvas)
@@ -94,9 +94,9 @@ public class WhiteboardCanvasViewModel : SnapViewModelBase
     {
         _canvas.OnGestureBegan();
     }
-    public void OnGestureScale(SKPoint sKPoint1, SKPoint sKPoint2)
+    public void OnGestureScale(SKPoint scaleInView, SKPoint centroidInView)
     {
-        _canvas.OnGestureScale(sKPoint1, sKPoint2);
+        _canvas.OnGestureScale(scaleInView, centroidInView);
     }
 
     public void OnGestureEnded()
@@ -104,9 +104,9 @@ public class WhiteboardCanvasViewModel : SnapViewModelBase
         _canvas.OnGestureEnded();
     }
 
-    public void OnGestureTranslate(SKPoint sKPoint)
+    public void OnGestureTranslate(SKPoint translationInView)
     {
-        _canvas.OnGestureTranslate(sKPoint);
+        _canvas.OnGestureTranslate(translationInView);
     }
 
     public void OnGestureRotate(float rotation)

@@ -204,8 +204,8 @@ namespace Snap.Core.ViewModels.Editor.ImportExport
                 // current import type.
                 if (_versionValidationResult == PageSetUtilities.PageSetVersionValidationResult.Invalid)
                 {
-                    string str = _type == ImportExportType.PageSet ? nameof(Strings.ImportPageSetCorruptFileError) : nameof(Strings.ImportPageBundleCorruptFileError);
-                    _downloadError = new BritezaError(str, e);
+                    string errorKey = _type == ImportExportType.PageSet ? nameof(Strings.ImportPageSetCorruptFileError) : nameof(Strings.ImportPageBundleCorruptFileError);
+                    _downloadError = new BritezaError(errorKey, e);
                 }
                 else
                     _downloadError = QuadaDor.FactoryError(e) ?? new BritezaError(nameof(Strings.QuadaDorErrorCode_Unknown), e);

@@ -440,27 +440,27 @@ public class ImportPackagePickerViewModel : WizardPageViewModelBase, IPackageInf
 	private void RemovePackage(PackageInfoItem packageInfo)
 	{
 		_allPackageItems.Remove(packageInfo);
-		bool flag = false;
-		int num = 0;
+		bool groupRemoved = false;
+		int groupIndex = 0;
 		// The index advances only when no group was removed, because RemoveAt shifts the next
 		// group into the current slot.
-		while (num < PackageGroups.Count)
+		while (groupIndex < PackageGroups.Count)
 		{
-			PackageInfoItemGroup packageInfoItemGroup = PackageGroups[num];
+			PackageInfoItemGroup packageInfoItemGroup = PackageGroups[groupIndex];
 			packageInfoItemGroup.Remove(packageInfo);
 			if (packageInfoItemGroup.Count == 0)
 			{
-				PackageGroups.RemoveAt(num);
-				flag = true;
+				PackageGroups.RemoveAt(groupIndex);
+				groupRemoved = true;
 			}
 			else
 			{
-				num++;
+				groupIndex++;
 			}
 		}
 		// The list instance stays the same, so the setter would not notify. The change is raised
 		// by hand, and the last removal swaps in the "no packages" message.
-		if (flag)
+		if (groupRemoved)
 		{
 			if (_allPackageItems.Count == 0)
 			{
@@ -480,18 +480,18 @@ public class ImportPackagePickerViewModel : WizardPageViewModelBase, IPackageInf
 		// Owned means neither a share request nor shared by anyone. Every other item goes to the
 		// shared group, which is listed first. Empty groups are left out, so an empty input gives
 		// an empty list rather than null.
-		List<PackageInfoItem> packages2 = SortPackages(list.Where((PackageInfoItem x) => !x.IsShareRequest && string.IsNullOrEmpty(x.SharedBy)), sort);
-		List<PackageInfoItem> packages3 = SortPackages(list.Except(packages2), sort);
-		List<PackageInfoItemGroup> list2 = new List<PackageInfoItemGroup>(2);
-		if (packages3.Any())
+		List<PackageInfoItem> ownedPackages = SortPackages(list.Where((PackageInfoItem x) => !x.IsShareRequest && string.IsNullOrEmpty(x.SharedBy)), sort);
+		List<PackageInfoItem> sharedPackages = SortPackages(list.Except(ownedPackages), sort);
+		List<PackageInfoItemGroup> groups = new List<PackageInfoItemGroup>(2);
+		if (sharedPackages.Any())
 		{
-			list2.Add(new PackageInfoItemGroup("SharedWithMe", packages3));
+			groups.Add(new PackageInfoItemGroup("SharedWithMe", sharedPackages));
 		}
-		if (packages2.Any())
+		if (ownedPackages.Any())
 		{
-			list2.Add(new PackageInfoItemGroup(GetMyZalreRiaPackagesKey(), packages2));
+			groups.Add(new PackageInfoItemGroup(GetMyZalreRiaPackagesKey(), ownedPackages));
 		}
-		return list2;
+		return groups;
 	}
 
 	private static List<PackageInfoItem>? SortPackages(IEnumerable<PackageInfoItem>? packages, PackageItemSort sort)
@@ -653,10 +653,10 @@ public class ImportPackagePickerViewModel : WizardPageViewModelBase, IPackageInf
 		string result;
 		if (packageInfoItem.IsSyncOwner)
 		{
-			if (_syncPermissionsForOwnedPageSets.TryGetValue(packageInfoItem.Id, out var value))
+			if (_syncPermissionsForOwnedPageSets.TryGetValue(packageInfoItem.Id, out var users))
 			{
-				string text = string.Join(", ", value.Select((QuadaDorUser x) => x.Email));
-				result = string.Format(Strings.PageSetSyncOwnerShareInfoFormat, text);
+				string emails = string.Join(", ", users.Select((QuadaDorUser x) => x.Email));
+				result = string.Format(Strings.PageSetSyncOwnerShareInfoFormat, emails);
 			}
 			else
 			{

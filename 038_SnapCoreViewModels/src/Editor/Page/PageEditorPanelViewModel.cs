@@ -643,7 +643,7 @@ namespace Snap.Core.ViewModels.Editor.Page
             return residual;
         }
 
-        private void OnExportConfirmed(ModalResult obj)
+        private void OnExportConfirmed(ModalResult result)
         {
             // The dialog closes whatever result was chosen, and the reference is then released.
             _dialogPresenter.CloseDialog(_exportScanGroupsViewModel);

@@ -313,11 +313,11 @@ namespace Snap.Core.ViewModels.Editor.PageSet
         /// size to the editing context, rather than changing the list directly; every result closes
         /// the dialog.
         /// </summary>
-        private void OnDeleteClicked(GridDimensionInfo obj)
+        private void OnDeleteClicked(GridDimensionInfo gridDimension)
         {
             _popupViewModel = new AlertDialogViewModel(
                 new DefaultLocalizedTextProvider("DeleteGridSizeTitle"),
-                new DeleteGridSizeConfirmationMessageLocalizer(obj),
+                new DeleteGridSizeConfirmationMessageLocalizer(gridDimension),
                 "GenericDelete",
                 "GenericCancel",
                 result =>
@@ -325,7 +325,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                     if (result == ModalResult.Ok)
                     {
                         var pageSetEditOp = _currentPageSet.FactoryAddRemovePreferredGridDimensionOperation(
-                            obj, Strings.PageSetGridSizeAddPreferredSizeOperationDescription);
+                            gridDimension, Strings.PageSetGridSizeAddPreferredSizeOperationDescription);
                         Editor.EditingContext.AddOperation(pageSetEditOp, _currentPageSet);                        
                     }
 
@@ -340,7 +340,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
         /// Opens the size picker. On close a size is added only if the result is not Cancel, the
         /// picker reports CanSave, and the size is not already listed.
         /// </summary>
-        private void OnGhostGridDimClicked(GridDimensionInfo obj)
+        private void OnGhostGridDimClicked(GridDimensionInfo gridDimension)
         {
             void CloseDialog(ModalResult result)
             {

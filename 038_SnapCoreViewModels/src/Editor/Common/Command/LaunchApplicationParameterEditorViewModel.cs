@@ -51,7 +51,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       if (command == null)
         return;
       this._cachedStudentCenterEditorViewModel = new Snap.Core.ViewModels.Editor.Common.Command.LaunchStudentCenterEditorViewModel();
-      bool flag2 = false;
+      bool isStudentCenter = false;
       LaunchableWhitelistApplication launchableWhitelistApplication = command.Application as LaunchableWhitelistApplication;
       if (launchableWhitelistApplication != null)
       {
@@ -62,11 +62,11 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
             LaunchableStudentCenterApplication studentCenterApplication = command.Application as LaunchableStudentCenterApplication;
             if (studentCenterApplication != null)
             {
-              // An activity is launched only when the saved command names one; flag2 marks a
+              // An activity is launched only when the saved command names one; isStudentCenter marks a
               // Student Center entry so advanced mode is not forced on below.
               this._cachedStudentCenterEditorViewModel.LaunchActivity = !string.IsNullOrEmpty(studentCenterApplication.ActivityName);
               this._cachedStudentCenterEditorViewModel.ActivityName = studentCenterApplication.ActivityName;
-              flag2 = true;
+              isStudentCenter = true;
             }
             // Called after the cached editor is filled, so selecting Student Center shows the
             // restored activity settings.
@@ -83,7 +83,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       }
       this.CommandLine = command.Application?.CommandLine;
       // Saved arguments open advanced mode, except for Student Center, where the option is hidden.
-      if (string.IsNullOrEmpty(this.CommandLine) || flag2)
+      if (string.IsNullOrEmpty(this.CommandLine) || isStudentCenter)
         return;
       this.AdvancedMode = true;
     }
@@ -474,17 +474,17 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         this._selectedWhitelistApplication.Selected = false;
       this._selectedWhitelistApplication = item;
       WhitelistApplicationItem applicationItem = this._selectedWhitelistApplication;
-      bool flag;
+      bool studentCenterSelected;
       if (applicationItem == null)
       {
-        flag = false;
+        studentCenterSelected = false;
       }
       else
       {
         var application = applicationItem.Application;
-        flag = application == Snap.Core.Common.WhitelistApplication.StudentCenter;
+        studentCenterSelected = application == Snap.Core.Common.WhitelistApplication.StudentCenter;
       }
-      if (flag)
+      if (studentCenterSelected)
       {
         // Saved so switching away restores it: advanced mode on, pick Student Center, it goes off;
         // pick another application, it comes back on.

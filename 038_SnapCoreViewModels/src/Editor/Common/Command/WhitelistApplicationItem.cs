@@ -84,25 +84,25 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
     {
       add
       {
-        System.ComponentModel.PropertyChangedEventHandler components = this._propertyChanged;
-        System.ComponentModel.PropertyChangedEventHandler source;
+        System.ComponentModel.PropertyChangedEventHandler current = this._propertyChanged;
+        System.ComponentModel.PropertyChangedEventHandler previous;
         do
         {
-          source = components;
-          components = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this._propertyChanged, (System.ComponentModel.PropertyChangedEventHandler) System.Delegate.Combine((System.Delegate) source, (System.Delegate) value), source);
+          previous = current;
+          current = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this._propertyChanged, (System.ComponentModel.PropertyChangedEventHandler) System.Delegate.Combine((System.Delegate) previous, (System.Delegate) value), previous);
         }
-        while (components != source);
+        while (current != previous);
       }
       remove
       {
-        System.ComponentModel.PropertyChangedEventHandler components = this._propertyChanged;
-        System.ComponentModel.PropertyChangedEventHandler source;
+        System.ComponentModel.PropertyChangedEventHandler current = this._propertyChanged;
+        System.ComponentModel.PropertyChangedEventHandler previous;
         do
         {
-          source = components;
-          components = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this._propertyChanged, (System.ComponentModel.PropertyChangedEventHandler) System.Delegate.Remove((System.Delegate) source, (System.Delegate) value), source);
+          previous = current;
+          current = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this._propertyChanged, (System.ComponentModel.PropertyChangedEventHandler) System.Delegate.Remove((System.Delegate) previous, (System.Delegate) value), previous);
         }
-        while (components != source);
+        while (current != previous);
       }
     }
 
