@@ -299,7 +299,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         {
             // The converter returns the display name as an object; the cast to string assumes it
             // always does for an AccessMethodType.
-            return (string)converter.Convert(accessMethod, null, ValueConverterOption.Name, (CultureInfo)null);
+            return (string)converter.Convert(accessMethod, null, ValueConverterOption.Name, null);
         }
 
         /// <summary>

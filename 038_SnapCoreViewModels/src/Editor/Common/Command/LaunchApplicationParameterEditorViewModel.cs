@@ -79,7 +79,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       {
         LaunchableCustomApplication item = command.Application as LaunchableCustomApplication;
         if (item != null)
-          this.CustomUri = new Uri(Uri.UnescapeDataString(((LaunchableApplication) item).Uri.AbsolutePath));
+          this.CustomUri = new Uri(Uri.UnescapeDataString(item.Uri.AbsolutePath));
       }
       this.CommandLine = command.Application?.CommandLine;
       // Saved arguments open advanced mode, except for Student Center, where the option is hidden.
@@ -108,13 +108,13 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         {
           // SetSelectedWhitelistApplication returns early on null, so it does not set CustomUri
           // back and cause a loop.
-          this.SetSelectedWhitelistApplication((WhitelistApplicationItem) null);
+          this.SetSelectedWhitelistApplication(null);
           this.CustomApplicationName = System.IO.Path.GetFileName(this._customUri.LocalPath);
           this._showCustomUriError = false;
           this.UpdateErrorLabel();
         }
         else
-          this.CustomApplicationName = (string) null;
+          this.CustomApplicationName = null;
         return;
       }
     }
@@ -377,20 +377,20 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
     {
       get
       {
-        LaunchableApplication launchableApplication = (LaunchableApplication) null;
+        LaunchableApplication launchableApplication = null;
         if (this._selectedWhitelistApplication != null)
         {
           if (this._selectedWhitelistApplication.Application == Snap.Core.Common.WhitelistApplication.StudentCenter)
-            launchableApplication = (LaunchableApplication) new LaunchableStudentCenterApplication(this._cachedStudentCenterEditorViewModel.ActivityName, (string) null);
+            launchableApplication = new LaunchableStudentCenterApplication(this._cachedStudentCenterEditorViewModel.ActivityName, null);
           else if (this._selectedWhitelistApplication.Application == Snap.Core.Common.WhitelistApplication.Boardmaker7StudentCenter)
-            launchableApplication = (LaunchableApplication) new LaunchableBoardmaker7StudentCenterApplication();
+            launchableApplication = new LaunchableBoardmaker7StudentCenterApplication();
           else if (this._selectedWhitelistApplication.Application == Snap.Core.Common.WhitelistApplication.Shortcuts)
-            launchableApplication = (LaunchableApplication) new LaunchableShortcutsApplication(this.CommandLine);
+            launchableApplication = new LaunchableShortcutsApplication(this.CommandLine);
           else
-            launchableApplication = (LaunchableApplication) new LaunchableWhitelistApplication(this._selectedWhitelistApplication.Application, this.CommandLine);
+            launchableApplication = new LaunchableWhitelistApplication(this._selectedWhitelistApplication.Application, this.CommandLine);
         }
         else if (this._customUri != null && this._customUri.IsFile)
-          launchableApplication = (LaunchableApplication) new LaunchableCustomApplication(this._customUri, this.CommandLine, false);
+          launchableApplication = new LaunchableCustomApplication(this._customUri, this.CommandLine, false);
         return new Snap.Core.Commands.LaunchApplication {
           Application = launchableApplication
         };
@@ -416,7 +416,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
     public void Dispose()
     {
       this.Dispose(true);
-      System.GC.SuppressFinalize((object) this);
+      System.GC.SuppressFinalize(this);
     }
 
     private void Dispose(bool disposing)
@@ -436,8 +436,8 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       // Order matters: clearing the selection runs SetSelectedWhitelistApplication(null), which
       // shows the advanced option and may restore advanced mode, so the two lines that hide and
       // turn it off must come after.
-      this.SelectedWhitelistApplication = (WhitelistApplicationItem) null;
-      this.CustomUri = (Uri) null;
+      this.SelectedWhitelistApplication = null;
+      this.CustomUri = null;
       this.ShowAdvancedModeOption = false;
       this.AdvancedMode = false;
       this._showCustomUriError = true;
@@ -497,7 +497,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       }
       else
       {
-        this.LaunchStudentCenterEditorViewModel = (Snap.Core.ViewModels.Editor.Common.Command.LaunchStudentCenterEditorViewModel) null;
+        this.LaunchStudentCenterEditorViewModel = null;
         this.ShowAdvancedModeOption = true;
         bool? prevAdvancedMode = this._prevAdvancedMode;
         if (prevAdvancedMode.HasValue)
@@ -512,7 +512,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       this._selectedWhitelistApplication.Selected = true;
       // Choosing an approved application drops any custom file; the CustomUri setter's non-file
       // branch does not call back here.
-      this.CustomUri = (Uri) null;
+      this.CustomUri = null;
       this._showCustomUriError = false;
       this.UpdateErrorLabel();
     }
@@ -520,7 +520,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
     private void UpdateErrorLabel()
     {
       // Null when no error is flagged, so the view shows nothing.
-      string str = this._showCustomUriError ? Snap.Core.Locale.Strings.LaunchApplication_FileTypeNotSupported : (string) null;
+      string str = this._showCustomUriError ? Snap.Core.Locale.Strings.LaunchApplication_FileTypeNotSupported : null;
       this.ErrorLabel = str;
     }
   }

@@ -89,7 +89,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         do
         {
           previous = current;
-          current = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this._propertyChanged, (System.ComponentModel.PropertyChangedEventHandler) System.Delegate.Combine((System.Delegate) previous, (System.Delegate) value), previous);
+          current = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this._propertyChanged, (System.ComponentModel.PropertyChangedEventHandler) System.Delegate.Combine(previous, value), previous);
         }
         while (current != previous);
       }
@@ -100,7 +100,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         do
         {
           previous = current;
-          current = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this._propertyChanged, (System.ComponentModel.PropertyChangedEventHandler) System.Delegate.Remove((System.Delegate) previous, (System.Delegate) value), previous);
+          current = System.Threading.Interlocked.CompareExchange<System.ComponentModel.PropertyChangedEventHandler>(ref this._propertyChanged, (System.ComponentModel.PropertyChangedEventHandler) System.Delegate.Remove(previous, value), previous);
         }
         while (current != previous);
       }
@@ -113,7 +113,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       System.ComponentModel.PropertyChangedEventHandler propertyChanged = this._propertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, eventArgs);
+      propertyChanged(this, eventArgs);
     }
   }
 }

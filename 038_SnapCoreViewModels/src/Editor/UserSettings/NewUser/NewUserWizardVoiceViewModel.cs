@@ -627,13 +627,13 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
 
         private static IEnumerable<Enum> GetAvailableVoiceGenders()
         {
-            return Enum.GetValues(typeof(VoiceGender)).Cast<Enum>().Where(x => (VoiceGender)(object)x != VoiceGender.Unknown);
+            return Enum.GetValues(typeof(VoiceGender)).Cast<Enum>().Where(x => (VoiceGender)x != VoiceGender.Unknown);
         }
 
         private static IEnumerable<Enum> GetAvailableVoiceAges()
         {
             // Any is represented by the show-all button. Child is never offered as an age choice.
-            return Enum.GetValues(typeof(VoiceAge)).Cast<Enum>().Where(x => (VoiceAge)(object)x != VoiceAge.Unknown && (VoiceAge)(object)x != VoiceAge.Child);
+            return Enum.GetValues(typeof(VoiceAge)).Cast<Enum>().Where(x => (VoiceAge)x != VoiceAge.Unknown && (VoiceAge)x != VoiceAge.Child);
         }
         #endregion
     }
