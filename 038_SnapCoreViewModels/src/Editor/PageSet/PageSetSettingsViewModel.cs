@@ -545,8 +545,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                 // With no culture given, the app's current string culture is used.
                 culture = culture ?? Strings.Culture;
                 var format = Localizer.Instance.Localize("UsersPageSetFormat", culture);
-                var returnValue = string.Format(format, _user.FriendlyName);
-                return returnValue;
+                return string.Format(format, _user.FriendlyName);
             }
         }
     }

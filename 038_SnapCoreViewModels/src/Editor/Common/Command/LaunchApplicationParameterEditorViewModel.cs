@@ -425,10 +425,9 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
         return;
       // Only the cached editor is disposed; LaunchStudentCenterEditorViewModel only ever points at
       // that same instance or null.
-      Snap.Core.ViewModels.Editor.Common.Command.LaunchStudentCenterEditorViewModel centerEditorViewModel = this._cachedStudentCenterEditorViewModel;
-      if (centerEditorViewModel == null)
+      if (this._cachedStudentCenterEditorViewModel == null)
         return;
-      centerEditorViewModel.Dispose();
+      this._cachedStudentCenterEditorViewModel.Dispose();
     }
 
     public void SetCustomUriInvalidError()
@@ -457,10 +456,9 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       // Re-reads the error text so a shown error follows the culture.
       this.UpdateErrorLabel();
       this.WhitelistViewModel.Localize();
-      Snap.Core.ViewModels.Editor.Common.Command.LaunchStudentCenterEditorViewModel centerEditorViewModel = this._cachedStudentCenterEditorViewModel;
-      if (centerEditorViewModel == null)
+      if (this._cachedStudentCenterEditorViewModel == null)
         return;
-      centerEditorViewModel.TryLocalize();
+      this._cachedStudentCenterEditorViewModel.TryLocalize();
     }
 
     /// <summary>
@@ -473,16 +471,14 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       if (this._selectedWhitelistApplication != null)
         this._selectedWhitelistApplication.Selected = false;
       this._selectedWhitelistApplication = item;
-      WhitelistApplicationItem applicationItem = this._selectedWhitelistApplication;
       bool studentCenterSelected;
-      if (applicationItem == null)
+      if (this._selectedWhitelistApplication == null)
       {
         studentCenterSelected = false;
       }
       else
       {
-        var application = applicationItem.Application;
-        studentCenterSelected = application == Snap.Core.Common.WhitelistApplication.StudentCenter;
+        studentCenterSelected = this._selectedWhitelistApplication.Application == Snap.Core.Common.WhitelistApplication.StudentCenter;
       }
       if (studentCenterSelected)
       {
@@ -499,8 +495,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       {
         this.LaunchStudentCenterEditorViewModel = null;
         this.ShowAdvancedModeOption = true;
-        bool? prevAdvancedMode = this._prevAdvancedMode;
-        if (prevAdvancedMode.HasValue)
+        if (this._prevAdvancedMode.HasValue)
           this.AdvancedMode = this._prevAdvancedMode.Value;
         // Cleared so the saved value is restored only once.
         this._prevAdvancedMode = new bool?();
@@ -520,8 +515,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
     private void UpdateErrorLabel()
     {
       // Null when no error is flagged, so the view shows nothing.
-      string str = this._showCustomUriError ? Snap.Core.Locale.Strings.LaunchApplication_FileTypeNotSupported : null;
-      this.ErrorLabel = str;
+      this.ErrorLabel = this._showCustomUriError ? Snap.Core.Locale.Strings.LaunchApplication_FileTypeNotSupported : null;
     }
   }
 }

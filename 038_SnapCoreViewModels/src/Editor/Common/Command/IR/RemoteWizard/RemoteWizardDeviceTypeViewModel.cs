@@ -43,8 +43,7 @@ namespace Snap.Core.ViewModels.Editor.Common.Command.IR.RemoteWizard
         {
             // Enum.GetValues needs an enum type and throws ArgumentException for any other type.
             // Sort then orders the values by their underlying numbers.
-            var array = Enum.GetValues(typeof(IDeviceType));
-            DeviceTypes = array.Cast<IDeviceType>().ToList();
+            DeviceTypes = Enum.GetValues(typeof(IDeviceType)).Cast<IDeviceType>().ToList();
             DeviceTypes.Sort();
         }
     }
