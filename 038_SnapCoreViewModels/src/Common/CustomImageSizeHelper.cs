@@ -12,8 +12,8 @@ namespace Snap.Core.ViewModels.Common
 {
     public static class CustomImageSizeHelper
     {
-        public static readonly BritezaSize MaxCustomImageSize = new BritezaSize(2048, 2048);
-        public static readonly BritezaSize MinCustomImageSize = new BritezaSize(256, 256);
+        public static readonly BritezaSize MaxCustomImageSize = new BritezaSize(MAX_IMAGE_WIDTH, MAX_IMAGE_HEIGHT);
+        public static readonly BritezaSize MinCustomImageSize = new BritezaSize(MIN_IMAGE_WIDTH, MIN_IMAGE_HEIGHT);
 
         private const int MAX_IMAGE_WIDTH = 2048;
         private const int MAX_IMAGE_HEIGHT = 2048;
@@ -45,7 +45,7 @@ namespace Snap.Core.ViewModels.Common
                 }
                 else if (displaySize.Width >= MAX_IMAGE_WIDTH)  //Setting imageWidth to 2048 if the Layout size is at least 2048
                 {
-                    imageWidth = 2048;
+                    imageWidth = MAX_IMAGE_WIDTH;
                 }
 
                 if (displaySize.Height < MAX_IMAGE_HEIGHT && displaySize.Height > MIN_IMAGE_HEIGHT)
@@ -56,7 +56,7 @@ namespace Snap.Core.ViewModels.Common
                 }
                 else if (displaySize.Height >= MAX_IMAGE_HEIGHT) //Setting imageHeight to 2048 if the Layout size is at least 2048
                 {
-                    imageHeight = 2048;
+                    imageHeight = MAX_IMAGE_HEIGHT;
                 }
             }
             else
