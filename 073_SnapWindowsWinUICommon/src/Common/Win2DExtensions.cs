@@ -78,13 +78,13 @@ public static class Win2DExtensions
             if (isMetafile)
             {
                 // The size is derived from the available size and the metafile's source bounds.
-                var size2 = new BritezaSize(width, height).CalcAspectSize(metafile.SourceBounds.ToBritezaRect().Size);
-                // The metafile is drawn at twice size2 and then reduced with cubic filtering, e.g.
-                // a size2 of 100x50 renders at 200x100. Only the second target is returned. The
-                // first is disposed.
-                var num1 = size2.Width * 2f;
-                var num2 = size2.Height * 2f;
-                using var canvasRenderTarget1 = new CanvasRenderTarget(resourceCreator, num1, num2, dpi,
+                var fittedSize = new BritezaSize(width, height).CalcAspectSize(metafile.SourceBounds.ToBritezaRect().Size);
+                // The metafile is drawn at twice fittedSize and then reduced with cubic filtering,
+                // e.g. a fittedSize of 100x50 renders at 200x100. Only the second target is
+                // returned. The first is disposed.
+                var scaledWidth = fittedSize.Width * 2f;
+                var scaledHeight = fittedSize.Height * 2f;
+                using var canvasRenderTarget1 = new CanvasRenderTarget(resourceCreator, scaledWidth, scaledHeight, dpi,
                     DirectXPixelFormat.B8G8R8A8UIntNormalized, CanvasAlphaMode.Premultiplied);
                 using (var drawingSession = canvasRenderTarget1.CreateDrawingSession())
                 {
@@ -92,7 +92,7 @@ public static class Win2DExtensions
                     CanvasMetafileDrawingSession.DrawMetafile(drawingSession, metafile, canvasRenderTarget1.Bounds);
                 }
 
-                var canvasRenderTarget2 = new CanvasRenderTarget(resourceCreator, size2.Width, size2.Height, dpi,
+                var canvasRenderTarget2 = new CanvasRenderTarget(resourceCreator, fittedSize.Width, fittedSize.Height, dpi,
                     DirectXPixelFormat.B8G8R8A8UIntNormalized, CanvasAlphaMode.Premultiplied);
                 using (var drawingSession = canvasRenderTarget2.CreateDrawingSession())
                 {
@@ -140,17 +140,17 @@ public static class Win2DExtensions
         memoryStream.Seek(0, SeekOrigin.Begin);
         if (isMetafile)
         {
-            var size2 = new BritezaSize(width, height).CalcAspectSize(metafile.SourceBounds.ToBritezaRect().Size);
-            // This result is not reduced, so the caller receives MetafileScaleFactor times size2,
-            // e.g. a size2 of 80x60 gives a 160x120 target.
-            var num1 = size2.Width * MetafileScaleFactor;
-            var num2 = size2.Height * MetafileScaleFactor;
-            var canvasRenderTarget = new CanvasRenderTarget(canvasDevice, num1, num2, dpi,
+            var fittedSize = new BritezaSize(width, height).CalcAspectSize(metafile.SourceBounds.ToBritezaRect().Size);
+            // This result is not reduced, so the caller receives MetafileScaleFactor times
+            // fittedSize, e.g. a fittedSize of 80x60 gives a 160x120 target.
+            var scaledWidth = fittedSize.Width * MetafileScaleFactor;
+            var scaledHeight = fittedSize.Height * MetafileScaleFactor;
+            var canvasRenderTarget = new CanvasRenderTarget(canvasDevice, scaledWidth, scaledHeight, dpi,
                 DirectXPixelFormat.B8G8R8A8UIntNormalized, CanvasAlphaMode.Premultiplied);
             using (var drawingSession = canvasRenderTarget.CreateDrawingSession())
             {
                 drawingSession.Clear(Colors.Transparent);
-                CanvasMetafileDrawingSession.DrawMetafile(drawingSession, metafile, new Rect(0.0f, 0.0f, num1, num2));
+                CanvasMetafileDrawingSession.DrawMetafile(drawingSession, metafile, new Rect(0.0f, 0.0f, scaledWidth, scaledHeight));
             }
 
             return canvasRenderTarget;

@@ -100,12 +100,12 @@ namespace Snap.Windows.WinUI.Common.EyeTracking
 							return false;
 
 						foreach (var subKeyName in registryKey.GetSubKeyNames())
-							using (var registryKey2 = registryKey.OpenSubKey(subKeyName))
+							using (var subKey = registryKey.OpenSubKey(subKeyName))
 							{
 								// Uninstall entries without a DisplayName are skipped.
-								if (registryKey2?.GetValue("DisplayName") != null)
+								if (subKey?.GetValue("DisplayName") != null)
 								{
-									var installedApplication = registryKey2.GetValue("DisplayName")?.ToString();
+									var installedApplication = subKey.GetValue("DisplayName")?.ToString();
 
 									if (string.Equals(applicationName, installedApplication, System.StringComparison.OrdinalIgnoreCase))
 										return true;

@@ -131,8 +131,8 @@ public class WinUiPrintHelper
                         ResetPrintPages();
                         // A cancelled token overrides the reported completion, so the callback
                         // gets Cancelled whatever the task reports.
-                        var task = _cancellationToken.IsCancellationRequested ? PrintingState.Canceled : ToPrintingState(args.Completion);
-                        _printCallback.OnPrintingStateChanged(task);
+                        var state = _cancellationToken.IsCancellationRequested ? PrintingState.Canceled : ToPrintingState(args.Completion);
+                        _printCallback.OnPrintingStateChanged(state);
                         if (args.Completion == PrintTaskCompletion.Failed)
                             _logger?.LogWarning("Print task failed");
                      });   

@@ -137,8 +137,8 @@ public class WinUiFontService : IFontService
         foreach (var fullPath in fonts)
         {
             var fileName = System.IO.Path.GetFileName(fullPath);
-            var fonts2 = new CanvasFontSet(new Uri("ms-appx:///Assets/Data/Fonts/" + fileName));
-            foreach (var family in fonts2.GetPropertyValues(CanvasFontPropertyIdentifier.FamilyName, languageCulture))
+            var fontSet = new CanvasFontSet(new Uri("ms-appx:///Assets/Data/Fonts/" + fileName));
+            foreach (var family in fontSet.GetPropertyValues(CanvasFontPropertyIdentifier.FamilyName, languageCulture))
             {
                 // A file with several families adds one entry per family; a family found in more
                 // than one file maps to the last file enumerated.

@@ -95,9 +95,9 @@ public class WinUiTheVoiceKeeperEngine : ITheVoiceKeeperEngine
                 return null;
             }
 
-            using var softwareInfoFileReader2 = File.OpenText(jsonFile);
+            using var metadataFileReader = File.OpenText(jsonFile);
             // Names match case-insensitively, so "locale", "Locale" and "LOCALE" all fill Locale.
-            Metadata metadata = JsonSerializer.Deserialize<Metadata>(softwareInfoFileReader2.ReadToEnd(), new JsonSerializerOptions
+            Metadata metadata = JsonSerializer.Deserialize<Metadata>(metadataFileReader.ReadToEnd(), new JsonSerializerOptions
             {
                 PropertyNameCaseInsensitive = true
             });

@@ -160,11 +160,11 @@ public class MessageBarGhostButtonView : GhostButtonViewBase<MessageBarGhostButt
             // The view is being shown from the perspective of the board view.
             // Convert it to the GridView's coordinate system.
             var src = new global::Windows.Foundation.Point(Bounds.Width / 2, Bounds.Height / 2);
-            var src2 = GridView.MapPoint(Parent, src);
+            var srcInGridView = GridView.MapPoint(Parent, src);
 
             // The menu opens at the centre of the button. For bounds of 200 by 100, that is (100,
             // 50) before mapping.
-            _messageBarButtonChooserView.ShowAt(GridView, src2);
+            _messageBarButtonChooserView.ShowAt(GridView, srcInGridView);
         }
     }
 

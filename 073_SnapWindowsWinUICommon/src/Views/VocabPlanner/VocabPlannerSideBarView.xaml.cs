@@ -36,10 +36,10 @@ public sealed partial class VocabPlannerSideBarView : global::Microsoft.UI.Xaml.
         Point position = e.GetCurrentPoint(this).Position;
         // Walks children last to first, so the topmost-drawn one is checked first; the first hit
         // ends the search.
-        for (int num = global::Microsoft.UI.Xaml.Media.VisualTreeHelper.GetChildrenCount(this) - 1; num >= 0; num--)
+        for (int childIndex = global::Microsoft.UI.Xaml.Media.VisualTreeHelper.GetChildrenCount(this) - 1; childIndex >= 0; childIndex--)
         {
             // Both images set IsHitTestVisible to False, so only the two buttons can count as hit.
-            if (global::Microsoft.UI.Xaml.Media.VisualTreeHelper.GetChild(this, num) is FrameworkElement { IsHitTestVisible: true } frameworkElement && frameworkElement.Visibility != global::Microsoft.UI.Xaml.Visibility.Collapsed)
+            if (global::Microsoft.UI.Xaml.Media.VisualTreeHelper.GetChild(this, childIndex) is FrameworkElement { IsHitTestVisible: true } frameworkElement && frameworkElement.Visibility != global::Microsoft.UI.Xaml.Visibility.Collapsed)
             {
                 // Maps the point into the child's own space; a point on its edge counts as inside.
                 Point point = TransformToVisual(frameworkElement).TransformPoint(position);

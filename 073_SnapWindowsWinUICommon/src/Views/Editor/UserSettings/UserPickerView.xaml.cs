@@ -201,14 +201,14 @@ public sealed partial class UserPickerView : EditorPage
         if (UserPickerList.Items == null)
             return null;
         // Returns null when the user is not in the list or its row is not realized.
-        var num = UserPickerList.Items.ToList().FindIndex(item =>
+        var index = UserPickerList.Items.ToList().FindIndex(item =>
         {
             var pickerItemInfo = item as UserPickerItemInfo;
             return pickerItemInfo != null && pickerItemInfo.User.Equals(user);
         });
-        if (num < 0)
+        if (index < 0)
             return null;
-        return UserPickerList.ContainerFromIndex(num) as ListViewItem;
+        return UserPickerList.ContainerFromIndex(index) as ListViewItem;
     }
 
     /// <summary>
