@@ -39,6 +39,6 @@ public class WinUiClipboard : IClipboard
         }
         // A clipboard holding no text, for example only an image, yields a completed task with
         // null rather than an exception.
-        return Task.FromResult<string>((string)null);            
+        return Task.FromResult<string>(null);            
     }
 }

@@ -65,7 +65,7 @@ public class SmartSymControl : DataContextControl, IFrameView, ISmartSymLayoutPr
 
     public static readonly DependencyProperty FontKeyProperty =
         DependencyPropertyHelper
-            .CreateDependencyProperty(nameof(FontKey), defaultValue: (object)"Cambridge",
+            .CreateDependencyProperty(nameof(FontKey), defaultValue: "Cambridge",
                 (SmartSymControl smartSymControl, DependencyPropertyChangedEventArgs args) =>
                     OnFontKeyChanged(smartSymControl, args));
 
@@ -124,7 +124,7 @@ public class SmartSymControl : DataContextControl, IFrameView, ISmartSymLayoutPr
     }
 
     public static readonly DependencyProperty SpacingProperty =
-        DependencyPropertyHelper.CreateDependencyProperty(nameof(Spacing), (object)(-1.0),
+        DependencyPropertyHelper.CreateDependencyProperty(nameof(Spacing), -1.0,
             (SmartSymControl smartSymControl, DependencyPropertyChangedEventArgs args) =>
                 OnSpacingChanged(smartSymControl, args));
 
@@ -135,7 +135,7 @@ public class SmartSymControl : DataContextControl, IFrameView, ISmartSymLayoutPr
     }
 
     public static readonly DependencyProperty ImageRatioProperty =
-        DependencyPropertyHelper.CreateDependencyProperty(nameof(ImageRatio), (object)0.5,
+        DependencyPropertyHelper.CreateDependencyProperty(nameof(ImageRatio), 0.5,
             (SmartSymControl smartSymControl, DependencyPropertyChangedEventArgs args) =>
                 OnImageRatioChanged(smartSymControl, args));
 

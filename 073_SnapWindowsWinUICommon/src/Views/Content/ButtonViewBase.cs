@@ -220,7 +220,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 
         public sealed override void InitializeBindings()
         {
-            ((AccessibilitySelectableViewModel) (object) ViewModel).DoAccessSelectionSharpen -=
+            ViewModel.DoAccessSelectionSharpen -=
                 OnDoAccessSelectionSharpen;
 
             // Disposing the old context before creating the new one keeps repeated initialization
@@ -232,7 +232,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
                     ViewModel, BaseViewModelBindingDescription);
             
 
-            ((AccessibilitySelectableViewModel) ((object) ViewModel)).DoAccessSelectionSharpen +=
+            ViewModel.DoAccessSelectionSharpen +=
                 OnDoAccessSelectionSharpen;
 
             OnInitializeBindings();
@@ -409,7 +409,7 @@ namespace Snap.Windows.WinUI.Common.Views.Content
         {
             if (views) //Dispose both types of objects if the view is being disposed
             {
-                ((AccessibilitySelectableViewModel) ((object) ViewModel)).DoAccessSelectionSharpen -=
+                ViewModel.DoAccessSelectionSharpen -=
                     OnDoAccessSelectionSharpen;
 
                 _baseViewModelBindingContext?.Dispose();

@@ -21,7 +21,7 @@ public sealed partial class InflectorTypePickerView : EditorPage
 
 	private IInflector _selectedInflector;
 
-	public InflectorTypePickerViewModel ViewModel => (InflectorTypePickerViewModel)(object)base.DataContext;
+	public InflectorTypePickerViewModel ViewModel => (InflectorTypePickerViewModel)base.DataContext;
 
 	public IInflector SelectedInflector
 	{
@@ -42,8 +42,8 @@ public sealed partial class InflectorTypePickerView : EditorPage
 	public InflectorTypePickerView()
 	{
 		InitializeComponent();
-		((Selector)InflectorTypePickerList).SelectionChanged += ListViewSelectionChanged;
-		((ListViewBase)InflectorTypePickerList).ContainerContentChanging += OnContainerContentChanging;
+		InflectorTypePickerList.SelectionChanged += ListViewSelectionChanged;
+		InflectorTypePickerList.ContainerContentChanging += OnContainerContentChanging;
 	}
 
 	static InflectorTypePickerView()
@@ -51,7 +51,7 @@ public sealed partial class InflectorTypePickerView : EditorPage
 		SimpleOneWayBindingDescription<InflectorTypePickerView, InflectorTypePickerViewModel> simpleOneWayBindingDescription = new SimpleOneWayBindingDescription<InflectorTypePickerView, InflectorTypePickerViewModel>();
 		// Value flows one way into SelectedInflector. That binding, not the selection handler,
 		// moves the check mark.
-		simpleOneWayBindingDescription.Add((Expression<Func<InflectorTypePickerView, object>>)((InflectorTypePickerView v) => v.SelectedInflector), (Expression<Func<InflectorTypePickerViewModel, object>>)((InflectorTypePickerViewModel vm) => vm.Value));
+		simpleOneWayBindingDescription.Add((InflectorTypePickerView v) => v.SelectedInflector, (InflectorTypePickerViewModel vm) => vm.Value);
 		BindingDescription = simpleOneWayBindingDescription;
 	}
 
@@ -76,8 +76,8 @@ public sealed partial class InflectorTypePickerView : EditorPage
 	{
 		if (disposing)
 		{
-			((Selector)InflectorTypePickerList).SelectionChanged -= ListViewSelectionChanged;
-			((ListViewBase)InflectorTypePickerList).ContainerContentChanging -= OnContainerContentChanging;
+			InflectorTypePickerList.SelectionChanged -= ListViewSelectionChanged;
+			InflectorTypePickerList.ContainerContentChanging -= OnContainerContentChanging;
 			_bindingContext?.Dispose();
 			_bindingContext = null;
 		}
@@ -86,17 +86,17 @@ public sealed partial class InflectorTypePickerView : EditorPage
 
 	private void ListViewSelectionChanged(object sender, SelectionChangedEventArgs e)
 	{
-		if (!(((Selector)InflectorTypePickerList).SelectedItem is LocalizedInflectorWrapper localizedInflectorWrapper))
+		if (!(InflectorTypePickerList.SelectedItem is LocalizedInflectorWrapper localizedInflectorWrapper))
 		{
 			return;
 		}
-		((PropertyViewModel<IInflector>)(object)ViewModel).Value = localizedInflectorWrapper.Inflector;
+		ViewModel.Value = localizedInflectorWrapper.Inflector;
 		// Storing the choice and then clearing the selection leaves the check icon as the only
 		// marker, and lets the same row be picked again. The deselection raises this handler
 		// again, and the guard above ignores it.
-		if (((ItemsControl)InflectorTypePickerList).ContainerFromItem(localizedInflectorWrapper) is ListViewItem listViewItem)
+		if (InflectorTypePickerList.ContainerFromItem(localizedInflectorWrapper) is ListViewItem listViewItem)
 		{
-			((SelectorItem)listViewItem).IsSelected = false;
+			listViewItem.IsSelected = false;
 		}
 	}
 
@@ -113,19 +113,19 @@ public sealed partial class InflectorTypePickerView : EditorPage
 	private static void SetCheckVisibility(ListViewItem? listViewItem, bool visible)
 	{
 		// The name must match the x:Name of the icon in the item template.
-		if ((listViewItem != null ? DependencyObjectExtensions.FindChild((DependencyObject)listViewItem, "CheckIcon") : null) is SymbolIcon symbolIcon)
+		if ((listViewItem != null ? DependencyObjectExtensions.FindChild(listViewItem, "CheckIcon") : null) is SymbolIcon symbolIcon)
 		{
-			((UIElement)symbolIcon).Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+			symbolIcon.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
 		}
 	}
 
 	private ListViewItem? FindItemByValue(IInflector? inflector)
 	{
-		if (((ItemsControl)InflectorTypePickerList).Items == null)
+		if (InflectorTypePickerList.Items == null)
 		{
 			return null;
 		}
 		// The first item whose Name matches wins.
-		return ((ItemsControl)InflectorTypePickerList).ContainerFromItem((object)((IEnumerable<object>)((ItemsControl)InflectorTypePickerList).Items).FirstOrDefault((Func<object, bool>)((object iw) => ((LocalizedInflectorWrapper)iw)?.Inflector?.Name == inflector?.Name))) as ListViewItem;
+		return InflectorTypePickerList.ContainerFromItem(InflectorTypePickerList.Items.FirstOrDefault((object iw) => ((LocalizedInflectorWrapper)iw)?.Inflector?.Name == inflector?.Name)) as ListViewItem;
 	}
 }
