@@ -151,9 +151,7 @@ public class WinUiTheVoiceKeeperEngine : ITheVoiceKeeperEngine
         {
             // The stream is always empty whatever the text, speed or pitch, so playback receives
             // zero bytes.
-            MemoryStream result = new MemoryStream();
-            
-            return result;
+            return new MemoryStream();
         }
 
         public void StopSynthesize()

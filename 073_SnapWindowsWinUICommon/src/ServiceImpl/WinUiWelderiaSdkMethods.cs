@@ -299,8 +299,7 @@ namespace Snap.Windows.WinUI.Common.ServiceImpl
 
                 // Can return true with data null when no buffer is ready yet. It returns false
                 // after a finish with nothing left, after a forced finish, or after Dispose.
-                bool retValue = _speechData.TryTake(out data, out markers);
-                return retValue;
+                return _speechData.TryTake(out data, out markers);
             }
 
             private void OnAudioBufferReceived(object sender, ITtsAudioBufferEventArgs args)

@@ -488,9 +488,7 @@ public class GhostButtonView :
         using var canvasGeometry = CanvasGeometry.CreatePolygon(
             this.Composition.CanvasDevice,
             [.. points]);
-        var result = canvasGeometry.FillContainsPoint(new((float)position.X, (float)position.Y));
-
-        return result;
+        return canvasGeometry.FillContainsPoint(new((float)position.X, (float)position.Y));
     }
 
     private void PressCorner(bool press) {
