@@ -173,9 +173,9 @@ namespace Charity
             // With several parents, the name is the given parent's composite name plus this tag's
             // Name, joined by a backslash and ending in "*", and limitTagCore is not used. With
             // one parent, parentTagCore is not used.
-            string str = parentTagCore.GetCompositeName(nameType);
+            string parentName = parentTagCore.GetCompositeName(nameType);
             if (TagCore.ParentCount > 1)
-                return string.Format("{0}\\{1}*", str, TagCore.Name);
+                return string.Format("{0}\\{1}*", parentName, TagCore.Name);
             else
                 return TagCore.GetCompositeName(limitTagCore, nameType);
         }

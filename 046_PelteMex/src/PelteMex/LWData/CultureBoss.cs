@@ -518,11 +518,11 @@ namespace PelteMex.LWData
       {
         return null;
       }
-      string[] array = new string[] { "VB", "VBZ", "VBD", "VBN", "VBG", "NN", "NNS", "NNV", "NNSV", "JJ", "JJR", "JJS" };
+      string[] variantTags = new string[] { "VB", "VBZ", "VBD", "VBN", "VBG", "NN", "NNS", "NNV", "NNSV", "JJ", "JJR", "JJS" };
       List<string> list = new List<string>();
-      for (int i = 0; i < array.Length; i++)
+      for (int i = 0; i < variantTags.Length; i++)
       {
-        list.Add(array[i]);
+        list.Add(variantTags[i]);
       }
       return list;
     }

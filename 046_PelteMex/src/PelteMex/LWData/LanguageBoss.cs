@@ -314,11 +314,11 @@ public class LanguageBoss : ISearchable
 		foreach (string bit in bits) {
 			bool flagExists = System.Text.RegularExpressions.Regex.IsMatch(bit, "^[01]-");
 			string key = flagExists ? bit.Substring(2) : bit;
-			bool flag = !flagExists || bit[0] == '1';
-			string key2 = key.StartsWith("Library:") ? key : "Library:" + key;
+			bool enabled = !flagExists || bit[0] == '1';
+			string libraryKey = key.StartsWith("Library:") ? key : "Library:" + key;
 
-			if (!resultList.ContainsKey(key2)) {
-				resultList.Add(key2, flag);
+			if (!resultList.ContainsKey(libraryKey)) {
+				resultList.Add(libraryKey, enabled);
 			}
 		}
 		return resultList;
@@ -650,9 +650,9 @@ public class LanguageBoss : ISearchable
 		Charity.Token.LocalLemmaBoss = CurrentLemmaBoss;
 
 		int t0 = Environment.TickCount;
-		bool flag;
+		bool anyFlagged;
 
-		flag = false;
+		anyFlagged = false;
 		// New senses are only flagged in this pass and added in the next, so the global list is
 		// sorted once.
 		foreach (Charity.Sense localSense in LanguageDataRecord.LocalSenseBoss) {
@@ -660,7 +660,7 @@ public class LanguageBoss : ISearchable
 
 			if (globalSense == null) {
 				localSense.IsFlagged = true;
-				flag = true;
+				anyFlagged = true;
 			} else {
 				if (localSense.SymbolCount > 0) {
 					foreach (Charity.Symbol localSymbol in localSense.Symbols) {
@@ -694,7 +694,7 @@ public class LanguageBoss : ISearchable
 				}
 			}
 		}
-		if (flag) {
+		if (anyFlagged) {
 			foreach (Charity.Sense localSense in LanguageDataRecord.LocalSenseBoss) {
 				if (localSense.IsFlagged) {
 					GlobalSenseBoss.SenseList.Add(localSense);
@@ -706,13 +706,13 @@ public class LanguageBoss : ISearchable
 			GlobalSenseBoss.SenseList.Sort();
 		}
 
-		flag = false;
+		anyFlagged = false;
 		foreach (Charity.Symbol localSymbol in LanguageDataRecord.LocalSymbolBoss) {
 			Charity.Symbol globalSymbol = GlobalSymbolBoss.GetSymbol(localSymbol.ID);
 
 			if (globalSymbol == null) {
 				localSymbol.IsFlagged = true;
-				flag = true;
+				anyFlagged = true;
 			} else {
 				if (localSymbol.SenseCount > 0) {
 					foreach (Charity.Sense localSense in localSymbol.Senses) {
@@ -733,7 +733,7 @@ public class LanguageBoss : ISearchable
 				}
 			}
 		}
-		if (flag) {
+		if (anyFlagged) {
 			foreach (Charity.Symbol localSymbol in LanguageDataRecord.LocalSymbolBoss) {
 				if (localSymbol.IsFlagged) {
 					GlobalSymbolBoss.SymbolList.Add(localSymbol);
@@ -1111,18 +1111,18 @@ public class LanguageBoss : ISearchable
 				// Only stock senses changed by the user are written. Custom senses go in the third
 				// section.
 				if (sense.IsOutdated && !sense.IsEditable) {
-					var tagList0 = new List<Charity.Tag>();
+					var tagList = new List<Charity.Tag>();
 
 					foreach (Charity.Tag tag in 
 						sense.GetTagListFromTagClass(Charity.TagBoss.Instance.CategoryTagClass)) {
 						if (!(tag is Charity.RelationTag)) {
-							tagList0.Add(tag);
+							tagList.Add(tag);
 						}
 					}
 					foreach (Charity.Tag tag in 
 						sense.GetTagListFromTagClass(Charity.TagBoss.Instance.GenericTagClass)) {
 						if (!(tag is Charity.RelationTag)) {
-							tagList0.Add(tag);
+							tagList.Add(tag);
 						}
 					}
 
@@ -1137,9 +1137,9 @@ public class LanguageBoss : ISearchable
 					}
 					// A changed sense with no non-relation tags and no editable lexemes writes
 					// nothing, but stays outdated.
-					if (tagList0.Count > 0 || lexemeList.Count > 0) {
+					if (tagList.Count > 0 || lexemeList.Count > 0) {
 						writer.Write(sense.ID);
-						Charity.TagBoss.SaveTagsToBinary(writer, 11, tagList0.ToArray());
+						Charity.TagBoss.SaveTagsToBinary(writer, 11, tagList.ToArray());
 						// Written as a 16-bit count, because the loader reads it with ReadInt16.
 						writer.Write((short)(lexemeList.Count));
 						foreach (Charity.Lexeme lexeme in lexemeList) {
@@ -1154,20 +1154,20 @@ public class LanguageBoss : ISearchable
 
 			foreach (Charity.Symbol symbol in GlobalSymbolBoss) {
 				if (symbol.IsOutdated && !symbol.IsEditable) {
-					var tagList0 = new List<Charity.Tag>();
+					var tagList = new List<Charity.Tag>();
 
 					foreach (Charity.Tag tag in symbol.GetTagListFromTagClass("Legacy:Label")) {
 						if (tag.IsOutdated && !string.IsNullOrEmpty(tag.Value) && tag.Value != "<default>") {
-							tagList0.Add(tag);
+							tagList.Add(tag);
 						}
 					}
 					// A symbol with no outdated, non-default labels is cleared of its outdated
 					// mark and is not written.
-					if (tagList0.Count == 0) {
+					if (tagList.Count == 0) {
 						symbol.IsOutdated = false;
 					} else {
 						writer.Write(symbol.ID);
-						Charity.TagBoss.SaveTagsToBinary(writer, 11, tagList0.ToArray());
+						Charity.TagBoss.SaveTagsToBinary(writer, 11, tagList.ToArray());
 					}
 				}
 			}
@@ -1241,12 +1241,12 @@ public class LanguageBoss : ISearchable
 			using (BinaryReader reader = new BinaryReader(stream)) {
 				try {
 					int version = reader.ReadInt32();
-					int num1;
+					int editableTagCount;
 					int tempID;
 
 					// Take care of the newly created (completely editable) tags
-					num1 = reader.ReadInt32();
-					for (int i = 0; i < num1; i++) {
+					editableTagCount = reader.ReadInt32();
+					for (int i = 0; i < editableTagCount; i++) {
 						string compositeName = reader.ReadString();
 						Charity.TagCore tagCore = Charity.TagBoss.Instance.GetTagCore(compositeName);
 
@@ -1629,7 +1629,7 @@ public class LanguageBoss : ISearchable
 	public List<SymbolReference> GetExactSymbolRefList (string label)
 	{
 		// Returns all in the specified library list/pcs box
-		var refList2 = new List<SymbolReference> ();
+		var refList = new List<SymbolReference> ();
 		
 		if (LocalSearchBoss == null) {
 			return null;
@@ -1645,15 +1645,15 @@ public class LanguageBoss : ISearchable
 			return null;
 		}
 		foreach (Charity.SearchResult result in LocalSearchBoss.ResultList) {
-			refList2.Add(new SymbolReference(result.LocalSymbol, result.LocalSense, true));
+			refList.Add(new SymbolReference(result.LocalSymbol, result.LocalSense, true));
 		}
-		return refList2;
+		return refList;
 	}
 
 	public List<SymbolReference> GetSymbolRefListFromExactLabel(string label, bool exactMatch, string superLibraryName)
 	{ 
 		// Returns all exact matches in the specified superlibrary
-		var refList2 = new List<SymbolReference>();
+		var refList = new List<SymbolReference>();
 
 		if (!SetDynamicLibraryFilter(superLibraryName)) {
 			return null;
@@ -1671,9 +1671,9 @@ public class LanguageBoss : ISearchable
 			return null;
 		}
 		foreach (Charity.SearchResult result in LocalSearchBoss.ResultList) {
-			refList2.Add(new SymbolReference(result.LocalSymbol, result.LocalSense, true));
+			refList.Add(new SymbolReference(result.LocalSymbol, result.LocalSense, true));
 		}
-		return refList2;
+		return refList;
 	}
 
 	public List<Charity.Symbol> GetSymbolListFromTag(string tagName, string superLibraryName)
