@@ -99,8 +99,8 @@ namespace Briteza.Atlas.Internal.DataModel
         {
             if (librarySymbolId.Contains("::"))
             {
-                var array = librarySymbolId.Split(new string[] { "::" }, System.StringSplitOptions.None);
-                librarySymbolId = array.Length == 0 ? "0" : array[1];
+                var parts = librarySymbolId.Split(new string[] { "::" }, System.StringSplitOptions.None);
+                librarySymbolId = parts.Length == 0 ? "0" : parts[1];
             }
 
             try
