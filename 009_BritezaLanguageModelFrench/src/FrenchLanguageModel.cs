@@ -1479,16 +1479,16 @@ namespace Briteza.LanguageModel.French
 
                     while (enumerator.MoveNext())
                     {
-                        var wordText2 = enumerator.Current;
+                        var nextWord = enumerator.Current;
 
-                        if (GetBinding(word, wordText2) == TokenBinding.Elision)
+                        if (GetBinding(word, nextWord) == TokenBinding.Elision)
                         {
-                            word += wordText2;
+                            word += nextWord;
                         }
                         else
                         {
                             yield return word;
-                            word = wordText2;
+                            word = nextWord;
                         }
                     }
 
