@@ -127,7 +127,7 @@ namespace Briteza.SymbolColoring
             /// The yield order maps skin index to distribution row, so it must follow the
             /// SkinColors order.
             /// </summary>
-            internal static IEnumerable<(int, int)[]> u()
+            internal static IEnumerable<(int, int)[]> HairDistributions()
             {
                 yield return SkinColor0_Distribution;
                 yield return SkinColor1_Distribution;
@@ -272,13 +272,13 @@ namespace Briteza.SymbolColoring
                 var rr = new List<List<int>>();
                 // Expands each distribution into a 128-entry list so a hair index in 0..127 reads
                 // the hair directly.
-                foreach (var dist in u())
+                foreach (var dist in HairDistributions())
                 {
                     var r = new List<int>();
                     foreach (var vals in dist)
                     {
-                        (var val, var num) = vals;
-                        r.AddRange(Enumerable.Repeat(val, num));
+                        (var hairIndex, var slotCount) = vals;
+                        r.AddRange(Enumerable.Repeat(hairIndex, slotCount));
                     }
 
                     rr.Add(r);
