@@ -37,10 +37,10 @@ namespace Briteza.IrAbstractionComponent.Utilities {
         /// 120. The band scales with the argument only.
         /// </summary>
         public static bool IsIrLevelClose(this ushort level, ushort otherLevel) {
-            var minus10PercentLevel = otherLevel * (1 - SignalVariabilityFactor);
-            var plus10PercentLevel = otherLevel * (1 + SignalVariabilityFactor);
+            var lowestCloseLevel = otherLevel * (1 - SignalVariabilityFactor);
+            var highestCloseLevel = otherLevel * (1 + SignalVariabilityFactor);
 
-            var isLevelClose = level >= minus10PercentLevel && level <= plus10PercentLevel;
+            var isLevelClose = level >= lowestCloseLevel && level <= highestCloseLevel;
             return isLevelClose;
         }
 
