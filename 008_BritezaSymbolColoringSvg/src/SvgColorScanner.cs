@@ -259,18 +259,17 @@ namespace Briteza.SymbolColoring.Svg
             // Records come in ascending position order, which the running offset relies on.
             foreach (var record in colors)
             {
-                var strVer = (SvgColorRecord)record;
                 // Colours absent from the map are left as written.
-                if (!replacementColors.TryGetValue(strVer.Color, out var replacementValue)) continue;
+                if (!replacementColors.TryGetValue(record.Color, out var replacementValue)) continue;
 
                 // Replacements are always lowercase hex with at least six digits, whatever the
                 // original notation.
                 var replacementColorText = $"#{replacementValue.Rgb:x6}";
-                updatedSvgData = updatedSvgData.Remove(strVer.Position + totalChange, strVer.Length)
-                    .Insert(strVer.Position + totalChange, replacementColorText);
+                updatedSvgData = updatedSvgData.Remove(record.Position + totalChange, record.Length)
+                    .Insert(record.Position + totalChange, replacementColorText);
 
                 // E.g. named "red" (3) replaced by "#ff0000" (7) shifts all later positions by 4.
-                totalChange += replacementColorText.Length - strVer.Length;
+                totalChange += replacementColorText.Length - record.Length;
             }
 
             return updatedSvgData;

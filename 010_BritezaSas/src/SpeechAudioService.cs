@@ -104,8 +104,7 @@ namespace Briteza.Sas
                 return null;
             }
             var playbackSequencer = GetOrCreateSequencer(sequencerId);
-            var token = playbackSequencer.Play(query);
-            return token;
+            return playbackSequencer.Play(query);
         }
 
         /// <summary>

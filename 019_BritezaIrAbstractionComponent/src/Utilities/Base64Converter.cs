@@ -6,14 +6,11 @@ namespace Briteza.IrAbstractionComponent.Utilities {
         /// Throws FormatException on malformed base64; IsHbgFormat relies on that to reject input.
         /// </summary>
         public static byte[] DecodeBytes(string encodedString) {
-            var byteArray = Convert.FromBase64String(encodedString);
-            return byteArray;
+            return Convert.FromBase64String(encodedString);
         }
 
         public static string EncodeBytes64(byte[] byteArray) {
-            var output = Convert.ToBase64String(byteArray);
-
-            return output;
+            return Convert.ToBase64String(byteArray);
         }
     }
 }

@@ -40,8 +40,7 @@ namespace Briteza.IrAbstractionComponent.Utilities {
             var lowestCloseLevel = otherLevel * (1 - SignalVariabilityFactor);
             var highestCloseLevel = otherLevel * (1 + SignalVariabilityFactor);
 
-            var isLevelClose = level >= lowestCloseLevel && level <= highestCloseLevel;
-            return isLevelClose;
+            return level >= lowestCloseLevel && level <= highestCloseLevel;
         }
 
         public static bool IsIrLevelClose(this byte level, byte otherLevel) {
