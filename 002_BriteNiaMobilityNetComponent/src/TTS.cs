@@ -601,7 +601,7 @@ namespace BriteNia.MobilityNetComponent
 			}
 			if((tmp !=0)&&(samples>0))
 			{
-				m_nextposlist.Add((int)m_textpos+tmp);
+				m_nextposlist.Add(m_textpos+tmp);
 			}
 			m_textpos += tmp;
 			audiobuffer = new short[samples];
@@ -1230,7 +1230,7 @@ namespace BriteNia.MobilityNetComponent
       {
         string param = GetStringFromNative(str.in_val);
         // Bookmark positions are stored one less than the engine's in_position.
-        var wrp = new WP((uint)0, (int)str.in_position-1, (int)str.in_length, TTSEventKind.BookMark, 0, param);
+        var wrp = new WP(0, (int)str.in_position-1, (int)str.in_length, TTSEventKind.BookMark, 0, param);
                 m_taglist.Add(wrp);
         // Returns 0 after a "mrk" tag and 1 for every other tag.
         return 0; // we have prepared everything ok continue
@@ -1238,7 +1238,7 @@ namespace BriteNia.MobilityNetComponent
       if (name.Equals("vce",StringComparison.InvariantCultureIgnoreCase))
       {
         string param = GetStringFromNative(str.in_val);
-				var wrp = new WP((uint)0, (int)str.in_position, (int)str.in_length, TTSEventKind.Voice, 0, param);
+				var wrp = new WP(0, (int)str.in_position, (int)str.in_length, TTSEventKind.Voice, 0, param);
 				m_taglist.Add(wrp);
             }
             return 1;
@@ -1254,7 +1254,7 @@ namespace BriteNia.MobilityNetComponent
         {
 			case BABILE_SYNCENVENT.BABILE_SYNCPHOCALL:
             {
-					var wrp = new WP(cb.off, 0, (int)cb.len, TTSEventKind.Viseme, cb.viseme);
+					var wrp = new WP(cb.off, 0, cb.len, TTSEventKind.Viseme, cb.viseme);
 					m_wpalist.Add(wrp);
 				return 0; // Normal processing
             }
@@ -1286,14 +1286,14 @@ namespace BriteNia.MobilityNetComponent
                             // The chunk offsets in m_nextposlist are recorded by the read loops in
                             // the same order the chunks were read, and are used up one per new
                             // chunk.
-                            m_lastpos = (int)m_nextposlist[m_nextposid];
+                            m_lastpos = m_nextposlist[m_nextposid];
                             m_nextposid++;
                         }
                     }
                 }
                 // Any later word leaves the sentinel, so only the very first word takes the branch
                 // above.
-                m_prevpos = (int)cb.pos;
+                m_prevpos = cb.pos;
                 // Flush Tag lists if necessary
                 while (m_taglistid < m_taglist.Count)
                 {
@@ -1311,12 +1311,12 @@ namespace BriteNia.MobilityNetComponent
                     // position and length of the current word.
                     if (type == TTSEventKind.BookMark)
                         {
-						var wrp2 = new WP(cb.off, (int)wrp.Position+m_lastpos, (int)wrp.Length, type, 0, wrp.Param);
+						var wrp2 = new WP(cb.off, wrp.Position+m_lastpos, wrp.Length, type, 0, wrp.Param);
 						m_wpalist.Add(wrp2);
 						}
                     else // Voice
 						{
-                            var wrp2 = new WP(cb.off, (int)cb.pos + m_lastpos, (int)cb.len, type, 0, wrp.Param);
+                            var wrp2 = new WP(cb.off, cb.pos + m_lastpos, cb.len, type, 0, wrp.Param);
                             m_wpalist.Add(wrp2);
                     }
 					m_taglistid++;
@@ -1326,10 +1326,10 @@ namespace BriteNia.MobilityNetComponent
                 var b = new byte[cb.len];
                 // Copies the word's bytes out of the native text and decodes them with the current
                 // code page, so the word text matches what the engine read.
-                Marshal.Copy(m_babiletext + cb.pos + m_lastpos, b, 0, (int)cb.len);
+                Marshal.Copy(m_babiletext + cb.pos + m_lastpos, b, 0, cb.len);
                 var utf8b = Encoding.Convert(Encoding.GetEncoding(CurrentCodePage), Encoding.Unicode, b);
                 var str = Encoding.Unicode.GetString(utf8b);
-                var wp = new WP(cb.off, (int)cb.pos + m_lastpos, (int)cb.len, TTSEventKind.Word, 0, str);
+                var wp = new WP(cb.off, cb.pos + m_lastpos, cb.len, TTSEventKind.Word, 0, str);
 				m_wpalist.Add(wp);
                 break;
             }
