@@ -737,7 +737,7 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("NMP", "NMS"), 
 					 new KeyValuePair<string, string>("NFP", "NFS")}, null, false);
             // Number is toggled both ways for the N tags.
-            items.Add((IInflector)nounqtyinflector);
+            items.Add(nounqtyinflector);
 
             // PRON_QTY 
             var pronqtyinflector = new MappedInflector(this, "SPECIAL:PRON_QTY", "SPECIAL:PRON_QTY:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -750,7 +750,7 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PPMP", "PPMS"), 
 					 new KeyValuePair<string, string>("PPFP", "PPFS")}, null, false);
             // Number is toggled both ways for the P and PP tags.
-            items.Add((IInflector)pronqtyinflector);
+            items.Add(pronqtyinflector);
 
             // ADJ_QTY 
             var adjqtyinflector = new MappedInflector(this, "SPECIAL:ADJ_QTY", "SPECIAL:ADJ_QTY:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -759,7 +759,7 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("JMP", "JMS"), 
 					 new KeyValuePair<string, string>("JFP", "JFS")}, null, false);
             // Number is toggled both ways for the J tags.
-            items.Add((IInflector)adjqtyinflector);
+            items.Add(adjqtyinflector);
 
             // QTY 
             var qtyinflector = new MappedInflector(this, "SPECIAL:QTY", "SPECIAL:QTY:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -829,7 +829,7 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("NFP", "NFS")}, null, false);
             // Number is toggled both ways across the J, V, P, PP and N tags; gender and person are
             // kept.
-            items.Add((IInflector)qtyinflector);
+            items.Add(qtyinflector);
 
             // GEND 
             var gendinflector = new MappedInflector(this, "SPECIAL:GEND", "SPECIAL:GEND:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -855,7 +855,7 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PFP", "PMP"), 
 					 new KeyValuePair<string, string>("PPFP", "PPMP")}, null, false);
             // Gender is toggled both ways for the N, J, VP, P and PP tags; number is kept.
-            items.Add((IInflector)gendinflector);
+            items.Add(gendinflector);
 
             // NOUN_MASC_SING 
             var nounmascsinginflector = new MappedInflector(this, "SPECIAL:NOUN_MASC_SING", "SPECIAL:NOUN_MASC_SING:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -863,7 +863,7 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("NFP", "NMS"), 
 					 new KeyValuePair<string, string>("NMP", "NMS")}, null, false);
             // Every other noun gender/number maps onto NMS. NMS itself is not a source.
-            items.Add((IInflector)nounmascsinginflector);
+            items.Add(nounmascsinginflector);
 
             // PRON_MASC_SING  
             var pronmascsinginflector = new MappedInflector(this, "SPECIAL:PRON_MASC_SING", "SPECIAL:PRON_MASC_SING:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -873,14 +873,14 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PPMP", "PPMS"), 
 					 new KeyValuePair<string, string>("PPFS", "PPMS"), 
 					 new KeyValuePair<string, string>("PPFP", "PPMS")}, null, false);
-            items.Add((IInflector)pronmascsinginflector);
+            items.Add(pronmascsinginflector);
 
             // ADJ_MASC_SING  
             var adjmascsinginflector = new MappedInflector(this, "SPECIAL:ADJ_MASC_SING", "SPECIAL:ADJ_MASC_SING:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
 					 new KeyValuePair<string, string>("JFS", "JMS"), 
 					 new KeyValuePair<string, string>("JFP", "JMS"), 
 					 new KeyValuePair<string, string>("JMP", "JMS")}, null, false);
-            items.Add((IInflector)adjmascsinginflector);
+            items.Add(adjmascsinginflector);
 
             // MASC_SING  
             var mascsinginflector = new MappedInflector(this, "SPECIAL:MASC_SING", "SPECIAL:MASC_SING:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -901,14 +901,14 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PPFP", "PPMS")}, null, false);
             // Combines the N, J, VP, P and PP mappings onto the masculine singular target of each
             // family.
-            items.Add((IInflector)mascsinginflector);
+            items.Add(mascsinginflector);
 
             // NOUN_MASC_PLUR 
             var nounmascpluralinflector = new MappedInflector(this, "SPECIAL:NOUN_MASC_PLUR", "SPECIAL:NOUN_MASC_PLUR:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
 					 new KeyValuePair<string, string>("NFS", "NMP"), 
 					 new KeyValuePair<string, string>("NMS", "NMP"), 
 					 new KeyValuePair<string, string>("NFP", "NMP")}, null, false);
-            items.Add((IInflector)nounmascpluralinflector);
+            items.Add(nounmascpluralinflector);
 
             // PRON_MASC_PLUR  
             var pronmasculareinflector = new MappedInflector(this, "SPECIAL:PRON_MASC_PLUR", "SPECIAL:PRON_MASC_PLUR:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -918,14 +918,14 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PPMS", "PPMP"), 
 					 new KeyValuePair<string, string>("PPFS", "PPMP"), 
 					 new KeyValuePair<string, string>("PPFP", "PPMP")}, null, false);
-            items.Add((IInflector)pronmasculareinflector);
+            items.Add(pronmasculareinflector);
 
             // ADJ_MASC_PLUR  
             var adjmascpluralinflector = new MappedInflector(this, "SPECIAL:ADJ_MASC_PLUR", "SPECIAL:ADJ_MASC_PLUR:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
 					 new KeyValuePair<string, string>("JFS", "JMP"), 
 					 new KeyValuePair<string, string>("JMS", "JMP"), 
 					 new KeyValuePair<string, string>("JFP", "JMP")}, null, false);
-            items.Add((IInflector)adjmascpluralinflector);
+            items.Add(adjmascpluralinflector);
 
             // MASC_PLUR  
             var mascpluralinflector = new MappedInflector(this, "SPECIAL:MASC_PLUR", "SPECIAL:MASC_PLUR:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -945,14 +945,14 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PPFS", "PPMP"), 
 					 new KeyValuePair<string, string>("PPFP", "PPMP")}, null, false);
             // Combines the families onto the masculine plural target of each one.
-            items.Add((IInflector)mascpluralinflector);
+            items.Add(mascpluralinflector);
 
             // NOUN_FEM_SING 
             var nounfemsinginflector = new MappedInflector(this, "SPECIAL:NOUN_FEM_SING", "SPECIAL:NOUN_FEM_SING:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
 					 new KeyValuePair<string, string>("NMS", "NFS"), 
 					 new KeyValuePair<string, string>("NMP", "NFS"), 
 					 new KeyValuePair<string, string>("NFP", "NFS")}, null, false);
-            items.Add((IInflector)nounfemsinginflector);
+            items.Add(nounfemsinginflector);
 
             // PRON_FEM_SING 
             var pronfemsinginflector = new MappedInflector(this, "SPECIAL:PRON_FEM_SING", "SPECIAL:PRON_FEM_SING:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -962,14 +962,14 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PPMS", "PPFS"), 
 					 new KeyValuePair<string, string>("PPMP", "PPFS"), 
 					 new KeyValuePair<string, string>("PPFP", "PPFS")}, null, false);
-            items.Add((IInflector)pronfemsinginflector);
+            items.Add(pronfemsinginflector);
 
             // ADJ_FEM_SING 
             var adjfemsinginflector = new MappedInflector(this, "SPECIAL:ADJ_FEM_SING", "SPECIAL:ADJ_FEM_SING:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
 					 new KeyValuePair<string, string>("JMS", "JFS"), 
 					 new KeyValuePair<string, string>("JMP", "JFS"), 
 					 new KeyValuePair<string, string>("JFP", "JFS")}, null, false);
-            items.Add((IInflector)adjfemsinginflector);
+            items.Add(adjfemsinginflector);
 
             // FEM_SING
             var femsinginflector = new MappedInflector(this, "SPECIAL:FEM_SING", "SPECIAL:FEM_SING:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -989,14 +989,14 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PPMP", "PPFS"), 
 					 new KeyValuePair<string, string>("PPFP", "PPFS")}, null, false);
             // Combines the families onto the feminine singular target of each one.
-            items.Add((IInflector)femsinginflector);
+            items.Add(femsinginflector);
 
             // NOUN_FEM_PLUR 
             var nounfempluralinflector = new MappedInflector(this, "SPECIAL:NOUN_FEM_PLUR", "SPECIAL:NOUN_FEM_PLUR:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
 					 new KeyValuePair<string, string>("NMS", "NFP"),
 					 new KeyValuePair<string, String>("NFS", "NFP"),
 					 new KeyValuePair<string, String>("NMP", "NFP")}, null, false);
-            items.Add((IInflector)nounfempluralinflector);
+            items.Add(nounfempluralinflector);
 
             // PRON_FEM_PLUR 
             var pronfempluralinflector = new MappedInflector(this, "SPECIAL:PRON_FEM_PLUR", "SPECIAL:PRON_FEM_PLUR:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -1006,14 +1006,14 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PPMS", "PPFP"), 
 					 new KeyValuePair<string, string>("PPMP", "PPFP"), 
 					 new KeyValuePair<string, string>("PPFS", "PPFP")}, null, false);
-            items.Add((IInflector)pronfempluralinflector);
+            items.Add(pronfempluralinflector);
 
             // ADJ_FEM_PLUR 
             var adjfempluralinflector = new MappedInflector(this, "SPECIAL:ADJ_FEM_PLUR", "SPECIAL:ADJ_FEM_PLUR:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
 					 new KeyValuePair<string, string>("JMS", "JFP"), 
 					 new KeyValuePair<string, string>("JFS", "JFP"), 
 					 new KeyValuePair<string, string>("JMP", "JFP")}, null, false);
-            items.Add((IInflector)adjfempluralinflector);
+            items.Add(adjfempluralinflector);
 
             // FEM_PLUR 
             var fempluralinflector = new MappedInflector(this, "SPECIAL:FEM_PLUR", "SPECIAL:FEM_PLUR:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -1033,7 +1033,7 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PPMP", "PPFP"), 
 					 new KeyValuePair<string, string>("PPFS", "PPFP")}, null, false);
             // Combines the families onto the feminine plural target of each one.
-            items.Add((IInflector)fempluralinflector);
+            items.Add(fempluralinflector);
 
             // POSS  
             var possinflector = new MappedInflector(this, "SPECIAL:POSS", "SPECIAL:POSS:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -1046,7 +1046,7 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PPFS", "PFS"), 
 					 new KeyValuePair<string, string>("PPFP", "PFP")}, null, false);
             // Swaps between the P and PP tags of the same gender and number, in both directions.
-            items.Add((IInflector)possinflector);
+            items.Add(possinflector);
 
             // CORE_QTY
             var coreqtyinflector = new MappedInflector(this, "SPECIAL:CORE_QTY", "SPECIAL:CORE_QTY:INFLECTOR_DESCRIPTION", new List<KeyValuePair<string, string>> {
@@ -1111,7 +1111,7 @@ namespace Briteza.LanguageModel.Italian
 					 new KeyValuePair<string, string>("PPMP", "PPMS"), 
 					 new KeyValuePair<string, string>("PPFP", "PPFS")}, null, false);
             // The same pairs as QTY, minus the N tags.
-            items.Add((IInflector)coreqtyinflector);
+            items.Add(coreqtyinflector);
 
             if (items.Count != 0)
             {

@@ -14,8 +14,8 @@ namespace Briteza.LanguageModel.German {
         /// Built once from the static sets above, so those sets must be initialized first, which
         /// their earlier declaration order ensures.
         /// </summary>
-        protected static SuffixFinder NounToAdjSuffixFinder = new SuffixFinder((IEnumerable<string>)NounToAdjSuffixes);
-        protected static PrefixFinder VerbPrefixFinder = new PrefixFinder((IEnumerable<string>)VerbPrefixes);
+        protected static SuffixFinder NounToAdjSuffixFinder = new SuffixFinder(NounToAdjSuffixes);
+        protected static PrefixFinder VerbPrefixFinder = new PrefixFinder(VerbPrefixes);
         protected override Dictionary<string, bool[]> InterwordPunctuations { get; } = new Dictionary<string, bool[]>() { { ".", new bool[] { true, false } }, { "!", new bool[] { true, false } }, { "?", new bool[] { true, false } }, { ",", new bool[] { true, false } }, { ":", new bool[] { true, false } }, { ";", new bool[] { true, false } }, { ")", new bool[] { true, false } }, { "(", new bool[] { false, true } } };
         /// <summary>
         /// Exactly the three marks that have split delegates are left out here, since those can
@@ -77,7 +77,7 @@ namespace Briteza.LanguageModel.German {
             var stringbuilder = new CultureInfo("de").TextInfo.ToLower(word);
             var amountOfCompoundingAffixesStack = new Stack<string>();
             var affixLength = 0;
-            while (((AffixFinder)GermanTokenizer.NounToAdjSuffixFinder).FindLongest(stringbuilder, out affixLength)) {
+            while (GermanTokenizer.NounToAdjSuffixFinder.FindLongest(stringbuilder, out affixLength)) {
                 wordLength -= affixLength;
                 // The suffix keeps its original case. "Furchtlos" pushes "los" and leaves
                 // "Furcht".
@@ -99,7 +99,7 @@ namespace Briteza.LanguageModel.German {
             var affixLength = 0;
             // Prefixes are stripped from the front repeatedly. "los" appears in both sets, so one
             // word can yield both parses.
-            while (((AffixFinder)GermanTokenizer.VerbPrefixFinder).FindLongest(stringbuilder, out affixLength)) {
+            while (GermanTokenizer.VerbPrefixFinder.FindLongest(stringbuilder, out affixLength)) {
                 wordLength -= affixLength;
                 // Prefixes are stored lowercase while the remaining root keeps its case.
                 // "Aufräumen" gives "auf" and "räumen".
