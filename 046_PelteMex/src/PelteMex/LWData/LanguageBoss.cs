@@ -503,13 +503,13 @@ public class LanguageBoss : ISearchable
 			CultureBoss.Line2Language.LoadLemmaBoss(_languageFileProvider);
 		}
 
-		CurrentLemmaBoss = (Charity.LemmaBoss)CultureBoss.CurrentLanguage.LemmaBoss;
-		SearchLemmaBoss = (Charity.LemmaBoss)CultureBoss.SearchLanguage.LemmaBoss;
-		Line1LemmaBoss = CultureBoss.Line1Language == null ? null : (Charity.LemmaBoss)CultureBoss.Line1Language.LemmaBoss;
-		Line2LemmaBoss = CultureBoss.Line2Language == null ? null : (Charity.LemmaBoss)CultureBoss.Line2Language.LemmaBoss;
+		CurrentLemmaBoss = CultureBoss.CurrentLanguage.LemmaBoss;
+		SearchLemmaBoss = CultureBoss.SearchLanguage.LemmaBoss;
+		Line1LemmaBoss = CultureBoss.Line1Language == null ? null : CultureBoss.Line1Language.LemmaBoss;
+		Line2LemmaBoss = CultureBoss.Line2Language == null ? null : CultureBoss.Line2Language.LemmaBoss;
 
 		LocalSearchBoss.SearchLanguage = CultureBoss.SearchLanguage;
-		LocalSearchBoss.SearchLemmaBoss = (Charity.LemmaBoss)CultureBoss.SearchLanguage.LemmaBoss;
+		LocalSearchBoss.SearchLemmaBoss = CultureBoss.SearchLanguage.LemmaBoss;
 	}
 
 	/// <summary>
@@ -1812,7 +1812,7 @@ public class LanguageBoss : ISearchable
 		SymbolDataRecord record = GetSymbolRecord(symbol);
 
 		if (record != null) {
-			return (record.DataManager as SymbolDataManager).DisplayName;
+			return record.DataManager.DisplayName;
 		}
 
 		Charity.Tag libraryTag = symbol.GetTagFromTagClass("Library");
