@@ -30,7 +30,7 @@ namespace Briteza.Access
         ButtonAccessibilityChanged = (1 << 17),
         ModeChangeStarted = (1 << 18),
         ModeChangeEnded = (1 << 19),
-        All = (uint)uint.MaxValue,
+        All = uint.MaxValue,
         AccessPointActivateStringInVocab = (1 << 20),
         ScreenLayoutRootElementHidden = (1 << 21),
         CopyToChanged = (1 << 22),

@@ -52,7 +52,7 @@ namespace ABI.Win2DMetafile {
         public static unsafe (int length, IntPtr data) FromManagedArray(global::Win2DMetafile.CanvasMetafile[] array) => global::WinRT.MarshalInterfaceHelper<global::Win2DMetafile.CanvasMetafile>.FromManagedArray(array, (o) => FromManaged(o));
 
         public static void DisposeMarshaler(IObjectReference value) => MarshalInspectable<object>.DisposeMarshaler(value);
-        public static void DisposeMarshalerArray(global::WinRT.MarshalInterfaceHelper<global::Win2DMetafile.CanvasMetafile>.MarshalerArray array) => global::WinRT.MarshalInterfaceHelper<global::Win2DMetafile.CanvasMetafile>.DisposeMarshalerArray((object)array);
+        public static void DisposeMarshalerArray(global::WinRT.MarshalInterfaceHelper<global::Win2DMetafile.CanvasMetafile>.MarshalerArray array) => global::WinRT.MarshalInterfaceHelper<global::Win2DMetafile.CanvasMetafile>.DisposeMarshalerArray(array);
         /// <summary>
         /// This releases a pointer produced by FromManaged.
         /// </summary>
@@ -310,7 +310,7 @@ namespace ABI.Win2DMetafile {
         public static unsafe (int length, IntPtr data) FromManagedArray(global::Win2DMetafile.CanvasMetafileDrawingSession[] array) => global::WinRT.MarshalInterfaceHelper<global::Win2DMetafile.CanvasMetafileDrawingSession>.FromManagedArray(array, (o) => FromManaged(o));
 
         public static void DisposeMarshaler(IObjectReference value) => MarshalInspectable<object>.DisposeMarshaler(value);
-        public static void DisposeMarshalerArray(global::WinRT.MarshalInterfaceHelper<global::Win2DMetafile.CanvasMetafileDrawingSession>.MarshalerArray array) => global::WinRT.MarshalInterfaceHelper<global::Win2DMetafile.CanvasMetafileDrawingSession>.DisposeMarshalerArray((object)array);
+        public static void DisposeMarshalerArray(global::WinRT.MarshalInterfaceHelper<global::Win2DMetafile.CanvasMetafileDrawingSession>.MarshalerArray array) => global::WinRT.MarshalInterfaceHelper<global::Win2DMetafile.CanvasMetafileDrawingSession>.DisposeMarshalerArray(array);
         /// <summary>
         /// This releases a pointer produced by FromManaged.
         /// </summary>
@@ -365,7 +365,7 @@ namespace Win2DMetafile {
             // ThisPtr is valid here. Registering maps this native pointer to this managed
             // instance, so a later FromAbi on the same pointer can return this object instead of
             // building a second wrapper.
-            global::WinRT.ComWrappersSupport.RegisterObjectForInterface((object)this, ThisPtr);
+            global::WinRT.ComWrappersSupport.RegisterObjectForInterface(this, ThisPtr);
             global::WinRT.ComWrappersHelper.Init(_inner, false);
         }
         /// <summary>

@@ -1,6 +1,5 @@
 namespace Briteza.IrAbstractionComponent.Utilities {
     using System;
-    using System.Collections.Generic;
     using System.Linq;
     using Exceptions;
 
@@ -29,7 +28,7 @@ namespace Briteza.IrAbstractionComponent.Utilities {
 
         public static string PrintBytes(byte[] byteArray) {
             // Bytes as uppercase hex separated by spaces, e.g. {1, 171} gives "01 AB".
-            return ((IEnumerable<byte>)byteArray).Aggregate(string.Empty, (current, b) => current + string.Format("{0:X2} ", b)).Trim();
+            return byteArray.Aggregate(string.Empty, (current, b) => current + string.Format("{0:X2} ", b)).Trim();
         }
 
         /// <summary>
