@@ -609,9 +609,7 @@ namespace Briteza.Atlas
                 new RenderDataGenerator(new BritezaAtlasTextMeasurementService(renderer))));
 
             BritezaAtlasFontService.SetInstance(fontService);
-            // A non-null font service that does not also implement ICultureFontService throws
-            // InvalidCastException here.
-            CultureFontService.SetInstance((ICultureFontService)fontService);
+            CultureFontService.SetInstance(fontService);
 
             TranslationService.SetInstance(new BritezaAtlasTranslationService(translationService));
             LauncherService.SetInstance(new BritezaAtlasLauncherService(launcherService));
