@@ -10,7 +10,7 @@ namespace Briteza.LanguageModel.Hebrew
 	{
 		public static IWordSet PrepositionPrefixes = new WordSet { "ב", "ו", "ל", "ה", "מ", "כ", "ש" };
 
-		public static PrefixFinder ElisionPrefixFinder = new PrefixFinder((IEnumerable<string>)PrepositionPrefixes);
+		public static PrefixFinder ElisionPrefixFinder = new PrefixFinder(PrepositionPrefixes);
 		private readonly HebrewLanguageModel _hebrewLanguageModel;
 		private readonly Lexicon _hebrewLexicon;
 

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Autofac;
 using PelteMex.AppManager;
 using PelteMex.AseAtom;
-using PelteMex.AseCore.Engine;
 using PelteMex.Atom;
 using PelteMex.AtlasCore.NetStandard.RubiconRefactorInterfaces;
 using PelteMex.Rubicon.Activities.ActivityBrowser;
@@ -172,7 +171,7 @@ namespace PelteMex.Rubicon.Activities
             // set in it are therefore ready by the time the resolves below run.
             _currentActivityScope = _rootScope.BeginLifetimeScope(builder =>
             {
-                _projectContext = new MpsContext(_manager, (AseEngine)_appMngr.ScriptEngine);
+                _projectContext = new MpsContext(_manager, _appMngr.ScriptEngine);
                 _openPageManager = new OpenPageManager(_manager);
 
                 _mainWindowHost = new MainWindowHost(

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using PelteMex.Atom;
-using PelteMex.AseCore.Engine;
 using PelteMex.AppManager;
 using PelteMex.Core;
 using PelteMex.Rubicon.AppManager;
@@ -36,7 +35,7 @@ namespace PelteMex.Rubicon.Printing
             _printDataGenerator = printDataGenerator;
 
             var dc = new AtomDC(textMeasurementService);
-            _printWindow = new MainWindow(appMngr, new MpsContext(manager, (AseEngine)appMngr.ScriptEngine, null), new PrintMainWndHost(mode), dc);
+            _printWindow = new MainWindow(appMngr, new MpsContext(manager, appMngr.ScriptEngine, null), new PrintMainWndHost(mode), dc);
         }
 
         public PrintPageRenderData PrintPage(string pageId)

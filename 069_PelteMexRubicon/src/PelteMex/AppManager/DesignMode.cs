@@ -1435,7 +1435,7 @@ namespace PelteMex.AppManager
 						return false;
 					}
 
-					return SelectionAdd(atom as Atom.Atom, true, false, bDraw) != null;
+					return SelectionAdd(atom, true, false, bDraw) != null;
 				});
 
 			// Notify the owner

@@ -13,7 +13,7 @@ namespace Briteza.LanguageModel.Irish
         /// </summary>
         public IrishLanguageModel(string rootPath, IWordPredictor wordPredictor, ISQLitePlatform sqlitePlatform,
             ISqliteUnicode sqliteUnicode, DeepInflectionPredictorModelFactory deepInflectionPredictorModelFactory, string name) : base(rootPath, wordPredictor, sqlitePlatform, sqliteUnicode, name, "ga",
-            deepInflectionPredictorModelFactory, (ITokenizer)null, false)
+            deepInflectionPredictorModelFactory, null, false)
         {
         }
 
