@@ -710,8 +710,7 @@ namespace Briteza.LanguageModel.Core.Impl
             }
 
             var tagFilter = text.Length == 1 ? SingleCharacterTagFilter : MultiCharacterTagFilter;
-            var symbols = symbolIds.Select(sym => symbolFromSymbolIdProvider(sym, tagFilter)).Where(s => s != null);
-            return symbols;
+            return symbolIds.Select(sym => symbolFromSymbolIdProvider(sym, tagFilter)).Where(s => s != null);
         }
 
         public IEnumerable<TSymbol> GetSymbolsForText<TSymbol>(string text, Func<int, IEnumerable<int>> symbolIdsFromSenseIdProvider, Func<int, string, TSymbol> symbolFromSymbolIdProvider, Func<InflectionSenseFlags, bool> flagsPredicate = null, Func<string, IEnumerable<int>> fallbackSymbolIdFromTextProvider = null) where TSymbol : class
@@ -743,8 +742,7 @@ namespace Briteza.LanguageModel.Core.Impl
             }
 
             var tagFilter = text.Length == 1 ? SingleCharacterTagFilter : MultiCharacterTagFilter;
-            var symbols = symbolIds.Select(symId => symbolFromSymbolIdProvider(symId, tagFilter)).Where(s => s != null);
-            return symbols;
+            return symbolIds.Select(symId => symbolFromSymbolIdProvider(symId, tagFilter)).Where(s => s != null);
         }
 
         public TSymbol GetSymbolForWord<TSymbol>(string word, IReadOnlyList<IWordToken> precedingContextTokens, Func<int, IEnumerable<int>> symbolIdsFromSenseIdProvider, Func<int, string, TSymbol> symbolFromSymbolIdProvider, Func<InflectionSenseFlags, bool> flagsPredicate = null, Func<string, IEnumerable<int>> fallbackSymbolIdFromTextProvider = null) where TSymbol : class

@@ -293,7 +293,7 @@ namespace PelteMex.Rubicon.AppManager
                 return null;
 
             // Grid spacing is scaled by the page: a GridSize of 10 at a scale of 1.5 gives 15.
-            var layout = new Drawing.PageLayout((AtomRect)page.BoundingBox, (AtomRect)page.ScreenRect)
+            return new Drawing.PageLayout((AtomRect)page.BoundingBox, (AtomRect)page.ScreenRect)
             {
                 GridVisible = designManager.GridVisible,
 
@@ -303,7 +303,6 @@ namespace PelteMex.Rubicon.AppManager
                 RulersVisible = designManager.RulersVisible,
                 RulerUnitType = designManager.RulerUnitType,
             };
-            return layout;
         }
 
         /// <summary>

@@ -76,8 +76,7 @@ namespace Briteza.SenseModel
 					(depth == 0 && UpSymbolSearchTagRelations.Contains(tagRelation)));
 
 			var relatedSenseIds = GetAllRelatedSenseIdsWithPredicate(senseId, tagRelationPredicate);
-			var relatedSymbolIds = relatedSenseIds.SelectMany(GetSymbolIdsForSenseId).Distinct();
-			return relatedSymbolIds;
+			return relatedSenseIds.SelectMany(GetSymbolIdsForSenseId).Distinct();
 		}
 
 		// Does a graph traversal of all sense ids that are connected to the given sense-id via the given predicate.
