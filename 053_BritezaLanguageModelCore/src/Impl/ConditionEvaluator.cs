@@ -896,18 +896,18 @@ namespace Briteza.LanguageModel.Core.Impl
                 }
 
                 // Input ending inside a set is reported at its last token.
-                var lastToken2 = buffer.LastOrDefault();
-                if (lastToken2 == null)
+                var lastBufferedToken = buffer.LastOrDefault();
+                if (lastBufferedToken == null)
                 {
 
                 }
-                else if (HasTag(lastToken2, StringTag))
+                else if (HasTag(lastBufferedToken, StringTag))
                 {
-                    throw new ParseException(lastToken2, "expected comma or close curly bracket");
+                    throw new ParseException(lastBufferedToken, "expected comma or close curly bracket");
                 }
                 else
                 {
-                    throw new ParseException(lastToken2, "expected string");
+                    throw new ParseException(lastBufferedToken, "expected string");
                 }
             }
         }

@@ -37,17 +37,17 @@ namespace Briteza.LanguageModel.Core.Impl {
                 s = _cultureInfo.TextInfo.ToUpper(s);
             }
 
-            int charCode2 = 0;
+            int mappedCharCode = 0;
             // Only the first code point of s is used, and the result is always that single code
             // point.
             int charCode = char.ConvertToUtf32(s, 0);
-            if (controlState.HasFlag(KeyboardControlState.Modifier1) && _modifier1Map != null && _modifier1Map.TryGetValue(charCode, out charCode2)) {
-                charCode = charCode2;
+            if (controlState.HasFlag(KeyboardControlState.Modifier1) && _modifier1Map != null && _modifier1Map.TryGetValue(charCode, out mappedCharCode)) {
+                charCode = mappedCharCode;
             }
 
             // Modifier2 looks up the result of Modifier1, so the two maps can chain.
-            if (controlState.HasFlag(KeyboardControlState.Modifier2) && _modifier2Map != null && _modifier2Map.TryGetValue(charCode, out charCode2)) {
-                charCode = charCode2;
+            if (controlState.HasFlag(KeyboardControlState.Modifier2) && _modifier2Map != null && _modifier2Map.TryGetValue(charCode, out mappedCharCode)) {
+                charCode = mappedCharCode;
             }
 
             return char.ConvertFromUtf32(charCode);
