@@ -106,7 +106,7 @@ namespace Briteza.LanguageModel.Core.Impl
         }
 
         /// <summary>
-        /// Keys must stay lower-case: Parse7 lower-cases each word before lookup, which makes
+        /// Keys must stay lower-case: ParseKeywordsAndFunctions lower-cases each word before lookup, which makes
         /// keywords case-insensitive.
         /// </summary>
         private static readonly IReadOnlyDictionary<string, string> KeywordsAndFunctions =
@@ -578,12 +578,12 @@ namespace Briteza.LanguageModel.Core.Impl
             /// <summary>
             /// Stage order matters: escapes first so an escaped quote cannot close a string;
             /// strings before whitespace so spaces inside quotes survive; special characters before
-            /// words so "word[0]" splits into four tokens; indexed variables before Parse9 turns
+            /// words so "word[0]" splits into four tokens; indexed variables before ParseBareWordsAsStrings turns
             /// remaining words into strings; sets last because they need STRING tokens.
             /// </summary>
             public static IEnumerable<TreeToken> Parse(IEnumerable<TreeToken> characterTokens)
             {
-                return Parse10(Parse9(Parse8(Parse7(Parse6(Parse5(Parse4(Parse3(Parse2(Parse1(characterTokens))))))))));
+                return ParseSets(ParseBareWordsAsStrings(ParseIndexedVariables(ParseKeywordsAndFunctions(DropWhiteSpace(ParseWords(ParseSpecialChars(ParseWhiteSpace(ParseStrings(ParseEscapes(characterTokens))))))))));
             }
 
             /// <summary>
@@ -591,7 +591,7 @@ namespace Briteza.LanguageModel.Core.Impl
             /// so an escaped character never closes a string, never counts as whitespace or
             /// punctuation, and outside quotes it ends the current word.
             /// </summary>
-            private static IEnumerable<TreeToken> Parse1(IEnumerable<TreeToken> tokens)
+            private static IEnumerable<TreeToken> ParseEscapes(IEnumerable<TreeToken> tokens)
             {
                 TreeToken escapeChar = null;
                 foreach (var token in tokens)
@@ -618,7 +618,7 @@ namespace Briteza.LanguageModel.Core.Impl
             /// Folds a quoted run into one STRING whose text excludes both quotes, so '""' gives
             /// the empty string. Quoted words are never taken as keywords or variables later.
             /// </summary>
-            private static IEnumerable<TreeToken> Parse2(IEnumerable<TreeToken> tokens)
+            private static IEnumerable<TreeToken> ParseStrings(IEnumerable<TreeToken> tokens)
             {
                 var buffer = new List<TreeToken>();
 
@@ -655,7 +655,7 @@ namespace Briteza.LanguageModel.Core.Impl
             /// <summary>
             /// Merges runs of whitespace into one token. Whitespace at the very end is not emitted.
             /// </summary>
-            private static IEnumerable<TreeToken> Parse3(IEnumerable<TreeToken> tokens)
+            private static IEnumerable<TreeToken> ParseWhiteSpace(IEnumerable<TreeToken> tokens)
             {
                 var buffer = new List<TreeToken>();
 
@@ -678,7 +678,7 @@ namespace Briteza.LanguageModel.Core.Impl
                 }
             }
 
-            private static IEnumerable<TreeToken> Parse4(IEnumerable<TreeToken> tokens)
+            private static IEnumerable<TreeToken> ParseSpecialChars(IEnumerable<TreeToken> tokens)
             {
                 foreach (var token in tokens)
                 {
@@ -697,7 +697,7 @@ namespace Briteza.LanguageModel.Core.Impl
             /// Glues consecutive remaining CHARs into a WORD, so any character other than
             /// whitespace, a quote or a special character can be part of an unquoted word.
             /// </summary>
-            private static IEnumerable<TreeToken> Parse5(IEnumerable<TreeToken> tokens)
+            private static IEnumerable<TreeToken> ParseWords(IEnumerable<TreeToken> tokens)
             {
                 var buffer = new List<TreeToken>();
 
@@ -730,7 +730,7 @@ namespace Briteza.LanguageModel.Core.Impl
             /// so no characters vanish from the leaves. Because whitespace is gone after this,
             /// "word [ 0 ]" is accepted like "word[0]".
             /// </summary>
-            private static IEnumerable<TreeToken> Parse6(IEnumerable<TreeToken> tokens)
+            private static IEnumerable<TreeToken> DropWhiteSpace(IEnumerable<TreeToken> tokens)
             {
                 TreeToken previousWhitepaceToken = null;
 
@@ -756,7 +756,7 @@ namespace Briteza.LanguageModel.Core.Impl
             /// <summary>
             /// Quoted "and" is already a STRING here and stays a string.
             /// </summary>
-            private static IEnumerable<TreeToken> Parse7(IEnumerable<TreeToken> tokens)
+            private static IEnumerable<TreeToken> ParseKeywordsAndFunctions(IEnumerable<TreeToken> tokens)
             {
                 foreach (var token in tokens)
                 {
@@ -776,7 +776,7 @@ namespace Briteza.LanguageModel.Core.Impl
             /// word. A bare "word", "pos" and so on without brackets is an error, so such literals
             /// must be quoted; a quoted index like word["0"] fails with "expected index".
             /// </summary>
-            private static IEnumerable<TreeToken> Parse8(IEnumerable<TreeToken> tokens)
+            private static IEnumerable<TreeToken> ParseIndexedVariables(IEnumerable<TreeToken> tokens)
             {
                 var buffer = new List<TreeToken>();
 
@@ -837,7 +837,7 @@ namespace Briteza.LanguageModel.Core.Impl
             /// Any word left over is a bare string literal, so "word[0] is the" compares with
             /// "the".
             /// </summary>
-            private static IEnumerable<TreeToken> Parse9(IEnumerable<TreeToken> tokens)
+            private static IEnumerable<TreeToken> ParseBareWordsAsStrings(IEnumerable<TreeToken> tokens)
             {
                 foreach (var token in tokens)
                 {
@@ -857,7 +857,7 @@ namespace Briteza.LanguageModel.Core.Impl
             /// and variables such as {word[0]} are rejected, since only STRING tokens are accepted
             /// between braces.
             /// </summary>
-            private static IEnumerable<TreeToken> Parse10(IEnumerable<TreeToken> tokens)
+            private static IEnumerable<TreeToken> ParseSets(IEnumerable<TreeToken> tokens)
             {
                 var buffer = new List<TreeToken>();
                 foreach (var token in tokens)
