@@ -76,7 +76,7 @@ namespace Snap.Windows.WinUI.Common
             // 500 ms.
             if (_lockAdapter.Hardware == HardwareType.I110SecondGeneration)
             {
-                //This delay is added due to SNAP-2457. Without the delay, the app unable to restart after exiting for the first time.
+                //Without the delay, the app unable to restart after exiting for the first time.
                 await Task.Delay(500);
             }
 

@@ -577,10 +577,10 @@ namespace Snap.Core.DataModel.Impl
 
             var languageModel = GetActiveLanguageModel();
 
-            // [TD-13583] Determine whether we should clear, and do so
+            // Determine whether we should clear, and do so
             ClearOnInsertIfNecessary();
 
-            // [TD-16533] Detect whitespace between last word in the sentence before caret and the supplied text
+            // Detect whitespace between last word in the sentence before caret and the supplied text
             Tuple<IWhitespace, IWordToken> whitespaceAtCaret = null;
             // The whitespace at the caret is looked up after any pending clear and before the
             // insertion shifts token positions. Its tuple gives the whitespace, a sentence index
@@ -711,7 +711,7 @@ namespace Snap.Core.DataModel.Impl
                 return;
             }
 
-            // [TD-13583] Determine whether we should clear, and do so
+            // Determine whether we should clear, and do so
             ClearOnInsertIfNecessary();
 
             var image                            = button.CurrentImage;
@@ -735,7 +735,7 @@ namespace Snap.Core.DataModel.Impl
                                   ? caretPosition
                                   : null;
 
-            // [TD-16533] Detect whitespace between last word in the sentence before caret and the supplied text
+            // Detect whitespace between last word in the sentence before caret and the supplied text
             Tuple<IWhitespace, IWordToken> whitespaceAtCaret = null;
             if (TryGetWhitespaceForCharacterIndex(Caret.EffectiveIndex, out var whitespaceTuple))
             {
@@ -912,13 +912,13 @@ namespace Snap.Core.DataModel.Impl
                 return;
             }
 
-            // [TD-13583] Determine whether we should clear, and do so
+            // Determine whether we should clear, and do so
             ClearOnInsertIfNecessary();
 
             // Capture the editing state for the word before insertion
             CaptureEditingState();
 
-            // [TD-16533] Detect whitespace between last word in the sentence before caret and the supplied text
+            // Detect whitespace between last word in the sentence before caret and the supplied text
             Tuple<IWhitespace, IWordToken> whitespaceAtCaret = null;
             if (TryGetWhitespaceForCharacterIndex(Caret.EffectiveIndex, out var whitespaceTuple))
             {

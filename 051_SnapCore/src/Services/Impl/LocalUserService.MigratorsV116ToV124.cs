@@ -47,7 +47,7 @@ namespace Snap.Core.Services.Impl
 
                 public Guid PageSetGuid { get; set; }
 
-#region MSG-1337
+#region MessageWindow
                 public bool SymbolateMessageWindow { get; set; }
                 public bool HighlightMessageWindow { get; set; }
                 public bool SymbolatePredictorButtons { get; set; }
@@ -137,21 +137,21 @@ namespace Snap.Core.Services.Impl
                 public bool UseButtonNavigation { get; set; }
                 public int LanguageLevel { get; set; }
 
-#region MSG-1103
+#region SafeSearch
                 public bool SafeSearch { get; set; }
 #endregion
 
                 public string MyTbdEmailAddress { get; set; }
                 public byte[] MyTbdPassword { get; set; }
 
-#region MSG-1415
+#region OutputDevices
                 public string SpeechOutputDeviceId { get; set; }
                 public string TouchExitFeedbackOutputDeviceId { get; set; }
                 public string MouseDwellFeedbackOutputDeviceId { get; set; }
                 public string ScanningFeedbackOutputDeviceId { get; set; }
 #endregion
 
-#region MSG-1284
+#region SyncInUseMode
                 public bool SyncEnabledInUseMode { get; set; }
 #endregion
 
@@ -201,7 +201,7 @@ namespace Snap.Core.Services.Impl
         }
 
 	    //
-	    // MSG-1664, MSG-1670: Set the GazeSelectionPreventReselection flag to enabled for all users
+	    // Set the GazeSelectionPreventReselection flag to enabled for all users
 	    //
         class LocalUserDBMigrator_1_17 : IDBMigrator
 	    {
@@ -220,7 +220,7 @@ namespace Snap.Core.Services.Impl
 	    }
 
         //
-        // MSG-1648: Set the GazeSelection highlight option to None if on Windows PC
+        // Set the GazeSelection highlight option to None if on Windows PC
         //
         class LocalUserDBMigrator_1_18 : IDBMigrator
         {
@@ -240,7 +240,7 @@ namespace Snap.Core.Services.Impl
         }
 
 	    //
-	    // MSG-1674: Add fields to support calibration settings
+	    // Add fields to support calibration settings
 	    //
 	    class LocalUserDBMigrator_1_19 : IDBMigrator
 	    {
@@ -259,7 +259,7 @@ namespace Snap.Core.Services.Impl
 	    }
 
         //
-        // MSG-1691: MQA GazeSelectionSwitchInput = ...
+        // MQA GazeSelectionSwitchInput = ...
         //
 	    class LocalUserDBMigrator_1_20 : IDBMigrator
         {
@@ -272,7 +272,7 @@ namespace Snap.Core.Services.Impl
         }
 
         //
-        // MSG-1703: Migrate from v1 Eye Control settings to the new Gaze Selection settings, and enable Gaze Selection as the current access method
+        // Migrate from v1 Eye Control settings to the new Gaze Selection settings, and enable Gaze Selection as the current access method
         //
 	    class LocalUserDBMigrator_1_21 : IDBMigrator
 	    {
@@ -469,7 +469,7 @@ namespace Snap.Core.Services.Impl
         }
 
         //
-        // MSG-1635, MSG-1636: Add column for storing a serialized collection of SecuredCredentials for each user
+        // Add column for storing a serialized collection of SecuredCredentials for each user
         //
         class LocalUserDBMigrator_1_22 : IDBMigrator
 	    {
@@ -485,7 +485,7 @@ namespace Snap.Core.Services.Impl
 	    }
 
 	    //
-	    // MSG-1735: Update Voice schema, change AccessMethod to be of type int (was type varchar), create SerializedVoiceInfo column (new)
+	    // Update Voice schema, change AccessMethod to be of type int (was type varchar), create SerializedVoiceInfo column (new)
 	    // This is necessary to support the Voice Store, but will also improve performance of UserDB when looking up a voice by AccessMethod
 	    //
 	    class LocalUserDBMigrator_1_23 : IDBMigrator
@@ -559,7 +559,7 @@ namespace Snap.Core.Services.Impl
 	    }
 
 	    //
-	    // MSG-1809: Add pitch to Voice table to support Store
+	    // Add pitch to Voice table to support Store
 	    //
 	    class LocalUserDBMigrator_1_24 : IDBMigrator
 	    {
@@ -575,7 +575,7 @@ namespace Snap.Core.Services.Impl
 	    }
 
 	    //
-	    // MSG-1371: Save Atlas audio cache as blob instead of physical files on disk
+	    // Save Atlas audio cache as blob instead of physical files on disk
 	    //
 	    partial class LocalUserDBMigrator_1_25 : IDBMigrator
 	    {

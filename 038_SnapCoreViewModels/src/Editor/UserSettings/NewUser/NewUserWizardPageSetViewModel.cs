@@ -469,42 +469,42 @@ namespace Snap.Core.ViewModels.Editor.UserSettings.NewUser
             /// </summary>
             public int Compare(NewUserWizardPageSetItem pageSetA, NewUserWizardPageSetItem pageSetB)
             {
-                // #33209 - sort by access method
+                // sort by access method
                 int accessMethodCompareResult = CompareAccessMethods(pageSetA.PageSet.Metadata.RecommendedAccessMethods, pageSetB.PageSet.Metadata.RecommendedAccessMethods);
                 if (accessMethodCompareResult != 0)
                 {
                     return accessMethodCompareResult;
                 }
 
-                // #33210 - sort by cultures
+                // sort by cultures
                 int cultureCompareResult = _cultureComparer.Compare(pageSetA.PageSet.Metadata.OrderedLanguageCodes[0], pageSetB.PageSet.Metadata.OrderedLanguageCodes[0]);
                 if (cultureCompareResult != 0)
                 {
                     return cultureCompareResult;
                 }
 
-                // #33211 - sort page sets by language count
+                // sort page sets by language count
                 int languageCountCompareResult = CompareUnilingualLanguages(pageSetA.PageSet.Metadata.OrderedLanguageCodes, pageSetB.PageSet.Metadata.OrderedLanguageCodes);
                 if (languageCountCompareResult != 0)
                 {
                     return languageCountCompareResult;
                 }
 
-                // #33212 - fall back to access method agnostic closed topic vocabularies
+                // fall back to access method agnostic closed topic vocabularies
                 int accessMethodAgnosticCompareResult = CompareAccessMethodAgnostic(pageSetA.PageSet.Metadata.RecommendedAccessMethods, pageSetB.PageSet.Metadata.RecommendedAccessMethods);
                 if (accessMethodAgnosticCompareResult != 0)
                 {
                     return accessMethodAgnosticCompareResult;
                 }
 
-                // #33213 - prefer pictographic page sets to non-picto
+                // prefer pictographic page sets to non-picto
                 int symbolTypeCompareResult = CompareSymbolTypes(pageSetA.PageSet.Metadata.SymbolType, pageSetB.PageSet.Metadata.SymbolType);
                 if (symbolTypeCompareResult != 0)
                 {
                     return symbolTypeCompareResult;
                 }
 
-                // #33214 - alphabetize remaining page sets
+                // alphabetize remaining page sets
                 return string.Compare(pageSetA.PageSet.Descriptor.FriendlyName, pageSetB.PageSet.Descriptor.FriendlyName, StringComparison.InvariantCulture);
             }
 
