@@ -531,10 +531,9 @@ namespace Briteza.Atlas
 
             if (_mousePointerService != null)
             {
-                // The pointer is reset to the arrow and the service dropped. Cursor changes are
-                // not forwarded again until RecycleWith supplies a service.
+                // The pointer is reset to the arrow. The service is kept, so the next project
+                // opened forwards its cursor changes too.
                 _mousePointerService.OnMousePointerChanged(BritezaAtlasMousePointer.Arrow);
-                _mousePointerService = null;
             }
         }
 

@@ -131,7 +131,7 @@ namespace Program.Tests.Atlas
         /// Built with the platform's services but none of the app's prediction, symbol or sound
         /// services; the settings are a new user's.
         /// </summary>
-        private static BritezaAtlasPlayer NewPlayer(PlayerHost host, Keyboard keyboard = null)
+        private static BritezaAtlasPlayer NewPlayer(PlayerHost host, Keyboard keyboard = null, Pointer pointer = null)
         {
             var logger = NullLogger.Instance;
             return new BritezaAtlasPlayer(host,
@@ -142,7 +142,7 @@ namespace Program.Tests.Atlas
                 new SnapAtlasTranslationService(null),
                 keyboard ?? new Keyboard(),
                 new Caret(),
-                new Pointer(),
+                pointer ?? new Pointer(),
                 null,
                 new SnapAtlasSettings(Snap.Core.EntityModel.UserSettings.Factory()),
                 new SnapAtlasFontService(new NoFonts()),
@@ -284,6 +284,25 @@ namespace Program.Tests.Atlas
             Assert.Equal(new SKColor(edge), bitmap.GetPixel(42, 50));
             Assert.Equal(new SKColor(centre), bitmap.GetPixel(100, 50));
             Assert.Equal(SKColors.White, bitmap.GetPixel(37, 50));
+        }
+
+        /// <summary>
+        /// The pointer the page asks for reaches the platform's pointer service of a player that
+        /// has opened its project.
+        /// </summary>
+        [Fact]
+        public void PointerChanges_ReachThePlatformAfterTheProjectOpens()
+        {
+            using var activity = SaveActivity(new Size(200, 100), RedButton(new MainWindow(null, null)));
+            var pointer = new Pointer();
+            using var player = NewPlayer(new PlayerHost(), pointer: pointer);
+            player.OpenProject(activity);
+
+            var items = new List<BritezaAtlasAccessibilityItem>();
+            player.BuildAccessibilityModel(items, false);
+            Assert.IsType<Button>(Assert.Single(items).Tag).MainWindow.Cursor = AtlasCore.Base.RubiconRefactorInterfaces.AtomCursors.Hand;
+
+            Assert.Equal(BritezaAtlasMousePointer.Hand, pointer.Current);
         }
 
         /// <summary>
