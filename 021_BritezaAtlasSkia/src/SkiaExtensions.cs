@@ -107,15 +107,15 @@ namespace Briteza.Atlas.Skia
                 return SKMatrix.CreateIdentity();
 
             // SKMatrix values are row-major (ScaleX, SkewX, TransX, SkewY, ScaleY, TransY, then
-            // perspective), so elements 4 and 5 become the translation. Example: {1, 0, 0, 1, 10,
-            // 20} maps to a translation by (10, 20).
+            // perspective), so m21 becomes SkewX, m12 SkewY, and elements 4 and 5 the translation.
+            // Example: {1, 0, 0, 1, 10, 20} maps to a translation by (10, 20).
             float[] values = new[]
             {
                 matrix.Elements[0],
-                matrix.Elements[1],
+                matrix.Elements[2],
                 matrix.Elements[4],
 
-                matrix.Elements[2],
+                matrix.Elements[1],
                 matrix.Elements[3],
                 matrix.Elements[5],
 

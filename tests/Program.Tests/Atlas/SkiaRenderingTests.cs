@@ -84,6 +84,17 @@ namespace Program.Tests.Atlas
         }
 
         [Fact]
+        public void ShearedMatrixMapsPointsAsTheAtomMatrixDoes()
+        {
+            // m21 = 2 shears x by twice y: (1, 1) goes to (3, 1).
+            var atom = new AtomMatrix(new float[] { 1, 0, 2, 1, 0, 0 });
+            var point = new System.Drawing.PointF(1, 1);
+            atom.TransformPoint(ref point);
+
+            Assert.Equal(new SKPoint(point.X, point.Y), atom.ToSkiaMatrix().MapPoint(1, 1));
+        }
+
+        [Fact]
         public void DecodedBitmapsReportPixelAlpha()
         {
             byte[] png;
