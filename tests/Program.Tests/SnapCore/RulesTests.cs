@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Briteza.DataStructures;
 using Briteza.HardwareInfo;
 using Snap.Core.Commands;
 using Snap.Core.Common;
+using Snap.Core.DataModel.Impl;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
 using Snap.Core.ProductManagement.Snap;
@@ -15,9 +17,9 @@ using Xunit;
 namespace Program.Tests.SnapCore
 {
     /// <summary>
-    /// Rules the jobs rest on: message window editing, the purchases an unpaid store gives, the
-    /// icon flags a button's commands give it, the colour replacement in symbol metafiles, and which
-    /// hardware comes with the vendor's licences.
+    /// Rules the jobs rest on: message window editing, edits made with undo turned off, the
+    /// purchases an unpaid store gives, the icon flags a button's commands give it, the colour
+    /// replacement in symbol metafiles, and which hardware comes with the vendor's licences.
     /// </summary>
     [Collection(SnapCoreCollection.Name)]
     public class RulesTests
@@ -139,6 +141,21 @@ namespace Program.Tests.SnapCore
             Assert.Equal("I \nw", messageWindow.Text);
             messageWindow.Undo();
             Assert.Equal("I\n", messageWindow.Text);
+        }
+
+        [Fact]
+        public void AnEditAddedWithUndoTurnedOffIsStillMadeAndSaved()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            var button = SnapCoreFixture.AddButton(pageSet, home, "hello", 0, new DoMessage());
+            var editingContext = new EditingContext(0);
+
+            editingContext.AddOperation(button.FactoryChangeLabelOperation("goodbye", null), home, true);
+
+            using var reopened = new PageSet(pageSet.FilePath);
+            Assert.Equal("goodbye", reopened.LoadPage(home.UniqueId, false).Buttons.Single().Label);
+            Assert.False(editingContext.CanUndo);
         }
 
         [Fact]

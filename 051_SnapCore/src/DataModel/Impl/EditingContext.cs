@@ -71,20 +71,19 @@ namespace Snap.Core.DataModel.Impl
 			    lastOperation == null ||
 			    !lastOperation.TryCombine(editOperation))
 			{
-				// With undo disabled the operation is neither executed, persisted nor recorded,
-				// and the redo stack is left as it was.
-				if (_maxUndoDepth < 1)
-				{
-					return;
-				}
-
-
 				// When false, the change is taken as already applied and saved, and is only
 				// recorded.
 				if (executeAndPersist)
 				{
 					editOperation.ExecuteAndInvert();
 					editOperation.Persist();
+				}
+
+				// With undo disabled the operation is not recorded, and the redo stack is left as
+				// it was.
+				if (_maxUndoDepth < 1)
+				{
+					return;
 				}
 
 				// Insert this operation at the top of the undo list
