@@ -44,9 +44,10 @@ namespace Snap.Core.DataModel.Impl
 
                     var wordTokens = wordTokensAndWhitespace.Select(x => AttachWhitespace(x.Item2, x.Item1, WhitespaceEdge.Leading)).ToList();
 
-                    // Whitespace-only input leaves the message unchanged. It is kept aside and
-                    // this step returns before any autospace or whitespace is touched.
-                    if (wordTokens.Count == 0 && wordTokenizeText.Length > 0)
+                    // Input without words (empty or whitespace-only) leaves the message unchanged.
+                    // Its whitespace is kept aside and this step returns before any autospace or
+                    // whitespace is touched.
+                    if (wordTokens.Count == 0)
                     {
                         orphanedWhitespace = wordTokenizeText;
                         return;
