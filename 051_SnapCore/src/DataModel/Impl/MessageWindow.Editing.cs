@@ -665,7 +665,7 @@ namespace Snap.Core.DataModel.Impl
                     case '\t':
                         for (var i = 0; i < 4; ++i)
                         {
-                            InsertSpace(false, 4);
+                            InsertSpace(false, 1);
                         }
                         break;
                     default:
