@@ -56,16 +56,16 @@ namespace Snap.Core.Commands
 
                 _url = value;
 
+                // Dropping the caches makes the next read parse the new url and fetch its details
+                // again.
+                _videoId = null;
+                _videoDetails = null;
+
                 // VideoId and VideoDetails are derived from the url, so their listeners are
                 // notified too.
                 OnPropertyChanged(ButtonDataproperty.VideoId);
                 OnPropertyChanged(ButtonDataproperty.VideoDetails);
                 OnPropertyChanged(ButtonDataproperty.Url);
-
-                // Dropping the caches makes the next read parse the new url and fetch its details
-                // again.
-                _videoId = null;
-                _videoDetails = null;
             }
         }
 

@@ -18,8 +18,9 @@ namespace Program.Tests.SnapCore
 {
     /// <summary>
     /// Rules the jobs rest on: message window editing, edits made with undo turned off, the
-    /// purchases an unpaid store gives, the icon flags a button's commands give it, the colour
-    /// replacement in symbol metafiles, and which hardware comes with the vendor's licences.
+    /// purchases an unpaid store gives, the icon flags a button's commands give it, a YouTube
+    /// button's video id, the colour replacement in symbol metafiles, and which hardware comes
+    /// with the vendor's licences.
     /// </summary>
     [Collection(SnapCoreCollection.Name)]
     public class RulesTests
@@ -188,6 +189,23 @@ namespace Program.Tests.SnapCore
 
             link.IsVisit = true;
             Assert.Equal(ButtonCommandFlags.HasCommands | ButtonCommandFlags.VisitIcon, button.CommandFlags);
+        }
+
+        [Fact]
+        public void AYouTubeVideosIdFollowsItsNewUrlWhenTheChangeIsAnnounced()
+        {
+            var video = new PlayYouTubeVideo { Url = "https://www.youtube.com/watch?v=first" };
+            Assert.Equal("first", video.VideoId);
+            string announced = null;
+            video.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(PlayYouTubeVideo.VideoId))
+                    announced = video.VideoId;
+            };
+
+            video.Url = "https://www.youtube.com/watch?v=second";
+
+            Assert.Equal("second", announced);
         }
 
         [Fact]
