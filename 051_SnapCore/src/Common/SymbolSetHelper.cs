@@ -125,12 +125,11 @@ public static class SymbolSetHelper
         // The stored order is rebuilt only from installed sets, so saved ids of sets not installed
         // are dropped when it is written.
         var orderedIDs = GetOrderedSymbolSetsForCurrentUser(null, user).Select(ss => ss.Guid).ToList();
-        // The preference is written only when the guid is not already among the installed sets; it
-        // is appended last.
+        // A guid not already among the installed sets (a cancelled install) is appended last.
         if (!orderedIDs.Contains(symbolSet.Guid))
         {
             orderedIDs.Add(symbolSet.Guid);
-            user.Settings.PreferredLibraryOrder = orderedIDs;
         }
+        user.Settings.PreferredLibraryOrder = orderedIDs;
     }
 }
