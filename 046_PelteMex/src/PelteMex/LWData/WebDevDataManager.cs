@@ -133,7 +133,7 @@ namespace PelteMex.LWData
 
 		public static string WinUserPath => _filePathService.UserDataPath;
 
-		private static string DefaultUserDirectoryPath => _filePathService.UserDataPath;
+		private static string DefaultUserDirectoryPath => _filePathService.ApplicationDataPath;
 
 		public static string DesignUserPath => _designUserPath;
 
