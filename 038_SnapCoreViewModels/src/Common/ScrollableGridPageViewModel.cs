@@ -292,7 +292,7 @@ public class ScrollableGridPageViewModel : SnapViewModelBase,
     /// <summary>
     /// The visible rows run from start up to, but not including, end. With RowSpan 4 on screen 1
     /// that is rows 4 to 7. An item that crosses a screen boundary is excluded, and so is any item
-    /// whose AccessibilityState is not Inactive.
+    /// whose AccessibilityState is not Active.
     /// </summary>
     private IEnumerable<IAccessibilityItem> GetCurrentlyVisibleActiveAccessibleItems()
     {
@@ -300,7 +300,7 @@ public class ScrollableGridPageViewModel : SnapViewModelBase,
         var visibleRowsEnd   = (ScreenIndex + 1)*GridRect.GridSpan.RowSpan;
 
         return LaidOutGridItems.Where(item =>
-                                          item is IAccessibilityItem { AccessibilityState: AccessibilityState.Inactive } &&
+                                          item is IAccessibilityItem { AccessibilityState: AccessibilityState.Active } &&
                                           item.GridRect.GridPosition.Row >= visibleRowsStart &&
                                           item.GridRect.GridPosition.Row + item.GridRect.GridSpan.RowSpan <=
                                           visibleRowsEnd).Cast<IAccessibilityItem>();

@@ -36,13 +36,13 @@ public class SinglePageGridViewModel : SnapViewModelBase,
 
     /// <summary>
     /// Groups are expanded into their own items rather than being added themselves. Only items in
-    /// the Inactive state are included.
+    /// the Active state are included.
     /// </summary>
     public void BuildAccessibilityModel(List<IAccessibilityItem> model, bool grouped)
     {
         foreach (var accessible in GridItems.OfType<IAccessibilityItem>())
         {
-            if (accessible.AccessibilityState == AccessibilityState.Inactive)
+            if (accessible.AccessibilityState == AccessibilityState.Active)
             {
                 if (accessible is IAccessibilityGroup accessibilityGroup)
                 {

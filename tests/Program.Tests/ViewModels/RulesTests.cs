@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
@@ -6,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Briteza.Access;
 using Briteza.DataStructures;
 using Program.Tests.SnapCore;
 using Program.Tests.Tts;
@@ -130,6 +132,23 @@ namespace Program.Tests.ViewModels
             player.ClearSoundCommand.Execute(null);
 
             Assert.Equal(PlayingState.NoData, player.PlayingState);
+        }
+
+        [Fact]
+        public void AGridsAccessibilityModelHoldsItsActiveButtons()
+        {
+            var button = new GridAlignedButtonViewModel { SingleTappedCommand = new BritezaCommand(() => { }) };
+            var single = new SinglePageGridViewModel(null);
+            single.AddGridItem(button);
+            var scrollable = new ScrollableGridPageViewModel(new IGridItem[] { button },
+                new LeftToRightGridItemLayoutSynthesizer(null, null, null), NavigationType.Swipe, null);
+            scrollable.GridRect = new GridRect(0, 0, 3, 2);
+            var model = new List<IAccessibilityItem>();
+
+            single.BuildAccessibilityModel(model, false);
+            scrollable.BuildAccessibilityModel(model, false);
+
+            Assert.Equal(new IAccessibilityItem[] { button, button }, model);
         }
     }
 }
