@@ -206,6 +206,7 @@ namespace Snap.Core.ViewModels.Content
 
                 if (value == null)
                 {
+                    _element = null;
                     return;
                 }
 

@@ -13,8 +13,10 @@ using Program.Tests.SnapCore;
 using Program.Tests.Tts;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
+using Snap.Core.Ioc;
 using Snap.Core.Services.Impl;
 using Snap.Core.ViewModels.Common;
+using Snap.Core.ViewModels.Content;
 using Snap.Core.ViewModels.DataTracking;
 using Snap.Core.ViewModels.Editor.Page;
 using Snap.Core.ViewModels.Editor.PageSet;
@@ -149,6 +151,22 @@ namespace Program.Tests.ViewModels
             scrollable.BuildAccessibilityModel(model, false);
 
             Assert.Equal(new IAccessibilityItem[] { button, button }, model);
+        }
+
+        [Fact]
+        public void AnElementThatLeavesItsPlacementAndComesBackHasAViewModelAgain()
+        {
+            _fixture.NewCurrentUser();
+            var grid = ((PageViewModel)CoreIoc.Provider.Resolve<SnapViewModel>().PageSetViewModel.PagesViewModel.CurrentPageViewModel).GridViewModel;
+            var button = ElementReference.Factory(ElementType.Button);
+            var placement = ElementPlacement.Factory(button, new GridPosition(0, 0));
+            placement.__InternalSetPageLayout(grid.PageLayout);
+            var element = new GridElementViewModel(grid, placement, (parent, model) => new ButtonElementViewModel(parent, model.GetAs<Button>()));
+
+            placement.__InternalSetElement(null);
+            placement.__InternalSetElement(button);
+
+            Assert.NotNull(element.ElementViewModel);
         }
     }
 }
