@@ -20,6 +20,7 @@ using Snap.Core.ViewModels.Editor.Button.Content;
 using Snap.Core.ViewModels.Editor.Common.Command;
 using Snap.Core.ViewModels.Editor.Page;
 using Snap.Core.ViewModels.Editor.SystemSettings;
+using Snap.Core.ViewModels.Editor.UserSettings;
 using Snap.Core.ViewModels.Editor.UserSettings.NewUser;
 using Xunit;
 
@@ -35,6 +36,22 @@ namespace Program.Tests.ViewModels
         private readonly SnapCoreFixture _fixture;
 
         public JobTests(SnapCoreFixture fixture) => _fixture = fixture;
+
+        [Fact]
+        public void BackingUpAUserToAFileOpensTheBackupWizardWithoutALogin()
+        {
+            var user = _fixture.NewCurrentUser();
+            var presenter = CoreIoc.Provider.Resolve<IDialogPresenter>();
+            var users = new UserPickerViewModel(user.PageSet.Editor, "UserTitle");
+
+            users.UserViewModels.Single(u => u.User.Equals(user.Descriptor)).BackupCommand.Execute();
+            var chooser = users.BackupDestinationChooserViewModel;
+            chooser.Destination = ExportDestination.Local;
+            chooser.Close(ModalResult.Ok);
+
+            Assert.IsType<BackupUserWizardViewModel>(presenter.CurrentDialog?.Dialog).CancelCommand.Execute();
+            users.Dispose();
+        }
 
         [Fact]
         public void TheStartWithNoUserMakesAUserInTheNewUserWizard()

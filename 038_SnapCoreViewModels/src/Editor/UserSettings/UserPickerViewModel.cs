@@ -310,9 +310,9 @@ namespace Snap.Core.ViewModels.Editor.UserSettings
             if (chooser != null && result == ModalResult.Ok)
             {
                 var destination = chooser.Destination;
-                // MyTobiiPeltemex opens the backup wizard directly. Any other destination opens it only if
+                // Local opens the backup wizard directly. Any other destination opens it only if
                 // LoginUser returns true.
-                if (destination == ExportDestination.MyTobiiPeltemex || await LoginUser())
+                if (destination == ExportDestination.Local || await LoginUser())
                 {
                     _backupUserWizardViewModel = new BackupUserWizardViewModel(
                         Editor, chooser.User, destination, (ModalResult modalResult) =>
