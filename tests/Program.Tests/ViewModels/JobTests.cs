@@ -38,6 +38,17 @@ namespace Program.Tests.ViewModels
         public JobTests(SnapCoreFixture fixture) => _fixture = fixture;
 
         [Fact]
+        public void TheStyleTabOfAButtonOnABoldPageSetShowsBold()
+        {
+            var snap = SelectAButtonInSetup(out var pageSet, out _);
+            pageSet.FontStyle = BritezaFontStyle.Bold;
+            var panel = (ButtonEditorPanelViewModel)snap.EditorPanelViewModel.EditorViewModel;
+            panel.SelectedCategory = panel.Categories.Single(c => c.Value == ButtonEditorCategory.Appearance);
+
+            Assert.True(((ButtonEditorAppearanceViewModel)panel.EditorViewModel).IsFontBold);
+        }
+
+        [Fact]
         public void BackingUpAUserToAFileOpensTheBackupWizardWithoutALogin()
         {
             var user = _fixture.NewCurrentUser();

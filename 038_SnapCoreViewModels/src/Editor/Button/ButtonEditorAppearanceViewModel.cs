@@ -150,8 +150,9 @@ namespace Snap.Core.ViewModels.Editor.Button
             _backgroundColor = new BritezaColor(255, 0, 0, 0);
             _labelColor = new BritezaColor(255, 0, 0, 0);
 
-            // The binding is created after the updaters are registered and the fields are set, so
+            // The bindings are created after the updaters are registered and the fields are set, so
             // values pushed during construction meet a fully prepared instance.
+            _pageSetSettingsBinding = new SimpleOneWayBindingContext<ButtonEditorAppearanceViewModel, IPageSet>(this, editor?.PageSet, PageSetSettingsBindingDescription, true);
             _buttonSelectionsBinding = new SimpleOneWayBindingContext<ButtonEditorAppearanceViewModel, ButtonSelections>(this, buttonSelections, ButtonSelectionsBindingDescription, true);
             
             // Localize runs last, so that the label properties are filled once everything else
