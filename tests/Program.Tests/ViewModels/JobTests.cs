@@ -49,6 +49,16 @@ namespace Program.Tests.ViewModels
         }
 
         [Fact]
+        public void ThePreferencesTabOfAButtonWithNoLanguageShowsThePageSetsLanguage()
+        {
+            var snap = SelectAButtonInSetup(out var pageSet, out _);
+            var panel = (ButtonEditorPanelViewModel)snap.EditorPanelViewModel.EditorViewModel;
+            panel.SelectedCategory = panel.Categories.Single(c => c.Value == ButtonEditorCategory.Preferences);
+
+            Assert.Equal(pageSet.Language, ((ButtonEditorPreferencesViewModel)panel.EditorViewModel).EffectiveButtonLanguage);
+        }
+
+        [Fact]
         public void BackingUpAUserToAFileOpensTheBackupWizardWithoutALogin()
         {
             var user = _fixture.NewCurrentUser();

@@ -78,6 +78,7 @@ namespace Snap.Core.ViewModels.Editor.Button
             // their setters run during construction.
             _buttonSelectionsBinding = new SimpleOneWayBindingContext<ButtonEditorPreferencesViewModel, ButtonSelections>(this,
                     buttonSelections, ButtonSelectionsBindingDescription, updateImmediately: true);
+            UpdateLanguageBindings();
 
             // Runs last so that Title and LanguageTitle are filled once the service and bindings
             // exist.
