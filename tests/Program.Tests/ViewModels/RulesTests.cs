@@ -40,6 +40,19 @@ namespace Program.Tests.ViewModels
         public RulesTests(SnapCoreFixture fixture) => _fixture = fixture;
 
         [Fact]
+        public void ANameTakenByAnotherPageSetCannotBeSavedForAPageSetWithNoName()
+        {
+            var user = _fixture.NewCurrentUser();
+            user.UpdatePageSetFriendlyNameAndDescription(user.PageSet.GetDescriptor(), "Talk", "");
+            var dialog = new PageSetDescriptorEditorDialogViewModel(new LocalPageSetDescriptor(_fixture.NewPageSetFile()), _ => { });
+
+            dialog.RawName = "talk";
+
+            Assert.False(dialog.CanSave);
+            Assert.NotNull(dialog.ErrorText);
+        }
+
+        [Fact]
         public void APeriodSpanningOneOfTheRangesSelectsItAndAStartPastTheEndIsHeldAtTheEnd()
         {
             var tracking = new DataTrackingViewModel(_fixture.NewCurrentUser().PageSet);

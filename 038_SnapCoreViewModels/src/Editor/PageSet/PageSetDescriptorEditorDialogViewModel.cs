@@ -344,7 +344,7 @@ namespace Snap.Core.ViewModels.Editor.PageSet
                     // "Home" or saving it as "home" is allowed. Any other result leaves the dialog
                     // unsaveable.
                     if (result == NameValidationResult.Success ||
-                        (result == NameValidationResult.AlreadyExists && Descriptor.FriendlyName.Equals(name, StringComparison.CurrentCultureIgnoreCase)))
+                        (result == NameValidationResult.AlreadyExists && string.Equals(Descriptor.FriendlyName, name, StringComparison.CurrentCultureIgnoreCase)))
                     {
                         CanSave = true;
                         SaveCommand.RaiseCanExecuteChanged();
