@@ -18,6 +18,7 @@ using Snap.Core.Services.Impl;
 using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
 using Snap.Core.ViewModels.DataTracking;
+using Snap.Core.ViewModels.Editor.Button;
 using Snap.Core.ViewModels.Editor.Page;
 using Snap.Core.ViewModels.Editor.PageSet;
 using Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload;
@@ -38,6 +39,16 @@ namespace Program.Tests.ViewModels
         private readonly SnapCoreFixture _fixture;
 
         public RulesTests(SnapCoreFixture fixture) => _fixture = fixture;
+
+        [Fact]
+        public void ALanguageChosenInAButtonEditorWithNoSelectionsIsKept()
+        {
+            using var preferences = new ButtonEditorPreferencesViewModel(_fixture.NewCurrentUser().PageSet.Editor, null);
+
+            preferences.EffectiveButtonLanguage = "es";
+
+            Assert.Equal("es", preferences.EffectiveButtonLanguage);
+        }
 
         [Fact]
         public void ANameTakenByAnotherPageSetCannotBeSavedForAPageSetWithNoName()

@@ -111,7 +111,7 @@ namespace Snap.Core.ViewModels.Editor.Button
                 RaisePropertyChanged(nameof(ButtonLanguage));
                 // Writes back to the selections model, which reaches the Language updater
                 // registered in the constructor.
-                ButtonSelections.Language = value;
+                if (ButtonSelections != null) ButtonSelections.Language = value;
                 UpdateLanguageLabel();
             }
         }
