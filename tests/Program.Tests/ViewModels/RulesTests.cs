@@ -11,6 +11,7 @@ using Briteza.Access;
 using Briteza.DataStructures;
 using Program.Tests.SnapCore;
 using Program.Tests.Tts;
+using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.EntityModel;
 using Snap.Core.Ioc;
@@ -19,6 +20,7 @@ using Snap.Core.ViewModels.Common;
 using Snap.Core.ViewModels.Content;
 using Snap.Core.ViewModels.DataTracking;
 using Snap.Core.ViewModels.Editor.Button;
+using Snap.Core.ViewModels.Editor.Common.Command;
 using Snap.Core.ViewModels.Editor.Page;
 using Snap.Core.ViewModels.Editor.PageSet;
 using Snap.Core.ViewModels.Editor.UserSettings.VoiceDownload;
@@ -48,6 +50,17 @@ namespace Program.Tests.ViewModels
             preferences.EffectiveButtonLanguage = "es";
 
             Assert.Equal("es", preferences.EffectiveButtonLanguage);
+        }
+
+        [Fact]
+        public void StudentCenterPickedInAnApplicationEditorWithNoCommandLaunchesStudentCenter()
+        {
+            using var editor = new LaunchApplicationParameterEditorViewModel(null, "ActionEditorTitleLabel");
+
+            editor.SelectedWhitelistApplication = new WhitelistApplicationItem(WhitelistApplication.StudentCenter, editor.CheckmarkImage);
+
+            Assert.NotNull(editor.LaunchStudentCenterEditorViewModel);
+            Assert.IsType<LaunchableStudentCenterApplication>(((LaunchApplication)editor.Command).Application);
         }
 
         [Fact]

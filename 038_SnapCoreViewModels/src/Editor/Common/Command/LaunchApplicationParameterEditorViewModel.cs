@@ -48,9 +48,9 @@ namespace Snap.Core.ViewModels.Editor.Common.Command
       // Localize runs before the null check so labels exist even without a command; the cached
       // Student Center editor is still null then and is skipped.
       this.Localize();
+      this._cachedStudentCenterEditorViewModel = new Snap.Core.ViewModels.Editor.Common.Command.LaunchStudentCenterEditorViewModel();
       if (command == null)
         return;
-      this._cachedStudentCenterEditorViewModel = new Snap.Core.ViewModels.Editor.Common.Command.LaunchStudentCenterEditorViewModel();
       bool isStudentCenter = false;
       LaunchableWhitelistApplication launchableWhitelistApplication = command.Application as LaunchableWhitelistApplication;
       if (launchableWhitelistApplication != null)
