@@ -407,7 +407,7 @@ namespace Briteza.Atlas.Skia
                     break;
 
                 case ThemeGradient.ToTopLeft:
-                    points.SetGradientPoints(rect, new SKPoint(1, 0), new SKPoint(0, 1));
+                    points.SetGradientPoints(rect, new SKPoint(1, 1), new SKPoint(0, 0));
                     break;
 
                 case ThemeGradient.ToTopRight:

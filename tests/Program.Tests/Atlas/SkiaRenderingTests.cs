@@ -38,6 +38,25 @@ namespace Program.Tests.Atlas
         }
 
         [Theory]
+        [InlineData(ThemeGradient.ToTopLeft, 1, 1, 98, 98)]
+        public void DiagonalGradientFillsRunTowardTheCornerTheyName(ThemeGradient gradient, int toX, int toY, int fromX, int fromY)
+        {
+            // On a square the ramp runs corner to corner: the named corner gets the gradient
+            // colour, the opposite corner the colour.
+            using var bitmap = new SKBitmap(100, 100);
+            using (var canvas = new SKCanvas(bitmap))
+            using (var paint = new SKPaint())
+            {
+                var rect = new SKRect(0, 0, 100, 100);
+                paint.SetFillPaint(rect, SKColors.Red, gradient, SKColors.Blue);
+                canvas.DrawRect(rect, paint);
+            }
+
+            Assert.True(bitmap.GetPixel(toX, toY).Blue > 240 && bitmap.GetPixel(toX, toY).Red < 15);
+            Assert.True(bitmap.GetPixel(fromX, fromY).Red > 240 && bitmap.GetPixel(fromX, fromY).Blue < 15);
+        }
+
+        [Theory]
         [InlineData(ThemeLineStyle.Solid, SKStrokeCap.Butt, SKStrokeJoin.Miter, false)]
         [InlineData(ThemeLineStyle.RoundedSolid, SKStrokeCap.Butt, SKStrokeJoin.Miter, false)]
         [InlineData(ThemeLineStyle.ShortDashSolid, SKStrokeCap.Square, SKStrokeJoin.Miter, true)]
