@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using DataManager;
 using PelteMex.AtlasCore.NetStandard.LWData;
 using PelteMex.Interfaces;
@@ -56,6 +58,33 @@ namespace Program.Tests.PelteMex
             Assert.False(untouched.CopyOrClone(new DataRecord("x"), true));
             Assert.Equal("b.ce", untouched.Name);
             Assert.False(untouched.IsSample);
+        }
+
+        [Fact]
+        public void AProjectInTwoCategoriesIsFoundOnceWhenSearchingFromTheRoot()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "project cache " + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var manager = new MpsManager();
+                Assert.True(manager.Open(Path.Combine(dir, "Apple.bpf"), FileAccess.ReadWrite));
+                manager.RootProject.Properties[ContentPropertyList.Type.Category] = "Games,Math";
+                manager.RootProject.Properties[ContentPropertyList.Type.Tags] = "fruit";
+                Assert.True(manager.RootProject.Save());
+                manager.Close();
+
+                using var cache = new ProjectCache(ProjectFileType.Project, new[] { dir }, false, false);
+                var results = new List<SearchResult>();
+                cache.GetMatches(results, new SearchEntry { SearchTerm = "fruit", LiteralSearchTerm = "fruit" },
+                    SearchHelper.CheckMatch, SearchHelper.ScoreText, SearchHelper.CompareResults);
+
+                Assert.Equal("Apple", Assert.Single(results).BestString);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]

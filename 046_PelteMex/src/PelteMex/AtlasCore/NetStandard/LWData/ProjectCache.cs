@@ -433,8 +433,8 @@ namespace PelteMex.AtlasCore.NetStandard.LWData
 
 		/// <summary>
 		/// Folders match on their lowercased name alone. Projects also match through their property
-		/// list, and they show their friendly name. Only folder results are added with a duplicate
-		/// check.
+		/// list, and they show their friendly name. Only project results are added with a duplicate
+		/// check, as one project can sit in several category folders.
 		/// </summary>
 		private void TryAddResult(DataRecord record, SearchResultType type, List<SearchResult> resultList, SearchEntry searchEntry, IsSearchMatchDelegate IsSearchMatch, ScoreTextDelegate ScoreText, Comparison<SearchResult> CompareResults)
 		{
@@ -464,7 +464,7 @@ namespace PelteMex.AtlasCore.NetStandard.LWData
 				result.ResultOrigin = ResultOriginEnum.NameMatch;
 				result.BestString = bestName;
 				result.MatchScore = ScoreText(name, record.Name, searchEntry.SearchTerm, searchEntry.LiteralSearchTerm);
-				SearchHelper.AddResult(resultList, result, (type == SearchResultType.Folder) ? true : false, CompareResults);
+				SearchHelper.AddResult(resultList, result, (type == SearchResultType.Project) ? true : false, CompareResults);
 			}
 		}
 
