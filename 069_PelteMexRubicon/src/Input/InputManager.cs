@@ -109,10 +109,10 @@ namespace PelteMex.Rubicon.Input
 				if (_currentInterface != null)
 				{
 					_currentInterface.InputMethodChanged += HandleInputMethodChanged;
-					// Replays the stored items into the new interface's current input method, so
-					// scan regions carry over across the switch.
-					ReloadInjectedScreenModelItems();
 				}
+				// Replays the stored items into the now current interface's input method (the app
+				// interface's after a null), so scan regions carry over across the switch.
+				ReloadInjectedScreenModelItems();
 
 				InputInterfaceChanged?.Invoke();
 			}
