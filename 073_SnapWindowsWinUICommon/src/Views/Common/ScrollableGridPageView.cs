@@ -157,7 +157,9 @@ public partial class ScrollableGridPageView : DataContextControl, IAccessZoomHan
             return false;
         }
 
-        var adjustedFrame = visual.GetFrame();
+        // Shifted by the scroll offset as in StartZoom, so the check sees where the item is on screen.
+        var adjustedFrame = new BritezaRect(visual.Offset.X, visual.Offset.Y - (float) ScrollView.VerticalOffset,
+            visual.Size.X, visual.Size.Y);
         
         return SnapView.CanAccessZoom(visual, this.ToElementRect(adjustedFrame, SnapView));
     }
