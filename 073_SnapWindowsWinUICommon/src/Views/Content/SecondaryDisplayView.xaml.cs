@@ -238,8 +238,12 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 			{
 				var source = new SoftwareBitmapSource();
 				await source.SetBitmapAsync(softwareBitmap);
-				_currentImageTask = null;
-				PartnerWindowContents.Source = source;
+				// A render started during the assignment is now the current one; it publishes instead.
+				if (renderTask == _currentImageTask)
+				{
+					_currentImageTask = null;
+					PartnerWindowContents.Source = source;
+				}
 			}
 		}
 
