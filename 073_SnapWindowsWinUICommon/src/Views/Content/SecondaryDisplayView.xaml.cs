@@ -82,11 +82,11 @@ namespace Snap.Windows.WinUI.Common.Views.Content
 				{
 					PartnerWindowFrame.Visibility = Visibility.Visible;
 					IconIndicatorFrame.Visibility = Visibility.Collapsed;
-					// Leaving icon mode renders unforced, so nothing is redrawn if the existing
-					// image already matches the width.
+					// Leaving icon mode renders forced, because lines that changed in icon mode
+					// were not drawn.
 					if (oldStyle == SecondaryDisplayIndicatorStyle.Icon)
 					{
-						SetImageSource(false, DisplayLines, ViewModel.Mode, ViewModel.FontFamily, ViewModel.GrammarIsRightToLeft, ViewModel.BackgroundColor, ViewModel.ForegroundColor).FireAndForget(_logger);
+						SetImageSource(true, DisplayLines, ViewModel.Mode, ViewModel.FontFamily, ViewModel.GrammarIsRightToLeft, ViewModel.BackgroundColor, ViewModel.ForegroundColor).FireAndForget(_logger);
 					}
 				}
 				else if (_inidicatorStyle == SecondaryDisplayIndicatorStyle.Icon)
