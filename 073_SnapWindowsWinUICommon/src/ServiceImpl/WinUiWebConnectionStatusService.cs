@@ -61,9 +61,8 @@ public class WinUiWebConnectionStatusService : IWebConnectionStatusService, IDis
                   + $"{httpResponseMessage.ReasonPhrase}");
             }
 
-            // A response without a declared Content-Length, such as a chunked one, reports the
-            // host as unreachable.
-            return httpResponseMessage.Content?.Headers?.ContentLength != null;
+            // Any successful answer, with or without a declared Content-Length, means reachable.
+            return true;
         }
         catch (Exception)
         {
