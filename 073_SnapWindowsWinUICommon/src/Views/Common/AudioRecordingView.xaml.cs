@@ -310,6 +310,12 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
 
             _visualizationRoot.Children.InsertAtTop(followingVisual);
         }
+
+        // The playback overlay was cleared with the bars; it goes back above them where it was.
+        if (_playbackVisual is not null)
+        {
+            _visualizationRoot.Children.InsertAtTop(_playbackVisual);
+        }
     }
 
     private void VisualizeSampleData()
