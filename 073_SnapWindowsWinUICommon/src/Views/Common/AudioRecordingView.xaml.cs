@@ -147,8 +147,12 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
         _visualizationRoot.Clip = _compositor.CreateInsetClip(LeftRightInset, TopBottomInset, LeftRightInset, TopBottomInset);
         UpdateVisibleVisualCapacity();
 
-        // A resize redraws the saved recording at the new size.
-        VisualizeRecordedDataAsync().FireAndForget(_logger);
+        // A resize redraws the saved recording at the new size. While capturing, the live bars
+        // stay on screen instead.
+        if (_recordingState != RecordingState.Capturing)
+        {
+            VisualizeRecordedDataAsync().FireAndForget(_logger);
+        }
 
         if (_playbackVisual is not null)
         {
