@@ -227,10 +227,10 @@ public sealed partial class AudioRecordingView : IUnconventionalDisposable, IDis
             // Stopping leaves the overlay at its current position.
             _playbackVisual?.StopAnimation(nameof(SpriteVisual.Offset) + "." + nameof(Visual.Offset.X));
         }
-        else if (_recordingState == RecordingState.Capturing && _playbackVisual is not null)
+        else if ((_recordingState == RecordingState.Capturing || _recordingState == RecordingState.ReadyData) && _playbackVisual is not null)
         {
             // The overlay is detached from the tree before disposal, and a new one is created on
-            // the next Playing state.
+            // the next Playing state, so a replay sweeps again from the left.
             _playbackVisual.Parent?.Children.Remove(_playbackVisual);
             _playbackVisual.Dispose();
             _playbackVisual = null;
