@@ -415,7 +415,7 @@ namespace Briteza.Atlas.Skia
                     break;
 
                 case ThemeGradient.ToBottomLeft:
-                    points.SetGradientPoints(rect, new SKPoint(1, 1), new SKPoint(0, 0));
+                    points.SetGradientPoints(rect, new SKPoint(1, 0), new SKPoint(0, 1));
                     break;
 
                 case ThemeGradient.ToCenterFromTop:

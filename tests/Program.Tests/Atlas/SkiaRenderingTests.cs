@@ -39,6 +39,7 @@ namespace Program.Tests.Atlas
 
         [Theory]
         [InlineData(ThemeGradient.ToTopLeft, 1, 1, 98, 98)]
+        [InlineData(ThemeGradient.ToBottomLeft, 1, 98, 98, 1)]
         public void DiagonalGradientFillsRunTowardTheCornerTheyName(ThemeGradient gradient, int toX, int toY, int fromX, int fromY)
         {
             // On a square the ramp runs corner to corner: the named corner gets the gradient
