@@ -334,15 +334,18 @@ namespace Snap.Core.ViewModels.Printing
             _buildManifestCts?.Cancel();
             _buildManifestCts?.Dispose();
             _buildManifestCts = new CancellationTokenSource();
-            _buildManifestTask = BuildPrintPageManifestAsync(_buildManifestCts.Token);
+            _buildManifestTask = BuildPrintPageManifestAsync(_buildManifestTask, _buildManifestCts.Token);
         }
 
         /// <summary>
         /// Each selected page gives one metadata entry per visible screen. For example, pages with
-        /// 1 and 3 visible screens give 4 entries, and TotalPrintPageCount becomes 4.
+        /// 1 and 3 visible screens give 4 entries, and TotalPrintPageCount becomes 4. The previous
+        /// build, cancelled or not, ends first, so two builds never fill the list at once.
         /// </summary>
-        private async Task BuildPrintPageManifestAsync(CancellationToken cancellationToken)
+        private async Task BuildPrintPageManifestAsync(Task previousBuildTask, CancellationToken cancellationToken)
         {
+            await Task.WhenAny(previousBuildTask ?? Task.CompletedTask);
+
             // Reset first so readers never see the count from an earlier selection while the new
             // list is being built.
             TotalPrintPageCount = 0;

@@ -22,6 +22,7 @@ using Snap.Core.ViewModels.Editor.Page;
 using Snap.Core.ViewModels.Editor.SystemSettings;
 using Snap.Core.ViewModels.Editor.UserSettings;
 using Snap.Core.ViewModels.Editor.UserSettings.NewUser;
+using Snap.Core.ViewModels.Printing;
 using Xunit;
 
 namespace Program.Tests.ViewModels
@@ -198,6 +199,28 @@ namespace Program.Tests.ViewModels
             var home = _fixture.NewCurrentUser().PageSet.Navigator.CurrentPage;
             var picker = OpenThePrintWizardsPagePicker();
             Assert.True(SpinWait.SpinUntil(() => picker.SelectedPages.Any(p => p.PageUniqueId == home.UniqueId), TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public async Task PagesPickedAgainWhileTheFirstPickIsStillBeingReadAreTheOnlyOnesPrinted()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var food = pageSet.FactoryPage(PageType.Grid, "Food");
+            var drinks = pageSet.FactoryPage(PageType.Grid, "Drinks");
+            using var printing = new PagePrintingContext(pageSet, CoreIoc.Provider.Resolve<IPagePrintingService>().CreateSnapPrintPageOwner);
+
+            // The first pick is still reading its page (the copy's connection held closed, as a backup does) when the second is made.
+            using (printing.PrintablePageSet.ExecuteClosed())
+            {
+                printing.SetPrintPages(new[] { food.UniqueId });
+                Thread.Sleep(300);
+                printing.SetPrintPages(new[] { drinks.UniqueId });
+                Thread.Sleep(300);
+            }
+
+            Assert.Equal(1u, await printing.GetTotalPageCountAsync());
+            Assert.Equal(drinks.UniqueId, (await printing.GetPageMetadataAsync(0)).PageUniqueId);
+            Assert.Null(await printing.GetPageMetadataAsync(1));
         }
 
         [Fact]
