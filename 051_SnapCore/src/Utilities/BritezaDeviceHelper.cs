@@ -119,8 +119,8 @@ namespace Snap.Core.Utilities
 		}
 
 		/// <summary>
-		/// Returns the real percentage only while charging or full; any other status, or no state
-		/// at all, reports 100.
+		/// Returns the real percentage only while discharging or idle; while charging, or with any
+		/// other status or no state at all, it reports 100.
 		/// </summary>
 		public static float GetEffectiveBatteryLevel(IBatteryStateProvider batteryStateProvider = null)
 		{
@@ -132,7 +132,7 @@ namespace Snap.Core.Utilities
 			var state = batteryStateProvider.CurrentState;
 			if(state != null)
 			{
-				if(state.Status == BatteryStatus.Charging || state.Status == BatteryStatus.Idle)
+				if(state.Status == BatteryStatus.Discharging || state.Status == BatteryStatus.Idle)
 				{
 					return state.BatteryPercentage;
 				}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Briteza.DataStructures;
+using Briteza.Device.Battery;
 using Briteza.HardwareInfo;
 using Snap.Core.Commands;
 using Snap.Core.Common;
@@ -245,9 +246,24 @@ namespace Program.Tests.SnapCore
             Assert.Equal("ISeriesTD16", new Hardware(HardwareType.ISeriesTD16).GetMyTdDeviceType());
         }
 
+        [Fact]
+        public void ALowBatteryIsReportedWhileTheDeviceRunsOnIt()
+        {
+            // What 073's update service reads before it lets an update start.
+            Assert.Equal(5, BritezaDeviceHelper.GetEffectiveBatteryLevel(new Battery(BatteryStatus.Discharging, 5)));
+        }
+
         private sealed record Hardware(HardwareType HardwareType) : IHardwareInfo
         {
             public HardwareIdentifier HardwareIdentifier => null;
+        }
+
+        private sealed record Battery(BatteryStatus Status, float BatteryPercentage) : IBatteryStateProvider, IBatteryState
+        {
+            public event EventHandler<IBatteryState> BatteryStateChanged { add { } remove { } }
+            public IBatteryState CurrentState => this;
+            public int? BatteryRemainingMinutes => null;
+            public void Dispose() { }
         }
 
         private sealed class TestImage : BritezaImage
