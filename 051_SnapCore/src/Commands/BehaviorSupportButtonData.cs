@@ -469,8 +469,8 @@ namespace Snap.Core.Commands
 
         private void RemoveSymbolColorData()
         {
-            SymbolColorDataId = 0;
             SymbolColorData?.Remove(PageSet);
+            SymbolColorDataId = 0;
         }
     }
 }

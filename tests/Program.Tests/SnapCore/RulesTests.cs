@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Briteza.DataStructures;
 using Briteza.Device.Battery;
+using Briteza.SymbolColoring;
 using Briteza.HardwareInfo;
 using Snap.Core.Commands;
 using Snap.Core.Common;
@@ -158,6 +159,26 @@ namespace Program.Tests.SnapCore
             using var reopened = new PageSet(pageSet.FilePath);
             Assert.Equal("goodbye", reopened.LoadPage(home.UniqueId, false).Buttons.Single().Label);
             Assert.False(editingContext.CanUndo);
+        }
+
+        [Fact]
+        public void DeletingAButtonTakesTheStoredColoursOfItsBehaviourBoardSymbolWithIt()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+            var home = pageSet.Navigator.CurrentPage;
+            var colours = new SymbolColorData("symbol", (new SymbolColor(255, 0, 0), new SymbolColor(0, 0, 255)));
+            colours.Save(pageSet);
+            // A recoloured symbol of a library that is not installed here.
+            var firstThen = new FirstThen();
+            firstThen.FirstButtonData.LibrarySymbolId = int.MaxValue;
+            firstThen.FirstButtonData.SymbolColorDataId = colours.Id;
+            SnapCoreFixture.AddButton(pageSet, home, "first then", 0, firstThen);
+
+            using var reopened = new PageSet(pageSet.FilePath);
+            var page = reopened.LoadPage(home.UniqueId, false);
+            new EditingContext(0).AddOperation(page.FactoryRemoveButtonOperation(page.Buttons.Single(), null), page, true);
+
+            Assert.Null(SymbolColorData.TryFind(reopened, colours.Id));
         }
 
         [Fact]
