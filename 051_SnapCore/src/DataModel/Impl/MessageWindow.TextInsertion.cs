@@ -27,11 +27,11 @@ namespace Snap.Core.DataModel.Impl
 
             var orphanedWhitespace = string.Empty;
 
-            // The whitespace is looked up in the pasted sentence only when the caret index falls
-            // inside the inserted text; otherwise it is null.
-            var whitespaceAtCaret = text.Length <= _caret.EffectiveIndex ?
+            // The whitespace is looked up in the message only when the caret index falls inside
+            // it; otherwise it is null.
+            var whitespaceAtCaret = _sentences.Text.GetCodePointLength() <= _caret.EffectiveIndex ?
                 null /* whitespace is already set... */ :
-                   attributedText.GetWhitespaceAndPreceedingTokenAtIndex(_caret.EffectiveIndex);
+                   _sentences.GetWhitespaceAndPreceedingTokenAtIndex(_caret.EffectiveIndex);
 
             DoInsertWord(
                 (ITokenContext context, ref TrailingTokenBehavior firstTrailingTokenBehavior) =>
