@@ -124,8 +124,8 @@ namespace Snap.Core.DataModel.Impl
 				// token, so it is shifted past the lead token's entries to index the combined
 				// list. Example: lead entries 1 + 3 + 1 = 5, so trail offset 2 becomes 7.
 				if (leadToken != trailToken)
-					textEnd1 += leadTokenLeadingWhitespace.Count + leadTextList.Count +
-					            leadTokenTrailingWhitespace.Count;
+					textEnd1 += leadWhitespaceListLeading.Count + leadTextList.Count +
+					            leadWhitespaceListTrailing.Count;
 				BritezaRange<int> leadTextStashRange = new BritezaRange<int>(textStart1, textEnd1 - textStart1);
 
 				// Remove whitespace attachments
