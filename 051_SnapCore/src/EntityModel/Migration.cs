@@ -134,8 +134,8 @@ namespace Snap.Core.EntityModel
         /// If it's on, we're adding the column with NOT NULL to comply with what could happen if using sqlite-net and using [NotNull] default constraint.</param>
         public static void AddColumnIfNotExists(IConnectionOwner<SQLiteConnection> connectionOwner, string tableName, string columnName, string type, object defaultValue = null, bool notNull = false)
         {
-            // Any exception from the connection or the ALTER is caught here and not passed on; the
-            // SQLiteConnection overload lets it reach the caller.
+            // Any exception from the connection or the ALTER reaches the caller, as it does from
+            // the SQLiteConnection overload.
             try
             {
                 connectionOwner.Execute(db =>
@@ -145,6 +145,7 @@ namespace Snap.Core.EntityModel
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

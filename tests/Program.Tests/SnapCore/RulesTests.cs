@@ -182,6 +182,14 @@ namespace Program.Tests.SnapCore
         }
 
         [Fact]
+        public void AColumnThatCannotBeAddedFailsTheMigrationStepThatAddsIt()
+        {
+            var pageSet = _fixture.NewCurrentUser().PageSet;
+
+            Assert.ThrowsAny<Exception>(() => Migration.AddColumnIfNotExists(pageSet, "NoSuchTable", "NewColumn", "int", 0));
+        }
+
+        [Fact]
         public void AMoveOntoAnOccupiedCellFailsWithEveryItemLeftInPlace()
         {
             var grid = new GridCollection<string>(3);
