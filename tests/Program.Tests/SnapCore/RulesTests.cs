@@ -10,6 +10,8 @@ using Snap.Core.Commands;
 using Snap.Core.Common;
 using Snap.Core.DataModel.Impl;
 using Snap.Core.EntityModel;
+using Snap.Core.EntityModel.PronunciationExceptions.Replacement;
+using Snap.Core.LanguageModel;
 using Snap.Core.Ioc;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
@@ -187,6 +189,24 @@ namespace Program.Tests.SnapCore
             var pageSet = _fixture.NewCurrentUser().PageSet;
 
             Assert.ThrowsAny<Exception>(() => Migration.AddColumnIfNotExists(pageSet, "NoSuchTable", "NewColumn", "int", 0));
+        }
+
+        [Fact]
+        public void AnEmptyWordGoesThroughTheVoicesPronunciationRulesUnchanged()
+        {
+            var user = _fixture.NewCurrentUser();
+            var languageModel = user.PageSet.LanguageModel;
+            var context = user.SpeechVoices[languageModel.Name].CreatePronunciationReplacementContext(PronunciationReplacementOrigination.Standard);
+            var sentences = languageModel.SentenceTokenize("I want").Select(s => new SentenceToken(languageModel, s, false)).ToList();
+
+            var pronunciation = context.GetPronunciationForWord(new MutableWordReplacerContext
+            {
+                Word = "",
+                Sequence = sentences,
+                WordPositionsInSequence = new[] { (0, new BritezaRange<int>(2, 0)) },
+            });
+
+            Assert.Equal("", pronunciation);
         }
 
         [Fact]

@@ -161,10 +161,9 @@ namespace Snap.Core.EntityModel.PronunciationExceptions.Replacement {
           // Don't modify.
           return word;
         }
-        // An empty word gives no characters, and chars[0] below then throws.
         var chars = BasicTokenizer.GetCharacters(word).ToList();
-        // If the word is longer than a single letter, bail.
-        if (chars.Count > 1) {
+        // If the word is not a single letter (longer, or empty), bail.
+        if (chars.Count != 1) {
           return word;
         }
         // If the character(s) are punctuation, bail.
