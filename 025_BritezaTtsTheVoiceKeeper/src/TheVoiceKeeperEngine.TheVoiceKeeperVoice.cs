@@ -20,12 +20,12 @@ namespace Briteza.Tts.TheVoiceKeeper
          private static readonly Single MaxRate = 2.0f;
 
          /// <summary>
-         /// With 0.5 and 2.0: median 1.25, low range 0.75, high range 0.75.
+         /// The neutral rate, so with 0.5 and 2.0 the low range is 0.5 and the high range 1.0.
          /// </summary>
-         private static readonly Single MedianRate = (MinRate + MaxRate) / 2;
+         private static readonly Single MedianRate = 1.0f;
          /// <summary>
-         /// Used only when the external rate is exactly 0. Any nonzero value is mapped around
-         /// MedianRate (1.25) instead.
+         /// Used when the external rate is exactly 0. Any nonzero value is mapped around
+         /// MedianRate, the same 1.0.
          /// </summary>
          private static readonly Single DefaultRate = 1.0f;
          private static readonly Single LowRangeRate = MedianRate - MinRate;
@@ -34,7 +34,7 @@ namespace Briteza.Tts.TheVoiceKeeper
          private static readonly Single MinPitch = 0.5f;
          private static readonly Single MaxPitch = 2.0f;
 
-         private static readonly Single MedianPitch = (MinPitch + MaxPitch) / 2;
+         private static readonly Single MedianPitch = 1.0f;
          private static readonly Single DefaultPitch = 1.0f;
          private static readonly Single LowRangePitch = MedianPitch - MinPitch;
          private static readonly Single HighRangePitch = MaxPitch - MedianPitch;
@@ -359,7 +359,7 @@ namespace Briteza.Tts.TheVoiceKeeper
          }
 
          /// <summary>
-         /// Maps [-1, 1] onto [0.5, 2.0]: -1 → 0.5, -0.5 → 0.875, 0.5 → 1.625, 1 → 2.0.
+         /// Maps [-1, 1] onto [0.5, 2.0]: -1 → 0.5, -0.5 → 0.75, 0 → 1.0, 0.5 → 1.5, 1 → 2.0.
          /// </summary>
          private Single GetSdkRate()
          {
@@ -377,7 +377,7 @@ namespace Briteza.Tts.TheVoiceKeeper
          }
 
          /// <summary>
-         /// Same mapping as GetSdkRate: -1 → 0.5, -0.5 → 0.875, 0.5 → 1.625, 1 → 2.0.
+         /// Same mapping as GetSdkRate: -1 → 0.5, -0.5 → 0.75, 0 → 1.0, 0.5 → 1.5, 1 → 2.0.
          /// </summary>
          private Single GetSdkPitch()
          {

@@ -10,6 +10,7 @@ using Briteza.AccessIt;
 using Briteza.DataStructures;
 using Briteza.Sas;
 using Briteza.Tts;
+using Briteza.Tts.TheVoiceKeeper;
 using Snap.Core;
 using Snap.Core.Atlas;
 using Snap.Core.Atlas.Models;
@@ -24,6 +25,7 @@ using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
 using Snap.Core.Services.Impl;
 using Snap.Core.Tts;
+using Program.Tests.Tts;
 using Xunit;
 
 namespace Program.Tests.SnapCore
@@ -127,6 +129,15 @@ namespace Program.Tests.SnapCore
             for (var tries = 0; tries < 50 && ended.Count < 2; tries++)
                 await Task.Delay(100);
             Assert.Equal(new[] { "one", "two" }, ended);
+
+            // Set a little slower than neutral, it asks its SDK for a speed a little below neutral.
+            var engine = CoreIoc.Provider.Resolve<ITheVoiceKeeperEngine>();
+            using var voice = engine.FactoryVoice((await engine.GetVoicesAsync(CancellationToken.None)).Single(info => info.DisplayName == "Anna"));
+            voice.Rate = -0.1f;
+            var recorder = new SpeechRecorder();
+            voice.Speak(new SpeakableText("three", "en-US", null), new FakeTtsAudioStreamer(), recorder.OnSpeech, null);
+            await recorder.WaitForEndAsync();
+            Assert.InRange(_fixture.TheVoiceKeeperSpeeds.Single(), 0.9f, 0.99f);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
@@ -98,7 +99,7 @@ namespace Program.Tests.SnapCore
             p.RegisterSingleton<INuanceEngine>(sp => new NetNuanceEngine(sp.GetRequiredService<ITtsLogger>(), null, sp.GetRequiredService<ITtsAudioStreamerFactory>()));
             p.RegisterSingleton<IWelderiaSdkMethods>(new NoWelderiaSdk());
             p.RegisterSingleton<ITheVoiceKeeperEngine>(sp => new TheVoiceKeeperEngine(new SnapTtsTheVoiceKeeperVoicePathProvider(),
-                sp.GetRequiredService<ITtsAudioStreamerFactory>(), new JsonVoiceMetadata(), new SilentTheVoiceKeeperSdk()));
+                sp.GetRequiredService<ITtsAudioStreamerFactory>(), new JsonVoiceMetadata(), new SilentTheVoiceKeeperSdk(TheVoiceKeeperSpeeds)));
             // 073 registers WinUiSwiftKey, which on an x64 machine hands every call on to the native SDK.
             p.RegisterSingleton<ISwiftKeySdk>(NativeSdkFactory.CreateNativeSwiftkeySdk());
 
@@ -117,6 +118,11 @@ namespace Program.Tests.SnapCore
         /// The user data and temp folder.
         /// </summary>
         public string Root { get; }
+
+        /// <summary>
+        /// The speeds the TheVoiceKeeper SDK was asked to synthesize at, in order.
+        /// </summary>
+        public ConcurrentQueue<float> TheVoiceKeeperSpeeds { get; } = new ConcurrentQueue<float>();
 
         public void Dispose() => Directory.Delete(Root, true);
 
@@ -364,12 +370,20 @@ namespace Program.Tests.SnapCore
         /// </summary>
         private sealed class SilentTheVoiceKeeperSdk : ITheVoiceKeeperSdkMethods, ITheVoiceKeeperSdkModel
         {
+            private readonly ConcurrentQueue<float> _speeds;
+
+            public SilentTheVoiceKeeperSdk(ConcurrentQueue<float> speeds) => _speeds = speeds;
+
             public string Version => "0";
             public string ModelPath => "";
             public ITtsAudioFormat AudioFormat { get; } = new AppTtsAudioFormat { Channels = 1, SampleRate = 22050, BitsPerSample = 16, AudioEncoding = TtsAudioEncoding.Pcm };
             public void Initialize(string enginePath, string cachePath, int maxCacheSize, string licenseKey) { }
             public ITheVoiceKeeperSdkModel LoadModel(string modelPath) => this;
-            public Stream Synthesize(ITheVoiceKeeperSdkModel model, string text, float speed, float pitch) => Stream.Null;
+            public Stream Synthesize(ITheVoiceKeeperSdkModel model, string text, float speed, float pitch)
+            {
+                _speeds.Enqueue(speed);
+                return Stream.Null;
+            }
             public void StopSynthesize() { }
             public void Dispose() { }
         }

@@ -11,7 +11,7 @@ namespace Program.Tests.Tts
     internal sealed class SpeechRecorder
     {
         private readonly List<ReadTextEvent> _events = new List<ReadTextEvent>();
-        private readonly TaskCompletionSource<bool> _ended = new TaskCompletionSource<bool>();
+        private readonly TaskCompletionSource<bool> _ended = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
         public void OnSpeech(ISpeakable speakable, ReadTextEvent readTextEvent, object tag)
         {
