@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using Briteza.DataStructures;
@@ -15,6 +17,7 @@ using Snap.Core.LanguageModel;
 using Snap.Core.Ioc;
 using Snap.Core.ProductManagement.Snap;
 using Snap.Core.Services;
+using Snap.Core.Services.Impl;
 using Snap.Core.Utilities;
 using Xunit;
 
@@ -302,6 +305,24 @@ namespace Program.Tests.SnapCore
             Assert.Equal(5, BritezaDeviceHelper.GetEffectiveBatteryLevel(new Battery(BatteryStatus.Discharging, 5)));
         }
 
+        [Fact]
+        public async Task AnEyeGazeCalibrationCancelledWhileRunningStopsAndRevertsTheTracker()
+        {
+            var tracker = new EyeTracker();
+            var point = new CalibrationPoint(Guid.NewGuid(), new EyeGaze2dPoint(0.5f, 0.5f), true, null, true);
+            using var runner = new CalibrationRunner(tracker, CoreIoc.Provider.Resolve<IMainThreadDispatcher>(), tracker,
+                new CalibrationRunOp[] { new CalibrationStartOp(), new CalibrationStepEventWaitOp(), new CalibrationPointCalibrateOp(new[] { point }) },
+                EnabledEye.Both) { Delegate = tracker };
+            Assert.True(runner.Prepare());
+            runner.Start();
+
+            // Leaving the calibration screen while it waits for a step, as its view model does.
+            await runner.Cancel();
+
+            Assert.Equal(new[] { "stop", "load" }, tracker.Calls.Where(call => call is "stop" or "load"));
+            Assert.Equal("configure off", tracker.Calls.Last());
+        }
+
         private sealed record Hardware(HardwareType HardwareType) : IHardwareInfo
         {
             public HardwareIdentifier HardwareIdentifier => null;
@@ -313,6 +334,48 @@ namespace Program.Tests.SnapCore
             public IBatteryState CurrentState => this;
             public int? BatteryRemainingMinutes => null;
             public void Dispose() { }
+        }
+
+        /// <summary>
+        /// An eye tracker with native access on, whose calibration screen applies every result.
+        /// </summary>
+        private sealed class EyeTracker : ICalibrationService, INativeAccessController, ICalibrationRunnerDelegate
+        {
+            public List<string> Calls { get; } = new List<string>();
+            public event CalibrationServiceAvailabilityChanged AvailabilityChanged { add { } remove { } }
+            public event GazePointAvailable GazePointAvailable { add { } remove { } }
+            public event EyePositionAvailable EyePositionAvailable { add { } remove { } }
+            public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+            public bool IsAvailable => true;
+            public bool IsNativeAccessSupported => true;
+            public bool IsNativeAccessEnabled => true;
+            public SizeF ScreenSizeMM => new SizeF(300, 200);
+            public bool StartCalibration() => Record("start", true);
+            public bool StopCalibration() => Record("stop", true);
+            public bool CalibratePoint(float x, float y) => true;
+            public bool RemoveCalibrationPoint(float x, float y) => true;
+            public Task<bool> ComputeAndApplyCalibration() => Task.FromResult(true);
+            public Task<List<EyeGazeCalibrationPointData>> ComputeCalibrationResult(EnabledEye enabledEye, byte[] calibrationData) => Task.FromResult<List<EyeGazeCalibrationPointData>>(null);
+            public Task<byte[]> RetrieveCalibrationData() => Task.FromResult<byte[]>(null);
+            public EyeGazeTrackBox? GetTrackBox() => null;
+            public Task<bool> LoadEyeTrackerProfile() => Task.FromResult(Record("load", true));
+            public Task<bool> PersistEyeTrackerProfile() => Task.FromResult(Record("persist", true));
+            public void SetConfigurationMode(bool configuring) => Record(configuring ? "configure on" : "configure off", true);
+            public Task<bool> SetNativeAccessEnabled(bool enabled, bool tryStartIfNotRunning = false) => Task.FromResult(true);
+            public void CreatePoint(CalibrationRunner calibrationRunner, Guid pointId, EyeGaze2dPoint position) { }
+            public void RemovePoint(CalibrationRunner calibrationRunner, Guid pointId) { }
+            public Task<bool> MovePoint(CalibrationRunner calibrationRunner, Guid pointId, EyeGaze2dPoint toPosition) => Task.FromResult(true);
+            public void FocusPoint(CalibrationRunner calibrationRunner, Guid pointId) { }
+            public void UnfocusPoint(CalibrationRunner calibrationRunner, Guid pointId) { }
+            public Task<bool> ActivatePoint(CalibrationRunner calibrationRunner, Guid pointId) => Task.FromResult(true);
+            public void Computing(CalibrationRunner calibrationRunner, bool computing) { }
+            public bool CalibrationFinished(CalibrationRunner calibrationRunner, bool success, HashSet<CalibrationPointResult> results) => true;
+
+            private bool Record(string call, bool result)
+            {
+                Calls.Add(call);
+                return result;
+            }
         }
 
         private sealed class TestImage : BritezaImage

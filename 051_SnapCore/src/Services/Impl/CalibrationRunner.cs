@@ -301,9 +301,9 @@ namespace Snap.Core.Services.Impl
         }
 
         /// <summary>
-        /// This is valid only after a finished run. The tracker is stopped first. If stopping
-        /// fails, the saved profile is reloaded even when revert is false, so a half-stopped
-        /// calibration is never persisted.
+        /// This is valid only after a finished run, or to revert after a cancelled one. The tracker
+        /// is stopped first. If stopping fails, the saved profile is reloaded even when revert is
+        /// false, so a half-stopped calibration is never persisted.
         /// </summary>
         public async Task<bool> UpdateProfile(bool revert)
         {
@@ -312,7 +312,7 @@ namespace Snap.Core.Services.Impl
                 return false;
             }
 
-            if (_state != State.Finished)
+            if (_state != State.Finished && !(revert && _state == State.Cancelled))
             {
                 return false;
             }
