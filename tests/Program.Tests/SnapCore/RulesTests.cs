@@ -350,17 +350,17 @@ namespace Program.Tests.SnapCore
             public bool IsNativeAccessSupported => true;
             public bool IsNativeAccessEnabled => true;
             public SizeF ScreenSizeMM => new SizeF(300, 200);
-            public bool StartCalibration() => Record("start", true);
-            public bool StopCalibration() => Record("stop", true);
+            public bool StartCalibration() => Record("start");
+            public bool StopCalibration() => Record("stop");
             public bool CalibratePoint(float x, float y) => true;
             public bool RemoveCalibrationPoint(float x, float y) => true;
             public Task<bool> ComputeAndApplyCalibration() => Task.FromResult(true);
             public Task<List<EyeGazeCalibrationPointData>> ComputeCalibrationResult(EnabledEye enabledEye, byte[] calibrationData) => Task.FromResult<List<EyeGazeCalibrationPointData>>(null);
             public Task<byte[]> RetrieveCalibrationData() => Task.FromResult<byte[]>(null);
             public EyeGazeTrackBox? GetTrackBox() => null;
-            public Task<bool> LoadEyeTrackerProfile() => Task.FromResult(Record("load", true));
-            public Task<bool> PersistEyeTrackerProfile() => Task.FromResult(Record("persist", true));
-            public void SetConfigurationMode(bool configuring) => Record(configuring ? "configure on" : "configure off", true);
+            public Task<bool> LoadEyeTrackerProfile() => Task.FromResult(Record("load"));
+            public Task<bool> PersistEyeTrackerProfile() => Task.FromResult(Record("persist"));
+            public void SetConfigurationMode(bool configuring) => Record(configuring ? "configure on" : "configure off");
             public Task<bool> SetNativeAccessEnabled(bool enabled, bool tryStartIfNotRunning = false) => Task.FromResult(true);
             public void CreatePoint(CalibrationRunner calibrationRunner, Guid pointId, EyeGaze2dPoint position) { }
             public void RemovePoint(CalibrationRunner calibrationRunner, Guid pointId) { }
@@ -371,10 +371,10 @@ namespace Program.Tests.SnapCore
             public void Computing(CalibrationRunner calibrationRunner, bool computing) { }
             public bool CalibrationFinished(CalibrationRunner calibrationRunner, bool success, HashSet<CalibrationPointResult> results) => true;
 
-            private bool Record(string call, bool result)
+            private bool Record(string call)
             {
                 Calls.Add(call);
-                return result;
+                return true;
             }
         }
 
